@@ -1,0 +1,34 @@
+using JalmeDex;
+using UnityEngine;
+using UnityEngine.SocialPlatforms.GameCenter;
+
+namespace CommonCode
+{
+    public class Ex_timeDead : MonoBehaviour
+    {
+        float delayTime;
+        Game_Role role;
+        public Ex_timeDead(float t, Game_Role r)
+        {
+            delayTime = t;
+            role = r;
+        }
+        
+        /// <summary>
+        /// After delayTime a still-alive role has rtHp set to 0 and is then killed with
+        /// Vector3.up*3.
+        /// </summary>
+        private void Start()
+        {
+            Ex.delayCall(this, delayTime, () =>
+            {
+                if (role == null || !role.rIsAlive)
+                {
+                    return;    
+                }
+                role.getFData(false).setProp(eRolePropType.rtHp, 0f, false);
+                role.kill(Vector3.up*3, eKillType.normal);
+            });
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using CommonCode;
+using Spine.Unity;
+
+namespace JalmeDex {
+}

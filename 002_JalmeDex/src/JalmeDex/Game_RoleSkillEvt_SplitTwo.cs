@@ -1,0 +1,203 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using CodeStage.AntiCheat.ObscuredTypes;
+using CommonCode;
+using DG.Tweening;
+using UnityEngine;
+
+namespace JalmeDex
+{
+	/// <summary>
+	/// Splits a monster into _num copies placed in a ring around it, then deletes the original once
+	/// a short shake finishes.
+	/// </summary>
+	public class Game_RoleSkillEvt_SplitTwo : Game_RoleSkillEvt, IGame_RoleSkill_UseCondition
+	{
+		[SerializeField]
+		private float _scale;
+
+		[SerializeField]
+		private float _checkMinScale;
+
+		[SerializeField]
+		private int _checkTeam1Count;
+
+		[SerializeField]
+		private int _num = 2;
+
+		[SerializeField]
+		private RefGameObject _buffPfb;
+
+		[SerializeField]
+		private RefGameObject _appearFx;
+
+		[SerializeField]
+		private bool _isNewRole;
+
+		[SerializeField]
+		private string _enterClip;
+
+		private Game_Role _role;
+
+		private Game_RoleSkill _skill;
+
+		private const string _MonPfbPath = "pfb/role/";
+
+		private const string _BuffPfbPtah = "pfb/buff/";
+
+		private void Start()
+		{
+			_skill = GetComponent<Game_RoleSkill>();
+			_role = _skill.rRole;
+		}
+
+		public bool canUse(params object[] rawData)
+		{
+			// Refuses to split once the caster's model has shrunk to _checkMinScale, or once team
+			// 1 already holds _checkTeam1Count roles; zero disables either check.
+			if (_checkMinScale > 0f && _role.rAni.transform.localScale.x <= _checkMinScale)
+			{
+				return false;
+			}
+			if (_checkTeam1Count > 0 && GameRolesManager.rTeam_1_Count >= _checkTeam1Count)
+			{
+				return false;
+			}
+			return true;
+		}
+
+		public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
+		{
+			float prop = Ex.getProp(skill.rRunData, eRoleSkillPropType.radius);
+			// A radius below 0.001 means the caster splits itself instead of searching an area.
+			if (prop < 0.001f)
+			{
+				splitRole(role, role, skill);
+			}
+			else
+			{
+				skill.checkArea(role, prop, role.rTrans.position, (Game_Role hitOne) => (!(hitOne == null) && hitOne.rIsAlive && !hitOne.rwStealth && hitOne.rMisc._roleType == eRoleType.mon) ? true : false, delegate(Game_Role hitOne, Game_Role[] hitList)
+				{
+					splitRole(role, hitOne, skill);
+				});
+			}
+		}
+
+		private void splitRole(Game_Role role, Game_Role hitOne, Game_RoleSkill skill)
+		{
+			// The original is frozen and its AI turned off so it cannot act during the 0.6 second
+			// shake before it is removed.
+			hitOne.freeze(skill, eRoleFreezeType.forceEx);
+			hitOne.changeAni("", delayIdle: false);
+			hitOne.actionStop();
+			if (hitOne.rAi != null)
+			{
+				hitOne.rAi.to(false);
+			}
+			List<GameObject> buffList = new List<GameObject>(3);
+			// Buff prefabs are collected now, by buff key, because the original is deleted after
+			// the copies are made.
+			IEnumerator enumerator = hitOne.getBuffs().Keys.GetEnumerator();
+			try
+			{
+				while (enumerator.MoveNext())
+				{
+					string text = enumerator.Current as string;
+					GameObject gameObject = ResLoader.Load<GameObject>(_BuffPfbPtah + text);
+					if (gameObject != null)
+					{
+						buffList.Add(gameObject);
+					}
+				}
+			}
+			finally
+			{
+				if (enumerator is IDisposable disposable)
+				{
+					disposable.Dispose();
+				}
+			}
+			// Health is read before the delay, so copies get the health left at cast time, not any
+			// damage taken during the shake.
+			float remainHP = Ex.getProp(hitOne.getFData(), eRolePropType.rtHp, hitOne);
+			float angle = 0f;
+			float distance = 1.5f;
+			Vector3 originalPos = Game_ExFunc.fitOnTerrain(hitOne.rTrans.position);
+			// Copies are spaced evenly around the circle, e.g. _num 2 gives 180 degrees and _num 3
+			// gives 120 degrees.
+			float offset = 360f / (float)_num;
+			GameObject pfbMon = ResLoader.Load<GameObject>(_MonPfbPath + hitOne.name);
+			// Without a role prefab matching the object's name, nothing happens beyond the freeze.
+			if ((bool)pfbMon)
+			{
+				hitOne.rTrans.DOShakePosition(0.6f, new Vector3(1f, 0f, 0f)).OnComplete(delegate
+				{
+					if (_appearFx.loaded != null)
+					{
+						GameObject obj = UnityEngine.Object.Instantiate(_appearFx.loaded, hitOne.rTrans.position, Quaternion.identity);
+						float num = Game_ExFunc.getFxScale(hitOne.rMisc._mass);
+						// The effect size grows with how far the original is scaled relative to
+						// its prefab, e.g. 2 over 1 doubles the mass-based size.
+						float num2 = hitOne.transform.localScale.x / pfbMon.transform.localScale.x;
+						num *= num2;
+						obj.transform.localScale = new Vector3(num, num, num);
+					}
+					for (int i = 0; i < _num; i++)
+					{
+						Vector3 pos = originalPos + Quaternion.Euler(0f, angle, 0f) * Vector3.one * distance;
+						// Pulls the spawn point back to where the line from the center is blocked,
+						// so copies do not appear behind obstacles.
+						pos = Game_ExFunc.findLineBlockedPos(originalPos, Game_ExFunc.fitOnTerrain(pos));
+						GameObject gameObject2 = UnityEngine.Object.Instantiate(pfbMon, Game_ExFunc.fitOnTerrain(pos), Quaternion.identity);
+						gameObject2.name = pfbMon.name;
+						Game_Role component = gameObject2.GetComponent<Game_Role>();
+						component.setLv(hitOne.rLv, hitOne.rQuality, hitOne.rExPower, hitOne.rEquipPower);
+						component.initSkills();
+						Vector3 a = hitOne.rAni.transform.localScale * _scale;
+						// Copies never shrink below _checkMinScale of the prefab scale, or half of
+						// it when no minimum is set.
+						Vector3 a2 = component.rAni.transform.localScale * ((_checkMinScale > 0f) ? _checkMinScale : 0.5f);
+						if (a.x < a2.x)
+						{
+							a = a2;
+						}
+						component.rAni.transform.localScale = a;
+						component.rMisc._roleType = eRoleType.summon;
+						if (CommonCode.Ex.isNotNull(_enterClip))
+						{
+							component.changeAni(_enterClip, delayIdle: false);
+						}
+						else
+						{
+							component.changeAni("");
+						}
+						Game_Level.rwInst.addLevelBuff(component);
+						if (!_isNewRole)
+						{
+							// Only buffs the original still has are copied, with the original's
+							// caster, skill and stack level.
+							foreach (GameObject item in buffList)
+							{
+								Game_RoleBuff game_RoleBuff = hitOne.hasBuff(item.name);
+								if (!(game_RoleBuff == null))
+								{
+									component.addBuff(item, game_RoleBuff.rCaster, game_RoleBuff.rCastSkill, 0, 0f, is_use_main_prop: true, is_use_rep_fx: false, game_RoleBuff.rOverlapLv);
+								}
+							}
+							Ex.setProp(component.getFData(), eRolePropType.rtHp, remainHP);
+						}
+						angle += offset;
+						if (_buffPfb.loaded != null)
+						{
+							component.addBuff(_buffPfb.loaded, role, skill);
+						}
+					}
+					// Runs only after all copies exist, so their setup can still read the
+					// original's level, scale and buffs.
+					hitOne.del();
+				});
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using CodeStage.AntiCheat.ObscuredTypes;
+using CommonCode;
+using gprotocol;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Color = UnityEngine.Color;
+using Image = UnityEngine.UI.Image;
+
+
+namespace JalmeDex
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Runs in edit mode, though no members are declared.
+/// </summary>
+[ExecuteInEditMode]
+public class ParticalSystemDelayViewer : MonoBehaviour
+{
+}

@@ -1,0 +1,10 @@
+using CommonCode;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Season
+{
+    public class SeasonAchievementProto : MonoBehaviour
+    {
+    }
+}

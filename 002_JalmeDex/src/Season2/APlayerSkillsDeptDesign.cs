@@ -1,0 +1,7 @@
+namespace Season2
+{
+    public abstract class APlayerSkillsDeptDesign : ASkillsDeptDesign
+    {
+        
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using CommonCode;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Season2
+{
+	[Path("Canvas_S2/SureDisbandDeptCanvas", true, true)]
+	public class SureDisbandDeptCanvas : AComCanvas<SureDisbandDeptCanvas>
+	{
+		private Action _onOkCB;
+
+		/// <summary>
+		/// Only the latest callback is kept; Ok runs it, then hides.
+		/// </summary>
+		public void Show(Action onOkCB)
+		{
+			_onOkCB = onOkCB;
+			gameObject.SetActive(true);
+		}
+
+		public void Hide()
+		{
+			gameObject.SetActive(false);
+		}
+
+		public void Ok()
+		{
+			_onOkCB?.Invoke();
+			Hide();
+		}
+	}
+}

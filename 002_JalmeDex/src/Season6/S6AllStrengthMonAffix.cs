@@ -1,0 +1,10 @@
+namespace Season6
+{
+    /**
+     * 所有怪物强度提高
+     */
+    public class S6AllStrengthMonAffix : AS6Affix
+    {
+
+    }
+}

@@ -1,0 +1,16 @@
+using CommonCode;
+using Spine.Unity;
+using Season2;
+using JalmeDex;
+using UnityEngine;
+using UnityEngine.UI;
+using Spine;
+using VitalsDataModel;
+
+namespace SeasonWildpark
+{
+    public class SeasonWildparkCanvas_BattleView : MonoBehaviour
+    {
+        
+    }
+}

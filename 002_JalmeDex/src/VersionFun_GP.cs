@@ -1,0 +1,146 @@
+using System.Collections;
+using System.Collections.Generic;
+using DataNet;
+using FENNERA;
+using UnityEngine;
+using static DataNet.DataNetInterface;
+
+public class VersionFun_GP : MonoBehaviour, IVersionFun
+{
+    public IEnumerator coGetServerZone()
+    {
+        yield break;
+    }
+
+    /// <summary>
+    /// The BI process event and the ad init run only after the SDK reports success. A failure is
+    /// silently ignored and ads never start.
+    /// </summary>
+    public void InitSDK()
+    {
+        FENNERA.InitSdk(new Callback
+        {
+            success = () =>
+            {
+                var key = "Game_Process";
+                var param = new Dictionary<string, object>();
+                param.Add("Process_ID",1);
+                JalmeDex.Game_ExFunc.SendBI(key, param);
+
+                SingletonUnity<FENNERA_AD>.Instance.Init();//初始化广告
+            },
+            fail = (err) =>
+            {
+            }
+        });
+    }
+
+    public void SendAdjustEvent(adjustKey key)
+    {
+        ExFun_Adjust.sendAdjustEvent(key);
+    }
+
+    public void SendAdjustIAPEvent(string transactionId, string currency , float price)
+    {
+        ExFun_Adjust.SendAdjustIAPEvent(transactionId, currency, price);
+    }
+
+    /// <summary>
+    /// Converts fields to typed SDK parameters. The order of the type checks matters only for
+    /// readability, as they don't overlap. DInt is sent as a plain int. A null value throws in the
+    /// ToString fallback.
+    /// </summary>
+    public void SendFireBaseEvent(FireBaseKey key, FireBaseEventData[] data)
+    {
+        List<EventData> events = null;
+        if (data != null)
+        {
+            events = new List<EventData>(data.Length);
+            for (var i = 0; i < data.Length; i++)
+            {
+                if (data[i].value is string)
+                {
+                    var name = data[i].name;
+                    var value = (string)data[i].value;
+                    events.Add(new EventData(name, value));
+                }
+                else if (data[i].value is int)
+                {
+                    var name = data[i].name;
+                    var value = (int)data[i].value;
+                    events.Add(new EventData(name, value));
+                }
+                else if (data[i].value is DInt)
+                {
+                    var name = data[i].name;
+                    var value = (DInt)data[i].value;
+                    events.Add(new EventData(name, (int)value));
+                }
+                else if (data[i].value is long)
+                {
+                    var name = data[i].name;
+                    var value = (long)data[i].value;
+                    events.Add(new EventData(name, value));
+                }
+                else if (data[i].value is double)
+                {
+                    var name = data[i].name;
+                    var value = (double)data[i].value;
+                    events.Add(new EventData(name, value));
+                }
+                else if (data[i].value is float)
+                {
+                    var name = data[i].name;
+                    var value = (float)data[i].value;
+                    events.Add(new EventData(name, value));
+                }
+                else
+                {
+                    var name = data[i].name;
+                    var value = data[i].value.ToString();
+                    events.Add(new EventData(name, value));
+                }
+            }
+        }
+
+        // With a null data array the event is sent with no parameters; an empty array sends an
+        // empty parameter list.
+        if (events != null)
+        {
+            FENNERA.Statist.FireBase.Event_Custom(key.ToString(), events.ToArray());
+        }
+        else
+        {
+            FENNERA.Statist.FireBase.Event_Custom(key.ToString());
+        }
+    }
+
+    /// <summary>
+    /// Despite the name, this starts login with the global account id and IAP. The listener is
+    /// registered before products are requested, so that it receives the product update.
+    /// </summary>
+    public void StartYiDun(versionType type)
+    {
+        FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount,new Callback<LoginResult>
+        {
+            success = (res) =>
+            {
+                // LogError keeps both results visible in builds that filter out plain logs.
+                Debug.LogError("登录成功");
+            },
+            fail =(err) =>
+            {
+                Debug.LogError("登录失败,ID["+DataNetManager.globalAccount+"]:"+CommonCode.JsonRW.saveStr(err,false));
+            }
+        });
+        FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_Google>.Instance);
+        FENNERA.IAP.UpdateProducts();
+    }
+
+    /// <summary>
+    /// Left empty, so OnEnd is never called on this build.
+    /// </summary>
+    public void Skip2Update(System.Action OnEnd)
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using CommonCode;
+using UnityEngine;
+
+public class fx_pool_helper_castObjs : fx_pool_helper {
+    
+    public override void startGo()
+    {
+
+        if (_fx == null)
+        {
+             _fx = GetComponent<Game_Fx>();
+        }
+        _fx?.reset();
+
+        if (_castObj == null)
+        {
+             _castObj = GetComponent<Game_CastObj>();
+        }
+        _castObj?.ResetCast();
+
+        exInit();
+    }
+}

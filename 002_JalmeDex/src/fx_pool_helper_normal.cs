@@ -1,0 +1,16 @@
+using CommonCode;
+using UnityEngine;
+
+public class fx_pool_helper_normal : fx_pool_helper {
+    
+    public override void startGo()
+    {
+
+        if (_fx == null)
+        {
+             _fx = GetComponent<Game_Fx>();
+        }
+        _fx?.reset();
+        exInit();
+    }
+}

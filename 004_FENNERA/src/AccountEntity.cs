@@ -1,0 +1,8 @@
+namespace FENNERA
+{
+    public class AccountEntity
+    {
+        public string uid;
+        public string channel;
+    }
+}
