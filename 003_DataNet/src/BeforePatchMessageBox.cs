@@ -45,7 +45,7 @@ public class BeforePatchMessageBox : MonoBehaviour
     // 用于设置面板等需要动态文本的场景（如强更提示）
     public static BeforePatchMessageBox ShowRaw(GameObject prefab,
         string title, string message, string okText,
-        System.Action onOk, System.Action onClose)
+        System.Action onOk, System.Action onClose = null)
     {
         GameObject instance = Instantiate(prefab);
         instance.name = "BeforePatchMessageBox";

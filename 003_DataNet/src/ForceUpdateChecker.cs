@@ -51,11 +51,11 @@ public static class ForceUpdateChecker
         {
             if (Application.platform == RuntimePlatform.Android)
             {
-                _crcCode = DataNet.CheckFileUtil.Readil2cpp();
+                _crcCode = FENNERA.CheckFileUtil.Readil2cpp();
             }
             else
             {
-                _crcCode = DataNet.IosCrc.v();
+                _crcCode = FENNERA.IosCrc.v();
             }
         }
         // 取不到时返回空字符串，避免服务端收到 null 导致解析异常

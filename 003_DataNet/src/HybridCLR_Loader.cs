@@ -13,7 +13,7 @@ public static class HybridCLR_Loader
     {
         // In editor simulation, code comes from the editor, so no DLL bytes are loaded.
         if (JalmeDex.YooAssetConfig.Instance.GetRuntimePlayMode() ==
-            EPlayMode.EditorSimulateMode)
+            JalmeDex.EYooPlayMode.EditorSimulate)
         {
             Debug.Log("[HybridCLR] EditorSimulate 模式，跳过 DLL 加载");
             yield break;

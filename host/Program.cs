@@ -1,0 +1,18 @@
+// Runs the launcher until the game's first scene is loaded and has run for a while, or the app quits.
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        int frames = args.Length > 0 && int.TryParse(args[0], out var n) ? n : 600;
+        using var server = Launcher.StartAccountServer();
+        Launcher.Boot();
+        bool loaded = Player.RunUntil(() => SceneManager.GetActiveScene().name == "loadingScene" || Application.HasQuit, 20000);
+        if (loaded && !Application.HasQuit) Player.RunFrames(frames);
+        Debug.Log($"[host] stopped in scene '{SceneManager.GetActiveScene().name}' at frame {Time.frameCount}, HotUpdateContext.IsReady={HotUpdateContext.IsReady}");
+        return loaded ? 0 : 1;
+    }
+}

@@ -1,0 +1,106 @@
+// Stand-in's own frame driver (not Unity's API): steps frames the way Unity's player loop does; host/ and tests call it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace UnityStandIn
+{
+    public static class Player
+    {
+        public const float FrameTime = 1f / 60f;
+
+        static readonly List<(UnityEngine.Object obj, float at)> s_destroyQueue = new List<(UnityEngine.Object, float)>();
+        static readonly Dictionary<string, Action<Scene>> s_sceneBuilders = new Dictionary<string, Action<Scene>>();
+
+        // What a scene holds, since scenes are not written: the host registers, per scene name, the code
+        // that adds that scene's root objects. A scene with no builder loads empty.
+        public static void RegisterScene(string sceneName, Action<Scene> build) => s_sceneBuilders[sceneName] = build;
+
+        internal static void BuildScene(string sceneName, Scene scene)
+        {
+            if (s_sceneBuilders.TryGetValue(sceneName, out var build)) build(scene);
+            else Debug.LogWarning($"[Player] scene '{sceneName}' has no contents registered");
+        }
+
+        // A scene's object as Unity's scene loader makes it: the component's serialized fields are set from
+        // JSON ({"asset":"Assets/..."} names an asset file) before the object wakes.
+        public static Component CreateSceneObject(string name, Type component, string fieldsJson = null)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var c = go.AddComponent(component);
+            if (!string.IsNullOrEmpty(fieldsJson))
+            {
+                using var doc = System.Text.Json.JsonDocument.Parse(fieldsJson);
+                FieldJson.Fill(doc.RootElement, c, AssetFiles.ObjectRef(go));
+            }
+            go.SetActive(true);
+            return c;
+        }
+
+        public static void Step()
+        {
+            Time.Advance(FrameTime);
+            MainThread.Drain();
+            Lifecycle.RunStarts();
+            Lifecycle.Broadcast("FixedUpdate");
+            Lifecycle.Broadcast("Update");
+            Coroutine.Tick(false);
+            SceneManager.ProcessPending();
+            Lifecycle.Broadcast("LateUpdate");
+            Coroutine.Tick(true);
+            ProcessDestroys();
+        }
+
+        public static int RunFrames(int frames)
+        {
+            for (int i = 0; i < frames; i++) Step();
+            return frames;
+        }
+
+        // Steps until the condition holds; returns whether it did within maxFrames.
+        public static bool RunUntil(Func<bool> condition, int maxFrames = 100000)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition()) return true;
+                Step();
+                if (Application.m_quitRequested) return condition();
+                if (HasWaitingWork()) System.Threading.Thread.Sleep(1);
+            }
+            return condition();
+        }
+
+        // Real background work (HTTP) is in flight: give it wall-clock time instead of spinning frames.
+        public static Func<bool> HasWaitingWork = () => UnityEngine.Networking.UnityWebRequest.InFlight > 0;
+
+        internal static void QueueDestroy(UnityEngine.Object obj, float delay)
+        {
+            s_destroyQueue.Add((obj, Time.time + delay));
+        }
+
+        static void ProcessDestroys()
+        {
+            foreach (var item in s_destroyQueue.ToArray())
+            {
+                if (item.at > Time.time) continue;
+                s_destroyQueue.Remove(item);
+                if (item.obj) item.obj.DestroyNow();
+            }
+        }
+
+        // Drops every object, scene, coroutine and clock value, as a fresh start of the player.
+        public static void Reset()
+        {
+            foreach (var go in GameObject.AllLoaded().Where(g => g.transform.parent == null).ToArray()) go.DestroyNow();
+            s_destroyQueue.Clear();
+            Coroutine.Reset();
+            Lifecycle.Reset();
+            SceneManager.Reset();
+            Time.Reset();
+            Application.m_quitRequested = false;
+        }
+    }
+}
