@@ -1,7 +1,6 @@
 using System.Collections;
 using CommonCode;
 using UnityEngine;
-using static DataNet.DataNetInterface;
 
 /// <summary>
 /// ScriptableObject holding the attribution event IDs for every store build; only the entry for the

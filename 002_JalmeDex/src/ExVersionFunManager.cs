@@ -6,7 +6,6 @@ using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using FENNERA;
 using UnityEngine;
-using static DataNet.DataNetInterface;
 
 public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
 {

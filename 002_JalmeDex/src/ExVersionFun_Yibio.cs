@@ -1,7 +1,6 @@
 using CodeStage.AntiCheatToolkit;
 using FENNERA;
 using UnityEngine;
-using static DataNet.DataNetInterface;
 
 /// <summary>
 /// One named analytics field. Store handlers map string, int, DInt, long, double and float to typed

@@ -1,5 +1,4 @@
 using Shimmer;
-using Shimmer.Schedule;
 using UnityEngine;
 
 public class GamePlatform : MonoBehaviour

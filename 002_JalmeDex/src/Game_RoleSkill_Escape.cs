@@ -38,14 +38,14 @@ public class Game_RoleSkill_Escape : Game_RoleSkill {
 	}
 	public override bool canUse() {
 		// Non-standard forms skip the disable, cooldown and mana checks completely.
-		if (getFormType() != eSkillForm.standard) return true;
+		if (getFormType() != eRoleSkill_FormType.none) return true;
 		if (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f) return false;
 		if (!isCdOK()) return false;
 		if (!isManaOk()) return false;
 		return true;
 	}
 	public override bool use(bool isKeyDown = true, params object[] msgData) {
-		if (getFormType() != eSkillForm.standard) {
+		if (getFormType() != eRoleSkill_FormType.none) {
 			if (!_role.action(this)) return false;
 			return true;
 		}

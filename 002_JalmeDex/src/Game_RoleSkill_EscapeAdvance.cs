@@ -29,14 +29,14 @@ public class Game_RoleSkill_EscapeAdvance : Game_RoleSkill {
 		return true;
 	}
 	public override bool canUse() {
-		if (getFormType() != eSkillForm.standard) return true;
+		if (getFormType() != eRoleSkill_FormType.none) return true;
 		if (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f) return false;
 		if (!isCdOK()) return false;
 		if (!isManaOk()) return false;
 		return true;
 	}
 	public override bool use(bool isKeyDown = true, params object[] msgData) {
-		if (getFormType() != eSkillForm.standard) {
+		if (getFormType() != eRoleSkill_FormType.none) {
 			if (!_role.action(this)) return false;
 			return true;
 		}

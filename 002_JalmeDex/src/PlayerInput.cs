@@ -10,7 +10,7 @@ using Debug = UnityEngine.Debug;
 /// Rewired wrapper. _enableDict counts how many open screens need each category, and a category's
 /// maps stay on while its count is above 0.
 /// </summary>
-public class PlayerInput : Singleton<PlayerInput>, IAwake, IDestroy, IUpdate, IStart
+public class PlayerInput : Shimmer.Singleton<PlayerInput>, IAwake, IDestroy, IUpdate, IStart
 {
 	private   Player                         _player;
 	private   Dictionary<EInputAction, InputButton> _buttonDict;

@@ -80,7 +80,7 @@ public class RankUI_NewComer : Ui_Generic_ex
     }
     void Start()
     {
-        to(m_protoRank.gameObject, false);
+        CommonCode.Ex_GameObject.to(m_protoRank.gameObject, false);
         Glb<RankUI_NewComer>.Inst = this;
         LoadSelfRank();
         InitTimerDisplay();
@@ -186,12 +186,12 @@ public class RankUI_NewComer : Ui_Generic_ex
     void LoadSelfRank()
     {
         if (m_mySelfRank == null) return;
-        to(m_mySelfRank.gameObject, false);
+        CommonCode.Ex_GameObject.to(m_mySelfRank.gameObject, false);
         // The cached own rank is used only when it also appears in the cached list; otherwise it
         // is fetched again.
         if (NewComerRankCache.IsSelfInCachedList() && NewComerRankCache.selfRank != null)
         {
-            to(m_mySelfRank.gameObject, true);
+            CommonCode.Ex_GameObject.to(m_mySelfRank.gameObject, true);
             m_mySelfRank.SetRankData(NewComerRankCache.selfRank, true);
         }
         else
@@ -203,7 +203,7 @@ public class RankUI_NewComer : Ui_Generic_ex
                 if (result == 0 && selfEntity != null && selfEntity.rank > 0)
                 {
                     NewComerRankCache.selfRank = selfEntity;
-                    to(m_mySelfRank.gameObject, true);
+                    CommonCode.Ex_GameObject.to(m_mySelfRank.gameObject, true);
                     m_mySelfRank.SetRankData(selfEntity, true);
                 }
             });
@@ -242,7 +242,7 @@ public class RankUI_NewComer : Ui_Generic_ex
     {
         foreach (var protoRank in RankInfoList)
         {
-            to(protoRank.gameObject, false);
+            CommonCode.Ex_GameObject.to(protoRank.gameObject, false);
         }
 
         // A null list reuses the last received list, so the view can redraw without new data.
@@ -260,7 +260,7 @@ public class RankUI_NewComer : Ui_Generic_ex
             // when the list grows.
             if (RankInfoList.Count > i)
             {
-                to(RankInfoList[i].gameObject, true);
+                CommonCode.Ex_GameObject.to(RankInfoList[i].gameObject, true);
                 // The highlight needs both the role id and the server name to match, since ids can
                 // repeat across servers.
                 bool isArea = Game_SaveLoad.rwRoleId_real == _rankEntity[i].userId && _rankEntity[i].serverName == Ex_DataNetOp.getServerName();
@@ -269,7 +269,7 @@ public class RankUI_NewComer : Ui_Generic_ex
             else
             {
                 var go = UnityEngine.Object.Instantiate(m_protoRank, m_trfRankParent);
-                to(go.gameObject, true);
+                CommonCode.Ex_GameObject.to(go.gameObject, true);
                 bool isArea = Game_SaveLoad.rwRoleId_real == _rankEntity[i].userId &&
                               _rankEntity[i].serverName == Ex_DataNetOp.getServerName();
                 go.SetRankData(_rankEntity[i], isArea);
@@ -339,7 +339,7 @@ public class RankUI_NewComer : Ui_Generic_ex
                 roleData._arenaLv = loadData.lv;
                 // Role data may be gzip-compressed; it is decompressed only when the header says
                 // so.
-                roleData._roleData = CheckArenaData(SG_GZIP.isGZIPData(loadData.data)
+                roleData._roleData = JalmeDex.Check.CheckArenaData(SG_GZIP.isGZIPData(loadData.data)
                     ? SG_GZIP.Decompress(loadData.data)
                     : loadData.data);
                 roleData._serverName = serverName;
@@ -368,7 +368,7 @@ public class RankUI_NewComer : Ui_Generic_ex
                             roleData._arenaTag = entity.tag;
                             roleData._roleLv = entity.roleLv;
 
-                            roleData._roleData = CheckArenaData(SG_GZIP.isGZIPData(entity.data)
+                            roleData._roleData = JalmeDex.Check.CheckArenaData(SG_GZIP.isGZIPData(entity.data)
                                 ? SG_GZIP.Decompress(entity.data)
                                 : entity.data);
                             roleData._serverName = serverName;

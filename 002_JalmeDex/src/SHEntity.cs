@@ -53,7 +53,7 @@ public class SHEntity : PoolObj,ISHEntity,IDestroy
         }
 
         // The spawned entity is assumed to be a SHEntity; the code does not check for null.
-        var t = Singleton<ClassPoolManager>.I.Spawn(type) as SHEntity;
+        var t = Shimmer.Singleton<ClassPoolManager>.I.Spawn(type) as SHEntity;
         if (t.IsRecycle())
         {
             Debug.LogError(" error AddComponent ");
@@ -119,7 +119,7 @@ public class SHEntity : PoolObj,ISHEntity,IDestroy
             if (guid == t.GuidSH())
             {
                 _lsPoolObjs.Remove(t);
-                Singleton<ClassPoolManager>.I.Recycle(t);
+                Shimmer.Singleton<ClassPoolManager>.I.Recycle(t);
                 return;
             }
         }
@@ -179,7 +179,7 @@ public class SHEntity : PoolObj,ISHEntity,IDestroy
                     Debug.LogError(" 自己已经被回收了哦! " + ToString());
                 }
 
-                Singleton<ClassPoolManager>.I.Recycle(this);
+                Shimmer.Singleton<ClassPoolManager>.I.Recycle(this);
             }
             else
             {

@@ -2,7 +2,6 @@ using DG.Tweening;
 using CommonCode;
 using JalmeDex;
 using Shimmer;
-using Solo;
 using System;
 using System.Collections.Generic;
 using System.Text;

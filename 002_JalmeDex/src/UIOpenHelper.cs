@@ -2,8 +2,8 @@ using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using System.Collections.Generic;
-using JalmeDex.Ui;
 using Season7;
+using Ex = JalmeDex.Ex;
 
 public static class UIOpenHelper
 {

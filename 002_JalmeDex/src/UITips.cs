@@ -61,7 +61,7 @@ public class UITips : Ui_Generic {
 	public bool onClick_btn_close(GameObject obj, UnityEngine.EventSystems.PointerEventData eventdata, object userdata) {
 		// Runs the static callback before closing the tooltip.
 		CloseAction?.Invoke();
-		Singleton<UIManager>.I.Close<UITips>();
+		Shimmer.Singleton<UIManager>.I.Close<UITips>();
 		return true;
 	}
 

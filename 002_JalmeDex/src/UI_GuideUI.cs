@@ -3,6 +3,7 @@ using JalmeDex;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 public class UI_GuideUI : MonoBehaviour
 {

@@ -178,7 +178,7 @@ public class Ui_BindAccountCode : Ui_Generic {
 	}
 
 	void Hide() {
-		Singleton<UIManager>.I.Close<Ui_BindAccountCode>();
+		Shimmer.Singleton<UIManager>.I.Close<Ui_BindAccountCode>();
 	}
 
 	private RectTransform RectTransformbtnHint;

@@ -48,10 +48,10 @@ public class UI_Common_FxFly : MonoBehaviour
     }
 
     void fxFly(RectTransform sender, RectTransform targetRect, int num, RefGameObject fxEnd, Action OnEnd = null) {
-        var curve =  randGet(_fly_Conf._fxCurve, null);
+        var curve =  CommonCode.Ex.randGet(_fly_Conf._fxCurve, null);
         for (int j = 0; j < num; ++j) {
             int index = j;
-            var go = randGet(_fly_Conf._flyGos, null).loaded;
+            var go = CommonCode.Ex.randGet(_fly_Conf._flyGos, null).loaded;
             var fx_go = Instantiate(go, _fly_Conf._fxFlyRoot);
             var fx = fx_go.transform as RectTransform;
 
@@ -60,17 +60,17 @@ public class UI_Common_FxFly : MonoBehaviour
             fx.localEulerAngles = UnityEngine.Vector3.zero;
             // Spawned at the sender with up to 80 units of random offset, then reparented to the
             // target so the anchored positions below share its space.
-            fx.anchoredPosition += new UnityEngine.Vector2(rand(80f), rand(80f));
+            fx.anchoredPosition += new UnityEngine.Vector2(CommonCode.Ex.rand(80f), CommonCode.Ex.rand(80f));
             fx.SetParent(_fly_Conf._targetRect);
 
-            float offLen = rand(0.1f, 0.3f);
+            float offLen = CommonCode.Ex.rand(0.1f, 0.3f);
 
             var startPos = fx.anchoredPosition;
-            var disEndPos = targetRect.anchoredPosition + new UnityEngine.Vector2(rand(32f), rand(32f));
+            var disEndPos = targetRect.anchoredPosition + new UnityEngine.Vector2(CommonCode.Ex.rand(32f), CommonCode.Ex.rand(32f));
             var moveDis = disEndPos - startPos;
             // Flight time grows with distance: 1000 units at a _standardDis of 2000 takes 0.5 s.
             var time = (1f) * moveDis.magnitude / _fly_Conf._standardDis;
-            fromTo(0f, 1f, delegate (float val) {
+            CommonCode.Ex.fromTo(0f, 1f, delegate (float val) {
                 var tempPos = startPos + moveDis * val;
 
                 // The random curve bends the path sideways along _offDir; the curve is picked once
@@ -97,7 +97,7 @@ public class UI_Common_FxFly : MonoBehaviour
                 Transform endFx = Instantiate(fxEnd.loaded, _fly_Conf._targetRect.parent).transform as RectTransform;
                 endFx.localScale = UnityEngine.Vector3.one * _scale;
                 endFx.position = targetRect.position;
-            }, rand(0f, 0.2f), () =>
+            }, CommonCode.Ex.rand(0f, 0.2f), () =>
             {
                 // Coins stay at zero scale until their start delay ends, which hides them while
                 // they wait.

@@ -57,7 +57,7 @@ public class Ui_ExDescView : Ui_Generic {
 	}
 
 	void Hide() {
-		Singleton<UIManager>.I.Close<Ui_ExDescView>();
+		Shimmer.Singleton<UIManager>.I.Close<Ui_ExDescView>();
 	}
 
 	private Button ButtonImage;

@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using Shimmer.UI;
 using Unity.Mathematics;
 using JalmeDex;
-using JalmeDex.UI;
 using DataNet;
 
 /// <summary>

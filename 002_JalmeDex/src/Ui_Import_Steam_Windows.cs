@@ -12,7 +12,6 @@ using UnityEngine.Networking;
 using Shimmer;
 using UnityEngine.UI;
 using JalmeDex;
-using JalmeDex.UI;
 using Shimmer.UI;
 
 

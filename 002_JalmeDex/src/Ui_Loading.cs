@@ -1,7 +1,5 @@
 using CommonCode;
-using CommonCode.AssetBundle;
 using JsonFx.Json;
-using SG;
 using FENNERA;
 using JalmeDex;
 using Shimmer.Manager;
@@ -10,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 
 public class Ui_Loading : Ui_Generic

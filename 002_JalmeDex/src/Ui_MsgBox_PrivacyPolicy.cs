@@ -1,6 +1,7 @@
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 public class Ui_MsgBox_PrivacyPolicy : MonoBehaviour
 {

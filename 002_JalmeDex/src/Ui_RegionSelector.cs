@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Shimmer;
 using UnityEngine.UI;
-using JalmeDex.UI;
 using Shimmer.UI;
 
 

@@ -6,6 +6,7 @@ using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using Ex = JalmeDex.Ex;
 
 public class Ui_Role_Cups : MonoBehaviour
 {

@@ -90,7 +90,7 @@ public class Ui_Settings_CodeGift : MonoBehaviour
                     {
                         Game_ExFunc.popMsgBox("Signature:", "Code1 = " + SpriteRectCheck.GetValue(), null, true, () =>
                         {
-                            Game_ExFunc.popMsgBox("Signature:", "Code2 = " + CheckFileUtil.Readil2cpp(), null, true);
+                            Game_ExFunc.popMsgBox("Signature:", "Code2 = " + FENNERA.CheckFileUtil.Readil2cpp(), null, true);
                         });
 
                         return;

@@ -2,7 +2,6 @@ using CommonCode;
 using Rewired;
 using Shimmer;
 using JalmeDex;
-using JalmeDex.Video4K;
 using System;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -10,6 +10,7 @@ using System.Linq;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Random = UnityEngine.Random;
+using Ex = JalmeDex.Ex;
 
 public class Vals : MonoBehaviour
 {

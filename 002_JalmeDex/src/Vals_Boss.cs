@@ -1,7 +1,5 @@
 using CommonCode;
 using JalmeDex;
-using JalmeDex.Map_Event;
-using JalmeDex.Res;
 using System;
 using UnityEngine;
 

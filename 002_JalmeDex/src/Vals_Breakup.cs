@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System.Linq;
+using Ex = JalmeDex.Ex;
 
 public class Vals_Breakup : MonoBehaviour
 {

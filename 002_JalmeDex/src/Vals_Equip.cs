@@ -3,6 +3,7 @@ using JalmeDex;
 using System;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
+using Ex = JalmeDex.Ex;
 
 /// 怪物图鉴ID
 [System.Serializable]

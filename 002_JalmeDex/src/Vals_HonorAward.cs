@@ -1,11 +1,9 @@
 using UnityEngine;
 using Spine.Unity;
 using CodeStage.AntiCheat.ObscuredTypes;
-using TrailBezier;
 using System;
 using CommonCode;
 using DG.Tweening;
-using static Ins_LevelsData;
 
 public class Vals_HonorAward : MonoBehaviour
 {

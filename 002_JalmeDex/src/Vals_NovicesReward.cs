@@ -1,6 +1,7 @@
 using System;
 using JalmeDex;
 using UnityEngine;
+using CommonCode;
 
 /// <summary>
 /// Beginner reward tiers, split into a free track and a paid track.

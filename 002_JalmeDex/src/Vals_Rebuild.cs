@@ -3,6 +3,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 //重铸配置
 public class Vals_Rebuild : MonoBehaviour

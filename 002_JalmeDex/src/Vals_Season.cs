@@ -5,6 +5,7 @@ using System;
 using CommonCode;
 using JalmeDex;
 using System.Collections.Generic;
+using Ex = JalmeDex.Ex;
 
 //赛季数据
 public class Vals_Season : MonoBehaviour

@@ -1,7 +1,6 @@
 using System.Collections;
 using FENNERA;
 using UnityEngine;
-using static DataNet.DataNetInterface;
 
 /// <summary>
 /// Fallback used when no store-specific handler class resolves. Every event call does nothing.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DataNet;
 using FENNERA;
 using UnityEngine;
-using static DataNet.DataNetInterface;
 
 public class VersionFun_IOS_CN : MonoBehaviour, IVersionFun
 {

@@ -2,6 +2,7 @@ using CommonCode;
 using FMOD;
 using FMODUnity;
 using UnityEngine;
+using JalmeDex;
 
 /// <summary>
 /// 只用于场景创建后常驻脚本初始化一次，活着的时候各个特效需要的操作时机不一样

@@ -1,4 +1,5 @@
 using UnityEngine;
+using JalmeDex;
 
 public class fx_pool_helper_areaOnGround : fx_pool_helper {
 

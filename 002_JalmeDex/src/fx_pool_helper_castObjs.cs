@@ -1,5 +1,6 @@
 using CommonCode;
 using UnityEngine;
+using JalmeDex;
 
 public class fx_pool_helper_castObjs : fx_pool_helper {
     

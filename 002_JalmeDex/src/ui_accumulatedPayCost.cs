@@ -1,11 +1,7 @@
-using Battle;
 using CommonCode;
 using DataNet;
-using Nirvana;
 using Shimmer;
 using JalmeDex;
-using UGF.EasyIAP.Runtime;
-using UGF.UnityEx.Editor.Runtime.Internal;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using CommonCode;
-using RDATA;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

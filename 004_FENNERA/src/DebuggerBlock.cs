@@ -17,7 +17,7 @@ namespace FENNERA {
         /// <summary>
         /// items may be null; SetDebuggerItems can fill it in later and returns this for chaining.
         /// </summary>
-        public DebuggerBlock (string name, Debugger.Item[] items = null) {
+        public DebuggerBlock (string name, params Debugger.Item[] items) {
             this.name = name;
             this.items = items;
         }

@@ -1,4 +1,5 @@
 using System;
+using FENNERA.Executor;
 
 namespace FENNERA
 {

@@ -838,7 +838,7 @@ namespace FENNERA
             /// <param name="productId">商品id</param>
             /// <param name="extras">透传信息</param>
             /// <param name="custom">自定义类</param>
-            public static void BuyProduct(string productId, string extras ,IApCustom custom = null)
+            public static void BuyProduct(string productId, string extras = null ,IApCustom custom = null)
             {
                 IAPExecutor.BuyProduct(productId, extras , custom);
             }

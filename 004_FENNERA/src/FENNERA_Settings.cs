@@ -32,6 +32,23 @@ namespace FENNERA
 
         public BITrackStatus BIStatus = BITrackStatus.Pause;
 
+        [Header("【提示：使用自定义服务地址时BI上报地址，为空则同自定义服务地址】")]
+        [SerializeField] public string CustomeBIServer = "";
+
+        /// <summary>
+        /// With UseCustomeServer on, BI logs go to CustomeBIServer (or CustomeServer when that is
+        /// empty); otherwise the BI consumer picks its own address by environment.
+        /// </summary>
+        [HideInInspector]
+        public string BIServerUrl
+        {
+            get
+            {
+                if (!UseCustomeServer) return null;
+                return string.IsNullOrEmpty(CustomeBIServer) ? CustomeServer : CustomeBIServer;
+            }
+        }
+
         [HideInInspector]
         public string ServerUrl{
             get {

@@ -85,7 +85,7 @@ namespace FENNERA
         /// Parsed by LitJson when each instance is created. The "title" key has no matching field
         /// in PrivacyPolicyItem, so type keeps its default value.
         /// </summary>
-        public PrivacyPolicyItem[] PrivacyPolicyItems = FENNERA.LitJson.JsonMapper.ToObject<PrivacyPolicyItem[]> ("[{\"title\":\"隐私政策\",\"url\":\"" + "https://privacy.studio.example"+ "\"},"+
+        public PrivacyPolicyItem[] PrivacyPolicyItems = global::FENNERA.LitJson.JsonMapper.ToObject<PrivacyPolicyItem[]> ("[{\"title\":\"隐私政策\",\"url\":\"" + "https://privacy.studio.example"+ "\"},"+
                     "{\"title\":\"用户协议\",\"url\":\"" + "https://privacy.studio.example"+ "\"}]");
 
         [HeaderAttribute("———Editor 分享相关——")]

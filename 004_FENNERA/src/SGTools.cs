@@ -114,7 +114,7 @@ namespace FENNERA {
 			return def;
 		}
 
-		public static bool GetBoolValue(JsonData json, string key, bool def) {
+		public static bool GetBoolValue(JsonData json, string key, bool def = false) {
 			var valueJson = GetJsonData(json, key);
 
 			if (valueJson != null && valueJson.IsBoolean) {
@@ -124,7 +124,7 @@ namespace FENNERA {
 			return def;
 		}
 
-		public static int GetIntValue(JsonData json, string key, int def) {
+		public static int GetIntValue(JsonData json, string key, int def = 0) {
 			var valueJson = GetJsonData(json, key);
 
 			if (valueJson != null) {
@@ -140,7 +140,7 @@ namespace FENNERA {
 			return def;
 		}
 
-		public static long GetLongValue(JsonData json, string key, long def) {
+		public static long GetLongValue(JsonData json, string key, long def = 0) {
 			var valueJson = GetJsonData(json, key);
 
 			if (valueJson != null) {
@@ -157,7 +157,7 @@ namespace FENNERA {
 		}
 
 
-		public static double GetDoubleValue(JsonData json, string key, double def) {
+		public static double GetDoubleValue(JsonData json, string key, double def = 0) {
 			var valueJson = GetJsonData(json, key);
 
 			if (valueJson != null) {

@@ -43,16 +43,26 @@ namespace UnityEngine
             logMessageReceivedThreaded?.Invoke(condition, stack, type);
         }
 
-        // The run's own folder: the project's Assets/ is found above the program, persistent data lives beside the program.
+        // The run's own folder: the project's Assets/ is found above the program, else (a program built into
+        // another folder) above the working folder or above this file's own source; persistent data lives beside the program.
         static string Root
         {
             get
             {
                 if (s_root != null) return s_root;
-                var dir = new DirectoryInfo(AppContext.BaseDirectory);
-                while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "Assets"))) dir = dir.Parent;
+                var dir = FindAssetsAbove(AppContext.BaseDirectory) ?? FindAssetsAbove(Environment.CurrentDirectory) ?? FindAssetsAbove(SourceFolder());
                 return s_root = dir?.FullName ?? AppContext.BaseDirectory;
             }
+        }
+
+        static string SourceFolder([System.Runtime.CompilerServices.CallerFilePath] string file = "") => Path.GetDirectoryName(file) ?? "";
+
+        static DirectoryInfo FindAssetsAbove(string start)
+        {
+            if (string.IsNullOrEmpty(start)) return null;
+            var dir = new DirectoryInfo(start);
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "Assets"))) dir = dir.Parent;
+            return dir;
         }
 
         public static string dataPath => Path.Combine(Root, "Assets").Replace('\\', '/');
@@ -117,6 +127,7 @@ namespace UnityEngine
             m_quitRequested = true;
             Lifecycle.BroadcastAll("OnApplicationQuit", null);
             quitting?.Invoke();
+            PlayerPrefs.Save();
             Debug.Log($"[Application] Quit({exitCode})");
         }
 

@@ -194,6 +194,13 @@ namespace UnityEngine
                 }
             }
             Finish();
+            // A coroutine that waits on this one goes on in the same frame, as Unity's does.
+            foreach (var c in s_running.ToArray())
+                if (c.m_wait == (object)this && !c.m_done && !c.m_owner.m_destroyed)
+                {
+                    c.m_lastFrame = Time.frameCount;
+                    c.Advance();
+                }
         }
     }
 }

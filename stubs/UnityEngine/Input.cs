@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input: no device is attached, so no key, button or touch is ever down; tests may feed touches and clicks.
+// Stand-in for Unity's Input and the clipboard: no device is attached, so no key, button or touch is ever down; tests may feed touches and clicks.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,6 +18,12 @@ namespace UnityEngine
         public TouchType type { get; set; }
         public float pressure { get; set; }
         public float radius { get; set; }
+    }
+
+    public static class GUIUtility
+    {
+        // The clipboard: kept in memory for this run.
+        public static string systemCopyBuffer { get; set; } = "";
     }
 
     public static class Input

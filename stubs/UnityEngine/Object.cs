@@ -94,10 +94,7 @@ namespace UnityEngine
                 var copy = ObjectCloner.CloneTree(src, null, true);
                 return original is Component comp ? copy.Map(comp) : copy.Root;
             }
-            var clone = (Object)original.MemberwiseClone();
-            clone.ResetIdentity();
-            clone.m_name = original.m_name + "(Clone)";
-            return clone;
+            return ObjectCloner.CloneAsset(original);
         }
 
         internal Object ShallowCopy()

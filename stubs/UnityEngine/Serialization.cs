@@ -13,10 +13,10 @@ namespace UnityEngine
     internal static class SerializedFields
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static readonly Dictionary<Type, FieldInfo[]> s_cache = new Dictionary<Type, FieldInfo[]>();
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<Type, FieldInfo[]> s_cache = new System.Collections.Concurrent.ConcurrentDictionary<Type, FieldInfo[]>();
         internal static readonly Assembly EngineAssembly = typeof(Object).Assembly;
 
-        // Fields as Unity serializes them: public or [SerializeField], not static, readonly or [NonSerialized].
+        // Fields as Unity serializes them: public or [SerializeField], not static, readonly or [NonSerialized], of a type Unity serializes.
         public static FieldInfo[] Of(Type type)
         {
             if (s_cache.TryGetValue(type, out var list)) return list;
@@ -25,25 +25,37 @@ namespace UnityEngine
             {
                 if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject)) break;
                 bool engine = t.Assembly == EngineAssembly;
+                int at = 0;
                 foreach (var f in t.GetFields(Flags))
                 {
                     if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) continue;
                     if (!engine && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && f.GetCustomAttribute<SerializeReference>() == null) continue;
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    result.Add(f);
+                    if (!engine && f.GetCustomAttribute<SerializeReference>() == null && !IsSerializedType(f.FieldType)) continue;
+                    result.Insert(at++, f);
                 }
             }
-            result.Reverse();
             return s_cache[type] = result.ToArray();
         }
 
+        // A [Serializable] class or struct of the game's or an engine's own; .NET's collections (Dictionary, HashSet...) are not serialized.
         public static bool IsSerializableClass(Type t)
             => !t.IsPrimitive && !t.IsEnum && t != typeof(string) && !typeof(Object).IsAssignableFrom(t)
-               && (t.IsSerializable || t.GetCustomAttribute<SerializableAttribute>() != null);
+               && !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t)
+               && (t.IsSerializable || t.GetCustomAttribute<SerializableAttribute>() != null)
+               && !(t.Namespace ?? "").StartsWith("System");
+
+        public static bool IsSerializedType(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            var elem = ElementType(t);
+            if (elem != null) return ElementType(elem) == null && IsSerializedType(elem);
+            return IsSerializableClass(t) || (t.Assembly == EngineAssembly && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t));
+        }
 
         public static Type ElementType(Type t)
         {
-            if (t.IsArray) return t.GetElementType();
+            if (t.IsArray) return t.GetArrayRank() == 1 ? t.GetElementType() : null;
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return t.GetGenericArguments()[0];
             return null;
         }
@@ -132,20 +144,13 @@ namespace UnityEngine
             w.WriteStartObject();
             foreach (var f in SerializedFields.Of(value.GetType()))
             {
-                if (!IsWritable(f.FieldType)) continue;
+                if (!SerializedFields.IsSerializedType(f.FieldType)) continue;
                 w.WritePropertyName(f.Name);
                 Write(w, f.GetValue(value), f.FieldType);
             }
             w.WriteEndObject();
         }
 
-        static bool IsWritable(Type t)
-        {
-            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
-            var elem = SerializedFields.ElementType(t);
-            if (elem != null) return SerializedFields.ElementType(elem) == null && IsWritable(elem);
-            return SerializedFields.IsSerializableClass(t) || (t.IsValueType && t.Assembly == SerializedFields.EngineAssembly);
-        }
     }
 
     public static class JsonUtility
@@ -188,6 +193,43 @@ namespace UnityEngine
 
         public Object Map(Object o) => o != null && m_map.TryGetValue(o, out var c) ? c : o;
 
+        // The copy of an object that is not in a tree: the game's ScriptableObject is made anew from its serialized
+        // fields and wakes; an engine holder (Material, Mesh...) is copied with collections of its own.
+        public static Object CloneAsset(Object src)
+        {
+            var type = src.GetType();
+            if (src is ScriptableObject && type.Assembly != SerializedFields.EngineAssembly)
+            {
+                var so = (ScriptableObject)Activator.CreateInstance(type, true);
+                var cloner = new ObjectCloner();
+                foreach (var f in SerializedFields.Of(type)) f.SetValue(so, cloner.CopyValue(f.GetValue(src), f.FieldType, false));
+                so.name = src.name + "(Clone)";
+                so.RunAwake();
+                return so;
+            }
+            var clone = src.ShallowCopy();
+            clone.name = src.name + "(Clone)";
+            for (var t = type; t != null && t != typeof(Object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var v = f.GetValue(clone);
+                    if (v is Array arr) f.SetValue(clone, arr.Clone());
+                    else if (v != null && (v is IList || v is IDictionary) && v.GetType().Namespace == "System.Collections.Generic")
+                        f.SetValue(clone, CopyCollection(v));
+                }
+            return clone;
+        }
+
+        static object CopyCollection(object v)
+        {
+            var copy = Activator.CreateInstance(v.GetType());
+            if (v is IDictionary d)
+                foreach (DictionaryEntry e in d) ((IDictionary)copy)[e.Key] = e.Value;
+            else
+                foreach (var item in (IList)v) ((IList)copy).Add(item);
+            return copy;
+        }
+
         public static ObjectCloner CloneTree(GameObject src, Transform parent, bool worldPositionStays)
         {
             var cloner = new ObjectCloner();
@@ -197,13 +239,9 @@ namespace UnityEngine
             foreach (var kv in cloner.m_map.ToArray())
                 if (kv.Key is Component sc) cloner.CopyFields(sc, (Component)kv.Value);
             var t = root.transform;
-            t.m_localPosition = src.transform.m_localPosition;
             foreach (var c in cloner.m_map.Values.OfType<Behaviour>()) Lifecycle.Register(c);
-            if (parent != null)
-            {
-                t.SetParent(parent, worldPositionStays);
-                if (!worldPositionStays) { t.localPosition = src.transform.localPosition; t.localRotation = src.transform.localRotation; t.localScale = src.transform.localScale; }
-            }
+            // The copied local values (a RectTransform's anchors and anchored position) stay as they are under the new parent unless world space is kept.
+            if (parent != null) t.SetParent(parent, worldPositionStays);
             else root.MoveToScene(SceneManagement.SceneManager.ActiveSceneData);
             if (root.activeInHierarchy) Lifecycle.ActiveChanged(root, true);
             return cloner;

@@ -63,8 +63,9 @@ namespace UnityEngine
         void Log(object message);
     }
 
-    internal sealed class ConsoleLogger : ILogger
+    public class Logger : ILogger
     {
+        internal Logger() { }
         public bool logEnabled { get; set; } = true;
         public LogType filterLogType { get; set; } = LogType.Log;
         public void Log(object message) => Debug.Log(message);
@@ -72,13 +73,15 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static ILogger unityLogger { get; } = new ConsoleLogger();
+        public static ILogger unityLogger { get; } = new Logger();
         public static bool isDebugBuild => true;
         public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType type, object message, Object context = null)
         {
             if (!unityLogger.logEnabled) return;
+            var filter = unityLogger.filterLogType;
+            if (type != LogType.Exception && filter != LogType.Exception && type > filter) return;
             string text = message is null ? "Null" : message.ToString();
             string prefix = type switch { LogType.Warning => "[Warning] ", LogType.Error => "[Error] ", LogType.Exception => "[Exception] ", LogType.Assert => "[Assert] ", _ => "" };
             Console.WriteLine(prefix + text);

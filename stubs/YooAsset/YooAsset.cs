@@ -84,6 +84,12 @@ namespace YooAsset
         internal UpdatePackageManifestOperation(string error) => Finish(error);
     }
 
+    // Assets here are plain files held by the engine's cache, so an unload has nothing to free and is done at once.
+    public class UnloadUnusedAssetsOperation : AsyncOperationBase
+    {
+        internal UnloadUnusedAssetsOperation() => Finish(null);
+    }
+
     public class RequestPackageVersionOperation : AsyncOperationBase
     {
         readonly List<string> m_urls;
@@ -163,7 +169,7 @@ namespace YooAsset
         public string LastError { get; protected set; }
         public bool IsValid { get; private set; } = true;
         public virtual bool IsDone => Status == EOperationStatus.Succeed || Status == EOperationStatus.Failed;
-        public float Progress => IsDone ? 1f : 0f;
+        public virtual float Progress => IsDone ? 1f : 0f;
         public AssetInfo GetAssetInfo() => m_info;
         internal AssetInfo m_info;
 
@@ -234,6 +240,14 @@ namespace YooAsset
                 if (m_op.isDone && Status == EOperationStatus.Processing) Status = EOperationStatus.Succeed;
                 return m_op.isDone;
             }
+        }
+
+        // A suspended load stops at 0.9, as Unity's does, until UnSuspend lets the scene activate.
+        public override float Progress => m_op.progress;
+        public bool UnSuspend()
+        {
+            m_op.allowSceneActivation = true;
+            return true;
         }
 
         public Scene SceneObject => SceneManager.GetSceneByName(m_name);
@@ -334,7 +348,10 @@ namespace YooAsset
             return new SubAssetsHandle(handle.GetAssetInfo(), assets);
         }
 
-        public SceneHandle LoadSceneAsync(string location, LoadSceneMode sceneMode = LoadSceneMode.Single, bool suspendLoad = false, uint priority = 100)
+        public UnloadUnusedAssetsOperation UnloadUnusedAssetsAsync(int loopCount = 10) => new UnloadUnusedAssetsOperation();
+
+        public SceneHandle LoadSceneAsync(string location, LoadSceneMode sceneMode = LoadSceneMode.Single,
+            LocalPhysicsMode physicsMode = LocalPhysicsMode.None, bool suspendLoad = false, uint priority = 100)
         {
             var name = Path.GetFileNameWithoutExtension(location);
             var op = SceneManager.LoadSceneAsync(name, sceneMode);
@@ -368,7 +385,8 @@ namespace YooAsset
 
         public static AssetHandle LoadAssetSync<TObject>(string location) where TObject : UnityEngine.Object => s_default.LoadAssetSync<TObject>(location);
         public static AssetHandle LoadAssetAsync<TObject>(string location) where TObject : UnityEngine.Object => s_default.LoadAssetAsync<TObject>(location);
-        public static SceneHandle LoadSceneAsync(string location, LoadSceneMode sceneMode = LoadSceneMode.Single, bool suspendLoad = false, uint priority = 100)
-            => s_default.LoadSceneAsync(location, sceneMode, suspendLoad, priority);
+        public static SceneHandle LoadSceneAsync(string location, LoadSceneMode sceneMode = LoadSceneMode.Single,
+            LocalPhysicsMode physicsMode = LocalPhysicsMode.None, bool suspendLoad = false, uint priority = 100)
+            => s_default.LoadSceneAsync(location, sceneMode, physicsMode, suspendLoad, priority);
     }
 }

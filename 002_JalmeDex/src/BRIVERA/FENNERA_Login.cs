@@ -4,6 +4,7 @@ using CommonCode;
 using DataNet;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {

@@ -4,6 +4,7 @@ using FENNERA;
 using CommonCode;
 using JalmeDex;
 using DataNet;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {

@@ -1,6 +1,7 @@
 using CommonCode;
 using FENNERA;
 using JalmeDex;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {

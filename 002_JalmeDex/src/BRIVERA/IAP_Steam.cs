@@ -1,12 +1,11 @@
 using BRIVERA;
 using CommonCode;
 using JalmeDex;
-using Gameplay.UISys.CtrlBagSys;
 using UnityEngine;
 using JsonFx.Json;
 using ProtoBuf;
-using XLSLib.Serializer;
 using FENNERA;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using CommonCode;
 using JsonFx.Json;
 using JalmeDex;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {

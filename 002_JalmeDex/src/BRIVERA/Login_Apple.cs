@@ -15,7 +15,7 @@ namespace BRIVERA {
             // fail handler still runs as well.
             onFail += () => { Game_GlbFunc.screenLock("", false); };
             FENNERA.ChannelLogin.Login(AccountChannel.appleId,
-                new Callback<UserInfo>() {
+                new Callback<FENNERA.UserInfo>() {
                     success = res => {
                         CommonCode.Ex.log(res);
                         SDKUserInfo info =

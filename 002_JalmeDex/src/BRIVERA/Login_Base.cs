@@ -5,6 +5,7 @@ using FENNERA;
 using JalmeDex;
 using UnityEngine;
 using Sirenix.OdinInspector;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {
@@ -130,7 +131,7 @@ namespace BRIVERA
         private void checkSwitchRoles(string accountId, string plateform, Action onQuit)
         {
             Game_GlbFunc.screenLock(Ex.local("ui_msg_account_check"), true, eScreenLock.msgBlink, string.Empty, null);
-            Ex_DataNetOp.CheckThirdAccount(accountId, plateform, delegate (int res, UserInfo[] list)
+            Ex_DataNetOp.CheckThirdAccount(accountId, plateform, delegate (int res, JalmeDex.UserInfo[] list)
             {
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty, null);
                 switch (res)

@@ -3,6 +3,7 @@ using CommonCode;
 using DataNet;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {
@@ -50,7 +51,7 @@ namespace BRIVERA
         private void TrySignIn(string[] strs, Action onFail)
         {
             Game_GlbFunc.screenLock(Ex.local("ui_msg_account_check"), true, eScreenLock.msgBlink, string.Empty);
-            Ex_DataNetOp.CheckAccount(strs[0], strs[1], delegate (int result, UserInfo[] levels)
+            Ex_DataNetOp.CheckAccount(strs[0], strs[1], delegate (int result, JalmeDex.UserInfo[] levels)
             {
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty);
                 switch (result)

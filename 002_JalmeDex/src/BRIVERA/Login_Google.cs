@@ -4,6 +4,7 @@ using DataNet;
 using FENNERA;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 
 namespace BRIVERA

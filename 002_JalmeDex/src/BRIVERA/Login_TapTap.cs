@@ -4,6 +4,7 @@ using DataNet;
 using FENNERA;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 
 namespace BRIVERA
@@ -21,9 +22,9 @@ namespace BRIVERA
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty);
             };
 
-            FENNERA.ChannelLogin.Login(AccountChannel.TapTap, new Callback<UserInfo>
+            FENNERA.ChannelLogin.Login(AccountChannel.TapTap, new Callback<FENNERA.UserInfo>
             {
-                success = delegate (UserInfo res)
+                success = delegate (FENNERA.UserInfo res)
                 {
                     Ex.log(res);
                     SDKUserInfo info = new SDKUserInfo();

@@ -4,6 +4,7 @@ using DataNet;
 using FENNERA;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 
 namespace BRIVERA
@@ -25,7 +26,7 @@ namespace BRIVERA
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty);
             };
 
-            FENNERA.ChannelLogin.Login(AccountChannel.WeiXin, new Callback<UserInfo>
+            FENNERA.ChannelLogin.Login(AccountChannel.WeiXin, new Callback<FENNERA.UserInfo>
             {
                 success = delegate (FENNERA.UserInfo res)
                 {

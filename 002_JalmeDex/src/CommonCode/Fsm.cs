@@ -33,7 +33,7 @@ namespace CommonCode {
         public static IProduct create(string productType, params object[] msg)
         {
             // On first create, every loaded assembly is scanned once for IProduct types that have
-            // a public static create(object[]).
+            // a static create(object[]).
             if (!_isInit)
             {
                 initFactoryList();
@@ -59,7 +59,7 @@ namespace CommonCode {
                 {
                     if (iProductType.IsAssignableFrom(tmpType) && iProductType != tmpType)
                     {
-                        BindingFlags bindFlags = BindingFlags.Static | BindingFlags.Public;
+                        BindingFlags bindFlags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
                         MethodInfo method = tmpType.GetMethod("create", bindFlags);
                         if (method == null)
                             continue;

@@ -145,7 +145,7 @@ namespace CommonCode {
 			foreach(var img in _ImgList) {
 				img.onLangPackChanged();
 			}
-			Singleton<NotifyManager>.I.Call(ENotify.LangChange);
+			Shimmer.Singleton<NotifyManager>.I.Call(ENotify.LangChange);
 
 			foreach (LangPack_FontComp itm in _dicLangPack_FontComp.Values) {
 				if (itm != null) {

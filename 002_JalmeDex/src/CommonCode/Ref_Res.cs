@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using YooAsset;
+using FENNERA;
 
 namespace CommonCode {
     public class RefResLoader : MonoBehaviour {

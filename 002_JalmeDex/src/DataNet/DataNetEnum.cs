@@ -17,6 +17,19 @@ namespace DataNet
         HAIWAI = 3,
     }
 
+    /// <summary>
+    /// Result codes of the net gate as the game checks them; the values are the server's SystemCode,
+    /// NoNet is only reported locally.
+    /// </summary>
+    public enum NetGateErrorCode
+    {
+        NoNet = -1,
+        Success = SystemCode.SUCCESS,
+        TimeOut = SystemCode.TIME_OUT,
+        PermissSessionFail = SystemCode.NO_LOGIN,
+        ArchiveUserIdError = SystemCode.ROLEID_NOT_MATCH,
+    }
+
     public enum ClubProxyStatus
     {
         None,

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using FENNERA;
 
 
 namespace DataNet
@@ -14,6 +15,15 @@ namespace DataNet
     /// </summary>
     public class DataNetManager : MonoBehaviour
     {
+        /// <summary>
+        /// Result of one request as the net layer reports it; the values are the server's SystemCode.
+        /// </summary>
+        public enum MsgRecvResult
+        {
+            SUCCESS = SystemCode.SUCCESS,
+            FAILED_NET = SystemCode.FAILED,
+        }
+
         /// <summary>
         /// Outer envelope of every response after decryption. msg arrives Base64-encoded and is
         /// replaced with its UTF-8 text before callers see it.

@@ -1,4 +1,3 @@
-using Framework.Dispatcher;
 using UnityEngine;
 
 namespace DataNet

@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Game;
-using Common;
 
 namespace DataNet
 {

@@ -3,26 +3,6 @@ using System;
 
 namespace DataNet
 {
-    /// <summary>
-    /// Names must match the status text the server sends, because Init parses by name; renaming a
-    /// member breaks parsing.
-    /// </summary>
-    public enum ClubProxyStatus
-    {
-        /// <summary>
-        /// 申请
-        /// </summary>
-        Applying,
-        /// <summary>
-        /// 已申请成功 
-        /// </summary>
-        Agreed,
-        /// <summary>
-        /// 申请被取消 或 拒绝
-        /// </summary>
-        Rejected,
-    }
-
     [System.Serializable]
     public class S4ClubProxyEntity
     {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using SimpleFramework;
 using JsonFx.Json;
 
 //服务器区域信息

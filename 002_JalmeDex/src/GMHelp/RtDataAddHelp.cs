@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using CommonCode;
 using DG.Tweening;
+using Ex = JalmeDex.Ex;
 
 namespace GMHelp
 {

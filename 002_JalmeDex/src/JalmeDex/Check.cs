@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CommonCode;
 using Sirenix.OdinInspector;
 using JalmeDex;
-using JalmeDex.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CommonCode;
-using static JalmeDex.NodeData;
 namespace JalmeDex
 {
     public class DTNode_InBaseAttackRange : DTNode

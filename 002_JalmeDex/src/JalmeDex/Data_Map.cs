@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
-using SDK;
 using HedgehogTeam.EasyTouch;
-using AnyLife.DottingTool;
 
 namespace JalmeDex
 {

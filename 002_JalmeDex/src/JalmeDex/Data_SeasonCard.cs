@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using CommonCode;
-using SDK;
 namespace JalmeDex
 {
     #region Json -----------------------------------------------------------|

@@ -1,6 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
-using SDK;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -391,7 +391,7 @@ namespace JalmeDex {
 		/// <summary>
 		/// Reads the raw value without any clamping, unlike getProp.
 		/// </summary>
-		public static float getPropNoZero(this Game_Role_Property[] props, eRolePropType type, float ifValZero) {
+		public static float getPropNoZero(this Game_Role_Property[] props, eRolePropType type, float ifValZero = 1f) {
 			var isPlayer = isPlayerProps(props);
 			
 			int index = (int)type;
@@ -834,5 +834,86 @@ namespace JalmeDex {
 	}
 	
 #endregion		
+
+#region CommonCode.Ex 同名函数
+		// Inside namespace JalmeDex "Ex" names this class, so the shared helpers of CommonCode.Ex
+		// that the game calls as Ex.xxx are passed on from here.
+		public static Color strColor(string str) { return CommonCode.Ex.strColor(str); }
+		public static DG.Tweening.Tweener delayCall(float delay, Action func) { return CommonCode.Ex.delayCall(delay, func); }
+		public static System.Collections.Hashtable sync(System.Collections.Hashtable table) { return CommonCode.Ex.sync(table); }
+		public static System.Collections.IEnumerator delayCall(MonoBehaviour obj, float delayTime, Action func) { return CommonCode.Ex.delayCall(obj, delayTime, func); }
+		public static System.Collections.IEnumerator delayCallAbs(float delay, Action func) { return CommonCode.Ex.delayCallAbs(delay, func); }
+		public static System.Collections.IEnumerator waitAbs(float wait) { return CommonCode.Ex.waitAbs(wait); }
+		public static T find<T>(CommonCode.KeyRef<T>[] list, int index = 0, T defVal = default(T)) { return CommonCode.Ex.find<T>(list, index, defVal); }
+		public static T find<T>(CommonCode.KeyRef<T>[] list, string key, T defVal = default(T)) { return CommonCode.Ex.find<T>(list, key, defVal); }
+		public static T find<T>(CommonCode.KeyVal<T>[] list, int index = 0, T defVal = default(T)) { return CommonCode.Ex.find<T>(list, index, defVal); }
+		public static T find<T>(CommonCode.KeyVal<T>[] list, string key, T defVal = default(T)) { return CommonCode.Ex.find<T>(list, key, defVal); }
+		public static T find<T>(LinkedList<T> list, Func<T, bool> cmpFunc) { return CommonCode.Ex.find<T>(list, cmpFunc); }
+		public static T find<T>(T[] list, Func<T, bool> cmpFunc) { return CommonCode.Ex.find<T>(list, cmpFunc); }
+		public static T getVal<T>(List<T> list, int index, T defVal = default(T)) { return CommonCode.Ex.getVal<T>(list, index, defVal); }
+		public static T getVal<T>(System.Collections.IDictionary dict, object key, T defVal, bool tryCast = false) { return CommonCode.Ex.getVal<T>(dict, key, defVal, tryCast); }
+		public static T getVal<T>(T[] list, int index, T defVal = default(T)) { return CommonCode.Ex.getVal<T>(list, index, defVal); }
+		public static T getVal<T>(object[] list, int index, T defVal) { return CommonCode.Ex.getVal<T>(list, index, defVal); }
+		public static T randGet<T>(List<T> list, T defVal = default(T)) { return CommonCode.Ex.randGet<T>(list, defVal); }
+		public static T randGet<T>(T[] list, T defVal = default(T)) { return CommonCode.Ex.randGet<T>(list, defVal); }
+		public static T toEnum<T>(string str, T defVal) { return CommonCode.Ex.toEnum<T>(str, defVal); }
+		public static T toEnum<T>(string str, string errorMsg = "") { return CommonCode.Ex.toEnum<T>(str, errorMsg); }
+		public static TVal getVal<TKey, TVal>(IDictionary<TKey, TVal> dict, TKey key, TVal defVal) { return CommonCode.Ex.getVal<TKey, TVal>(dict, key, defVal); }
+		public static T[] add<T>(T[] list, T val) { return CommonCode.Ex.add<T>(list, val); }
+		public static UnityEngine.UI.Button uiButton(Component comp, string childName = "") { return CommonCode.Ex.uiButton(comp, childName); }
+		public static UnityEngine.UI.Button uiButton(GameObject obj, string childName = "") { return CommonCode.Ex.uiButton(obj, childName); }
+		public static UnityEngine.UI.Image uiImage(Component comp, string childName = "") { return CommonCode.Ex.uiImage(comp, childName); }
+		public static UnityEngine.UI.Image uiImage(GameObject obj, string childName = "") { return CommonCode.Ex.uiImage(obj, childName); }
+		public static UnityEngine.UI.Text uiText(Component comp, string childName = "") { return CommonCode.Ex.uiText(comp, childName); }
+		public static UnityEngine.UI.Text uiText(GameObject obj, string childName = "") { return CommonCode.Ex.uiText(obj, childName); }
+		public static Vector2 rotate(Vector2 v, float a) { return CommonCode.Ex.rotate(v, a); }
+		public static Vector3 rotateY(Vector3 v, float a) { return CommonCode.Ex.rotateY(v, a); }
+		public static bool containWord(string[] list, string val) { return CommonCode.Ex.containWord(list, val); }
+		public static bool containWords(string str_0, string str_1, char splitChar = ' ') { return CommonCode.Ex.containWords(str_0, str_1, splitChar); }
+		public static bool contains<T>(T[] list, T val) { return CommonCode.Ex.contains<T>(list, val); }
+		public static bool hasMatchWords(string str_0, string str_1, char splitChar = ' ') { return CommonCode.Ex.hasMatchWords(str_0, str_1, splitChar); }
+		public static bool isLocked(string lockName, float lockSeconds = 1, bool forceRestTime = false) { return CommonCode.Ex.isLocked(lockName, lockSeconds, forceRestTime); }
+		public static bool isNotNull(string str) { return CommonCode.Ex.isNotNull(str); }
+		public static bool isNull(string str) { return CommonCode.Ex.isNull(str); }
+		public static float RateVal(float rate, CommonCode.ValMinMax _range) { return CommonCode.Ex.RateVal(rate, _range); }
+		public static float abs(float val) { return CommonCode.Ex.abs(val); }
+		public static float floorF(float val) { return CommonCode.Ex.floorF(val); }
+		public static float max(float val, float checkVal) { return CommonCode.Ex.max(val, checkVal); }
+		public static float min(float val, float checkVal) { return CommonCode.Ex.min(val, checkVal); }
+		public static float rand(float val) { return CommonCode.Ex.rand(val); }
+		public static float rand(float val, float valMax) { return CommonCode.Ex.rand(val, valMax); }
+		public static int RateValI(float rate, CommonCode.ValMinMax _range) { return CommonCode.Ex.RateValI(rate, _range); }
+		public static int abs(int val) { return CommonCode.Ex.abs(val); }
+		public static int enumCount(Enum e) { return CommonCode.Ex.enumCount(e); }
+		public static int findIndex<T>(T[] list, Func<T, bool> cmpFunc) { return CommonCode.Ex.findIndex<T>(list, cmpFunc); }
+		public static int max(int val, int checkVal) { return CommonCode.Ex.max(val, checkVal); }
+		public static int min(int val, int checkVal) { return CommonCode.Ex.min(val, checkVal); }
+		public static int rand(int val) { return CommonCode.Ex.rand(val); }
+		public static int rand(int val, int valMax) { return CommonCode.Ex.rand(val, valMax); }
+		public static int round(float val) { return CommonCode.Ex.round(val); }
+		public static int toBit(Enum e) { return CommonCode.Ex.toBit(e); }
+		public static object randGet(System.Collections.ArrayList list) { return CommonCode.Ex.randGet(list); }
+		public static string colorToStr(Color color) { return CommonCode.Ex.colorToStr(color); }
+		public static string getCountDownTimeFromDays(float days) { return CommonCode.Ex.getCountDownTimeFromDays(days); }
+		public static string getTimeStrFromSeconds(long seconds) { return CommonCode.Ex.getTimeStrFromSeconds(seconds); }
+		public static string local(string key) { return CommonCode.Ex.local(key); }
+		public static string rich(string str, Color color, int size = 0) { return CommonCode.Ex.rich(str, color, size); }
+		public static string rich(string str, int size) { return CommonCode.Ex.rich(str, size); }
+		public static string rich(string str, string colorStr, int size = 0) { return CommonCode.Ex.rich(str, colorStr, size); }
+		public static string toKMBStr(CodeStage.AntiCheat.ObscuredTypes.ObscuredInt val) { return CommonCode.Ex.toKMBStr(val); }
+		public static string toKMBStr(int val) { return CommonCode.Ex.toKMBStr(val); }
+		public static string toKMBStr(long val) { return CommonCode.Ex.toKMBStr(val); }
+		public static void assert(bool b, string msg = "condtion false") { CommonCode.Ex.assert(b, msg); }
+		public static void assert(object obj, string msg = "null ref") { CommonCode.Ex.assert(obj, msg); }
+		public static void delayCallAbsLite(float delay, Action func) { CommonCode.Ex.delayCallAbsLite(delay, func); }
+		public static void delayCallLite(float delay, Action func) { CommonCode.Ex.delayCallLite(delay, func); }
+		public static void log(object msg, Color color = default(Color), string preMsg = "") { CommonCode.Ex.log(msg, color, preMsg); }
+		public static void logError(object msg, Color color = default(Color), string preMsg = "") { CommonCode.Ex.logError(msg, color, preMsg); }
+		public static void textSet(UnityEngine.UI.Text target, string str, Font font = null) { CommonCode.Ex.textSet(target, str, font); }
+		public static void textSetLocal(UnityEngine.UI.Text target, string str, Font font = null) { CommonCode.Ex.textSetLocal(target, str, font); }
+		public static void timeCost(string markName) { CommonCode.Ex.timeCost(markName); }
+		public static void timeMark(string markName) { CommonCode.Ex.timeMark(markName); }
+		public static void uiUpdateGeometry(UnityEngine.UI.Graphic comp) { CommonCode.Ex.uiUpdateGeometry(comp); }
+#endregion
 	}
 }

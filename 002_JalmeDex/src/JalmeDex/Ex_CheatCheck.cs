@@ -496,7 +496,7 @@ namespace JalmeDex
                     {
                         Game_ExFunc.popMsgBox("error", "error_msg_cheater", "ok", true, () =>
                         {
-                            FENNERACommon.QuitGame();
+                            FENNERA.FENNERACommon.QuitGame();
                         });
                         Game_ExFunc.sendGaCheat(Game_SaveLoad.rwRoleId, "addSpeed");
                     }
@@ -527,10 +527,10 @@ namespace JalmeDex
             Game_ExFunc.popMsgBox("error", "error_msgBox_msg_sgFail", "ok", true, () =>
             {
                 UnityEngine.Application.OpenURL(VersionConfigs.Instance.GetURL());
-                FENNERACommon.QuitGame();
+                FENNERA.FENNERACommon.QuitGame();
             }, () =>
             {
-                FENNERACommon.QuitGame();
+                FENNERA.FENNERACommon.QuitGame();
             });
         }
 

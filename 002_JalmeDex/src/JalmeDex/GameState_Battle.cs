@@ -1,5 +1,4 @@
 using CommonCode;
-using EX;
 using JalmeDex;
 using System;
 using System.Collections;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
-using EX;
 using FMODUnity;
 using Sirenix.OdinInspector;
 

@@ -8,7 +8,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UI.Extensions;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

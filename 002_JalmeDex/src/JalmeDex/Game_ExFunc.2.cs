@@ -181,6 +181,11 @@ namespace JalmeDex
         {
             UnityEngine.Time.timeScale = timeScale;
         }
+        // back to normal speed
+        public static void timeScaleSet()
+        {
+            timeScaleSet(1f);
+        }
         private static IEnumerator coTimeCtrl(float timeScale, float keepTime, AnimationCurve curve)
         {
             timeScaleSet(timeScale);
@@ -317,15 +322,15 @@ namespace JalmeDex
 
             // After the open windows are closed, instances of every description prefab are
             // removed, including shop and skin ones, in case getUi does not find them.
-            glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemEquip.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemEquip_Shop.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemRune.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemRune_Shop.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemBook.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemBook_Shop.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemGood.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemEquip.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemEquip_Shop.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemRune.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemRune_Shop.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemBook.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemBook_Shop.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiDesc_ItemGood.loaded);
 
-            glbInstDel(Vals_Skins.Inst._uiDesc_ItemSkin.loaded);
+            CommonCode.Glb.glbInstDel(Vals_Skins.Inst._uiDesc_ItemSkin.loaded);
         }
         /// <summary>
         /// Returns false when a summoning condition claims this slot's item; with useSelf,
@@ -602,7 +607,7 @@ namespace JalmeDex
             }
 
             Game_SaveLoad.rwVipLv += priceOfUSD;
-            Vals_GameActivity.Inst.AddAccumulateIap(ceil(priceOfUSD));
+            Vals_GameActivity.Inst.AddAccumulateIap(CommonCode.Ex.ceil(priceOfUSD));
 
             sendGa("IAP", priceOfCurrency, "Levels", (Game_SaveLoad.rwEndlessRecordLevel + 1).ToString());
             SingletonUnity<ExVersionFunManager>.Instance.SendAdjustIAPEvent(Purchaser.Instance.GetTransactionId(content.receipt),
@@ -863,7 +868,7 @@ namespace JalmeDex
                 int slotLeft = Bp_dataHelper.GetBackPackSlotLeft(group).max(0);
                 groupSlotLeft.Add(group, slotLeft);
                 totalNum += slotLeft;
-                log($"背包剩余空间： {group.ToString()} = {slotLeft}");
+                CommonCode.Ex.log($"背包剩余空间： {group.ToString()} = {slotLeft}");
             });
             var checkNum = new Action(()
             =>
@@ -923,7 +928,7 @@ namespace JalmeDex
             // added.
             if (ori == totalNum)
             {
-                local("ui_tempPack_noItemCollected").showTip(UnityEngine.Color.yellow);
+                CommonCode.Ex.local("ui_tempPack_noItemCollected").showTip(UnityEngine.Color.yellow);
             }
 
         }
@@ -967,7 +972,7 @@ namespace JalmeDex
             if (goldCost > 99)
             {
                 string confirmMsg
-                    = string.Format(local("ui_msgBox_msg_packExConfirm"), goldCost);
+                    = string.Format(CommonCode.Ex.local("ui_msgBox_msg_packExConfirm"), goldCost);
                 "ui_msgBox_title_packExpand".popMsgBox(confirmMsg, "ok", false
                     , () => {
                         int needGem
@@ -981,7 +986,7 @@ namespace JalmeDex
                         else
                         {
                             string msg
-                                = string.Format(local("ui_msgBox_msg_lackGold"), needGem);
+                                = string.Format(CommonCode.Ex.local("ui_msgBox_msg_lackGold"), needGem);
                             "ui_msgBox_title_packExpand".popMsgBox(msg, "ok", false
                                 , () => {
                                     // Paying the shortfall in gems sets gold to 0, because all of
@@ -1012,7 +1017,7 @@ namespace JalmeDex
             else if (gemCost > 9)
             {
                 string confirmMsg
-                    = string.Format(local("ui_msgBox_msg_packExConfirmGem"), gemCost);
+                    = string.Format(CommonCode.Ex.local("ui_msgBox_msg_packExConfirmGem"), gemCost);
                 "ui_msgBox_title_packExpand".popMsgBox(confirmMsg, "ok", false
                     , () => {
                         if (gemCost > Game_SaveLoad.rwGem)
@@ -1061,7 +1066,7 @@ namespace JalmeDex
                 costIndex = Mathf.Min(costIndex, Vals.Inst._exVals._lootTimeGemCost_Sct.Length - 1);
                 var cost = Vals.Inst._exVals._lootTimeGemCost_Sct[costIndex];
                 string confirmMsg
-                    = string.Format(local("ui_msgBox_msg_getLootTimeConfirmGem"), cost);
+                    = string.Format(CommonCode.Ex.local("ui_msgBox_msg_getLootTimeConfirmGem"), cost);
                 "ui_msgBox_title_getLootTime".popMsgBox(confirmMsg, "ok", false
                 , () => {
                     if (cost > Game_SaveLoad.rwGem)
@@ -1125,7 +1130,7 @@ namespace JalmeDex
                 }
                 else
                 {
-                    string msg = string.Format(local("ui_msgBox_msg_lackGold"), needGem);
+                    string msg = string.Format(CommonCode.Ex.local("ui_msgBox_msg_lackGold"), needGem);
 
                     "ui_btn_buyShard".popMsgBox(msg, "ok", false, () => {
                         if (needGem > Game_SaveLoad.rwGem)
@@ -1190,7 +1195,7 @@ namespace JalmeDex
                 }
                 Game_SaveLoad.save();
             };
-            confirmMsg = string.Format(local(confirmMsg), cost);
+            confirmMsg = string.Format(CommonCode.Ex.local(confirmMsg), cost);
 
             "ui_msgBox_title_goldPurchase".popMsgBox(confirmMsg, "ok", false, () => {
                 int needGem = isGoldEnough(cost);
@@ -1201,7 +1206,7 @@ namespace JalmeDex
                 }
                 else
                 {
-                    string msg = string.Format(local("ui_msgBox_msg_lackGold"), needGem);
+                    string msg = string.Format(CommonCode.Ex.local("ui_msgBox_msg_lackGold"), needGem);
 
                     "ui_msgBox_title_goldPurchase".popMsgBox(msg, "ok", false, () => {
                         if (needGem > Game_SaveLoad.rwGem)
@@ -1250,7 +1255,7 @@ namespace JalmeDex
             }
             else
             {
-                string msg = string.Format(local("ui_msgBox_msg_lackGold"), needGem);
+                string msg = string.Format(CommonCode.Ex.local("ui_msgBox_msg_lackGold"), needGem);
                 "ui_msgBox_title_goldPurchase".popMsgBox(msg, "ok", false, () => {
                     if (needGem > Game_SaveLoad.rwGem)
                     {
@@ -1292,7 +1297,7 @@ namespace JalmeDex
                 Game_SaveLoad.save(true);
 
             };
-            confirmMsg = string.Format(local(confirmMsg), cost);
+            confirmMsg = string.Format(CommonCode.Ex.local(confirmMsg), cost);
 
             title.popMsgBox(confirmMsg, "ok", false, () => {
                 if (cost > Game_SaveLoad.rwGem)
@@ -1345,19 +1350,19 @@ namespace JalmeDex
             switch (arenaLv)
             {
                 default:
-                    return local("unknown");
+                    return CommonCode.Ex.local("unknown");
                 case 0:
-                    return local("Bronze");
+                    return CommonCode.Ex.local("Bronze");
                 case 1:
-                    return local("Silver");
+                    return CommonCode.Ex.local("Silver");
                 case 2:
-                    return local("Gold");
+                    return CommonCode.Ex.local("Gold");
                 case 3:
-                    return local("Platinum");
+                    return CommonCode.Ex.local("Platinum");
                 case 4:
-                    return local("Diamond");
+                    return CommonCode.Ex.local("Diamond");
                 case 5:
-                    return local("Master");
+                    return CommonCode.Ex.local("Master");
             }
         }
         /// <summary>
@@ -1664,7 +1669,7 @@ namespace JalmeDex
             var cfgArray = Vals.Inst._exVals._equipPower_Rate;
             if (cfgArray.Length < 1)
             {
-                log("没获取到 _equipPower_Rate", Color.red);
+                CommonCode.Ex.log("没获取到 _equipPower_Rate", Color.red);
                 return 0;
             }
             float acc = 0;
@@ -1696,7 +1701,7 @@ namespace JalmeDex
 
             var cfg = Vals.Inst._exVals._equipPower_updateRate;
             float rate = getPowerUpdateRate(origPower);
-            log($"强化概率：{rate} -> {rate * ratePower}", Color.red);
+            CommonCode.Ex.log($"强化概率：{rate} -> {rate * ratePower}", Color.red);
             if (UnityEngine.Random.Range(0f, 1f) <= rate * ratePower)
             {
                 return 0.01f;
@@ -1791,7 +1796,7 @@ namespace JalmeDex
             int total = array.Length;
             if (total - ban < num)
             {
-                logError(string.Format("总数量减屏蔽数量后小于随机数量{0}-{1}<={2}",total,ban,num));
+                CommonCode.Ex.logError(string.Format("总数量减屏蔽数量后小于随机数量{0}-{1}<={2}",total,ban,num));
                 num = total - ban;
             }
             T[] resultArray = new T[num];

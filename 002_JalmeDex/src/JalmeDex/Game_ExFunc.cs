@@ -47,7 +47,7 @@ namespace JalmeDex
                 {
                     var vertexs = grid.rwVertices;
                     //对桥体进行地形校阵
-                    if (rayCast(
+                    if (CommonCode.Ex.rayCast(
                         ori_pos, UnityEngine.Vector3.down,
                         vertexs[0], vertexs[1], vertexs[3],
                         ref ori_pos))
@@ -57,7 +57,7 @@ namespace JalmeDex
                         ori_pos.y += 0.01f;
                         return ori_pos;
                     }
-                    else if (rayCast(
+                    else if (CommonCode.Ex.rayCast(
                         ori_pos, UnityEngine.Vector3.down,
                         vertexs[1], vertexs[2], vertexs[3],
                         ref ori_pos))
@@ -77,7 +77,7 @@ namespace JalmeDex
                     vertexs[2] += gridOffset;   //格子的局部偏移量
                     vertexs[3] += gridOffset;   //格子的局部偏移量
 
-                    if (rayCast(
+                    if (CommonCode.Ex.rayCast(
                         ori_pos, UnityEngine.Vector3.down,
                         vertexs[0], vertexs[1], vertexs[3],
                         ref ori_pos))
@@ -85,7 +85,7 @@ namespace JalmeDex
                         ori_pos.y += 0.1f;
                         return ori_pos;
                     }
-                    else if (rayCast(ori_pos, UnityEngine.Vector3.down,
+                    else if (CommonCode.Ex.rayCast(ori_pos, UnityEngine.Vector3.down,
                         vertexs[1], vertexs[2], vertexs[3],
                         ref ori_pos))
                     {
@@ -395,7 +395,7 @@ namespace JalmeDex
             bool isMyTeam = GameRolesManager.rIsPlayerTeam(role);
             // Hint messages pass through local(), so msg is a localisation key here, unlike the
             // other pop methods that show msg as given.
-            ui.setMsg(local(msg), c, isMyTeam);
+            ui.setMsg(CommonCode.Ex.local(msg), c, isMyTeam);
             if (role != null)
             {
                 pos = role.rCurStatePos;
@@ -429,7 +429,7 @@ namespace JalmeDex
                 ui = ui_pool_stateMsg.Instance.getMsg(stateMsgType.FatalMsgR)?.GetComponent<Ui_3dWorld_FatalMsg>();
 
                 // The random offset is 1 to 1.5 units sideways and up to 0.5 downward.
-                UnityEngine.Vector3 offset = new UnityEngine.Vector3(rand(1f, 1.5f), -rand(0.5f, 0f));
+                UnityEngine.Vector3 offset = new UnityEngine.Vector3(CommonCode.Ex.rand(1f, 1.5f), -CommonCode.Ex.rand(0.5f, 0f));
                 ui.wOffset = offset;
                 if (target != null)
                 {
@@ -449,7 +449,7 @@ namespace JalmeDex
                     return;
                 ui = ui_pool_stateMsg.Instance.getMsg(stateMsgType.FatalMsgL)?.GetComponent<Ui_3dWorld_FatalMsg>();
 
-                UnityEngine.Vector3 offset = new UnityEngine.Vector3(-rand(1f, 1.5f), -rand(0.5f, 0f));
+                UnityEngine.Vector3 offset = new UnityEngine.Vector3(-CommonCode.Ex.rand(1f, 1.5f), -CommonCode.Ex.rand(0.5f, 0f));
                 ui.wOffset = offset;
                 if (target != null)
                 {
@@ -666,7 +666,7 @@ namespace JalmeDex
 
 
                 Ui_Desc_ItemEquip ui
-                    = glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemEquip>();
+                    = CommonCode.Glb.glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemEquip>();
                 ui.init(itemStr, fromState, item as Game_ItemEquip, saveData, onClose: onClose, isLockMode: isLockMode, posId: posId, fromRole: fromRole);
                 return ui;
             }
@@ -687,7 +687,7 @@ namespace JalmeDex
                 }
 
                 Ui_Desc_ItemBook ui
-                    = glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemBook>();
+                    = CommonCode.Glb.glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemBook>();
                 ui.init(itemStr, onClose, isLockMode, posId);
 
                 //关闭装备和符文的信息界面
@@ -735,7 +735,7 @@ namespace JalmeDex
                 }
 
                 Ui_Desc_ItemRune ui
-                    = glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemRune>();
+                    = CommonCode.Glb.glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemRune>();
                 ui.init(itemStr, onClose, posId: posId, fromState: fromState);
                 return ui;
             }
@@ -762,7 +762,7 @@ namespace JalmeDex
             UnityEngine.GameObject pfbInstUi = Vals.Inst._ui_refs._uiDesc_ItemGood.loaded;
 
             Ui_Desc_ItemGood ui
-                = glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemGood>();
+                = CommonCode.Glb.glbInst(pfbInstUi).GetComponent<Ui_Desc_ItemGood>();
             ui.init(itemStr, pos, onClose, posId);
             return ui;
         }
@@ -775,20 +775,20 @@ namespace JalmeDex
         {
             // Both message box prefabs are removed first so that only one box of either mode is
             // ever open.
-            glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiMsgBox2.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox2.loaded);
 
             UnityEngine.GameObject go = null;
             // Mode 2 selects the second message box prefab; every other value uses the first one.
             if (mode == 2)
             {
-                glbInstDel(Vals.Inst._ui_refs._uiMsgBox2.loaded);
-                go = glbInst(Vals.Inst._ui_refs._uiMsgBox2.loaded);
+                CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox2.loaded);
+                go = CommonCode.Glb.glbInst(Vals.Inst._ui_refs._uiMsgBox2.loaded);
             }
             else
             {
-                glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
-                go = glbInst(Vals.Inst._ui_refs._uiMsgBox.loaded);
+                CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
+                go = CommonCode.Glb.glbInst(Vals.Inst._ui_refs._uiMsgBox.loaded);
             }
 
             Ui_MsgBox ui = go.GetComponent<Ui_MsgBox>();
@@ -803,17 +803,17 @@ namespace JalmeDex
             UnityEngine.TextAnchor alignment = UnityEngine.TextAnchor.UpperLeft,
             int mode = 1, bool isShowGoldGem = false)
         {
-            glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiMsgBox2.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox2.loaded);
 
             UnityEngine.GameObject go = null;
             if (mode == 2)
             {
-                go = glbInst(Vals.Inst._ui_refs._uiMsgBox2.loaded);
+                go = CommonCode.Glb.glbInst(Vals.Inst._ui_refs._uiMsgBox2.loaded);
             }
             else
             {
-                go = glbInst(Vals.Inst._ui_refs._uiMsgBox.loaded);
+                go = CommonCode.Glb.glbInst(Vals.Inst._ui_refs._uiMsgBox.loaded);
             }
 
             go.GetComponent<Ui_MsgBox>().init(title, msg, titleColor, btnText, noCancelBtn,
@@ -826,41 +826,41 @@ namespace JalmeDex
              string btnText = null, bool noCancelBtn = true,
             System.Action onOk = null, System.Action onCancel = null)
         {
-            glbInstDel(Vals.Inst._ui_refs._uiMsgBox_TimeLeft.loaded);
-            glbInst(Vals.Inst._ui_refs._uiMsgBox_TimeLeft.loaded).GetComponent<Ui_MsgBox_TimeLeft>()
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox_TimeLeft.loaded);
+            CommonCode.Glb.glbInst(Vals.Inst._ui_refs._uiMsgBox_TimeLeft.loaded).GetComponent<Ui_MsgBox_TimeLeft>()
                 .init(title, msg, timeOut, btnText, noCancelBtn, onTimeOut, onOk, onCancel);
         }
 
         public static void popInfo(this string title, string msg, Transform trans, Color titleColor)
         {
-            glbInstDel(Vals.Inst._ui_refs._uiPopInfo.loaded);
-            glbInst(Vals.Inst._ui_refs._uiPopInfo.loaded).GetComponent<Ui_PopInfo>().init(title, msg, trans, titleColor);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiPopInfo.loaded);
+            CommonCode.Glb.glbInst(Vals.Inst._ui_refs._uiPopInfo.loaded).GetComponent<Ui_PopInfo>().init(title, msg, trans, titleColor);
         }
 
         public static void closePopInfo()
         {
-            glbInstDel(Vals.Inst._ui_refs._uiPopInfo.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiPopInfo.loaded);
         }
 
         public static void closeMsgBox()
         {
             // Only the first message box prefab and the time left box are removed here, along with
             // any pop info.
-            glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
-            glbInstDel(Vals.Inst._ui_refs._uiMsgBox_TimeLeft.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox.loaded);
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiMsgBox_TimeLeft.loaded);
             closePopInfo();
         }
 
         public static void popMsgBoxS1UseItem(this string name, string desc, bool isOkBtn = false, Action onOk = null, Action onCancel = null)
         {
-            glbInstDel(Vals_Season.Inst._uiMsgBox_S1UseItem.loaded);
-            glbInst(Vals_Season.Inst._uiMsgBox_S1UseItem.loaded).GetComponent<Season1.UseItemMsgBox>()
+            CommonCode.Glb.glbInstDel(Vals_Season.Inst._uiMsgBox_S1UseItem.loaded);
+            CommonCode.Glb.glbInst(Vals_Season.Inst._uiMsgBox_S1UseItem.loaded).GetComponent<Season1.UseItemMsgBox>()
                 .Init(name, desc, isOkBtn, onOk, onCancel);
         }
 
         public static void closeMsgBoxS1UseItem()
         {
-            glbInstDel(Vals_Season.Inst._uiMsgBox_S1UseItem.loaded);
+            CommonCode.Glb.glbInstDel(Vals_Season.Inst._uiMsgBox_S1UseItem.loaded);
         }
 
         /// <summary>
@@ -881,8 +881,8 @@ namespace JalmeDex
                 return;
             }
 
-            glbInstDel(Vals.Inst._ui_refs._uiGiftBox.loaded);
-            glbInst(Vals.Inst._ui_refs._uiGiftBox.loaded).GetComponent<Ui_GiftBox>()
+            CommonCode.Glb.glbInstDel(Vals.Inst._ui_refs._uiGiftBox.loaded);
+            CommonCode.Glb.glbInst(Vals.Inst._ui_refs._uiGiftBox.loaded).GetComponent<Ui_GiftBox>()
                 .init(title, btnText, giftList, onOk, showDropEffect);
         }
 
@@ -1284,7 +1284,7 @@ namespace JalmeDex
                 // Height gaps smaller than this band are ignored when measuring, so tall roles or
                 // ones on slopes still count; the band is never below 3.
                 distance = radius * 4 + minEnemyRedius * 2 + item.rMisc._stateHeight;// 目标角色碰撞面积与技能显示面积的和
-                distance = max(distance, 3);
+                distance = CommonCode.Ex.max(distance, 3);
 
                 if (posy.y < distance && posy.y > -distance)
                 {
@@ -1409,7 +1409,7 @@ namespace JalmeDex
 
                 sqrWall = minEnemyRedius * minEnemyRedius;
                 distance = radius * 4 + minEnemyRedius * 2 + item.rMisc._stateHeight;// 目标角色碰撞面积与技能显示面积的和
-                distance = max(distance, 3);
+                distance = CommonCode.Ex.max(distance, 3);
 
                 if (posy.y < distance && posy.y > -distance)
                 {
@@ -1570,7 +1570,7 @@ namespace JalmeDex
             if (pathList != null && pathList.Count > 0)
             {
                 Game_TileMap_Grid first = pathList.First.Value as Game_TileMap_Grid;
-                log(string.Format("第一个节点： {0} / {1}", first.rCenterPos, startPos));
+                CommonCode.Ex.log(string.Format("第一个节点： {0} / {1}", first.rCenterPos, startPos));
                 while (first != null && (first.rCenterPos - startPos).sqrMagnitude <= maxLen)
                 {
                     nextPos = first.rCenterPos;

@@ -3,14 +3,11 @@ using Season6;
 using SeasonProperty;
 using UnityEngine;
 using CommonCode;
-using CustomizeTable;
 using System.Collections.Generic;
-using GA = GeneralAnalytics;
 using System.Collections;
 using System;
 using Spine.Unity;
 using DG.Tweening;
-using SG;
 using FENNERA;
 
 namespace JalmeDex
@@ -45,7 +42,7 @@ namespace JalmeDex
 		static GameObject _screenLock;
 		static SkeletonAnimation _screenAni;
 
-		public static void screenLock(this string msg, bool b, eScreenLock style = eScreenLock.msgBlink, string aniName = "", Action onAniEnd = null)
+		public static void screenLock(this string msg, bool b = false, eScreenLock style = eScreenLock.msgBlink, string aniName = "", Action onAniEnd = null)
 		{
 			#region 解锁
 

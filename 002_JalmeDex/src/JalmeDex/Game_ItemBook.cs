@@ -1,5 +1,4 @@
 using CodeStage.AntiCheat.ObscuredTypes;
-using CSObject;
 using UnityEngine;
 using CommonCode;
 

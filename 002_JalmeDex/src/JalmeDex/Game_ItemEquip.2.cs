@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
-using Data;
 using UnityEngine;
 using static CommonCode.Ex;
 
@@ -104,11 +103,11 @@ namespace JalmeDex
         /// the cap or losing the ex_equipPower rebuild stat takes effect without rewriting the
         /// save.
         /// </summary>
-        public float _rEquipPower => min(_equipPower, (float) rMaxEquipPower);
+        public float _rEquipPower => CommonCode.Ex.min(_equipPower, (float) rMaxEquipPower);
 
         public void setEquipPower(float power)
         {
-            _equipPower = min(power, (float) rMaxEquipPower);
+            _equipPower = CommonCode.Ex.min(power, (float) rMaxEquipPower);
         }
 
         /// <summary>
@@ -121,7 +120,7 @@ namespace JalmeDex
         {
             for (int i = 0; i < quaNum; i++)
             {
-                if (isNull(_rune[i]))
+                if (CommonCode.Ex.isNull(_rune[i]))
                 {
                     return i;
                 }
@@ -134,7 +133,7 @@ namespace JalmeDex
         {
             foreach (var str in _rune)
             {
-                if (isNotNull(str))
+                if (CommonCode.Ex.isNotNull(str))
                 {
                     return true;
                 }
@@ -204,7 +203,7 @@ namespace JalmeDex
                 return;
             }
 
-            if (isNotNull(key))
+            if (CommonCode.Ex.isNotNull(key))
             {
                 if (_randProps.ContainsKey(key))
                 {
@@ -268,7 +267,7 @@ namespace JalmeDex
             }
 
             string key = randGetPropKey();
-            if (isNotNull(key))
+            if (CommonCode.Ex.isNotNull(key))
             {
                 _randProps.Remove(key);
             }
@@ -340,7 +339,7 @@ namespace JalmeDex
                 {
                     for (int i = 0; i < _rebuildProps.Length; i++)
                     {
-                        if (isNull(_rebuildProps[i]))
+                        if (CommonCode.Ex.isNull(_rebuildProps[i]))
                         {
                             continue;
                         }
@@ -415,7 +414,7 @@ namespace JalmeDex
             // stat can change the sub type or the allowed pool.
             clearPropCache();
             Game_ItemEquip tempEquip = equip;
-            if (isNotNull(equipName))
+            if (CommonCode.Ex.isNotNull(equipName))
             {
                 tempEquip = JalmeDex.Game_Item.getPfb(equipName) as Game_ItemEquip;
             }
@@ -424,7 +423,7 @@ namespace JalmeDex
             {
                 Check.CheckRandPropValidation(tempEquip, ret, delegate(int removeCount)
                 {
-                    Ex.showTip(string.Format(local("ui_hint_rebuild_loseInvalidProps"), removeCount));
+                    Ex.showTip(string.Format(CommonCode.Ex.local("ui_hint_rebuild_loseInvalidProps"), removeCount));
                 });
             }
 
@@ -462,7 +461,7 @@ namespace JalmeDex
 
             clearPropCache();
             Game_ItemEquip tempEquip = equip;
-            if (isNotNull(equipName))
+            if (CommonCode.Ex.isNotNull(equipName))
             {
                 tempEquip = JalmeDex.Game_Item.getPfb(equipName) as Game_ItemEquip;
             }
@@ -471,7 +470,7 @@ namespace JalmeDex
             {
                 Check.CheckRandPropValidation(tempEquip, ret, delegate(int removeCount)
                 {
-                    Ex.showTip(string.Format(local("ui_hint_rebuild_loseInvalidProps"), removeCount));
+                    Ex.showTip(string.Format(CommonCode.Ex.local("ui_hint_rebuild_loseInvalidProps"), removeCount));
                 });
             }
 
@@ -525,7 +524,7 @@ namespace JalmeDex
 
             clearPropCache();
             Game_ItemEquip tempEquip = equip;
-            if (isNotNull(equipName))
+            if (CommonCode.Ex.isNotNull(equipName))
             {
                 tempEquip = JalmeDex.Game_Item.getPfb(equipName) as Game_ItemEquip;
             }
@@ -534,7 +533,7 @@ namespace JalmeDex
             {
                 Check.CheckRandPropValidation(tempEquip, ret, delegate(int removeCount)
                 {
-                    Ex.showTip(string.Format(local("ui_hint_rebuild_loseInvalidProps"), removeCount));
+                    Ex.showTip(string.Format(CommonCode.Ex.local("ui_hint_rebuild_loseInvalidProps"), removeCount));
                 });
             }
 
@@ -647,7 +646,7 @@ namespace JalmeDex
                 return this;
             }
             
-            if (isNotNull(equip.rOrigRebuildProp))
+            if (CommonCode.Ex.isNotNull(equip.rOrigRebuildProp))
             {
                 _rebuildProps = new[] {equip.rOrigRebuildProp};
                 _rebuildPropVal= new float[1];
@@ -740,7 +739,7 @@ namespace JalmeDex
                 }
                 for (int i = 0; i < rRebuildProps.Length; i++)
                 {
-                    if (isNull(rRebuildProps[i]))
+                    if (CommonCode.Ex.isNull(rRebuildProps[i]))
                     {
                         continue;
                     }
@@ -881,7 +880,7 @@ namespace JalmeDex
         public string getSubType(Game_ItemEquip equip)
         {
             // An empty string means not computed yet; clearPropCache resets the cache to empty.
-            if (isNull(_subType))
+            if (CommonCode.Ex.isNull(_subType))
             {
                 _subType = equip.rSubType;
                 if (rRebuildProps == null || rRebuildProps.Length < 1)
@@ -891,7 +890,7 @@ namespace JalmeDex
 
                 for (int i = 0; i < rRebuildProps.Length; i++)
                 {
-                    if (isNull(rRebuildProps[i]))
+                    if (CommonCode.Ex.isNull(rRebuildProps[i]))
                     {
                         continue;
                     }
@@ -953,21 +952,21 @@ namespace JalmeDex
                     return false;
                 }
 
-                return rRebuildProps.contains(rebuildId.ex_suit.ToString()) && isNotNull(_exSuitName);
+                return rRebuildProps.contains(rebuildId.ex_suit.ToString()) && CommonCode.Ex.isNotNull(_exSuitName);
             }
         }
 
-        public bool rHasSuit => isNotNull(_suitName) || isNotNull(_exSuitName);
+        public bool rHasSuit => CommonCode.Ex.isNotNull(_suitName) || CommonCode.Ex.isNotNull(_exSuitName);
 
         public void checkExSuit()
         {
             // Regenerates a missing extra suit using the cached _subType, which may still be empty
             // if getSubType has not run yet.
-            if (isNull(_exSuitName) && rRebuildProps != null && rRebuildProps.contains(rebuildId.ex_suit.ToString()))
+            if (CommonCode.Ex.isNull(_exSuitName) && rRebuildProps != null && rRebuildProps.contains(rebuildId.ex_suit.ToString()))
             {
                 _exSuitName = Vals.Inst._suitCfgs.genRandSuitName(_quality, _subType, true,
                     _suitName);
-                ("你回到旧版本导致重铸套装属性被清空了，重随为:" + local(_exSuitName)).logError();
+                ("你回到旧版本导致重铸套装属性被清空了，重随为:" + CommonCode.Ex.local(_exSuitName)).logError();
             }
         }
 
@@ -977,7 +976,7 @@ namespace JalmeDex
             {
                 // An id without a current config reads as null, while an empty id is returned
                 // as-is.
-                if (isNotNull(_randPropLegend))
+                if (CommonCode.Ex.isNotNull(_randPropLegend))
                 {
                     if (Vals_LegendProp.Inst.GetLegendPropCfg(_randPropLegend) == null)
                     {
@@ -998,8 +997,8 @@ namespace JalmeDex
         /// <summary>
         /// Legend values are stored uncapped and clamped to 1 on read.
         /// </summary>
-        public float rRandPropLegendVal => min(_randPropLegendVal, 1f);
-        public float rRandPropLegendExVal => min(_randPropLegendExVal, 1f);
+        public float rRandPropLegendVal => CommonCode.Ex.min(_randPropLegendVal, 1f);
+        public float rRandPropLegendExVal => CommonCode.Ex.min(_randPropLegendExVal, 1f);
         public bool rRandPropLegendIsIntensify => _randPropLegendIsIntensify;
 
         public void genRandPropLegend(Game_ItemEquip equip, GenEquipType genEquipType = GenEquipType.Normal)
@@ -1007,7 +1006,7 @@ namespace JalmeDex
             var propAndVal =
                 Vals_LegendProp.Inst.randLegendProp((equip.rEquipType + " " + equip.rSubType), equip, this,
                     genEquipType);
-            if (isNotNull(propAndVal.Key))
+            if (CommonCode.Ex.isNotNull(propAndVal.Key))
             {
                 _randPropLegend = propAndVal.Key;
                 var prop = Vals_LegendProp.Inst.GetLegendPropCfg(rRandPropLegend);
@@ -1037,7 +1036,7 @@ namespace JalmeDex
             int lastLv = 0;
             int lv = 0;
 
-            if (isNotNull(rRandPropLegend))
+            if (CommonCode.Ex.isNotNull(rRandPropLegend))
             {
                 bool isPreAwaken;
                 // Captures the level before the id changes, so the create effect can compare the
@@ -1063,7 +1062,7 @@ namespace JalmeDex
             int lastLv = 0;
             int lv = 0;
 
-            if (isNotNull(rRandPropLegend))
+            if (CommonCode.Ex.isNotNull(rRandPropLegend))
             {
                 bool isPreAwaken;
                 Vals_LegendProp.Inst.GetPropInfo(this, out lastLv, out _, out isPreAwaken);

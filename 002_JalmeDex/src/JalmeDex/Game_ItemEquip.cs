@@ -1,6 +1,4 @@
-using cfg.common;
 using CommonCode;
-using CSObject;
 using Spine.Unity;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using System;
 using CommonCode;
 using System.Linq;
 using DG.Tweening;
-using SG;
 
 
 namespace JalmeDex

@@ -2,7 +2,6 @@ using CommonCode;
 using I2.Loc;
 using Rewired;
 using FENNERA;
-using Solo;
 using System;
 using System.Collections;
 using System.Collections.Generic;

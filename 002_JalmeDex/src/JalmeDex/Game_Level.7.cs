@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using LevelDatas;
 using System;
 using CommonCode;
 using Spine.Unity;

@@ -10,7 +10,6 @@ using Spine;
 using System.Linq;
 using Spine.Unity;
 using Season7;
-using H7;
 using DG.Tweening;
 
 namespace JalmeDex

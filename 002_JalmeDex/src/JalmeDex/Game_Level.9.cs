@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using SDataBase;
 using UnityEngine;
 using UnityEngine.UI;
 using Season2;

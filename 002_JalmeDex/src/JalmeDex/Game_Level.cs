@@ -1,9 +1,6 @@
 using CommonCode;
 using DG.Tweening;
 using Rewired;
-using Solo.AgentiaSeason;
-using Solo.SiglarMagic;
-using Solo.UltramanGayle;
 using System;
 using System.Collections;
 using System.Collections.Generic;

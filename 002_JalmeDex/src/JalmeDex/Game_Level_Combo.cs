@@ -77,7 +77,7 @@ namespace JalmeDex
 
         private void initLoadMap()
         {
-            timeMark("init load");
+            CommonCode.Ex.timeMark("init load");
             RefGameObject map = _repStartRoom ?? _data._startRoom;
             loadMap(map.loaded != null ? map.loaded.GetComponent<Data_Map>() : null, false);
             map.ReleaseAfterRead();
@@ -91,7 +91,7 @@ namespace JalmeDex
             _loadedMap[0].rwIsOpen = true;
             _loadedMap[0].rwExitBridge.destroyDoor();
             StartCoroutine(coUpdateMap());
-            timeCost("init load");
+            CommonCode.Ex.timeCost("init load");
         }
 
         private void initPlayer(Game_Role player = null)
@@ -258,7 +258,7 @@ namespace JalmeDex
                         addLevelSkill(role);
                         if (map.rIsMoveEnd)
                         {
-                            instFxMonEnter(role.rTrans.position);
+                            JalmeDex.Game_ExFunc.instFxMonEnter(role.rTrans.position);
                         }
 
                         // Stops once the total budget is used up, even partway through a wave.
@@ -335,7 +335,7 @@ namespace JalmeDex
                         Ex.fmod_play(tagTimeCount, Vals_Audio.Inst["onLevelTimeOutHint"]);
                         // Stops the warning sound once this level object has been destroyed; while
                         // the level exists it keeps waiting.
-                        coFunc(tagTimeCount, () =>
+                        CommonCode.Ex.coFunc(tagTimeCount, () =>
                         {
                             if (this != null)
                             {
@@ -354,7 +354,7 @@ namespace JalmeDex
             isTimeOver = true;
             if (_player != null && _player.rIsAlive)
             {
-                popHintMsg("tip_timeUp", _player.rHitPos, default(Color), default(Vector3));
+                JalmeDex.Game_ExFunc.popHintMsg("tip_timeUp", _player.rHitPos, default(Color), default(Vector3));
                 // HP is set to 0 before the kill, and the kill event is sent with no killer.
                 _player.getFData().setProp(eRolePropType.rtHp, 0);
                 _player.kill(Vector3.up);

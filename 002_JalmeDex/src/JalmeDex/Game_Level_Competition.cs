@@ -54,7 +54,7 @@ namespace JalmeDex
             initPlayer(player);
             initTouchPlane();
             initUiAndOthers();
-            log("level init end");
+            CommonCode.Ex.log("level init end");
         }
 
         private void initLevelVals()
@@ -76,7 +76,7 @@ namespace JalmeDex
 
         private void initLoadMap()
         {
-            timeMark("init load");
+            CommonCode.Ex.timeMark("init load");
             RefGameObject map = _repStartRoom ?? _data._startRoom;
             loadMap(map.loaded != null ? map.loaded.GetComponent<Data_Map>() : null, false);
             map.ReleaseAfterRead();
@@ -86,7 +86,7 @@ namespace JalmeDex
             _loadedMap[0].rwIsOpen = true;
             _loadedMap[0].rwExitBridge.destroyDoor();
             StartCoroutine(coUpdateMap());
-            timeCost("init load");
+            CommonCode.Ex.timeCost("init load");
         }
 
         private void initPlayer(Game_Role player = null)
@@ -124,7 +124,7 @@ namespace JalmeDex
             // seconds.
             _vsRole.rTrans.position = getPlayerStartPos();
             _vsRole.changeAni("");
-            delayCall(this, 3f, () =>
+            CommonCode.Ex.delayCall(this, 3f, () =>
             {
                 if (_vsRole.rAi != null)
                 {
@@ -188,12 +188,12 @@ namespace JalmeDex
             uiLvInfo._enemyProgress.value = 0;
             if (uiLvInfo._playerName != null)
             {
-                textSet(uiLvInfo._playerName, Game_SaveLoad.rwRoleName);
+                CommonCode.Ex.textSet(uiLvInfo._playerName, Game_SaveLoad.rwRoleName);
             }
 
             if (uiLvInfo._vsRoleName != null)
             {
-                textSet(uiLvInfo._vsRoleName, _vsRoleInfo._roleName);
+                CommonCode.Ex.textSet(uiLvInfo._vsRoleName, _vsRoleInfo._roleName);
             }
         }
         protected override Game_TileMap loadMap(Data_Map customMap = null, bool countGen = true)
@@ -317,7 +317,7 @@ namespace JalmeDex
         private void needRecoveryVSRole()
         {
             var deadPos = _vsRole.rTrans.position;
-            delayCallLite(5, () =>
+            CommonCode.Ex.delayCallLite(5, () =>
             {
                 if (this == null)
                 {

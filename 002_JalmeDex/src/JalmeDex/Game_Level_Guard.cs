@@ -7,8 +7,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 
 using CommonCode;
-using tools.tk2d;
-using tools.ex;
 using Spine;
 
 using DG.Tweening;

@@ -1,4 +1,3 @@
-using AutoStory;
 using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;

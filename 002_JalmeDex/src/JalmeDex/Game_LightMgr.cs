@@ -7,6 +7,7 @@ using UnityEngine;
 namespace JalmeDex {
     //灯光管理
     public class Game_LightMgr : MonoBehaviour {
+        public static Game_LightMgr Inst { get { return Glb<Game_LightMgr>.Inst; } }
 
         [SerializeField]
         private LightState[] _defLightState;

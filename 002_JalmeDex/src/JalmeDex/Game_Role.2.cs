@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using AudioT;
-using JalmeDex.Season7;
-using JalmeDex.SeasonProperty;
 using Spine.Unity;
 using UnityEngine;
 
@@ -689,7 +686,7 @@ namespace JalmeDex
 					refreshRtSkin();
 				}
 				this.reCalRoleData();
-				notify(NotifyNames.msg_on_roleEquipsChange);
+				notify("msg_on_roleEquipsChange");
 				return;
 			}
 
@@ -705,7 +702,7 @@ namespace JalmeDex
 					refreshRtSkin();
 				}
 				this.reCalRoleData();
-				notify(NotifyNames.msg_on_roleEquipsChange);
+				notify("msg_on_roleEquipsChange");
 				return;
 			}
 
@@ -743,7 +740,7 @@ namespace JalmeDex
 
 			//更新血量比例
 			getFData().setProp( eRolePropType.rtAngry, getFData().getProp( eRolePropType.angry, this) * hpRate);
-			notify(NotifyNames.msg_on_roleEquipsChange);
+			notify("msg_on_roleEquipsChange");
 
 			var newSkill = this._rtSkills.Find((val) =>
 			{

@@ -9,7 +9,6 @@ using Rewired;
 using Sirenix.OdinInspector;
 using SolarEngine;
 using SolarEngine.SouceCode;
-using SolarEngineLog;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
@@ -1058,8 +1057,8 @@ namespace JalmeDex
         
         #region buff
 
-        public Game_RoleBuff addBuff(GameObject pfb, Game_Role caster, Game_RoleSkill castSkill, int exPower,
-            float exTime, bool canPassOn = true, bool ignoreImmortal = false, int exOverLap = 0, bool noReflect = false,
+        public Game_RoleBuff addBuff(GameObject pfb, Game_Role caster, Game_RoleSkill castSkill = null, int exPower = 0,
+            float exTime = 0f, bool canPassOn = true, bool ignoreImmortal = false, int exOverLap = 0, bool noReflect = false,
             Action<Game_RoleBuff> onEndCallBack = null, params object[] exData)
         {
             // Casters this role is immune to get no buff and return null. Otherwise the buff is

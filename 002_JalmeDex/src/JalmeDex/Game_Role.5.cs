@@ -34,9 +34,9 @@ namespace JalmeDex
             float overFlowHp = resHP - maxHp;
             // Clamp order matters: min to the cap first, then max to 1. If the cap is below 1
             // while noDead is set, the result is still 1.
-            resHP = noDead ? max(min(resHP, maxHp), 1) : min(resHP, maxHp);
+            resHP = noDead ? CommonCode.Ex.max(CommonCode.Ex.min(resHP, maxHp), 1) : CommonCode.Ex.min(resHP, maxHp);
             Ex.setProp(d, eRolePropType.rtHp, resHP, false);
-            return max(overFlowHp, 0);
+            return CommonCode.Ex.max(overFlowHp, 0);
         }
         /// <summary>
         /// The effective max HP is the hp prop reduced by reserved fractions. Each reserve is
@@ -46,7 +46,7 @@ namespace JalmeDex
         {
             var d = getFData(false);
             float maxHp = Ex.getProp(d, eRolePropType.hp, this);
-            float manaKeep = min(Ex.getProp(d, eRolePropType.manaKeep, this), 1f);
+            float manaKeep = CommonCode.Ex.min(Ex.getProp(d, eRolePropType.manaKeep, this), 1f);
 
             // A manaKeep above the epsilon takes priority over keepHp, so the two reserves never
             // both apply here. _keepHp is subtracted on every path.
@@ -60,27 +60,27 @@ namespace JalmeDex
                     // If manaKeep plus _keepHp reaches 1 or more, the product is zero or negative,
                     // and the max below lifts it to 1.
                     maxHp *= (1 - manaKeep - _keepHp);
-                    maxHp = max(maxHp, 1);
+                    maxHp = CommonCode.Ex.max(maxHp, 1);
                 }
                 else
                 {
                     maxHp *= (1 - _keepHp);
-                    maxHp = max(maxHp, 1);
+                    maxHp = CommonCode.Ex.max(maxHp, 1);
                 }
             }
             else
             {
                 // Example: hp 200, keepHp 0.5, _keepHp 0 gives 100.
-                var keepHp = min(Ex.getProp(d, eRolePropType.keepHp, this), 1);
+                var keepHp = CommonCode.Ex.min(Ex.getProp(d, eRolePropType.keepHp, this), 1);
                 if (keepHp > 0.0001f)
                 {
                     maxHp *= (1 - keepHp - _keepHp);
-                    maxHp = max(maxHp, 1);
+                    maxHp = CommonCode.Ex.max(maxHp, 1);
                 }
                 else
                 {
                     maxHp *= (1 - _keepHp);
-                    maxHp = max(maxHp, 1);
+                    maxHp = CommonCode.Ex.max(maxHp, 1);
                 }
             }
 
@@ -95,20 +95,20 @@ namespace JalmeDex
         {
             var d = getFData(false);
             float maxMana = Ex.getProp(d, eRolePropType.mana, this);
-            float manaKeep = min(Ex.getProp(d, eRolePropType.manaKeep, this), 1);
+            float manaKeep = CommonCode.Ex.min(Ex.getProp(d, eRolePropType.manaKeep, this), 1);
             if (manaKeep > 0.0001f)
             {
                 maxMana *= (1 - manaKeep);
             }
             else
             {
-                var keepMana = min(Ex.getProp(d, eRolePropType.keepMana, this), 1);
+                var keepMana = CommonCode.Ex.min(Ex.getProp(d, eRolePropType.keepMana, this), 1);
                 maxMana *= (1 - keepMana);
             }
             var rtMana = Ex.getProp(d, eRolePropType.rtMana, this);
             // If mana already sits above a newly lowered cap, even a positive addMana gives a
             // negative delta. That is reported as a cost, and mana drops to the cap.
-            var newRtMana = min(rtMana + addMana, maxMana);
+            var newRtMana = CommonCode.Ex.min(rtMana + addMana, maxMana);
             
             // addMana is replaced by the change actually applied, so the notify reports what was
             // really spent rather than the amount requested.
@@ -118,7 +118,7 @@ namespace JalmeDex
                 notify("msg_on_manaCost", this, this, null, -addMana);
             }
             // The stored value is floored at 0. The notify above still uses the unfloored delta.
-            Ex.setProp(d, eRolePropType.rtMana, max(newRtMana, 0), false);
+            Ex.setProp(d, eRolePropType.rtMana, CommonCode.Ex.max(newRtMana, 0), false);
         }
         
         /// <summary>
@@ -130,7 +130,7 @@ namespace JalmeDex
             var d = getFData(false);
             float maxVal = Ex.getProp(d, eRolePropType.manaShield, this);
             var rtVal = Ex.getProp(d, eRolePropType.rtManaShield, this);
-            var newRtVal = min(rtVal + addVal, maxVal);
+            var newRtVal = CommonCode.Ex.min(rtVal + addVal, maxVal);
             addVal = newRtVal - rtVal;
             if (addVal < 0)
             {
@@ -180,7 +180,7 @@ namespace JalmeDex
                 // 0.1 gives 1 HP.
                 var props = hpRestore * maxHp * rGameDTime;
                 rtHp += props;
-                rtHp = max(rtHp, -1);
+                rtHp = CommonCode.Ex.max(rtHp, -1);
                 // AddRtHPTo uses noDead, so natural regeneration also lifts any HP below 1 up to
                 // 1.
                 float overflowHp = AddRtHPTo(rtHp);
@@ -263,8 +263,8 @@ namespace JalmeDex
             var d = getFData(false);
             float maxThunderPower = Ex.getProp(d, eRolePropType.thunderPower, this);
             var rtThunderPower = Ex.getProp(d, eRolePropType.rtThunderPower, this);
-            var newRtThunderPower = min(rtThunderPower + addThunderPower, maxThunderPower);
-            Ex.setProp(d, eRolePropType.rtThunderPower, max(newRtThunderPower, 0), false);
+            var newRtThunderPower = CommonCode.Ex.min(rtThunderPower + addThunderPower, maxThunderPower);
+            Ex.setProp(d, eRolePropType.rtThunderPower, CommonCode.Ex.max(newRtThunderPower, 0), false);
         }
         /// <summary>
         /// Charging only happens when out of battle is over, that is, when _outBattleTime &lt;= 0.
@@ -339,7 +339,7 @@ namespace JalmeDex
             // initial hp, rounded.
             if (_uiStatus == null && rIsAlive && curHpRate > 0)
             {
-                int numVal = round(Ex.getProp(_initData, eRolePropType.hp, this) / 3);
+                int numVal = CommonCode.Ex.round(Ex.getProp(_initData, eRolePropType.hp, this) / 3);
                 var parentUI = _misc._uiStatus;
                 float height = _misc._stateHeight;
                 //非普通怪
@@ -442,11 +442,11 @@ namespace JalmeDex
 
             if (Game_Level.rwInst && this == Game_Level.rwInst.rPlayer)
             {
-                Singleton<NotifyManager>.I.Call(ENotify.PlayerHpState, hasShield, showMana, showAngry, showShiledInMana, showGoldenAngry, showThunderPower, showHpShield, showThunderLock);
+                Shimmer.Singleton<NotifyManager>.I.Call(ENotify.PlayerHpState, hasShield, showMana, showAngry, showShiledInMana, showGoldenAngry, showThunderPower, showHpShield, showThunderLock);
             }else
             {
                 //--- 外部调用刷新按钮
-                Singleton<NotifyManager>.I.Call(ENotify.MonsterHpState, (int)2, this);
+                Shimmer.Singleton<NotifyManager>.I.Call(ENotify.MonsterHpState, (int)2, this);
             }
         }
 
@@ -750,8 +750,8 @@ namespace JalmeDex
                 GameObject obj = UnityEngine.Object.Instantiate(stackPfb, _misc._arrowStack);
                 var curTrans = obj.transform;
                 curTrans.localScale *= 0.5f;
-                curTrans.localPosition = new Vector3(rand(-0.3f, 0.3f), rand(-0.3f, 0.3f));
-                curTrans.right = rotateY(rotateZ(dir, rand(-10, 10)), rand(-10, 10));
+                curTrans.localPosition = new Vector3(CommonCode.Ex.rand(-0.3f, 0.3f), CommonCode.Ex.rand(-0.3f, 0.3f));
+                curTrans.right = CommonCode.Ex.rotateY(CommonCode.Ex.rotateZ(dir, CommonCode.Ex.rand(-10, 10)), CommonCode.Ex.rand(-10, 10));
                 _arrowInStack.Enqueue(obj);
                 _stackTimeStamp = 15;
                 resultIns.Add(obj);
@@ -912,7 +912,7 @@ namespace JalmeDex
                 Game_GlbRtData.clearRoleConditionData(this);
                 // Destruction is delayed slightly so other callers this frame can still reach the
                 // object.
-                delayCallLite(0.01f, delegate
+                CommonCode.Ex.delayCallLite(0.01f, delegate
                 {
                     if (this != null)
                         base.gameObject.safeDestory();

@@ -11,7 +11,6 @@ using CommonCode;
 
 namespace JalmeDex
 {
-    using FData = FData_Cell;
     public partial class Game_Role : Game_Cell
     {
         public void disappear(bool b = true)
@@ -765,7 +764,7 @@ namespace JalmeDex
             get { return _actionSkill; }
             set { _actionSkill = value; }
         }
-        public bool action(Game_RoleSkill skill, Game_Role target, bool isForceAction = false)
+        public bool action(Game_RoleSkill skill, Game_Role target = null, bool isForceAction = false)
         {
             if (rBaseSkill != skill && skill != null)
             {
@@ -892,7 +891,7 @@ namespace JalmeDex
 
         IEnumerator coSkillAction(Game_RoleSkill skill, Game_Role target)
         {
-            if (skill.getFormType() == SkillForm.BaseSkill)
+            if (skill.getFormType() == eRoleSkill_FormType.none)
             {
                 var copyAction = skill.getCopyAction(target);
                 if (copyAction != null)

@@ -7,9 +7,7 @@ using System.Linq;
 using Spine;
 using DG.Tweening;
 using System;
-using CommonCode.Collision;
 using Spine.Unity;
-using cfg;
 
 namespace JalmeDex
 {

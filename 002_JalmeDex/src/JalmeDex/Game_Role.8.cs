@@ -8,9 +8,6 @@ using DG.Tweening;
 using UnityEngine;
 using DG.Tweening.Core;
 using Spine;
-using CMD = CommonCode.CMD;
-using SkillData = JalmeDex.SkillData;
-using eLockState = CommonCode.eLockState;
 
 namespace JalmeDex
 {
@@ -43,18 +40,6 @@ namespace JalmeDex
 		private Dictionary<string, int> spSuits = new Dictionary<string, int>();
 
 		public Dictionary<string, int> rwBuffResistByTag = new Dictionary<string, int>(3);
-
-		private struct stColorInfo
-		{
-			public Color color;
-			public int ID;
-
-			public stColorInfo(Color c, int num)
-			{
-				color = c;
-				ID = num;
-			}
-		}
 
 		private class TempBaseSkillData
 		{

@@ -7,7 +7,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using JalmeDex.UI;
 
 namespace JalmeDex
 {

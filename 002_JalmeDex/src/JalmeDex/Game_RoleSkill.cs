@@ -998,7 +998,7 @@ namespace JalmeDex
         {
             return _runes;
         }
-        public virtual void setRuneData(object[] runeData, int exPower)
+        public virtual void setRuneData(object[] runeData, int exPower = 0)
         {
             _runes = runeData;
             _baseData = null;
@@ -1413,6 +1413,21 @@ namespace JalmeDex
         public virtual bool isActionDeadSkill()
         {
             return isDeadTriggerSkill() && !_isNoActionDeadSkill;
+        }
+
+        // vector sum and scale used to place the skill areas
+        protected static Vector3 V3_add(params Vector3[] vecs)
+        {
+            Vector3 sum = Vector3.zero;
+            foreach (var v in vecs)
+            {
+                sum += v;
+            }
+            return sum;
+        }
+        protected static Vector3 V3_multi(Vector3 v, float scale)
+        {
+            return v * scale;
         }
 
         public float getAtkDis()
@@ -2211,7 +2226,7 @@ namespace JalmeDex
             }
         }
 
-        public void fireEvts(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
+        public void fireEvts(string key, Game_Role role, Game_Role target = null, Game_RoleSkill skill = null, params object[] exData)
         {
             if (rEvtCount < 1) return;
             // A disabled skill fires no events.

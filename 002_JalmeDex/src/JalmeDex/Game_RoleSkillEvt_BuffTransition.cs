@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using CommonCode;
-using MiroTec.cfg;
 using UnityEngine;
 
 namespace JalmeDex
 {
-	using manager;
 	public class Game_RoleSkillEvt_BuffTransition : Game_RoleSkillEvt
 	{
 		[Serializable]

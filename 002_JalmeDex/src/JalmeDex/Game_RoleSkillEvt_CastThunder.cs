@@ -2,7 +2,6 @@ using System.Collections;
 using CommonCode;
 using UnityEngine;
 using System.Collections.Generic;
-using JalmeDex.UI.BattleMain;
 using DG.Tweening;
 
 

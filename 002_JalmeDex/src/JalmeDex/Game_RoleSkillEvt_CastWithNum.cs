@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CommonCode;
-using JalmeDex.UI.BattleMain;
 using UnityEngine;
 
 namespace JalmeDex

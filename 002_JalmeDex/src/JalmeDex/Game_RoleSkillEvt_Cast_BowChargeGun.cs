@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using CommonCode;
 using DG.Tweening;
-using JalmeDex.UI.BattleMain;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

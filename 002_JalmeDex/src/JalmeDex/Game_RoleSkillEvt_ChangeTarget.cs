@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
 using Spine.Unity;
-using UI;
 using UnityEngine;
 
 namespace JalmeDex {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnitySampleAssets.CrossPlatformInput;
 using DG.Tweening;
 using CommonCode;
 using Rewired;
-using JalmeDex.UI;
 
 
 namespace JalmeDex

@@ -2,11 +2,9 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using SgLib;
 using CommonCode;
 using Spine;
 using Spine.Unity;
-using Solo;
 
 namespace JalmeDex
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using DG.Tweening;
 using CommonCode;
-using JalmeDex.UI;
 
 namespace JalmeDex
 {

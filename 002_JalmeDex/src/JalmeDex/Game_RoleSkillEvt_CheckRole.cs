@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
 using CommonCode;
-using Arrow2D;
 
 namespace JalmeDex
 {

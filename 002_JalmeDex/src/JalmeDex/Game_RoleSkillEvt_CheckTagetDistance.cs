@@ -1,6 +1,5 @@
 using UnityEngine;
 using CommonCode;
-using Arrow2D;
 
 namespace JalmeDex
 {

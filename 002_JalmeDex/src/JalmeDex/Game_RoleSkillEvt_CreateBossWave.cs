@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using JalmeDex.UI;
 using UnityEngine;
-using Game;
 using UnityEngine.Profiling;
 using Season4;
 

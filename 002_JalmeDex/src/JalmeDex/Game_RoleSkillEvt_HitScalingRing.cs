@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using JalmeDex.Data;
 using UnityEngine;
 
 namespace JalmeDex

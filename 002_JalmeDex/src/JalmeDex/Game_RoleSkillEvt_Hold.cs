@@ -2,7 +2,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using JalmeDex.Data;
 using UnityEngine;
 using UnityEngine.Serialization;
 

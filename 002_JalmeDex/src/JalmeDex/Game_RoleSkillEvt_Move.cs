@@ -28,11 +28,11 @@ namespace JalmeDex
         /// Subscribes to start, end, the shared end key and skill-data messages.
         /// </summary>
         void Awake() {
-            _onKey = _keyOnStart + " " + _keyOnEnd + " " + _key_end + " " + Define.ksMsg_setSkillData;
+            _onKey = _keyOnStart + " " + _keyOnEnd + " " + _key_end + " " + "msg_setSkillData";
         }
 
         public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData) {
-            if(key == Define.ksMsg_setSkillData) {
+            if(key == "msg_setSkillData") {
                 // Skill data can override the move direction; a start key later resets it to the
                 // role's facing.
                 _dir = CommonCode.Ex.getVal(exData, 0, _dir);

@@ -19,12 +19,12 @@ namespace JalmeDex
         float _moveSpeed;
 
         void Awake() {
-            _onKey = _keyOnStart + " " + _keyOnEnd + " " + _key_end + " " + Define.ksMsg_setSkillData;
+            _onKey = _keyOnStart + " " + _keyOnEnd + " " + _key_end + " " + "msg_setSkillData";
         }
 
         public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData) {
             CommonCode.Ex.log("move evt " + key + ":" + _keyOnStart, Color.red);
-            if(key == Define.ksMsg_setSkillData) {
+            if(key == "msg_setSkillData") {
                 _dir = CommonCode.Ex.getVal(exData, 0, _dir);
             } else if(key == _keyOnStart) {
                 // Without a target the dash never starts.

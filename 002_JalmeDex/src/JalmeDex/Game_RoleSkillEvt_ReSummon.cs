@@ -1,18 +1,12 @@
 using DG.Tweening;
 using UnityEngine;
 
-using Script.Scene;
-using FreeSpace;
 using Sirenix.OdinInspector;
-using static XAsset.Downloader;
 using UnityEngine.U2D;
 using Vectrosity;
-using SuperScrollView.Scripts.Utils;
 
 using JalmeDex;
 using LitJson;
-using XAsset;
-using TsiU;
 using CommonCode;
 
 namespace JalmeDex

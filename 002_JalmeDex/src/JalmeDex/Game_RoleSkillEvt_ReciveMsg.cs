@@ -6,7 +6,6 @@ using Sirenix.OdinInspector;
 using CommonCode;
 using JsonFx.Json;
 using TMPro;
-using UI;
 using UnityEngine;
 
 

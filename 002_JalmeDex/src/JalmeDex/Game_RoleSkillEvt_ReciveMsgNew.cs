@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Rewired;
 using TMPro;
-using UI;
 using UnityEngine;
 using CommonCode;
 

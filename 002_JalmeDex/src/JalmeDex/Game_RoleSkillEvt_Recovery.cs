@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rewired;
 using CommonCode;
 using TMPro;
-using UI;
 using UnityEngine;
 
 namespace JalmeDex

@@ -1,7 +1,6 @@
 using Rewired;
 using CommonCode;
 using TMPro;
-using UI;
 using UnityEngine;
 
 namespace JalmeDex

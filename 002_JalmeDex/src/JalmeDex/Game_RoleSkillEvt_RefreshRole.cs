@@ -2,7 +2,6 @@ using System;
 using Rewired;
 using CommonCode;
 using TMPro;
-using UI;
 using UnityEngine;
 
 namespace JalmeDex

@@ -2,21 +2,16 @@ using System;
 using DG.Tweening;
 using UnityEngine;
 
-using Script.Scene;
-using FreeSpace;
 using Sirenix.OdinInspector;
-using static XAsset.Downloader;
 using UnityEngine.U2D;
 using Vectrosity;
-using SuperScrollView.Scripts.Utils;
 
 using JalmeDex;
 using LitJson;
-using XAsset;
-using TsiU;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using JsonFx.Json;
+using CommonCode;
 
 namespace JalmeDex
 {

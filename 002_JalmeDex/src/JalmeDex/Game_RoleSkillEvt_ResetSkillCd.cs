@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using CommonCode;
-using TsiU;
 using JalmeDex;
 
 namespace JalmeDex

@@ -3,7 +3,6 @@ using Season7;
 using Spine.Unity;
 using UnityEngine;
 using CommonCode;
-using Global;
 using Rewired;
 
 namespace JalmeDex

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CommonCode;
-using ListExtension;
 
 namespace JalmeDex
 {

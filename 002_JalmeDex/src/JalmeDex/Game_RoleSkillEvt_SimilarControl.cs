@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
-using ListExtension;
 using System.Runtime.CompilerServices;
 
 namespace JalmeDex

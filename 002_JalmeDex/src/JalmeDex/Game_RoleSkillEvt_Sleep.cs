@@ -1,7 +1,6 @@
 using UnityEngine;
 using CommonCode;
 using System.Runtime.CompilerServices;
-using ListExtension;
 
 namespace JalmeDex
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
 using System.Runtime.CompilerServices;
-using ListExtension;
 
 namespace JalmeDex
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using CommonCode;
 using System.Runtime.CompilerServices;
-using ListExtension;
 using System.Collections;
 using System.Security.Policy;
 

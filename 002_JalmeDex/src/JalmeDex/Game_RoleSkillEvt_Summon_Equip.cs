@@ -75,7 +75,7 @@ namespace JalmeDex
 
             // A summonType from 1 to typeList.Length picks a rune variant named base name plus
             // suffix. If no variant matches, the base prefab is used.
-            int skillType = getPropInt(_summonSkill.rRunData, eRoleSkillPropType.summonType, true);
+            int skillType = JalmeDex.Ex.getPropInt(_summonSkill.rRunData, eRoleSkillPropType.summonType, true);
             RefGameObject[] runeSummonList = null;
             var summonEvt = _summonSkill.GetComponent<Game_RoleSkillEvt_Summon>();
             if (summonEvt != null)

@@ -62,7 +62,7 @@ namespace JalmeDex
         {
             RefGameObject rpfb = fhu.randChoose();
             GameObject pfb = null;
-            int skillType = getPropInt(skill.rRunData, eRoleSkillPropType.summonType, true);
+            int skillType = JalmeDex.Ex.getPropInt(skill.rRunData, eRoleSkillPropType.summonType, true);
             if (_runeSummonList.Length > 0 && skillType > 0 && skillType <= typeList.Length)
             {
                 //召唤物路径

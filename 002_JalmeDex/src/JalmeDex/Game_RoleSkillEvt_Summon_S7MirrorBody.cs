@@ -2,11 +2,9 @@ using CommonCode;
 
 using DG.Tweening;
 
-using FMODAsset;
 
 using Sirenix.OdinInspector;
 
-using JalmeDex.Season7;
 
 using Spine;
 

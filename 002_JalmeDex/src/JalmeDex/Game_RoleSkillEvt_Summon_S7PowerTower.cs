@@ -1,6 +1,5 @@
 using CommonCode;
 
-using JalmeDex.Season7;
 
 using System.Collections;
 using System.Collections.Generic;

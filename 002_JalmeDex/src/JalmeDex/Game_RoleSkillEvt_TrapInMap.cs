@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
-using Solo.MOTD_Evt_Base;
 
 namespace JalmeDex
 {

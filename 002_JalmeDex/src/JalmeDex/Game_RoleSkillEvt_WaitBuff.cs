@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
-using Solo.MOTD_Evt_Base;
 
 namespace JalmeDex
 {

@@ -1,5 +1,4 @@
 using CommonCode;
-using SDK.Lib;
 using UnityEngine;
 
 namespace JalmeDex

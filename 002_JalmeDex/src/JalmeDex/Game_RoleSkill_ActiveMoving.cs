@@ -24,7 +24,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eRoleSkillFormType.Passive)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -38,7 +38,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.Passive)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
             }

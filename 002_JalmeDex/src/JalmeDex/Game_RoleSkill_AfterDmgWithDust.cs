@@ -20,7 +20,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eRoleSkillFormType.Passive)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -46,7 +46,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.Passive)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
             }

@@ -57,7 +57,7 @@ namespace JalmeDex
         {
             // In a non-normal form type the skill is always usable, skipping the disable flag,
             // cooldown and mana checks.
-            if(getFormType()!=eRoleSkillFormType.normal)
+            if(getFormType()!=eRoleSkill_FormType.none)
                 return true;
 
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -77,7 +77,7 @@ namespace JalmeDex
         //使用此技能
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.normal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null, false))
                     return false;

@@ -61,7 +61,7 @@ namespace JalmeDex
         //此技能能否使用
         public override bool canUse()
         {
-            if (getFormType() != eRoleSkillFormType.normal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -81,7 +81,7 @@ namespace JalmeDex
         //使用此技能
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.normal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null, false))
                     return false;

@@ -51,7 +51,7 @@ namespace JalmeDex
         {
             // Only the AI normal-attack form is gated by the disable flag, cooldown and mana;
             // every other form is always usable here.
-            if (getFormType()!= eRoleSkillType.aiNormalAtk)
+            if (getFormType()!= eRoleSkill_FormType.none)
                 return true;
             if (Ex.getProp(_role.getFData(false), eRolePropType.disableActionSkill, _role) > 0.5f)
                 return false;
@@ -64,7 +64,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillType.aiNormalAtk)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null)) return false;
                 return true;

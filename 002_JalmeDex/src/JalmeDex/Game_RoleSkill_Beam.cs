@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
 using DG.Tweening;
-using static JaldeRel.SdkManager.OldSyncData;
 using Sirenix.OdinInspector;
 
 namespace JalmeDex {
@@ -86,7 +85,7 @@ namespace JalmeDex {
         }
 
         public override bool canUse() {
-            if(getFormType() != eRoleSkillFormType.equip) {
+            if(getFormType() != eRoleSkill_FormType.none) {
                 return true;
             }
             if(_role.getFData(false).getProp(eRolePropType.disableActionSkill, _role) > 0.5f) {
@@ -104,7 +103,7 @@ namespace JalmeDex {
         public override bool use(bool isKeyDown = true, params object[] msgData) {
             // Non-equip skills go straight to the role action; only equip-form skills run the
             // condition and AI direction logic below.
-            if(isKeyDown && getFormType() != eRoleSkillFormType.equip) {
+            if(isKeyDown && getFormType() != eRoleSkill_FormType.none) {
                 if(!_role.action(this)) {
                     return false;
                 }

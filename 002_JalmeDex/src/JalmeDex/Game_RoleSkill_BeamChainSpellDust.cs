@@ -51,7 +51,7 @@ namespace JalmeDex
         /// </summary>
         public override bool canUse()
         {
-            if (getFormType() != eFormType.manual)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -78,7 +78,7 @@ namespace JalmeDex
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
             // 非手动技能模式用按键使用仍然使用AI释放
-            if (getFormType() != eFormType.manual)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

@@ -73,7 +73,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eFormType.manual)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -99,7 +99,7 @@ namespace JalmeDex
         /// </summary>
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (isKeyDown && getFormType() != eFormType.manual)
+            if (isKeyDown && getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

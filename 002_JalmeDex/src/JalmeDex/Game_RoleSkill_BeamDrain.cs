@@ -53,7 +53,7 @@ namespace JalmeDex {
 		/// Only AI-driven roles are gated here; for other forms the check is left to _role.action.
 		/// </summary>
 		public override bool canUse() {
-			if (getFormType() == eRoleFormType.ai) {
+			if (getFormType() == eRoleSkill_FormType.none) {
 				if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
 					return false;
 				
@@ -68,7 +68,7 @@ namespace JalmeDex {
 		/// it; non-AI roles always go through _role.action and ignore isKeyDown.
 		/// </summary>
 		public override bool use(bool isKeyDown=true, params object[] msgData) {
-			if (getFormType() != eRoleFormType.ai) {
+			if (getFormType() != eRoleSkill_FormType.none) {
 				if (!_role.action(this))
 					return false;
 				return true ;

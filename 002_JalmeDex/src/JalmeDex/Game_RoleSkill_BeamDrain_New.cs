@@ -49,7 +49,7 @@ namespace JalmeDex {
 		}
 
 		public override bool canUse() {
-			if (getFormType() == eRoleFormType.ai) {
+			if (getFormType() == eRoleSkill_FormType.none) {
 				if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
 					return false;
 				
@@ -60,7 +60,7 @@ namespace JalmeDex {
 		}
 
 		public override bool use(bool isKeyDown=true, params object[] msgData) {
-			if (getFormType() != eRoleFormType.ai) {
+			if (getFormType() != eRoleSkill_FormType.none) {
 				if (!_role.action(this))
 					return false;
 				return true;

@@ -19,7 +19,7 @@ namespace JalmeDex {
 		public override bool isActionSkill() { return false; }
 
 		public override bool canUse() {
-			if (getFormType() == eRoleFormType.ai) {
+			if (getFormType() == eRoleSkill_FormType.none) {
 				// Mana is only required to switch on; turning off while active is always allowed.
 				if (_coProcess == null)
 					if (!isManaOk()) return false;
@@ -34,7 +34,7 @@ namespace JalmeDex {
 		}
 
 		public override bool use(bool isKeyDown=true, params object[] msgData) {
-			if (getFormType() != eRoleFormType.ai) {
+			if (getFormType() != eRoleSkill_FormType.none) {
 				if (!_role.action(this))
 					return false;
 				return true ;

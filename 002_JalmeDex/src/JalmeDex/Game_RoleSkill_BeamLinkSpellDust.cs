@@ -1,5 +1,4 @@
 using CommonCode;
-using JalmeDex.SpellDust;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -61,7 +60,7 @@ namespace JalmeDex
         {
             // Only the sticky form runs the toggle logic below; any other form is always usable
             // here and defers to the role's action.
-            if (getFormType() != (int)eRoleSkillFormType.sticky)//连携型的检测
+            if (getFormType() != eRoleSkill_FormType.none)//连携型的检测
             {
                 return true;
             }
@@ -85,7 +84,7 @@ namespace JalmeDex
         //skillFormType=0
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != (int)eRoleSkillFormType.sticky)//连携型的检测
+            if (getFormType() != eRoleSkill_FormType.none)//连携型的检测
             {
                 if (!_role.action(this))
                 {

@@ -67,7 +67,7 @@ namespace JalmeDex {
 		public override bool isActionSkill() { return true; }
 		public override bool canUse() {
 			// Non-player forms skip the disable, cooldown and mana checks.
-			if(getFormType() != eRoleFormType.player) {
+			if(getFormType() != eRoleSkill_FormType.none) {
 				return true;
 			}
 
@@ -77,7 +77,7 @@ namespace JalmeDex {
 			return true;
 		}
 		public override bool use(bool isKeyDown, params object[] msgData) {
-			if(getFormType() != eRoleFormType.player) {
+			if(getFormType() != eRoleSkill_FormType.none) {
 				if(!_role.action(this)) { return false; }
 				return true;
 			}

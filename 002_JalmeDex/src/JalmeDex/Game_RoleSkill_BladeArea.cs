@@ -40,7 +40,7 @@ namespace JalmeDex {
 
 		public override bool isActionSkill() { return true; }
 		public override bool canUse() {
-			if (getFormType() == eSkillFormType.passive) return true;
+			if (getFormType() != eRoleSkill_FormType.none) return true;
 			if (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f) return false;
 			// Mana is only checked when turning on, so a use that switches the blades off is
 			// allowed even when mana is short.

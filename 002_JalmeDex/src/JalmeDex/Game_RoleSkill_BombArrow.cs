@@ -35,7 +35,7 @@ namespace JalmeDex {
 			updateCd();
 		}
 		public override bool canUse() {
-			if (getFormType() == eSkillFormType.passive) return true;
+			if (getFormType() != eRoleSkill_FormType.none) return true;
 			if (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f) return false;
 			if (!isCdOK()) return false;
 			if (!isManaOk()) return false;

@@ -72,7 +72,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             //被动技能返回true; 
-            if (getFormType() != eSkillFormType.active) 
+            if (getFormType() != eRoleSkill_FormType.none) 
                 return true;
 
             // The property is read as a flag; any value above 0.5 blocks this skill.
@@ -88,7 +88,7 @@ namespace JalmeDex
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
             //被动技能直接处理吧
-            if (getFormType() != eSkillFormType.active)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (_role.action(this, null) == false)
                     return false;

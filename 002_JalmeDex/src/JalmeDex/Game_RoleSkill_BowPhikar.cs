@@ -87,7 +87,7 @@ namespace JalmeDex
         }
         public override bool canUse()
         {
-            if (getFormType() != eSkillFormType.active)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
             // Mana only gates starting; while running, a second use stops the skill, so that press
             // needs no mana.
@@ -103,7 +103,7 @@ namespace JalmeDex
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
             //被动技能直接处理吧
-            if (getFormType() != eSkillFormType.active)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (_role.action(this, null) == false)
                     return false;

@@ -77,7 +77,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             // Forms other than run data skip every cost and cooldown check.
-            if (getFormType() != eFormType.rt_RunData)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -99,7 +99,7 @@ namespace JalmeDex
         // 使用技能
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.rt_RunData)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null, false))
                 {

@@ -48,7 +48,7 @@ namespace JalmeDex
         // 是否允许使用
         public override bool canUse()
         {
-            if (getFormType() != eFormType.rt_RunData)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -65,7 +65,7 @@ namespace JalmeDex
         // isKeyDown(true-键盘按下; false-键盘放起)
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.rt_RunData)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 // 隐式数据, 范围无限
                 Ex.setProp(rBaseData, eRoleSkillPropType.atkDis, 1000);

@@ -55,7 +55,7 @@ namespace JalmeDex
         // 是否允许使用
         public override bool canUse()
         {
-            if (getFormType() != eFormType.rt_RunData)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -81,7 +81,7 @@ namespace JalmeDex
         // 使用技能
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.rt_RunData)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null, false))
                 {

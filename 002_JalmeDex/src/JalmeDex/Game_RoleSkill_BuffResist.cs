@@ -57,7 +57,7 @@ namespace JalmeDex
 		public override bool canUse()
 		{
 			if (this._isPassive) return false;
-			if (this.getFormType() != Game_RoleSkillManager.eUseType.actionSkill) return true;
+			if (this.getFormType() != eRoleSkill_FormType.none) return true;
 
 			if (!_keepAction)
 			{
@@ -73,7 +73,7 @@ namespace JalmeDex
 		{
 			if (this._isPassive) return true;
 
-			if (this.getFormType() != Game_RoleSkillManager.eUseType.actionSkill)
+			if (this.getFormType() != eRoleSkill_FormType.none)
 			{
 				if (!this._role.action(this)) return false;
 				return true;

@@ -25,7 +25,7 @@ namespace JalmeDex
 		// 使用判断
 		public override bool canUse()
 		{
-			if (this.getFormType() != Game_RoleSkillManager.eUseType.actionSkill) return true;
+			if (this.getFormType() != eRoleSkill_FormType.none) return true;
 			// Mana is only checked when no aura is running, so a skill that is already on can
 			// still be used in order to switch it off.
 			if(this._coBuffArea == null)
@@ -43,7 +43,7 @@ namespace JalmeDex
 		// 释放
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if (this.getFormType() != Game_RoleSkillManager.eUseType.actionSkill)
+			if (this.getFormType() != eRoleSkill_FormType.none)
 			{
 				// Outside action-skill form, attack distance is set to 1000 before acting, so
 				// range checks do not block it.

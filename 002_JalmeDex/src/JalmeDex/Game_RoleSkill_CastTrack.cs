@@ -65,7 +65,7 @@ namespace JalmeDex
 		// 使用判断
 		public override bool canUse()
 		{
-			if (this.getFormType() != Game_RoleSkillManager.eUseType.actionSkill) return true;
+			if (this.getFormType() != eRoleSkill_FormType.none) return true;
 			// 玩家被禁止行动技能状态判断
 			if (this._role.getFData().getProp(eRolePropType.disableActionSkill, this._role) > 0.5f) return false;
 			if (!this.isCdOK()) return false;
@@ -76,7 +76,7 @@ namespace JalmeDex
 		// 释放
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if (this.getFormType() != Game_RoleSkillManager.eUseType.actionSkill)
+			if (this.getFormType() != eRoleSkill_FormType.none)
 			{
 				if (!this._role.action(this)) return false;
 				return true;

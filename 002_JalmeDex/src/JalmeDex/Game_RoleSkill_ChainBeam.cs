@@ -50,7 +50,7 @@ namespace JalmeDex
         /// </summary>
         public override bool canUse()
         {            
-            if (getFormType() != eSkillFormType.type_default)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -77,7 +77,7 @@ namespace JalmeDex
         /// </summary>
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eSkillFormType.type_default)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

@@ -71,7 +71,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType()!=eSkillFormType.type_default)
+            if (getFormType()!=eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -96,7 +96,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown=true,params object[] msgData)
         {
-            if (getFormType()!=eSkillFormType.type_default)
+            if (getFormType()!=eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

@@ -66,7 +66,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             // Skills not in self form skip the disable, cooldown and mana checks.
-            if(getFormType()!=eSkillForm.self)
+            if(getFormType()!=eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -93,7 +93,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if(getFormType() != eSkillForm.self)
+            if(getFormType() != eRoleSkill_FormType.none)
             {
                 if(!_role.action(this))
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using cfg.Skill;
 using Sirenix.OdinInspector;
 using UnityEngine;
 
@@ -65,7 +64,7 @@ public class Game_RoleSkill_ChangeRoleState : Game_RoleSkill, IGame_RoleState
     #region run
     public override bool canUse()
     {
-        if (getFormType() != eFormType.self)
+        if (getFormType() != eRoleSkill_FormType.none)
         {
             return true;
         }
@@ -105,7 +104,7 @@ public class Game_RoleSkill_ChangeRoleState : Game_RoleSkill, IGame_RoleState
     // 当按下当前技能键时
     public override bool use(bool isKeyDown = true, params object[] msgData)
     {
-        if (getFormType() != eFormType.self)
+        if (getFormType() != eRoleSkill_FormType.none)
         {
             if (!_role.action(this))
             {

@@ -1,6 +1,5 @@
 using System.Collections;
 using CommonCode;
-using cfg.Skill;
 using Sirenix.OdinInspector;
 using Spine;
 using UnityEngine;
@@ -82,7 +81,7 @@ public class Game_RoleSkill_Charge : Game_RoleSkill
         private bool _aiMode;
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.self)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using cfg.Fx;
-using cfg.Skill;
 using Sirenix.OdinInspector;
 using Spine;
 using UnityEngine;
@@ -77,7 +75,7 @@ namespace JalmeDex
         [SerializeField] private Game_RoleAudio _sndShout;
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.self)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

@@ -38,7 +38,7 @@ namespace JalmeDex
         {
             // Form skills skip the mana and cooldown checks and go straight to the role action in
             // use.
-            if (getFormType() != eRoleSkillFormType.common)           // 形态技能
+            if (getFormType() != eRoleSkill_FormType.none)           // 形态技能
                 return true;
             
             // Mana is checked only when the skill is off, so a second press that stops it still
@@ -52,7 +52,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.common)           // 形态技能
+            if (getFormType() != eRoleSkill_FormType.none)           // 形态技能
             {
                 if (!_role.action(this))
                     return false;

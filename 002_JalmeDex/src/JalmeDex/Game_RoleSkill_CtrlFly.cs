@@ -6,10 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using CommonCode;
-using JalmeDex.UI;
 using Spine;
 using DG.Tweening;
-using GameData;
 using Random = System.Random;
 
 #endregion
@@ -87,7 +85,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eSkillForm.click)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -119,7 +117,7 @@ namespace JalmeDex
         /// </summary>
         public override bool use(bool isKeyDown = true,params object[] msgData)
         {
-            if (getFormType() != eSkillForm.click)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

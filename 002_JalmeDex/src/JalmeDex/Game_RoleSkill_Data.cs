@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using CommonCode;
 using UnityEngine;
-using XFabric.PiscesFramework.Config;
 using Sirenix.OdinInspector;
 using CodeStage.AntiCheat.ObscuredTypes;
 

@@ -5,7 +5,7 @@ using DG.Tweening;
 using CommonCode;
 using CodeStage.AntiCheatToolkit;
 using static CommonCode.Ex;
-using static Game_ExFunc;
+using static JalmeDex.Game_ExFunc;
 
 namespace JalmeDex
 {
@@ -47,9 +47,9 @@ namespace JalmeDex
         {
             if (_role.rMainAttckSkill == null)
                 return false;
-            if (_mainSkillType != eRoleSkill_FormType.nil && _role.rMainAttckSkill.getFormType() != _mainSkillType)
+            if (_mainSkillType != eRoleSkill_FormType.none && _role.rMainAttckSkill.getFormType() != _mainSkillType)
                 return false;
-            if (find(_banSkill, (string val) => { return _role.rMainAttckSkill.name.Contains(val); }) != null)
+            if (CommonCode.Ex.find(_banSkill, (string val) => { return _role.rMainAttckSkill.name.Contains(val); }) != null)
                 return false;
             return true;
         }
@@ -73,8 +73,8 @@ namespace JalmeDex
             // is left alone.
             if (grid != null && grid.rwObj == _role)
                 grid.rwObj = null;
-            fireEvts(eSgPar.run, _role, target, this);
-            _role.notify(eMsg.msg_on_skillEvt, _role, target, this, eRoleSkillEvt.run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
             // -- 身体进入硬直
             _role.freeze(this, eRoleFreezeType.selfFreeeze, true, "none");
             // -- 身体不可见
@@ -198,7 +198,7 @@ namespace JalmeDex
                 // Each surviving clone restores 20% of max HP, capped at max. Example: mhp 1000
                 // with 3 clones gives 600.
                 var damageHp = mhp * 0.2f * _splitList.Count;
-                Ex.setProp(_role.getFData(false), eRolePropType.rtHp, min(damageHp, mhp));
+                Ex.setProp(_role.getFData(false), eRolePropType.rtHp, CommonCode.Ex.min(damageHp, mhp));
                 // 怒气值设为上限的90%
                 Ex.setProp(_role.getFData(false), eRolePropType.rtAngry, Ex.getProp(_role.getFData(false), eRolePropType.angry, _role) * 0.9f);
             }
@@ -220,7 +220,7 @@ namespace JalmeDex
             {
                 if (Check.isArenaPlayer(_role))
                 {
-                    Game_Level.rwInst.onMsg(eMsg.msg_on_kill, null, _role);
+                    Game_Level.rwInst.onMsg("msg_on_kill", null, _role);
                     _role.arena_kill(this, Vector3.up);
                 }
                 else
@@ -253,7 +253,7 @@ namespace JalmeDex
                     _hintTime = -1;
                     // Waits until the game is unpaused enough, so the kill is not processed while
                     // time is frozen.
-                    delayDoWhile(0.1f, (float val) => { return Time.timeScale > val; }, () => { kill(); });
+                    CommonCode.Ex.delayDoWhile(0.1f, (float val) => { return Time.timeScale > val; }, () => { kill(); });
                 }
                 else
                 {
@@ -268,8 +268,8 @@ namespace JalmeDex
                 _role.refreshRtSkin();
             _role.rwFakeKill = false;
             _role.rwIsKilled = false;
-            fireEvts(eSgPar.end, _role, null, this);
-            _role.notify(eMsg.msg_on_skillEvt, _role, null, this, eRoleSkillEvt.end);
+            fireEvts("end", _role, null, this);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
         #endregion
     }

@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using CommonCode;
-using static Game_ExFunc;
+using static JalmeDex.Game_ExFunc;
 using static CommonCode.Ex;
 
 namespace JalmeDex
@@ -33,7 +33,7 @@ namespace JalmeDex
         {
             // A form-type skill only queues itself, so the mana and cooldown checks apply to the
             // nil form alone.
-            if (getFormType() == eRoleSkill_FormType.nil)
+            if (getFormType() == eRoleSkill_FormType.none)
             {
                 // 使用状态不消耗魔法
                 if (_coProcess == null && !isManaOk(-1))
@@ -50,8 +50,8 @@ namespace JalmeDex
         }
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            log(" 图腾衣技能启动 ", Color.yellow);
-            if (getFormType() == eRoleSkill_FormType.nil)
+            CommonCode.Ex.log(" 图腾衣技能启动 ", Color.yellow);
+            if (getFormType() == eRoleSkill_FormType.none)
             {
                 if (!isKeyDown)
                     return false;
@@ -60,13 +60,13 @@ namespace JalmeDex
                     return false;
                 if (_coProcess != null)
                 {
-                    log(" 图腾衣技能关闭 0", Color.yellow);
+                    CommonCode.Ex.log(" 图腾衣技能关闭 0", Color.yellow);
                     stopAction(false);
                 }
                 else
                 {
-                    log(" 图腾衣技能启动 2", Color.yellow);
-                    fireEvts(eSgPar.ready, _role, null, this);
+                    CommonCode.Ex.log(" 图腾衣技能启动 2", Color.yellow);
+                    fireEvts("ready", _role, null, this);
                     StartCoroutine(_coProcess = coProcess());
                 }
                 return true;
@@ -98,7 +98,7 @@ namespace JalmeDex
             if (_delayTime > 0.0001f)
                 yield return new WaitForSeconds(_delayTime);
             // 开始
-            fireEvts(eSgPar.run, _role, null, this);
+            fireEvts("run", _role, null, this);
             // -1 makes the first loop iteration fire the events immediately.
             float timeStamp = -1;
             while (true)
@@ -136,7 +136,7 @@ namespace JalmeDex
                         }
 
                         // 通知 事件
-                        if (isNotNull(_key))
+                        if (CommonCode.Ex.isNotNull(_key))
                         {
                             // _key holds several event names separated by spaces.
                             var keys = _key.Split(' ');
@@ -171,7 +171,7 @@ namespace JalmeDex
                     }
 
                     // 通知 事件
-                    if (isNotNull(_key))
+                    if (CommonCode.Ex.isNotNull(_key))
                     {
                         var keys = _key.Split(' ');
                         foreach (var val in keys)
@@ -186,13 +186,13 @@ namespace JalmeDex
         /// </summary>
         public override void stopAction(bool isCancel)
         {
-            fireEvts(eSgPar.end, _role, null, this);
+            fireEvts("end", _role, null, this);
             if (_coProcess != null)
                 StopCoroutine(_coProcess);
             _coProcess = null;
             if (clearTempSkillOnStop)
                 _role.clearTempRepBaseSkill(this);
-            log(" 图腾衣技能关闭 ", Color.yellow);
+            CommonCode.Ex.log(" 图腾衣技能关闭 ", Color.yellow);
         }
 
         [SerializeField] bool clearTempSkillOnStop = false;

@@ -4,7 +4,7 @@ using DG.Tweening;
 using Spine;
 using CommonCode;
 using static CommonCode.Ex;
-using static Game_ExFunc;
+using static JalmeDex.Game_ExFunc;
 
 namespace JalmeDex
 {
@@ -35,7 +35,7 @@ namespace JalmeDex
         public override bool isActionSkill() { return true; }
         public override bool canUse()
         {
-            if (getFormType() == eRoleSkill_FormType.nil)
+            if (getFormType() == eRoleSkill_FormType.none)
             {
                 if (Ex.getProp(_role.getFData(false), eRolePropType.disableActionSkill, _role) > 0.5f)
                     return false;
@@ -52,7 +52,7 @@ namespace JalmeDex
         }
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() == eRoleSkill_FormType.nil)
+            if (getFormType() == eRoleSkill_FormType.none)
             {
                 if (!isKeyDown)
                     return false;
@@ -61,7 +61,7 @@ namespace JalmeDex
                 if (target == null) return false;
                 if (!isPosInRange(target))
                 {
-                    if (!isLocked("hint_outOfRange"))
+                    if (!CommonCode.Ex.isLocked("hint_outOfRange"))
                         popHintMsg("hint_outOfRange", _role.rHitPos, (Color)default, default, _role);
                     return false;
                 }
@@ -89,7 +89,7 @@ namespace JalmeDex
                 // s.
                 var time = _readyTime + _readyTime * modify;
                 if (time > 0)
-                    fireEvts(eSgPar.ready, _role, target, this);
+                    fireEvts("ready", _role, target, this);
                 while (time > 0)
                 {
                     _role.changeAni(_readyClipName, true);
@@ -109,11 +109,11 @@ namespace JalmeDex
                 _role.rwDir = dir.normalized;
             // 播放俯冲动作
             var track = _role.changeAni(_diveClipName, false);
-            assert(track, "change clip failed :" + _clipName);
+            CommonCode.Ex.assert(track, "change clip failed :" + _clipName);
             track.Event += (TrackEntry trackEntry, Spine.Event e) =>
             {
                 fireEvts(e.Data.Name, _role, target, this);
-                _role.notify(eMsg.msg_on_skillEvt, _role, target, this, e.Data.Name);
+                _role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
             };
             // The first second of the dive clip plays before the role becomes immune and
             // stealthed.
@@ -150,13 +150,13 @@ namespace JalmeDex
 
             // 播放动作
             track = _role.changeAni(_clipName, false);
-            assert(track, "change clip failed :" + _clipName);
-            fireEvts(eSgPar.run, _role, target, this);
-            _role.notify(eMsg.msg_on_skillEvt, _role, target, this, eRoleSkillEvt.run);
+            CommonCode.Ex.assert(track, "change clip failed :" + _clipName);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
             track.Event += (TrackEntry trackEntry, Spine.Event e) =>
             {
                 fireEvts(e.Data.Name, _role, target, this);
-                _role.notify(eMsg.msg_on_skillEvt, _role, target, this, e.Data.Name);
+                _role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
             };
             currentGrid = Game_TileMap.getStandGrid(_role.rTrans.position);
             // Claims the landing grid only when it is empty, so an occupant is never displaced.
@@ -169,8 +169,8 @@ namespace JalmeDex
         public override void stopAction(bool isCancel)
         {
             // Clears immunity and stealth, so an interrupted dive never leaves the role hidden.
-            fireEvts(eSgPar.end, _role, null, this, isCancel);
-            _role.notify(eMsg.msg_on_skillEvt, _role, null, this, eRoleSkillEvt.end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
             _role.rwIgnoreDamage = false;
             _role.rwStealth = false;
         }

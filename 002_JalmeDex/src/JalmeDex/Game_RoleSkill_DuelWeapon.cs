@@ -3,7 +3,7 @@ using System.Collections;
 using Spine;
 using CommonCode;
 using static CommonCode.Ex;
-using static Game_ExFunc;
+using static JalmeDex.Game_ExFunc;
 
 namespace JalmeDex
 {
@@ -33,7 +33,7 @@ namespace JalmeDex
         public override bool isActionSkill() { return true; }
         public override bool canUse()
         {
-            if (getFormType() == eRoleSkill_FormType.nil)
+            if (getFormType() == eRoleSkill_FormType.none)
             {
                 if (_role.rAi == null || _role.rAi.rwTarget == null)
                     return false;
@@ -50,7 +50,7 @@ namespace JalmeDex
         }
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() == eRoleSkill_FormType.nil)
+            if (getFormType() == eRoleSkill_FormType.none)
             {
                 if (!isKeyDown) return false;
 
@@ -90,7 +90,7 @@ namespace JalmeDex
                 _role.rwDir = dir.normalized;
             }
             // 播放第一个动作
-            var clipName = _useMainClip ? randGet(_mainClips) : randGet(_otherClips);
+            var clipName = _useMainClip ? CommonCode.Ex.randGet(_mainClips) : CommonCode.Ex.randGet(_otherClips);
             setSkillSpd(clipName);
             // Flipped after each use, so the next use starts with the other weapon set.
             _useMainClip = !_useMainClip;
@@ -107,7 +107,7 @@ namespace JalmeDex
                 for (int i = 0; i < repeatTimes; ++i)
                 {
                     _useMainClip = !_useMainClip;
-                    var track = _role.changeAni(_useMainClip ? randGet(_mainClips) : randGet(_otherClips), false);
+                    var track = _role.changeAni(_useMainClip ? CommonCode.Ex.randGet(_mainClips) : CommonCode.Ex.randGet(_otherClips), false);
                     if (track == null)
                         break;
                     track.TimeScale = getAniScale();
@@ -116,7 +116,7 @@ namespace JalmeDex
                     track.Event += (TrackEntry trackEntry, Spine.Event e) =>
                     {
                         fireEvts(e.Data.Name, _role, target, this);
-                        _role.notify(eMsg.msg_on_skillEvt, _role, target, this, e.Data.Name);
+                        _role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
                     };
                     // Middle repeats are cut at _repeatEndTime; the last one plays to the clip's
                     // end.
@@ -142,13 +142,13 @@ namespace JalmeDex
             // 结束后重置目标
             if (_reTargetOnEnd && _role.rAi != null)
                 _role.rAi.reTarget(null);
-            fireEvts(eSgPar.end, _role, target, this);
-            _role.notify(eMsg.msg_on_skillEvt, _role, target, this, eRoleSkillEvt.end);
+            fireEvts("end", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "end");
         }
         public override void stopAction(bool isCancel)
         {
-            fireEvts(eSgPar.end, _role, null, this, isCancel);
-            _role.notify(eMsg.msg_on_skillEvt, _role, null, this, eRoleSkillEvt.end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
         #endregion
     }

@@ -71,7 +71,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eSkillFormType.Normal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             if (Ex.getProp(_role.getFData(false), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -88,7 +88,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eSkillFormType.Normal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;

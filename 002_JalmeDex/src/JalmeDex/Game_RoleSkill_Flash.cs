@@ -52,7 +52,7 @@ namespace JalmeDex
 		public override bool canUse()
 		{
 			// 非战斗技能不作判定
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 				return true;
 			// 禁用了动作技能
 			if( _role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f )
@@ -68,7 +68,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown=true, params object[] msgData)
 		{
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				if(!_role.action(this))
 					return false;
@@ -464,7 +464,7 @@ namespace JalmeDex
 		public override bool canUse()
 		{
 			// 非战斗技能不作判定
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 				return true;
 			// 禁用了动作技能
 			if( _role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f )
@@ -483,7 +483,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown=true, params object[] msgData)
 		{
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				if(!_role.action(this))
 					return false;
@@ -582,7 +582,7 @@ namespace JalmeDex
 		public override bool canUse()
 		{
 			// 非战斗技能不作判定
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 				return true;
 			// cd检查
 			if(!isCdOK())
@@ -600,7 +600,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown=true, params object[] msgData)
 		{
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				if(!_role.action(this))
 					return false;
@@ -741,7 +741,7 @@ namespace JalmeDex
 		public override bool canUse()
 		{
 			// 非战斗技能不作判定
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 				return true;
 			// 禁用了动作技能
 			if( _role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f )
@@ -757,7 +757,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown=true, params object[] msgData)
 		{
-			if(getFormType() != eFormType.NormalSkill)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				if(!_role.action(this))
 					return false;

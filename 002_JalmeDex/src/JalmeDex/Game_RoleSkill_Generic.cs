@@ -45,7 +45,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 			eRolePropType atkSpdType = _aniScaleType == eSkillPropScaleType.baseProp ? eRolePropType.atkSpd : eRolePropType.atkSpdSk;
 			var atkSpd = getProp(_role.getFData(), atkSpdType, _role);
 			var atkSpdMax = getProp(rRunData, eRoleSkillPropType.atkSpdMin, true);
-			setProp(rBaseData, eRoleSkillPropType.cd, 1 / min(atkSpd, atkSpdMax), false);
+			setProp(rBaseData, eRoleSkillPropType.cd, 1 / CommonCode.Ex.min(atkSpd, atkSpdMax), false);
 		}
 		updateCd();
 	}
@@ -54,7 +54,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 //重载函数
 	public override bool canUse() {
 		var curFormType = getFormType();
-		if (curFormType != eSkillFormType.active) return true;
+		if (curFormType != eRoleSkill_FormType.none) return true;
 
 		// Roles under disableActionSkill can still use their base skill; other active skills are
 		// blocked.
@@ -66,7 +66,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 //重载函数
 	public override bool use(bool isKeyDown = true, params object[] msgData) {
 		var curFormType = getFormType();
-		if (curFormType != eSkillFormType.active) {
+		if (curFormType != eRoleSkill_FormType.none) {
 			if (!_role.action(this, null, _forceAction)) {
 				return false;
 			}
@@ -78,7 +78,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 			if (isKeyDown) {
 				var hitOne = _role.rAi != null ? _role.rAi.rwTarget : null;
 				// The caller marks AI use by passing "AIMode" as the first message value.
-				if (getVal<string>(msgData, 0, "") == "AIMode") {
+				if (CommonCode.Ex.getVal<string>(msgData, 0, "") == "AIMode") {
 					_aiMode = true;
 				} else {
 					_aiMode = false;
@@ -104,7 +104,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 		}
 		{
 			var hitOne = _role.rAi != null ? _role.rAi.rwTarget : null;
-			if (getVal<string>(msgData, 0, "") == "AIMode") {
+			if (CommonCode.Ex.getVal<string>(msgData, 0, "") == "AIMode") {
 				_aiMode = true;
 			} else {
 				_aiMode = false;
@@ -190,7 +190,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 			_readyAmount = -1;
 			if (_uiReadyStatus != null) {
 				_uiReadyStatus.onMsg("ok");
-				safeDestory(_uiReadyStatus.gameObject);
+				CommonCode.Ex_GameObject.safeDestory(_uiReadyStatus.gameObject);
 			}
 			if (_hintArrow != null) {
 				_hintArrow.end();
@@ -295,6 +295,6 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 		// are cleared here too.
 		fireEvts("end",  _role, null, this, isCancel);
 		_role.notify("msg_on_skillEvt", _role, null, this, "end");
-		if (_uiReadyStatus != null) safeDestory(_uiReadyStatus.gameObject);
+		if (_uiReadyStatus != null) CommonCode.Ex_GameObject.safeDestory(_uiReadyStatus.gameObject);
     }
 }

@@ -24,7 +24,7 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 //重载函数
 	public override bool canUse() {
 		var curFormType = getFormType();
-		if (curFormType != eSkillFormType.active) return true;
+		if (curFormType != eRoleSkill_FormType.none) return true;
 		// Mana is checked only when starting; while running, use toggles the ghosts off.
 		if (_coProcess == null && !isManaOk()) return false;
 		return true;
@@ -32,7 +32,7 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 //重载函数
 	public override bool use(bool isKeyDown = true, params object[] msgData) {
 		var curFormType = getFormType();
-		if (curFormType != eSkillFormType.active) {
+		if (curFormType != eRoleSkill_FormType.none) {
 			if (!_role.action(this, null, false)) {
 				return false;
 			}
@@ -130,7 +130,7 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 		var summonNumber = getPropInt(rRunData, eRoleSkillPropType.summon, true);
 		// The summon count is limited by the value checkSkillPropVal returns, and ghosts are
 		// spread evenly round a circle, e.g. 3 ghosts at 0, 120 and 240 degrees.
-		summonNumber = min(summonNumber, (int)Vals.Inst.checkSkillPropVal(summonNumber, eRoleSkillPropType.summon));
+		summonNumber = CommonCode.Ex.min(summonNumber, (int)Vals.Inst.checkSkillPropVal(summonNumber, eRoleSkillPropType.summon));
 		float da = 360f / summonNumber;
 		float curAngle = 0;
 		for (int cnt0 = 0; cnt0 < summonNumber; cnt0++) {

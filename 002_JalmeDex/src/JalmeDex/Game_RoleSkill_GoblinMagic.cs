@@ -23,7 +23,7 @@ namespace JalmeDex
 
 		public override bool canUse()
 		{
-			if (getFormType() != eSkillUseType.action)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				return true;
 			}
@@ -48,7 +48,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if (getFormType() != eSkillUseType.action)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				if (!_role.action(this, null))
 				{

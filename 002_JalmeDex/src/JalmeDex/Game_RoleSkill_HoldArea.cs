@@ -53,7 +53,7 @@ namespace JalmeDex
 		private Game_Fx _fx;
 
 		private float _aiTimeOut = -1;
-		private Tween _aiTween;
+		private DG.Tweening.Tween _aiTween;
 
 		private bool _keepAction;
 
@@ -69,7 +69,7 @@ namespace JalmeDex
 
 		public override bool canUse()
 		{
-			if (getFormType() != eSkillUseType.action)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				return true;
 			}
@@ -94,7 +94,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if (getFormType() != eSkillUseType.action)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				if (!_role.action(this, null))
 				{

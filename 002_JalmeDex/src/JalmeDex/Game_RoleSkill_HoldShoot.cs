@@ -25,7 +25,7 @@ namespace JalmeDex{
 		}
 
 		public override bool canUse(){
-			if (getFormType() != eSkillFormType.action){
+			if (getFormType() != eRoleSkill_FormType.none){
 				return true;
 			}
 
@@ -43,7 +43,7 @@ namespace JalmeDex{
 		}
 
 		public override bool use(bool isKeyDown = true, params object[] msgData){
-			if (getFormType() != eSkillFormType.action){
+			if (getFormType() != eRoleSkill_FormType.none){
 				if (!_role.action(this, null)){
 					return false;
 				}

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using CodeStage.AntiCheatToolkit;
 using CommonCode;
-using CSUtil;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using Random = UnityEngine.Random;
@@ -34,7 +33,7 @@ namespace JalmeDex{
         }
 
         public override bool canUse(){
-            if (getFormType() != eSkillFormType.action){
+            if (getFormType() != eRoleSkill_FormType.none){
                 return true;
             }
 
@@ -55,7 +54,7 @@ namespace JalmeDex{
         }
 
         public override bool use(bool isKeyDown = true, params object[] msgData){
-            if (getFormType() != eSkillFormType.action){
+            if (getFormType() != eRoleSkill_FormType.none){
                 if (!_role.action(this, null)){
                     return false;
                 }

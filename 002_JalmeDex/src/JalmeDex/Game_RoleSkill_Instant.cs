@@ -2,10 +2,8 @@ namespace JalmeDex
 {
     using UnityEngine;
     using CommonCode;
-    using RollbackFramework;
     using static CommonCode.Glb;
     using Sirenix.OdinInspector;
-    using SDK.Lib;
     using Spine;
 
     public class Game_RoleSkill_Instant : Game_RoleSkill
@@ -55,7 +53,7 @@ namespace JalmeDex
             cdReset(true);
             costMana();
 
-            fireEvts(eMsgEventType.eMET_Run, _role, target, this);
+            fireEvts("run", _role, target, this);
             return true;
         }
     }

@@ -1,12 +1,10 @@
 namespace JalmeDex
 {
     using UnityEngine;
-    using SG;
     using System.Collections.Generic;
     using System.Collections;
     using CommonCode;
     using DG.Tweening;
-    using GameChannelSdk;
     using static CommonCode.Glb;
     using Spine;
     using UnityEngine.Rendering;
@@ -80,7 +78,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             // Non-base forms skip every check and hand over to the role's action.
-            if (getFormType() != eSkillFormType.baseSkill)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -106,7 +104,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eSkillFormType.baseSkill)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return _role.action(this, null, false);
             }
@@ -129,8 +127,8 @@ namespace JalmeDex
 			int intensifyNum = _intensifyNum;
             _curActionSkillStart = false;
 
-            fireEvts(eMsgEventType.eMET_Run, _role, null, this);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = (Game_Role)(null), skill = this, state = eMsgEventType.eMET_Run });
+            fireEvts("run", _role, null, this);
+            _role.notify("msg_on_skillEvt", _role, null, this, "run");
             string a = CommonCode.Ex.isNotNull(_clipName) ? _clipName : _role.getBaseAni(eAniTypeBase.attack);
             _role.changeAni(a, false, false);
 
@@ -160,8 +158,8 @@ namespace JalmeDex
                     // covers that whole action.
                     yield return new WaitForSeconds(_curActionSkill.rwCurAniTime);
 
-                    fireEvts(eMsgEventType.eMET_Done, _role, null, this);
-                    _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = (Game_Role)(null), skill = this, state = eMsgEventType.eMET_Done });
+                    fireEvts("done", _role, null, this);
+                    _role.notify("msg_on_skillEvt", _role, null, this, "done");
                 }
                 yield return null;
             }
@@ -213,8 +211,8 @@ namespace JalmeDex
 			// updateFx stops moving them.
 			endFx();
             cdReset(true);
-            fireEvts(eMsgEventType.eMET_End, _role, null, this, isCancel);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = (Game_Role)(null), skill = this, state = eMsgEventType.eMET_End });
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         private bool isAllSkillConditionOk(Game_RoleSkill skill)

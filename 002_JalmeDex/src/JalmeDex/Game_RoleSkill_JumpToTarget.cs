@@ -6,7 +6,6 @@ namespace JalmeDex
     using CommonCode;
     using Spine;
     using Spine.Unity;
-    using static CommonCode.Misc;
 
     public class Game_RoleSkill_JumpToTarget : Game_RoleSkill
     {
@@ -94,7 +93,7 @@ namespace JalmeDex
 		
         public override bool canUse()
         {
-            if (getFormType() != eSkillFormType.baseSkill)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -131,7 +130,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eSkillFormType.baseSkill)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null, false)) {
                     return false;
@@ -292,7 +291,7 @@ namespace JalmeDex
                 float readyImpulseCount = readyImpulse;
                 if (readyTime > 0)
                 {
-                    fireEvts(eMsgEventType.eMET_Ready, _role, target, this);
+                    fireEvts("ready", _role, target, this);
                     if (_useHintArrow)
                     {
 	                    var fxObj = GameObject.Instantiate(Vals.Inst._hintArrow.loaded, _role.rTrans.position, Quaternion.identity);
@@ -303,7 +302,7 @@ namespace JalmeDex
                 while (readyTime > 0f)
                 {
                     _role.changeAni(_readyClipName, true, true);
-                    readyTime -= rGameDTime;
+                    readyTime -= Glb.rGameDTime;
                     _readyAmount = ((totalReadyTime - readyTime) / totalReadyTime);
 
                     if (_role.rMisc._uiReadyStatus != null && !_noReadyStatus)
@@ -315,17 +314,17 @@ namespace JalmeDex
                         }
                         // The bar progress uses the unscaled _readyTime, so with ready_x above
                         // zero it starts below zero and reaches 1 only at the end.
-                        _uiReadyStatus.onMsg(new { msgEvt = eMsgOpe.eMO_setProgress, arg1 = 1 - readyTime / _readyTime });
+                        _uiReadyStatus.onMsg("msg_setProgress", 1 - readyTime / _readyTime);
                     }
 
                     if (readyImpulseCount > 0)
                     {
-                        readyImpulseCount -= rGameDTime;
+                        readyImpulseCount -= Glb.rGameDTime;
                     }
                     else
                     {
                         readyImpulseCount = readyImpulse;
-                        _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = target, skill = this, state = "readyImpulse" });
+                        _role.notify("msg_on_skillEvt", _role, target, this, "readyImpulse");
                     }
 
                     yield return null;
@@ -335,7 +334,7 @@ namespace JalmeDex
                 _readyAmount = -1f;
                 if (_uiReadyStatus != null)
                 {
-                    _uiReadyStatus.onMsg(new { msgEvt = eMsgOpe.eMO_ok });
+                    _uiReadyStatus.onMsg("ok");
                     _uiReadyStatus.gameObject.safeDestory();
                 }
                 if (_hintArrow != null)
@@ -355,8 +354,8 @@ namespace JalmeDex
             }
             _sndShout.fmod_play(_role);
 
-            fireEvts(eMsgEventType.eMET_Run, _role, target, this);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = target, skill = this, state = eMsgEventType.eMET_Run });
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             if (_preClipName.isNotNull())
             {
@@ -382,8 +381,8 @@ namespace JalmeDex
             // one speed.
             float trackScale = getAniScale();
             yield return new WaitForSeconds(ainDuration);
-            fireEvts(eMsgEventType.eMET_Done, _role, target, this);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = target, skill = this, state = eMsgEventType.eMET_Done });
+            fireEvts("done", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "done");
             if (_endClip.isNotNull())
             {
             	TrackEntry endTrackEntry = _role.changeAni(_endClip, false, true);
@@ -398,8 +397,8 @@ namespace JalmeDex
             {
                 _role.rAi.reTarget(null);
             }
-            fireEvts(eMsgEventType.eMET_End, _role, target, this);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = target, skill = this, state = eMsgEventType.eMET_End });
+            fireEvts("end", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "end");
             // The idle wait is skipped in attack-speed mode, where the cooldown already paces the
             // skill.
             if (!_atkSpdAsCd && getWaitTime() > 0)
@@ -421,8 +420,8 @@ namespace JalmeDex
             }
             
             _readyAmount = 0;
-            fireEvts(eMsgEventType.eMET_End, _role, null, this, isCancel);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = (Game_Role)(null), skill = this, state = eMsgEventType.eMET_End });
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
 			if (_uiReadyStatus != null)
 			{
 				_uiReadyStatus.gameObject.safeDestory();

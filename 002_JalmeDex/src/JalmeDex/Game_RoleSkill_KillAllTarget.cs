@@ -68,7 +68,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if(getFormType() != eSkillFormType.baseSkill)
+            if(getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -98,7 +98,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eSkillFormType.baseSkill)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null, false)) {
                     return false;
@@ -167,8 +167,8 @@ namespace JalmeDex
             cdReset(true);
             costMana();
             setSkillSpd();
-            fireEvts(eMsgEventType.eMET_Run, _role, target, this);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = target, skill = this, state = eMsgEventType.eMET_Run });
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
             float ainDuration = playAniWithEvts(_role, _clipName, target, key =>
             {
                 if (key == _triggerEvt)
@@ -270,8 +270,8 @@ namespace JalmeDex
 
         public override void stopAction(bool isCancel)
         {
-            fireEvts(eMsgEventType.eMET_End, _role, null, this, isCancel);
-            _role.notify(new { msgEvt = "msg_on_skillEvt", self = _role, target = (Game_Role)(null), skill = this, state = eMsgEventType.eMET_End });
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
     }
 }

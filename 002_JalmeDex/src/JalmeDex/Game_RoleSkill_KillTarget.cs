@@ -1,6 +1,5 @@
 using System.Collections;
 using CommonCode;
-using JalmeDexBeforePatch;
 using Spine;
 using UnityEngine;
 
@@ -47,7 +46,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             // Auto-form use skips the disable, cooldown and mana checks entirely.
-            if (getFormType() != eAutoFormType.none) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
             if (!isCdOK()) return false;
             if (!isManaOk()) return false;
@@ -57,7 +56,7 @@ namespace JalmeDex
         /// <summary>使用技能，通过判断条件传入目标信息然后调用_role.action方法</summary>
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eAutoFormType.none)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
                 return true;

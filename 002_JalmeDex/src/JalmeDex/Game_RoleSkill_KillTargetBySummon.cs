@@ -1,6 +1,5 @@
 using System.Collections;
 using CommonCode;
-using JalmeDexBeforePatch;
 using Spine;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -43,7 +42,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eAutoFormType.none) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
             if (!isCdOK()) return false;
             if (!isManaOk()) return false;
@@ -53,7 +52,7 @@ namespace JalmeDex
         /// <summary>使用技能，通过判断条件传入目标信息然后调用_role.action方法</summary>
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eAutoFormType.none)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
                 return true;
@@ -243,7 +242,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if(getFormType() != eAutoFormType.none)return true;
+            if(getFormType() != eRoleSkill_FormType.none)return true;
             // Mana is checked only when starting; toggling off is always allowed, even at zero
             // mana.
             if (_coProcess == null && !isManaOk()) return false;
@@ -253,7 +252,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eAutoFormType.none)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if(!_role.action(this)) return false;
                 return true;

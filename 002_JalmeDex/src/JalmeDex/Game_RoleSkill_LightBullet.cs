@@ -52,7 +52,7 @@ public class Game_RoleSkill_LightBullet : Game_RoleSkill
     {
         // Outside the attack form none of the disable, cooldown or mana checks apply, so the skill
         // is always usable there.
-        if (getFormType() != ROLE_FORM_TYPE.ATTACK)
+        if (getFormType() != eRoleSkill_FormType.none)
         {
             return true;
         }
@@ -73,7 +73,7 @@ public class Game_RoleSkill_LightBullet : Game_RoleSkill
 
     public override bool use(bool isKeyDown = true, params object[] msgData)
     {
-        if (getFormType() != ROLE_FORM_TYPE.ATTACK)
+        if (getFormType() != eRoleSkill_FormType.none)
         {
             if (!_role.action(this))
             {

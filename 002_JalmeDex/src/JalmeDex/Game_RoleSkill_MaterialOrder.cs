@@ -5,7 +5,6 @@ using DG.Tweening.Core;
 using FMODUnity;
 using Rewired;
 using Spine;
-using SG;
 using JalmeDex;
 using System;
 using System.Collections;
@@ -105,7 +104,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eRoleSkillFormType.auto)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
 			}
@@ -127,7 +126,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.auto)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

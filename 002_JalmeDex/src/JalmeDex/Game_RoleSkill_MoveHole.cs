@@ -35,7 +35,7 @@ namespace JalmeDex
         /// </summary>
         public override bool canUse()
         {
-            if (getFormType() != eRoleFormType.Normal) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
             if (!isCdOK()) return false;
             if (!isManaOk()) return false;
@@ -44,7 +44,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleFormType.Normal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null)) return false;
                 return true;

@@ -25,7 +25,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eRoleFormType.Normal) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             // Mana is checked only when turning on, so turning off is always allowed.
             if (_coBuff == null && !isManaOk()) return false;
             return true;
@@ -33,7 +33,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleFormType.Normal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null)) return false;
                 return true;

@@ -41,7 +41,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eRoleFormType.Normal) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             // The role's base skill ignores disableActionSkill.
             if (_role.rBaseSkill != this)
                 if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -55,7 +55,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleFormType.Normal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null)) return false;
                 return true;

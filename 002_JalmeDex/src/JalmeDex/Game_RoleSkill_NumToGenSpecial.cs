@@ -104,7 +104,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             // Skills not cast by gesture skip the disable, cooldown and mana checks.
-            if (getFormType() != eSkillFormType.gesture) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
 
             // The role's base skill stays usable while action skills are disabled.
             if (_role.rBaseSkill != this && (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f))
@@ -125,7 +125,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eSkillFormType.gesture)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

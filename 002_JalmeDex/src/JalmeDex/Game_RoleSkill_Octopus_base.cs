@@ -56,7 +56,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eSkillFormType.gesture) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
 
             if (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5f)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using FMODUnity;
 using DG.Tweening;
+using CommonCode;
 
 namespace JalmeDex
 {
@@ -89,7 +90,7 @@ namespace JalmeDex
         {
             // Only the action form checks the disable prop, cooldown and mana; other forms are
             // always usable.
-            if (getFormType() != eSkillFormType.Action)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -114,7 +115,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eSkillFormType.Action)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

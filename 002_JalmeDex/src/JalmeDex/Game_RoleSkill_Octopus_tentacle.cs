@@ -67,7 +67,7 @@ namespace JalmeDex
 		public override bool canUse()
 		{
 			//非基础攻击时， 不受下面检查的影响
-			if(getFormType() != eFormType.base0)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				//一些特定技能无视这里的条件
 				return true;
@@ -94,7 +94,7 @@ namespace JalmeDex
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
 			//非基础攻击时
-			if(getFormType() != eFormType.base0)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				//发到基础攻击里
 				if (!_role.action(this, null))

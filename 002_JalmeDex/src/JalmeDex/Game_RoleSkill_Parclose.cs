@@ -4,7 +4,6 @@ using CommonCode;
 using System.Collections.Generic;
 using System.Collections;
 using static CommonCode.Ex;
-using static JalmeDex.Game_SkillTrigger;
 
 namespace JalmeDex
 {
@@ -82,15 +81,15 @@ namespace JalmeDex
             setSkillSpeed();
 
             //触发技能开始事件
-            fireEvts(eSkillEvt.press, _role, target, this);
-            _role.notify("msg_on_skillEvt", _role, target, this, eSkillEvt.press);
+            fireEvts("press", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "press");
 
             // 播放开始动作
-            if (isNotNull(_clipStart))
+            if (CommonCode.Ex.isNotNull(_clipStart))
             {
                 float clip_dur = playAniWithEvts(_role, _clipStart, null, (key) =>
                 {
-                    if (key == eCommon.Key_Ji_Fang)
+                    if (key == "ji_fang")
                     {
                         createFx();
                     }
@@ -157,11 +156,11 @@ namespace JalmeDex
             }
 
             // 播放扫地技能
-            if (isNotNull(_clipEnd))
+            if (CommonCode.Ex.isNotNull(_clipEnd))
             {
                 float clip_dur = playAniWithEvts(_role, _clipEnd, null, (key) =>
                 {
-                    if (key == eCommon.Key_Ji_Cf)
+                    if (key == "ji_cf")
                     {
                         GameObject hitGround = Game_ExFunc.instFx(getRepFx(_hitGroudFxPfb).loaded, Game_ExFunc.fitOnTerrain(getParclosePos(_role.rTrans.position, _role.rwDir)),  1f, null);
                         // Release happens on the end clip's event key, so a missing key or end
@@ -266,7 +265,7 @@ namespace JalmeDex
         /// <returns></returns>
         private Vector3 getLeftCornerPoint(Vector3 parclosePos)
         {
-            Vector3 leftDir = rotateY(_role.rwDir, 90); // 垂直
+            Vector3 leftDir = CommonCode.Ex.rotateY(_role.rwDir, 90); // 垂直
             return V3_add(parclosePos, V3_multi(_role.rwDir, _widthHalf + _offset), V3_multi(leftDir, _lengthHalf));
         }
         /// <summary>
@@ -276,7 +275,7 @@ namespace JalmeDex
         /// <returns></returns>
         private Vector3 getRightCornerPoint(Vector3 parclosePos)
         {
-            Vector3 rightDir = -rotateY(_role.rwDir, 90); // 垂直
+            Vector3 rightDir = -CommonCode.Ex.rotateY(_role.rwDir, 90); // 垂直
             return V3_add(parclosePos, V3_multi(_role.rwDir, _widthHalf + _offset), V3_multi(rightDir, _lengthHalf));
         }
 
@@ -287,7 +286,7 @@ namespace JalmeDex
         {
             // 根据旋转角度计算外围角
             Vector3 pos = _parcloseFxTrans.position;
-            Vector3 rightDir = rotateY(_role.rwDir, 90);
+            Vector3 rightDir = CommonCode.Ex.rotateY(_role.rwDir, 90);
             Vector3 dirLeft = V3_add(pos, V3_multi(rightDir, _lengthHalf));
             LayerMask oppoLayer = Game_ExFunc.getOppositeLayer(_role);
             var hitRes = Physics.BoxCastAll(dirLeft, new Vector3(_widthHalf * 0.5f, 8f, _widthHalf * 0.5f), -rightDir, _parcloseFxTrans.rotation, _lengthHalf * 2f, oppoLayer);
@@ -355,7 +354,7 @@ namespace JalmeDex
             float curTime = _waitTime;
             float offset_time = curTime - startTime;
 
-            float res = min(_forceDamage_x * offset_time, Vals.Inst._exVals._forceDamage_xMax);
+            float res = CommonCode.Ex.min(_forceDamage_x * offset_time, Vals.Inst._exVals._forceDamage_xMax);
             return res;
         }
         /// <summary>

@@ -96,7 +96,7 @@ namespace JalmeDex
         {
             // When a form type is set, all usage checks are skipped and use() routes the skill
             // through the form-change path instead.
-            if (getFormType() != eRoleFormType.Max)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -121,7 +121,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleFormType.Max)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 // 检测换型技能执行
                 if (!_role.action(this))
@@ -137,7 +137,7 @@ namespace JalmeDex
                 var target = _role.rAi != null ? _role.rAi.rwTarget : null;
                 // AI mode is marked by the first message argument; it needs a target and starts a
                 // coroutine that keeps re-aiming at it.
-                bool aiMode = getVal(msgData, 0, "") == AI_MODE;
+                bool aiMode = CommonCode.Ex.getVal(msgData, 0, "") == AI_MODE;
                 if (!checkUseCondition(target, aiMode))
                 {
                     return false;
@@ -200,7 +200,7 @@ namespace JalmeDex
                 lastDir.y = 0f;
                 lastDir = lastDir.normalized;
                 
-                fireEvts(eCommon.MSG_SETSKILLDATA, skill: this, msgData: lastDir);
+                fireEvts("msg_setSkillData", skill: this, msgData: lastDir);
                 yield return new WaitForSeconds(0.05f);
             }
         }
@@ -228,13 +228,13 @@ namespace JalmeDex
             setSkillSpeed();
 
             //触发技能开始事件
-            fireEvts(eSkillEvt.press, _role, target, this);
-            _role.notify("msg_on_skillEvt", _role, target, this, eSkillEvt.press);
+            fireEvts("press", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "press");
 
             _openInput = true;
 
             // 播放开始动作
-            if (isNotNull(_clipStart))
+            if (CommonCode.Ex.isNotNull(_clipStart))
             {
                 float clip_dur = playAniWithEvts(_role, _clipStart, null, (key) =>
                 {
@@ -277,11 +277,11 @@ namespace JalmeDex
             }
 
             // 触发技能执行事件
-            fireEvts(eSkillEvt.run, _role, target, this);
-            _role.notify("msg_on_skillEvt", _role, target, this, eSkillEvt.run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             // 播放扫地技能
-            if (isNotNull(_clipEnd))
+            if (CommonCode.Ex.isNotNull(_clipEnd))
             {
                 float clip_dur = playAniWithEvts(_role, _clipEnd, null, (key) =>
                 {
@@ -302,7 +302,7 @@ namespace JalmeDex
             // Sets the move animation speed from the ratio of skill speed to current speed. The
             // divisor has a floor of 0.1 so a stopped role never divides by zero.
             float skillSpd = _role.getMoveSpd(false);
-            float curSpd = max(_role.rCurMoveSpd, 0.1f);
+            float curSpd = CommonCode.Ex.max(_role.rCurMoveSpd, 0.1f);
             float scale = skillSpd / curSpd;
             _role.changeAni(_clipMove,true).TimeScale = scale;
             _isMove = true;
@@ -392,7 +392,7 @@ namespace JalmeDex
         /// <returns></returns>
         private Vector3 getLeftCornerPoint(Vector3 parclosePos)
         {
-            Vector3 leftDir = rotateY(_role.rwDir, 90); // 垂直
+            Vector3 leftDir = CommonCode.Ex.rotateY(_role.rwDir, 90); // 垂直
             return V3_add(parclosePos, V3_multi(_role.rwDir, _widthHalf + _offset), V3_multi(leftDir, _lengthHalf));
         }
         /// <summary>
@@ -402,7 +402,7 @@ namespace JalmeDex
         /// <returns></returns>
         private Vector3 getRightCornerPoint(Vector3 parclosePos)
         {
-            Vector3 rightDir = -rotateY(_role.rwDir, 90); // 垂直
+            Vector3 rightDir = -CommonCode.Ex.rotateY(_role.rwDir, 90); // 垂直
             return V3_add(parclosePos, V3_multi(_role.rwDir, _widthHalf + _offset), V3_multi(rightDir, _lengthHalf));
         }
 
@@ -463,8 +463,8 @@ namespace JalmeDex
             _role.clearImmuneRole();
             endFx();
 
-            fireEvts(eSkillEvt.end, _role, null, this, isCancel);
-            _role.notify("msg_on_skillEvt", _role, null, this, eSkillEvt.end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
 
             if (_coAIChangeDir != null)
             {

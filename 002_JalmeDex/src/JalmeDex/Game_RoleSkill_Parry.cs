@@ -63,12 +63,12 @@ namespace JalmeDex
                 _role.faceTo(target);
             }
             var track = _role.changeAni(_clipName, false, true);
-            assert(track, "change clip failed :" + _clipName);
+            CommonCode.Ex.assert(track, "change clip failed :" + _clipName);
             float clip_dur = track.Animation.Duration;
 
             // 触发技能开始事件
-            fireEvts(eSkillEvt.run, _role, target, this);
-            _role.notify("msg_on_skillEvt", _role, target, this, eSkillEvt.run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             // 播放资源内部事件
             track.Event += (trackEntry, e) =>
@@ -86,8 +86,8 @@ namespace JalmeDex
             // away, so repeated parries stack it.
             Ex.mod(_role.rRunData, _role.rBaseData, eOp.add, eRolePropType.damageReduce, _damageReduceAdd, false, _role);
 
-            fireEvts(eSkillEvt.end, _role, null, this, isCancel);
-            _role.notify("msg_on_skillEvt", _role, null, this, eSkillEvt.end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
     }
 }

@@ -85,7 +85,7 @@ namespace JalmeDex
         /// An earlier registration is removed before the new rune data is applied, so the same ops
         /// are never registered twice.
         /// </summary>
-        public override void setRuneData(object[] runeData, int exPower)
+        public override void setRuneData(object[] runeData, int exPower = 0)
         {
             if (_opList.Length < 0)
             {

@@ -24,11 +24,11 @@ namespace JalmeDex
         private void Start()
         {
             _canUse = true;
-            fireEvts(eSkillEvt.run, _role, null, this);
+            fireEvts("run", _role, null, this);
         }
         private void OnDestroy()
         {
-            fireEvts(eSkillEvt.end, _role, null, this);
+            fireEvts("end", _role, null, this);
         }
 
         public override bool canUse()

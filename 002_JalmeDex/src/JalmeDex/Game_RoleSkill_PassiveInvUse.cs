@@ -1,6 +1,5 @@
 using UnityEngine;
 using static CommonCode.Ex;
-using static JalmeDex.Game_SkillTrigger;
 
 namespace JalmeDex
 {

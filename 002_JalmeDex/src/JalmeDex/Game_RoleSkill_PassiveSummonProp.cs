@@ -67,7 +67,7 @@ namespace JalmeDex
 			unaffectSummon();
 		}
 
-		public override void setRuneData(object[] runeData, int exPower)
+		public override void setRuneData(object[] runeData, int exPower = 0)
 		{
 			base.setRuneData(runeData, exPower);
 			_exPower = exPower;

@@ -39,7 +39,7 @@ namespace JalmeDex
 
 		public override bool canUse()
 		{
-			if (getFormType() != FormBase.eFormType.None)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				return true;
 			}
@@ -65,7 +65,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if (getFormType() != FormBase.eFormType.None)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				if (!_role.action(this))
 				{

@@ -52,7 +52,7 @@ namespace JalmeDex
             // can always be used.
             switch (getFormType())
             {
-                case eSkillFormType.Init:
+                case eRoleSkill_FormType.none:
                     {
                         //disable
                         if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -92,7 +92,7 @@ namespace JalmeDex
                         }
                         break;
                     }
-                case eSkillFormType.Init:
+                case eRoleSkill_FormType.none:
                     {
                         if (isKeyDown)
                         {

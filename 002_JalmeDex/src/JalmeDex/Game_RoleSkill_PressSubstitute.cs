@@ -37,7 +37,7 @@ namespace JalmeDex
         {
             switch (getFormType())
             {
-                case eSkillFormType.Init:
+                case eRoleSkill_FormType.none:
                     {
                         // Mana is checked only to start. While the decoy is already active, a
                         // press goes through so it can end the skill.
@@ -80,7 +80,7 @@ namespace JalmeDex
                         }
                         break;
                     }
-                case eSkillFormType.Init:
+                case eRoleSkill_FormType.none:
                     {
                         if (isKeyDown == false)
                         {

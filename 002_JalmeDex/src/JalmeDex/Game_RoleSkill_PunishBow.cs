@@ -50,7 +50,7 @@ public class Game_RoleSkill_PunishBow:Game_RoleSkill
     /// </summary>
     public override bool canUse()
     {
-        if (getFormType() == eCellFormType.player)
+        if (getFormType() == eRoleSkill_FormType.none)
         {
             if (!_keepAction)
             {
@@ -75,7 +75,7 @@ public class Game_RoleSkill_PunishBow:Game_RoleSkill
     /// </summary>
     public override bool use(bool isKeyDown = true, params object[] msgData)
     {
-        if (getFormType() == eCellFormType.player)
+        if (getFormType() == eRoleSkill_FormType.none)
         {
             if (isKeyDown)
             {

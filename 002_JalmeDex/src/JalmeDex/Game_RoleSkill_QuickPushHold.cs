@@ -95,7 +95,7 @@ public class Game_RoleSkill_QuickPushHold : Game_RoleSkill
     /// return true if action can be active immediately
     public override bool use(bool isKeyDown = true, params object[] msgData)
     {
-        if (getFormType() == eCellFormType.player)
+        if (getFormType() == eRoleSkill_FormType.none)
         {
             if (isKeyDown)
             {

@@ -51,7 +51,7 @@ namespace JalmeDex
     public override bool canUse()
     {
         // Non-player roles are never blocked by the checks below.
-        if (getFormType() != eCellFormType.player)
+        if (getFormType() != eRoleSkill_FormType.none)
             return true;
 
         if (Ex.getProp(_role.getFData(false), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -72,7 +72,7 @@ namespace JalmeDex
 
     public override bool use(bool isKeyDown = true, params object[] msgData)
     {
-        if (getFormType() == eCellFormType.player)
+        if (getFormType() == eRoleSkill_FormType.none)
         {
             if(isKeyDown)
             {

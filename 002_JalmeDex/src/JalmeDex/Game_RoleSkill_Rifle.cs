@@ -43,7 +43,7 @@ namespace JalmeDex
 		public override bool canUse()
 		{
 			// Outside the normal form the skill skips the disable prop, cooldown and mana checks.
-			if(getFormType() != eRoleFormType.normal) return true;
+			if(getFormType() != eRoleSkill_FormType.none) return true;
 
 			if(Ex.getProp(_role.getFData(false), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
 			if(!isCdOK()) return false;
@@ -54,7 +54,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if(getFormType() != eRoleFormType.normal)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				if(!_role.action(this, null))
 					return false;

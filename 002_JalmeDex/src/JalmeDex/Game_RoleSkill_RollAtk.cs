@@ -77,7 +77,7 @@ namespace JalmeDex
 
 		public override bool canUse()
 		{
-			if(getFormType() != eRoleFormType.normal) return true;
+			if(getFormType() != eRoleSkill_FormType.none) return true;
 
 			if(Ex.getProp(_role.getFData(false), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
 			if(!isCdOK()) return false;
@@ -87,7 +87,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if(getFormType() != eRoleFormType.normal)
+			if(getFormType() != eRoleSkill_FormType.none)
 			{
 				if(!_role.action(this, null))
 					return false;

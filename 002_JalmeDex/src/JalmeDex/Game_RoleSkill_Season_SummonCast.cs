@@ -47,7 +47,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             //不是基础技能更随意一些
-            if (getFormType() != eForm.Base)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             //特殊技能
@@ -71,7 +71,7 @@ namespace JalmeDex
             )
         {
             //附加的特殊技能
-            if (getFormType() != eForm.Base )
+            if (getFormType() != eRoleSkill_FormType.none )
             {
                 if (!_role.action(this))
                     return false;

@@ -79,7 +79,7 @@ namespace JalmeDex
         //< 检测技能是否能使用
         public override bool canUse()
         {
-            if (getFormType() != eForm.Base)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -101,7 +101,7 @@ namespace JalmeDex
             , params object[] msgData
             )
         {
-            if (getFormType() != eForm.Base)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;

@@ -33,7 +33,7 @@ namespace JalmeDex
             return false;
         }
 
-        public override void setRuneData(object[] runeData, int exPower)
+        public override void setRuneData(object[] runeData, int exPower = 0)
         {
             base.setRuneData(runeData, exPower);
 

@@ -106,7 +106,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.button)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
                 return true;

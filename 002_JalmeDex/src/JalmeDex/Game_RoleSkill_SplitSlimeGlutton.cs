@@ -3,7 +3,6 @@ using System.Collections;
 using DG.Tweening;
 using System.Collections.Generic;
 using CommonCode;
-using Engine.Data;
 
 namespace JalmeDex
 {

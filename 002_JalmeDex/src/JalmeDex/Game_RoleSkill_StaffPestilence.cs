@@ -55,7 +55,7 @@ namespace JalmeDex
         /// </summary>
         public override bool canUse()
         {
-            if (getFormType() != eFormType.EDefault)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             if (_coProcess == null && !isManaOk(-1f))
@@ -78,7 +78,7 @@ namespace JalmeDex
         /// </summary>
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if(getFormType() != eFormType.EDefault)
+            if(getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;

@@ -65,7 +65,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eFormType.EDefault)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             // A disableActionSkill value above 0.5 blocks the skill.
@@ -83,7 +83,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.EDefault)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;

@@ -45,7 +45,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eFormType.EDefault)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -62,7 +62,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.EDefault)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;

@@ -89,7 +89,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eFormType.form_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
             if (_role.rBaseSkill != this && Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
                 return false;
@@ -103,7 +103,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.form_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;

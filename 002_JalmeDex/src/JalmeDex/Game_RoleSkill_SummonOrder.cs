@@ -86,7 +86,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if(getFormType() != eFormType.role)
+            if(getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -116,7 +116,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eFormType.role)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

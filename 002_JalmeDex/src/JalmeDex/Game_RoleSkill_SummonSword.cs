@@ -31,7 +31,7 @@ namespace JalmeDex
         public override bool canUse()
         {
             // Non-active forms are always usable; the checks below apply only to the active form.
-            if (getFormType() != eRoleSkillForm.active)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 
             // Mana is checked only when starting; while running, a second use must still be
@@ -47,7 +47,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if(getFormType() != eRoleSkillForm.active)
+            if(getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;

@@ -37,7 +37,7 @@ namespace JalmeDex
         /// </summary>
         public override bool canUse()
         {
-            if (getFormType() != FormType.RepSkillIcon_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
                 return false;
@@ -50,7 +50,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-	 		if (getFormType() != FormType.RepSkillIcon_formal)
+	 		if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;
@@ -89,7 +89,7 @@ namespace JalmeDex
             costMana();
 
             fireEvts("run", _role, target, this);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "run");
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             //瞬移
             var appearPos = getPos(target);
@@ -104,7 +104,7 @@ namespace JalmeDex
             yield return new WaitForSeconds(_disappearTime);
 
             _role.rTrans.position = appearPos;
-            _role.notify(Net_GlobalDefine.msg_on_teleportEnd, _role, null, this);
+            _role.notify("msg_on_teleportEnd", _role, null, this);
 
             if (_targetFxPfb.loaded != null)
             {
@@ -130,7 +130,7 @@ namespace JalmeDex
             }
 
             fireEvts("end", _role, null, this, isCancel);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, null, this, "end");
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         /// <summary>

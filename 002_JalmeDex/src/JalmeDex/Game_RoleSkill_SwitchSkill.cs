@@ -43,7 +43,7 @@ namespace JalmeDex
         /// </summary>
         public override bool canUse()
         {
-            if (getFormType() != FormType.RepSkillIcon_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
             // The first pass of buff_affect skips the clip and the "run" event, and _isFirstActive
             // is never set back to true.
@@ -55,7 +55,7 @@ namespace JalmeDex
 		bool _isFirstActive = true;
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-	 		if (getFormType() != FormType.RepSkillIcon_formal)
+	 		if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;
@@ -92,7 +92,7 @@ namespace JalmeDex
 
         void buff_affect()
         {
-            _role.notify(Net_GlobalDefine.msg_on_castSkill, _role, _role.rAi != null ? _role.rAi.rwTarget : null, this, _role.rwDir);
+            _role.notify("msg_on_castSkill", _role, _role.rAi != null ? _role.rAi.rwTarget : null, this, _role.rwDir);
             if (Ex.isNotNull(_clip) && !_isFirstActive)
             {
                 var tk = _role.changeAni(_clip, false, true);

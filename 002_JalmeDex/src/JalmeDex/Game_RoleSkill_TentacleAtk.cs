@@ -59,7 +59,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != FormType.RepSkillIcon_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
                 return false;
@@ -120,7 +120,7 @@ namespace JalmeDex
             }
 
             fireEvts("run", _role, target, this);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "run");
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             _atkDis = Ex.getProp(rRunData, eRoleSkillPropType.atkDis);
             _atkWidth = _atkDis * _widthLengthRatio;
@@ -156,7 +156,7 @@ namespace JalmeDex
                 closeHint(v);
             }
             fireEvts("end", _role, null, this, isCancel);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, null, this, "end");
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         void OnDestroy()

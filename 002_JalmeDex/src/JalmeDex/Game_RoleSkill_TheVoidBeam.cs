@@ -73,7 +73,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != FormType.RepSkillIcon_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
                 return false;
@@ -86,7 +86,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (isKeyDown && getFormType() != FormType.RepSkillIcon_formal)
+            if (isKeyDown && getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;
@@ -143,7 +143,7 @@ namespace JalmeDex
             _role.faceTo(target);
 
             fireEvts("ready", _role, target, this);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "ready");
+            _role.notify("msg_on_skillEvt", _role, target, this, "ready");
 
             if (_loopFxPfb.loaded)
             {
@@ -168,7 +168,7 @@ namespace JalmeDex
             tk.Event += (trackEntry, e) =>
             {
                 fireEvts(e.Data.Name, _role, target, this);
-                _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, e.Data.Name);
+                _role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
             };
             yield return new WaitForSeconds(_loopTime);
             if (_loopFx)
@@ -181,7 +181,7 @@ namespace JalmeDex
             }
 
             fireEvts("run", _role, target, this);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "run");
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             if (_beamFxPfb.loaded)
             {
@@ -199,7 +199,7 @@ namespace JalmeDex
             yield return new WaitForSeconds(time);
 
             fireEvts("done", _role, target, this);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "done");
+            _role.notify("msg_on_skillEvt", _role, target, this, "done");
 
             time = playAniWithEvts(_role, _clipEnd);
             body.DOLocalMoveY(0, time);
@@ -213,14 +213,14 @@ namespace JalmeDex
             if (isCancel)
             {
                 fireEvts("end", _role, null, this);
-                _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, null, this, "done");
+                _role.notify("msg_on_skillEvt", _role, null, this, "done");
             }
 
             // Stops the body height tween so a cancel does not leave it still moving. The body is
             // not moved back here.
             _role.rTrans.GetChild(0).DOKill();
             fireEvts("end", _role, null, this, isCancel);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, null, this, "end");
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         void makeDamage(Game_Role role, Game_Role target, Game_RoleSkill skill)
@@ -229,7 +229,7 @@ namespace JalmeDex
                 return;
 
             Ex.fmod_play(_sndShout, role);
-            role.notify(Net_GlobalDefine.msg_enchant_cast, role, target, skill, role.rwDir);
+            role.notify("msg_enchant_cast", role, target, skill, role.rwDir);
             var layerOpp = Game_ExFunc.getOppositeLayerE(role);
 
             var r = _beamRadius;

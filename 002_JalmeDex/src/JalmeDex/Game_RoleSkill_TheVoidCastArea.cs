@@ -48,7 +48,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != FormType.RepSkillIcon_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
                 return true;
 			// The role's base skill ignores disableActionSkill.
 			if(_role.rBaseSkill != this && Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
@@ -62,7 +62,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != FormType.RepSkillIcon_formal)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                     return false;
@@ -109,7 +109,7 @@ namespace JalmeDex
 
             fireEvts("ready", _role, target, this);
             // The "ready" event is sent to listeners as "run", so "run" is notified twice.
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "run");
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             // The strike position is taken now, so a player who moves during the wind-up can leave
             // the area.
@@ -131,7 +131,7 @@ namespace JalmeDex
             Ex.fmod_play(_sndShout, _role);
 
             fireEvts("run", _role, target, this);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "run");
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             if (Ex.isNotNull(_clipName))
             {
@@ -160,10 +160,10 @@ namespace JalmeDex
             // The cast object handles its own hits after this, so the skill ends straight away
             // instead of waiting for them.
             caster.init(_role, target, this, Vector3.zero);
-            _role.notify(Net_GlobalDefine.msg_on_castObj, _role, target, this, caster);
+            _role.notify("msg_on_castObj", _role, target, this, caster);
 
             fireEvts("done", _role, target, this);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, target, this, "done");
+            _role.notify("msg_on_skillEvt", _role, target, this, "done");
 
             _role.faceTo(target);
             stopAction();
@@ -172,7 +172,7 @@ namespace JalmeDex
         public override void stopAction(bool isCancel = false)
         {
             fireEvts("end", _role, null, this, isCancel);
-            _role.notify(Net_GlobalDefine.msg_on_skillEvt, _role, null, this, "end");
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
     }
 }

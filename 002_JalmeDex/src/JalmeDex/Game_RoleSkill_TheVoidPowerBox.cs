@@ -61,7 +61,7 @@ namespace JalmeDex
         {
             // Only the auto-use form is gated here; every other form is always reported usable and
             // left to the action system.
-            if (getFormType() != Game_RoleSkillData.FormType.AutoUseForCommonProp)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -83,7 +83,7 @@ namespace JalmeDex
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
             // Non-auto forms start the action with no target and skip the use-condition check.
-            if (getFormType() != Game_RoleSkillData.FormType.AutoUseForCommonProp)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

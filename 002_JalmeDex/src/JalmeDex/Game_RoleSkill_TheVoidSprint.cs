@@ -65,7 +65,7 @@ namespace JalmeDex
         
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != Game_RoleSkillData.FormType.AutoUseForCommonProp)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

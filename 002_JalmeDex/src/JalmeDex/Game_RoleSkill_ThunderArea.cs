@@ -79,7 +79,7 @@ namespace JalmeDex
         {
             // Skill forms other than action are always usable; only the action form checks the
             // disable flag, cooldown and mana.
-            if (getFormType() != eRoleSkillFormType.action)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -105,7 +105,7 @@ namespace JalmeDex
         //--------------------------------------------
         public override Boolean use(Boolean isKeyDown = true, params System.Object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.action)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 // Non-action forms start the action with no target.
                 return _role.action(this, null) ? true : false;
@@ -184,7 +184,7 @@ namespace JalmeDex
             }
             //
             fireEvts("run", _role, target, this);
-            _role.notify(Game_MsgDef.msg_on_skillEvt, _role, target, this, "run");
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
             //
             if (_aiTimeOut > 0)
             {
@@ -235,7 +235,7 @@ namespace JalmeDex
                 {
                     castStamp = _castInv;
                 }
-                _role.notify(Game_MsgDef.msg_on_castSkill, _role, _role.rAi != null ? _role.rAi.rwTarget : null, this, _role.rwDir);
+                _role.notify("msg_on_castSkill", _role, _role.rAi != null ? _role.rAi.rwTarget : null, this, _role.rwDir);
                 //
                 FLOAT radius = rRunData.getProp(eRoleSkillPropType.radius, true);
                 for (INT i = 0; i < _castNum; i++)
@@ -347,7 +347,7 @@ namespace JalmeDex
             cdReset(true);
             //
             fireEvts("end", _role, null, this, isCancel);
-            _role.notify(Game_MsgDef.msg_on_skillEvt, _role, null, this, "end");
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
             if (_aiTween != null)
             {
                 _aiTween.Kill(false);

@@ -41,7 +41,7 @@ namespace JalmeDex
         //--------------------------------------------
         public override Boolean canUse()
         {
-            if (this.getFormType() != eRoleSkillFormType.action)
+            if (this.getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -67,7 +67,7 @@ namespace JalmeDex
         //--------------------------------------------
         public override Boolean use(Boolean isKeyDown = true, params System.Object[] msgData)
         {
-            if (this.getFormType() != eRoleSkillFormType.action)
+            if (this.getFormType() != eRoleSkill_FormType.none)
             {
                 return _role.action(this, null) ? true : false;
             }
@@ -110,7 +110,7 @@ namespace JalmeDex
             setSkillSpd();
             //
             fireEvts("run", _role, target, this);
-            _role.notify(Game_MsgDef.msg_on_skillEvt, _role, target, this, "run");
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
             //
             if (_clipName.isNotNull())
             {
@@ -147,7 +147,7 @@ namespace JalmeDex
             cdReset(true);
             //
             fireEvts("end", _role, null, this, isCancel);
-            _role.notify(Game_MsgDef.msg_on_skillEvt, _role, null, this, "end");
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         //--------------------------------------------

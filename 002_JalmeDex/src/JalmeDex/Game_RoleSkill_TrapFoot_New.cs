@@ -37,7 +37,7 @@ namespace JalmeDex
         {
             // Outside hook form the skill is always usable; the disable, cooldown and mana checks
             // apply only in hook form.
-            if (getFormType() != eRoleSkillFormType.hook) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             // -------------------
             if (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5) return false;
             if (!isCdOK()) return false;
@@ -48,7 +48,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.hook)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
                 return true;
@@ -77,8 +77,8 @@ namespace JalmeDex
             setSkillSpd();
 
             // invoke actionskill start event
-            fireEvts(OnSkillEvt.run, _role, target, this);
-            _role.notify(OnGnlMsg.msg_on_skillEvt, _role, target, this, OnSkillEvt.run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             if (CommonCode.Ex.isNotNull(_clipName))
             {
@@ -119,8 +119,8 @@ namespace JalmeDex
             cdReset();
 
             // invoke actionskill end event
-            fireEvts(OnSkillEvt.end, _role, null, this, isCancel);
-            _role.notify(OnGnlMsg.msg_on_skillEvt, _role, null, this, OnSkillEvt.end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         private void moveTarget(Vector3 endPos)

@@ -58,7 +58,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.hook)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
                 return true;
@@ -173,14 +173,14 @@ namespace JalmeDex
             Ex.fmod_play(_sndShout, _role);
 
             // invoke actionskill start event
-            fireEvts(OnSkillEvt.run, _role, target, this);
-            _role.notify(OnGnlMsg.msg_on_skillEvt, _role, target, this, OnSkillEvt.run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             // add spine event
             entry.Event += (trackEntry, e) =>
             {
                 fireEvts(e.Data.Name, _role, target, this);
-                _role.notify(OnGnlMsg.msg_on_skillEvt, _role, target, this, e.Data.Name);
+                _role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
             };
 
             // cal physics layer
@@ -266,8 +266,8 @@ namespace JalmeDex
             // Clearing the stored position means the next cast needs a target again, unless
             // another trap fires first.
             _resPos = default;
-            fireEvts(OnSkillEvt.end, _role, null, this, isCancel);
-            _role.notify(OnGnlMsg.msg_on_skillEvt, _role, null, this, OnSkillEvt.end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
     }
 }

@@ -44,7 +44,7 @@ namespace JalmeDex
 
         public override bool canUse()
         {
-            if (getFormType() != eRoleSkillFormType.hook) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             // -------------------
             if (_role.getFData().getProp(eRolePropType.disableActionSkill, _role) > 0.5) return false;
             if (!isCdOK()) return false;
@@ -55,7 +55,7 @@ namespace JalmeDex
 
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillFormType.hook)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this)) return false;
                 return true;
@@ -87,8 +87,8 @@ namespace JalmeDex
             setSkillSpd();
 
             // invoke actionskill start event
-            fireEvts(OnSkillEvt.run, _role, target, this);
-            _role.notify(OnGnlMsg.msg_on_skillEvt, _role, target, this, OnSkillEvt.run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             // start ani
             float dur = playAniWithEvts(_role, _clipStart, target, key =>
@@ -180,8 +180,8 @@ namespace JalmeDex
             }
 
             // invoke actionskill end event
-            fireEvts(OnSkillEvt.end, _role, null, this, isCancel);
-            _role.notify(OnGnlMsg.msg_on_skillEvt, _role, null, this, OnSkillEvt.end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         /// <summary>

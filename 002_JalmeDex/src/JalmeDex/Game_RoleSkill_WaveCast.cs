@@ -35,7 +35,7 @@ namespace JalmeDex
 		float _aiTimeOut = -1;
 		public override bool canUse()
 		{
-			if (getFormType() != eFormType.basic)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				return true;
 			}
@@ -57,7 +57,7 @@ namespace JalmeDex
 
 		public override bool use(bool isKeyDown = true, params object[] msgData)
 		{
-			if (getFormType() != eFormType.basic)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				if (!_role.action(this))
 				{

@@ -19,7 +19,7 @@ namespace JalmeDex
 		}
 		public override bool canUse()
 		{
-			if (getFormType() != eFormType.basic)
+			if (getFormType() != eRoleSkill_FormType.none)
 			{
 				return true;
 			}

@@ -89,7 +89,7 @@ namespace JalmeDex
         {
             // Non-manual forms skip every check here, including the disable flag, cooldown and
             // mana.
-            if (getFormType() != eRoleSkillType.manual)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -118,7 +118,7 @@ namespace JalmeDex
         /// </summary>
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (getFormType() != eRoleSkillType.manual)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this))
                 {

@@ -80,7 +80,7 @@ namespace JalmeDex
         {
             var curForm = getFormType();
 
-            if (curForm != eRoleForm.attack) return true;
+            if (curForm != eRoleSkill_FormType.none) return true;
 
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f)
             {
@@ -98,7 +98,7 @@ namespace JalmeDex
         public override bool use(bool isKeyDown = true, params System.Object[] msgData)
         {
             var curForm = getFormType();
-            if (curForm != eRoleForm.attack)
+            if (curForm != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null))
                 {

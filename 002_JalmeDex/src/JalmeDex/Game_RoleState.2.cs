@@ -26,11 +26,6 @@ namespace JalmeDex
         CommonCode.RefGameObject[] GetSkillHide();
     }
 
-    public interface IGame_Role_SpStatusProp
-    {
-        Game_Role_SpStatusProperty[] getSetSpStatus();
-    }
-
     /// <summary>
     /// waitCheck is the first member and so the default value of a new field.
     /// </summary>
@@ -129,6 +124,41 @@ namespace JalmeDex
 
         public eRolePropType _targetPropType;
         public float _targetRate;
+    }
+
+    /// <summary>
+    /// 人物属性
+    /// </summary>
+    [System.Serializable]
+    public struct Game_Role_Property
+    {
+        public eRolePropType _type;
+        [SerializeField]
+        public float _val;
+    }
+
+    /// <summary>
+    /// 特殊状态: the value of one special status; of two settings of a type the higher _sortOrder
+    /// wins.
+    /// </summary>
+    [System.Serializable]
+    public struct Game_Role_SpStatusProperty
+    {
+        public eRoleSpStatusPropType _type;
+        public string _val;
+        public int _sortOrder;
+    }
+
+    // 技能属性转角色属性: _from of the caster's skill times _fromRate, applied with _op to _to of
+    // the caster (pick_caster) or of the target
+    [System.Serializable]
+    public struct Game_SkillPropToRole
+    {
+        public eChooseTarget _toRole;
+        public eRoleSkillPropType _from;
+        public float _fromRate;
+        public eOp _op;
+        public eRolePropType _to;
     }
 
     /// <summary>
@@ -357,11 +387,6 @@ namespace JalmeDex
     {
         eRoleCheck IChooseRole();
         bool ICheckRoleCondition(Game_Role role, Game_Role otherOne);
-    }
-
-    public interface IGame_ConditionCheck_Skill
-    {
-        bool ICheckSkillCondition(Game_RoleSkill skill);
     }
 
     interface IGame_Env

@@ -1,7 +1,5 @@
 using CommonCode;
-using CommonMotion;
 using UnityEngine;
-using XGame.Em;
 using Rewired;
 
 using DG.Tweening;

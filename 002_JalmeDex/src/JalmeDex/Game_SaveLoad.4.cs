@@ -1,34 +1,20 @@
 using CommonCode;
-using Ex_Com.tutorial;
-using Ex_GuideMsgBox;
-using Ex_RandomVal;
-using Ex_SimpleHttp;
 using Rewired;
 using Rewired.Data.Mapping;
 using JalmeDex;
-using JalmeDexEditor;
-using JalmeDexEditor.Editor20240424Task;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using icTools;
 using tk2dRuntime.TileMap;
 using Object = UnityEngine.Object;
 using System.Linq;
-using SG.Performance.Utilities;
-using Boomlagoon.JSON;
-using Ex_LP1_7GDLC_UI_Font;
 using Coffee.UIExtensions;
 using Random = UnityEngine.Random;
 using JsonFx.Json;
-using Ex_LP1_7_LED_UI;
-using Ex_Performance.Duplicator;
 using Sirenix.OdinInspector;
-using SharkSdkPublic.YooAsset.Tools;
 using TMPro;
-using Ex_LP1_LoadAssets;
 
 namespace JalmeDex
 {

@@ -11,7 +11,6 @@ using JalmeDex.Ads;
 using Season6;
 using UnityEngine;
 using LitJson;
-using CommonCode.DebugPlus;
 
 using DateTime = System.DateTime;
 using TimeSpan = System.TimeSpan;

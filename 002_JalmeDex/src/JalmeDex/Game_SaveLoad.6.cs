@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 using CommonCode;
-using XExcelData;
 using UnityEngine.Networking;
 using DataNet;
-using Solo;
 
 namespace JalmeDex {
 public static partial class Game_SaveLoad {

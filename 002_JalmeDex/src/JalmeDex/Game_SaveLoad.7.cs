@@ -8,7 +8,6 @@ using CommonCode;
 using CodeStage.AntiCheat.ObscuredTypes;
 using SeasonProperty;
 using UnityEngine;
-using static JalmeDex.GameConfig;
 using static JalmeDex.Game_ExFunc;
 using static JalmeDex.Ex_DataNetOp;
 using JalmeDex.Ads;
@@ -605,11 +604,6 @@ namespace JalmeDex
 		static             string           _breakupScoreKey          = "rwBreakupScores";
 		static             List<string>     _breakupItemList          = new List<string>();
 
-		#endregion
-
-		#region 全服排行榜相关
-		static             List<GlobalRankUserEntity> _seasonRankList = null;
-		static             List<GlobalRankUserEntity> _seasonRaceRankList = null;
 		#endregion
 
 		static             UserInfoEntity   _curSlotRoleInfo = null;

@@ -6,7 +6,6 @@ using Season;
 using Season6;
 using JalmeDex;
 using UnityEngine;
-using XExcelData;
 
 namespace JalmeDex {
 public static partial class Game_SaveLoad {

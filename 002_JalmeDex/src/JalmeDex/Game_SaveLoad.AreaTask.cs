@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using CommonCode;
 using UnityEngine.Networking;
-using XExcelData;
 
 namespace JalmeDex {
 public static partial class Game_SaveLoad {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
-using XExcelData;
 
 namespace JalmeDex {
 public static partial class Game_SaveLoad {

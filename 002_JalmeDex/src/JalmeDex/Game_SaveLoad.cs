@@ -1,8 +1,4 @@
-using rso.net;
-using rso.net.ex;
 using DataNet;
-using rso.gui;
-using rso.core;
 using CommonCode;
 using System;
 using DataNet;
@@ -12,16 +8,10 @@ using UnityEngine;
 using System.Collections.Concurrent;
 using CodeStage.AntiCheatToolkit;
 using Season;
-using rso.core;
 using System.Text;
 using SCompet;
-using dragon_env;
 using System.Linq;
 using UnityEngine.SceneManagement;
-using App = MSGApp_RPG;
-using JalmeDex.Web;
-using Arena_Wilds;
-using SDK;
 
 namespace JalmeDex
 {

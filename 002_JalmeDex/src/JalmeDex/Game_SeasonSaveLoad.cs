@@ -1,4 +1,3 @@
-using EX;
 using System;
 using System.Collections.Generic;
 

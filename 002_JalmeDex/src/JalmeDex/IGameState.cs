@@ -1,5 +1,4 @@
 using CommonCode;
-using EX;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -172,7 +172,7 @@ namespace JalmeDex
         {
         }
 
-        public abstract void to(bool bActive);
+        public abstract void to(bool bActive = false);
 
 
 

@@ -1,4 +1,3 @@
-using _hotfix;
 using CommonCode;
 using Season6;
 using UnityEngine;

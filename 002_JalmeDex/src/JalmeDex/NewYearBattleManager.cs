@@ -1,8 +1,6 @@
 using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
-using OptimizeScheduleManger;
-using PseudoFunction;
 using Season2;
 using SuperScrollView;
 using System;

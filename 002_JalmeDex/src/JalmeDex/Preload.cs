@@ -1,6 +1,4 @@
-using RSG;
 using UnityEngine;
-using JalmeDex.Part;
 using System;
 using CommonCode;
 using System.Collections;

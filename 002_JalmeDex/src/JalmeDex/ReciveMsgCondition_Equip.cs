@@ -1,5 +1,4 @@
 using CommonCode;
-using CoreGame;
 using UnityEngine;
 
 namespace JalmeDex

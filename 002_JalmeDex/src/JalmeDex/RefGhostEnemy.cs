@@ -1,7 +1,6 @@
 using System;
 using CommonCode;
 using JalmeDex;
-using TsiU;
 
 namespace JalmeDex
 {

@@ -69,7 +69,7 @@ namespace JalmeDex {
         }
 
         override public bool canUse() {
-            if (getFormType() != eSKFormType.normal) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
             if (!isCdOK()) return false;
             if (!isManaOk()) return false;
@@ -77,7 +77,7 @@ namespace JalmeDex {
         }
 
         override public bool use(bool isKeyDown = true, params object[] msgData) {
-            if (getFormType() != eSKFormType.normal) {
+            if (getFormType() != eRoleSkill_FormType.none) {
                 if (!_role.action(this)) {
                     return false;
                 }
@@ -114,7 +114,7 @@ namespace JalmeDex {
 
             string msgType = rawData.getVal<string>(0, "");
 
-            if (msgType.Equals(Str.str_msg_setSkillData)) {
+            if (msgType.Equals("msg_setSkillData")) {
                 Vector2 val = rawData.getVal<Vector2>(1, Vector2.zero);
                 // Stick input is normalized before it is mapped onto the camera's right and
                 // flattened forward axes, so the facing never depends on how far the stick is
@@ -133,7 +133,7 @@ namespace JalmeDex {
                     _role.rwDir = newDir;
                 }
 
-                fireEvts(Str.str_msg_setSkillData, null, null, this, newDir);
+                fireEvts("msg_setSkillData", null, null, this, newDir);
             } else {
                 if (msgType.Equals(name)) {
                     _aiTimeOut = rawData.getVal<float>(1, -1.0f);
@@ -171,7 +171,7 @@ namespace JalmeDex {
                 dir = target.rTrans.position - _role.rTrans.position;
                 dir.y = 0;
                 dir = dir.normalized;
-                fireEvts(Str.str_msg_setSkillData, null, null, this, dir);
+                fireEvts("msg_setSkillData", null, null, this, dir);
 
                 yield return new WaitForSeconds(0.05f);
             }
@@ -209,8 +209,8 @@ namespace JalmeDex {
         public override IEnumerator coAction(Game_Role target) {
             _keepAction = true;
             setSkillSpd();
-            fireEvts(Str.str_run, _role, target, this);
-            _role.notify(Str.str_msg_on_skillEvt, _role, target, this, Str.str_run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             if (_clipStart.isNotNull()) {
                 yield return new WaitForSeconds(playAniWithEvts(_role, _clipStart));
@@ -298,7 +298,7 @@ namespace JalmeDex {
                 if (!isManaOk()) break;
                 costMana();
 
-                _role.notify(Str.str_msg_on_castSkill, _role, _role.rAi != null ? _role.rAi.rwTarget : null, this, _role.rwDir);
+                _role.notify("msg_on_castSkill", _role, _role.rAi != null ? _role.rAi.rwTarget : null, this, _role.rwDir);
                 checkArea(_role, Ex.getProp(rRunData, eRoleSkillPropType.radius), Game_ExFunc.fitOnTerrain(hitPos), null, fpOnOneHit);
 
                 yield return null;
@@ -330,8 +330,8 @@ namespace JalmeDex {
             }
 
             cdReset();
-            fireEvts(Str.str_end, _role, null, this, isCancel);
-            _role.notify(Str.str_msg_on_skillEvt, _role, null, this, Str.str_end);
+            fireEvts("end", _role, null, this, isCancel);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
 
             if (_coAIChangeDir != null) {
                 StopCoroutine(_coAIChangeDir);

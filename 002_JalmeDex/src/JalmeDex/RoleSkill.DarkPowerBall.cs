@@ -55,15 +55,15 @@ namespace JalmeDex {
                 _role.rwDir = v.normalized;
             }
 
-            fireEvts(Str.str_press, _role, target, this);
-            _role.notify(Str.str_msg_on_skillEvt, _role, target, this, Str.str_press);
+            fireEvts("press", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "press");
 
             if (_clipStart.isNotNull()) {
                 yield return new WaitForSeconds(playAniWithEvts(_role, _clipStart));
             }
 
-            fireEvts(Str.str_ready, _role, target, this);
-            _role.notify(Str.str_msg_on_skillEvt, _role, target, this, Str.str_ready);
+            fireEvts("ready", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "ready");
 
             Ex.fmod_play(_readySndKey, _sndReady);
 
@@ -108,8 +108,8 @@ namespace JalmeDex {
             }
 
             Ex.fmod_stop(_readySndKey);
-            fireEvts(Str.str_run, _role, target, this);
-            _role.notify(Str.str_msg_on_skillEvt, _role, target, this, Str.str_run);
+            fireEvts("run", _role, target, this);
+            _role.notify("msg_on_skillEvt", _role, target, this, "run");
 
             // The cooldown starts at release, not when the cast begins.
             cdReset();

@@ -72,7 +72,7 @@ namespace JalmeDex {
         }
 
         override public bool canUse() {
-            if (getFormType() != eSKFormType.normal) return true;
+            if (getFormType() != eRoleSkill_FormType.none) return true;
             if (Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
             if (!isCdOK()) return false;
             if (!isManaOk()) return false;
@@ -80,7 +80,7 @@ namespace JalmeDex {
         }
 
         override public bool use(bool isKeyDown = true, params object[] msgData) {
-            if (getFormType() != eSKFormType.normal) {
+            if (getFormType() != eRoleSkill_FormType.none) {
                 if (!_role.action(this)) {
                     return false;
                 }
@@ -110,8 +110,8 @@ namespace JalmeDex {
 
             if (_clipName.isNotNull()) {
                 _role.changeAni(_clipName, true, true);
-                fireEvts(Str.str_run, _role, target, this);
-                _role.notify(Str.str_msg_on_skillEvt, _role, target, this, Str.str_run);
+                fireEvts("run", _role, target, this);
+                _role.notify("msg_on_skillEvt", _role, target, this, "run");
             }
 
             if (getRepFx(_effectPfb1).loaded != null) {
@@ -119,7 +119,7 @@ namespace JalmeDex {
 
                 float baseScale = 1.0f;
 
-                if (rRuneTypeAllowed.Contains(Str.aoe)) {
+                if (rRuneTypeAllowed.Contains("aoe")) {
                     baseScale = Ex.getScaleBaseRadius(this);
                 }
 
@@ -183,8 +183,8 @@ namespace JalmeDex {
         public override void stopAction(bool isCancel) {
             endFx();
             cdReset();
-            fireEvts(Str.str_end, _role, null, this);
-            _role.notify(Str.str_msg_on_skillEvt, _role, null, this, Str.str_end);
+            fireEvts("end", _role, null, this);
+            _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
 
         void endFx() {

@@ -6,7 +6,6 @@ using Spine.Unity;
 using Sirenix.OdinInspector;
 using CommonCode;
 using DG.Tweening;
-using JalmeDex.UI;
 
 namespace JalmeDex {
     public class Game_MonSkillCfg : MonoBehaviour {

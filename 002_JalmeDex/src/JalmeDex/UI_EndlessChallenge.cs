@@ -4,11 +4,9 @@ using DG.Tweening;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Rewired;
 using Season;
-using JalmeDex.Vals_DayFirstRechargeIapConfig;
 using Spine.Unity;
 using System;
 using System.Collections.Generic;
-using tools.tk2d;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using CodeStage.AntiCheat.ObscuredTypes;
-using Solo.MOD_ROLE_PLANTS;
 using UnityEngine;
 using UnityEngine.UI;
 

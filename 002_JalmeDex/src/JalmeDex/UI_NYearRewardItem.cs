@@ -1,7 +1,5 @@
 using CommonCode;
-using CommonValue;
 using DG.Tweening;
-using Ex_fmod;
 using Rewired;
 using Season2;
 using UnityEngine;

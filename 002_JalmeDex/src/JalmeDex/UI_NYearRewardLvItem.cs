@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using CommonCode;
-using CommonValue;
 using DG.Tweening;
-using Ex_fmod;
 using Rewired;
 using UnityEngine;
 using UnityEngine.UI;

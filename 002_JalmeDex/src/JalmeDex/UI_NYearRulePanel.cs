@@ -1,4 +1,3 @@
-using CommonIO;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using AutoLibrary;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
 using DataNet;
-using SDKAOT;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;

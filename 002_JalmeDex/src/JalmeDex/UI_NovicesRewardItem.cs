@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using AutoLibrary;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
 using DataNet;
-using SDKAOT;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,7 @@
 using CommonCode;
-using DataItem;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using SCommon;
 
 namespace JalmeDex {
 	/// <summary>

@@ -1,9 +1,7 @@
 using Sirenix.OdinInspector;
-using SimpleSpinePlay;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using FunkyCode;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
 

@@ -6,10 +6,8 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using SimpleSpinePlay;
 using CommonCode;
 using DG.Tweening;
-using FunkyCode;
 
 
 namespace JalmeDex

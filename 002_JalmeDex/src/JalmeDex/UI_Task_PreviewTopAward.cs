@@ -35,7 +35,7 @@ namespace JalmeDex
                 if (this._listSlot.Count <= i)
                     this._listSlot.Add(Instantiate(_slot, _slot.transform.parent));
                 var slot = this._listSlot[i];
-                to(slot.gameObject, true);
+                CommonCode.Ex_GameObject.to(slot.gameObject, true);
                 var curAward = awardList[i];
                 ItemInfo info = null;
                 switch (curAward._rewardType)
@@ -45,7 +45,7 @@ namespace JalmeDex
                     case Vals_Task.eRewardType.offline:
                     case Vals_Task.eRewardType.guideMan:
                         info = Game_CompositeItem.Inst.GetIconInfo(curAward._rewardType.ToString());
-                        textSet(slot, info != null ? local(info._desc) : null, null);
+                        CommonCode.Ex.textSet(slot, info != null ? CommonCode.Ex.local(info._desc) : null, null);
                         continue;
                     case Vals_Task.eRewardType.dungeonShard:
                     case Vals_Task.eRewardType.freeRevive:
@@ -71,15 +71,15 @@ namespace JalmeDex
                     case Vals_Task.eRewardType.equip:
                         // The quality index is used directly as an index into the dark colour
                         // table; the text is wrapped in a rich-text colour tag.
-                        var qualityText = string.Format("<color=#{0}>{1}", colorToStr(Vals.Inst._itemQuaColorDark[(int)curAward._eqQuality]), local(curAward._eqQuality.ToString()) + "</color>");
+                        var qualityText = string.Format("<color=#{0}>{1}", CommonCode.Ex.colorToStr(Vals.Inst._itemQuaColorDark[(int)curAward._eqQuality]), CommonCode.Ex.local(curAward._eqQuality.ToString()) + "</color>");
                         var equipInfo = Game_CompositeItem.Inst.GetIconInfo(curAward._rewardType.ToString());
-                        info = new ItemInfo() { _icon = equipInfo._icon, _desc = string.Format(local(equipInfo._desc), qualityText), _name = equipInfo._name };
-                        textSet(slot, info?._desc + " x " + curAward._rewardAmount, null);
+                        info = new ItemInfo() { _icon = equipInfo._icon, _desc = string.Format(CommonCode.Ex.local(equipInfo._desc), qualityText), _name = equipInfo._name };
+                        CommonCode.Ex.textSet(slot, info?._desc + " x " + curAward._rewardAmount, null);
                         continue;
                 }
                 // Shown as "name x amount" with no spaces; if no info is found, only "x" and the
                 // amount are shown.
-                textSet(slot, (info != null ? local(info._name) : null) + "x" + curAward._rewardAmount, null);
+                CommonCode.Ex.textSet(slot, (info != null ? CommonCode.Ex.local(info._name) : null) + "x" + curAward._rewardAmount, null);
             }
         }
 

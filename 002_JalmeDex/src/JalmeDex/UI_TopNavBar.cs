@@ -2,13 +2,11 @@ namespace JalmeDex;
 
 using CommonCode;
 using Sirenix.OdinInspector;
-using systemPower;
 using System;
 using UnityEngine.UI;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using static Helpers;
 
 public class Ui_TopNavBar : Ui_Generic {
     /// <summary> 导航条界面开关的额外方法 </summary>

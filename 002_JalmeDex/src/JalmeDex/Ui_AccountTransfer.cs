@@ -1,13 +1,13 @@
 using CommonCode;
 using DataNet;
 using DG.Tweening;
-using GameCode;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
+using FENNERA;
 
 namespace JalmeDex
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using CommonCode;
-using GameCode;
 using System.Collections.Generic;
 namespace JalmeDex
 {

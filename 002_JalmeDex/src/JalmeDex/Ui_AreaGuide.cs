@@ -1,7 +1,6 @@
 using System;
 using CommonCode;
 using I2.Loc;
-using StaticConfig;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;

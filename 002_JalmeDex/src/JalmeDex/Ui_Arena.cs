@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using CommonCode;
-using Helper;
 using FENNERA;
 using Season;
 using DataNet;
@@ -19,6 +18,7 @@ namespace JalmeDex
 {
     public class Ui_Arena : Ui_Generic_ex
     {
+        public static Ui_Arena Inst { get { return Glb<Ui_Arena>.Inst; } }
         [NonSerialized]
         public List<int> _weekBuffs = new List<int>();
 

@@ -1,9 +1,6 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using FMODUnity;
-using Solo;
-using Solo.MOKUAI;
-using Solo.MOKUAI.COMMON;
 using Spine;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,9 +1,6 @@
 using CommonCode;
 using DG.Tweening;
 using FMODUnity;
-using Solo;
-using Solo.MOKUAI;
-using Solo.MOKUAI.COMMON;
 using System;
 using System.Text;
 using UnityEngine;

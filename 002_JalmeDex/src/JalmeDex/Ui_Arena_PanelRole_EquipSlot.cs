@@ -1,4 +1,3 @@
-using Common;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

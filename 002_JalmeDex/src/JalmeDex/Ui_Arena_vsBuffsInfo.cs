@@ -1,5 +1,4 @@
 using System;
-using Common;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

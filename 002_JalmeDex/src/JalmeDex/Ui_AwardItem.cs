@@ -1,15 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Common;
 using CommonCode;
-using cfg;
-using Game.Bag;
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using MEC;
 using TMPro;
 using UnityEngine.Rendering;
 using Spine.Unity;

@@ -52,13 +52,13 @@ namespace JalmeDex
         public void RefreshList(string itemId)
         {
             //新手流派和老鸟流派特殊判断
-            if (isNull(itemId))
+            if (CommonCode.Ex.isNull(itemId))
             {
                 _btnNewState.gameObject.SetActive(true);
                 _btnVeteranState.gameObject.SetActive(true);
-                textSetLocal(_btnNewText, "ui_newbie");
+                CommonCode.Ex.textSetLocal(_btnNewText, "ui_newbie");
                 _btnNewText.MyBestFit();
-                textSetLocal(_btnVeteranText, "ui_veteran");
+                CommonCode.Ex.textSetLocal(_btnVeteranText, "ui_veteran");
                 _btnVeteranText.MyBestFit();
                 // The tag cache is only ever added to, so repeat calls skip builds already present
                 // instead of adding duplicates. Each tag's list stays sorted by ascending order
@@ -107,7 +107,7 @@ namespace JalmeDex
             var itemData = Game_Item.getPfb(itemId);
             if (itemData != null)
             {
-                textSetLocal(_btnNewText, itemData.rGameName);
+                CommonCode.Ex.textSetLocal(_btnNewText, itemData.rGameName);
                 _btnNewText.MyBestFit();
             }
             _curBdDataList = Vals_BDRecommendation.Inst.GetDataList(itemId);
@@ -150,14 +150,14 @@ namespace JalmeDex
             _isUseBtn = Game_SaveLoad.rwCurBDRecommendation != bdId;
             _btnUse.Change(_isUseBtn ? "use" : "cancelApplication");
             var bdData = Vals_BDRecommendation.Inst.GetData(bdId);
-            if (isNotNull(bdData._nameLangId))
+            if (CommonCode.Ex.isNotNull(bdData._nameLangId))
             {
-                textSetLocal(_textName, bdData._nameLangId);
+                CommonCode.Ex.textSetLocal(_textName, bdData._nameLangId);
             }
 
-            if (isNotNull(bdData._descLangId))
+            if (CommonCode.Ex.isNotNull(bdData._descLangId))
             {
-                textSetLocal(_textDesc, bdData._descLangId);
+                CommonCode.Ex.textSetLocal(_textDesc, bdData._descLangId);
                 _textDesc.MyBestFit();
             }
 
@@ -213,7 +213,7 @@ namespace JalmeDex
             {
                 Game_SaveLoad.rwCurBDRecommendation = _bdId;
                 _btnUse.Change("cancelApplication");
-                Ex.showTip(local("hint_bdRecommendUse"), Color.green, true);
+                Ex.showTip(CommonCode.Ex.local("hint_bdRecommendUse"), Color.green, true);
                 //ga
                 Game_ExFunc.sendGa("BDRecomm", "UseRecomm", _bdId);
                 if (!Game_SaveLoad.rwBDRecommendationFirstUse)
@@ -228,7 +228,7 @@ namespace JalmeDex
             {
                 Game_SaveLoad.rwCurBDRecommendation = "";
                 _btnUse.Change("use");
-                Ex.showTip(local("hint_bdRecommendCancellationUse"), Color.green, true);
+                Ex.showTip(CommonCode.Ex.local("hint_bdRecommendCancellationUse"), Color.green, true);
             }
 
             //刷新背包
@@ -448,7 +448,7 @@ namespace JalmeDex
         public void BtnChangeTag(string tag)
         {
             // Tags apply only in tag browsing mode, never when the list is filtered to one item.
-            if (isNotNull(_itemId))
+            if (CommonCode.Ex.isNotNull(_itemId))
                 return;
             if(_curTag == tag)
                 return;

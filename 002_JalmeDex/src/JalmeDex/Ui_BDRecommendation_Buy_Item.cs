@@ -19,7 +19,7 @@ namespace JalmeDex
         public void Init(string itemId, int num = 0)
         {
             // A missing or unknown id hides the widget instead of showing stale data.
-            if (isNull(itemId))
+            if (CommonCode.Ex.isNull(itemId))
             {
                 gameObject.SetActive(false);
                 return;
@@ -34,14 +34,14 @@ namespace JalmeDex
 
             if (item.rType == eItemType.equip)
             {
-                textSet(_textLv, $"Lv.{Vals_BDRecommendation.Inst.rPurchaseData._equipLv}");
+                CommonCode.Ex.textSet(_textLv, $"Lv.{Vals_BDRecommendation.Inst.rPurchaseData._equipLv}");
                 _textLv.MyBestFit();
             }
             else
             {
-                textSet(_textNum, num == 0 ? "" : $"X{num}");
+                CommonCode.Ex.textSet(_textNum, num == 0 ? "" : $"X{num}");
             }
-            textSetLocal(_textName, item.rGameName);
+            CommonCode.Ex.textSetLocal(_textName, item.rGameName);
             _textName.MyBestFit();
             _icon.sprite = item.rIcon;
             _icon.SetNativeSize();

@@ -9,6 +9,8 @@ namespace JalmeDex
     /// </summary>
     public class Ui_Backpack : Ui_Generic, UnityEngine.EventSystems.IDropHandler
     {
+        public static Ui_Backpack Inst { get { return Glb<Ui_Backpack>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_Backpack>.hasInst; } }
         public UnityEngine.Material defaultIconMat;
         /// <summary>
         /// 最大高位

@@ -11,24 +11,8 @@ using Season2;
 using Season6;
 using FENNERA;
 using JalmeDex.Ads;
-using JalmeDex.Net;
 using MiroVex;
-using SSG.Message;
 using Shimmer;
-using SpartaSDK.Component;
-using SpartaSDK.Component.Components;
-using SpartaSDK.Component.Utility;
-using SpartaSDK.Module;
-using SpartaSDK.Module.ManagerModules;
-using SpartaSDK.Module.Models;
-using SpartaSDK.Module.OfferModods;
-using SpartaSDK.Module.Network;
-using SpartaSDK.Module.Network.Requester;
-using SpartaSDK.Module.Network.Requester.Internal;
-using SpartaSDK.Module.Protobuf;
-using SpartaSDK.Module.RecommendModods;
-using SpartaSDK.Module.RemoteConfigs;
-using SpartaSDK.Module.Utilitys;
 using Spine;
 using Spine.Unity;
 using System.Collections.Generic;
@@ -38,20 +22,10 @@ using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using UnityStandardAssets.CrossPlatformInput;
 using System.Collections;
 using Sirenix.Utilities;
-using CommonCode.PlayerPref;
-using CommonCode.Protobuf;
-using MsgGroup = Shimmer.MsgGroup;
-using RemoteConfigs;
-using Module = SpartaSDK.Module.Module;
-using Season8;
 using JalmeDex;
-using DataNet.Entity.Ghost;
 using SCompet;
-using SSG.Data;
-using JalmeDex.XianTiao;
 
 namespace JalmeDex
 {
@@ -62,6 +36,8 @@ namespace JalmeDex
     /// </summary>
     public class Ui_Battle : Ui_Generic
     {
+        public static Ui_Battle Inst { get { return Glb<Ui_Battle>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_Battle>.hasInst; } }
         public System.Action onOpenSubUIEvent;
         public static System.Action onQuitEndlessEvent; 
 

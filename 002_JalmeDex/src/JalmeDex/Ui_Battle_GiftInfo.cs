@@ -1,6 +1,4 @@
 using CommonCode;
-using CommonCode.Extension;
-using CommonCode.UTween;
 using Season2;
 using JalmeDex.Ads;
 using DG.Tweening;

@@ -179,7 +179,7 @@ namespace JalmeDex
 
                 if (skill.rSkillIconType == eSkillIconType.hold || skill.rSkillIconType == eSkillIconType.press)
                 {
-                    if (skill.getFormType() == eRoleSkill_FormType.trunk)
+                    if (skill.getFormType() == eRoleSkill_FormType.none)
                     {
                         skill.use(false);
                     }
@@ -749,7 +749,7 @@ namespace JalmeDex
 
                 float skillCdZ = Ex.getProp(skill.rBaseData, eRoleSkillPropType.zCd, true);
                 float skillCdTotal = skill.getCD();
-                if (skillCdZ > 0 && FormType == eRoleSkill_FormType.trunk)
+                if (skillCdZ > 0 && FormType == eRoleSkill_FormType.none)
                 {
                     // Fraction of the cooldown already elapsed drives the mask fill. For example,
                     // a total of 10 with 4 seconds left gives (10 - 4) / 10 = 0.6. Only trunk-form
@@ -809,7 +809,7 @@ namespace JalmeDex
                 // While the player's current action is this hold-type trunk skill, the icon lifts
                 // to y 48 and mirrors on x. It wobbles by the curve value times 6 degrees, sampled
                 // at ten times real time, so it keeps moving while time is scaled down.
-                if (skill == player.rActionSkill && skill.rSkillIconType == eSkillIconType.hold && skill.getFormType() == eRoleSkill_FormType.trunk)
+                if (skill == player.rActionSkill && skill.rSkillIconType == eSkillIconType.hold && skill.getFormType() == eRoleSkill_FormType.none)
                 {
                     Transform trans = btn._icon.transform;
                     Transform tShadow = btn._iconShadow.transform;
@@ -1245,7 +1245,7 @@ namespace JalmeDex
                     return;
                 // Only one direction-controlled press is tracked at a time. A second button
                 // pressed while one is held casts without taking over the stick.
-                if (skill.rSkillDirCtrl && _pressSkill == null && skill.getFormType() == eRoleSkill_FormType.trunk)
+                if (skill.rSkillDirCtrl && _pressSkill == null && skill.getFormType() == eRoleSkill_FormType.none)
                 {
                     _pressSkill = skill;
                     _stickFrame.gameObject.to(true);
@@ -1304,7 +1304,7 @@ namespace JalmeDex
             }
 
             // Release is sent to trunk-form skills even if the press never started them.
-            if (skill.getFormType() == eRoleSkill_FormType.trunk)
+            if (skill.getFormType() == eRoleSkill_FormType.none)
             {
                 skill.use(false);
             }
@@ -1350,7 +1350,7 @@ namespace JalmeDex
                 pos = pos.normalized * _stickMoveLen;
             }
             _stick.rectTransform.anchoredPosition = pos;
-            if (skill.getFormType() == eRoleSkill_FormType.trunk)
+            if (skill.getFormType() == eRoleSkill_FormType.none)
             {
                 // The second value is the drag strength in 0..1. With _stickMoveLen 128, an offset
                 // of length 64 sends 0.5, and any clamped offset sends 1.

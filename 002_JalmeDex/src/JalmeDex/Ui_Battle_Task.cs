@@ -1,12 +1,9 @@
 using CommonCode;
-using CS.GameData;
-using CSV_2023;
 using DG.Tweening;
-using MatrixEngine;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static JalmeDex.Vals_Task;
+using static Vals_Task;
 
 namespace JalmeDex
 {

@@ -1,12 +1,8 @@
 using CommonCode;
-using CS.GameData;
-using CSV_2023;
-using MatrixEngine;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static JalmeDex.Vals;
-using static JalmeDex.Vals_Task;
+using static Vals_Task;
 
 namespace JalmeDex
 {

@@ -10,6 +10,8 @@ namespace JalmeDex
 {
     public class Ui_BossStatus : Ui_Generic
     {
+        public static Ui_BossStatus Inst { get { return Glb<Ui_BossStatus>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_BossStatus>.hasInst; } }
         static Ui_BossStatus _instance;
         public static Ui_BossStatus instance { get { return _instance; } }
 

@@ -4,9 +4,7 @@ using Spine.Unity;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using LDHelper;
 using CommonCode;
-using static JalmeDex.Season3.Season3BattleConfig;
 
 namespace JalmeDex
 {

@@ -5,9 +5,8 @@ using UnityEngine.UI;
 using FENNERA;
 using Spine;
 using Spine.Unity;
-using static DataNet;
-using static Game_ActivityCapsuleToys;
-using static Game_FireBase;
+using DataNet;
+using static JalmeDex.Game_ActivityCapsuleToys;
 
 namespace JalmeDex
 {

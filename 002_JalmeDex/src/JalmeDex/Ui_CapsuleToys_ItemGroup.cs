@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using CommonCode;
 using UnityEngine;
 using UnityEngine.UI;
-using static Game_ActivityCapsuleToys;
+using static JalmeDex.Game_ActivityCapsuleToys;
 
 namespace JalmeDex
 {

@@ -14,7 +14,7 @@ namespace JalmeDex
         /// Showing creates or reuses the global mask and fades it in. Hiding fades it out and
         /// destroys it, and does nothing if no mask exists.
         /// </summary>
-        public static void showCgMask(bool bShow, float duration, System.Action onEnd = null)
+        public static void showCgMask(bool bShow, float duration = 0.4f, System.Action onEnd = null)
         {
             if (bShow)
             {

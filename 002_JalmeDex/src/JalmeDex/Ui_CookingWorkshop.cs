@@ -1,5 +1,4 @@
 using CommonCode;
-using SG;
 using System;
 using System.Collections;
 using System.Collections.Generic;

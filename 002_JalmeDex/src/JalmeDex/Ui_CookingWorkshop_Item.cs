@@ -1,9 +1,9 @@
 using DG.Tweening;
-using Game_ActivityCookingWorkshop;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
+using static JalmeDex.Game_ActivityCookingWorkshop;
 
 namespace JalmeDex
 {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using JalmeDex.Storage;
-using JalmeDex.Story;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
 

@@ -1,6 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
-using gprotocol;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

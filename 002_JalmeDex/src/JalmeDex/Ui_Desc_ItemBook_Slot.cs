@@ -1,5 +1,4 @@
 using CommonCode;
-using gprotocol;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using FMODUnity;
 using Rewired;
 using Shimmer;
-using SG;
 using JalmeDex;
 using System;
 using System.Collections;
@@ -18,6 +17,8 @@ namespace JalmeDex
 {
     public class Ui_Desc_ItemEquip : Ui_Generic_ex, IDropHandler
     {
+        public static Ui_Desc_ItemEquip Inst { get { return Glb<Ui_Desc_ItemEquip>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_Desc_ItemEquip>.hasInst; } }
         [SerializeField]
         private Color[] _colorItemName;
         [SerializeField]

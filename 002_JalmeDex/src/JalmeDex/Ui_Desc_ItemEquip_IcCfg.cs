@@ -1,5 +1,4 @@
 using System;
-using gprotocol;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -9,6 +9,8 @@ namespace JalmeDex
 {
     public class Ui_Desc_ItemRune : Ui_Generic_ex
     {
+        public static Ui_Desc_ItemRune Inst { get { return Glb<Ui_Desc_ItemRune>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_Desc_ItemRune>.hasInst; } }
         //符石、道具图标
         [SerializeField] Image _runeIcon;
         //符石、道具名字

@@ -1,12 +1,9 @@
 using System;
-using BM_UIDungeons;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
 using DG.Tweening;
 using DG.Tweening.Plugins.Options;
-using MTUtils;
 using JalmeDex;
-using soframework;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -23,7 +23,7 @@ namespace JalmeDex
 
 		private float duration = 2f;
 
-		private Tween tween;
+		private DG.Tweening.Tween tween;
 
 		/// <summary>
 		/// Colors must hold at least two entries: index 0 is the start colour and the loop

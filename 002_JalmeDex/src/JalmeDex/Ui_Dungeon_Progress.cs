@@ -22,7 +22,7 @@ namespace JalmeDex
 
 		private Action _onDisable;
 
-		private Tween _tween;
+		private DG.Tweening.Tween _tween;
 
 		private float _stepDuration = 1f;
 

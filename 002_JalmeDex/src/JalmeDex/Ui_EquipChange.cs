@@ -5,6 +5,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using DG.Tweening;
 using System.Collections.Generic;
+using CommonCode;
 
 namespace JalmeDex
 {
@@ -953,7 +954,7 @@ namespace JalmeDex
         private void refreshEquips()
         {
             var equips = Game_SaveLoad.rEquips;
-            var role = Game_Level.Inst.rPlayer;
+            var role = Game_Level.rwInst.rPlayer;
             if (role == null)
                 return;
             // This pushes the active loadout onto the in-level player. It is skipped when there is

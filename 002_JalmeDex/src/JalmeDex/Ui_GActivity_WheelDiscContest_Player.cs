@@ -1,6 +1,5 @@
 using CommonCode;
 using DG.Tweening;
-using Game;
 using Spine.Unity;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using CommonCode;
 using Coffee.UIExtensions;
-using Framework;
-using Game;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,7 @@
 using DG.Tweening;
 using System;
 using UnityEngine;
+using CommonCode;
 
 namespace JalmeDex { 
 	/// <summary>

@@ -1,5 +1,4 @@
 namespace JalmeDex {
-	using SCommon;
 	using UnityEngine;
 	using UnityEngine.UI;
 

@@ -15,6 +15,7 @@ namespace JalmeDex
     /// </summary>
     public class Ui_HandBook : Ui_Generic_ex
     {
+        public static Ui_HandBook Inst { get { return Glb<Ui_HandBook>.Inst; } }
         [Header("———顶部UI———")] [SerializeField]
         private GameObject[] _btns;
 

@@ -18,6 +18,8 @@ namespace JalmeDex
 {
 	public class Ui_ItemBreakup : Ui_Generic_ex
 	{
+		public static Ui_ItemBreakup Inst { get { return Glb<Ui_ItemBreakup>.Inst; } }
+		public static bool hasInst { get { return Glb<Ui_ItemBreakup>.hasInst; } }
 		[SerializeField] private Text _textCoin;
 		private ObscuredInt _curCoin = 0;
 		private Action _onClose;

@@ -5,7 +5,6 @@ using CommonCode;
 using UnityEngine.EventSystems;
 using DG.Tweening;
 using System;
-using Solo;
 
 namespace JalmeDex{
     public class Ui_LegendPropForge : Ui_Generic_ex
@@ -107,7 +106,7 @@ namespace JalmeDex{
         [SerializeField] public float _fxIntensifyUpgradeBombInterval = 850;
 
         List<GameObject> _fxList = new List<GameObject>();
-        List<Tween> _tweenList = new List<Tween>();
+        List<DG.Tweening.Tween> _tweenList = new List<DG.Tweening.Tween>();
         
         [SerializeField] public Transform _bg;
         [SerializeField] public Transform _rootFx;
@@ -272,14 +271,14 @@ namespace JalmeDex{
         /// Tweens added here are killed when the screen is destroyed. Remove a tween that finishes
         /// earlier so it is not held on to.
         /// </summary>
-        public void AddTween(Tween tween)
+        public void AddTween(DG.Tweening.Tween tween)
         {
             // The same tween is never added twice, so Kill runs only once per tween on destroy.
             if(!_tweenList.Contains(tween))
                 _tweenList.Add(tween);
         }
 
-        public void RemoveTween(Tween tween)
+        public void RemoveTween(DG.Tweening.Tween tween)
         {
             if (_tweenList.Contains(tween))
                 _tweenList.Remove(tween);

@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using CommonNet;
 using DataNet;
 using UnityEngine;
 using UnityEngine.Playables;

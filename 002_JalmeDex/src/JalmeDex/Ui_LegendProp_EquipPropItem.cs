@@ -1,9 +1,6 @@
-using HF;
-using cfg;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
-using MiniPBLib;
 using System;
 using TMPro;
 using UnityEngine.EventSystems;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using CommonCode;
 using DG.Tweening;
 using SuperScrollView;
-using TableEditor;
 
 namespace JalmeDex
 {
@@ -89,7 +88,7 @@ namespace JalmeDex
 
         protected Vals_LegendProp.legendProp _curPropData;
 
-        protected Tween _searchQuaListTween;
+        protected DG.Tweening.Tween _searchQuaListTween;
 
         [SerializeField] RefGameObject _refFxBgLoop;
 

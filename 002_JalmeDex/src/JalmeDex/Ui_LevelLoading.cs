@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
 using FMODUnity;
-using HotfixCode;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;

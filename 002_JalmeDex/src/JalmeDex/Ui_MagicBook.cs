@@ -1,7 +1,6 @@
 using CommonCode;
 using DG.Tweening;
 using DG.Tweening.Core;
-using HotfixCode;
 using Season1;
 using Sirenix.OdinInspector;
 using Spine;
@@ -12,6 +11,8 @@ using AnimationState = Spine.AnimationState;
 
 namespace JalmeDex{
 	public class Ui_MagicBook : Ui_Generic_ex{
+		public static Ui_MagicBook Inst { get { return Glb<Ui_MagicBook>.Inst; } }
+		public static bool hasInst { get { return Glb<Ui_MagicBook>.hasInst; } }
 		[SerializeField] RefGameObject m_rgoMagicBook;
 		[SerializeField] Button m_btnPre;
 		[SerializeField] Button m_btnNext;

@@ -5,6 +5,7 @@ using CommonCode;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using FENNERA;
 
 namespace JalmeDex
 {

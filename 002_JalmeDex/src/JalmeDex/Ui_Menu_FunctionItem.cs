@@ -284,7 +284,7 @@ namespace JalmeDex
             if (Vals_Version.Inst._versionType._curVersion == versionType.letter)
             {
                 EInputAction action = UIOpenHelper.FuncTypeToInputAction(_functionType);
-                ActionElementMap map = Singleton<PlayerInput>.I.Q(action).GetActionElementMap("Menu");
+                ActionElementMap map = Shimmer.Singleton<PlayerInput>.I.Q(action).GetActionElementMap("Menu");
                 if (map == null)
                 {
                     trans.SetActive(false);

@@ -1,7 +1,4 @@
-using AutoLibrary;
 using CodeStage.AntiCheat.ObscuredTypes;
-using HotFix_Project;
-using SDKAOT;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -16,6 +16,7 @@ namespace JalmeDex
     /// </summary>
     public class Ui_OfflineRes : Ui_Generic
     {
+        public static bool hasInst { get { return Glb<Ui_OfflineRes>.hasInst; } }
         [SerializeField]
         private Text _btRec;
 

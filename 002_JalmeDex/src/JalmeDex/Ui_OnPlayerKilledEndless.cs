@@ -87,7 +87,7 @@ namespace JalmeDex
         int barLength = 600;
         protected override void onInit()
         {
-            Singleton<UIManager>.I.Close<UITips>();
+            Shimmer.Singleton<UIManager>.I.Close<UITips>();
 
             Ex.fmod_stop("bgm", -1);
             Ex.fmod_stop("onBossComing", -1f);

@@ -42,7 +42,7 @@ namespace JalmeDex
         private DInt _groupMaxCount;
         private bool _isChenging = false;
         private List<Ui_PageGroupItem> _itemList = new List<Ui_PageGroupItem>();
-        private Tween _changeTween = null;
+        private DG.Tweening.Tween _changeTween = null;
 
         /// <summary>
         /// If groupCount is zero or less the strip stays unfolded. Otherwise the items are built

@@ -4,10 +4,8 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using EventSystem;
 using UnityEngine.EventSystems;
 using Sirenix.OdinInspector;
-using SpiritsFantasy;
 using UnityEngine.Events;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using CommonCode;
 using Season2;
 using UnityEngine;
 using UnityEngine.UI;
-using SG;
 namespace JalmeDex
 {
 	[System.Serializable]

@@ -2,7 +2,6 @@ using Season2;
 using UnityEngine;
 using CommonCode;
 using System.Collections.Generic;
-using SG;
 
 namespace JalmeDex
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
 using Season2;
-using SG;
 
 namespace JalmeDex {
     [Path("ui/Ui_RankRewardPresentation", true, true)]

@@ -1,6 +1,7 @@
 using Season;
 using UnityEngine;
 using UnityEngine.UI;
+using CommonCode;
 
 namespace JalmeDex {
     /// <summary>

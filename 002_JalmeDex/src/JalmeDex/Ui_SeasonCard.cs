@@ -9,6 +9,7 @@ namespace JalmeDex
 {
     public class Ui_SeasonCard : Ui_Generic_ex
     {
+        public static Ui_SeasonCard Inst { get { return Glb<Ui_SeasonCard>.Inst; } }
         [SerializeField] private GameObject _mainView;
         [SerializeField] private GameObject _buyExpView;
         [SerializeField] private Ui_SeasonCard_OptionalView _optionalView;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
 using DG.Tweening;
-using OSA;
 using Season;
 using Season2;
 using SeasonWildpark;

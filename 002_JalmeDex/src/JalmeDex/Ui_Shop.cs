@@ -13,6 +13,8 @@ using MiroVex;
 
 namespace JalmeDex {
     public class Ui_Shop : Ui_Generic_ex {
+        public static Ui_Shop Inst { get { return Glb<Ui_Shop>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_Shop>.hasInst; } }
         public Action onCloseEvent;
 
         [SerializeField] ContentFix contentFix;

@@ -5,10 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using Season2;
-using SG;
 using CommonCode;
-using Heluo;
-using todo_mini_engine;
 
 namespace JalmeDex
 {

@@ -4,8 +4,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using CommonCode;
 using Season2;
-using SG;
-using todo_mini_engine;
 
 namespace JalmeDex
 {

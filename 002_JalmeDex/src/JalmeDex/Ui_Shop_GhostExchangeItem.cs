@@ -2,8 +2,6 @@ using Season2;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
-using SG;
-using todo_mini_engine;
 
 namespace JalmeDex
 {

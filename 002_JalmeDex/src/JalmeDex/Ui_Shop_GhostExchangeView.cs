@@ -1,11 +1,10 @@
 using DG.Tweening;
 using Season2;
-using SG;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using todo_mini_engine;
+using CommonCode;
 
 namespace JalmeDex
 {

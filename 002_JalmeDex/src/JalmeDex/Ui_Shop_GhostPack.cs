@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
-using SG;
 
 namespace JalmeDex
 {

@@ -3,11 +3,9 @@ using DG.Tweening;
 using Season2;
 using Spine;
 using Spine.Unity;
-using SG;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using todo_mini_engine;
 
 namespace JalmeDex
 {

@@ -1,5 +1,4 @@
 using Sirenix.OdinInspector;
-using SimpleSpinePlay;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;

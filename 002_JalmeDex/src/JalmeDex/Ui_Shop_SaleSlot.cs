@@ -35,6 +35,8 @@ namespace JalmeDex
     /// </summary>
     public class Ui_Shop_weekPack : MonoBehaviour
     {
+        public static Ui_Shop_weekPack Inst { get { return Glb<Ui_Shop_weekPack>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_Shop_weekPack>.hasInst; } }
         /// <summary>
         /// 周礼包类型
         /// </summary>

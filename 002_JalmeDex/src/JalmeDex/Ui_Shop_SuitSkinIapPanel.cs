@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using CommonCode;
-using Solo;
-using Solo.LobbyPresentation.Scripts.View;
 using UnityEngine;
 using UnityEngine.UI;
-using X3AI;
 
 namespace JalmeDex
 {

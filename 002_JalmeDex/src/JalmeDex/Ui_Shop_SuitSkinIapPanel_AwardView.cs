@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CommonCode;
-using Solo;
 using UnityEngine;
 using UnityEngine.UI;
 

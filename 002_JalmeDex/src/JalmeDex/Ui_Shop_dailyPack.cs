@@ -12,6 +12,8 @@ namespace JalmeDex
 	/// </summary>
 	public class Ui_Shop_dailyPack : MonoBehaviour
 	{
+		public static Ui_Shop_dailyPack Inst { get { return Glb<Ui_Shop_dailyPack>.Inst; } }
+		public static bool hasInst { get { return Glb<Ui_Shop_dailyPack>.hasInst; } }
 		public Ui_Shop_PanelOtional _uiPanel;
 		public List<Text> _upTimeTexts = new List<Text>();
 		[SerializeField] private Ui_Shop_dailyPack_Group[] _group = null;

@@ -2,7 +2,6 @@ using System;
 using CommonCode;
 using JalmeDex;
 using TMPro;
-using UI.Activity;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using CodeStage.AntiCheatToolkit;
 using CommonCode;
-using CommonCode.Extend;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Rewired;
 using DG.Tweening;
-using CommonCode.Input;
 namespace JalmeDex
 {
     // 皮肤

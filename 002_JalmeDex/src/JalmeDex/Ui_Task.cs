@@ -9,6 +9,8 @@ namespace JalmeDex
 {
     public class Ui_Task : Ui_Generic_ex
     {
+        public static Ui_Task Inst { get { return Glb<Ui_Task>.Inst; } }
+        public static bool hasInst { get { return Glb<Ui_Task>.hasInst; } }
         [SerializeField]
         List<UI_TaskTitleItem> _titleBtnItemList = new List<UI_TaskTitleItem>();
         List<Ui_TaskAreaItem> _btnItemList = new List<Ui_TaskAreaItem>();

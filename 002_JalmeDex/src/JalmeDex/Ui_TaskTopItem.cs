@@ -45,7 +45,7 @@ namespace JalmeDex
         {
             foreach (var item in _textDesc)
             {
-                textSet(item, string.Format(local("ui_task_" + _data._taskType), value), LangPack.rFontL);
+                CommonCode.Ex.textSet(item, string.Format(CommonCode.Ex.local("ui_task_" + _data._taskType), value), LangPack.rFontL);
                 item.MyBestFit();
             }
         }
@@ -58,7 +58,7 @@ namespace JalmeDex
         {
             // Progress is clamped to the target, so the text never shows more than the goal; for
             // example, 12 of a 10 target shows "10/10" and the bar fills to 1.
-            value_progress = min(value_progress, value_needtrigger);
+            value_progress = CommonCode.Ex.min(value_progress, value_needtrigger);
             string str_progress;
             string str_needtrigger;
 
@@ -89,7 +89,7 @@ namespace JalmeDex
             if (value_progress >= value_needtrigger)
             {
                 _isFinish = true;
-                textSet(_textProgress, $"{str_progress}/{str_needtrigger}", LangPack.rFontL);
+                CommonCode.Ex.textSet(_textProgress, $"{str_progress}/{str_needtrigger}", LangPack.rFontL);
                 // A target of zero gives a float division by zero here, not an exception.
                 _progress.fillAmount = (float)value_progress / value_needtrigger;
                 _uiState.Change("canAward");
@@ -97,7 +97,7 @@ namespace JalmeDex
             else
             {
                 _isFinish = false;
-                textSet(_textProgress, $"{str_progress}/{str_needtrigger}", LangPack.rFontL);
+                CommonCode.Ex.textSet(_textProgress, $"{str_progress}/{str_needtrigger}", LangPack.rFontL);
                 _progress.fillAmount = (float)value_progress / value_needtrigger;
                 _uiState.Change("nonAward");
             }
@@ -111,7 +111,7 @@ namespace JalmeDex
         /// </summary>
         public void ui_btnClickGet()
         {
-            if (isLocked("ui_task"))
+            if (CommonCode.Ex.isLocked("ui_task"))
                 return;
 
             if (_isFinish)

@@ -26,12 +26,12 @@ namespace JalmeDex
 
         void refresh()
         {
-            textSet(_title, string.Format(local(_titleMsg), Game_SaveLoad.getAllTempItemCount()), LangPack.rFontS);
-            _desc.OnTextChange(local(_descMsg));
+            CommonCode.Ex.textSet(_title, string.Format(CommonCode.Ex.local(_titleMsg), Game_SaveLoad.getAllTempItemCount()), LangPack.rFontS);
+            _desc.OnTextChange(CommonCode.Ex.local(_descMsg));
             // The collect button shows only when some backpack has room and there is at least one
             // stored item; otherwise the disabled button handles the click.
-            to(_btnOk, !Bp_dataHelper.rIsAllBackpackFull && Game_SaveLoad.getAllTempItemCount() > 0);
-            to(_btnDisable, Bp_dataHelper.rIsAllBackpackFull);
+            CommonCode.Ex_GameObject.to(_btnOk, !Bp_dataHelper.rIsAllBackpackFull && Game_SaveLoad.getAllTempItemCount() > 0);
+            CommonCode.Ex_GameObject.to(_btnDisable, Bp_dataHelper.rIsAllBackpackFull);
             // Forces layout now so the panel size fits the new description this frame.
             LayoutRebuilder.ForceRebuildLayoutImmediate(_desc.GetComponent<RectTransform>());
         }
@@ -46,7 +46,7 @@ namespace JalmeDex
 
         public void ui_btnDisable()
         {
-            Ex.showTip( local("packFull"), Color.yellow, true);
+            Ex.showTip( CommonCode.Ex.local("packFull"), Color.yellow, true);
         }
     }
 }

@@ -82,9 +82,9 @@ namespace JalmeDex
             // Registered in both Start and OnEnable; whether a double add matters depends on
             // addCell.
             _player.addCell(this);
-            to(_msgCell, false);
-            to(this._information, false);
-            to(this._propCell, false);
+            CommonCode.Ex_GameObject.to(_msgCell, false);
+            CommonCode.Ex_GameObject.to(this._information, false);
+            CommonCode.Ex_GameObject.to(this._propCell, false);
             _pause = false;
         }
 
@@ -96,7 +96,7 @@ namespace JalmeDex
 
         public void closeInfo()
         {
-            to(_information, false);
+            CommonCode.Ex_GameObject.to(_information, false);
         }
 
         public void pause()
@@ -108,7 +108,7 @@ namespace JalmeDex
 
         void showData(ShowData data)
         {
-            to(_information, true);
+            CommonCode.Ex_GameObject.to(_information, true);
             if (data._casterData != null)
             {
                 for (int i = 0; i < _rolePropList.Length; i++)
@@ -116,7 +116,7 @@ namespace JalmeDex
                     var go = getDataCell(i, _casterContent);
                     var type = this._rolePropList[i];
                     string pName = Vals_PropDesc.Inst.getPropTypeName(type.ToString());
-                    textSet(uiText(go, "Text"), pName + ": " + data._casterData[i],LangPack.rFontS);
+                    CommonCode.Ex.textSet(CommonCode.Ex.uiText(go, "Text"), pName + ": " + data._casterData[i],LangPack.rFontS);
                 }
             }
             if (data._targetData != null)
@@ -126,7 +126,7 @@ namespace JalmeDex
                     var go = getDataCell(i, _targetContent);
                     var type = this._rolePropList[i];
                     string pName = Vals_PropDesc.Inst.getPropTypeName(type.ToString());
-                    textSet(uiText(go, "Text"), pName + ": " + data._targetData[i], LangPack.rFontS);
+                    CommonCode.Ex.textSet(CommonCode.Ex.uiText(go, "Text"), pName + ": " + data._targetData[i], LangPack.rFontS);
                 }
             }
             if (data._skillData != null)
@@ -136,7 +136,7 @@ namespace JalmeDex
                     var go = getDataCell(i, this._skillContent);
                     var type = this._skillPropList[i];
                     string pName = Vals_PropDesc.Inst.getPropTypeName(type.ToString());
-                    textSet(uiText(go, "Text"), pName + ": " + data._skillData[i], LangPack.rFontS);
+                    CommonCode.Ex.textSet(CommonCode.Ex.uiText(go, "Text"), pName + ": " + data._skillData[i], LangPack.rFontS);
                 }
             }
         }
@@ -152,7 +152,7 @@ namespace JalmeDex
             else
             {
                 var go = Instantiate(this._propCell, content);
-                to(go, true);
+                CommonCode.Ex_GameObject.to(go, true);
                 ret = go;
             }               
             return ret;
@@ -174,7 +174,7 @@ namespace JalmeDex
             else
             {
                 var go = Instantiate(this._msgCell, this._content);
-                to(go, true);
+                CommonCode.Ex_GameObject.to(go, true);
                 go.transform.SetAsFirstSibling();
                 ret = go;
                 _msgDic.Add(ret, new ShowData());

@@ -80,7 +80,7 @@ namespace JalmeDex
         void pushTip(string msg, Color c, bool _changeBackColor, Color backc)
         {
             this._frame.anchoredPosition3D = this._posStart;
-            textSet(this._msg, msg,LangPack.rFontS);
+            CommonCode.Ex.textSet(this._msg, msg,LangPack.rFontS);
             this._msg.color = c;
             if(_backTip!=null)
             {
@@ -133,7 +133,7 @@ namespace JalmeDex
                 yield return null;
             }
             _frame.anchoredPosition3D = _posStart;
-            textSet(this._msg, "",LangPack.rFontS);
+            CommonCode.Ex.textSet(this._msg, "",LangPack.rFontS);
             // Cleared before the frame is hidden, so Update can start the next queued tip on the
             // next frame.
             _coTipShow = null;

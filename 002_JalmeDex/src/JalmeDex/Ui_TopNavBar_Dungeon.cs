@@ -2,7 +2,6 @@ namespace JalmeDex
 {
 	using CommonCode;
 	using DG.Tweening;
-	using Season.Data;
 	using Season2;
 	using Season3;
 	using Season4;

@@ -2,7 +2,6 @@ namespace JalmeDex
 {
 	using CodeStage.AntiCheatToolkit;
 	using CommonCode;
-	using Season.Data;
 	using Season4;
 	using UnityEngine;
 	using UnityEngine.UI;

@@ -13,9 +13,6 @@ using CommonCode;
 using System.Collections;
 using Spine;
 using Spine.Unity;
-using JalmeDex.UI;
-using Atom.UI;
-using CommonCode.UI;
 using UnityEngine.Serialization;
 
 public class Ui_WareHouse_Slot :

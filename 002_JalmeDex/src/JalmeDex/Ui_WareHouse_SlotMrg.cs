@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
 using CodeStage.AntiCheatToolkit;
-using JalmeDex.CommonCode;
-using JalmeDex.CommonCode.Localized;
 using System.Linq;
-using spine_eff;
 using UnityEngine.EventSystems;
 
 namespace JalmeDex

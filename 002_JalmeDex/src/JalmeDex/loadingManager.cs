@@ -7,7 +7,6 @@ using DataNet;
 using Debug = UnityEngine.Debug;
 using SBox;
 using SCompet;
-using ScTools;
 using LitJson;
 using DG.Tweening;
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using RSG;
 using UnityEngine;
 using Spine;
-using JalmeDex.Part;
 using Spine.Unity;
 using DG.Tweening;
 using CommonCode;
@@ -21,7 +19,7 @@ public class ConnectRoleAnimation : MonoBehaviour
     [SerializeField] private stAniMap[] _aniMap;
     [SerializeField] private string _aniStrStart;
 
-    private Animation _ani;
+    private UnityEngine.Animation _ani;
     private Game_Role _fakeRole;
     private float _startWaitTime;
     private string _currentAni;
@@ -36,7 +34,7 @@ public class ConnectRoleAnimation : MonoBehaviour
     }
     void Start()
     {
-        _ani = transform.GetChild(0).GetComponent<Animation>();
+        _ani = transform.GetChild(0).GetComponent<UnityEngine.Animation>();
         _ani.Play(_aniStrStart);
         // Role animations are ignored until the start clip's length has passed.
         _startWaitTime = _ani[_aniStrStart].length;
@@ -82,7 +80,7 @@ public class Octopus_hand : MonoBehaviour
     [SerializeField] private string _clipIdle = "huxi"; //默认展示的动画
 
     //蜘蛛 动画播放相关
-    private Animation _ani;
+    private UnityEngine.Animation _ani;
     private UnityAnimationEvt _aniEvt;
 
     //蜘蛛 方向相关
@@ -117,7 +115,7 @@ public class Octopus_hand : MonoBehaviour
         // Expects the model as the first child, carrying both Animation and UnityAnimationEvt;
         // every play method depends on this call.
         Transform modelTrans = transform.GetChild(0);
-        _ani = modelTrans.GetComponent<Animation>();
+        _ani = modelTrans.GetComponent<UnityEngine.Animation>();
         _aniEvt = modelTrans.GetComponent<UnityAnimationEvt>();
     }
     //保存下，放进去的时候的方向

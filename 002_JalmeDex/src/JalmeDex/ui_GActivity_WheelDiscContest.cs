@@ -8,7 +8,6 @@ namespace JalmeDex
     using System.Collections;
     using System.Collections.Generic;
     using DG.Tweening;
-    using Season2.Share;
     using CommonCode;
 
     [Path("ui/Ui_GActivity_WheelDiscContest", true, true)]

@@ -1,20 +1,11 @@
 using CommonCode;
-using CSV_2023;
-using GBK2023;
-using MatrixEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Fungus;
-using static JalmeDex.Game_Base;
-using EventSystem = static_2023.EventSystem;
 using UnityEngine.EventSystems;
 using I2.Loc;
-using CS.GameData;
-using static JalmeDex.DataManager;
-using MeadowGames.MeadowFPS;
 using TMPro;
 
 namespace JalmeDex

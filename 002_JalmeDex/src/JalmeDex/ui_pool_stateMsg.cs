@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommonCode;
-using systemPower;
 using UnityEngine;
-using static Helpers;
 
 
 

@@ -1,5 +1,4 @@
 using CommonCode;
-using DUI;
 using UnityEngine;
 
 namespace JalmeDex

@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using DUI;
 using UnityEngine;
 
 namespace JalmeDex

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using JalmeDex;
+using Ex = CommonCode.Ex;
 
 namespace MiroVex
 {

@@ -49,7 +49,7 @@ namespace MiroVex {
             case JalmeDex.eRolePropType.rtHp: {
                 // Set adds a flat amount. The other op treats modVal as a fraction of a stat, so
                 // 0.1 with a max hp of 500 adds 50.
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     realMod = modVal * rate;
                 } else {
                     // With no _spData the fraction is taken of the maximum stat, otherwise of the
@@ -68,7 +68,7 @@ namespace MiroVex {
                 break;
             }
             case JalmeDex.eRolePropType.rtMana: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     realMod = modVal * rate;
                     role.addRtMana(realMod);
                 } else {
@@ -87,7 +87,7 @@ namespace MiroVex {
             // with no add helper, so each clamps to its maximum here. Only the top is clamped; a
             // negative change can take the value below zero.
             case JalmeDex.eRolePropType.rtShield: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     float max = role.getFData(false).getProp(
                         JalmeDex.eRolePropType.shield, role);
                     float rt_val = role.getFData(false).getProp(
@@ -119,7 +119,7 @@ namespace MiroVex {
                 break;
             }
             case JalmeDex.eRolePropType.rtManaShield: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     realMod = modVal * rate;
                     role.addRtManaShield(realMod);
                 } else {
@@ -135,7 +135,7 @@ namespace MiroVex {
                 break;
             }
             case JalmeDex.eRolePropType.rtAngry: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     realMod = modVal * rate;
                     role.addRtAngry(realMod);
                 } else {
@@ -151,7 +151,7 @@ namespace MiroVex {
                 break;
             }
             case JalmeDex.eRolePropType.rtBlock: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     realMod = modVal * rate;
                     role.AddRtBlock(realMod);
                 } else {
@@ -167,7 +167,7 @@ namespace MiroVex {
                 break;
             }
             case JalmeDex.eRolePropType.rtGoldenAngry: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     float max = role.getFData(false).getProp(
                         JalmeDex.eRolePropType.goldenAngry, role);
                     float rt_val = role.getFData(false).getProp(
@@ -195,7 +195,7 @@ namespace MiroVex {
                 break;
             }
             case JalmeDex.eRolePropType.rtThunderPower: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     float max = role.getFData(false).getProp(
                         JalmeDex.eRolePropType.thunderPower, role);
                     float rt_val = role.getFData(false).getProp(
@@ -223,7 +223,7 @@ namespace MiroVex {
                 break;
             }
             case JalmeDex.eRolePropType.rtHpShield: {
-                if (propMod._op == JalmeDex.Game_EvtPropMod.eOp.Set) {
+                if (propMod._op == JalmeDex.eOp.add) {
                     float max = role.getFData(false).getProp(
                         JalmeDex.eRolePropType.hpShield, role);
                     float rt_val = role.getFData(false).getProp(

@@ -1,5 +1,6 @@
 using System;
 using CommonCode;
+using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
 

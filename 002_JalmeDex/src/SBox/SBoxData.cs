@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 namespace SBox
 {
@@ -108,7 +109,7 @@ namespace SBox
         /// </summary>
         private static void AfterLoad(CommonCode.SaveLoad sData)
         {
-            string jsonData = sData.getData<string>(SAVE_KEY);
+            string jsonData = sData.getData<string>(SAVE_KEY, null);
             SBoxEntity data;
             if (jsonData == null)
             {

@@ -72,7 +72,7 @@ namespace SBox
             JalmeDex.GuideInfos guideInfo = new JalmeDex.GuideInfos(word)
             {
                 posType = posType,
-                opArea = new[] { opPos, opSize },
+                opArea = new Vector3[] { opPos, opSize },
                 animDataId = 0,
                 onOpSucc = (ev) =>
                 {

@@ -428,7 +428,7 @@ namespace SBox
                     var buffObj = buff.buffRef.loaded;
                     if (buffObj != null)
                     {
-                        if (buff.type == DemoEventBuffType.Buff)
+                        if (buff.type == SBoxBuffType.Player)
                         {
                             if (isselfPlayer)
                             {
@@ -473,7 +473,7 @@ namespace SBox
                     var buffObj = buff.buffRef.loaded;
                     if (buffObj != null)
                     {
-                        if (buff.type == DemoEventBuffType.Buff)
+                        if (buff.type == SBoxBuffType.Player)
                         {
                             AddSkillOrBuff(player, buffObj, multiCount);
                         }

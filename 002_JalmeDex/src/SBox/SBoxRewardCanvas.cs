@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using RogueUi;
 using Season2;
 using JalmeDex;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using MilSpine;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;

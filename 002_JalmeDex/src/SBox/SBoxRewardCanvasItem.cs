@@ -1,7 +1,6 @@
 using System;
 using CommonCode;
 using DG.Tweening;
-using MilSpine;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;

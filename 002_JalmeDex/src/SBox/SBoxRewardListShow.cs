@@ -524,7 +524,7 @@ namespace SBox
         {
             string star = "loot_1";
             int level = -1;
-            for (int i = 0; i < Vals.Inst._loot.Count; i++)
+            for (int i = 0; i < Vals.Inst._loot.Length; i++)
             {
                 Data_Loot element = Vals.Inst._loot[i];
                 if (type != element._type)
@@ -560,7 +560,7 @@ namespace SBox
                 return null;
             }
             int lootMainLv;
-            string cfg;
+            Vector3[] cfg;
             if (isSuper)
             {
                 // The global addDropLv bonus is added to the drop level in both the super and the
@@ -586,11 +586,11 @@ namespace SBox
             CommonCode.RefGameObject lootRef;
             if (isSuper)
             {
-                lootRef = Vals.Inst.randLoot(_runeHighLoot, 1);
+                lootRef = Vals.Inst.randLoot(_runeHighLoot, 1f, false);
             }
             else
             {
-                lootRef = Vals.Inst.randLoot(_runeLowLoot, 1);
+                lootRef = Vals.Inst.randLoot(_runeLowLoot, 1f, false);
             }
             //更改为根据Rune类型抽取
             if (lootRef == null || lootRef.loaded == null)
@@ -616,11 +616,11 @@ namespace SBox
             CommonCode.RefGameObject lootRef;
             if (isSuper)
             {
-                lootRef = Vals.Inst.randLoot(_matHighLoot, 1);
+                lootRef = Vals.Inst.randLoot(_matHighLoot, 1f, false);
             }
             else
             {
-                lootRef = Vals.Inst.randLoot(_matLowLoot, 1);
+                lootRef = Vals.Inst.randLoot(_matLowLoot, 1f, false);
             }
             if (lootRef == null || lootRef.loaded == null)
             {

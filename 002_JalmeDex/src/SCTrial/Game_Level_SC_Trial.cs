@@ -491,7 +491,7 @@ namespace SCTrial
             }
             else
             {
-                if(mon.rwMonType == eMonsterType.normal)
+                if(mon.rwMonType == MonType.Normal)
                 {
                     addShield = (int)SingletonConfig<SCTrialConfig>.instance.data.shieldAddPerMon;
                 }

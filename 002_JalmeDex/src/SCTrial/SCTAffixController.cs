@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
-using StageUI;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System;
-using Unity.Profiling;
 using SCompet;
 
 namespace SCTrial

@@ -229,7 +229,7 @@ namespace SCTrial
                 }
                 else
                 {
-                    val = role.rwMonType == eMonType.normal ? (float)SingletonConfig<SCTrialConfig>.instance.data.shieldAddPerMon : (float)SingletonConfig<SCTrialConfig>.instance.data.shieldAddPerElite;
+                    val = role.rwMonType == MonType.Normal ? (float)SingletonConfig<SCTrialConfig>.instance.data.shieldAddPerMon : (float)SingletonConfig<SCTrialConfig>.instance.data.shieldAddPerElite;
                 }
                 // Shield and progress are summed and granted once, with the shield truncated to an
                 // int at the end.

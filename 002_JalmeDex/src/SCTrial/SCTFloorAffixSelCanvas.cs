@@ -5,7 +5,6 @@ using CommonCode;
 using SCompet;
 using Season2;
 using FENNERA;
-using FENNERA.Gear;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,6 +3,7 @@ using SCompet;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SCTrial
 {

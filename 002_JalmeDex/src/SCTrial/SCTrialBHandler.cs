@@ -8,6 +8,7 @@ using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
 using static JalmeDex.Game_Role;
+using Ex = CommonCode.Ex;
 
 namespace SCTrial
 {

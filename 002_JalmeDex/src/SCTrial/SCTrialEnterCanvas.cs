@@ -6,7 +6,6 @@ using DataNet;
 using SCompet;
 using Season2;
 using FENNERA;
-using FENNERA.Gear;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;

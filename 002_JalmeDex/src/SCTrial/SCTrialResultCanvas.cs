@@ -5,7 +5,6 @@ using DG.Tweening;
 using SCompet;
 using Season2;
 using FENNERA;
-using FENNERA.Gear;
 using JalmeDex;
 using Spine;
 using Spine.Unity;

@@ -3,7 +3,6 @@ using CommonCode;
 using DG.Tweening;
 using SBox;
 using FENNERA;
-using FENNERA.Gear;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System;
 using CommonCode;
 using SCompet;
 using FENNERA;
-using FENNERA.Gear;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System;
 using CommonCode;
 using UnityEngine;
-using CodeStage.AntiCheatToolkit;
 using JalmeDex;
 
 namespace SCompet {

@@ -4,6 +4,7 @@ using CommonCode;
 using Season2;
 using JalmeDex;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace SCompet
 {
@@ -26,7 +27,7 @@ namespace SCompet
         
         static IProduct create(object[] msg)
         {
-            var go = Ex.getVal<GameObject>(msg, 0);
+            var go = Ex.getVal<GameObject>(msg, 0, null);
 
             if (go == null)
                 return null;

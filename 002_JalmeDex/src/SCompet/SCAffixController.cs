@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
@@ -6,10 +5,8 @@ using System.Linq;
 using CommonCode;
 using DG.Tweening;
 using JalmeDex;
-using JalmeDex.Graph.FogOfWar;
 using Spine;
 using Spine.Unity;
-using XT;
 using Event = Spine.Event;
 
 namespace SCompet

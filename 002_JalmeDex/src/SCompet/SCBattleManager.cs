@@ -1,7 +1,7 @@
 using System.Collections;
 using CommonCode;
 using DataNet;
-using SCData;
+using static SCompet.SCData;
 using Season2;
 using JalmeDex;
 using UnityEngine;

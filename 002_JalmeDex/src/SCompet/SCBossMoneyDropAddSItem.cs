@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using CodeStage.AntiCheatToolkit;
 using Season2;
 using UnityEngine;
 using JalmeDex;

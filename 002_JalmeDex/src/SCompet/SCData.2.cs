@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
-using NetWork;
 using SCTrial;
 using JalmeDex;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using CodeStage.AntiCheatToolkit;
 using Season2;
 using UnityEngine;
 using JalmeDex;

@@ -343,7 +343,7 @@ namespace SCompet
                                 // level and quality, and other items are added by name and count.
                                 if ( ( int )item.rType == ( int )eItemType.equip )
                                 {
-                                    Game_ItemEquip newEquip = Game_ItemEquip.genNewEquip( ( item.name ), reward.lv, reward.quality, ( item as Game_ItemEquip ).rSubType );
+                                    string newEquip = Game_ItemEquip.genNewEquip( ( item.name ), reward.lv, reward.quality, ( item as Game_ItemEquip ).rSubType );
                                     Game_SaveLoad.addItem( newEquip, 1 );
                                 }
                                 else if ( item.rType == eItemType.rune )

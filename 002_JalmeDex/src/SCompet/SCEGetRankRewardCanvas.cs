@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CommonCode;
+using JalmeDex;
 using Season2;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using DataNet;
 using Season;
 using Season2;

@@ -3,7 +3,6 @@ using CommonCode;
 using UnityEngine;
 using UnityEngine.UI;
 using Ex = CommonCode.Ex;
-using RewardType = JalmeDex.RewardType;
 
 namespace SCompet
 {

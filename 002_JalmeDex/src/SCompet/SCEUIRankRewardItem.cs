@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using FMOD;
 using SCompet;
@@ -7,6 +6,7 @@ using Season6;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SCompet
 {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using SCData;
+using static SCompet.SCData;
 using Season2;
 using Season6;
 using JalmeDex;

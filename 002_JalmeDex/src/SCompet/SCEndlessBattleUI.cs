@@ -8,6 +8,7 @@ using JalmeDex;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SCompet
 {

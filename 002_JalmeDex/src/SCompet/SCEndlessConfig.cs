@@ -4,6 +4,7 @@ using JalmeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 namespace SCompet
 {
     [Serializable]

@@ -149,7 +149,7 @@ namespace SCompet
                 {
                     // With no competition loaded, a fetch is started and the result is false. A
                     // later call can pass once the data has arrived.
-                    NetSeasonRace.rInst.LoadCompetList(null);
+                    NetSeasonRace.rInst.LoadCompetList();
                     return false;
                 }
             }

@@ -5,6 +5,7 @@ using JalmeDex;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SCompet
 {

@@ -6,6 +6,7 @@ using Spine.Unity;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SCompet
 {

@@ -4,6 +4,7 @@ using Season6;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SCompet
 {

@@ -7,7 +7,6 @@ using TMPro;
 using DG.Tweening;
 using JalmeDex;
 using CommonCode;
-using PSV_Const;
 
 namespace Season
 {

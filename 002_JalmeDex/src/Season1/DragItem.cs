@@ -310,7 +310,7 @@ namespace Season1
                         break;
                     case ePageType.Pharmacy:
                         Pharmacy phaTemp = SingletonUnity<MagicBookUI>.Instance.PageList[SingletonUnity<MagicBookUI>.Instance.CurPage].PageParent.GetComponent<Pharmacy>();
-                        if (phaTemp != null && phaTemp.PharmacyStatus != ePharmacyStatus.None && phaTemp.PutMat(m_strItemID))
+                        if (phaTemp != null && phaTemp.PharmacyStatus != ePotStatus.None && phaTemp.PutMat(m_strItemID))
                         {
                             if (m_onSubItemCnt != null)
                             {

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
-using static CommonCode.Ex;
+using static JalmeDex.Ex;
 using static CommonCode.Ex_GameObject;
-using static CommonCode.Ext_Camera;
-using static CommonCode.Ext_RectTransform;
-using static CommonCode.Ext_Image;
-using static CommonCode.ExEvent;
 using Season;
 using DG.Tweening;
 using Spine.Unity;
@@ -206,14 +202,14 @@ namespace Season1
                     Image liquidImg = liquidGo.GetComponent<Image>();
                     liquidImg.color = find(SingletonUnity<ItemMgr>.Instance.LiquidColorArray, strType);
                     //获取液体材质颜色 先从书页身上拿, 找不到则从itemMgr中通过种类拿
-                    if (containKey(curColorArray, strType))
+                    if (curColorArray.containKey(strType))
                     {
                         liquidImg.color = find(curColorArray, strType);
                     }
                     //获取液体材质 先从书页身上拿, 找不到则从itemMgr中通过种类拿
                     liquidImg.material = find(SingletonUnity<ItemMgr>.Instance.LiquidMatArray,
                                               strType);
-                    if (containKey(curMatArray, strType))
+                    if (curMatArray.containKey(strType))
                     {
                         liquidImg.material = find(curMatArray, strType);
                     }

@@ -464,7 +464,7 @@ namespace Season1 {
 
             var arrItem = Vals_Season.Inst.getAllS1ItemData();
             for (int i = 0; i < arrItem.Length; i++) {
-                if (arrItem[i].Type != eSeasonItemType.blank) {
+                if (arrItem[i].Type != eItemType_S1.Null) {
                     if (!bOverlay) {
                         var check = new List<CollectItem>(m_trfTab1L.GetComponentsInChildren<CollectItem>());
                         check.AddRange(m_trfTab1R.GetComponentsInChildren<CollectItem>());

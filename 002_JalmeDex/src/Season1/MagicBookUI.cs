@@ -157,7 +157,7 @@ namespace Season1 {
             // until then.
             StartCoroutine( InitPages() );
 
-            Singleton<NotifyManager>.I.AddListener( ENotify.LangChange, resetBookOnLangChange );
+            Shimmer.Singleton<NotifyManager>.I.AddListener( ENotify.LangChange, resetBookOnLangChange );
             m_vecBookAngle = m_trfBookParent.localEulerAngles;
             RefreshTagBtn();
         }
@@ -897,7 +897,7 @@ namespace Season1 {
             // The global instance is cleared and the listener that Start added is removed, so that
             // no notification reaches a destroyed book.
             Glb<MagicBookUI>.Inst = null;
-            Singleton<NotifyManager>.I.RemoveListener( ENotify.LangChange, resetBookOnLangChange );
+            Shimmer.Singleton<NotifyManager>.I.RemoveListener( ENotify.LangChange, resetBookOnLangChange );
         }
         #region 页面标签
         public void RefreshTagBtn() {

@@ -1,13 +1,14 @@
 using CodeStage.AntiCheat.ObscuredTypes;
+using CommonCode;
 using DG.Tweening;
 using Season;
 using JalmeDex;
-using JalmeDex.HotUpdate;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 namespace Season1
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using CommonCode;
-using CodeStage.AntiCheat.Storage;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 

@@ -40,6 +40,9 @@ namespace Season1
         Show,
         Antidote,
         Buff,
+        Solid,
+        Normal,
+        Null,
     }
 
     public enum ePageDir
@@ -47,6 +50,7 @@ namespace Season1
         None,
         Left,
         Right,
+        Stop,
     }
 
     public enum ePageSide
@@ -92,6 +96,7 @@ namespace Season1
         Added,
         Refining,
         Finish,
+        None,
     }
 
     public enum eRefineType

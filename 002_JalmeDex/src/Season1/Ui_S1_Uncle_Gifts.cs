@@ -149,7 +149,7 @@ namespace Season1
                             {
                                 Game_SaveLoad.save();
                             }
-                            Game_ExFunc.sendGaSourceEvt(GA_source.gems ,GAResourceFlowType.Add, count,GA_itemType.Season,"UncleGifts");
+                            Game_ExFunc.sendGaSourceEvt(GA_source.gems ,GAResourceFlowType.Source, count,GA_itemType.Season,"UncleGifts");
                         };
                     }
                     else

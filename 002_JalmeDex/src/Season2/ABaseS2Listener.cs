@@ -1,4 +1,3 @@
-using CoCoMa5dG;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;

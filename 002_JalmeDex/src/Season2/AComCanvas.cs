@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 // ReSharper disable once CheckNamespace
 namespace Season2

@@ -1,4 +1,5 @@
 using System;
+using CommonCode;
 using System.Collections.Generic;
 using System.Text;
 using DG.Tweening;

@@ -766,7 +766,7 @@ namespace Season2
                 {
                     // bossPercet is a percentage from 0 to 100. For example, 30 gives a 30% chance
                     // of the boss path, and only when this cage has bosses configured.
-                    int config = SingletonConfig<Season2BattleConfig>.instance.data.bossPercet;
+                    float config = SingletonConfig<Season2BattleConfig>.instance.data.bossPercet;
                     if (_cageGroup.battleLvSetting.bosses.Count > 0 && UnityEngine.Random.Range(0f, 100f) < config)
                     {
                         S2BattleBar.instance.Hide();

@@ -1,4 +1,3 @@
-using CFrameWork;
 using CommonCode;
 using UnityEngine;
 

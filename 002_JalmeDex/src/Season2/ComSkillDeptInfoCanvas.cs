@@ -1,4 +1,5 @@
 using UnityEngine;
+using CommonCode;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
@@ -9,7 +10,7 @@ namespace Season2
   /// <summary>
   /// Skill picker for a department; a stored pId means a skill is already locked in.
   /// </summary>
-  [Canvas.Path("Canvas_S2/ComSkillDeptInfoCanvas")]
+  [Path("Canvas_S2/ComSkillDeptInfoCanvas")]
   public class ComSkillDeptInfoCanvas : AComDeptInfoCanvas<ComSkillDeptInfoCanvas>
   {
     public SkillBarPanel skillBarPanel;

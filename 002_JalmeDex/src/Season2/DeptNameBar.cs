@@ -1,7 +1,6 @@
 using System;
 using CommonCode;
 using JalmeDex;
-using JalmeDex.UI;
 using Season2;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -2,10 +2,10 @@ using System;
 using CommonCode;
 using Season2;
 using JalmeDex;
-using JalmeDex.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using DG.Tweening;
+using Ex = JalmeDex.Ex;
 
 namespace Season2
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel.Design;
-using CodeStage.AntiCheat.Common;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -12,7 +11,7 @@ namespace Season2
   /// <summary>
   /// Equipment type picker; a department whose type is not Empty starts locked.
   /// </summary>
-  [Canvas.Path("Canvas_S2/EquipDeptInfoCanvas")]
+  [Path("Canvas_S2/EquipDeptInfoCanvas")]
   public class EquipDeptInfoCanvas : AComDeptInfoCanvas<EquipDeptInfoCanvas>
   {
     public ReadyEquipTypeBtt item;

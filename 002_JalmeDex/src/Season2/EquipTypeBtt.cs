@@ -4,10 +4,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
 using UnityEngine.EventSystems;
-using JalmeDex.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Events;
 using DG.Tweening;
+using Ex = CommonCode.Ex;
 
 namespace Season2
 {

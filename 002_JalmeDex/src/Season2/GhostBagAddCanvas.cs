@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using SLua;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,16 +1,11 @@
 using CommonCode;
 using DG.Tweening;
-using CodeStage.AntiCheatToolkit;
-using XDateUtils;
 using System;
 using System.Collections.Generic;
 using DataNet;
-using DotA;
-using strav;
 using System.Numerics;
 using UnityEngine;
 using JalmeDex;
-using SgLib;
 
 namespace Season2
 {
@@ -143,7 +138,7 @@ namespace Season2
             // next call.
             _tempGhostList.Clear();
             //不考虑领导，因为领导人认为是战略领导，不会说日常工作的说话
-            foreach (var dept in group.nowDepts)
+            foreach (UITreeDept dept in group.nowDepts)
             {
                 _tempGhostList.AddRange(dept.nowMembers);
             }
@@ -167,7 +162,7 @@ namespace Season2
             _tempDeptsList.Clear();
             foreach (var tree in Season2UIDeptTree.instance.nowGroups)
             {
-                foreach (var dept in tree.nowDepts)
+                foreach (UITreeDept dept in tree.nowDepts)
                 {
                     if (dept.nowMembers.Count > 1)
                     {

@@ -1,4 +1,3 @@
-using SLua;
 using UnityEngine;
 
 namespace Season2

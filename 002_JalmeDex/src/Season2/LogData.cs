@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CommonCode;
-using MoleMole;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

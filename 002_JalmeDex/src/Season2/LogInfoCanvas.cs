@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SLua;
 using UnityEngine;
 using UnityEngine.UI;
 

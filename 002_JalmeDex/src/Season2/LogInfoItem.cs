@@ -1,5 +1,4 @@
 using System;
-using SLua;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,8 +1,6 @@
-using CodeStage.AntiCheat.Common;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static JalmeDex.SkillData;
 
 namespace Season2
 {

@@ -1,5 +1,5 @@
-using CodeStage.AntiCheat.Common;
 using UnityEngine;
+using CommonCode;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
@@ -9,7 +9,7 @@ namespace Season2
   /// <summary>
   /// Potion picker; a stored pId means a potion is already locked in.
   /// </summary>
-  [Canvas.Path("Canvas_S2/PotionDeptInfoCanvas")]
+  [Path("Canvas_S2/PotionDeptInfoCanvas")]
   public class PotionDeptInfoCanvas : AComDeptInfoCanvas<PotionDeptInfoCanvas>
   {
     public PotionPanel potionPanel;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CommonCode;
 using JalmeDex;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using System;
+using CommonCode;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -35,7 +36,7 @@ namespace Season2
     public void ShowDeptDesign(ADeptDesign design)
     {
       _design = design;
-      Init(canSelect: true);
+      Init(force: true);
     }
 
     protected override int GetTotalCount()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CommonCode;
 using Season2;
 using JalmeDex;
-using JalmeDex.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;

@@ -1,4 +1,5 @@
 using System;
+using CommonCode;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,11 +1,7 @@
 using CommonCode;
 using DG.Tweening;
-using CodeStage.AntiCheatToolkit;
-using XDateUtils;
 using System;
 using DataNet;
-using DotA;
-using strav;
 using System.Numerics;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,8 +5,8 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Logic;
 using JalmeDex;
+using Ex = JalmeDex.Ex;
 
 namespace Season2
 {

@@ -8,9 +8,7 @@ using Random = UnityEngine.Random;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine.UI;
-using Solo;
 using UnityEngine.Rendering;
-using CoCoMa5dG;
 
 namespace Season2 {
 

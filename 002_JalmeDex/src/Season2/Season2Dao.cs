@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using MoleMole;
 using JalmeDex;
 using UnityEngine;
 

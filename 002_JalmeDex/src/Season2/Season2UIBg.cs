@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 
 // ReSharper disable once CheckNamespace
 namespace Season2

@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using Metadata.Season2;
 using JalmeDex;
 using Shimmer;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using JalmeDex;
-using Common.Trigger;
 using Season;
 using Spine.Unity;
 

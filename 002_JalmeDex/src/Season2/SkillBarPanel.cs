@@ -1,4 +1,5 @@
 using UnityEngine;
+using CommonCode;
 
 namespace Season2
 {
@@ -19,7 +20,7 @@ namespace Season2
     {
       _lv = lv;
       _design = design;
-      Init(canSelect: true);
+      Init(force: true);
     }
 
     protected override void OnBeforeInit()

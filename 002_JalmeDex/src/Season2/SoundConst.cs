@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using JalmeDex;
-using Common.Trigger;
 using Season;
-using Season2.Trigger;
 
 namespace Season2 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using CommonCode;
 using Season2;
 using JalmeDex;
-using JalmeDex.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;

@@ -1,12 +1,12 @@
 using System;
 using CommonCode;
 using JalmeDex;
-using JalmeDex.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Season2;
 using DG.Tweening;
+using Ex = JalmeDex.Ex;
 
 namespace Season2
 {

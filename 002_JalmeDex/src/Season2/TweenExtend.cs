@@ -2,7 +2,6 @@ using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using DG.Tweening;
-using Solo.MOSAIC;
 using UnityEngine.EventSystems;
 
 namespace Season2 {

@@ -2,20 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Solo;
 using UnityEngine.UI;
 using CommonCode;
 using DG.Tweening;
-using Runtime_H;
-using Season2.Data;
-using Season2.Dao;
-using Season2.Pool;
-using Season2.Pool.ob;
-using Season2.View;
-using SG;
-using SSLogicData;
 using UnityEngine.EventSystems;
-using TweenExtend = Solo.TweenExtend;
 
 namespace Season2
 {

@@ -1,7 +1,6 @@
 using System;
 using CommonCode;
 using DG.Tweening;
-using SLua;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

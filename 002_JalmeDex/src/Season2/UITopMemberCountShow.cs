@@ -50,7 +50,7 @@ namespace Season2
             int ghostCount = Season2Dao.GetAllMemberCount();
             // The cap is the config maximum or the sum of group leaders' lead, whichever is
             // smaller.
-            int maxGhostCount = (int)Season2.SingletonConfig<Season2.Season2Config>.instance.data.maxPersonCount;
+            int maxGhostCount = (int)SingletonConfig<Season2.Season2Config>.instance.data.maxPersonCount;
             int leadSum = 0;
             foreach (var item in Season2Data.Data.groups)
             {

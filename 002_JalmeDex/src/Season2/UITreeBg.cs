@@ -28,7 +28,7 @@ namespace Season2{
                     }
 					//自由成员=>新建部门
 					GroupDao.CreateByFreeMember(((UIFreeListItem)dragObj).index);
-					Season2Dao.Save(isAddRecord: false);
+					Season2Dao.Save();
 					UITreeDragTool.instance.hasDrop = true;
 				} else if(dragObj is AUITreeDept)
                 {
@@ -131,7 +131,7 @@ namespace Season2{
 					//从部门的格子中移到自由列表
 					var tree = (UITreeCavalier)dragObj;
                     DeptDao.DeleteMemberToFreeList(tree.groupIndex, tree.deptIndex, tree.memberIndex);
-					Season2Dao.Save(isAddRecord: false);					
+					Season2Dao.Save();					
 
                     UIFreeList.instance._highLight.SetActive(false);
 					UITreeDragTool.instance.hasDrop = true;
@@ -141,7 +141,7 @@ namespace Season2{
 					//从训练的格子中移到自由列表
 					var tree = (TrainingCavalier)dragObj;
 					DeptDao.DeleteTrainingMemberToFreeList(tree.groupIndex, tree.deptIndex);
-					Season2Dao.Save(isAddRecord: false);
+					Season2Dao.Save();
 					UITreeDragTool.instance.hasDrop = true;
 					UIFreeList.instance.Refresh();
 				}

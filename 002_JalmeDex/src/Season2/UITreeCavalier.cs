@@ -1,4 +1,3 @@
-using CAProto;
 using DG.Tweening;
 using Spine.Unity;
 using System;

@@ -3,6 +3,7 @@ using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 namespace Season3
 {

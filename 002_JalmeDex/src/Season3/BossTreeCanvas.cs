@@ -4,7 +4,6 @@ using CommonCode;
 using DG.Tweening;
 using Season2;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using UnityEngine;
 
 namespace Season3

@@ -2,6 +2,7 @@ using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using DG.Tweening;
+using Ex = CommonCode.Ex;
 
 namespace Season3
 {

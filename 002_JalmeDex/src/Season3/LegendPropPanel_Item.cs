@@ -3,6 +3,7 @@ using JalmeDex;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace Season3
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using GGameData;
 using JalmeDex;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace Season3
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using SG_CommonCode.Glb_MonoVar;
 using JalmeDex;
 using Spine.Unity;
 using UnityEngine;

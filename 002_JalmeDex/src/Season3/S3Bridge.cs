@@ -1,5 +1,4 @@
 using DG.Tweening;
-using JsonFx.Serialization;
 using JalmeDex;
 using UnityEngine;
 

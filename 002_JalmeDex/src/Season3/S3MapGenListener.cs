@@ -4,6 +4,7 @@ using System.Linq;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 namespace Season3
 {

@@ -9,6 +9,7 @@ using Season3;
 using Season7;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
+using Ex = JalmeDex.Ex;
 
 namespace Season3
 {

@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using CommonCode;
 using DG.Tweening;
 using JalmeDex;
+using Season2;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 namespace Season3
 {

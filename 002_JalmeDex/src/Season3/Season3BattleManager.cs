@@ -5,7 +5,6 @@ using UnityEngine;
 using CommonCode;
 using JalmeDex;
 using DG.Tweening;
-using PathEditor;
 using Rewired;
 using Sirenix.OdinInspector;
 using UnityEngine.Serialization;
@@ -195,7 +194,7 @@ namespace Season3
 
 
             //弹出数值变化
-            var ex = Game_ExFunc.popHitMsgBuff(
+            Game_ExFunc.popHitMsgBuff(
                 minusVal.ToString("+#0;-#0"), role.rHitPos,
                 CommonCode.Ex.getVal(Vals.Inst._damageColor, 0, Color.white), -role.rwDir, role
             );
@@ -239,7 +238,7 @@ namespace Season3
 
 
             //弹出数值变化
-            var ex = Game_ExFunc.popHitMsgBuff(
+            Game_ExFunc.popHitMsgBuff(
                 minusVal.ToString("+#0;-#0"), role.rHitPos,
                 CommonCode.Ex.getVal(Vals.Inst._damageColor, 0, Color.white), -role.rwDir, role
             );

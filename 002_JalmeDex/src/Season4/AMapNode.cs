@@ -1,6 +1,4 @@
 using System;
-using JetBrains.Annotations;
-using SG;
 using Sirenix.OdinInspector;
 using UnityEngine.EventSystems;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit.Examples;
 using CommonCode;
 using DG.Tweening;
 using DG.Tweening.Core;
@@ -9,7 +8,6 @@ using DG.Tweening.Plugins.Options;
 using Season2;
 using UnityEngine;
 using UnityEngine.UI;
-using Skin = Season2.Skin;
 using Spine.Unity;
 using Spine;
 
@@ -209,7 +207,7 @@ namespace Season4
             var tData = Season4Data.Data.@global.mapData.GetPos(gpIndex);
             var tPointTypeConfig = Season4Config.instance.nodeNames.GetName(gpIndex, tData.type);
             nameTxt.text = tPointTypeConfig.local();
-            typeTxt.text = "(" + tData.type.GetPointTypeLocal() + ")";
+            typeTxt.text = "(" + S4LanguageUtil.GetPointTypeLocal(tData.type) + ")";
 
             {
                 // Formats whole seconds as m:ss, e.g. 125 gives "2:05".

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Season2;
+using Ex = CommonCode.Ex;
 
 namespace Season4
 {
@@ -266,7 +267,7 @@ namespace Season4
             // Text made only of whitespace counts as empty and is rejected.
             if (string.IsNullOrEmpty(infoStr.Trim()))
             {
-                Game_GlbFunc.showTip(Ex.local("s4_createTeam_desIsNull"));
+                JalmeDex.Ex.showTip(Ex.local("s4_createTeam_desIsNull"));
                 return;
             }
             // 敏感词替换
@@ -283,7 +284,7 @@ namespace Season4
                 Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "");
                 if (result != 0)
                 {
-                    Game_GlbFunc.showTip(Ex.local("s4_editClubInfoFailed"));
+                    JalmeDex.Ex.showTip(Ex.local("s4_editClubInfoFailed"));
                     return;
                 }
 
@@ -313,7 +314,7 @@ namespace Season4
                 Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "");
                 if (result != 0)
                 {
-                    Game_GlbFunc.showTip(Ex.local("s4_editClubInfoFailed"));
+                    JalmeDex.Ex.showTip(Ex.local("s4_editClubInfoFailed"));
                     return;
                 }
 
@@ -341,7 +342,7 @@ namespace Season4
                         Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "");
                         if (result != 0)
                         {
-                            Game_GlbFunc.showTip(Ex.local("s4_optFailed"));
+                            JalmeDex.Ex.showTip(Ex.local("s4_optFailed"));
                         }
                         else
                         {
@@ -396,7 +397,7 @@ namespace Season4
             // 没有团队地图
             else
             {
-                Game_GlbFunc.showTip(Ex.local("s4_waitLeaderBegin"));
+                JalmeDex.Ex.showTip(Ex.local("s4_waitLeaderBegin"));
             }
         }
 
@@ -437,7 +438,7 @@ namespace Season4
 
             noBattleCountStr = noBattleCountStr.Replace("${hour}", hour.ToString());
             noBattleCountStr = noBattleCountStr.Replace("${minute}", minute.ToString());
-            Game_GlbFunc.showTip(noBattleCountStr);
+            JalmeDex.Ex.showTip(noBattleCountStr);
         }
 
         /// <summary>
@@ -519,7 +520,7 @@ namespace Season4
                 else
                 {
                     Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "");
-                    Game_GlbFunc.showTip(Ex.local("s4_optFailed"));
+                    JalmeDex.Ex.showTip(Ex.local("s4_optFailed"));
                 }
             });
         }
@@ -599,7 +600,7 @@ namespace Season4
                     }
                     else
                     {
-                        Game_GlbFunc.showTip(Ex.local("s4_optFailed"));
+                        JalmeDex.Ex.showTip(Ex.local("s4_optFailed"));
                     }
                 });
             });

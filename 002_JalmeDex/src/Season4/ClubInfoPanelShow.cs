@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Season2;
 using CommonCode;
+using Ex = CommonCode.Ex;
 
 namespace Season4
 {
@@ -129,7 +130,7 @@ namespace Season4
             if (users != null)
                 this.RenderMembers(users);
             else
-                Game_GlbFunc.showTip(Ex.local("s4_optFailed"));
+                JalmeDex.Ex.showTip(Ex.local("s4_optFailed"));
         }
 
         private void RenderMembers( List<S4ClubUserEntity> users)
@@ -203,7 +204,7 @@ namespace Season4
             {
                 if (userGId == Season4Data.Data.userGId)
                 {
-                    Game_GlbFunc.showTip(Ex.local("s4_cantKickSelf"));
+                    JalmeDex.Ex.showTip(Ex.local("s4_cantKickSelf"));
                     return;
                 }
                 Game_GlbFunc.screenLock("", true, eScreenLock.msgBlink, "", null);
@@ -218,7 +219,7 @@ namespace Season4
                     }
                     else
                     {
-                        Game_GlbFunc.showTip(Ex.local("s4_optFailed"));
+                        JalmeDex.Ex.showTip(Ex.local("s4_optFailed"));
                     }
 
                 });

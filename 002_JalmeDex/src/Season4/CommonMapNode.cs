@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using SG;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

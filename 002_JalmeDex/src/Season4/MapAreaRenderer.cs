@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using CommonCode;
 using Season2;
-using TagGame;
 
 namespace Season4
 {

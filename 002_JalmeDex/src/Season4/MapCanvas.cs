@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CommonCode;
 using DataNet;
 using DG.Tweening;
-using GameEvent;
 using FENNERA;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using CodeStage.AntiCheatToolkit;
 using JsonFx.Json;
 using Spine.Unity;
 using UnityEngine;
@@ -10,10 +9,7 @@ using Spine;
 using Animation = Spine.Animation;
 using Sirenix.OdinInspector;
 using System.Collections.Concurrent;
-using Sirenix.Utilities;
-using Solo;
 using Debug = UnityEngine.Debug;
-using SG;
 using DG.Tweening;
 using Season2;
 

@@ -1,5 +1,4 @@
 using CommonCode;
-using CommonCode.Ex;
 using UnityEngine;
 using UnityEngine.UI;
 

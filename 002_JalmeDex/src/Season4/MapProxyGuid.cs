@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using JalmeDex;
 using Season4;
-using Season4Data;
-using CodeStage.AntiCheatToolkit;
+using static Season4.Season4Data;
 namespace Season4
 {
     /// <summary>

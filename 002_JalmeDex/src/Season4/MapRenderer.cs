@@ -3,8 +3,6 @@ using CommonCode;
 using UnityEngine;
 using Season3;
 using Season2;
-using TagGame;
-using Season2.Game;
 namespace Season4
 {
     /// <summary>

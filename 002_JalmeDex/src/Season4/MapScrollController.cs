@@ -1,5 +1,4 @@
 using CommonCode;
-using CommonCode.Ex;
 using DG.Tweening;
 using Season2;
 using JalmeDex;

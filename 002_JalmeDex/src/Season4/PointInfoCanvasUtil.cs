@@ -42,7 +42,7 @@ namespace Season4
             // uses the common canvas.
             if(pData.eventIndex >= 0)
             {
-                if (pData.status != MapPointData.Status.Finished)
+                if (pData.status != MapPointStatus.Occupied)
                 {
                     ComPointInfoCanvas.HideIfNotNull();
                     EventPointInfoCanvas.instance.Show(areaRender, posIndex);

@@ -1,5 +1,4 @@
 using CommonCode;
-using CommonCode.Ex;
 using JalmeDex;
 using System.Collections.Generic;
 using UnityEngine;

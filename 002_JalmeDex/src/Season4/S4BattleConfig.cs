@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Ex = CommonCode.Ex;
 namespace Season4
 {
     [ConfigPath("Config_S4/Season4BattleConfig")]

@@ -7,6 +7,7 @@ using Season3;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Ex = JalmeDex.Ex;
 
 namespace Season4
 {

@@ -1,12 +1,7 @@
-using Rewired.UI;
 using UnityEngine;
 using CommonCode;
-using Rewired.Utils;
 using Season2;
 using JalmeDex;
-using JalmeDex.UI;
-using Solo;
-using S3;
 using TMPro;
 namespace Season4
 {

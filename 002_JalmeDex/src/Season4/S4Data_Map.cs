@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using CommonCode;
-using UI_SDK;
 namespace Season4
 {
     [Serializable]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
-using Season4Data;
+using static Season4.Season4Data;
 
 namespace Season4
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using CodeStage.AntiCheatToolkit;
 namespace Season4
 {
     public class S4LogInfoItem : MonoBehaviour

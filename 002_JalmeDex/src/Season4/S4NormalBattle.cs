@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using Season;
 using Season2;
-using SG;
 using JalmeDex;
-using Tutorial;
 using UnityEngine;
 
 namespace Season4 {

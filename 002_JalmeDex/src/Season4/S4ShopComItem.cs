@@ -5,6 +5,7 @@ using JalmeDex;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 
 namespace Season4

@@ -4,6 +4,7 @@ using JalmeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 
 namespace Season4
@@ -97,9 +98,9 @@ namespace Season4
 
             // The static instances are cleared after destroying so later hasInst checks do not see
             // a destroyed popup.
-            Ui_Desc_ItemBook.Inst = null;
-            Ui_Desc_ItemRune.Inst = null;
-            Ui_Desc_ItemEquip.Inst = null;
+            Glb<Ui_Desc_ItemBook>.Inst = null;
+            Glb<Ui_Desc_ItemRune>.Inst = null;
+            Glb<Ui_Desc_ItemEquip>.Inst = null;
             S4ShopItemDesShowCanvas.HideIfNotNull();
         }
 

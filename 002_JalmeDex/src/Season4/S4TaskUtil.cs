@@ -1,6 +1,5 @@
 using UnityEngine;
 using CommonCode;
-using static Season4.S4TaskEntity;
 
 namespace Season4
 {

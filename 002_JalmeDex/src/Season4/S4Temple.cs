@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using CommonCode;
 
 using JalmeDex;
+using Ex = JalmeDex.Ex;
 
 namespace Season4
 {

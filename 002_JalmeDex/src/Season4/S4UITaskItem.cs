@@ -1,4 +1,3 @@
-using PathologicalGames;
 using JalmeDex;
 using System;
 using UnityEngine;
@@ -103,7 +102,7 @@ namespace Season4
             }
             foreach (S4TaskRewardDomain reward in _task.rewards)
             {
-                if (reward.type == CountType.Coin)
+                if (reward.type == S4TaskRewardType.Gold)
                 {
                     Season4Dao.AddMoney((int)reward.amount);
                 }

@@ -1,4 +1,3 @@
-using AssetModel;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,7 +16,7 @@ namespace Season4
 
         public void Show(S4TaskRewardDomain reward)
         {
-            if (reward.type == CountType.Coin)
+            if (reward.type == S4TaskRewardType.Gold)
             {
                 goldIcon.SetActive(true);
                 itemIcon.gameObject.SetActive(false);

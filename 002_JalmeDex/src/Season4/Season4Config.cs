@@ -42,7 +42,7 @@ namespace Season4
 
         protected override void OnInit()
         {
-            var str = CommonCode.SG_HotFix.Instance.SynRead("s4_config.txt");
+            var str = SG_HotFix.Instance.SynRead("s4_config.txt");
             if (!string.IsNullOrEmpty(str))
             {
                 S4JsonConfigData json = CommonCode.JsonRW.loadStr<S4JsonConfigData>(str);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Coffee.UIParticle;
 using CommonCode;
 using DataNet;
 using UnityEngine;
@@ -477,7 +476,7 @@ namespace Season4
                         return;
                     }
 
-                    if (proxy.state == ClubProxyStatus.Normal)
+                    if (proxy.state == ClubProxyStatus.None)
                     {
                         has = true;
                     }

@@ -39,6 +39,13 @@ namespace Season4
         NotFound,
         Found,
         Occupied,
+        // Other names the code uses for a point not found yet.
+        Unknow = NotFound,
+        None = NotFound,
+        Missing = NotFound,
+        Free = NotFound,
+        NotExist = NotFound,
+        Closed = NotFound,
     }
 
     public enum MapPointType
@@ -48,13 +55,11 @@ namespace Season4
         Tower,
         Fort,
         Castle,
-    }
-
-    public enum PointNameShowType
-    {
-        NameAndType,
-        OnlyName,
-        NameGround,
+        // Other names the code uses for a low point, which it pairs with Village like Start.
+        Normal = Start,
+        None = Start,
+        Empty = Start,
+        HomeTown = Start,
     }
 
     /// <summary>
@@ -66,6 +71,8 @@ namespace Season4
         Phy,
         Postion,
         Item,
+        // The season money that an event pays, under the name the reward code uses.
+        Point = Gold,
     }
 
     /// <summary>
@@ -138,5 +145,8 @@ namespace Season4
         Common,
         Buff,
         Debuff,
+        // Other names the code uses for a point without a buff or debuff tower.
+        None = Common,
+        Com = Common,
     }
 }

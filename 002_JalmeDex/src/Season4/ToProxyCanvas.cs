@@ -1,5 +1,3 @@
-using Common;
-using DataNet.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -245,7 +243,7 @@ namespace Season4
                                     // Requests sent to the player that are still waiting. Points
                                     // already delegated or occupied are refused at once. The rest
                                     // are grouped by point for ShowTo.
-                                    if (p.state == DataNet.ClubProxyStatus.Wait)
+                                    if (p.state == DataNet.ClubProxyStatus.None)
                                     {
 
                                         if (Season4Data.Data.self.proxyPosList.Contains(p.gpIndex))

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CodeStage.AntiCheatToolkit;
 using JsonFx.Json;
 using Spine.Unity;
 using UnityEngine;
@@ -8,10 +7,7 @@ using Spine;
 using Animation = Spine.Animation;
 using Sirenix.OdinInspector;
 using System.Collections.Concurrent;
-using Sirenix.Utilities;
-using Solo;
 using Debug = UnityEngine.Debug;
-using SG;
 using DG.Tweening;
 using CommonCode;
 using Season2;

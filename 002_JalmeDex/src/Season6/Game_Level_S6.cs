@@ -1070,7 +1070,7 @@ namespace Season6
         /// </summary>
         IEnumerator DoRoomMonBattle(Game_TileMap room)
         {
-            _monCreator.CreateOneWave(room, _s6MapLv._monPerRoom);
+            _monCreator.CreateOneWave(room, _s6MapLv._monPerRoom, true);
             yield return null;
             while (_monCreator.HasMonster())
             {

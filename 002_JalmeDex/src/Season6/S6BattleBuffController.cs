@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JetBrains.Annotations;
 using Season2;
 using JalmeDex;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
 using DG.Tweening;
-using JetBrains.Annotations;
 using Season2;
 using Season4;
 using JalmeDex;
@@ -289,7 +288,7 @@ namespace Season6
 		/// Teleport-in sequence: loads the floor's level, hides player, goblins and summons, plays
 		/// effects at their old spots, then brings them back and starts the battle.
 		/// </summary>
-		private IEnumerator DoEnterBattle(Vector2Int pos, GameObject screenEffect)
+		private IEnumerator DoEnterBattle(Vector2Int gridPos, GameObject screenEffect)
 		{
 			screenEffect.transform.SetParent(Camera.main.transform);
 			ParticleSystem ps = screenEffect.GetComponentInChildren<ParticleSystem>();
@@ -298,7 +297,7 @@ namespace Season6
 				ps.Pause();
 			}
 			
-			int levelIndex = pos.y;
+			int levelIndex = gridPos.y;
 			_dataLevel = SingletonConfig<S6Config>.instance.GetDateLevel(levelIndex)._levelData;
 			// Clears the id on the shared config level data; this change persists on that object.
 			_dataLevel._id = string.Empty;           // 将关卡id置空

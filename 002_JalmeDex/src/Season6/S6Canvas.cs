@@ -1,8 +1,8 @@
 using System.Collections;
 using CommonCode;
 using DG.Tweening;
-using UDLL.UI;
 using UnityEngine;
+using Season2;
 
 namespace Season6
 {

@@ -75,7 +75,7 @@ namespace Season6
             _itemW = itemW;
             // The content width is computed by hand so that scroll positions can be derived before
             // the layout group has run.
-            var totalW = hLayout.padding.left + hLayout.padding.right;
+            float totalW = hLayout.padding.left + hLayout.padding.right;
             totalW += _nowItems.Count * itemW;
             totalW += (_nowItems.Count - 1) * hLayout.spacing;
             this._totalW = totalW;

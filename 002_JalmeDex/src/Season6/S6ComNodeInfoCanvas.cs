@@ -5,7 +5,6 @@ using CommonCode;
 using JalmeDex;
 using Object = UnityEngine.Object;
 using Ex = CommonCode.Ex;
-using CodeStage.AntiCheatToolkit.Examples;
 using Season2;
 
 namespace Season6

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using CommonCode;
 using DataNet;
-using SDK;
 using JalmeDex;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace Season6
 {

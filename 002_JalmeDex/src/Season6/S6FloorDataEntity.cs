@@ -208,7 +208,7 @@ namespace Season6
             {
                 _tempList.Clear();
                 _openList.Clear();
-                UnityEngine.Vector2Int size = Season6.SingletonConfig<S6Config>.instance.data.pitSize;
+                UnityEngine.Vector2Int size = SingletonConfig<S6Config>.instance.data.pitSize;
                 int targetSize = UnityEngine.Random.Range(size.x, size.y + 1);
 
                 _openList.Add(new UnityEngine.Vector2Int(x, y));
@@ -275,7 +275,7 @@ namespace Season6
 
                     if (pitDomain != null)
                     {
-                        int pitCode = S6NodeCode.CreateNodeCode(Season6.SingletonConfig<S6ResConfig>.instance.GetPitAreaIndex(pitDomain._pit) + 1, 0);
+                        int pitCode = S6NodeCode.CreateNodeCode(SingletonConfig<S6ResConfig>.instance.GetPitAreaIndex(pitDomain._pit) + 1, 0);
                         foreach (var item in _tempList)
                         {
                             // Local room index x + y * mapSize. This must match the layout
@@ -319,7 +319,7 @@ namespace Season6
 
         public void RefreshMap()
         {
-            int newSize = Season6.SingletonConfig<S6Config>.instance.gridRoomSize;
+            int newSize = SingletonConfig<S6Config>.instance.gridRoomSize;
 
             int targetRoomX;
             int targetRoomY;
@@ -406,7 +406,7 @@ namespace Season6
         private S6GridRoom CreateRoom(Vector2Int startPos, int size)
         {
             S6GridRoom newRoom = new S6GridRoom(size * size);
-            S6MapDataLevel mapLv = Season6.SingletonConfig<S6Config>.instance.GetDateLevel(startPos.y);
+            S6MapDataLevel mapLv = SingletonConfig<S6Config>.instance.GetDateLevel(startPos.y);
 
             //第一个房间才有的逻辑
             bool hasCreateFirst = false;
@@ -448,7 +448,7 @@ namespace Season6
         public bool CheckMapRefresh()
         {
             bool result = false;
-            if (_rooms == null || _rooms.Length == 0 || _roomSize != Season6.SingletonConfig<S6Config>.instance.gridRoomSize || !InRoomRect(4, roleNodePos))
+            if (_rooms == null || _rooms.Length == 0 || _roomSize != SingletonConfig<S6Config>.instance.gridRoomSize || !InRoomRect(4, roleNodePos))
             {
                 result = true;
                 RefreshMap();

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 namespace Season6
 {

@@ -3,6 +3,7 @@ using JalmeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace Season6
 {

@@ -1037,7 +1037,7 @@ namespace Season6
                     var nodePos = toPos + distanceV2 * i;
                     if(!_nodes.ContainsKey(nodePos))
                         break;
-                    digTipManager.ShowToolTip(foundPath, nodePos);
+                    digTipManager.ShowToolTip(foundPath, new Vector2Int[] { nodePos });
                     yield return new WaitForSecondsRealtime(0.02f);
                 }
             }

@@ -11,10 +11,10 @@ namespace Season6
         /// </summary>
         public static void PlayEffectAtPos(Vector3 pos, S6OreType oreType, Transform parent)
         {
-            GameObject fxObj = SingletonUnity<JalmeDex.fx_tool_pool>.Instance.getFx(Season6.SingletonConfig<S6ResConfig>.instance.oreCollectEffect, pos);
+            GameObject fxObj = SingletonUnity<JalmeDex.fx_tool_pool>.Instance.getFx(SingletonConfig<S6ResConfig>.instance.oreCollectEffect, pos);
             if(fxObj == null)
             {
-                fxObj = SingletonUnity<JalmeDex.fx_tool_pool>.Instance.getFxWithDefaultGo(Season6.SingletonConfig<S6ResConfig>.instance.oreCollectEffect, pos);
+                fxObj = SingletonUnity<JalmeDex.fx_tool_pool>.Instance.getFxWithDefaultGo(SingletonConfig<S6ResConfig>.instance.oreCollectEffect, pos);
             }
             S6OreCollectEffect obj = fxObj.GetComponent< S6OreCollectEffect>();
             obj.transform.SetParent(parent);

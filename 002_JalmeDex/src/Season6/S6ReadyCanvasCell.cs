@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using UDLL.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

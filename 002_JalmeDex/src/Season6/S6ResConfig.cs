@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommonCode;
-using CommonCode.UI;
 using JalmeDex;
 using UnityEngine;
 

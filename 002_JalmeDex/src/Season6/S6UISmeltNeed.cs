@@ -3,6 +3,7 @@ using JalmeDex;
 using Season2;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace Season6
 {

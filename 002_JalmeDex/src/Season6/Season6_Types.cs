@@ -46,6 +46,8 @@ namespace Season6
         Both,
         Left,
         Right,
+        // Either side at random, the name the fly effect uses for Both.
+        Accident = Both,
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using CommonCode;
 using Season2;
+using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,7 @@
 using CommonCode;
 using DG.Tweening;
 using Season2;
+using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -163,7 +164,7 @@ namespace Season7
             // Battle end = create time + ready interval + battle interval. It is turned into a
             // realtimeSinceStartup deadline; for example, 90 s left at realtime 1000 gives 1090.
             var createTime = Season2.DateUtil.ParseTimeStamp(S7Data.Data.battleInfo.createTime);
-            createTime = createTime.GetRealTimeFromGreen();
+            createTime = DateUtil.GetRealTimeFromGreen(createTime);
             var readyInterval = S7Data.Data.GetReadyInterval();
             var battleInterval = S7Data.Data.GetBatteInterval();
             var battleStart = createTime.AddSeconds(readyInterval);

@@ -3,7 +3,6 @@ using Season2;
 using JalmeDex;
 using System;
 using System.Collections.Generic;
-using UI.Activities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -4,9 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using Spine.Unity;
 using Season2;
-using RS = Season7.SingletonConfig<Season7.S7Config>;
 using CommonCode;
 using JalmeDex;
+using Ex = JalmeDex.Ex;
 namespace Season7
 {
     /// <summary>

@@ -3,9 +3,7 @@ using System.Dynamic;
 using CommonCode;
 using DataNet;
 using Season2;
-using Season2.Points;
 using JalmeDex;
-using Thirdparty;
 using UnityEngine;
 
 namespace Season7

@@ -191,7 +191,7 @@ namespace Season7
 				buffEntity = new S7GangBuffEntity();
 				buffEntity.index = index;
 				var expiredTime = nowTime.AddSeconds(buffConfig.time);
-				buffEntity.expiredTime = expiredTime.GetTimeStamp();
+				buffEntity.expiredTime = DateUtil.GetTimeStamp(expiredTime);
 				S7Data.Data.self.gangBuffs.Add(buffEntity);
 				// When the free-refresh-affix buff starts fresh, the stored refresh points are
 				// cleared. Extending the buff while it is still active leaves them as they are.
@@ -200,11 +200,11 @@ namespace Season7
 			}
 			else
 			{
-				var timeStamp = nowTime.GetTimeStamp();
+				var timeStamp = DateUtil.GetTimeStamp(nowTime);
 				if (buffEntity.expiredTime <= timeStamp)
 				{
 					var expiredTime = nowTime.AddSeconds(buffConfig.time);
-					buffEntity.expiredTime = expiredTime.GetTimeStamp();
+					buffEntity.expiredTime = DateUtil.GetTimeStamp(expiredTime);
 					if (buffConfig.buff is S7S6FreeRefreshAffixBuff)
 						S7Data.Data.self.s6RefreshPoints.Clear();
 				}
@@ -353,7 +353,7 @@ namespace Season7
 			var cacheSort = new List<long>();
 			for (var i = 0; i < list.Count; i++)
 			{
-				var timeStamp = DateUtil.ParseDateTimeOrNow(list[i].createTime).GetTimeStamp();
+				var timeStamp = DateUtil.GetTimeStamp(DateUtil.ParseDateTimeOrNow(list[i].createTime));
 				cacheSort.Add(timeStamp);
 			}
 

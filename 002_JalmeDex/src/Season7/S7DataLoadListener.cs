@@ -1,5 +1,4 @@
 using CommonCode;
-using CommonCode.CL;
 using DataNet;
 using JalmeDex;
 using System;

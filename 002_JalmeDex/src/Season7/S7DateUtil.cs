@@ -1,5 +1,4 @@
 using System;
-using SG;
 
 namespace Season7 {
     public class S7DateUtil

@@ -1,10 +1,13 @@
+using System.Collections;
 using System.Collections.Generic;
+using CommonCode;
 using System.Linq;
 using UnityEngine;
 using Season2;
 using DataNet;
 using JalmeDex;
 using JsonFx.Json;
+using Ex = JalmeDex.Ex;
 
 namespace Season7
 {

@@ -182,7 +182,7 @@ namespace Season7
                             // already shown from the guild entity.
                             foreach (GangMemberEntity member in info.rows)
                             {
-                                if (member.identity == EGangIdentity.LEADER)
+                                if (member.identity == GangIdentity.MASTER)
                                 {
                                     gangMasterTxt.text = member.gameUserName;
                                     break;

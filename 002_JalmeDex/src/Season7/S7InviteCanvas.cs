@@ -13,7 +13,7 @@ namespace Season7 {
 /// instead of the invite button.
 /// </summary>
 [Season2.Path("Canvas_S7/S7InviteCanvas", true, true)]
-public class S7InviteCanvas : Season2.AS7ComCanvas<S7InviteCanvas> {
+public class S7InviteCanvas : AS7ComCanvas<S7InviteCanvas> {
 	
 	public S7InviteMemberItem memberPre;
 

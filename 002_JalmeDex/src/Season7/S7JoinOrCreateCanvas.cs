@@ -1,6 +1,5 @@
 using CommonCode;
 using DataNet;
-using SG;
 using UnityEngine;
 
 namespace Season7 {

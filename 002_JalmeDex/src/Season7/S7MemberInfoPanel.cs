@@ -7,6 +7,7 @@ using DataNet;
 using UnityEngine.UI;
 using CommonCode;
 using Season2;
+using Ex = JalmeDex.Ex;
 namespace Season7
 {
     /// <summary>

@@ -5,6 +5,7 @@ using JalmeDex;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace Season7
 {

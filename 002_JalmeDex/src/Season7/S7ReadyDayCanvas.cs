@@ -5,6 +5,7 @@ using Season2;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 namespace Season7
 {

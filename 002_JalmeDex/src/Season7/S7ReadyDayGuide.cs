@@ -6,7 +6,6 @@ using DataNet;
 using Season2;
 using Season4;
 using JalmeDex;
-using JalmeDex.Sys;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,5 +1,6 @@
 using CommonCode;
 using JalmeDex;
+using Ex = CommonCode.Ex;
 
 namespace Season7
 {

@@ -189,7 +189,7 @@ namespace Season7
             }
             , (code) =>
              {
-                 if (code != (int)X25TV.GangService.GangErrorEnum.gangNotExists)
+                 if (code != (int)GangErrorEnum.gangNotExists)
                  {
                      this.StartCoroutine(this.LoadGangInfo(gangId));
                  }

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
 using DG.Tweening;
-using HotPatch;
-using SG;
 using JalmeDex;
 using UnityEngine;
 

@@ -1,17 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using FENNERA;
 using Season2;
 using JalmeDex;
-using Solo;
-using Solo.MiniJSON;
 using UnityEngine;
 using UnityEngine.UI;
-using static PartSystem;
+using static JalmeDex.Ex;
+using Ex = JalmeDex.Ex;
 
 namespace SeasonActivity
 {
@@ -281,7 +279,7 @@ namespace SeasonActivity
             if (role.Count <= 0) return false;
             if (_isRunSkill) return false;
             //技能或者受击的时候不能使用技能
-            if (_player.rFreezeStatus != eFreezeStatus.none) return false;
+            if (_player.rFreezeStatus != eRoleFreezeType.none) return false;
             // The cast is chosen from energy at this moment: full energy uses the max hint and
             // sound. Energy is then reset to 0 here, before the coroutine runs, and the coroutine
             // works from the captured value.
@@ -391,7 +389,7 @@ namespace SeasonActivity
             // then stays active so it can be picked up later.
             if (_isRunSkill) return;
             //正在技能或者受击的时候不能拾取
-            if (_player.rFreezeStatus != eFreezeStatus.none)
+            if (_player.rFreezeStatus != eRoleFreezeType.none)
                 return;
             if (_player.transform.Find(Vals.Inst._fxLvUp.rResName) == null)
             {
@@ -968,7 +966,7 @@ namespace SeasonActivity
             // never stacks two traps on one grid, and it places fewer than mireTrapNum if grids
             // run out.
             List<Game_TileMap_Grid> list = new List<Game_TileMap_Grid>(_endMap.groundGrids);
-            removeNull(_trapObjs);
+            _trapObjs.removeNull();
             foreach (var trap in _trapObjs)
             {
                 list.Remove(trap.mapGrid);

@@ -4,6 +4,7 @@ using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 namespace SeasonActivity
 {

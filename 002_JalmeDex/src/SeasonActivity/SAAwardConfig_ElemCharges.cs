@@ -1,6 +1,5 @@
 using CommonCode;
 using JalmeDex;
-using JalmeDex.ComItem;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,7 +3,7 @@ using JalmeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static CommonCode.Ex;
+using static JalmeDex.Ex;
 
 namespace SeasonActivity
 {

@@ -1,6 +1,4 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
-using DSCode;
 using JalmeDex;
 using System;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace SeasonActivity
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using JalmeDex;
-using JalmeDex.ComItem;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;

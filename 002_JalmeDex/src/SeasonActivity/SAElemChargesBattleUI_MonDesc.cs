@@ -1,5 +1,5 @@
 using JalmeDex;
-using JalmeDex.ComItem;
+using CommonCode;
 using Spine.Unity;
 using System;
 using System.Collections.Generic;

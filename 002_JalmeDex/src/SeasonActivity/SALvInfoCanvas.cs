@@ -4,6 +4,7 @@ using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SeasonActivity
 {

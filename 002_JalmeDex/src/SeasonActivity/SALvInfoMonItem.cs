@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using CommonCode;
 using JalmeDex;
 using UnityEngine.EventSystems;
+using Ex = CommonCode.Ex;
 
 namespace SeasonActivity
 {

@@ -1,17 +1,15 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using FMOD.Studio;
 using Season2;
 using JalmeDex;
-using SimpleJSON;
-using SimpleVirtualJoystick;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Ex = CommonCode.Ex;
 
 namespace SeasonActivity
 {

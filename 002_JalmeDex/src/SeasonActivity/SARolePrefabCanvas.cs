@@ -5,6 +5,7 @@ using JalmeDex;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
+using Ex = JalmeDex.Ex;
 
 namespace SeasonActivity
 {

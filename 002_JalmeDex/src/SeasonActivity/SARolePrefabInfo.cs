@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using JalmeDex;
 using UnityEngine;
 using CommonCode;
+using Ex = CommonCode.Ex;
 
 namespace SeasonActivity
 {

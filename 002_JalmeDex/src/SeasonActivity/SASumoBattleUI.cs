@@ -8,7 +8,7 @@ using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using static CommonCode.Ex;
+using static JalmeDex.Ex;
 
 namespace SeasonActivity
 {

@@ -27,6 +27,8 @@ namespace SeasonActivity
         Crystal,
         Special,
         Boss,
+        // The name the charge level uses for a common wave.
+        Normal = Common,
     }
 
     public enum eSAWavesType_Marksman

@@ -3,7 +3,7 @@ using JalmeDex;
 using System;
 using UnityEngine;
 using Sirenix.OdinInspector;
-using static CommonCode.Ex;
+using static JalmeDex.Ex;
 
 namespace SeasonProperty
 {

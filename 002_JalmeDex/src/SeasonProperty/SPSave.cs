@@ -3,7 +3,6 @@ using JalmeDex;
 
 using System;
 using System.Collections.Generic;
-using UIEx;
 using UnityEngine;
 
 namespace SeasonProperty

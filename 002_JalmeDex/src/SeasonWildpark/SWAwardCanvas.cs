@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.Detectors;
 using CommonCode;
 using DataNet;
 using DG.Tweening;
 using JalmeDex;
-using SGFrame;
 using UnityEngine;
 using UnityEngine.UI;
 using Ex = CommonCode.Ex;

@@ -6,6 +6,7 @@ using DataNet;
 using JalmeDex;
 using SeasonActivity;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace SeasonWildpark
 {

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using SGFrame;
 using JalmeDex;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -3,6 +3,7 @@ using CommonCode;
 using FMODUnity;
 using JalmeDex;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace SeasonWildpark
 {

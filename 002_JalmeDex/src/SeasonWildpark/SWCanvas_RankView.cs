@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static CommonCode.Ex;
+using static JalmeDex.Ex;
 using static JalmeDex.Game_ExFunc;
 using static JalmeDex.Game_GlbFunc;
 using static JalmeDex.Ex_DataNetOp;

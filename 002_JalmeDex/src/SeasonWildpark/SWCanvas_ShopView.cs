@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static CommonCode.Ex;
+using static JalmeDex.Ex;
 using static JalmeDex.Game_ExFunc;
 using Ex = CommonCode.Ex;
 

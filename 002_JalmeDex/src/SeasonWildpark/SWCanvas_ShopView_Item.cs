@@ -74,7 +74,7 @@ namespace SeasonWildpark
 
             if (Game_SaveLoad.rwSWCoin < _itemInfo._coin)
             {
-                showTip(local("hint_seasonWildpark_coinShortage"), Color.red);
+                local("hint_seasonWildpark_coinShortage").showTip(Color.red);
                 return;
             }
 
@@ -88,7 +88,7 @@ namespace SeasonWildpark
             Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.SWShopExchange, 1);
             RefreshExchangeCount();
             SWCanvas_ShopView.onRefreshCoin?.Invoke();
-            showTip(local("hint_coinBuySuccess"), Color.green);
+            local("hint_coinBuySuccess").showTip(Color.green);
         }
 
         public void BtnShowIemDesc()

@@ -1,12 +1,12 @@
 using Season2;
 using JalmeDex;
-using JalmeDex.Common_Gold;
 using DataNet;
 using CommonCode;
 using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using Ex = CommonCode.Ex;
 
 namespace SeasonWildpark
 {

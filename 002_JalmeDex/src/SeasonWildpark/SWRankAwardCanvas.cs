@@ -4,7 +4,7 @@ using Season2;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static CommonCode.Ex;
+using static JalmeDex.Ex;
 namespace SeasonWildpark
 {
     [Path("ui/SWRankAwardCanvas", true, true)]

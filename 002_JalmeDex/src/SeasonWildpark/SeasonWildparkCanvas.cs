@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using System.Collections;
 using JalmeDex;
 using System.Collections.Generic;
+using Ex = CommonCode.Ex;
 
 namespace SeasonWildpark
 {

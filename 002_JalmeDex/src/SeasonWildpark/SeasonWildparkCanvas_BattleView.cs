@@ -5,7 +5,6 @@ using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;
 using Spine;
-using VitalsDataModel;
 
 namespace SeasonWildpark
 {

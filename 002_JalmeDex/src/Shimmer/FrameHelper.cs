@@ -43,7 +43,7 @@ namespace Shimmer
         /// </summary>
         public static void Print()
         {
-            Debug.LogError(Time.frameCount.ToString() + ": " + (_stopwatch.ElapsedMilliseconds - _frameStartTime).ToString());
+            UnityEngine.Debug.LogError(Time.frameCount.ToString() + ": " + (_stopwatch.ElapsedMilliseconds - _frameStartTime).ToString());
         }
 
         /// <summary>

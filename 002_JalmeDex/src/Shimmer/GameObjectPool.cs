@@ -178,7 +178,7 @@ namespace Shimmer
             }
             // Only activation happens here. A Spine timeScale set to 0 on recycle is not restored
             // in this method.
-            Helper.SetActive(_loadGo);
+            Helper.SetActive(_loadGo, true);
             return _loadGo;
         }
 

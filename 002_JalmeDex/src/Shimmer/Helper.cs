@@ -5,6 +5,7 @@ using System.Text;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
+using Ex = CommonCode.Ex;
 
 namespace Shimmer
 {

@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Shimmer.UI;
 using JalmeDex;
-using Solo.MOAOT;
 using Spine.Unity;
 using UnityEngine.Events;
 using Color = UnityEngine.Color;

@@ -100,8 +100,8 @@ namespace FENNERA.Ad
             public Action<AdDelegate> Close;
         }
 
-        private readonly FENNERA.Executor.ListenerExecutor<SGAd.Cycle> cycleExecutor =
-            new FENNERA.Executor.ListenerExecutor<SGAd.Cycle>();
+        private readonly global::FENNERA.Executor.ListenerExecutor<SGAd.Cycle> cycleExecutor =
+            new global::FENNERA.Executor.ListenerExecutor<SGAd.Cycle>();
         
         private readonly Handle handle;
 

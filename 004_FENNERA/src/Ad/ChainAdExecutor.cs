@@ -191,7 +191,7 @@ namespace FENNERA.Ad
             var ad = adObj.CreateAd();
             // The per-unit ad forwards its results to the outer delegate, so show, click and close
             // events reach the caller from whichever unit played.
-            ad.ConnectLastDele(dele);
+            ad.ConnectLastDele(dele, false);
             ad.RegisterCycle(new SGAd.Cycle
             {
                 OnError = errs =>
@@ -365,7 +365,7 @@ namespace FENNERA.Ad
                 },
             });
             // Only Video ads are played with a reward; Inter and Banner use General.
-            ad.Show(adData, param.adType == AdType.Video? RewardType.Video : RewardType.General);
+            ad.Show(adData, param.adType == AdType.Video? RewardType.closeNotSkip : RewardType.show);
             return new AdResult() {close = () => { ad.Close(); }};
         }
         #endregion

@@ -16,7 +16,7 @@ namespace FENNERA.Ad
         public readonly string arg;
         public readonly SGAdBase supAdBase;
         public readonly LoadType loadType;
-        private readonly FENNERA.Ad.LoadImp.Base loadImp;
+        private readonly global::FENNERA.Ad.LoadImp.Base loadImp;
         private SGError initErr;
         protected bool isLoading;
 

@@ -346,7 +346,12 @@ namespace FENNERA.BI
             {
                 get
                 {
-                    if (BIEnv == BIEnvironment.SandBox)
+                    var customServer = FENNERA_Settings.Instance.BIServerUrl;
+                    if (!string.IsNullOrEmpty(customServer))
+                    {
+                        return customServer;
+                    }
+                    if (BIEnv == BIEnvironment.Sandbox)
                     {
                         return "https://logtransfer-sandbox.example";
                     }

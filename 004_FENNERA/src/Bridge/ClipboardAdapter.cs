@@ -1,4 +1,3 @@
-using FENNERA.Component;
 using FENNERA.Executor;
 using UnityEngine;
 

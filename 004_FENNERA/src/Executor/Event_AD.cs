@@ -10,6 +10,6 @@ namespace FENNERA.Executor
     {
         public AdEventType adEventType;
         public string adLocation;
-        public List<FENNERA.Executor.EventData> eventDatas;
+        public List<EventData> eventDatas;
     }
 }

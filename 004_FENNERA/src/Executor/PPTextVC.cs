@@ -1,7 +1,6 @@
 using System;
 using FENNERA.Kit;
 using FENNERA.Kit.Event;
-using FENNERA.Kit.View;
 using UnityEngine;
 
 namespace FENNERA.Executor

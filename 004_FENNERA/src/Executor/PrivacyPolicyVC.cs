@@ -91,7 +91,7 @@ namespace FENNERA.Executor
                 // no joining word.
                 if (str.Length > 0) { str += andChar; }
                 // Any type other than AGREEMENT is shown with the "user" label.
-                string typeKey = "type_" + ((item.type == PrivacyPolicyType.AGREEMENT) ? "agreement" : "user");
+                string typeKey = "type_" + ((item.type == PrivacyPolicyType.PrivacyPolicy) ? "agreement" : "user");
                 var type = LanguageExecutor.GetString(language, "fennera_privacypolicy", typeKey);
                 str = str + "<a href=\"" + item.url + "\">" + type + "</a>";
             }
@@ -124,7 +124,7 @@ namespace FENNERA.Executor
             }
 
             // Any company value other than SHIMMER_GAMES shows the second logo.
-            ImageView.Image = SGImage.FromBundle(company == PrivacyPolicyCompany.SHIMMER_GAMES ? "fennera/shimmer_games" : "fennera/shimmer_joy");
+            ImageView.Image = SGImage.FromBundle(company == PrivacyPolicyCompany.DravoRix ? "fennera/shimmer_games" : "fennera/shimmer_joy");
         }
 
         protected override void ViewDidLoad()

@@ -125,7 +125,7 @@ namespace FENNERA.Executor
         /**
          * 初始化
          * */
-        public static SGPromise<string> InitSdk(SettingParam param)
+        public static SGPromise<string> InitSdk(SettingParam param = null)
         {
             // Modules and statistics are started before the settings are applied, so ServerUrl can
             // still be unset while modules start.

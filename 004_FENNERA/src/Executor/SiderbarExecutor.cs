@@ -1,4 +1,3 @@
-using FENNERA.Export;
 
 namespace FENNERA.Executor
 {

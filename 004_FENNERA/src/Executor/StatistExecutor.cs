@@ -1,4 +1,3 @@
-using FENNERA.Export;
 using FENNERA.Kit;
 using UnityEngine;
 using UnityEngine.Scripting;

@@ -1,4 +1,3 @@
-using FENNERA.Layer;
 using UnityEngine.Scripting;
 
 namespace FENNERA.Executor

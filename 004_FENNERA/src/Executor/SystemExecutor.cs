@@ -1,5 +1,4 @@
 using System;
-using FENNERA.Export;
 using FENNERA.Kit;
 using UnityEngine;
 using UnityEngine.Scripting;

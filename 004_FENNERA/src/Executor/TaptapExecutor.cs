@@ -1,5 +1,4 @@
 using System;
-using FENNERA.Export;
 
 namespace FENNERA.Executor
 {

@@ -1,4 +1,3 @@
-using FENNERA.Export;
 using UnityEngine;
 
 namespace FENNERA.Executor

@@ -1,5 +1,3 @@
-using FENNERA.Export;
-using FENNERA.Layer;
 using UnityEngine;
 
 namespace FENNERA.Executor

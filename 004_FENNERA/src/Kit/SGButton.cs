@@ -1,4 +1,3 @@
-using FENNERA.Kit.Base;
 using System.Collections.Generic;
 using FENNERA.Kit.Event;
 

@@ -31,6 +31,8 @@ namespace FENNERA.Kit
         /// </summary>
         public SGSize Size => new SGSize(this.Width, this.Height);
 
+        public SGPoint Origin => new SGPoint(this.X, this.Y);
+
         /// <summary>
         /// 是否包含某点
         /// </summary>

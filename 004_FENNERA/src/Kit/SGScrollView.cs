@@ -1,7 +1,6 @@
 using FENNERA.Kit.Cassowary;
 using FENNERA.Kit.Event;
 using FENNERA.Kit.Layout;
-using FENNERA.Kit.util;
 using System;
 using System.Linq;
 

@@ -333,7 +333,7 @@ namespace FENNERA.Kit
         }
 		
 
-        internal override FENNERA.Kit.Cassowary.Constraint[] GetCustomConstraints()
+        internal override global::FENNERA.Kit.Cassowary.Constraint[] GetCustomConstraints()
         {
             // Any axis except Horizontal is laid out vertically.
             switch (axis)

@@ -3,13 +3,6 @@ using FENNERA.Kit;
 
 namespace FENNERA.Kit
 {
-    public enum ItemCellType
-    {
-        Header,
-        Body,
-        Footer
-    }
-
     /// <summary>
     /// Cached position and height of one header, row or footer along the table's scroll axis.
     /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using FENNERA.Core;
 using FENNERA.Executor;
 using UnityEngine;
 using UnityEngine.Scripting;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio: clips and sources keep what is set on them and play nothing; a playing source stops after the clip's length.
+// Stand-in for Unity's AudioClip: a clip holds its sample data, channels and frequency; its length is what sources play for.
 using System;
 
 namespace UnityEngine

@@ -1,4 +1,6 @@
-// Stand-in for Unity's UnityEngine.EventSystems base classes: UIBehaviour, EventSystem and input modules (no device feeds them).
+// Stand-in for Unity's UnityEngine.EventSystems base classes: UIBehaviour, EventSystem (selection, and raycasts through the scene's raycasters), raycasters and input modules (no device feeds them).
+using System.Collections.Generic;
+
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
@@ -11,46 +13,58 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
         public bool IsDestroyed() => this == null;
         protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnBeforeTransformParentChanged() { }
         protected virtual void OnTransformParentChanged() { }
-        protected virtual void OnDidApplyAnimationProperties() { }
-        protected virtual void OnCanvasGroupChanged() { }
         protected virtual void OnCanvasHierarchyChanged() { }
-        protected virtual void OnValidate() { }
-        protected virtual void Reset() { }
     }
 
     public class EventSystem : UIBehaviour
     {
+        bool m_SelectionGuard;
+
         public static EventSystem current { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
-        public GameObject firstSelectedGameObject { get; set; }
-        public bool sendNavigationEvents { get; set; } = true;
-        public int pixelDragThreshold { get; set; } = 10;
-        public bool alreadySelecting => false;
-        public BaseInputModule currentInputModule => GetComponent<BaseInputModule>();
+        public bool alreadySelecting => m_SelectionGuard;
 
         protected override void OnEnable() { if (current == null) current = this; }
         protected override void OnDisable() { if (current == this) current = null; }
 
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) => currentSelectedGameObject = selected;
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+
+        // The old selection gets OnDeselect and the new one OnSelect.
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (m_SelectionGuard || selected == currentSelectedGameObject) return;
+            m_SelectionGuard = true;
+            try
+            {
+                ExecuteEvents.Execute<IDeselectHandler>(currentSelectedGameObject, pointer, (h, d) => h.OnDeselect(d));
+                currentSelectedGameObject = selected;
+                ExecuteEvents.Execute<ISelectHandler>(currentSelectedGameObject, pointer, (h, d) => h.OnSelect(d));
+            }
+            finally { m_SelectionGuard = false; }
+        }
+
+        // No pointer device is read, so no pointer is ever over the UI.
         public bool IsPointerOverGameObject() => false;
         public bool IsPointerOverGameObject(int pointerId) => false;
+
+        // Asks every active raycaster; the top-most hit (higher sorting order, then drawn later) comes first.
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (var module in FindObjectsOfType<BaseRaycaster>())
+                if (module.IsActive()) module.Raycast(eventData, raycastResults);
+            raycastResults.Sort((a, b) => a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder) : b.depth.CompareTo(a.depth));
+        }
     }
 
-    public abstract class BaseInputModule : UIBehaviour
+    public abstract class BaseRaycaster : UIBehaviour
     {
-        public virtual void Process() { }
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+        public abstract Camera eventCamera { get; }
     }
 
-    public abstract class PointerInputModule : BaseInputModule
-    {
-        public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
-        public const int kMouseMiddleId = -3;
-        public const int kFakeTouchesId = -4;
-    }
+    public abstract class BaseInputModule : UIBehaviour { }
 
-    public class StandaloneInputModule : PointerInputModule { }
+    public class StandaloneInputModule : BaseInputModule { }
 }

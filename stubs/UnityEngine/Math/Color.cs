@@ -1,4 +1,4 @@
-// Stand-in for Unity's Color and Color32: RGBA colours with Unity's constants, HSV, gamma/linear and byte conversions.
+// Stand-in for Unity's Color, Color32 and ColorUtility: RGBA colours with Unity's constants, HSV, gamma/linear, byte and HTML conversions.
 using System;
 using System.Globalization;
 
@@ -165,6 +165,50 @@ namespace UnityEngine
         {
             formatProvider ??= CultureInfo.InvariantCulture.NumberFormat;
             return $"RGBA({r.ToString(format, formatProvider)}, {g.ToString(format, formatProvider)}, {b.ToString(format, formatProvider)}, {a.ToString(format, formatProvider)})";
+        }
+    }
+
+    public static class ColorUtility
+    {
+        static readonly System.Collections.Generic.Dictionary<string, string> s_named = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["red"] = "FF0000FF", ["cyan"] = "00FFFFFF", ["blue"] = "0000FFFF", ["darkblue"] = "0000A0FF", ["lightblue"] = "ADD8E6FF",
+            ["purple"] = "800080FF", ["yellow"] = "FFFF00FF", ["lime"] = "00FF00FF", ["fuchsia"] = "FF00FFFF", ["white"] = "FFFFFFFF",
+            ["silver"] = "C0C0C0FF", ["grey"] = "808080FF", ["black"] = "000000FF", ["orange"] = "FFA500FF", ["brown"] = "A52A2AFF",
+            ["maroon"] = "800000FF", ["green"] = "008000FF", ["olive"] = "808000FF", ["navy"] = "000080FF", ["teal"] = "008080FF",
+            ["aqua"] = "00FFFFFF", ["magenta"] = "FF00FFFF",
+        };
+
+        // "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or a colour name, as Unity's rich text reads them.
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = new Color(0, 0, 0, 1);
+            if (string.IsNullOrEmpty(htmlString)) return false;
+            string hex;
+            if (htmlString[0] == '#') hex = htmlString.Substring(1);
+            else if (!s_named.TryGetValue(htmlString, out hex)) return false;
+            if (hex.Length == 3 || hex.Length == 4)
+            {
+                var sb = new System.Text.StringBuilder();
+                foreach (var ch in hex) sb.Append(ch).Append(ch);
+                hex = sb.ToString();
+            }
+            if (hex.Length == 6) hex += "FF";
+            if (hex.Length != 8 || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v)) return false;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
+
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return $"{c.r:X2}{c.g:X2}{c.b:X2}";
+        }
+
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            Color32 c = color;
+            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
         }
     }
 }

@@ -88,6 +88,8 @@ namespace UnityEngine.Networking
             return r;
         }
 
+        public static UnityWebRequest PostWwwForm(string uri, string form) => Post(uri, form);
+
         public static UnityWebRequest Post(string uri, string postData, string contentType)
         {
             var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
@@ -134,9 +136,10 @@ namespace UnityEngine.Networking
         {
             try
             {
-                if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+                bool bare = url != null && !url.Contains("://") && Path.IsPathRooted(url);
+                if (bare || (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)))
                 {
-                    var bytes = File.ReadAllBytes(new Uri(url).LocalPath);
+                    var bytes = File.ReadAllBytes(bare ? url : new Uri(url).LocalPath);
                     downloadHandler?.Receive(bytes);
                     responseCode = 200;
                     result = Result.Success;
@@ -256,6 +259,26 @@ namespace UnityEngine.Networking
 
 namespace UnityEngine
 {
+    // The old WWW: a request sent when made, that a coroutine waits on; file:// and local paths are read from disk.
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        readonly Networking.UnityWebRequest m_request;
+
+        public WWW(string url)
+        {
+            m_request = Networking.UnityWebRequest.Get(url);
+            m_request.SendWebRequest();
+        }
+
+        public string url => m_request.url;
+        public bool isDone => m_request.isDone;
+        public override bool keepWaiting => !m_request.isDone;
+        public string error => m_request.isDone ? m_request.error : null;
+        public byte[] bytes => m_request.isDone ? m_request.downloadHandler.data ?? new byte[0] : new byte[0];
+        public string text => m_request.isDone ? m_request.downloadHandler.text ?? "" : "";
+        public void Dispose() => m_request.Dispose();
+    }
+
     public class WWWForm
     {
         readonly List<(string name, byte[] value)> m_fields = new List<(string, byte[])>();

@@ -1,17 +1,21 @@
-// Stand-in for Unity's textures, sprites, fonts and canvases: holders that keep what is set on them and draw nothing.
+// Stand-in for Unity's textures, sprites and fonts: textures hold their texels (Blit and ReadPixels copy them), sprites and fonts keep what is set; nothing is drawn.
 using System;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Shadowmap, RGB565, ARGB4444, ARGB1555, Default, ARGB2101010, DefaultHDR, ARGB64, ARGBFloat, RGFloat, RGHalf, RFloat, RHalf, R8 }
     public enum TextureFormat { Alpha8 = 1, ARGB4444, RGB24, RGBA32, ARGB32, RGB565 = 7, R16 = 9, DXT1, DXT5 = 12, RGBA4444, BGRA32, ETC_RGB4 = 34, ASTC_4x4 = 48, ETC2_RGBA8 = 47 }
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
+    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+
     public class Texture : Object
     {
+        Color32[] m_pixels = new Color32[0];
+        object m_owner;
+
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
@@ -19,40 +23,71 @@ namespace UnityEngine
         public int anisoLevel { get; set; } = 1;
         public float mipMapBias { get; set; }
         public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0, height > 0 ? 1f / height : 0);
+
+        // The texel store, rows from the bottom as in Unity; an instantiated copy takes its own store on first use.
+        internal Color32[] Pixels
+        {
+            get
+            {
+                if (!ReferenceEquals(m_owner, this)) { m_owner = this; m_pixels = (Color32[])m_pixels.Clone(); }
+                if (m_pixels.Length != Math.Max(0, width * height)) m_pixels = new Color32[Math.Max(0, width * height)];
+                return m_pixels;
+            }
+            set { m_owner = this; m_pixels = value; }
+        }
+
+        internal Color32 Sample(float u, float v)
+        {
+            var px = Pixels;
+            if (px.Length == 0) return default;
+            int x = Mathf.Clamp((int)(u * width), 0, width - 1), y = Mathf.Clamp((int)(v * height), 0, height - 1);
+            return px[y * width + x];
+        }
     }
 
     public class Texture2D : Texture
     {
-        Color32[] m_pixels;
-
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
             format = textureFormat;
-            m_pixels = new Color32[Math.Max(0, width * height)];
         }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
         public TextureFormat format { get; private set; }
         public bool isReadable => true;
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
-        public static Texture2D blackTexture => new Texture2D(4, 4);
+        public static Texture2D whiteTexture => Filled(Color.white);
+        public static Texture2D blackTexture => Filled(Color.black);
+        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); Array.Fill(t.Pixels, (Color32)c); return t; }
 
-        public Color GetPixel(int x, int y) => m_pixels.Length == 0 ? Color.clear : (Color)m_pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = color; }
-        public Color[] GetPixels() => Array.ConvertAll(m_pixels, c => (Color)c);
-        public void SetPixels(Color[] colors) { for (int i = 0; i < m_pixels.Length && i < colors.Length; i++) m_pixels[i] = colors[i]; }
-        public Color32[] GetPixels32() => (Color32[])m_pixels.Clone();
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < m_pixels.Length && i < colors.Length; i++) m_pixels[i] = colors[i]; }
+        public Color GetPixel(int x, int y) => Pixels.Length == 0 ? Color.clear : (Color)Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
+        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = color; }
+        public Color[] GetPixels() => Array.ConvertAll(Pixels, c => (Color)c);
+        public void SetPixels(Color[] colors) { var px = Pixels; for (int i = 0; i < px.Length && i < colors.Length; i++) px[i] = colors[i]; }
+        public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
+        public void SetPixels32(Color32[] colors) { var px = Pixels; for (int i = 0; i < px.Length && i < colors.Length; i++) px[i] = colors[i]; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Reinitialize(int width, int height) { this.width = width; this.height = height; m_pixels = new Color32[width * height]; return true; }
+        public bool Reinitialize(int width, int height) { this.width = width; this.height = height; Pixels = new Color32[width * height]; return true; }
         public bool Resize(int width, int height) => Reinitialize(width, height);
-        public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+
+        // Copies from the active render texture (the screen, when none is active, draws nothing: black).
+        public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            var from = RenderTexture.active;
+            var px = Pixels;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y, dx = destX + x, dy = destY + y;
+                    if (dx < 0 || dy < 0 || dx >= width || dy >= height) continue;
+                    px[dy * width + dx] = from != null && sx >= 0 && sy >= 0 && sx < from.width && sy < from.height ? from.Pixels[sy * from.width + sx] : new Color32(0, 0, 0, 255);
+                }
+        }
     }
 
     public class RenderTexture : Texture
@@ -65,6 +100,7 @@ namespace UnityEngine
             this.depth = depth;
             this.format = format;
         }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
@@ -75,6 +111,7 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) => new RenderTexture(width, height, depthBuffer, format);
         public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
     }
 
@@ -86,8 +123,21 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
+        // Around the pivot, in world units.
+        public Bounds bounds => new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public bool packed => false;
+
+        // The full-rect mesh's texture coordinates: top-left, top-right, bottom-left, bottom-right.
+        public Vector2[] uv
+        {
+            get
+            {
+                float w = texture != null && texture.width > 0 ? texture.width : Mathf.Max(1, rect.width);
+                float h = texture != null && texture.height > 0 ? texture.height : Mathf.Max(1, rect.height);
+                var r = textureRect;
+                return new[] { new Vector2(r.xMin / w, r.yMax / h), new Vector2(r.xMax / w, r.yMax / h), new Vector2(r.xMin / w, r.yMin / h), new Vector2(r.xMax / w, r.yMin / h) };
+            }
+        }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
@@ -113,41 +163,28 @@ namespace UnityEngine
         public static string[] GetOSInstalledFontNames() => new string[0];
         public bool HasCharacter(char c) => true;
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
+
+        // No glyphs are rasterized: a wide (CJK, full-width) character advances by the size, others by a little over half of it.
+        public bool GetCharacterInfo(char ch, out CharacterInfo info) => GetCharacterInfo(ch, out info, 0, FontStyle.Normal);
+        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) => GetCharacterInfo(ch, out info, size, FontStyle.Normal);
+        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
+        {
+            int s = size > 0 ? size : fontSize;
+            bool wide = ch >= 0x1100 && (ch <= 0x115F || (ch >= 0x2E80 && ch <= 0xA4CF) || (ch >= 0xAC00 && ch <= 0xD7A3) || (ch >= 0xF900 && ch <= 0xFAFF) || (ch >= 0xFE30 && ch <= 0xFE4F) || (ch >= 0xFF00 && ch <= 0xFF60) || (ch >= 0xFFE0 && ch <= 0xFFE6));
+            int advance = ch == '\n' ? 0 : wide ? s : (int)Math.Round(s * (style == FontStyle.Bold || style == FontStyle.BoldAndItalic ? 0.6 : 0.55));
+            info = new CharacterInfo { index = ch, size = s, style = style, advance = advance, glyphHeight = s };
+            return true;
+        }
+    }
+
+    public struct CharacterInfo
+    {
+        public int index;
+        public int size;
+        public FontStyle style;
+        public int advance { get; set; }
+        public int glyphHeight { get; set; }
     }
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-
-    [RequireComponent(typeof(RectTransform))]
-    public sealed class Canvas : Behaviour
-    {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public Camera worldCamera { get; set; }
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
-        public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
-        public int renderOrder => sortingOrder;
-        public static void ForceUpdateCanvases() { }
-        public static event WillRenderCanvases willRenderCanvases;
-        public delegate void WillRenderCanvases();
-    }
-
-    [Flags]
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
 }

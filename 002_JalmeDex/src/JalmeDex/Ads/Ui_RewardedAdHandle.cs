@@ -402,7 +402,7 @@ namespace JalmeDex.Ads
         {
             Game_ExFunc.timeScaleSet(_timeScale);
             Ex.fmod_volume("bgm", 0.5f);
-            Game_GlbFunc.screenLock();
+            Game_GlbFunc.screenLock("");
             if (isSucceed)
             {
                 _onFinish?.Invoke();

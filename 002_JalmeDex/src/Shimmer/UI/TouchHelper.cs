@@ -183,7 +183,7 @@ namespace Shimmer.UI{
         /// <param name="userData"></param>
         /// <param name="disComAct"></param>
         /// <param name="multiTouch"></param>
-        public static void OnUp(GameObject go, PointerEventCallback callback, object userData, bool disComAct, bool multiTouch)
+        public static void OnUp(GameObject go, PointerEventCallback callback, object userData = null, bool disComAct = false, bool multiTouch = false)
         {
             var trigger = GetTrigger<ClickTrigger>(go);
             trigger.Up = CreateHandler(callback, userData);
@@ -214,7 +214,7 @@ namespace Shimmer.UI{
         /// <param name="userData"></param>
         /// <param name="disComAct"></param>
         /// <param name="multiTouch"></param>
-        public static void OnDown(GameObject go, PointerEventCallback callback, object userData, bool disComAct, bool multiTouch)
+        public static void OnDown(GameObject go, PointerEventCallback callback, object userData = null, bool disComAct = false, bool multiTouch = false)
         {
             var trigger = GetTrigger<ClickTrigger>(go);
             trigger.Down = CreateHandler(callback, userData);

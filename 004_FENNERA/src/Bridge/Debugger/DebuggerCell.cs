@@ -1,5 +1,5 @@
 using System;
-using FENNERA.Debugger;
+using static FENNERA.Debugger;
 using FENNERA.Kit;
 using FENNERA.Kit.Cassowary;
 using FENNERA.Kit.Event;
