@@ -36,13 +36,16 @@ public static class Launcher
         return (HotUpdateManager)Player.CreateSceneObject("HotUpdateManager", typeof(HotUpdateManager), HotUpdateManagerFields);
     }
 
-    // The account server's stand-in, on the port that VersionConfigs names.
-    public static StandInServers.AccountServer StartAccountServer()
+    // The servers' stand-ins, on the ports that the settings name: the account server (VersionConfigs) and the
+    // SDK's server (FENNERA_Settings).
+    public static StandInServers.StandInServer[] StartServers()
     {
+        var servers = new System.Collections.Generic.List<StandInServers.StandInServer>();
         var url = VersionConfigs.Instance?.accountServerUrl;
-        if (string.IsNullOrEmpty(url)) return null;
-        var server = new StandInServers.AccountServer(new Uri(url).Port);
-        server.Start();
-        return server;
+        if (!string.IsNullOrEmpty(url)) servers.Add(new StandInServers.AccountServer(new Uri(url).Port));
+        var sdk = FENNERA.FENNERA_Settings.Instance;
+        if (sdk.UseCustomeServer) servers.Add(new StandInServers.SdkServer(sdk.AppId, sdk.AppSecret, new Uri(sdk.CustomeServer).Port));
+        foreach (var server in servers) server.Start();
+        return servers.ToArray();
     }
 }

@@ -8,11 +8,12 @@ public static class Program
     public static int Main(string[] args)
     {
         int frames = args.Length > 0 && int.TryParse(args[0], out var n) ? n : 600;
-        using var server = Launcher.StartAccountServer();
+        var servers = Launcher.StartServers();
         Launcher.Boot();
         bool loaded = Player.RunUntil(() => SceneManager.GetActiveScene().name == "loadingScene" || Application.HasQuit, 20000);
         if (loaded && !Application.HasQuit) Player.RunFrames(frames);
         Debug.Log($"[host] stopped in scene '{SceneManager.GetActiveScene().name}' at frame {Time.frameCount}, HotUpdateContext.IsReady={HotUpdateContext.IsReady}");
+        foreach (var server in servers) server.Dispose();
         return loaded ? 0 : 1;
     }
 }

@@ -11,7 +11,7 @@ public class ExFun_Adjust
 {
     static void sendAdjustEvent(string eventID)
     {
-        FENNERA.Statist.Adjust.Event_Custom(eventID);
+        FENNERA.FENNERA.Statist.Adjust.Event_Custom(eventID);
     }
 
     /// <summary>

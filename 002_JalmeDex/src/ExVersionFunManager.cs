@@ -214,7 +214,7 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
             delaySeconds = 86400 //1day
         };
 
-        FENNERA.LocalNotification.Schedule("offlineRes", param, new Callback
+        FENNERA.FENNERA.LocalNotification.Schedule("offlineRes", param, new Callback
         {
             success = () =>
             {
@@ -229,7 +229,7 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
 
     private void UnRegisterOfflineSystemNot()
     {
-        FENNERA.LocalNotification.Cancel("offlineRes", new Callback
+        FENNERA.FENNERA.LocalNotification.Cancel("offlineRes", new Callback
         {
             success = () =>
             {
@@ -251,7 +251,7 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
             delaySeconds = GetReturnNotifyDelaySeconds()
         };
 
-        FENNERA.LocalNotification.Schedule("return", param, new Callback
+        FENNERA.FENNERA.LocalNotification.Schedule("return", param, new Callback
         {
             success = () =>
             {
@@ -284,7 +284,7 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
 
     private void UnRegisterReturnSystemNot()
     {
-        FENNERA.LocalNotification.Cancel("return", new Callback
+        FENNERA.FENNERA.LocalNotification.Cancel("return", new Callback
         {
             success = () =>
             {

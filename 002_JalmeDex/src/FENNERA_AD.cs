@@ -29,7 +29,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
     private void OnDestroy()
     {
         m_isInit = false;
-        FENNERA.Ad.RemoveListener(this);
+        FENNERA.FENNERA.Ad.RemoveListener(this);
         Executor.AdExecutor.RemoveAdObjCycle(this);
         if (null != m_coUpdate)
         {
@@ -43,7 +43,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
         if (m_isInit == true)
             return;
 
-        FENNERA.Ad.RegisterListener(this);
+        FENNERA.FENNERA.Ad.RegisterListener(this);
         Executor.AdExecutor.RegisterAdObjCycle(this);
         m_coUpdate = coUpdate();
         StartCoroutine(m_coUpdate);
@@ -58,7 +58,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
             // Real-time wait, so polling continues while Time.timeScale is zero.
             yield return new WaitForSecondsRealtime(1);
 
-            bool isReady = FENNERA.Ad.IsReady(AdType.RewardedAd);
+            bool isReady = FENNERA.FENNERA.Ad.IsReady(AdType.Video);
             // onChangeState fires only when readiness flips, not on every one-second poll.
             if (m_isLoaded != isReady)
             {
@@ -73,7 +73,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
 
     public bool IsRewardAdsLoaded()
     {
-        bool b = FENNERA.Ad.IsReady(AdType.RewardedAd);
+        bool b = FENNERA.FENNERA.Ad.IsReady(AdType.Video);
         return b;
     }
 
@@ -88,7 +88,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
         // Keyed by the ad location name; a second request for the same type before a callback
         // replaces the earlier callback, which then never fires.
         m_dicShowAd[type.ToString()] = onFinish;
-        FENNERA.Ad.PlayVideoAd(type.ToString());
+        FENNERA.FENNERA.Ad.PlayVideoAd(type.ToString());
     }
 
     public void OnAdClick(AdData adData)

@@ -20,17 +20,17 @@ public class FENNERA_Google : SingletonUnity<FENNERA_Google>, IAPListener
 
     private void OnDestroy()
     {
-        FENNERA.IAP.RemoveListener(this);
+        FENNERA.FENNERA.IAP.RemoveListener(this);
     }
 
     public void Logout()
     {
-        FENNERA.ChannelLogin.Logout(AccountChannel.Google);
+        FENNERA.FENNERA.ChannelLogin.Logout(AccountChannel.google);
     }
 
     public void CheckVerifingOrders()
     {
-        FENNERA.IAP.CheckVerifingOrders();
+        FENNERA.FENNERA.IAP.CheckVerifingOrders();
     }
 
     public void OnUpdateProductsSuccess(IAPProduct[] effectiveProducts, string[] invalidProductIds)
@@ -52,7 +52,7 @@ public class FENNERA_Google : SingletonUnity<FENNERA_Google>, IAPListener
         // Retries every 10 seconds with no limit for as long as the update keeps failing.
         CommonCode.Ex.delayCallAbs(10f, () =>
         {
-            FENNERA.IAP.UpdateProducts();
+            FENNERA.FENNERA.IAP.UpdateProducts();
         });
     }
 
@@ -133,7 +133,7 @@ public class FENNERA_Google : SingletonUnity<FENNERA_Google>, IAPListener
         });
         if (null == product)
         {
-            product = FENNERA.IAP.GetProductById(itemID);
+            product = FENNERA.FENNERA.IAP.GetProductById(itemID);
             if (null != product)
             {
                 _effectiveProducts.Add(product);
@@ -154,7 +154,7 @@ public class FENNERA_Google : SingletonUnity<FENNERA_Google>, IAPListener
         });
         if (null == product)
         {
-            product = FENNERA.IAP.GetProductById(itemID);
+            product = FENNERA.FENNERA.IAP.GetProductById(itemID);
             if (null != product)
             {
                 _effectiveProducts.Add(product);

@@ -21,17 +21,17 @@ public class FENNERA_IOS : SingletonUnity<FENNERA_IOS>, IAPListener
 
     private void OnDestroy()
     {
-        FENNERA.IAP.RemoveListener(this);
+        FENNERA.FENNERA.IAP.RemoveListener(this);
     }
 
     public void Logout()
     {
-        FENNERA.ChannelLogin.Logout(AccountChannel.Apple);
+        FENNERA.FENNERA.ChannelLogin.Logout(AccountChannel.apple);
     }
 
     public void CheckVerifingOrders()
     {
-        FENNERA.IAP.CheckVerifingOrders();
+        FENNERA.FENNERA.IAP.CheckVerifingOrders();
     }
 
     public void OnUpdateProductsSuccess(IAPProduct[] effectiveProducts, string[] invalidProductIds)
@@ -50,7 +50,7 @@ public class FENNERA_IOS : SingletonUnity<FENNERA_IOS>, IAPListener
     public void OnUpdateProductsFail(SGError err)
     {
         // Retries every 10 seconds, with no limit, while updates keep failing.
-        CommonCode.Ex.delayCallAbs(10f, () => { FENNERA.IAP.UpdateProducts(); });
+        CommonCode.Ex.delayCallAbs(10f, () => { FENNERA.FENNERA.IAP.UpdateProducts(); });
     }
 
     public void OnCreateOrderSuccess(IAPOrderEntity orderEntity)
@@ -130,7 +130,7 @@ public class FENNERA_IOS : SingletonUnity<FENNERA_IOS>, IAPListener
          });
         if (null == product)
         {
-            product = FENNERA.IAP.GetProductById(itemID);
+            product = FENNERA.FENNERA.IAP.GetProductById(itemID);
             if (null != product)
             {
                 _effectiveProducts.Add(product);
@@ -152,7 +152,7 @@ public class FENNERA_IOS : SingletonUnity<FENNERA_IOS>, IAPListener
         });
         if (null == product)
         {
-            product = FENNERA.IAP.GetProductById(itemID);
+            product = FENNERA.FENNERA.IAP.GetProductById(itemID);
             if (null != product)
             {
                 _effectiveProducts.Add(product);

@@ -29,19 +29,19 @@ public class FENNERA_TapTap : SingletonUnity<FENNERA_TapTap>, IAPListener
 
     private void OnDestroy()
     {
-        FENNERA.IAP.RemoveListener(this);
+        FENNERA.FENNERA.IAP.RemoveListener(this);
     }
 
     public void Logout()
     {
-        FENNERA.ChannelLogin.Logout(AccountChannel.Taptap);
+        FENNERA.FENNERA.ChannelLogin.Logout(AccountChannel.taptap);
     }
 
     public void SetCallBack()
     {
         if (isSetMomentCallBack == false)
         {
-            FENNERA.Channel.Android.Taptap.SetMomentCallback((int code, string msg) =>
+            FENNERA.FENNERA.Channel.Android.Taptap.SetMomentCallback((int code, string msg) =>
             {
                 switch (code)
                 {
@@ -68,12 +68,12 @@ public class FENNERA_TapTap : SingletonUnity<FENNERA_TapTap>, IAPListener
         // Registers the callback before opening the page, so the open event reaches it.
         SetCallBack();
 
-        FENNERA.Channel.Android.Taptap.OpenMoment();
+        FENNERA.FENNERA.Channel.Android.Taptap.OpenMoment();
     }
 
     public void CheckVerifingOrders()
     {
-        FENNERA.IAP.CheckVerifingOrders();
+        FENNERA.FENNERA.IAP.CheckVerifingOrders();
     }
 
     public void OnUpdateProductsSuccess(IAPProduct[] effectiveProducts, string[] invalidProductIds)
@@ -92,7 +92,7 @@ public class FENNERA_TapTap : SingletonUnity<FENNERA_TapTap>, IAPListener
     public void OnUpdateProductsFail(SGError err)
     {
         // Retries every 10 seconds with no limit.
-        CommonCode.Ex.delayCallAbs(10f, () => { FENNERA.IAP.UpdateProducts(); });
+        CommonCode.Ex.delayCallAbs(10f, () => { FENNERA.FENNERA.IAP.UpdateProducts(); });
     }
 
     public void OnCreateOrderSuccess(IAPOrderEntity orderEntity)
@@ -169,7 +169,7 @@ public class FENNERA_TapTap : SingletonUnity<FENNERA_TapTap>, IAPListener
         });
         if (null == product)
         {
-            product = FENNERA.IAP.GetProductById(itemID);
+            product = FENNERA.FENNERA.IAP.GetProductById(itemID);
             if (null != product)
             {
                 _effectiveProducts.Add(product);

@@ -515,7 +515,7 @@ public class Vals_LegendProp : MonoBehaviour {
 
     public float[] _exRate_RebelBoss;                                                    // 叛逆greenboss的属性倍率表，id为bossLv，不需要+1
 
-    [UnityEngine.Serializable]
+    [System.Serializable]
     public class legendProp : Data_ItemRandProp { //! 未来前端和后端，可能需要两套数据
                                                   //! 后端如果为了维护2个数据读取类的，会出bug，所以还是有前端进行配置
         public string[] _banEquips;                                                             // 不允许这些装备随机到该属性

@@ -1,4 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
+using CommonCode;
 using Sirenix.OdinInspector;
 using System.Collections.Generic;
 using UnityEngine;

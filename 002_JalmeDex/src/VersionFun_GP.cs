@@ -17,7 +17,7 @@ public class VersionFun_GP : MonoBehaviour, IVersionFun
     /// </summary>
     public void InitSDK()
     {
-        FENNERA.InitSdk(new Callback
+        FENNERA.FENNERA.InitSdk(new Callback
         {
             success = () =>
             {
@@ -106,11 +106,11 @@ public class VersionFun_GP : MonoBehaviour, IVersionFun
         // empty parameter list.
         if (events != null)
         {
-            FENNERA.Statist.FireBase.Event_Custom(key.ToString(), events.ToArray());
+            FENNERA.FENNERA.Statist.FireBase.Event_Custom(key.ToString(), events.ToArray());
         }
         else
         {
-            FENNERA.Statist.FireBase.Event_Custom(key.ToString());
+            FENNERA.FENNERA.Statist.FireBase.Event_Custom(key.ToString());
         }
     }
 
@@ -120,7 +120,7 @@ public class VersionFun_GP : MonoBehaviour, IVersionFun
     /// </summary>
     public void StartYiDun(versionType type)
     {
-        FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount,new Callback<LoginResult>
+        FENNERA.FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount,new Callback<LoginResult>
         {
             success = (res) =>
             {
@@ -132,8 +132,8 @@ public class VersionFun_GP : MonoBehaviour, IVersionFun
                 Debug.LogError("登录失败,ID["+DataNetManager.globalAccount+"]:"+CommonCode.JsonRW.saveStr(err,false));
             }
         });
-        FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_Google>.Instance);
-        FENNERA.IAP.UpdateProducts();
+        FENNERA.FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_Google>.Instance);
+        FENNERA.FENNERA.IAP.UpdateProducts();
     }
 
     /// <summary>

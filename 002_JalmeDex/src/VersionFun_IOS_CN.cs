@@ -16,7 +16,7 @@ public class VersionFun_IOS_CN : MonoBehaviour, IVersionFun
     /// </summary>
     public void InitSDK()
     {
-        FENNERA.InitSdk(new Callback
+        FENNERA.FENNERA.InitSdk(new Callback
         {
             success = () =>
             {
@@ -101,11 +101,11 @@ public class VersionFun_IOS_CN : MonoBehaviour, IVersionFun
         // A null array sends a bare event; an empty one sends an empty parameter list.
         if (events != null)
         {
-            FENNERA.Statist.FireBase.Event_Custom(key.ToString(), events.ToArray());
+            FENNERA.FENNERA.Statist.FireBase.Event_Custom(key.ToString(), events.ToArray());
         }
         else
         {
-            FENNERA.Statist.FireBase.Event_Custom(key.ToString());
+            FENNERA.FENNERA.Statist.FireBase.Event_Custom(key.ToString());
         }
     }
 
@@ -116,7 +116,7 @@ public class VersionFun_IOS_CN : MonoBehaviour, IVersionFun
     public void StartYiDun(versionType type)
     {
         
-        FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount,new Callback<LoginResult>
+        FENNERA.FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount,new Callback<LoginResult>
         {
             success = (res) =>
             {
@@ -128,8 +128,8 @@ public class VersionFun_IOS_CN : MonoBehaviour, IVersionFun
                 Debug.LogError("登录失败,ID["+DataNetManager.globalAccount+"]:"+CommonCode.JsonRW.saveStr(err,false));
             }
         });
-        FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_IOS>.Instance);
-        FENNERA.IAP.UpdateProducts();
+        FENNERA.FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_IOS>.Instance);
+        FENNERA.FENNERA.IAP.UpdateProducts();
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ public class VersionFun_IOS_GB : MonoBehaviour, IVersionFun
     /// </summary>
     public void InitSDK()
     {
-        FENNERA.InitSdk(new Callback
+        FENNERA.FENNERA.InitSdk(new Callback
         {
             success = () =>
             {
@@ -102,11 +102,11 @@ public class VersionFun_IOS_GB : MonoBehaviour, IVersionFun
         // A null array sends the event without parameters; an empty array sends an empty list.
         if (events != null)
         {
-            FENNERA.Statist.FireBase.Event_Custom(key.ToString(), events.ToArray());
+            FENNERA.FENNERA.Statist.FireBase.Event_Custom(key.ToString(), events.ToArray());
         }
         else
         {
-            FENNERA.Statist.FireBase.Event_Custom(key.ToString());
+            FENNERA.FENNERA.Statist.FireBase.Event_Custom(key.ToString());
         }
     }
 
@@ -117,7 +117,7 @@ public class VersionFun_IOS_GB : MonoBehaviour, IVersionFun
     public void StartYiDun(versionType type)
     {
         
-		FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount,new Callback<LoginResult>
+		FENNERA.FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount,new Callback<LoginResult>
 		{
 			success = (res) =>
 			{
@@ -128,8 +128,8 @@ public class VersionFun_IOS_GB : MonoBehaviour, IVersionFun
 				Debug.LogError("登录失败,ID["+DataNetManager.globalAccount+"]:"+CommonCode.JsonRW.saveStr(err,false));
 			}
 		});
-        FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_IOS>.Instance);
-        FENNERA.IAP.UpdateProducts();
+        FENNERA.FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_IOS>.Instance);
+        FENNERA.FENNERA.IAP.UpdateProducts();
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ public class VersionFun_Lorrofen : MonoBehaviour, IVersionFun
         if (FENNERA_Lorrofen._isInit)
             return;
 
-        FENNERA.InitSdk(new Callback
+        FENNERA.FENNERA.InitSdk(new Callback
         {
             success = () =>
             {
@@ -50,8 +50,8 @@ public class VersionFun_Lorrofen : MonoBehaviour, IVersionFun
     public void StartYiDun(versionType type)
     {
         // 先移除再注册，避免重复监听
-        FENNERA.IAP.RemoveListener(SingletonUnity<FENNERA_Lorrofen>.Instance);
-        FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_Lorrofen>.Instance);
-        FENNERA.IAP.UpdateProducts();
+        FENNERA.FENNERA.IAP.RemoveListener(SingletonUnity<FENNERA_Lorrofen>.Instance);
+        FENNERA.FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_Lorrofen>.Instance);
+        FENNERA.FENNERA.IAP.UpdateProducts();
     }
 }

@@ -24,7 +24,7 @@ public class VersionFun_Steam : MonoBehaviour, IVersionFun
 
         bool isWait = true;
         string strServerZone = "";
-        FENNERA.ChannelStorage.GetStorage("ServerZone", new Callback<string>
+        FENNERA.FENNERA.ChannelStorage.GetStorage("ServerZone", new Callback<string>
         {
             success = msg =>
             {
@@ -61,14 +61,14 @@ public class VersionFun_Steam : MonoBehaviour, IVersionFun
             FENNERA_Settings.Instance.IsOverseas = true;
             FENNERA_Settings.Instance.AppId = "YOUR_INTL_APP_ID";
             FENNERA_Settings.Instance.AppSecret = "YOUR_INTL_APP_SECRET";
-            FENNERA.InitSdk(null);
+            FENNERA.FENNERA.InitSdk(null);
             return;
         }
 
         FENNERA_Settings.Instance.IsOverseas = false;
         FENNERA_Settings.Instance.AppId = "YOUR_CN_APP_ID";
         FENNERA_Settings.Instance.AppSecret = "YOUR_CN_APP_SECRET";
-        FENNERA.InitSdk(null);
+        FENNERA.FENNERA.InitSdk(null);
     }
 
     public void ChangeSeverZone(eServerZoneType type)
@@ -76,7 +76,7 @@ public class VersionFun_Steam : MonoBehaviour, IVersionFun
         if (type == default(eServerZoneType))
             return;
 
-        FENNERA.ChannelStorage.SetStorage("ServerZone", type.ToString(), new Callback
+        FENNERA.FENNERA.ChannelStorage.SetStorage("ServerZone", type.ToString(), new Callback
         {
             success = () => { },
             // 保存失败则重试
@@ -87,7 +87,7 @@ public class VersionFun_Steam : MonoBehaviour, IVersionFun
     public void InitSDK()
     {
         _isInitSuccess = false;
-        FENNERA.InitSdk(new Callback
+        FENNERA.FENNERA.InitSdk(new Callback
         {
             success = () =>
             {

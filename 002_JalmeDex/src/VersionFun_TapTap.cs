@@ -9,7 +9,7 @@ public class VersionFun_TapTap : MonoBehaviour, IVersionFun
 {
     public void InitSDK()
     {
-        FENNERA.InitSdk(new Callback
+        FENNERA.FENNERA.InitSdk(new Callback
         {
             success = () =>
             {
@@ -37,15 +37,15 @@ public class VersionFun_TapTap : MonoBehaviour, IVersionFun
 
     public void Skip2Update(System.Action OnEnd)
     {
-        FENNERA.Channel.Android.Taptap.TapUpdate(null);
+        FENNERA.FENNERA.Channel.Android.Taptap.TapUpdate(null);
         OnEnd?.Invoke();
     }
 
     public void StartYiDun(versionType type)
     {
-        FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount, null);
-        FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_TapTap>.Instance);
-        FENNERA.IAP.UpdateProducts();
+        FENNERA.FENNERA.Account.LoginWithGameClientId(DataNetManager.globalAccount, null);
+        FENNERA.FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_TapTap>.Instance);
+        FENNERA.FENNERA.IAP.UpdateProducts();
     }
 
     public IEnumerator coGetServerZone()

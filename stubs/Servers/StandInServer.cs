@@ -21,6 +21,7 @@ namespace StandInServers
         public int Status = 200;
         public string ContentType = "application/json; charset=utf-8";
         public byte[] Body = new byte[0];
+        public Dictionary<string, string> Headers = new Dictionary<string, string>();
     }
 
     public class StandInServer : IDisposable
@@ -88,6 +89,7 @@ namespace StandInServers
             }
             ctx.Response.StatusCode = resp.Status;
             ctx.Response.ContentType = resp.ContentType;
+            foreach (var h in resp.Headers) ctx.Response.Headers[h.Key] = h.Value;
             ctx.Response.ContentLength64 = resp.Body.Length;
             ctx.Response.OutputStream.Write(resp.Body, 0, resp.Body.Length);
             ctx.Response.Close();

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -28,6 +29,7 @@ namespace UnityStandIn
         // JSON ({"asset":"Assets/..."} names an asset file) before the object wakes.
         public static Component CreateSceneObject(string name, Type component, string fieldsJson = null)
         {
+            RunLoadHooks(beforeScene: true);
             var go = new GameObject(name);
             go.SetActive(false);
             var c = go.AddComponent(component);
@@ -42,6 +44,7 @@ namespace UnityStandIn
 
         public static void Step()
         {
+            RunLoadHooks(beforeScene: false);
             Time.Advance(FrameTime);
             MainThread.Drain();
             Lifecycle.RunStarts();
@@ -52,6 +55,62 @@ namespace UnityStandIn
             Lifecycle.Broadcast("LateUpdate");
             Coroutine.Tick(true);
             ProcessDestroys();
+        }
+
+        // Unity's load-time hooks: static methods marked [RuntimeInitializeOnLoadMethod], found once in the loaded
+        // assemblies. At a start the ones before the scene run at the first scene object or first frame, whichever
+        // comes first, and AfterSceneLoad at the first frame, after the scene's objects woke.
+        static List<(RuntimeInitializeLoadType type, MethodInfo method)> s_loadHooks;
+        static int s_loadHooksRun; // 0 none, 1 those before the scene, 2 all
+
+        static readonly RuntimeInitializeLoadType[] BeforeSceneOrder =
+        {
+            RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+            RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad,
+        };
+
+        static List<(RuntimeInitializeLoadType, MethodInfo)> FindLoadHooks()
+        {
+            var hooks = new List<(RuntimeInitializeLoadType, MethodInfo)>();
+            var engine = typeof(RuntimeInitializeOnLoadMethodAttribute).Assembly;
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (asm.IsDynamic || (asm != engine && !asm.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name))) continue;
+                Type[] types;
+                try { types = asm.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var t in types)
+                foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var a = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
+                    if (a != null && m.GetParameters().Length == 0 && !m.ContainsGenericParameters) hooks.Add((a.loadType, m));
+                }
+            }
+            return hooks;
+        }
+
+        static void RunLoadHooks(bool beforeScene)
+        {
+            if (s_loadHooksRun == 2 || (beforeScene && s_loadHooksRun == 1)) return;
+            s_loadHooks ??= FindLoadHooks();
+            if (s_loadHooksRun == 0)
+            {
+                s_loadHooksRun = 1;
+                foreach (var type in BeforeSceneOrder) InvokeHooks(type);
+            }
+            if (beforeScene) return;
+            s_loadHooksRun = 2;
+            InvokeHooks(RuntimeInitializeLoadType.AfterSceneLoad);
+        }
+
+        static void InvokeHooks(RuntimeInitializeLoadType type)
+        {
+            foreach (var (t, m) in s_loadHooks)
+            {
+                if (t != type) continue;
+                try { m.Invoke(null, null); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
         }
 
         public static int RunFrames(int frames)
@@ -101,6 +160,7 @@ namespace UnityStandIn
             SceneManager.Reset();
             Time.Reset();
             Application.m_quitRequested = false;
+            s_loadHooksRun = 0;
         }
     }
 }

@@ -34,16 +34,16 @@ namespace BRIVERA
         void OnDestroy()
         {
             // Unregisters from FENNERA so callbacks never reach a destroyed object.
-            FENNERA.IAP.RemoveListener(this);
+            FENNERA.FENNERA.IAP.RemoveListener(this);
         }
         public void Logout()
         {
-            FENNERA.ChannelLogin.Logout(AccountChannel.STEAM);
+            FENNERA.FENNERA.ChannelLogin.Logout(AccountChannel.steam);
         }
         
         public void CheckVerifingOrders()
         {
-            FENNERA.IAP.CheckVerifingOrders();
+            FENNERA.FENNERA.IAP.CheckVerifingOrders();
         }
 
         #region  IAPListener接口回调
@@ -64,7 +64,7 @@ namespace BRIVERA
         public void OnUpdateProductsFail(SGError err)
         {
             // Retries the product update every 10 seconds for as long as it keeps failing.
-            Ex.delayCallAbs(10f, () => { FENNERA.IAP.UpdateProducts(); });
+            Ex.delayCallAbs(10f, () => { FENNERA.FENNERA.IAP.UpdateProducts(); });
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace BRIVERA
             IAPProduct ipProduct = _effectiveProducts.Find(val => val.productId == itemID);
             if (ipProduct == null)
             {
-                ipProduct = FENNERA.IAP.GetProductById(itemID);
+                ipProduct = FENNERA.FENNERA.IAP.GetProductById(itemID);
                 if (ipProduct != null)
                     _effectiveProducts.Add(ipProduct);
             }
@@ -183,7 +183,7 @@ namespace BRIVERA
             IAPProduct ipProduct = _effectiveProducts.Find(val => val.productId == itemID);
             if (ipProduct == null)
             {
-                ipProduct = FENNERA.IAP.GetProductById(itemID);
+                ipProduct = FENNERA.FENNERA.IAP.GetProductById(itemID);
                 if (ipProduct != null)
                     _effectiveProducts.Add(ipProduct);
             }

@@ -15,7 +15,7 @@ namespace BRIVERA
     {
 	    public void BuyProductID(string productId)
 	    {
-		    FENNERA.IAP.BuyProduct(productId);
+		    FENNERA.FENNERA.IAP.BuyProduct(productId);
         }
         
         public float getPriceOfUSD(string itemId)

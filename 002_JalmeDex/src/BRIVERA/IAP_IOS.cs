@@ -14,7 +14,7 @@ namespace BRIVERA
     {
 	    public void BuyProductID(string productId)
 	    {
-		    FENNERA.IAP.BuyProduct(productId);
+		    FENNERA.FENNERA.IAP.BuyProduct(productId);
         }
 	    
 	    /// <summary>

@@ -12,7 +12,7 @@ namespace BRIVERA
     {
         public void BuyProductID(string id)
         {
-            FENNERA.IAP.BuyProduct(id);
+            FENNERA.FENNERA.IAP.BuyProduct(id);
         }
 
         public float getPriceOfUSD(string itemId)

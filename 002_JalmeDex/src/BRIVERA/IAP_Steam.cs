@@ -21,7 +21,7 @@ namespace BRIVERA
         
         public void BuyProductID(string productId)
         {
-            FENNERA.IAP.BuyProduct(productId);
+            FENNERA.FENNERA.IAP.BuyProduct(productId);
         }
 
         public float getPriceOfUSD(string itemId)
@@ -51,7 +51,7 @@ namespace BRIVERA
 
         public void restoreIAP()
         {
-            FENNERA.IAP.CheckVerifingOrders();
+            FENNERA.FENNERA.IAP.CheckVerifingOrders();
         }
         
         /// <summary>

@@ -21,7 +21,7 @@ namespace BRIVERA
 		    {
 			    return;
 		    }
-		    FENNERA.IAP.BuyProduct(productId);
+		    FENNERA.FENNERA.IAP.BuyProduct(productId);
         }
 
 	    public float getPriceOfUSD(string itemId)

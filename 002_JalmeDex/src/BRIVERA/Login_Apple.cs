@@ -14,7 +14,7 @@ namespace BRIVERA {
             // The screen lock opened above is released on failure through onFail, so the caller's
             // fail handler still runs as well.
             onFail += () => { Game_GlbFunc.screenLock("", false); };
-            FENNERA.ChannelLogin.Login(AccountChannel.appleId,
+            FENNERA.FENNERA.ChannelLogin.Login(AccountChannel.apple,
                 new Callback<FENNERA.UserInfo>() {
                     success = res => {
                         CommonCode.Ex.log(res);

@@ -23,7 +23,7 @@ namespace BRIVERA
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty);
             };
 
-            FENNERA.ChannelLogin.Login(AccountChannel.Facebook, new Callback<FENNERA.UserInfo>
+            FENNERA.FENNERA.ChannelLogin.Login(AccountChannel.facebook, new Callback<FENNERA.UserInfo>
             {
                 success = delegate (FENNERA.UserInfo res)
                 {

@@ -17,16 +17,16 @@ namespace BRIVERA
         {
             Ex.log("Steam 的 login");
             Debug.LogError("第三方登录");
-            FENNERA.Account.LoginWithChannel(AccountChannel.Steam, new Callback<LoginResult>
+            FENNERA.FENNERA.Account.LoginWithChannel(AccountChannel.steam, new Callback<LoginResult>
             {
                 success = delegate (LoginResult res)
                 {
                     Debug.LogError("第三方登录  成功");
                     // The SDK account id and the Steam channel id are stored separately; the
                     // channel id also identifies the game client.
-                    Game_SaveLoad.rwThirdId = FENNERA.Account.GetAccountInfo().accountId;
+                    Game_SaveLoad.rwThirdId = FENNERA.FENNERA.Account.GetAccountInfo().accountId;
                     // Throws if the result has no Steam entry in bindChannelInfo.
-                    var accountId = res.accountInfo.bindChannelInfo[AccountChannel.Steam];
+                    var accountId = res.accountInfo.bindChannelInfo[AccountChannel.steam];
                     Game_SaveLoad.rwGameClientId = accountId;
                     GlobalAccountDao.ThirdLoginTokenOrCreate(res.accountInfo.token, accountId, ChannelType.Steam.ToString(), Application.version, 
                         delegate (int result)
@@ -42,8 +42,8 @@ namespace BRIVERA
                             // Purchases are set up only after a successful game sign-in, so
                             // products never load for an account that failed to log in.
                             onOk?.Invoke();
-                            FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_Steam>.Instance);
-                            FENNERA.IAP.UpdateProducts();
+                            FENNERA.FENNERA.IAP.RegisterListener(SingletonUnity<FENNERA_Steam>.Instance);
+                            FENNERA.FENNERA.IAP.UpdateProducts();
                         }
                         else
                         {
@@ -71,7 +71,7 @@ namespace BRIVERA
             {
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty);
             };
-            FENNERA.Account.LoginWithChannel(AccountChannel.Steam, new Callback<LoginResult>
+            FENNERA.FENNERA.Account.LoginWithChannel(AccountChannel.steam, new Callback<LoginResult>
             {
                 success = delegate (FENNERA.LoginResult res)
                 {

@@ -22,7 +22,7 @@ namespace BRIVERA
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty);
             };
 
-            FENNERA.ChannelLogin.Login(AccountChannel.TapTap, new Callback<FENNERA.UserInfo>
+            FENNERA.FENNERA.ChannelLogin.Login(AccountChannel.taptap, new Callback<FENNERA.UserInfo>
             {
                 success = delegate (FENNERA.UserInfo res)
                 {

@@ -26,7 +26,7 @@ namespace BRIVERA
                 Game_GlbFunc.screenLock(string.Empty, false, eScreenLock.msgBlink, string.Empty);
             };
 
-            FENNERA.ChannelLogin.Login(AccountChannel.WeiXin, new Callback<FENNERA.UserInfo>
+            FENNERA.FENNERA.ChannelLogin.Login(AccountChannel.wechat, new Callback<FENNERA.UserInfo>
             {
                 success = delegate (FENNERA.UserInfo res)
                 {

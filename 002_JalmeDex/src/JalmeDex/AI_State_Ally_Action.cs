@@ -280,7 +280,7 @@ namespace JalmeDex
                         }
                         if (_target.gameObject.layer == _role.gameObject.layer)
                         {
-                            Vector3 tpos = _target.rTrans.position;
+                            tpos = _target.rTrans.position;
                             srcGrid = Game_TileMap.getStandGrid(_role.rTrans.position);
                             targetGrid = Game_TileMap.getStandGrid(tpos);
                             if (srcGrid == targetGrid)

@@ -122,7 +122,7 @@ namespace JalmeDex
                 Game_TileMap_Grid myGrid     = Game_TileMap.getStandGrid(_role.rTrans.position);
                 Game_TileMap_Grid targetGrid = Game_TileMap.getStandGrid(_target.rTrans.position);
                 var path = Ai_Generic.findPath(myGrid, targetGrid,
-                    Game_TileMap_Grid.isBlocked, iLimitFind: 496, isFitFind: true);
+                    Game_TileMap_Grid.isBlocked, stepLimit: 496, tryStep: true);
 
                 // With no path, it borrows the summoner's target and tries once more before giving
                 // up.
@@ -138,7 +138,7 @@ namespace JalmeDex
                             myGrid     = Game_TileMap.getStandGrid(_role.rTrans.position);
                             targetGrid = Game_TileMap.getStandGrid(_target.rTrans.position);
                             path = Ai_Generic.findPath(myGrid, targetGrid,
-                                Game_TileMap_Grid.isBlocked, iLimitFind: 496, isFitFind: true);
+                                Game_TileMap_Grid.isBlocked, stepLimit: 496, tryStep: true);
                             if (path != null && path.Count > 0) isCanPath = true;
                         }
                     }
@@ -225,7 +225,7 @@ namespace JalmeDex
                                     myGrid     = Game_TileMap.getStandGrid(_role.rTrans.position);
                                     targetGrid = Game_TileMap.getStandGrid(_target.rTrans.position);
                                     path = Ai_Generic.findPath(myGrid, targetGrid,
-                                        Game_TileMap_Grid.isBlocked_withObj, iLimitFind: 496, isFitFind: true);
+                                        Game_TileMap_Grid.isBlocked_withObj, stepLimit: 496, tryStep: true);
                                     if (path == null || path.Count == 0)
                                     { _role.changeAni("", true); yield return new WaitForSeconds(0.1f); break; }
                                     yield return null;

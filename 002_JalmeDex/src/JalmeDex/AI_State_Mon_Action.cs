@@ -167,7 +167,7 @@ namespace JalmeDex
                     Game_TileMap_Grid myGrid = Game_TileMap.getStandGrid(_role.rTrans.position);
                     Game_TileMap_Grid targetGrid = Game_TileMap.getStandGrid(_target.rTrans.position);
                     var path = Ai_Generic.findPath(myGrid, targetGrid,
-                        Game_TileMap_Grid.isBlocked, iLimitFind: 496, isFitFind: true);
+                        Game_TileMap_Grid.isBlocked, stepLimit: 496, tryStep: true);
                     // Unreachable target drops back to Idle after 0.2 s, which searches again.
                     if (path == null || path.Count == 0)
                     {
@@ -264,7 +264,7 @@ namespace JalmeDex
                                         myGrid = Game_TileMap.getStandGrid(_role.rTrans.position);
                                         targetGrid = Game_TileMap.getStandGrid(_target.rTrans.position);
                                         path = Ai_Generic.findPath(myGrid, targetGrid,
-                                            Game_TileMap_Grid.isBlocked_withObj, iLimitFind: 496, isFitFind: true);
+                                            Game_TileMap_Grid.isBlocked_withObj, stepLimit: 496, tryStep: true);
                                         if (path == null || path.Count == 0)
                                         { _role.changeAni("", true); yield return new WaitForSeconds(0.2f); break; }
                                         yield return null;

@@ -83,7 +83,7 @@ namespace JalmeDex
                 Game_TileMap_Grid targetGrid = Game_TileMap.getStandGrid(targetPos);
                 // Ground path avoids static blocks only; occupants are checked per step below.
                 var path = Ai_Generic.findPath(myGrid, targetGrid,
-                    Game_TileMap_Grid.isBlocked, iLimitFind: 496, isFitFind: true);
+                    Game_TileMap_Grid.isBlocked, stepLimit: 496, tryStep: true);
                 if (path == null || path.Count == 0)
                 {
                     _role.changeAni("", true);

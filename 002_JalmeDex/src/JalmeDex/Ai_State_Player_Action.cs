@@ -58,7 +58,7 @@ namespace JalmeDex
                 }
                 if (((this._target == null) || !this._target.rIsAlive) || this._target.rwStealth)
                 {
-                    this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                    this._roleAi.changeState(AI_State_Type.Idle);
                     yield break;
                 }
                 // A negative attack distance is treated as in range, so the base skill fires
@@ -78,7 +78,7 @@ namespace JalmeDex
                     float autoPathDis = Vals.Inst._exVals._autoPathDis;
                     if ((offset.sqrMagnitude > (autoPathDis * autoPathDis)) && (this._roleAi.getAtkDisToTarget(this._target) >= 0f))
                     {
-                        this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                        this._roleAi.changeState(AI_State_Type.Idle);
                         yield break;
                     }
                 }
@@ -91,7 +91,7 @@ namespace JalmeDex
                     RecycleLinkedList<Ai_Node> pathlist = Ai_Generic.findPath(grid, targetGrid, new Func<Ai_Node, bool>(Game_TileMap_Grid.isBlocked), 0x400, true);
                     if ((pathlist == null) || (pathlist.Count == 0))
                     {
-                        this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                        this._roleAi.changeState(AI_State_Type.Idle);
                         yield break;
                     }
                     // Seconds left before the path is rebuilt against the target's newer position,
@@ -114,7 +114,7 @@ namespace JalmeDex
                         {
                             if (((this._target == null) || !this._target.rIsAlive) || this._target.rwStealth)
                             {
-                                this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                                this._roleAi.changeState(AI_State_Type.Idle);
                                 yield break;
                             }
                             Game_TileMap_Grid nextGrid = pathlist.First.Value as Game_TileMap_Grid;
@@ -193,7 +193,7 @@ namespace JalmeDex
                                             // unreachable one again straight away.
                                             this._roleAi.rwLockTarget = null;
                                             this._roleAi.rwTarget = null;
-                                            this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                                            this._roleAi.changeState(AI_State_Type.Idle);
                                             // After changeState the loops fall through to their
                                             // yields; the coroutine is assumed to be stopped by
                                             // the state change.

@@ -134,7 +134,7 @@ namespace JalmeDex
                                 continue;
                             }
                         }
-                        this._roleAi.changeState(AI_State_Type.Action, new object[0]);
+                        this._roleAi.changeState(AI_State_Type.Action);
                         yield break;
                     }
                     else

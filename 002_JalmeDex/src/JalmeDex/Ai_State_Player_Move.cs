@@ -109,7 +109,7 @@ namespace JalmeDex
                 // No route and no fallback: wait 0.1 s, then go back to Idle.
                 this._role.changeAni("", true, true);
                 yield return new WaitForSeconds(0.1f);
-                this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                this._roleAi.changeState(AI_State_Type.Idle);
                 yield break;
             }
             Game_TileMap_Grid nextGrid = pathlist.First.Value as Game_TileMap_Grid;
@@ -119,7 +119,7 @@ namespace JalmeDex
             {
                 if (!this._role.canAction(true))
                 {
-                    this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                    this._roleAi.changeState(AI_State_Type.Idle);
                     yield break;
                 }
                 // Re-searches for a target at most once per second; finding one ends the move, so
@@ -166,18 +166,18 @@ namespace JalmeDex
                     {
                         if (nextGrid == gridNext)
                         {
-                            this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                            this._roleAi.changeState(AI_State_Type.Idle);
                             yield break;
                         }
                         if (nextGrid.rwObj != null)
                         {
-                            this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                            this._roleAi.changeState(AI_State_Type.Idle);
                             yield break;
                         }
                     }
                     else if (!this._role.getFData(false).getPropBool(eRolePropType.passObjBlock) && (roleOther != null) && (roleOther != this._role) && (roleOther.gameObject.layer != this._role.gameObject.layer))
                     {
-                        this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+                        this._roleAi.changeState(AI_State_Type.Idle);
                         yield break;
                     }
                     pos = Game_ExFunc.fitOnTerrain(pos, float.MinValue);
@@ -227,7 +227,7 @@ namespace JalmeDex
                 yield return new WaitForSeconds(0.5f);
             }
             Game_ExFunc.showCtrlHint(null);
-            this._roleAi.changeState(AI_State_Type.Idle, new object[0]);
+            this._roleAi.changeState(AI_State_Type.Idle);
         }
     }
 }

@@ -243,7 +243,7 @@ namespace JalmeDex
                                     //版本问题，没有对强化符合并，因此符文会在背包没有初始属性读值，此时需要生成老符文
                                     CommonCode.Ex.log($"旧版符文{itemKey}");
                                     Game_SaveLoad.delItem(itemKey);
-                                    Game_SaveLoad.addItem(Game_ItemRune.genNewRune(items[0]), 1, true, false);
+                                    Game_SaveLoad.addItem(Game_ItemRune.genNewRune(items[0], 1), 1, true, false);
                                     count++;
                                     continue;
                                 }

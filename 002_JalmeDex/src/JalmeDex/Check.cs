@@ -501,12 +501,10 @@ namespace JalmeDex
             if (GameRolesManager.rIsPlayerTeam(role)) return false;
             switch (role.rMisc._roleType)
             {
-                case eRoleType.monster:
+                case eRoleType.mon:
                 case eRoleType.boss:
                     return true;
                 case eRoleType.summon:
-                case eRoleType.boss_summon:
-                case eRoleType.puppet:
                     // Summons and puppets inherit the monster status of their summoner; without a
                     // summoner they are not natural monsters.
                     if (role.rwSummoner != null)
@@ -1840,7 +1838,7 @@ namespace JalmeDex
             {
                 string dataId = keyval.getVal(0, "");
                 //属性过多/过阶，则移除
-                CommonCode.Data_ItemRandProp _itrA = Vals.Inst.getItemRandProp(dataId);
+                Data_ItemRandProp _itrA = Vals.Inst.getItemRandProp(dataId);
                 string tags = equipSave.getRandPropAllowType(itemEquip, false);
                 if (_itrA == null || _itrA._allowQuality > equipSave._quality
                   || (_itrA._allowType.isNotNull() && !CommonCode.Ex.hasMatchWords(tags, _itrA._allowType))
@@ -2079,7 +2077,7 @@ namespace JalmeDex
             {
                 return;
             }
-            if (data._quality == eItemQuality.none)
+            if (!System.Enum.IsDefined(typeof(eItemQuality), data._quality))
             {//品质为none不处理
                 return;
             }

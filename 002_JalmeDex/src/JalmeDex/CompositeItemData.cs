@@ -107,7 +107,7 @@ namespace JalmeDex
                 }
                 else if (pfb.rType == eItemType.skin)
                 {
-                    Glb.glbInst(Vals_Skins.Inst._uiDesc_ItemSkin.loaded).GetComponent<Ui_Desc_ItemSkin_Shop>().init(itemID, onlyDesc: true);
+                    Glb.glbInst(Vals_Skins.Inst._uiDesc_ItemSkin.loaded).GetComponent<Ui_Desc_ItemSkin_Shop>().init(itemID);
                 }
                 else
                 {

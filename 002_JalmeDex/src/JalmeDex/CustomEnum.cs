@@ -338,6 +338,7 @@ namespace JalmeDex
         toTarget,
         randFall,
         self,
+        gravity,
     }
 
     public enum eFxType

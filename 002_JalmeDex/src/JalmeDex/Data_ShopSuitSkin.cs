@@ -192,7 +192,7 @@ namespace JalmeDex
 				_highGift = jsonShop._highGift;
 				// On the zhCN build, "com.studio." in the product ids is replaced with
 				// "com.studio.cn.".
-				if(Vals.Inst._versionType._curVersion == versionType.zhCN)
+				if(Vals.Inst._versionType._curVersion == versionType.CN_Other)
 				{
 					_normalGift._iapId = jsonShop._normalGift._iapId.Replace("com.studio.", "com.studio.cn.");
 					_highGift._iapId = jsonShop._highGift._iapId.Replace("com.studio.", "com.studio.cn.");

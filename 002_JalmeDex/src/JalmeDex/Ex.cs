@@ -840,6 +840,9 @@ namespace JalmeDex {
 		// that the game calls as Ex.xxx are passed on from here.
 		public static Color strColor(string str) { return CommonCode.Ex.strColor(str); }
 		public static DG.Tweening.Tweener delayCall(float delay, Action func) { return CommonCode.Ex.delayCall(delay, func); }
+		public static System.Collections.IEnumerator fromTo(float from, float to, Action<float> onChange, float duration, AnimationCurve curve = null, Action onEnd = null, float delay = 0, Action onstart = null) { return CommonCode.Ex.fromTo(from, to, onChange, duration, curve, onEnd, delay, onstart); }
+		public static void loop(int loopTimes, Action<int> loopFunc) { CommonCode.Ex.loop(loopTimes, loopFunc); }
+		public static void loop(int loopTimes, int startIndex, Action<int> loopFunc) { CommonCode.Ex.loop(loopTimes, startIndex, loopFunc); }
 		public static System.Collections.Hashtable sync(System.Collections.Hashtable table) { return CommonCode.Ex.sync(table); }
 		public static System.Collections.IEnumerator delayCall(MonoBehaviour obj, float delayTime, Action func) { return CommonCode.Ex.delayCall(obj, delayTime, func); }
 		public static System.Collections.IEnumerator delayCallAbs(float delay, Action func) { return CommonCode.Ex.delayCallAbs(delay, func); }
@@ -853,7 +856,7 @@ namespace JalmeDex {
 		public static T getVal<T>(List<T> list, int index, T defVal = default(T)) { return CommonCode.Ex.getVal<T>(list, index, defVal); }
 		public static T getVal<T>(System.Collections.IDictionary dict, object key, T defVal, bool tryCast = false) { return CommonCode.Ex.getVal<T>(dict, key, defVal, tryCast); }
 		public static T getVal<T>(T[] list, int index, T defVal = default(T)) { return CommonCode.Ex.getVal<T>(list, index, defVal); }
-		public static T getVal<T>(object[] list, int index, T defVal) { return CommonCode.Ex.getVal<T>(list, index, defVal); }
+		public static T getVal<T>(object[] list, int index, T defVal = default(T)) { return CommonCode.Ex.getVal<T>(list, index, defVal); }
 		public static T randGet<T>(List<T> list, T defVal = default(T)) { return CommonCode.Ex.randGet<T>(list, defVal); }
 		public static T randGet<T>(T[] list, T defVal = default(T)) { return CommonCode.Ex.randGet<T>(list, defVal); }
 		public static T toEnum<T>(string str, T defVal) { return CommonCode.Ex.toEnum<T>(str, defVal); }

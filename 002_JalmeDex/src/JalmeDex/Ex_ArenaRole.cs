@@ -65,7 +65,7 @@ namespace JalmeDex
         public int _s1AllRank;
         public int _s1SeasonRank;
         public object[] _skins;
-        public S2EffectAddData _s2Value;
+        public Season2.S2EffectAddData _s2Value;
         public SeasonProperty.ArenaSPSaveData _spSaveData;
         public string _headid;
         /// <summary>

@@ -1106,7 +1106,7 @@ namespace JalmeDex
         }
         public static void ShowAccountBanTip(string account, string platfom, int slotId)
         {
-            GetCurAccountUserID(account, platfom, slotId, (id)=> ex.showTip(string.Format("tip_account_banned".local() + " ID:{0}", id), default, true, false, default));
+            GetCurAccountUserID(account, platfom, slotId, (id)=> Ex.showTip(string.Format("tip_account_banned".local() + " ID:{0}", id), default, true, false, default));
         }
         /// <summary>
         /// 绑定系统账号

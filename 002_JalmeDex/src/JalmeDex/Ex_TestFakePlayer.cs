@@ -22,38 +22,38 @@ namespace JalmeDex
             if (_weapon != null)
             {
                 item = Game_ItemEquip.genNewEquip(_weapon.name, 1);
-                items[(int)eEquipType.WEAPON1] = item;
+                items[(int)eItemEquipType.hand_one] = item;
                 // A two-handed weapon fills both weapon slots, and the off-hand prefab is then
                 // ignored.
                 if (_twoHand)
                 {
-                    items[(int)eEquipType.WEAPON2] = item;
+                    items[(int)eItemEquipType.hand_other] = item;
                 }
             }
             if (_assist != null && _twoHand == false)
             {
                 item = Game_ItemEquip.genNewEquip(_assist.name, 1);
-                items[(int)eEquipType.WEAPON2] = item;
+                items[(int)eItemEquipType.hand_other] = item;
             }
             if (_body != null)
             {
                 item = Game_ItemEquip.genNewEquip(_body.name, 1);
-                items[(int)eEquipType.BODY] = item;
+                items[(int)eItemEquipType.body] = item;
             }
             if (_head != null)
             {
                 item = Game_ItemEquip.genNewEquip(_head.name, 1);
-                items[(int)eEquipType.HEAD] = item;
+                items[(int)eItemEquipType.head] = item;
             }
             if (_feet != null)
             {
                 item = Game_ItemEquip.genNewEquip(_feet.name, 1);
-                items[(int)eEquipType.FEET] = item;
+                items[(int)eItemEquipType.feet] = item;
             }
             if (_misc != null)
             {
                 item = Game_ItemEquip.genNewEquip(_misc.name, 1);
-                items[(int)eEquipType.MISC] = item;
+                items[(int)eItemEquipType.misc] = item;
             }
 
             return items;

@@ -1,7 +1,6 @@
 namespace JalmeDex
 {
   using System;
-  using OdinSerializer;
   using UnityEngine;
 
 

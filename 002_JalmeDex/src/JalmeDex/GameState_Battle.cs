@@ -92,7 +92,7 @@ namespace JalmeDex {
               }
               break;
             case eItemType.rune: {
-                var target = Game_ItemRune.genNewRune(item.name);
+                var target = Game_ItemRune.genNewRune(item.name, Main.rwItemLevel.max(1));
                 Game_SaveLoad.addItem(target, 1, true);
               }
               break;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit;
 using UnityEngine;
 using CommonCode;
 using DG.Tweening;

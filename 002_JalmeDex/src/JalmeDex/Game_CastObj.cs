@@ -188,6 +188,17 @@ namespace JalmeDex
             }
         }
 
+        /// <summary>
+        /// Ends the object at once: a pooled one goes back to its pool, any other one lets its
+        /// effects play out and is destroyed.
+        /// </summary>
+        public void endFxAndDestroy()
+        {
+            if (checkPoolFx()) return;
+            endFx();
+            Ex_GameObject.safeDestory(gameObject);
+        }
+
         public virtual void selfEnd()
         {
             endFx(true);

@@ -173,7 +173,7 @@ namespace JalmeDex
                 {
                     // Roles already frozen by anything else are skipped, so one role cannot be
                     // captured twice.
-                    if(target == null || !target.rIsAlive || target.rFreezeStatus != eRoleFreezeStatus.none) continue;
+                    if(target == null || !target.rIsAlive || target.rFreezeStatus != eRoleFreezeType.none) continue;
                     target.freeze(_skill, eRoleFreezeType.forceEx, true, this);
                     // Only roles whose force affector is this tornado are taken over; a freeze
                     // claimed by another effect leaves the role alone.

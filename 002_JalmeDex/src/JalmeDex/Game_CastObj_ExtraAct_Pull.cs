@@ -160,7 +160,7 @@ namespace JalmeDex
 
             foreach (Game_Role target in _list)
             {
-                if(target == null || !target.rIsAlive || target.rFreezeStatus != eRoleFreezeStatus.none || _targetList.Contains(target)) continue;
+                if(target == null || !target.rIsAlive || target.rFreezeStatus != eRoleFreezeType.none || _targetList.Contains(target)) continue;
 
                 if (!checkDis(target.rTrans.position, sqInnerRange, sqOuterRange))    // 距离不够
                 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using DG.Tweening;
 using Sirenix.OdinInspector;
 using Spine.Unity;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 
 namespace JalmeDex
@@ -21,7 +20,7 @@ namespace JalmeDex
 		{
 			float checkSize = Ex.getProp(_skill.rRunData, eRoleSkillPropType.radius, true);
 			var fallTarget = _target;
-			if (_fallTarget == eChooseTarget.caster)
+			if (_fallTarget == eChooseTarget.pick_caster)
 			{
 				fallTarget = _caster;
 			}

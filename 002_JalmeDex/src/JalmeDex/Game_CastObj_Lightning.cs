@@ -47,7 +47,7 @@ namespace JalmeDex
             var lightningRep = _skill.getRepFx(_fxLightning);
 
             LinkedList<KeyValuePair<Game_Fx_Beam, Game_Role>> lightningList = new LinkedList<KeyValuePair<Game_Fx_Beam, Game_Role>>();
-            Vector3 nextFlyPos = (_startFrom == eChooseTarget.as_self ? _caster : _target).rHitPos;
+            Vector3 nextFlyPos = (_startFrom == eChooseTarget.pick_caster ? _caster : _target).rHitPos;
             HashSet<int> skipList = new HashSet<int>();
             // When starting from the picked target, that target is already in the skip set, so the
             // first pass goes to the jump branch rather than drawing a caster-to-target beam.

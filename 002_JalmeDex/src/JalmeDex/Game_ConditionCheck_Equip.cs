@@ -21,7 +21,7 @@ namespace JalmeDex
 
         public bool ICheckRoleCondition(Game_Role one, Game_Role another)
         {
-            var role = _roleCheck == eRoleCheck.theRole ? one : another;
+            var role = _roleCheck == eRoleCheck.caster_is_self ? one : another;
             if (role == null)
                 return false;
             var equips = role.rEquips;

@@ -93,5 +93,30 @@ namespace JalmeDex {
 			}
 			return true;
 		}
+
+		/// <summary>
+		/// The synced message must be the one named by _msgType, and its caster (index 1) and
+		/// target (index 2) must stand as _roleCheck says; with _bothOfThem it must carry both.
+		/// </summary>
+		bool checkRtCondition(object[] data) {
+			if( Ex.getVal<string>(data, 0, "") != Const.GeteRoleMsgTypeString(_msgType) )
+				return false;
+			var caster = Ex.getVal<Game_Role>(data, 1, null);
+			var target = Ex.getVal<Game_Role>(data, 2, null);
+			if( _bothOfThem && (caster == null || target == null) )
+				return false;
+			switch(_roleCheck) {
+				case eRoleCheck.caster_is_self: return caster == _role;
+				case eRoleCheck.target_is_self: return target == _role;
+				case eRoleCheck.target_is_enemy: return isEnemy(target);
+				case eRoleCheck.casterIsSelf_targetIsEnemy: return caster == _role && isEnemy(target);
+				case eRoleCheck.casterIsEnemy_targetIsSelf: return isEnemy(caster) && target == _role;
+			}
+			return true;
+		}
+
+		bool isEnemy(Game_Role one) {
+			return one != null && _role != null && GameRolesManager.rIsPlayerTeam(one) != GameRolesManager.rIsPlayerTeam(_role);
+		}
 	}
 }

@@ -142,7 +142,7 @@ namespace JalmeDex {
 			var comps = this.GetComponents<IGame_ConditionCheck_Role>();
 			if(comps == null) return;
 			foreach (var t in comps) {
-				if (t.IChooseRole() == eRoleType.Role_Caster) {
+				if (t.IChooseRole() == eRoleCheck.caster_is_self) {
 					if (_casterConditionList == null)
 						_casterConditionList = new List<IGame_ConditionCheck_Role>(3);
 					_casterConditionList.Add(t);

@@ -78,7 +78,7 @@ namespace JalmeDex
             float hpBefore = hitOne.getFData().getProp(eRolePropType.rtHp, hitOne);
             float hpAfter = 0;
             float dmg = _damage;
-            if (_damage > 0 && !hitOne.rFinalSpStatus[(int)eSpecialStatus.忽略持续伤害]._val.Equals("1"))
+            if (_damage > 0 && !hitOne.rFinalSpStatus[(int)eRoleSpStatusPropType.ignoreTrapDamage]._val.Equals("1"))
             {
                 // Values below 1 are a fraction of max hp, e.g. 0.1 on a 500 hp role deals 50; 1
                 // or more is flat damage.

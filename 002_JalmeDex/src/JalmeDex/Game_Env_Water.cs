@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using tk2dRuntime;
 using UnityEngine;
 using CommonCode;
 using UnityEngine.Rendering;

@@ -1948,7 +1948,7 @@ namespace JalmeDex
 
                                     // Only animal materials with Func "1" count toward the cap.
                                     // The drop icon still shows when the cap blocks the add.
-                                    if(data.Type == Season1.ItemType.Animal && data.Func == "1")
+                                    if(data.Type == Season1.eItemType_S1.Mat && data.Func == "1")
                                         cnt += Season.SeasonDataOp.getItemNum(ids[i]);
                                 }
                             }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using Spine;
 using TMPro;

@@ -31,7 +31,7 @@ namespace JalmeDex
         /// A Vector3 shows a move marker there, a Game_Role shows a selection ring that follows it,
         /// and null hides any hint.
         /// </summary>
-        public static void showCtrlHint(object target)
+        public static void showCtrlHint(object target = null)
         {
             if (target is UnityEngine.Vector3)
             {
@@ -384,7 +384,7 @@ namespace JalmeDex
         {
             // The SDK calls this provider when it needs super properties, so the values show the
             // save state at that moment.
-            FENNERA.BI.SuperProperty.SetDynamics(() =>
+            FENNERA.FENNERA.BI.SuperProperty.SetDynamics(() =>
             {
                 Dictionary<string, object> dynamicProperty = new Dictionary<string, object>();
                 dynamicProperty.Add("floorid", Game_SaveLoad.rwPlayLevel);
@@ -401,7 +401,7 @@ namespace JalmeDex
         }
         public static void SendBI(this string key, Dictionary<string, object> properties = null)
         {
-            FENNERA.BI.Track(key, properties);
+            FENNERA.FENNERA.BI.Track(key, properties);
         }
 
         /// <summary>
@@ -423,11 +423,11 @@ namespace JalmeDex
 
         public static void BITimeEvent(this string key)
         {
-            FENNERA.BI.TimeEvent(key);
+            FENNERA.FENNERA.BI.TimeEvent(key);
         }
         public static void sendGa(this string key)
         {
-            FENNERA.Statist.GameAnalytic.Event_Custom(key);
+            FENNERA.FENNERA.Statist.GameAnalytic.Event_Custom(key);
         }
         /// <summary>
         /// At most four data parts are added, each after a colon; "a" with "x","y" gives "a:x:y".
@@ -442,7 +442,7 @@ namespace JalmeDex
             {
                 sb.Append(':').Append(data[i]);
             }
-            FENNERA.Statist.GameAnalytic.Event_Custom(sb.ToString());
+            FENNERA.FENNERA.Statist.GameAnalytic.Event_Custom(sb.ToString());
         }
         public static void sendGa(this string key, float value, params string[] data)
         {
@@ -455,7 +455,7 @@ namespace JalmeDex
                 sb.Append(':').Append(data[i]);
             }
 
-            FENNERA.Statist.GameAnalytic.Event_Custom(sb.ToString(), value);
+            FENNERA.FENNERA.Statist.GameAnalytic.Event_Custom(sb.ToString(), value);
         }
         public static event System.Action<string, object[]> onYbEventStatistics;
         /// <summary>
@@ -472,23 +472,23 @@ namespace JalmeDex
         }
         public static void sendProgressLevel(this string level, GAProgressionStatus state)
         {
-            FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Level", level, Game_SaveLoad.rMainWpName);
+            FENNERA.FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Level", level, Game_SaveLoad.rMainWpName);
         }
         public static void sendProgressDungeon(this string level, GAProgressionStatus state)
         {
-            FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Dungeon", level, Game_SaveLoad.rMainWpName);
+            FENNERA.FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Dungeon", level, Game_SaveLoad.rMainWpName);
             sendSuitUse(state, "Dungeon_" + level);
             sendS2DeptInfo();
         }
         public static void sendProgressArena(this string level, GAProgressionStatus state)
         {
-            FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Arena", level, Game_SaveLoad.rMainWpName);
+            FENNERA.FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Arena", level, Game_SaveLoad.rMainWpName);
             sendSuitUse(state, "Arena_" + level);
             sendS2DeptInfo();
         }
         public static void sendProgressBoss(this string level, GAProgressionStatus state)
         {
-            FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Boss", level, Game_SaveLoad.rMainWpName);
+            FENNERA.FENNERA.Statist.GameAnalytic.NewProgressionEvent(state, "Boss", level, Game_SaveLoad.rMainWpName);
             sendSuitUse(state, "Boss_" + level);
             sendS2DeptInfo();
         }
@@ -586,7 +586,7 @@ namespace JalmeDex
 
         public static void sendGaBusiness(this ReceiptContents_GP content)
         {
-            FENNERA.Statist.GameAnalytic.NewBusinessEvent(content.currency,
+            FENNERA.FENNERA.Statist.GameAnalytic.NewBusinessEvent(content.currency,
                                                     content.amount,
                                                     content.itemType,
                                                     content.itemId,
@@ -595,9 +595,9 @@ namespace JalmeDex
             // VIP level always grows by the USD price.
             float priceOfCurrency = 0f;
             float priceOfUSD = Purchaser.Instance.getPriceOfUSD(content.itemId);
-            if (Vals.Inst._versionType._curVersion == versionType.CN ||
-                Vals.Inst._versionType._curVersion == versionType.CN2 ||
-                Vals.Inst._versionType._curVersion == versionType.TapTap)
+            if (Vals.Inst._versionType._curVersion == versionType.CN_Lorrofen ||
+                Vals.Inst._versionType._curVersion == versionType.CN_Other ||
+                Vals.Inst._versionType._curVersion == versionType.CN_TapTap)
             {
                 priceOfCurrency = Purchaser.Instance.getPriceOfLocallied(content.itemId);
             }
@@ -642,7 +642,7 @@ namespace JalmeDex
                     catch { }
                 }
             }
-            FENNERA.Statist.GameAnalytic.NewResourceEvent(type, currency.ToString(),
+            FENNERA.FENNERA.Statist.GameAnalytic.NewResourceEvent(type, currency.ToString(),
                 amount, itemType.ToString(), itemId);
         }
         static int[] checkLevels = new int[] { 90, 120, 160, 200 };
@@ -817,7 +817,7 @@ namespace JalmeDex
                 instFxMonEnter(mon.rTrans.position);
                 return mon;
         }
-        public static void dropItemAtPos(this UnityEngine.Vector3 pos, string id, int itemLv, eItemQuality itemQua)
+        public static void dropItemAtPos(this UnityEngine.Vector3 pos, string id, int itemLv = 1, eItemQuality itemQua = eItemQuality.normal)
         {
             UnityEngine.GameObject itemPfb = ResLoader.Load<UnityEngine.GameObject>("pfb/item/" + id);
             if (itemPfb == null)
@@ -2028,7 +2028,7 @@ namespace JalmeDex
             float rate = fData.getProp(_ratePropDic[mod._prop._type], role);
             float originNowVal = fData.getProp(mod._prop._type, role);
             float numberChg = -1;
-            if (mod._op == eTagModType.add_none)
+            if (mod._op == eOp.add)
             {
                 numberChg = val;
                 // add_none adds a flat amount; other ops take val as a fraction of the max. The
@@ -2153,7 +2153,7 @@ namespace JalmeDex
             , Game_RoleSkill_Property[] skillData
             , Game_Role caster, Game_Role target, int exPower = -1)
         {
-            Game_Role fromRole = mod._fromRole == eGame_SkillRtMod_FromRole.caster ? caster : target;
+            Game_Role fromRole = mod._fromRole == eChooseTarget.pick_caster ? caster : target;
             if (fromRole == null)
             {
                 return;
@@ -2319,8 +2319,6 @@ namespace JalmeDex
         {
             switch (role.rMisc._roleType)
             {
-                case eRoleType.building_destoryAble:
-                case eRoleType.building_unDestoryAble:
                 case eRoleType.treasure:
                     return true;
             }

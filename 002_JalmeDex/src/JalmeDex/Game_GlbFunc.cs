@@ -132,7 +132,7 @@ namespace JalmeDex
 				else
 				{
 					string str = string.Format("pfb/fx/{0}", aniName);
-					var screenAni = str.load<SkeletonAnimation>();
+					var screenAni = CommonCode.ResLoader.Load<SkeletonAnimation>(str);
 					// A missing animation prefab leaves the lock up without a spinner, and
 					// onAniEnd is dropped.
 					if (screenAni == null)
@@ -199,7 +199,7 @@ namespace JalmeDex
 		{
 			// Each call makes a new mask instance and keeps no reference to it, so whatever
 			// removes the mask must be on the prefab.
-			GameObject go = "ui/Ui_ScreenMask".load<GameObject>();
+			GameObject go = CommonCode.ResLoader.Load<GameObject>("ui/Ui_ScreenMask");
 			Ex.log(string.Format("screenMask {0}", go), Color.red);
 			GameObject scrMask = GameObject.Instantiate(go);
             // The fade tween runs for the given duration; the overload without a duration turns
@@ -210,7 +210,7 @@ namespace JalmeDex
 
 		public static void screenMask(int sortOrder = 999)
 		{
-			GameObject go = "ui/Ui_ScreenMask".load<GameObject>();
+			GameObject go = CommonCode.ResLoader.Load<GameObject>("ui/Ui_ScreenMask");
 			Ex.log(string.Format("screenMask {0}", go), Color.red);
 			GameObject scrMask = GameObject.Instantiate(go);
             scrMask.GetComponent<TweenAlpha_uGui>().enabled = false;
@@ -232,7 +232,7 @@ namespace JalmeDex
 			ResolutionSettings.ResolutionOption resolution = resolutionManager.GetCurrentResolution();
 			ResolutionSettings.DisplayMode displayMode = resolutionManager.GetCurrentDisplayMode();
 			PlayerPrefs.DeleteAll();
-			if (Vals.Inst._versionType._curVersion == versionType.NuRuo)
+			if (Vals.Inst._versionType._curVersion == versionType.Steam)
 			{
 				resolutionManager.ApplySettings(resolution.Width, resolution.Height, displayMode);
 			}
@@ -474,7 +474,7 @@ namespace JalmeDex
 							Ex_CheatCheck.Inst.legalAddSource(eCheckType.gem, cc.getVal(1, 0), "unpackGift");
 							Game_SaveLoad.rwGem += cc.getVal(1, 0);
 							//GA Event 钻石获取资源
-							Game_ExFunc.sendGaSourceEvt(GA_source.gift, GAResourceFlowType.Source, cc.getVal(1, 0), itemType, gaItemID);
+							Game_ExFunc.sendGaSourceEvt(GA_source.gems, GAResourceFlowType.Source, cc.getVal(1, 0), itemType, gaItemID);
 							break;
 						}
 					case "coin":

@@ -472,7 +472,7 @@ namespace JalmeDex
         /// <param name="lightId">光源Index 在&lt;levelData._light&gt;</param>
         /// <param name="fogId">雾Index 在&lt;levelData._fog&gt;</param>
         /// <param name="weatherId">天气Index 在&lt;levelData._weather&gt;</param>
-        public static void changeLightFogWeather(Data_Level levelData, string lightId, string fogId, string weatherId)
+        public static void changeLightFogWeather(Data_Level levelData, string lightId = "normal", string fogId = "normal", string weatherId = "normal")
         {
             Game_LightMgr lightMgr = Glb<Game_LightMgr>.Inst;
             //读取light

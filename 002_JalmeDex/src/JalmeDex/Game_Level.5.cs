@@ -1,5 +1,4 @@
 using CommonCode;
-using I2.Loc;
 using Rewired;
 using FENNERA;
 using System;
@@ -498,7 +497,7 @@ namespace JalmeDex
                 {
                     // These progress and activity events use rwPlayLevel after the increment and
                     // any clamp.
-                    Game_ExFunc.sendProgressBoss(Game_SaveLoad.rwPlayLevel.ToString(), GAProgressionStatus.COMPLETE);
+                    Game_ExFunc.sendProgressBoss(Game_SaveLoad.rwPlayLevel.ToString(), GAProgressionStatus.Complete);
                     Game_ExFunc.sendActivity(Game_SaveLoad.rwPlayLevel);
                     Game_ExFunc.sendGAPlayerInfos();
 
@@ -624,7 +623,7 @@ namespace JalmeDex
 
                     if (_mode == "Game_Level_Normal")
                     {
-                        Game_ExFunc.sendProgressBoss(levelData._id, GAProgressionStatus.COMPLETE);//设置完成
+                        Game_ExFunc.sendProgressBoss(levelData._id, GAProgressionStatus.Complete);//设置完成
                         Game_ExFunc.sendYbEventStatistics("levelFinish", levelData._id);//点金统计事件
                         Game_ExFunc.sendGAPlayerInfos();
                     }
@@ -673,7 +672,7 @@ namespace JalmeDex
 
                     // These events are sent as soon as changeToLevel is called, without waiting
                     // for the change to finish.
-                    Game_ExFunc.sendProgressDungeon(levelData._id, GAProgressionStatus.COMPLETE);
+                    Game_ExFunc.sendProgressDungeon(levelData._id, GAProgressionStatus.Complete);
                     Game_ExFunc.sendYbEventStatistics("levelFinish", levelData._id);
 
                 }

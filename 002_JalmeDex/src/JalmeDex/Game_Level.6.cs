@@ -7,7 +7,6 @@ using DG.Tweening;
 using FMODUnity;
 using JsonFx.Json;
 using JalmeDex;
-using tk2dRuntime.TileMap;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -161,9 +160,8 @@ namespace JalmeDex
 			}
 
 			List<Game_Role> currPlayerSummonList = new List<Game_Role>(3);
-			for (int i = 0; i < GameRolesManager.rTeam_0.Length; i++)
+			foreach (Game_Role summon in GameRolesManager.rTeam_0)
 			{
-				Game_Role summon = GameRolesManager.rTeam_0[i];
 				if (summon != null && summon.rIsAlive && _player.mySummon(summon, eRoleType.summon))
 				{
 					if (null != summon.rAi)
@@ -418,7 +416,7 @@ namespace JalmeDex
 				times++;
 				if (times > 20)
 				{
-					CommonCode.Ex.log("超过20次没找到地图 {0}".f(count), Color.red);
+					CommonCode.Ex.log(string.Format("超过20次没找到地图 {0}", count), Color.red);
 					break;
 				}
 				index = UnityEngine.Random.Range(0, count);
@@ -484,7 +482,7 @@ namespace JalmeDex
 			}
 
 			Data_Level_MonCfg monCfg = _data._rBoss.randChoose();
-			CommonCode.Ex.log("生成{0} 等级{1} 品质{2} 额外调整{3} 装备品质加成{4}".f(
+			CommonCode.Ex.log(string.Format("生成{0} 等级{1} 品质{2} 额外调整{3} 装备品质加成{4}", 
 				monCfg._monRef.loaded.name,
 				monCfg._lv,
 				monCfg._quality,
@@ -561,7 +559,7 @@ namespace JalmeDex
 				Data_Level_MonCfg exCfg = _data._rBoss.randChoose(monCfg);
 				if (exCfg != null)
 				{
-					CommonCode.Ex.log("生成{0} 等级{1} 品质{2} 额外调整{3} 装备品质加成{4}".f(
+					CommonCode.Ex.log(string.Format("生成{0} 等级{1} 品质{2} 额外调整{3} 装备品质加成{4}", 
 						exCfg._monRef.loaded.name,
 						exCfg._lv,
 						exCfg._quality,
@@ -687,9 +685,8 @@ namespace JalmeDex
 				_player.rAi.freePosLock();
 			}
 
-			for (int i = 0; i < GameRolesManager.rTeam_0.Length; i++)
+			foreach (Game_Role summon in GameRolesManager.rTeam_0)
 			{
-				Game_Role summon = GameRolesManager.rTeam_0[i];
 				if (summon != null && summon.rIsAlive && _player.mySummon(summon, eRoleType.summon))
 				{
 					if (null != summon.rAi)
@@ -841,7 +838,7 @@ namespace JalmeDex
 					break;
 
 				case "zhendong":
-					Glb<Game_CamMgr>.Inst.hitShake();
+					Glb<Game_CamMgr>.Inst.hitShake(1, 1, 18);
 					break;
 			}
 		}

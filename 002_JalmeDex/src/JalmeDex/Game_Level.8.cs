@@ -696,7 +696,7 @@ namespace JalmeDex
                                     continue;
                                 for (int m = 0; m < curDamageCfg._awardCfg[j]._count; ++m)
                                 {
-                                    Game_DropIcon icon = Game_Event.dropItemIcon(it, xuerenMon.transform.position);
+                                    Game_DropIcon icon = Game_Event.dropItemIcon(it, xuerenMon.transform.position, eItemQuality.normal);
                                     dropList.Add(icon);
                                 }
                             }

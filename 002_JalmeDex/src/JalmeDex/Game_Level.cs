@@ -484,7 +484,7 @@ namespace JalmeDex
                 // fog edge 2 units above the player.
                 origRange.y = player.rTrans.position.y + 2;
                 shaderVals.rwFogRange = origRange;
-            });
+            }, 1f);
             Vector3 fallPos = player.rTrans.position;
             Vector3 heightPos = fallPos;
             // The player drops 100 units over 1 s. The camera and light chase every frame so they
@@ -555,7 +555,7 @@ namespace JalmeDex
                 origRange = shaderVals.rwFogRange;
                 origRange.y = player.rTrans.position.y + 2;
                 shaderVals.rwFogRange = origRange;
-            });
+            }, 1.3f);
             CommonCode.Ex.delayCallAbsLite(1, () =>
             {
                 changeLightFogWeather(levelData,

@@ -127,7 +127,7 @@ namespace JalmeDex
                 _player.setEquips(Game_SaveLoad.rEquips);
                 _player.instCdAllSkills();
                 // 天赋
-                _player.setPerks(Game_SaveLoad.getPerks(false), regSkill: false);
+                _player.setPerks(Game_SaveLoad.getPerks(false), bActive: false);
                 Game_ExFunc.refreshEquipNeedExp();
                 _player.rTrans.position = getPlayerStartPos();
             }
@@ -280,13 +280,13 @@ namespace JalmeDex
                 // rather than stacking. For skills, the first call sets the skill and the second
                 // applies the multiplier, with buffMul 1 passed as 0.
                 role.delBuff(buffObj.name);
-                return role.addBuff(buffObj, role, isCheckSkillClass: false, buffMul: buffMul);
+                return role.addBuffWithEffectMul(buffObj, role, null, buffMul);
             }
             else
             {
                 var skillName = buffObj.name;
-                role.SetPassiveOrSPSkill(skillName);
-                return role.SetPassiveOrSPSkill(skillName, skillName, buffMul: buffMul - 1);
+                role.SetPassiveOrSPSkill(skillName, null);
+                return role.SetPassiveOrSPSkill(skillName, skillName, exPower: buffMul - 1);
             }
         }
 

@@ -590,7 +590,7 @@ namespace JalmeDex
             
             Ex.fmod_play("bgm", Vals_Audio.Inst["bgm_arena"]);
             
-            Glb<Ui_Battle>.Inst.gameObject.to();
+            Glb<Ui_Battle>.Inst.gameObject.to(true);
             // Reads the stand grid's map only for its side effect; the value is discarded.
             _ = _player.rwStandGrid.rMap;
 
@@ -801,7 +801,7 @@ namespace JalmeDex
                 {
                     playerTemp.rAi.to(true);
                 }
-                Glb<Ui_Battle>.Inst.gameObject.to();
+                Glb<Ui_Battle>.Inst.gameObject.to(true);
                 Glb<Ui_Battle>.Inst.wCanTouch = true;
                 Glb<Ui_Battle>.Inst.ui_btnArenaRefresh();
             });

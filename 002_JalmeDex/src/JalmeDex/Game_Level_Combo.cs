@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using Rewired;
 using JalmeDex;
@@ -54,8 +53,8 @@ namespace JalmeDex
             _exData = exData;
             // The combo settings come from the dungeon shard in the extra data, so exData must be
             // non-null and carry that entry.
-            var shardData = _exData.getVal<Data_DungeonShard>(_exData_dungeon);   
-            _comboData = shardData._data.loadStr<DunComboData>();
+            var shardData = _exData.getVal<Data_DungeonShard>(_exData_dungeon, null);   
+            _comboData = CommonCode.JsonRW.loadStr<DunComboData>(shardData._data);
 
             // Score starts at 0 and the multiplier at 1, so the first kill adds exactly
             // scorePerMon.
@@ -247,7 +246,7 @@ namespace JalmeDex
                         var mon = Instantiate(go, Const._objInitPos, Quaternion.identity);
                         mon.name = go.name;
                         var role = mon.GetComponent<Game_Role>();
-                        role.rwDropTpye = monType == MonType.Elite ? eRoleDropType.shardAndSpecial : eRoleDropType.shard;
+                        role.rwDropTpye = monType == MonType.Elite ? eRoleDropType.elite : eRoleDropType.normal;
                         role.rwMonType = monType;
                         role.setLv(sel._lv, sel._quality, sel._exPower, sel._equipPower);
                         role.initSkills(true);

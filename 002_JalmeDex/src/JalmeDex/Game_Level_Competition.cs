@@ -64,8 +64,8 @@ namespace JalmeDex
             // _roomGenCount is a monster budget that shrinks as rooms load; once it is used up,
             // only the boss room, if any, is generated.
             _roomGenCount = _levelMonLeft;
-            var shardData = _exData.getVal<Data_DungeonShard>(_exData_dungeon);
-            var dic = shardData._data.loadStr<Dictionary<string, object>>();
+            var shardData = _exData.getVal<Data_DungeonShard>(_exData_dungeon, null);
+            var dic = CommonCode.JsonRW.loadStr<Dictionary<string, object>>(shardData._data);
             // -1 is used when the shard data has no needKill entry.
             _targetCount = dic.getVal("needKill", -1, true);
             _vsRoleKillCount = 0;
@@ -147,7 +147,7 @@ namespace JalmeDex
         private Game_Role initVSRole()
         {
             var dat = _vsRoleInfo != null
-                ? Check.CheckArenaData(_vsRoleInfo._roleData).loadStr<ArenaRoleInfo_SubDataV2>()
+                ? CommonCode.JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfo._roleData))
                 : null;
 
             var role = Instantiate(Vals.Inst._pfbCompetitionPlayer.loaded);

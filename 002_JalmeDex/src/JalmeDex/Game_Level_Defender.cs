@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Coffee.UIParticleExtensions;
 using CommonCode;
 using JsonFx.Json;
 using Spine;
@@ -117,7 +116,7 @@ namespace JalmeDex
             // Expects exData to hold a Data_DungeonShard under _exData_dungeon whose text parses
             // to a key/value map. The wave cooldown defaults to 20 seconds when the key is absent.
             var strs = _exData.getVal<Data_DungeonShard>(_exData_dungeon, null)._data;
-            var kv   = strs.loadStr<Dictionary<string, object>>();
+            var kv   = CommonCode.JsonRW.loadStr<Dictionary<string, object>>(strs);
 
             _waveCD = kv.getVal<float>(_key_waveCD, 20);
 
@@ -359,7 +358,7 @@ namespace JalmeDex
             //等待进入最后地图
             while (true)
             {
-                var grid = _player.rTrans.position.getStandGrid();
+                var grid = Game_TileMap.getStandGrid(_player.rTrans.position);
 
                 if (grid == null || grid.rMap == null)
                     yield return null;
@@ -551,7 +550,7 @@ namespace JalmeDex
                     var      go = GameObject.Instantiate(pfb, Const._objInitPos, Quaternion.identity);
                     go.name = pfb.name;
                     var role = go.GetComponent<Game_Role>();
-                    role.rwDropTpye = monType == MonType.Elite ? eRoleDropType.ElitePublic : eRoleDropType.NormalPublic;
+                    role.rwDropTpye = monType == MonType.Elite ? eRoleDropType.elite : eRoleDropType.normal;
                     role.rwMonType = monType;
                     role.setLv(monCfg._lv, monCfg._quality, monCfg._exPower, monCfg._equipPower);
                     role.initSkills(true);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Coffee.UIParticleExtensions;
 using CommonCode;
 using JsonFx.Json;
 using Spine;

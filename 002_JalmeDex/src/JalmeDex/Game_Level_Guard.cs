@@ -70,7 +70,7 @@ namespace JalmeDex
 			Game_Role vipOld = _vip;
 			Data_DungeonShard dgShard = _exData.getVal<Data_DungeonShard>(_exData_dungeon, null);
 			Data_Level_VipCfg cfg = dgShard._vipCfg;
-			Data_Level_VipLevelCfg subCfg = cfg._vipLevelCfgs[_data._rCurrentStarLevel];
+			Data_Role_levelCfg subCfg = cfg._vipLevelCfgs[_data._rCurrentStarLevel];
 			GameObject vipObj = cfg._vipRef.loaded;
 			GameObject vipGo = GameObject.Instantiate(vipObj, Const._objInitPos, Quaternion.identity);
 			vipGo.name = vipObj.name;
@@ -116,8 +116,8 @@ namespace JalmeDex
 		}
 		void initLevelVals()
 		{
-			Dictionary<string, object> expendData = _exData.getVal<Data_DungeonShard>(_exData_dungeon, null)
-				._data.loadStr<Dictionary<string, object>>();
+			Dictionary<string, object> expendData = CommonCode.JsonRW.loadStr<Dictionary<string, object>>(
+				_exData.getVal<Data_DungeonShard>(_exData_dungeon, null)._data);
 
 			// Defaults: three path rooms and a companion speed of 2 when the dungeon data leaves
 			// them out.
@@ -393,7 +393,7 @@ namespace JalmeDex
 
 			Data_DungeonShard dgShard = _exData.getVal<Data_DungeonShard>(_exData_dungeon, null);
 			Data_Level_VipCfg cfg = dgShard._vipCfg;
-			Data_Level_VipLevelCfg subCfg = cfg._vipLevelCfgs[_data._rCurrentStarLevel];
+			Data_Role_levelCfg subCfg = cfg._vipLevelCfgs[_data._rCurrentStarLevel];
 
 			GameObject vipObj = cfg._vipRef.loaded;
 			GameObject vipGo = GameObject.Instantiate(vipObj, Const._objInitPos, Quaternion.identity);
@@ -513,7 +513,7 @@ namespace JalmeDex
 						GameObject mon = GameObject.Instantiate(monPack, Const._objInitPos, Quaternion.identity);
 						mon.name = monPack.name;
 						Game_Role role = mon.GetComponent<Game_Role>();
-						role.rwDropTpye = type == MonType.Elite ? eRoleDropType.exp_only : eRoleDropType.normal;
+						role.rwDropTpye = type == MonType.Elite ? eRoleDropType.elite : eRoleDropType.normal;
 						role.rwMonType = type;
 						role.setLv(pack._lv, pack._quality, pack._exPower, pack._equipPower);
 						role.initSkills();

@@ -125,7 +125,7 @@ namespace JalmeDex {
         float dt1 = 0f;
         Game_ExFunc.sendGa("Process", new string[] { "guide", "fireshGuide" });
         var guideMsg = new GuideInfos(string.Format("ui_guide_msg_firstPlay_{0}", key)) {
-          posType = key / 2 % 2 == 0 ? GuidePos.LeftDown : GuidePos.AutoUp,
+          posType = key / 2 % 2 == 0 ? GuidePos.LeftDown : GuidePos.LeftUp,
           opType = GuideOpType.NoOp,
           onOpSucc = (UnityEngine.EventSystems.PointerEventData e) => {
             bOk = true;
@@ -158,7 +158,7 @@ namespace JalmeDex {
       //! 操作方式与自动战斗提示
       CheckSkipGuideBtn();
       var hintKey = "ui_guide_msg_hintAutoFight";
-      if (Vals.Inst._versionType._curVersion != versionType.pc) {
+      if (Vals.Inst._versionType._curVersion != versionType.Steam) {
         UI_OperationSelectPanel.Check();
         while (!Game_SaveLoad.hasSelectOperationMode) {
           yield return null;

@@ -71,10 +71,10 @@ namespace JalmeDex
         void initLevelVals()
         {
             var data =
-                JsonRW.loadStr<Dictionary<string, object>>(_exData.getVal<Data_DungeonShard>(_exData_dungeon).
+                JsonRW.loadStr<Dictionary<string, object>>(_exData.getVal<Data_DungeonShard>(_exData_dungeon, null).
                     _data);
-            _needKill = data.getVal(_key_needKill, -1);
-            _timeOut = data.getVal(_key_timeOut, -1f);
+            _needKill = data.getVal<int>(_key_needKill, -1);
+            _timeOut = data.getVal<float>(_key_timeOut, -1f);
 
             exInit();
             
@@ -262,7 +262,7 @@ namespace JalmeDex
                         var obj = Instantiate(go, Const._objInitPos, Quaternion.identity);
                         obj.name = go.name;
                         var role = obj.GetComponent<Game_Role>();
-                        role.rwDropTpye = monType == MonType.Elite ? eRoleDropType.bigAmount : eRoleDropType.smallAmount;
+                        role.rwDropTpye = monType == MonType.Elite ? eRoleDropType.elite : eRoleDropType.normal;
                         role.rwMonType = monType;
                         role.setLv(monCfg._lv, monCfg._quality, monCfg._exPower, monCfg._equipPower);
                         role.initSkills(true);

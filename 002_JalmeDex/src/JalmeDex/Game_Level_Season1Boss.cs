@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using System;

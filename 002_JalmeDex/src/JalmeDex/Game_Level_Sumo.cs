@@ -4,7 +4,6 @@ namespace JalmeDex
   using System.Collections.Generic;
   using System.Linq;
   using CommonCode;
-  using OdinSerializer;
   using UnityEngine;
   using UnityEngine.AI;
 
@@ -422,7 +421,7 @@ namespace JalmeDex
           return null;
         }
 
-        Game_SpawnPoint point = grid.rwMisc;
+        Data_Misc point = grid.rwMisc;
         if (point == null || point.tag != eTag.map_block.ToString())
         {
           break;
@@ -435,7 +434,7 @@ namespace JalmeDex
       monObj.name = monRef.name;
       Game_Role comMon = monObj.GetComponent<Game_Role>();
 
-      comMon.rwDropTpye = (montype == MonType.Elite ? eRoleDropType.Elite : eRoleDropType.Normal);
+      comMon.rwDropTpye = (montype == MonType.Elite ? eRoleDropType.elite : eRoleDropType.normal);
       comMon.rwMonType = montype;
       comMon.setLv(monCfg._lv, monCfg._quality, monCfg._exPower, monCfg._equipPower);
 

@@ -1,6 +1,5 @@
 namespace JalmeDex
 {
-  using OdinSerializer;
   using UnityEngine;
   using UnityEngine.AI;
     using UnityEngine.SceneManagement;

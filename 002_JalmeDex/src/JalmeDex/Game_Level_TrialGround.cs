@@ -2,7 +2,6 @@ namespace JalmeDex
 {
   using System.Collections;
   using CommonCode;
-  using OdinSerializer;
   using UnityEngine;
   using UnityEngine.AI;
     using UnityEngine.SceneManagement;

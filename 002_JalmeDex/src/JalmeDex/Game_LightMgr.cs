@@ -302,7 +302,7 @@ namespace JalmeDex {
         }
 
 
-        public void changeFog(string tag, float time) {
+        public void changeFog(string tag, float time = -1f) {
             FogState state = _defFogState.find((val) => val._tag.Equals(tag));
             ChangeFogState(state, tag,time);
         }

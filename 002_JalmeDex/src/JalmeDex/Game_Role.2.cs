@@ -115,7 +115,7 @@ namespace JalmeDex
 			}
 
             // Season property skills are set up unless the c44_clean flag reads "1".
-            SPUtil.InitSeasonPropertiesSkill(this, !rFinalSpStatus[(int)Game_Role_SpStatusIndex.c44_clean]._val.Equals("1"));
+            SeasonProperty.SPUtil.InitSeasonPropertiesSkill(this, !rFinalSpStatus[(int)eRoleSpStatusPropType.banSeasonProp]._val.Equals("1"));
             if (reCal)
             {
                 reCalRoleData(false);
@@ -143,7 +143,7 @@ namespace JalmeDex
             }
         }
 		
-		public void setPerks(Hashtable perks, bool bActive, ArenaRoleInfo roleInfo = null,SeasonInfoData seasonInfo = null, bool isBanS7 = false)
+		public void setPerks(Hashtable perks, bool bActive = true, ArenaRoleInfo roleInfo = null,SeasonInfoData seasonInfo = null, bool isBanS7 = false)
       {
           if (perks == null || this == null)
               return;
@@ -329,7 +329,7 @@ namespace JalmeDex
 				}
 				foreach (var key in _tempList)
 				{
-					var skill = _rtPassvieSkills.GetValue(key);
+					var skill = _rtPassvieSkills.GetValue(key, null);
 					if (skill != null)
 					{
 						skill.unInit();
@@ -348,7 +348,7 @@ namespace JalmeDex
 				}
 				foreach (var key in _tempList)
 				{
-					var skill = _rtSpSkills.GetValue(key);
+					var skill = _rtSpSkills.GetValue(key, null);
 					if (skill != null)
 					{
 						skill.unInit();
@@ -578,7 +578,7 @@ namespace JalmeDex
 		{
 			if (_equips == null)
 			{
-				_equips = new string[(int) eItemEquipIndex.max];
+				_equips = new string[6];
 			}
 
 
@@ -625,8 +625,8 @@ namespace JalmeDex
 				{
 					if (updateStrIndex == 0)
 					{
-						var mainItemStr = _equips[(int) eItemEquipIndex.mai];
-						var otherItemStr = _equips[(int) eItemEquipIndex.oth];
+						var mainItemStr = _equips[(int) eItemEquipType.hand_one];
+						var otherItemStr = _equips[(int) eItemEquipType.hand_other];
 						// When both hand slots hold the same string, the item is two-handed, so
 						// both slots take the new string to stay paired.
 						if (otherItemStr == mainItemStr)
@@ -668,8 +668,8 @@ namespace JalmeDex
 					// index was passed.
 					if (oldPfb.rEquipType == eItemEquipType.hand_two)
 					{
-						_equips[(int) eItemEquipIndex.mai] = null;
-						_equips[(int) eItemEquipIndex.oth] = null;
+						_equips[(int) eItemEquipType.hand_one] = null;
+						_equips[(int) eItemEquipType.hand_other] = null;
 					}
 					else
 					{
@@ -719,10 +719,10 @@ namespace JalmeDex
 			// removed first.
 			if (pfb.rEquipType == eItemEquipType.hand_two)
 			{
-				setEquip((int) eItemEquipIndex.mai, null, false);
-				setEquip((int) eItemEquipIndex.oth, null, false);
-				_equips[(int) eItemEquipIndex.mai] = itemStr;
-				_equips[(int) eItemEquipIndex.oth] = itemStr;
+				setEquip((int) eItemEquipType.hand_one, null, false);
+				setEquip((int) eItemEquipType.hand_other, null, false);
+				_equips[(int) eItemEquipType.hand_one] = itemStr;
+				_equips[(int) eItemEquipType.hand_other] = itemStr;
 			}
 			else
 			{
@@ -769,7 +769,7 @@ namespace JalmeDex
 
 
             //如果激活随机属性，则不生效
-            if (!rFinalSpStatus[(int)Game_Role_SpStatusIndex.c42_sc]._val.Equals("1"))
+            if (!rFinalSpStatus[(int)eRoleSpStatusPropType.banSuit]._val.Equals("1"))
             {
                 var suitName = itemSave._suitName;
 
@@ -834,7 +834,7 @@ namespace JalmeDex
                     }
                     else
                     {
-                        var skill = _rtPassvieSkills.GetValue(key);
+                        var skill = _rtPassvieSkills.GetValue(key, null);
                         if (skill)
                         {
                             skill.bindSkill(propCfg, itemSave._id, exPower, false);
@@ -945,7 +945,7 @@ namespace JalmeDex
                     var skill = Game_RoleSkill.getPfb(propCfg._modType);
                     if (skill != null)
                     {
-                        Vals_LegendProp.Inst.GetPropInfo(itemSave, out var aPow, out var aRate, out var aRateFix);
+                        Vals_LegendProp.Inst.GetPropInfo(itemSave, out int aPow, out int aRate, out bool aRateFix);
                         var num = aPow;
                         //发光专武倍率
                         #region
@@ -1113,7 +1113,7 @@ namespace JalmeDex
         }
 		private void refreshMonRtSkin()
 		{
-			_rAni = _rAniComp.skeletonAnimation;
+			_ani._comp = GetComponentInChildren<Spine.Unity.SkeletonAnimation>();
 
 		}
 

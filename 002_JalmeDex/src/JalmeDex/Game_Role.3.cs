@@ -151,7 +151,7 @@ namespace JalmeDex
                     string itemInfo = _equips[idx];
                     if (!itemInfo.isNull())
                     {
-                        Game_ItemData idata = Game_Item.getPfb(itemInfo.toItemData()[0]) as Game_ItemData;
+                        Game_Item idata = Game_Item.getPfb(itemInfo.toItemData()[0]);
                         var equWep = idata as Game_ItemEquip;
                         if (equWep.rEquipType == eItemEquipType.hand_two)
                         {
@@ -263,7 +263,7 @@ namespace JalmeDex
             updateHpOffsetPos();
         }
 
-        public void setLv(int lv, int quality, float exPower, float equipPower = 0)
+        public void setLv(int lv, int quality = 0, float exPower = 0, float equipPower = 0)
         {
             _lv = lv;
             _quality = quality;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using JsonFx.Json;
 using Rewired;
 using Sirenix.OdinInspector;
-using SolarEngine;
-using SolarEngine.SouceCode;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
@@ -836,7 +833,7 @@ namespace JalmeDex
 
                 // Only normal-type skills are installed. Any other type is instantiated but not
                 // assigned.
-                if (skill.rSkillType != eRoleSkillType.normal)
+                if (skill.rSkillType != eRoleSkillType.cast)
                 {
                     return;
                 }
@@ -933,7 +930,7 @@ namespace JalmeDex
 
             Game_RoleSkill skill = GameObject.Instantiate(curBaseSkillData.skill);
 
-            if (skill.rSkillType != eRoleSkillType.normal)
+            if (skill.rSkillType != eRoleSkillType.cast)
             {
                 return null;
             }

@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using Rewired;
@@ -164,7 +163,7 @@ namespace JalmeDex
             var hpRestore = Ex.getProp(d, eRolePropType.hpRestore, this);
             // The special status flag is compared as the string "1". Any other value leaves
             // regeneration on.
-            if (rFinalSpStatus[(int)eSpStatusMsg.noRestore_life]._val.Equals("1"))
+            if (rFinalSpStatus[(int)eRoleSpStatusPropType.cannotRestoreHp]._val.Equals("1"))
             {
                 hpRestore = 0;
             }
@@ -191,7 +190,7 @@ namespace JalmeDex
             }
             //--- 法术恢复 ---
             var manaRestore = Ex.getProp(d, eRolePropType.manaRestore, this);
-            if (rFinalSpStatus[(int)eSpStatusMsg.noRestore_mana]._val.Equals("1"))
+            if (rFinalSpStatus[(int)eRoleSpStatusPropType.cannotRestoreMana]._val.Equals("1"))
             {
                 manaRestore = 0;
             }
@@ -231,7 +230,7 @@ namespace JalmeDex
                 return;
             }
             var restoreHp = Ex.getProp(fData, eRolePropType.shieldRestore, this);
-            if (rFinalSpStatus[(int)eSpStatusMsg.noRestore_shield]._val.Equals("1"))
+            if (rFinalSpStatus[(int)eRoleSpStatusPropType.cannotRestoreShield]._val.Equals("1"))
             {
                 restoreHp = 0;
             }

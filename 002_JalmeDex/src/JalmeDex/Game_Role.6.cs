@@ -230,7 +230,7 @@ namespace JalmeDex
         {
             // In arena versions, blade kills fall back to the normal kill type, so they use the
             // normal effect, config and animation slot.
-            if (Vals.Inst._versionType._curVersion == versionType.arena)
+            if (Vals.Inst._versionType._curVersion == versionType.None)
             {
                 if (eKillType.chop == killType || eKillType.slash == killType || eKillType.pierce == killType)
                 {
@@ -469,9 +469,6 @@ namespace JalmeDex
                     {
                         bodySink(2);
                     }
-                    break;
-                case eKillType.sumoQTE:
-                case eKillType.sumoCount:
                     break;
                 case eKillType.sumoSA:
                     {

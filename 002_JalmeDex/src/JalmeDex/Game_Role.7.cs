@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
-using CommonCode.Factory;
 using System.Linq;
 using Spine;
 using DG.Tweening;

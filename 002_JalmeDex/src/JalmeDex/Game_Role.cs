@@ -1,5 +1,4 @@
 using UnityEngine;
-using CodeStage.AntiCheatToolkit;
 using System.Collections;
 using System.Collections.Generic;
 using CommonCode;

@@ -352,7 +352,7 @@ namespace JalmeDex
 			if (_role.canAction())
 				_role.actionStop();
 			
-			changeState(AI_State_Type.Move, targetPos, setStay: true);
+			changeState(AI_State_Type.Move, targetPos, endStay: true);
 		}
 		#endregion
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using CommonCode;
 using Random = UnityEngine.Random;
 
 namespace JalmeDex
@@ -167,7 +168,7 @@ namespace JalmeDex
                                 // The next step would leave standable ground, so slide along the
                                 // wall; the returned tuple holds the new position and the new
                                 // heading.
-                                path = pos.moveWithWall(_role.rTrans.position, _role.rwDir, deltaMoveDis);
+                                path = Game_ExFunc.moveWithWall(_role.rTrans.position, _role.rwDir, deltaMoveDis);
                                 if (path == null)
                                 {
                                     // 以为原地是安全区了, 再试一次

@@ -157,7 +157,7 @@ namespace JalmeDex
             var avaliableSkills = _role.rRtSkills;
             foreach (var skill in avaliableSkills)
             {
-                if (skill == null || skill.rSkillType != eAbilityType.skill ||
+                if (skill == null || skill.rSkillType != eRoleSkillType.cast ||
                     skill == _role.rMainAttckSkill)
                     continue;
                 // Not an else branch: a skill can land in the move list and also in the attack or

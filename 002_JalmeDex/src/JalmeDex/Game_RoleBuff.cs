@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using FMODUnity;
 using Shimmer;
@@ -150,7 +149,7 @@ namespace JalmeDex
                 return null;
             }
 
-            eRolePropType proType = eRolePropType.none;
+            eRolePropType proType = default(eRolePropType);
             if (RtEquipUtil.TryGetRolePropType(pfbName, out proType))
             {
                 return null;
@@ -1746,7 +1745,7 @@ namespace JalmeDex
                 else
                 {
                     var mod = _modData[index];
-                    if (mod._op != eOp.set && mod._op != eOp.mul)
+                    if (mod._op != eOp.add && mod._op != eOp.mul)
                     {
                         if (!string.IsNullOrEmpty(_desc))
                         {
@@ -1776,7 +1775,7 @@ namespace JalmeDex
 
                     if (mod._prop._val < 0)
                     {
-                        if (mod._op == eOp.set)
+                        if (mod._op == eOp.add)
                         {
                             opAc = "lang_buffProp_down";
                         }
@@ -1787,7 +1786,7 @@ namespace JalmeDex
                     }
                     else
                     {
-                        if (mod._op == eOp.set)
+                        if (mod._op == eOp.add)
                         {
                             opAc = "lang_buffProp_add";
                         }
@@ -1800,7 +1799,7 @@ namespace JalmeDex
                     // The value is shown as a whole percent without a sign, and the sign chooses
                     // the verb. For example, -0.15 with mul reads as 15% decrease.
                     val = mod._prop._val * 100;
-                    val = val.Abs();
+                    val = val.abs();
 
                     if (val == 0)
                         Debug.LogError("  buff值为0.看看这个buff  " + name);

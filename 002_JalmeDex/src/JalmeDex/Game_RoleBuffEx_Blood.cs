@@ -69,7 +69,7 @@ namespace JalmeDex
             if (_isForceFreeze)
             {
                 var freezeType = role.rFreezeStatus;
-                if (freezeType == eRoleFreezeType.none || freezeType == eRoleFreezeType.pause || freezeType == eRoleFreezeType.pauseKeepAnimPlay)
+                if (freezeType == eRoleFreezeType.none || freezeType == eRoleFreezeType.selfFreeeze)
                 {
                     moveVec = _curRolePos - _lastRolePos;
                     // Only horizontal distance counts, so jumping or falling adds nothing.

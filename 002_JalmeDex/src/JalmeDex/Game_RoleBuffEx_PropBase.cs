@@ -44,7 +44,7 @@ namespace JalmeDex
 
         void Update()
         {
-            Game_Role baseRole = (_baseTarget == eChooseTarget.self_caster
+            Game_Role baseRole = (_baseTarget == eChooseTarget.pick_caster
                 ? _baseBuff.rCaster
                 : _baseBuff.rRole);
             if (baseRole == null)

@@ -37,7 +37,7 @@ namespace JalmeDex
         {
             // The role is picked again every frame. If it changes while the buff runs, the undo
             // goes to the new role rather than to the one the deltas were applied to.
-            _role = (_baseTarget == eChooseTarget.self_caster
+            _role = (_baseTarget == eChooseTarget.pick_caster
                 ? _baseBuff.rCaster
                 : _baseBuff.rRole);
             if (_role == null)
@@ -108,7 +108,7 @@ namespace JalmeDex
                 var val = 0.0f; //最终改变值
                 switch (p._fromType)
                 {
-                    case eGame_RolePropChange_FromType.currentVal:
+                    case eGame_RolePropChange_FromType.curVal:
                     default:
                         originVal = Ex.getProp(runData, p._from, _role);
                         break;

@@ -41,7 +41,7 @@ namespace JalmeDex
                     {
                         for (var i = 0; i < _changes.Length; i++)
                         {
-                            var target = (_changes[i]._toRole == eRoleRelationType.Caster) ? _caster : _target;
+                            var target = (_changes[i]._toRole == eChooseTarget.pick_caster) ? _caster : _target;
                             if (target != null)
                             {
                                 var p = _changes[i];
@@ -70,7 +70,7 @@ namespace JalmeDex
                 return;
             for (var i = 0; i < _changes.Length; i++)
             {
-                var target = (_changes[i]._toRole == eRoleRelationType.Caster) ? _caster : _target;
+                var target = (_changes[i]._toRole == eChooseTarget.pick_caster) ? _caster : _target;
                 if (target != null)
                 {
                     var p = _changes[i];
@@ -89,9 +89,9 @@ namespace JalmeDex
             for (var i = 0; i < _changes.Length; ++i)
             {
                 //影响属性对象
-                var from = (_changes[i]._fromRole == eRoleRelationType.Caster) ? _caster : _target;
+                var from = (_changes[i]._fromRole == eChooseTarget.pick_caster) ? _caster : _target;
                 //被影响属性对象
-                var to = (_changes[i]._toRole == eRoleRelationType.Caster) ? _caster : _target;
+                var to = (_changes[i]._toRole == eChooseTarget.pick_caster) ? _caster : _target;
                 // Entries missing either role are skipped and leave their value unchanged.
                 if (from == null || to == null)
                 {
@@ -108,7 +108,7 @@ namespace JalmeDex
                 float chVal = 0.0f; //进入后最终改变值
                 switch (p._fromType)
                 {
-                    case eGame_RolePropChange_FromType.currentVal:
+                    case eGame_RolePropChange_FromType.curVal:
                     default:
                         originVal = Ex.getProp(runData1, p._from, from);
                         break;
@@ -255,9 +255,9 @@ namespace JalmeDex
             {
                 //影响属性对象
                 var p = _changes[i];
-                var from = (_changes[i]._fromRole == eRoleRelationType.Caster) ? _caster : _target;
+                var from = (_changes[i]._fromRole == eChooseTarget.pick_caster) ? _caster : _target;
                 //被影响属性对象
-                var to = (_changes[i]._toRole == eRoleRelationType.Caster) ? _caster : _target;
+                var to = (_changes[i]._toRole == eChooseTarget.pick_caster) ? _caster : _target;
                 if (from == null || to == null)
                 {
                     continue;

@@ -48,7 +48,7 @@ namespace JalmeDex
 		{
 			for (int i = 0; i < _changes.Length; ++i)
 			{
-				Game_Role toRole = _changes[i]._toRole == eGame_RoleRelation.caster ? _caster : _role;
+				Game_Role toRole = _changes[i]._toRole == eChooseTarget.pick_caster ? _caster : _role;
 				if(toRole == null)
 				{
 					continue;
@@ -63,7 +63,7 @@ namespace JalmeDex
 		{
 			for (int i = 0; i < _changes.Length; ++i)
 			{
-				Game_Role toRole = _changes[i]._toRole == eGame_RoleRelation.caster ? _caster : _role;
+				Game_Role toRole = _changes[i]._toRole == eChooseTarget.pick_caster ? _caster : _role;
 				if(toRole == null)
 				{
 					continue;

@@ -55,10 +55,10 @@ namespace JalmeDex
             for (int i = 0; i < _changes.Length; ++i)
             {
                 Game_RolePropChange change = _changes[i];
-                // A role counts as the caster only for eGame_RoleRelation.caster. Every other
+                // A role counts as the caster only for eChooseTarget.pick_caster. Every other
                 // relation resolves to _target.
-                Game_Role fromRole = change._fromRole == eGame_RoleRelation.caster ? _caster : _target;
-                Game_Role toRole = change._toRole == eGame_RoleRelation.caster ? _caster : _target;
+                Game_Role fromRole = change._fromRole == eChooseTarget.pick_caster ? _caster : _target;
+                Game_Role toRole = change._toRole == eChooseTarget.pick_caster ? _caster : _target;
                 if (fromRole ==null || toRole == null)
                 {
                     continue;
@@ -96,8 +96,8 @@ namespace JalmeDex
             for (int i = 0; i < _changes.Length; ++i)
             {
                 Game_RolePropChange change = _changes[i];
-                Game_Role fromRole = change._fromRole == eGame_RoleRelation.caster ? _caster : _target;
-                Game_Role toRole = change._toRole == eGame_RoleRelation.caster ? _caster : _target;
+                Game_Role fromRole = change._fromRole == eChooseTarget.pick_caster ? _caster : _target;
+                Game_Role toRole = change._toRole == eChooseTarget.pick_caster ? _caster : _target;
                 if (fromRole ==null || toRole == null)
                 {
                     continue;

@@ -16,7 +16,7 @@ namespace JalmeDex
         void Update()
         {
             // Once the role is no longer frozen, a negative time left ends the buff.
-            if (_role && _role.rFreezeStatus == eFreezeStatus.none)
+            if (_role && _role.rFreezeStatus == eRoleFreezeType.none)
             {
                 _buff.wTimeLeft = -1f;
             }

@@ -136,7 +136,7 @@ namespace JalmeDex
 				{
 					switch(change._fromType)
                     {
-						case eGame_RolePropChange_FromType.val:
+						case eGame_RolePropChange_FromType.curVal:
                             injuryTakenRate_Me = fRunData.getProp(change._from, fromRole);
                             break;
 						case eGame_RolePropChange_FromType.curRate:

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using CommonCode;
 using System;
 using Sirenix.OdinInspector;
-using Rewired.Utils;
-using CodeStage.AntiCheatToolkit;
 namespace JalmeDex
 {
     public abstract partial class Game_RoleSkill : Game_Cell, IGame_Role_SpStatusProp
@@ -1366,6 +1364,14 @@ namespace JalmeDex
         public virtual void sp_affect(params object[] msgData)
         {
         }
+
+        /// <summary>
+        /// Order in which the role runs its sp skills each update; lower runs first.
+        /// </summary>
+        public virtual int sp_rtSpOrder()
+        {
+            return _spSortOrder;
+        }
         #endregion
 
         #region action & summon totem trap portal
@@ -1981,6 +1987,18 @@ namespace JalmeDex
                 _role.rRoleElemChargesMgr.addRtElemCharges(eElemType.poison);
         }
 
+        /// <summary>
+        /// A hit message of this skill's role made with this very skill (msg, attacker, hit one,
+        /// skill, ...) grants the on-hit element charges.
+        /// </summary>
+        void CheckHitGetRtElemCharges(object[] rawData)
+        {
+            if (rawData == null || rawData.Length < 4) return;
+            if (!"msg_on_hit".Equals(rawData[0])) return;
+            if (!ReferenceEquals(rawData[1], _role) || !ReferenceEquals(rawData[3], this)) return;
+            hitGetRtElemCharges();
+        }
+
         public void switchGetRtElemCharges()
         {
             if (_role == null || !_role.rIsAlive || _role.rRoleElemChargesMgr == null) return;
@@ -2295,7 +2313,7 @@ namespace JalmeDex
                 foreach (var bf in _initBuffsBeforeHit)
             {
                 if (bf._rate > 0 && bf._rate < UnityEngine.Random.Range(0f, 1f)) continue;
-                Game_Role buffRole = bf._role == Game_RoleSkill_BuffBeforeHit.eReleaseRoleType.player ? _role : target;
+                Game_Role buffRole = bf._role == eChooseTarget.pick_caster ? _role : target;
                 if (buffRole == null || !buffRole.rIsAlive || bf._buff.loaded == null)
                     continue;
                 buffRole.addBuff(bf._buff.loaded, _role, this, 0, 0, true, false);
@@ -3028,7 +3046,7 @@ namespace JalmeDex
                     _errorLevel = eConditionErrorType.illegalPos;
                 return false;
             }
-            if (_useCondition._freezeType != Game_Role.eFreezeType.none)
+            if (_useCondition._freezeType != eRoleFreezeType.none)
             {
                 if (target.rFreezeStatus != _useCondition._freezeType)
                 {
@@ -3037,7 +3055,7 @@ namespace JalmeDex
                     return false;
                 }
             }
-            if (_useCondition._banMonMoveType != Game_Role.eMonMoveType.none)
+            if (_useCondition._banMonMoveType != eMonMoveType.none)
             {
                 if(target.rMisc._flyHeight.x > 0.1f && _useCondition._banMonMoveType == eMonMoveType.fly)
                 {
@@ -3160,7 +3178,7 @@ namespace JalmeDex
         public void calculateSkillSpd()
         {
             _skillSpd._waitTime = 0f;
-            eRolePropType typeProp = _aniScaleType == eRoleSkill_AniScaleType.normalAtk ? eRolePropType.atkSpd : eRolePropType.castSpd;
+            eRolePropType typeProp = _aniScaleType == eRoleSkill_AniScaleType.use_atkSpd ? eRolePropType.atkSpd : eRolePropType.castSpd;
             eRoleSkillPropType addProp = (typeProp == eRolePropType.atkSpd ? eRoleSkillPropType.atk_spd : eRoleSkillPropType.cast_spd);
             float addSpd = 1 + rRunData.getProp(addProp);
             addSpd = SingletonUnity<Glb_SkillPropManager>.Instance.getPropChange(_role, addProp, addSpd, "msg_on_update", _role, null, this);
@@ -3228,8 +3246,8 @@ namespace JalmeDex
                         eRoleSkillPropType type = val._to;
                         if ( type == eRoleSkillPropType.damage_ex_p 
                             || type == eRoleSkillPropType.damage_ex_m 
-                            || type == eRoleSkillPropType.crit_t
-                            || type == eRoleSkillPropType.crit_c)
+                            || type == eRoleSkillPropType.fatalRate
+                            || type == eRoleSkillPropType.fatalPower)
                             return true;
                     }
                 }

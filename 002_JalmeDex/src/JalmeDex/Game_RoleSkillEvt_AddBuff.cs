@@ -144,8 +144,8 @@ namespace JalmeDex
         {
             // _chooseFactCaster swaps the roles: if not self, the target acts as the caster and
             // the caster becomes the receiver.
-            Game_Role factCaster = _chooseFactCaster == eChooseTarget.self ? caster : target;
-            Game_Role factTarget = _chooseFactCaster == eChooseTarget.self ? target : caster;
+            Game_Role factCaster = _chooseFactCaster == eChooseTarget.pick_caster ? caster : target;
+            Game_Role factTarget = _chooseFactCaster == eChooseTarget.pick_caster ? target : caster;
             if (factCaster == null)
             {
                 return;
@@ -226,11 +226,11 @@ namespace JalmeDex
                 {
                     if (_passExData)
                     {
-                        caster.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, true, buffOverlap: _exOverlap, withbuffExData: exData);
+                        caster.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, true, exOverLap: _exOverlap, exData: exData);
                     }
                     else
                     {
-                        caster.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, buffOverlap: _exOverlap);
+                        caster.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, exOverLap: _exOverlap);
                     }
                 }
             }
@@ -257,11 +257,11 @@ namespace JalmeDex
                 {
                     if (_passExData)
                     {
-                        target.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, true, buffOverlap: _exOverlap, withbuffExData: exData);
+                        target.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, true, exOverLap: _exOverlap, exData: exData);
                     }
                     else
                     {
-                        target.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, buffOverlap: _exOverlap);
+                        target.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, exOverLap: _exOverlap);
                     }
                 }
             }
@@ -299,11 +299,11 @@ namespace JalmeDex
                 {
                     if (_passExData)
                     {
-                        hit.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, true, buffOverlap: _exOverlap, withbuffExData: exData);
+                        hit.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, true, exOverLap: _exOverlap, exData: exData);
                     }
                     else
                     {
-                        hit.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, buffOverlap: _exOverlap);
+                        hit.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, exOverLap: _exOverlap);
                     }
                 }
             }
@@ -316,7 +316,7 @@ namespace JalmeDex
 
                 // The area is centred on the caster or target per _choosePos; if that role is
                 // missing, nothing is applied.
-                Game_Role posTarget = _choosePos == eChooseTarget.self ? caster : target;
+                Game_Role posTarget = _choosePos == eChooseTarget.pick_caster ? caster : target;
 
                 if (posTarget == null)
                 {
@@ -355,6 +355,30 @@ namespace JalmeDex
                         {
                             addBuff(factCaster, hitOne, skill, power, exBuffTime, exData);
                         }, !_targetSameTeamWithCaster);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gives every listed buff to one role found in the area, unless a ban buff on it stops
+        /// that.
+        /// </summary>
+        void addBuff(Game_Role factCaster, Game_Role hitOne, Game_RoleSkill skill, int power, float exBuffTime, object[] exData)
+        {
+            if (hitOne == null || CheckNotAddBuff(hitOne))
+            {
+                return;
+            }
+
+            foreach (var buff in rAddBuffs)
+            {
+                if (_passExData)
+                {
+                    hitOne.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, true, exOverLap: _exOverlap, exData: exData);
+                }
+                else
+                {
+                    hitOne.addBuff(buff.loaded, factCaster, skill, power, exBuffTime, exOverLap: _exOverlap);
                 }
             }
         }
@@ -401,7 +425,7 @@ namespace JalmeDex
         {
             _limitedTargetList.Clear();
 
-            List<Game_Role> targetList = skill.getTargetListByArea(teamLayer, radius, pos);
+            var targetList = skill.getTargetListByArea(teamLayer, radius, pos);
 
             foreach (var one in targetList)
             {

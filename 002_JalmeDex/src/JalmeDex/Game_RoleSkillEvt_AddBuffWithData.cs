@@ -74,7 +74,7 @@ namespace JalmeDex
                     return;
                 }
 
-                role.addBuff(_buffPfb.loaded, role, _skill, buffOverlap: overlapLv);
+                role.addBuff(_buffPfb.loaded, role, _skill, exOverLap: overlapLv);
             }
         }
     }

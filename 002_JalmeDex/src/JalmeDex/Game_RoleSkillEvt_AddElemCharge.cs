@@ -23,7 +23,7 @@ namespace JalmeDex
         {
             //决定施加对象
 
-            Game_Role addRole = _addRole == eChooseTarget.self ? role : target;
+            Game_Role addRole = _addRole == eChooseTarget.pick_caster ? role : target;
 
             // Dead or missing receivers get nothing; zero or a negative _addCount adds nothing.
             if (addRole == null || !addRole.rIsAlive)

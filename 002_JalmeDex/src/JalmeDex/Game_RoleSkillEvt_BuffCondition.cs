@@ -22,7 +22,7 @@ namespace JalmeDex
         public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
         {
             // Picks the caster when set to sykee_to_target, otherwise the target.
-            Game_Role _role = _choose == eChooseTarget.sykee_to_target ? role : target;
+            Game_Role _role = _choose == eChooseTarget.pick_caster ? role : target;
             if (null == _role)
             {
                 return;

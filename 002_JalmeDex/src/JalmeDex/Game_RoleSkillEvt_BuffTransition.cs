@@ -78,7 +78,7 @@ namespace JalmeDex
 			}
 			eLayer casterLayer = Game_ExFunc.getSelfLayerE(target);
 
-			var radiusOriginPos = _choosePos == eChooseTarget.HITSELF ? caster : target;
+			var radiusOriginPos = _choosePos == eChooseTarget.pick_caster ? caster : target;
 			if (radiusOriginPos == null)
 			{
 				return null;

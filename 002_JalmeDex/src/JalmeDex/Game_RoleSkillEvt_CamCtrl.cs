@@ -44,7 +44,7 @@ namespace JalmeDex
 			// whatever this component's _camLv.
 			if (key.Equals(_key_end) && CommonCode.Ex.getVal<bool>(exData, 0))
 			{
-				Glb<Game_CamMgr>.Inst.camTween(int.MaxValue);
+				Glb<Game_CamMgr>.Inst.camTween(int.MaxValue, role, Vector3.zero, Vector3.zero, Vector2.zero, Vector2.zero, 0f, null, 0f);
 				return;
 			}
             // Fake players never drive the camera.

@@ -429,7 +429,7 @@ namespace JalmeDex
                 }
 
                 /// 计算飞行距离物理暴击（term_buff_moveLenthDefenceDamageUp）
-                float termBuff = Game_GlbRtData.rGlbRoleConditionData(_role, ConditionEnum.flyLenthFatalUp.ToString());
+                float termBuff = Game_GlbRtData.rGlbRoleConditionData(_role, "flyLenthFatalUp");
                 if (termBuff > 0.001f) {
                     termBuff = dis * termBuff;
                     // This writes back into the skill's run data, so the raised crit rate carries
@@ -438,7 +438,7 @@ namespace JalmeDex
                 }
 
                 /// 计算飞行距离魔法暴击（term_buff_specialPowerMoveLenthDamageUp）
-                termBuff = Game_GlbRtData.rGlbRoleConditionData(_role, ConditionEnum.flyLenthFatalUp.ToString());
+                termBuff = Game_GlbRtData.rGlbRoleConditionData(_role, "flyLenthFatalUp");
                 if (termBuff > 0.001f) {
                     termBuff = dis * termBuff;
                     Ex.setProp(_skill.rRunData, eRoleSkillPropType.fatalPower, Ex.getProp(_skill.rRunData, eRoleSkillPropType.fatalPower) + termBuff); // 计算魔法暴击

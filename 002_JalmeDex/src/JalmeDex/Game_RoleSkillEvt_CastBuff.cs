@@ -7,7 +7,7 @@ namespace JalmeDex {
     // 给自己加buff，或给最近的玩家加buff
     public class Game_RoleSkillEvt_CastBuff : Game_RoleSkillEvt {
         [SerializeField]
-        private eChooseTarget _chooseTarget = eChooseTarget.self;
+        private eChooseTarget _chooseTarget = eChooseTarget.pick_caster;
         [SerializeField]
         private RefGameObject[] _addBuffs;
 
@@ -43,9 +43,9 @@ namespace JalmeDex {
             }
             var castRole = role ?? skill.rRole;
             var radius = Ex.getProp(skill.rRunData, eRoleSkillPropType.radius, true);
-            // With eChooseTarget.self the buff centres on the caster, otherwise on the passed
+            // With eChooseTarget.pick_caster the buff centres on the caster, otherwise on the passed
             // target, so a null target ends the event.
-            var selChoose = _chooseTarget == eChooseTarget.self ? castRole : target;
+            var selChoose = _chooseTarget == eChooseTarget.pick_caster ? castRole : target;
             if (selChoose == null)
                 return;
             if (_castFx.loaded != null)

@@ -45,7 +45,7 @@ namespace JalmeDex {
                 return;
             // _roleCheck chooses whose bone anchors the effect; with _useExDataPos the role may be
             // null, which _isHitFx and later steps still read.
-            Game_Role role = (_roleCheck == eRoleCheck.self) ? caster : target;
+            Game_Role role = (_roleCheck == eRoleCheck.caster_is_self) ? caster : target;
             Vector3 rolePos;
             if (_useExDataPos)
                 rolePos = exData.getVal(0, Vector3.zero);

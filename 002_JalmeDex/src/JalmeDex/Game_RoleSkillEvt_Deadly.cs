@@ -29,7 +29,7 @@ namespace JalmeDex
             }
             // A target whose rune type matches the skill's allowed rune words is spared from the
             // execution.
-            string rt = target.rFinalSpStatus[(int)eRoleSpStatusItemType.runeType]._val;
+            string rt = target.rFinalSpStatus[(int)eRoleSpStatusPropType.ignoreSkillTag]._val;
             if (rt.isNotNull())
             {
                 if (skill.rRuneTypeAllowed.hasMatchWords(rt))

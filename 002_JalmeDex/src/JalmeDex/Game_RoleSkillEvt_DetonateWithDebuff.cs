@@ -26,7 +26,7 @@ namespace JalmeDex
         {
             // The caster is the role or the target depending on _choosePos; with no such role
             // nothing happens.
-            var caster = _choosePos == eChooseTarget.self ? role : target;
+            var caster = _choosePos == eChooseTarget.pick_caster ? role : target;
             if (caster == null)
                 return;
             var castPos = caster.rTrans.position;

@@ -72,7 +72,7 @@ namespace JalmeDex
                 _calDamage = Game_Event.calShieldAffect(_calDamage, _role.getFData(false), _role);
                 Game_Event.calHPAffect(_calDamage, _role.getFData(false), _role);
                 // The number shown is the raw tick, before shield reductions.
-                Game_Event.showDamage(eDamageType.phy, _secDamage, _role, Vector3.up);
+                Game_Event.showDamage(eDamageType.phy, _secDamage, _role, Vector3.up, false);
                 if (_role.rIsAlive == false) 
                 {
                     Game_Event.processDead(_role, _role, _skill, eDamageType.phy);

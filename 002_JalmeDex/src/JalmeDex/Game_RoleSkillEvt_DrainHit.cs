@@ -109,7 +109,7 @@ namespace JalmeDex
                 Game_Role hitBase = null;
 
                 // The trap key always centres on target, even with caster chosen as the base.
-                if (this._posBase == eChooseTarget.caster 
+                if (this._posBase == eChooseTarget.pick_caster 
                     && (key != _key_trap) 
                     )
                 {

@@ -134,7 +134,7 @@ namespace JalmeDex
             var targetRole = Game_ExFunc.generateSummon(summonPfb, position, role, skill);
             targetRole.addCell(this);
             _summonList.Add(targetRole);
-            if (skill.rSkillType == eRoleSkillType.Passive)
+            if (skill.rSkillType == eRoleSkillType.passvie)
             {
                 // Only passive skills track their summons in rSummonRoleList.
                 skill.rSummonRoleList.AddLast(targetRole);

@@ -51,7 +51,7 @@ public class Game_RoleSkillEvt_FakeEnemy : Game_RoleSkillEvt
         // Only the portal key reads this value; when exData has no first entry it falls back to
         // the origin.
         var pos = exData.getVal<Vector3>(0, Vector3.zero);
-        var composePos = _choosePos == eChooseTarget.caster
+        var composePos = _choosePos == eChooseTarget.pick_caster
             ? key == _key_portal ? pos : caster.rTrans.position
             : target.rTrans.position;
 

@@ -51,7 +51,7 @@ public class Game_RoleSkillEvt_FinalDot : Game_RoleSkillEvt
 
         Game_Role composeTarget = null;
         // 0是自己，1是必中对象
-        if (_posBase == eChooseTarget.caster && key != _key_trap)
+        if (_posBase == eChooseTarget.pick_caster && key != _key_trap)
         {
             composeTarget = caster;
             if (_addColSize && target != null)

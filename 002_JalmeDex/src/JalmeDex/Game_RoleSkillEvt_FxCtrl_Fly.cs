@@ -99,11 +99,11 @@ namespace JalmeDex
         {
             Game_Role resRole = null;
             // With no flying prefab the coroutine does nothing at all, and no end fire is sent.
-            if (_flyFxPfb.isNotNull)
+            if (_flyFxPfb.loaded != null)
             {
                 switch (_startPos)
                 {
-                    case eChooseTarget.self:
+                    case eChooseTarget.pick_caster:
                         resRole = role;
                         break;
                     case eChooseTarget.pick_target:
@@ -112,31 +112,31 @@ namespace JalmeDex
                 }
 
                 // With no start role chosen, the flight starts from the target's world position.
-                Vector3 startPos = resRole == null ? target.rWorldPos : resRole.getBonePos(_startBone);
+                Vector3 startPos = resRole == null ? target.rTrans.position : resRole.getBonePos(_startBone);
                 if(_startPosIsExPos)
                 {
-                    startPos = target.rWorldPos;
+                    startPos = target.rTrans.position;
                 }
 
                 Vector3 endPos = target.getBonePos(_targetBone);
                 if(_endPosIsExPos)
                 {
-                    endPos = target.rExPos;
+                    endPos = target.rTrans.position;
                 }
 
                 float time = _flyTime;
-                if (_randFlyTime.isSet)
+                if (_randFlyTime != null && _randFlyTime._min > 0)
                 {
-                    time = _randFlyTime._val;
+                    time = _randFlyTime.RandVal;
                 }
                 // This random value is computed but not used below. The arc height comes from the
                 // curve alone.
-                float rdy = CommonCode.Ex_Rand.Range(0, _flyHeight);
+                float rdy = UnityEngine.Random.Range(0, _flyHeight);
 
                 //生成飞行特效
                 GameObject go = skill.getRepFx(_flyFxPfb).loaded;
                 // Local effects are parented to the start role, which must then be non-null.
-                Game_Fx fx = Ex.instFx(go, Vector3.zero, 1, _isLocalFx?resRole.rTrans : null).GetComponent<Game_Fx>();
+                Game_Fx fx = Game_ExFunc.instFx(go, Vector3.zero, 1, _isLocalFx?resRole.rTrans : null).GetComponent<Game_Fx>();
 
                 _flyFx.Add(fx);
 

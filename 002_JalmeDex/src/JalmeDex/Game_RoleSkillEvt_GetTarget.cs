@@ -150,11 +150,11 @@ namespace JalmeDex
             }
 
             Game_Role returnRole = null;
-            if (_type == ReciveMsgCondition_DistanceType.eDistanceType.min)
+            if (_type == ReciveMsgCondition_DistanceType.eDistanceType.nearest)
             {
                 returnRole = list[0]._role;
             }
-            else if (_type == ReciveMsgCondition_DistanceType.eDistanceType.max)
+            else if (_type == ReciveMsgCondition_DistanceType.eDistanceType.furthest)
             {
                 int idx = list.Count - 1;
                 returnRole = list[idx]._role;

@@ -49,7 +49,7 @@ namespace JalmeDex
                 Vector3 hitGoundPos;
                 Game_Role temp;
                 //判定范围的基础目标
-                if(_posBase == eChooseTarget.self && key != _key_trap)
+                if(_posBase == eChooseTarget.pick_caster && key != _key_trap)
                 {
                     temp = caster;
                     if(_addColSize && target != null)
@@ -115,7 +115,7 @@ namespace JalmeDex
                     }
                     bool suc = false;
 
-                    var hitRole = _roleBase == eChooseTarget.self ? caster : target;
+                    var hitRole = _roleBase == eChooseTarget.pick_caster ? caster : target;
                     // Units other than the main target take the negative reduce rate instead of
                     // the overlap rate.
                     if (_hitReduceRate > 1e-6f && hitOne != target)

@@ -134,7 +134,7 @@ namespace JalmeDex
                 #region 打击范围判定
                 
                 Game_Role posRole = null;
-                if (_posBase == eChooseTarget.self && key != _key_trap)
+                if (_posBase == eChooseTarget.pick_caster && key != _key_trap)
                 {
                     posRole = role;
                 }

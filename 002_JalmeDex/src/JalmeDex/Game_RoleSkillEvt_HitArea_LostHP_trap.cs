@@ -110,7 +110,7 @@ namespace JalmeDex
                 Game_Role posRole = null;
                 // Under a trap key the area always centres on the target, even when self is
                 // chosen.
-                if (_posBase == eChooseTarget.self && key != _key_trap)
+                if (_posBase == eChooseTarget.pick_caster && key != _key_trap)
                 {
                     posRole = role;
                 }

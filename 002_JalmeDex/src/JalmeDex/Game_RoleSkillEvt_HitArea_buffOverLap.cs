@@ -46,7 +46,7 @@ namespace JalmeDex
 
             // The buff is looked up on the caster or on the target depending on _buffRole; a null
             // result means no stacks.
-            var buffTarget = _buffRole == eChooseTarget.self ? role.hasBuff(_buffPfb.rResName) : target.hasBuff(_buffPfb.rResName);
+            var buffTarget = _buffRole == eChooseTarget.pick_caster ? role.hasBuff(_buffPfb.rResName) : target.hasBuff(_buffPfb.rResName);
 
             // With _makeHitWithBuff set, nothing happens without the buff, not even the shout.
             if (_makeHitWithBuff && buffTarget == null) return;
@@ -128,7 +128,7 @@ namespace JalmeDex
                 Game_Role posRole = null;
                 // Under a trap key the area always centres on the target, even when self is
                 // chosen.
-                if (_posBase == eChooseTarget.self && key != _key_trap)
+                if (_posBase == eChooseTarget.pick_caster && key != _key_trap)
                 {
                     posRole = role;
                 }

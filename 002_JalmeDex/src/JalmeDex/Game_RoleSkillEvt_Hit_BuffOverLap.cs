@@ -19,7 +19,7 @@ namespace JalmeDex
 
         [SerializeField] private KeyRefGameObj[] _hitFx;
         [SerializeField] bool _checkOnlyOneBuff = true;
-        [SerializeField] eChooseTarget _buffRole = eChooseTarget.caster;
+        [SerializeField] eChooseTarget _buffRole = eChooseTarget.pick_caster;
         [SerializeField] eHitTarget _hitTarget;
         [SerializeField] RefGameObject[] _buffPfb;
         [SerializeField] ByOverLapGiveBuff[] _byOverLapBuff;
@@ -42,7 +42,7 @@ namespace JalmeDex
                 var listBuff = new List<Game_RoleBuff>();
                 foreach (var buff in _buffPfb)
                 {
-                    var _buff = _buffRole == eChooseTarget.caster ?
+                    var _buff = _buffRole == eChooseTarget.pick_caster ?
                         role.hasBuff(buff.rResName) : oneTarget.hasBuff(buff.rResName);
                     if (_buff != null)
                     {
@@ -122,7 +122,7 @@ namespace JalmeDex
 
                     if (_delBuff)
                     {
-                        var buffRole = _buffRole == eChooseTarget.caster ? role : oneTarget;
+                        var buffRole = _buffRole == eChooseTarget.pick_caster ? role : oneTarget;
                         foreach (var buff in listBuff)
                         {
                             // The counted buffs are removed only after the damage and the

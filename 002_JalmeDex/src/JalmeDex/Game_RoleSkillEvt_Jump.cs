@@ -90,7 +90,7 @@ namespace JalmeDex
             // Freezing, death or destruction ends the jump mid-air with no final snap and no
             // teleportEnd message.
             while ( timeStamp < actionTime ) {
-                if ( role == null || role.rFreezeStatus != eFreezeStatus.normal || !role.rIsAlive )
+                if ( role == null || role.rFreezeStatus != eRoleFreezeType.none || !role.rIsAlive )
                     yield break;
                 float rateVal = timeStamp * divVal;
                 Vector3 tempPos = startPos + disVec * rateVal;

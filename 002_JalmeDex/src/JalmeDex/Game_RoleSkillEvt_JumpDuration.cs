@@ -62,7 +62,7 @@ namespace JalmeDex
             // A _jumpTime of 0 makes divVal infinite, and the loop then never runs.
             var divVal = 1 / jumpTime;
             while ( timeStamp < jumpTime ) {
-                if ( role == null || role.rFreezeStatus != eFreezeStatus.normal || !role.rIsAlive )
+                if ( role == null || role.rFreezeStatus != eRoleFreezeType.none || !role.rIsAlive )
                     yield break;
                 float rateVal = timeStamp * divVal;
                 Vector3 tempPos = startPos + disVec * rateVal;
@@ -96,7 +96,7 @@ namespace JalmeDex
             var timeStamp = 0f;
             var divVal = 1 / fallTime;
             while ( timeStamp < fallTime ) {
-                if ( role == null || role.rFreezeStatus != eFreezeStatus.normal || !role.rIsAlive )
+                if ( role == null || role.rFreezeStatus != eRoleFreezeType.none || !role.rIsAlive )
                     yield break;
                 float rateVal = timeStamp * divVal;
                 Vector3 tempPos = startPos + disVec * rateVal;

@@ -59,7 +59,7 @@ namespace JalmeDex
             var timeStamp = 0f;
             var divVal = 1 / actionTime;
             while ( timeStamp < actionTime ) {
-                if ( role == null || role.rFreezeStatus != eFreezeStatus.normal || !role.rIsAlive )
+                if ( role == null || role.rFreezeStatus != eRoleFreezeType.none || !role.rIsAlive )
                     yield break;
                 float rateVal = timeStamp * divVal;
                 Vector3 tempPos = startPos + disVec * rateVal;

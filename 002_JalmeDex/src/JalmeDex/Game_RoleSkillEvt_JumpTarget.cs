@@ -58,7 +58,7 @@ namespace JalmeDex
                 var timeStamp = 0f;
                 var divVal = 1 / jumpTime;
                 while ( timeStamp < jumpTime ) {
-                    if ( role == null || role.rFreezeStatus != eFreezeStatus.normal || !role.rIsAlive )
+                    if ( role == null || role.rFreezeStatus != eRoleFreezeType.none || !role.rIsAlive )
                         yield break;
                     float rateVal = timeStamp * divVal;
                     Vector3 tempPos = selfPos + disVec * rateVal;
@@ -89,7 +89,7 @@ namespace JalmeDex
                 float curTime = 0;
                 var timeStamp = 1 / jumpTime;
                 while ( curTime < jumpTime ) {
-                    if ( role == null || role.rFreezeStatus != eFreezeStatus.normal || !role.rIsAlive )
+                    if ( role == null || role.rFreezeStatus != eRoleFreezeType.none || !role.rIsAlive )
                         yield break;
                     float rateVal = curTime * timeStamp;
                     Vector3 tempPos = selfPos + disVec * rateVal;

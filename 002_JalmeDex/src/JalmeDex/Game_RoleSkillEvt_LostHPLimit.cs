@@ -41,7 +41,7 @@ namespace JalmeDex
                 return;
             }
             _lastUpdateFrame = Time.frameCount;
-            Game_Role role = _roleCheck == eRoleCheck.caster ? caster : target;
+            Game_Role role = _roleCheck == eRoleCheck.caster_is_self ? caster : target;
 
             if ( role == null || skill == null )
                 return;

@@ -31,11 +31,11 @@ namespace JalmeDex
             if (_boneName != "")
             {
                 v = role.getBonePos(_boneName).fitOnTerrain();
-                if (v.getStandGrid().isBlocked())
+                if (Game_TileMap_Grid.isBlocked(Game_TileMap.getStandGrid(v)))
                 {
                     v = Game_ExFunc.findMovePos(role.rTrans.position, v);
                     v = v.fitOnTerrain();
-                    if (v.getStandGrid().isBlocked())
+                    if (Game_TileMap_Grid.isBlocked(Game_TileMap.getStandGrid(v)))
                     {
                         v = role.rTrans.position.fitOnTerrain();
                     }
@@ -47,11 +47,11 @@ namespace JalmeDex
                 Vector3 dir = role.rwDir;
                 v = pos + dir * 1f;
                 v = v.fitOnTerrain();
-                if (v.getStandGrid().isBlocked())
+                if (Game_TileMap_Grid.isBlocked(Game_TileMap.getStandGrid(v)))
                 {
                     v = Game_ExFunc.findMovePos(pos, v);
                     v = v.fitOnTerrain();
-                    if (v.getStandGrid().isBlocked())
+                    if (Game_TileMap_Grid.isBlocked(Game_TileMap.getStandGrid(v)))
                     {
                         v = pos;
                     }

@@ -27,11 +27,11 @@ namespace JalmeDex {
 		{
 			if( role == null )
 				return;
-			role.fmod_play( _sndShout );
+			_sndShout.fmod_play( role );
 			role.notify( "msg_enchant_cast", role, target, skill, role.rwDir );
 
 			// 音效
-			role.fmod_play( _sndHit );
+			_sndHit.fmod_play( role );
 
 			// 伤害处理
 			skill.checkArea( role, Ex.getProp( skill.rRunData, eRoleSkillPropType.radius, true ), role.rTrans.position, null, ( hitOne, hitList ) => {

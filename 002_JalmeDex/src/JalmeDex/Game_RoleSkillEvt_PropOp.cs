@@ -25,7 +25,7 @@ namespace JalmeDex
                 return;
             _lastUpdateFrame = Time.frameCount;
 
-            Game_Role role = (_roleCheck == eRoleCheck.caster ? caster : target);
+            Game_Role role = (_roleCheck == eRoleCheck.caster_is_self ? caster : target);
             if (role == null || skill == null)
                 return;
             float power = Ex.getProp(skill.rRunData, eRoleSkillPropType.power);
@@ -114,8 +114,8 @@ namespace JalmeDex
             {
                 Game_RolePropChange item = _changes[i];
                 // Here caster means the role picked by _roleCheck, not always the skill's caster.
-                Game_Role fromRole = (item._fromRole == eRoleCheck.caster ? role : target);
-                Game_Role toRole = (item._toRole == eRoleCheck.caster ? role : target);
+                Game_Role fromRole = (item._fromRole == eRoleCheck.caster_is_self ? role : target);
+                Game_Role toRole = (item._toRole == eRoleCheck.caster_is_self ? role : target);
                 if(fromRole == null || toRole == null)
                     continue;
                 Game_Role_Property[] fromData = fromRole.getFData(false);

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Sirenix.OdinInspector;
 using UnityEngine.U2D;
-using Vectrosity;
 
 using JalmeDex;
 using LitJson;
@@ -101,7 +100,7 @@ namespace JalmeDex
             evt.rSummonList.AddLast(newSum);
 
             // 角色技能召唤列表
-            if (eRoleSkillType.active == skill.rSkillType) 
+            if (eRoleSkillType.cast == skill.rSkillType) 
                 skill.rSummonRoleList.AddLast(newSum);
             
             // 存在时间 > 0， 则销毁.

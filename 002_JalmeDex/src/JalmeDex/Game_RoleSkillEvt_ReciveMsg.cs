@@ -285,7 +285,7 @@ namespace JalmeDex
 
             foreach(var one in list)
             {
-                if (one.IChooseRole() == eRoleCheck.caster)
+                if (one.IChooseRole() == eRoleCheck.caster_is_self)
                 {
                     if (_casterConditionList == null)
                     {

@@ -49,7 +49,7 @@ namespace JalmeDex
             {
                 // Season properties are initialised with a flag that is false when the
                 // notRefreshSeasonProp effect value is "1", and true otherwise.
-                SeasonProperty.SPUtil.InitSeasonPropertiesSkill(_role,!_role.rFinalSpStatus[(int)eSeasonalSpecialEffect.notRefreshSeasonProp]._val.Equals("1"));
+                SeasonProperty.SPUtil.InitSeasonPropertiesSkill(_role,!_role.rFinalSpStatus[(int)eRoleSpStatusPropType.banSeasonProp]._val.Equals("1"));
             }
             
             if ( _roleReCalRoleData )

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using Sirenix.OdinInspector;
 using UnityEngine.U2D;
-using Vectrosity;
 
 using JalmeDex;
 using LitJson;
@@ -27,7 +26,7 @@ namespace JalmeDex
 		
 		public override void fire(string key, Game_Role caster, Game_Role target, Game_RoleSkill skill, params object[] exData)
 		{
-			var role = _roleCheck == eRoleCheck.caster ? caster : target;
+			var role = _roleCheck == eRoleCheck.caster_is_self ? caster : target;
 			
 			// safe check.
 			if (null == role || role.rIsAlive == false)

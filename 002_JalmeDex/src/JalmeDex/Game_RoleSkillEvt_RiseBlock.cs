@@ -4,7 +4,6 @@ using DG.Tweening;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.U2D;
-using Vectrosity;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
@@ -35,7 +34,7 @@ namespace JalmeDex
 			var others  	= Game_ExFunc.getOppositeLayer(role);
 			var dirR		= CommonCode.Ex.toDir4(dir);
 			var dirRCross	= Vector3.Cross(Vector3.up, dirR);
-			var posBase		= (_posBase == eChooseTarget.role_self) ? role.rTrans.position : target.rTrans.position;
+			var posBase		= (_posBase == eChooseTarget.pick_caster) ? role.rTrans.position : target.rTrans.position;
 			
 			for (int i = 0; i < _risePosList.Length; i++) {
 				var pos 		= _risePosList[i];

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Sirenix.OdinInspector;
 using UnityEngine.U2D;
-using Vectrosity;
 
 using JalmeDex;
 using LitJson;

@@ -182,7 +182,7 @@ namespace JalmeDex
 								Game_RoleBuff game_RoleBuff = hitOne.hasBuff(item.name);
 								if (!(game_RoleBuff == null))
 								{
-									component.addBuff(item, game_RoleBuff.rCaster, game_RoleBuff.rCastSkill, 0, 0f, is_use_main_prop: true, is_use_rep_fx: false, game_RoleBuff.rOverlapLv);
+									component.addBuff(item, game_RoleBuff.rCaster, game_RoleBuff.rCastSkill, 0, 0f, canPassOn: true, ignoreImmortal: false, game_RoleBuff.rOverlapLv);
 								}
 							}
 							Ex.setProp(component.getFData(), eRolePropType.rtHp, remainHP);

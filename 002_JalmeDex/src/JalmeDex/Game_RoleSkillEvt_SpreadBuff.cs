@@ -112,7 +112,7 @@ namespace JalmeDex
 						{
 							UnityEngine.Object.Instantiate(repFx.loaded, hitOne.rHitPos, Quaternion.identity);
 						}
-						Game_RoleBuff game_RoleBuff = hitOne.addBuff(shareBuff.Value._buffGo, role, skill, 0, 0f, is_use_main_prop: true, is_use_rep_fx: false, shareBuff.Value._buffOverLap);
+						Game_RoleBuff game_RoleBuff = hitOne.addBuff(shareBuff.Value._buffGo, role, skill, 0, 0f, canPassOn: true, ignoreImmortal: false, shareBuff.Value._buffOverLap);
 						if (!(game_RoleBuff == null))
 						{
 							foreach (float poison in shareBuff.Value._poisonList)

@@ -28,7 +28,7 @@ namespace JalmeDex
         public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
         {
             // Any value other than attack drains from the target instead of the caster.
-            var fromRole = _fromRole == eChooseTarget.attack ? role : target;
+            var fromRole = _fromRole == eChooseTarget.pick_caster ? role : target;
 
             if (fromRole == null)
             {

@@ -180,7 +180,7 @@ namespace JalmeDex
 			// With _pick == self the ring centres on the caster, or on _portalPos when fired by
 			// the portal key; otherwise it centres on the target, or on the caster if there is no
 			// target.
-			Vector3 rolePos = (_pick == eChooseTarget.self) ? ((key == this._key_portal) ? _portalPos : role.rTrans.position) : targetPos;
+			Vector3 rolePos = (_pick == eChooseTarget.pick_caster) ? ((key == this._key_portal) ? _portalPos : role.rTrans.position) : targetPos;
 			Vector3 dir = summoner.rwDir;
 			// Portal-triggered casts spawn at the portal point itself, with no offset ring.
 			float summonDisToCaster = ((key == this._key_portal) ? 0f : _summonDisToCaster);
@@ -213,7 +213,7 @@ namespace JalmeDex
                     // only, so fewer may spawn.
                     newPos = rolePos.findLineBlockedPos(newPos, 1.0f);
                     newPos = newPos.fitOnTerrain();
-                    OctreeTS gridData = Game_TileMap.getStandGrid(newPos);
+                    Game_TileMap_Grid gridData = Game_TileMap.getStandGrid(newPos);
                     if (gridData.isBlocked())
                     {
                         newPos = rolePos.findMovePos(newPos, 1.0f);
@@ -332,7 +332,7 @@ namespace JalmeDex
 			{
 				return null;
 			}
-			if (this._skill.rSkillType == eRoleSkillType.normal)
+			if (this._skill.rSkillType == eRoleSkillType.cast)
 			{
 				this._skill.rSummonRoleList.AddLast(game_Role);
 			}
@@ -396,7 +396,7 @@ namespace JalmeDex
 					
 					if (summonRole != null)
 					{
-						if (_skill.rSkillType == eRoleSkillType.normal)
+						if (_skill.rSkillType == eRoleSkillType.cast)
 						{
 							this._skill.rSummonRoleList.Remove(summonRole);
 						}
@@ -564,7 +564,7 @@ namespace JalmeDex
 				if (killedRole != null)
 				{
 					this._summonList.Remove(killedRole);
-					if (this._skill.rSkillType == eRoleSkillType.normal)
+					if (this._skill.rSkillType == eRoleSkillType.cast)
 					{
 						this._skill.rSummonRoleList.Remove(killedRole);
 					}
@@ -576,7 +576,7 @@ namespace JalmeDex
 				if (deletedRole != null)
 				{
 					this._summonList.Remove(deletedRole);
-					if (this._skill.rSkillType == eRoleSkillType.normal)
+					if (this._skill.rSkillType == eRoleSkillType.cast)
 					{
 						this._skill.rSummonRoleList.Remove(deletedRole);
 					}

@@ -23,7 +23,7 @@ namespace JalmeDex
 				this._keyOnStart,
 				this._keyOnEnd,
 				this._keyOnMsg,
-				this._key_end,
+				_key_end,
 				"msg_setSkillData");
 		}
 		
@@ -113,7 +113,7 @@ namespace JalmeDex
 			}
 			// The end key and generic end both destroy every effect spawned here, in reverse
 			// order.
-			if (key == this._keyOnEnd || key == this._key_end)
+			if (key == this._keyOnEnd || key == _key_end)
 			{
 				if (this._fxList.Count > 0)
 				{

@@ -149,7 +149,7 @@ namespace JalmeDex
                     if (_changeBaseAtk)
                         target.setTempBaseSkill(_skillPfb.loaded, false);
                     else
-                        target.setPassiveSkill(_skillPfb.rResName);
+                        target.setPassiveSkill(_skillPfb.rResName, null);
                 }
             }
 

@@ -117,7 +117,7 @@ namespace JalmeDex
                 return;
             }
 
-            List<Game_Role> teamRoles = Game_ExFunc.getSelfTeam(role);
+            List<Game_Role> teamRoles = new List<Game_Role>(Game_ExFunc.getSelfTeam(role));
             for (int i = 0; i < teamRoles.Count; ++i)
             {
                 Game_Role item = teamRoles[i];

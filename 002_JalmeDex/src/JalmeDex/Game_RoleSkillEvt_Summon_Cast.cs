@@ -147,7 +147,7 @@ namespace JalmeDex
                 _flyList.Add(fly);
 
                 int summonMax = skill.rRunData.getPropInt(eRoleSkillPropType.summon);
-                Vector3 entrancePos = _pick == Const.PickType.self ? role.rTrans.position : target.rTrans.position;
+                Vector3 entrancePos = _pick == eChooseTarget.pick_caster ? role.rTrans.position : target.rTrans.position;
 
                 Vector3 casterDir = role.rwDir;
                 int summonPerCast = CommonCode.Ex.max(_summonPerCast, 1) + skill.rRunData.getPropInt(eRoleSkillPropType.summon_num);
@@ -205,7 +205,7 @@ namespace JalmeDex
             {
                 // exData[1] is read as a hit direction that picks one of four diagonal cast
                 // directions relative to the camera; any other value uses no offset.
-                int hitDir = exData.getVal<int>(1);
+                int hitDir = exData.getVal<int>(1, 0);
                 float dirOffsetRad = 0;
                 switch (hitDir)
                 {

@@ -104,7 +104,7 @@ namespace JalmeDex
             // The path and the picked role both use the index after it is incremented, so they
             // refer to the same list entry. With 3 targets, successive casts pick entries 1, 2, 0,
             // 1 and so on.
-            string resPath = "pfb/role/{0}".fmt(_copyList[(_index + 1) % _copyList.Count].name);    //召唤物路径
+            string resPath = string.Format("pfb/role/{0}", _copyList[(_index + 1) % _copyList.Count].name);    //召唤物路径
             var summonree = _copyList[(++_index) % _copyList.Count];
             if(summonree == null)
             	return null;
@@ -120,7 +120,7 @@ namespace JalmeDex
             //召唤物添加召唤生命周期管理
             summon.addCell(this);
             //伤害异常清空召唤物
-            if (_skill.rSkillType == eRoleSkillType.attack)
+            if (_skill.rSkillType == eRoleSkillType.cast)
                 _skill.rSummonRoleList.AddLast(summon);
             //存在时间
             if (_existTime > 0.001f)

@@ -61,7 +61,7 @@ namespace JalmeDex
             //召唤队列
             _summonList.AddLast(summon);
             //伤害异常清空召唤物
-            if (_skill.rSkillType == eRoleSkillType.attack)
+            if (_skill.rSkillType == eRoleSkillType.cast)
                 _skill.rSummonRoleList.AddLast(summon);
             //存在时间
             if (_existTime > 0.001f)

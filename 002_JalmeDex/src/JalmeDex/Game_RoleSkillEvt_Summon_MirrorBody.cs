@@ -196,7 +196,7 @@ namespace JalmeDex
                 return null;
             }
 
-            if (_skill.rSkillType == eRoleSkillType.normal)
+            if (_skill.rSkillType == eRoleSkillType.cast)
             {
                 _skill.rSummonRoleList.AddLast(summon);
             }

@@ -162,7 +162,7 @@ namespace JalmeDex
             }
 
             Ex.fmod_play("", _sndSummon);
-            if (_skill.rSkillType == eRoleSkillType.normal)
+            if (_skill.rSkillType == eRoleSkillType.cast)
             {
                 _skill.rSummonRoleList.AddLast(summon);
             }

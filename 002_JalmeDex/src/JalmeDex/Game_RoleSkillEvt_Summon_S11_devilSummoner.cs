@@ -76,7 +76,7 @@ namespace JalmeDex
             // A caster pick uses the portal position for the portal key and the caster position
             // otherwise; any other pick centres on the target, or on the caster when there is no
             // target.
-            Vector3 rolePos = (_pick == eRoleSkillEvt_Summon_Pick.caster) ? (key == _key_portal ? _portalPos : role.rTrans.position) : targetPos;
+            Vector3 rolePos = (_pick == eChooseTarget.pick_caster) ? (key == _key_portal ? _portalPos : role.rTrans.position) : targetPos;
             Vector3 initDir = summoner.rwDir;
             float summonDisToCaster = (key == _key_portal) ? 0f : _summonDisToCaster; //召唤门位置明确，不需要附近
 
@@ -158,7 +158,7 @@ namespace JalmeDex
                 _summonList.AddLast(summon);
             else
                 return null;
-            if (_skill.rSkillType == eRoleSkillType.initiative)
+            if (_skill.rSkillType == eRoleSkillType.cast)
                 _skill.rSummonRoleList.AddLast(summon);
             // Lifetime is applied only when _existTime is above the small threshold, so zero means
             // the summon stays.

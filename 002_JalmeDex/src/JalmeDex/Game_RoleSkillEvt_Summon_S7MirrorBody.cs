@@ -31,7 +31,7 @@ namespace JalmeDex
                 yield break;
             // On a Season 7 level clones gather around the level's birth position; elsewhere
             // around the caster.
-            _startPos = level is JalmeDex.Season7.Game_Level_S7 ? (Game_Level.rwInst as JalmeDex.Season7.Game_Level_S7).vsRoleBirthPos : caster.rTrans.position;
+            _startPos = level is Season7.Game_Level_S7 ? (Game_Level.rwInst as Season7.Game_Level_S7).vsRoleBirthPos : caster.rTrans.position;
 
             reListSummons();
 
@@ -100,7 +100,7 @@ namespace JalmeDex
             Game_Role summon = Game_ExFunc.generateSummon(fhu.randChoose().loaded, position, role, skill);
             _summonList.AddLast(summon);
             summon.addCell(this);
-            if (_skill.rSkillType == eRoleSkillType.initiative)
+            if (_skill.rSkillType == eRoleSkillType.cast)
                 _skill.rSummonRoleList.AddLast(summon);
             // The lifetime is started with a null skill here.
             if ((_existTime > 0.001f))

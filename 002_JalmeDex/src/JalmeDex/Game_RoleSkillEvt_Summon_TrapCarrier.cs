@@ -106,7 +106,7 @@ namespace JalmeDex
         {
             // The summon prefab is chosen at random from the pickup list on every trap.
             Game_Role summonRole = Game_ExFunc.generateSummon(
-                _pickupSummonRes.randChoose().loaded, position, role, skill);
+                fhu.randChoose().loaded, position, role, skill);
             summonEnter(summonRole, position, role, skill);
             return summonRole;
         }

@@ -97,7 +97,7 @@ namespace JalmeDex {
 				foreach(var one in targetList ) {
 					if ( one == null || !one.rIsAlive || 
 						!one.isActiveAndEnabled || 
-						 one.rFreezeStatus == eRoleFreezeStatus.none ) {
+						 one.rFreezeStatus == eRoleFreezeType.none ) {
 						continue;
 					}
 					// The forced hold is cleared before the fall is applied.
@@ -124,7 +124,7 @@ namespace JalmeDex {
 						foreach ( var hitOne in checkList ) {
 							// Only unfrozen roles are taken, so a role already pulled is not added
 							// again.
-							if ( hitOne == null || !hitOne.rIsAlive || hitOne.rFreezeStatus != eRoleFreezeStatus.none ) {
+							if ( hitOne == null || !hitOne.rIsAlive || hitOne.rFreezeStatus != eRoleFreezeType.none ) {
 								continue;
 							}
 							hitOne.freeze( skill, eRoleFreezeType.forceEx, true, this );

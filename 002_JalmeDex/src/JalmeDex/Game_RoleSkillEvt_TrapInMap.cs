@@ -71,7 +71,7 @@ public class Game_RoleSkillEvt_TrapInMap: Game_RoleSkillEvt
                 {
                     if (_isForceTrigger)
                     {
-                        castObj.GetComponent<Game_ContentObj_Base>().forceTrigger();
+                        castObj.GetComponent<Game_ContentObj_Base>().forceTrigger(null);
                     }
                 }
                 else

@@ -259,7 +259,7 @@ namespace JalmeDex
             }
 
             // Reached only through break; stopAction also nulls _coProcess.
-            stopAction();
+            stopAction(false);
         }
 
         //计算scale相关系数
@@ -269,12 +269,12 @@ namespace JalmeDex
 
             if (_useAscend)
             {
-                timeInv = max(timeInv - _ascendTime * getPropInt(rRunData, eRoleSkillPropType.ascend), _maxAscendTime);
+                timeInv = Ex.max(timeInv - _ascendTime * Ex.getPropInt(rRunData, eRoleSkillPropType.ascend), _maxAscendTime);
             }
 
             if (_needCalPower)
             {
-                var power_lv = getPropInt(rBaseData, eRoleSkillPropType.power);
+                var power_lv = Ex.getPropInt(rBaseData, eRoleSkillPropType.power);
                 timeInv += timeInv * power_lv;
             }
 
@@ -304,7 +304,7 @@ namespace JalmeDex
                         {
                             // stopAction clears _coProcess, but the keys below still fire once in
                             // this frame.
-                            stopAction();
+                            stopAction(false);
                         }
                         else
                         {
@@ -365,7 +365,7 @@ namespace JalmeDex
         {
             if (_destoryStop)
             {
-                stopAction();
+                stopAction(false);
             }
 
             if (clearTempSkillOnStop)
@@ -388,7 +388,7 @@ namespace JalmeDex
 
         bool checkCondition()
         {
-            if (!checkUseCondition(isCheckSpStatusCondition: true, isCheckSkillBaseCondition: true))
+            if (!checkUseCondition())
             {
                 return false;
             }

@@ -67,7 +67,7 @@ namespace JalmeDex
         bool _isInit;
         IEnumerator coAddArea()
         {
-            float radius = getProp(rRunData, eRoleSkillPropType.radius);
+            float radius = Ex.getProp(rRunData, eRoleSkillPropType.radius);
             //初始化位置
             Game_TileMap map = Game_Level.rwInst.rEndMap;
             // With _useMapCenter every area is placed at the boss grid centre rather than
@@ -79,10 +79,10 @@ namespace JalmeDex
             {
                 for (int i = 0; i < _areaNum; ++i)
                 {
-                    Vector3 dir = rotateY(Vector3.forward, rand(-180f, 180f));
+                    Vector3 dir = Ex.rotateY(Vector3.forward, Ex.rand(-180f, 180f));
                     // Random offset in any direction up to twice the radius prop from the start
                     // position.
-                    Vector3 centerPos = initPos + dir * rand(0f, radius * 2);
+                    Vector3 centerPos = initPos + dir * Ex.rand(0f, radius * 2);
                     //只有一个boss 直接中心点
                     if (_useMapCenter) centerPos = initPos;
                     centerPos = Game_ExFunc.fitOnTerrain(centerPos);
@@ -120,7 +120,7 @@ namespace JalmeDex
 
         public override object onMsg(params object[] rawData)
         {
-            string msg = getVal<string>(rawData, 0, "");
+            string msg = Ex.getVal<string>(rawData, 0, "");
             if (!msg.Equals("msg_on_bossEnter")) return null;
 
 

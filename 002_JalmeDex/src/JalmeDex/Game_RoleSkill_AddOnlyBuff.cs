@@ -66,8 +66,8 @@ namespace JalmeDex
             bool isSelf = false;
             BuffData data = null;
 
-            int power = getPropInt(rRunData, eRoleSkillPropType.power);
-            float exBuffTime = getProp(rRunData, eRoleSkillPropType.buff_time);
+            int power = Ex.getPropInt(rRunData, eRoleSkillPropType.power);
+            float exBuffTime = Ex.getProp(rRunData, eRoleSkillPropType.buff_time);
             // The special key stacks onto whichever listed buff the target already has, or picks a
             // random one when none is present and _noneSameBuffRandAdd is set.
             if (buffKey == _addSameBuffKey)
@@ -139,7 +139,7 @@ namespace JalmeDex
 
                 if (overLapLv < 0)
                 {
-                    overLapLv = abs(overLapLv);
+                    overLapLv = Ex.abs(overLapLv);
                     target.delBuff(tReqBuff.name);
                     AddBuff(target, data, power, exBuffTime, overLapLv);
                     if (data._addBuffEff.loaded != null)
@@ -180,7 +180,7 @@ namespace JalmeDex
 
         protected void AddBuff(Game_Role target, BuffData data, int power, float exBuffTime, int overLap)
         {
-            target.addBuff(data._buff.loaded, _role, this, power, exBuffTime, isReconstruct:true, overLap:overLap);
+            target.addBuff(data._buff.loaded, _role, this, power, exBuffTime, exOverLap:overLap);
             if (!_cacheRoleBuff.ContainsKey(target))
             {
                 _cacheRoleBuff.Add(target, "");
@@ -195,8 +195,8 @@ namespace JalmeDex
         /// </summary>
         protected void ExChangeBuff(Game_Role target, int overLap)
         {
-            int power = getPropInt(rRunData, eRoleSkillPropType.power);
-            float exBuffTime = getProp(rRunData, eRoleSkillPropType.buff_time);
+            int power = Ex.getPropInt(rRunData, eRoleSkillPropType.power);
+            float exBuffTime = Ex.getProp(rRunData, eRoleSkillPropType.buff_time);
 
             Game_RoleBuff tReqBuff = null;
             List<CommonCode.RefGameObject> otherBuff = new List<CommonCode.RefGameObject>();
@@ -221,8 +221,8 @@ namespace JalmeDex
 
 
                 target.delBuff(tReqBuff.name);
-                CommonCode.RefGameObject buff = randGet(otherBuff, null);
-                target.addBuff(buff.loaded, _role, this, power, exBuffTime, isReconstruct:true, overLap:overLapLv);
+                CommonCode.RefGameObject buff = Ex.randGet(otherBuff, null);
+                target.addBuff(buff.loaded, _role, this, power, exBuffTime, exOverLap:overLapLv);
                 if (!_cacheRoleBuff.ContainsKey(target))
                 {
                     _cacheRoleBuff.Add(target, "");

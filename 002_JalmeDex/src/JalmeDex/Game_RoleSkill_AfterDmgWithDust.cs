@@ -82,7 +82,7 @@ namespace JalmeDex
                 foreach (var skill in _role.rRtSkills)
                 {
                     if (skill == null || skill == this) continue;
-                    if (!containWords(skill.rRuneTypeAllowed, _glbAffectType, ' ')) continue;
+                    if (!Ex.containWords(skill.rRuneTypeAllowed, _glbAffectType, ' ')) continue;
                     if (_changeSkillList.Contains(skill)) continue;
                     _changeSkillList.Add(skill);
                     skill._exGetTargetList += exGetTargetList;
@@ -136,7 +136,7 @@ namespace JalmeDex
         void makeHit(Vector3 checkPos)
         {
             string sndName = _role.rAniComp.GetAudioReplace(_sndHit);
-            fmod_play("", sndName);
+            Ex.fmod_play("", sndName);
             float aoeRadius = Ex.getProp(rRunData, eRoleSkillPropType.radius);
 
             if (_aoeFxPfb.loaded)
@@ -144,7 +144,7 @@ namespace JalmeDex
                 Game_ExFunc.instFxAOE(getRepFx(_aoeFxPfb).loaded, aoeRadius, checkPos, null);
             }
             
-            checkArea(_role, aoeRadius, checkPos, onUnitHit: (hitOne, hitList) =>
+            checkArea(_role, aoeRadius, checkPos, null, (hitOne, hitList) =>
             {
                 // Damage is scaled by how many units are inside the same area.
                 float overlapDamege = getOverlapDamage(hitList.Length);
@@ -184,17 +184,17 @@ namespace JalmeDex
             // with a fixed range of 4.
             if (rawData.Length > 3)
             {
-                Vector3 pos = getVal(rawData, 0, _role.rAtkPos);
-                float radius = getVal(rawData, 1, 0f);
-                Vector3 forward = getVal(rawData, 2, _role.rwDir);
-                float angle = getVal(rawData, 3, 0f);
+                Vector3 pos = Ex.getVal(rawData, 0, _role.rAtkPos);
+                float radius = Ex.getVal(rawData, 1, 0f);
+                Vector3 forward = Ex.getVal(rawData, 2, _role.rwDir);
+                float angle = Ex.getVal(rawData, 3, 0f);
                 cachedTargetList = Game_ExFunc.CheckAreaForward(pos, radius, forward, angle,
                     layerE, true, false);
             }
             else
             {
-                float angle = getVal(rawData, 0, 0f);
-                Vector3 pos = getVal(rawData, 1, _role.rAtkPos);
+                float angle = Ex.getVal(rawData, 0, 0f);
+                Vector3 pos = Ex.getVal(rawData, 1, _role.rAtkPos);
                 cachedTargetList = Game_ExFunc.CheckAreaDirY(pos, angle, 4, layerE, true);
             }
 

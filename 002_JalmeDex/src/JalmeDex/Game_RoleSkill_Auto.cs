@@ -74,7 +74,7 @@ namespace JalmeDex
         /// </summary>
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            Game_Role enemy = Ex.getVal<Game_Role>(msgData, 0);
+            Game_Role enemy = Ex.getVal<Game_Role>(msgData, 0, null);
             if (!_role.action(this, enemy)) return false;
             return true;
         }

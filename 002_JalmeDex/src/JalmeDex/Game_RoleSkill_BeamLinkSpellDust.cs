@@ -447,7 +447,7 @@ namespace JalmeDex
             {
                 foreach (var cur in _rtBeamList)
                 {
-                    if (cur.notNull())
+                    if (cur != null)
                     {
                         cur.gameObject.safeDestory();
                     }
@@ -457,7 +457,7 @@ namespace JalmeDex
             {
                 foreach (var cur in _rtBeamCastList)
                 {
-                    if (cur.notNull())
+                    if (cur != null)
                     {
                         cur.gameObject.safeDestory();
                     }
@@ -467,7 +467,7 @@ namespace JalmeDex
             {
                 foreach (var cur in _rtBeamEndList)
                 {
-                    if (cur.notNull())
+                    if (cur != null)
                     {
                         cur.gameObject.safeDestory();
                     }
@@ -476,7 +476,7 @@ namespace JalmeDex
 
             if (_coBeamLink != null)
             {
-                _coBeamLink.endCo();
+                Glb.endCo(_coBeamLink);
             }
             _coBeamLink = null;
 

@@ -147,7 +147,7 @@ namespace JalmeDex
                         // beams start at -1 spacing, 4 beams at -1.5 spacing.
                         if (fan == 0 && spread == 0)
                         {
-                            if (mulPower.isOdd())
+                            if ((mulPower & 1) == 1)
                             {
                                 shootPos += -right * curDisInv * (mulPower >> 1);
                             }

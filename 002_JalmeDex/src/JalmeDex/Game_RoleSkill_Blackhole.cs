@@ -103,7 +103,7 @@ namespace JalmeDex {
 					}, 1, Random.Range(minTime, _aniTime)).SetEase(Ease.InCirc).OnComplete(() => {
 						if (hitOne != null) {
 							totalHpAdd += hitOne.getFData().getProp(eRolePropType.rtHp, hitOne);
-							var killData = Game_Event.onRoleKilled(_role, hitOne, 0, eDamageType.anyType, null);
+							Game_Event.onRoleKilled(_role, hitOne, 0, eDamageType.anyType, null);
 							hitOne.del();
 						}
 					});

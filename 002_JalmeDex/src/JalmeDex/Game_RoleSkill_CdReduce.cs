@@ -16,5 +16,11 @@ namespace JalmeDex
 		{
 			return false;
 		}
+
+		// 效果由脚本添加，使用本身不做事
+		public override bool use(bool isKeyDown = true, params object[] msgData)
+		{
+			return true;
+		}
 	}
 }

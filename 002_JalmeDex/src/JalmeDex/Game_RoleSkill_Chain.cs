@@ -25,6 +25,28 @@ namespace JalmeDex
 			return false;
 		}
 
+		// 链式释放的运行时数据：上一次释放的位置
+		public class SkillMisc
+		{
+			public Vector3 _activePos;
+		}
+		SkillMisc _skillMisc = new SkillMisc();
+		protected SkillMisc rSkillMisc { get { return _skillMisc; } }
+
+		/// <summary>
+		/// Triggered by the role's messages (msgData[0] is the message name): only accepted message
+		/// types fire; mana and cooldown are spent and the "run" events get the message's target.
+		/// </summary>
+		public override bool use(bool isKeyDown = true, params object[] msgData)
+		{
+			if (!isMsgTypeAccept(CommonCode.Ex.getVal<string>(msgData, 0, "")))
+				return false;
+			costMana();
+			cdReset();
+			fireEvts("run", _role, CommonCode.Ex.getVal<Game_Role>(msgData, 2, null), this, msgData);
+			return true;
+		}
+
 		/// <summary>
 		/// Returns true only for the listed message types; every other message type is rejected.
 		/// </summary>

@@ -93,7 +93,7 @@ namespace JalmeDex
 
                 if (_coProcess != null)
                 {                                        
-                    stopAction();
+                    stopAction(false);
                 }
                 else
                 {
@@ -146,7 +146,7 @@ namespace JalmeDex
 
             // Reached only by breaking out of the loop; a manual stop kills the coroutine before
             // it gets here.
-            stopAction();
+            stopAction(false);
         }
 
         public override void stopAction(bool isCancel)

@@ -201,7 +201,7 @@ namespace JalmeDex
                 targetFall();
             }
 
-            stopAction();
+            stopAction(false);
             
         }
 

@@ -25,6 +25,20 @@ namespace JalmeDex
         [SerializeField] Game_RoleAudio _sndHit;
 
         /// <summary>
+        /// The base chain check spends mana and cooldown; the message name is then dropped, so
+        /// coUse finds the message's target (a Game_Role, possibly dead) at index 1.
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            if (!base.use(isKeyDown, msgData))
+                return false;
+            object[] data = new object[msgData.Length - 1];
+            System.Array.Copy(msgData, 1, data, 0, data.Length);
+            StartCoroutine(coUse(data));
+            return true;
+        }
+
+        /// <summary>
         /// msgData[1] must be a Game_Role (it may still be dead); otherwise nothing is cast.
         /// </summary>
         IEnumerator coUse(object[] msgData)
@@ -42,9 +56,9 @@ namespace JalmeDex
                 yield break;
             }
 
-            if (_chainPosBase == eChooseTarget.role_forward)
+            if (_chainPosBase == eChooseTarget.pick_caster)
             {
-                if (_role.rwDir.sqrMagnitude < CommonCode.Glb.rMinF)
+                if (_role.rwDir.sqrMagnitude < Mathf.Epsilon)
                 {
                     yield break;
                 }
@@ -55,7 +69,7 @@ namespace JalmeDex
                     chainPos = Game_ExFunc.fitOnTerrain(_role.rTrans.position + _role.rwDir * Random.Range(0,1),float.MinValue);    
                 }
             }
-            else if(_chainPosBase == eChooseTarget.last_cast_target)
+            else if(_chainPosBase == eChooseTarget.pick_target)
             {
                 if (target == null || !target.rIsAlive)
                 {
@@ -81,7 +95,7 @@ namespace JalmeDex
             rSkillMisc._activePos = chainPos;
 
             // 指定攻击间隔，每组计数，散射延迟
-            int _repeats = Ex.getPropInt(rRunData,eRoleSkillPropType.repeats);
+            int _repeats = Ex.getPropInt(rRunData,eRoleSkillPropType.repeat);
             // Repeats are spread over 95% of the duration, e.g. duration 2 and 4 repeats gives a
             // 0.475 s interval; zero repeats skips the loop entirely.
             float _atkInv = (_repeats == 0) ? 0 : (Ex.getProp(rRunData, eRoleSkillPropType.duration) * 0.95f / _repeats);
@@ -104,7 +118,7 @@ namespace JalmeDex
 
                 // Only the role_forward anchor mode walks forward between waves, _waveInv units
                 // per wave along the current facing.
-                if (_chainPosBase == eChooseTarget.role_forward && i != 0)
+                if (_chainPosBase == eChooseTarget.pick_caster && i != 0)
                 {
                     _pos += _role.rwDir * _waveInv;
                     _repeatTime += _waveInv;

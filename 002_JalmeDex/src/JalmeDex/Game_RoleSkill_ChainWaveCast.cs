@@ -18,6 +18,20 @@ namespace JalmeDex
         [Header("-audio-")]
         [SerializeField] Game_RoleAudio _sndHit;
 
+        /// <summary>
+        /// The base chain check spends mana and cooldown; the message name is then dropped, so
+        /// coUse finds the message's target (a Game_Role, possibly dead) at index 1.
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            if (!base.use(isKeyDown, msgData))
+                return false;
+            object[] data = new object[msgData.Length - 1];
+            System.Array.Copy(msgData, 1, data, 0, data.Length);
+            StartCoroutine(coUse(data));
+            return true;
+        }
+
         IEnumerator coUse(object[] msgData)
         {
             if (msgData.Length < 2 || !(msgData[1] is Game_Role))
@@ -32,9 +46,9 @@ namespace JalmeDex
                 yield break;
             }
 
-            if(_chainPosBase == eChooseTarget.role_forward)
+            if(_chainPosBase == eChooseTarget.pick_caster)
             {
-                if (_role.rwDir.sqrMagnitude < CommonCode.Glb.rMinF)
+                if (_role.rwDir.sqrMagnitude < Mathf.Epsilon)
                 {
                     yield break;
                 }
@@ -45,7 +59,7 @@ namespace JalmeDex
                     chainPos = Game_ExFunc.fitOnTerrain(_role.rTrans.position + _role.rwDir * Random.Range(0,1),float.MinValue);
                 }
             }
-            else if(_chainPosBase == eChooseTarget.last_cast_target)
+            else if(_chainPosBase == eChooseTarget.pick_target)
             {
                 if (target == null || !target.rIsAlive)
                 {
@@ -66,7 +80,7 @@ namespace JalmeDex
             rSkillMisc._activePos = chainPos;
 
             // 指定攻击间隔，每组计数，散射延迟
-            int _repeats = Ex.getPropInt(rRunData, eRoleSkillPropType.repeats);
+            int _repeats = Ex.getPropInt(rRunData, eRoleSkillPropType.repeat);
             // Repeats are spread over 95% of the duration; zero repeats casts nothing.
             float _atkInv = (_repeats == 0) ? 0 : (Ex.getProp(rRunData, eRoleSkillPropType.duration) * 0.95f / _repeats);
             Vector3 _pos = Vector3.zero;
@@ -80,7 +94,7 @@ namespace JalmeDex
                 }
 
                 // Only role_forward advances the cast point by _waveInv each wave.
-                if (_chainPosBase == eChooseTarget.role_forward && i != 0)
+                if (_chainPosBase == eChooseTarget.pick_caster && i != 0)
                 {
                     _pos += _role.rwDir * _waveInv;
                     _repeatTime += _waveInv;

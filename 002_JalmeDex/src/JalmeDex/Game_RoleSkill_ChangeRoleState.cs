@@ -179,7 +179,8 @@ public class Game_RoleSkill_ChangeRoleState : Game_RoleSkill, IGame_RoleState
         {
             // Skin swap and shake run when the clip starts, while camera, light and fog blend over
             // the clip's duration.
-            time = playAniWithEvts(_role, clipName, onStart:(() =>
+            time = playAniWithEvts(_role, clipName);
+            ((System.Action)(() =>
             {
                 if (skinName.isNotNull())
                 {
@@ -187,7 +188,7 @@ public class Game_RoleSkill_ChangeRoleState : Game_RoleSkill, IGame_RoleState
                 }
 
                 Glb<Game_CamMgr>.Inst.hitShake(_enterShake._time, _enterShake._power, _enterShake._shakeRate);
-            }));
+            }))();
         }
         
         if (_targetCamState.isNotNull())

@@ -205,7 +205,7 @@ public class Game_RoleSkill_Charge : Game_RoleSkill
                 _role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
             };
 
-            eLayer layer = Game_ExFunc.getOppositeLayer(_role);
+            eLayer layer = Game_ExFunc.getOppositeLayerE(_role);
             float checkSize = _chargeRadius + _role.rMisc._colSize;
 
             float totalMoveLen = 0f;
@@ -277,10 +277,10 @@ public class Game_RoleSkill_Charge : Game_RoleSkill
                             Ex.fmod_play(_sndHit, _role);
                             // Clears the sleep passive by calling setPassiveSkill with the name
                             // alone.
-                            awakeOne.setPassiveSkill("skill_mon_sleep");
+                            awakeOne.setPassiveSkill("skill_mon_sleep", null);
 
                             //唤醒动作播放完毕回到寻敌状态
-                            awakeOne.changeAni("wakeup", clearTrack: false).End += delegate(TrackEntry evt)
+                            awakeOne.changeAni("wakeup", false).End += delegate(TrackEntry evt)
                             {
                                 // Stealth, damage immunity and AI are restored only when the
                                 // wakeup clip ends, not when it starts.

@@ -86,7 +86,7 @@ namespace JalmeDex
                     {
                         foreach (var hitOne in tarList)
                         {
-                            if (hitOne != null && hitOne.rIsAlive && hitOne.rFreezeStatus == eFreezeStatus.none)
+                            if (hitOne != null && hitOne.rIsAlive && hitOne.rFreezeStatus == eRoleFreezeType.none)
                             {
                                 hitOne.freeze(_skill, eRoleFreezeType.forceEx, true, _skill);
                                 // freeze may be refused, so control is taken only when this skill

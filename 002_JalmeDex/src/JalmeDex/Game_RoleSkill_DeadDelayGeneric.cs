@@ -39,6 +39,20 @@ namespace JalmeDex
         {
             return true;
         }
+
+        /// <summary>
+        /// The death message data is (kill direction, killer, ...); the role is frozen no more and
+        /// the death runs as a forced action.
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            _bUsed = true;
+            _hitVec = CommonCode.Ex.getVal(msgData, 0, Vector3.up);
+            _killer = CommonCode.Ex.getVal<Game_Role>(msgData, 1, null);
+            _role.clearFreeze();
+            _role.action(this, null, true);
+            return true;
+        }
         void setSkillSpd()
         {
             resetSkillDuration();

@@ -38,6 +38,18 @@ namespace JalmeDex
             return true;
         }
 
+        /// <summary>
+        /// The death message data starts with the kill direction; the split runs as a forced
+        /// action (coAction marks it used).
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            _hitVec = CommonCode.Ex.getVal(msgData, 0, Vector3.up);
+            _role.clearFreeze();
+            _role.action(this, null, true);
+            return true;
+        }
+
         public override IEnumerator coAction(Game_Role target)
         {
             // Marked used at once so this split can never trigger twice.

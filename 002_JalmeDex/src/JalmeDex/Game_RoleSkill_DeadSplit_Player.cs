@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using CommonCode;
-using CodeStage.AntiCheatToolkit;
 using static CommonCode.Ex;
 using static JalmeDex.Game_ExFunc;
 
@@ -88,7 +87,7 @@ namespace JalmeDex
             var rolePos = _role.rTrans.position;
             // Clones spawn from rolePos, so an invalid stand position is snapped to the closest
             // stand grid first.
-            if (!checkStandPosValid(rolePos))
+            if (!Game_ExFunc.checkStandPosValid(rolePos))
             {
                 var square = Game_TileMap.getCloseMap(rolePos);
                 var grid1 = square.getClosetStandGrid(rolePos);
@@ -155,7 +154,7 @@ namespace JalmeDex
                     {
                         _hintTime--;
                         if (_hintTime >= 0)
-                            popStayMsg((_hintTime + 1).ToString(), _hintPos, _hintColor, null, _hintScale);
+                            Game_ExFunc.popStayMsg((_hintTime + 1).ToString(), _hintPos, _hintColor, null, _hintScale);
                     }
                     yield return null;
                     // -- 移除GG分身
@@ -221,16 +220,16 @@ namespace JalmeDex
                 if (Check.isArenaPlayer(_role))
                 {
                     Game_Level.rwInst.onMsg("msg_on_kill", null, _role);
-                    _role.arena_kill(this, Vector3.up);
+                    _role.arena_kill(this, Vector3.up, rKillType);
                 }
                 else
                 {
-                    _role.kill(Vector3.up);
+                    _role.kill(Vector3.up, eKillType.normal);
                 }
             }
             else
             {
-                _role.kill(Vector3.up);
+                _role.kill(Vector3.up, eKillType.normal);
                 Game_Event.onRoleKilled(null, _role, 0, eDamageType.anyType);
             }
         }

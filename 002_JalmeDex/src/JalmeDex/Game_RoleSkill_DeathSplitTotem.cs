@@ -212,7 +212,7 @@ namespace JalmeDex
 
             if (_conditionCheckRoleList != null)
                 foreach (var condition in _conditionCheckRoleList)
-                    if (!condition.ICheckRoleCondition(_role))
+                    if (!condition.ICheckRoleCondition(_role, null))
                         return false;
 
             return true;

@@ -62,7 +62,7 @@ namespace JalmeDex
                 if (!isPosInRange(target))
                 {
                     if (!CommonCode.Ex.isLocked("hint_outOfRange"))
-                        popHintMsg("hint_outOfRange", _role.rHitPos, (Color)default, default, _role);
+                        Game_ExFunc.popHintMsg("hint_outOfRange", _role.rHitPos, (Color)default, default, _role);
                     return false;
                 }
                 if (!_role.action(this, target, false))
@@ -140,7 +140,7 @@ namespace JalmeDex
 
             // 在落点创建提示
             if (_hintPfb.loaded != null)
-                _hintFx = instFxAOE(_hintPfb.loaded, (float)Ex.getProp(rRunData, eRoleSkillPropType.radius, true), targetPos, null);
+                _hintFx = Game_ExFunc.instFxAOE(_hintPfb.loaded, (float)Ex.getProp(rRunData, eRoleSkillPropType.radius, true), targetPos, null);
 
             // 等待hint时间
             yield return new WaitForSeconds(_hintTime);

@@ -53,6 +53,37 @@ namespace JalmeDex
         {
         }
 
+        /// <summary>
+        /// The death is faked: the role stays marked fake-killed and lies in its dead clip (the
+        /// soul animation loops once the clip ends) until a recovery event revives it. The death
+        /// message data is (kill direction, killer, ...).
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            _bUsed = true;
+            _usedNum++;
+            Game_Role killer = CommonCode.Ex.getVal<Game_Role>(msgData, 1, null);
+            _role.clearFreeze();
+            _role.rwFakeKill = true;
+            if (!_dontClearBuff)
+                _role.clearBuffs();
+            if (_disappear)
+            {
+                _role.disappear(true);
+            }
+            else if (_role.rAniComp._dead != null && _role.rAniComp._dead.Length > 0)
+            {
+                var track = _role.changeAni(_role.rAniComp._dead[0], false, false);
+                if (track != null)
+                    track.Complete += fex;
+            }
+            if (!_dontNotify && Game_Level.rwInst != null)
+                Game_Level.rwInst.onMsg("msg_on_kill", killer, _role);
+            if (CommonCode.Ex.isNotNull(_fireKey))
+                fireEvts(_fireKey, _role, killer, this);
+            return true;
+        }
+
         private void fex(Spine.TrackEntry e)
         {
             if(_role.rMisc._dieSoulAni)

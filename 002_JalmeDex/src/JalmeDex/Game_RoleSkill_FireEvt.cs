@@ -24,5 +24,16 @@ namespace JalmeDex
         {
             return false;
         }
+
+        /// <summary>
+        /// Called with the role's message (name, caster, target, ...): fires the events under key
+        /// on the message's caster or target.
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            Game_Role target = CommonCode.Ex.getVal<Game_Role>(msgData, _targetChoose == eChooseTarget.pick_caster ? 1 : 2, null);
+            fireEvts(key, _role, target, this, msgData);
+            return true;
+        }
     }
 }

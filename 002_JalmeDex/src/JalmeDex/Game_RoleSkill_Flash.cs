@@ -520,7 +520,7 @@ namespace JalmeDex
 			bulletNum = Ex.min(bulletNum, _maxBulletNum);
 
 			// Without a loop clip no mana is spent and no shot is fired; the skill just ends.
-			if(_clipLoop.IsNotNull())
+			if(_clipLoop.isNotNull())
 			{
 				// Mana spent is the smaller of what is above the kept amount and the bullets' full
 				// cost; the shield pays for bullets in the count but is then wiped whole.
@@ -772,7 +772,7 @@ namespace JalmeDex
 
 			// The caller passes "AIMode" as first message argument to switch the range check to AI
 			// rules.
-			if(msgData.getVal<string>(0) == "AIMode") {
+			if(msgData.getVal<string>(0, "") == "AIMode") {
 				_aiMode = true;
 			}else {
 				_aiMode = false;
@@ -806,7 +806,7 @@ namespace JalmeDex
 			_role.rwDir = initDir;
 
 			//首段
-			if(_clipStart.IsNotNull())
+			if(_clipStart.isNotNull())
 			{
 				Spine.TrackEntry trackEntry =_role.changeAni(_clipStart, false, false);
 				yield return new WaitForSeconds(trackEntry.Animation.Duration);
@@ -908,7 +908,7 @@ namespace JalmeDex
 			_role.rTrans.position = startPos;
 
 			// 结尾段
-			if(_clipEnd.IsNotNull())
+			if(_clipEnd.isNotNull())
 			{
 				Spine.TrackEntry trackEntry = _role.changeAni(_clipEnd, false, false);
 				yield return new WaitForSeconds(trackEntry.Animation.Duration);
@@ -954,6 +954,19 @@ namespace JalmeDex
 		public override bool isActionSkill()
 		{
 			return false;
+		}
+
+		/// <summary>
+		/// Called with the role's message (name, caster, target, ...): the picked role is made to
+		/// use its base skill at once, and the "run" events fire on it.
+		/// </summary>
+		public override bool use(bool isKeyDown = true, params object[] msgData)
+		{
+			Game_Role target = CommonCode.Ex.getVal<Game_Role>(msgData, _target == eChooseTarget.pick_caster ? 1 : 2, null);
+			if (target == null || !target.rIsAlive || target.rBaseSkill == null)
+				return false;
+			fireEvts("run", _role, target, this);
+			return target.rBaseSkill.use(true);
 		}
 
 	}	// end Game_RoleSkill_ForceOp

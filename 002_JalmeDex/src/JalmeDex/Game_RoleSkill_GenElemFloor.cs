@@ -54,7 +54,7 @@ public class Game_RoleSkill_GenElemFloor: Game_RoleSkill {
 	/// </summary>
 	void Update() {
 		_checkTime += rGameDTime;
-		var rad = getProp(rRunData, eRoleSkillPropType.radius, true);
+		var rad = Ex.getProp(rRunData, eRoleSkillPropType.radius, true);
 		Dictionary<Game_Role, List<eDamageType>> hitDict = new Dictionary<Game_Role, List<eDamageType>>();
 		// Iterates over a snapshot so entries can be removed from _areaDict inside the loop.
 		var list = _areaDict.ToList();

@@ -42,10 +42,10 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 	/// </summary>
 	protected void Update() {
 		if (_atkSpdAsCd && _role != null) {
-			eRolePropType atkSpdType = _aniScaleType == eSkillPropScaleType.baseProp ? eRolePropType.atkSpd : eRolePropType.atkSpdSk;
-			var atkSpd = getProp(_role.getFData(), atkSpdType, _role);
-			var atkSpdMax = getProp(rRunData, eRoleSkillPropType.atkSpdMin, true);
-			setProp(rBaseData, eRoleSkillPropType.cd, 1 / CommonCode.Ex.min(atkSpd, atkSpdMax), false);
+			eRolePropType atkSpdType = _aniScaleType == eRoleSkill_AniScaleType.use_atkSpd ? eRolePropType.atkSpd : eRolePropType.castSpd;
+			var atkSpd = Ex.getProp(_role.getFData(), atkSpdType, _role);
+			var atkSpdMax = Ex.getProp(rRunData, eRoleSkillPropType.atkSpdMin, true);
+			Ex.setProp(rBaseData, eRoleSkillPropType.cd, 1 / CommonCode.Ex.min(atkSpd, atkSpdMax), false);
 		}
 		updateCd();
 	}
@@ -58,7 +58,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 
 		// Roles under disableActionSkill can still use their base skill; other active skills are
 		// blocked.
-		if (_role.rBaseSkill != this && getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
+		if (_role.rBaseSkill != this && Ex.getProp(_role.getFData(), eRolePropType.disableActionSkill, _role) > 0.5f) return false;
 		if (!isCdOK()) return false;
 		if (!isManaOk()) return false;
 		return true;
@@ -90,7 +90,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 					return false;
 				}
 			} else {
-				if (getProp(rRunData, eRoleSkillPropType.zCd, true) <= 0) {
+				if (Ex.getProp(rRunData, eRoleSkillPropType.zCd, true) <= 0) {
 					_role.actionStop(this);
 				}
 				return false;
@@ -144,8 +144,8 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 	public override IEnumerator coAction(Game_Role target) {
 		//前摇
 		if (rNeedReady) {
-			var timeScaleOffset = getProp(rRunData, eRoleSkillPropType.ready_x, true);
-			var readyImpulse = getProp(rRunData, eRoleSkillPropType.readyImpulse, true);
+			var timeScaleOffset = Ex.getProp(rRunData, eRoleSkillPropType.ready_x, true);
+			var readyImpulse = Ex.getProp(rRunData, eRoleSkillPropType.readyImpulse, true);
 			// Clamped so the ready impulse period is at least 0.1 s and the impulse loop cannot
 			// fire every frame.
 			readyImpulse = CommonCode.Ex.max(readyImpulse, 0.1f);
@@ -204,7 +204,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 			_role.faceTo(target);
 		}
 
-		fmod_play(_sndShout, _role);
+		Ex.fmod_play(_sndShout, _role);
 
 		fireEvts("run", _role, target, this);
 		_role.notify("msg_on_skillEvt", _role, target, this, "run");
@@ -213,7 +213,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 		
 		float oneTime = playAniWithEvts(_role, baseAni, target);
 		float trackScale = getAniScale();
-		int repeatTimes = getPropInt(rRunData, eRoleSkillPropType.repeat, true);
+		int repeatTimes = Ex.getPropInt(rRunData, eRoleSkillPropType.repeat, true);
 		if (repeatTimes > 0) {
 			// Repeats start after _repeatEndTime of the first play; each repeat restarts the clip
 			// at _repeatFromTime. With oneTime 1 s, end 0.8 and from 0.3, each repeat waits 0.5 s

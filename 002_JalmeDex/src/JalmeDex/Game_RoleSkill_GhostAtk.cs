@@ -126,8 +126,8 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 	IEnumerator coProcess() {
 		// Waits one frame before reading props and summoning.
 		yield return null;
-		var summonType = getPropInt(rRunData, eRoleSkillPropType.summonType, true);
-		var summonNumber = getPropInt(rRunData, eRoleSkillPropType.summon, true);
+		var summonType = Ex.getPropInt(rRunData, eRoleSkillPropType.summonType, true);
+		var summonNumber = Ex.getPropInt(rRunData, eRoleSkillPropType.summon, true);
 		// The summon count is limited by the value checkSkillPropVal returns, and ghosts are
 		// spread evenly round a circle, e.g. 3 ghosts at 0, 120 and 240 degrees.
 		summonNumber = CommonCode.Ex.min(summonNumber, (int)Vals.Inst.checkSkillPropVal(summonNumber, eRoleSkillPropType.summon));
@@ -140,7 +140,7 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 			newObj.initialize(this, curAngle, _targetList, _role);
 			_summonList.Add(newObj);
 		}
-		var radius = getProp(rRunData, eRoleSkillPropType.atkDis, true);
+		var radius = Ex.getProp(rRunData, eRoleSkillPropType.atkDis, true);
 		var timeStamp = (float)0;
 		var removeNullTime = (float)0;
 		// Runs until the owner dies or mana runs out; mana is drained per second of game time.
@@ -152,16 +152,16 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 				removeNullTime = 0;
 				processRemoveNullObj();
             } else {
-				removeNullTime += rGameDTime;
+				removeNullTime += Glb.rGameDTime;
             }
 			if (timeStamp > _checkInv) {
 				timeStamp = 0;
 				checkTarget(radius);
 			} else {
-				timeStamp += rGameDTime;
+				timeStamp += Glb.rGameDTime;
 			}
-			if (!isManaOk(rGameDTime)) { break;}
-			costMana(rGameDTime);
+			if (!isManaOk(Glb.rGameDTime)) { break;}
+			costMana(Glb.rGameDTime);
 			yield return null;
 		}
 		stopAction(false);

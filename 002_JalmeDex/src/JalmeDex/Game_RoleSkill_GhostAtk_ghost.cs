@@ -655,7 +655,7 @@ namespace JalmeDex
         /// </summary>
         void getSpriteDir(Vector3 dir)
         {
-            var localPos = (Vector4)Glb<Game_CamMgr>.Inst.rTrans.worldToLocalMatrix * ((Vector4)dir.normalized);
+            var localPos = Glb<Game_CamMgr>.Inst.rTrans.worldToLocalMatrix * ((Vector4)dir.normalized);
             
             if (_body==null) {
                 return;
@@ -864,7 +864,7 @@ namespace JalmeDex
             if (_skill.rwFromItemData!=null) {
 
                 var ieSave = Game_ItemEquip_Save.loadStr(_skill.rwFromItemData[1]);
-                summonRole.setLv(ieSave._lv,(int)ieSave._quality);
+                summonRole.setLv(ieSave._lv,(int)ieSave._quality, 0f);
             }else {
                 summonRole.setLv(_summoner.rLv, _summoner.rQuality, _summoner.rExPower, _summoner.rEquipPower);
             }

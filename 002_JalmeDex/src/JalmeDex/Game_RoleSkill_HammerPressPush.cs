@@ -18,7 +18,7 @@ namespace JalmeDex
 			if (_rateUI == null)
 			{
 				_rateUI = Object.Instantiate(_rateUIPfb.loaded).GetComponent<Ui_Skill_ExNumber>();
-				_rateUI.init(this);
+				_rateUI.init(this, "");
 			}
 		}
 
@@ -121,7 +121,7 @@ namespace JalmeDex
 				endFx();
 				if (_rateUI != null)
 				{
-					_rateUI.numUITo(false);
+					_rateUI.numUITo(false, "");
 				}
 			}
 

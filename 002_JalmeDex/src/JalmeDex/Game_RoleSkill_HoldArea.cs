@@ -193,7 +193,7 @@ namespace JalmeDex
 				yield break;
 			}
 
-			var startPos = _fxPosStart == eChooseTarget.self ? _role.rCenterPos : target.rCenterPos;
+			var startPos = _fxPosStart == eChooseTarget.pick_caster ? _role.rCenterPos : target.rCenterPos;
 			// The first cast bone found on the role overrides the start position chosen by
 			// _fxPosStart.
 			if (_castBone != null && _castBone.Length > 0)

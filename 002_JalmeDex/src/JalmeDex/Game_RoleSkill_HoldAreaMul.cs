@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using Sirenix.OdinInspector;
@@ -139,7 +138,7 @@ namespace JalmeDex{
 			}
 
 			var initPos = _role.rCenterPos;
-			if (_fxPosStart == eChooseTarget.target){
+			if (_fxPosStart == eChooseTarget.pick_target){
 				initPos = target.rCenterPos;
 			}
 			for (int i = 0; i < _castBone.Length; i++){
@@ -245,7 +244,7 @@ namespace JalmeDex{
 				yield return new WaitForSeconds(track.Animation.Duration);
 			}
 
-			stopAction();
+			stopAction(false);
 			
 			if (_reTargetOnEnd && _role.rAi != null){
 				_role.rAi.reTarget();

@@ -50,7 +50,7 @@ namespace JalmeDex
                 }));
             }
 
-            stopAction();
+            stopAction(false);
         }
         
         

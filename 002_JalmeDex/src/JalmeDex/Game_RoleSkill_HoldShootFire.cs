@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using Sirenix.OdinInspector;
@@ -157,7 +156,7 @@ namespace JalmeDex{
             this.fireEvts("done", _role, target, this);
             _role.notify("msg_on_skillEvt", _role, target, this, "done");
             yield return new WaitForSeconds(this.playAniWithEvts(_role, _clipEnd, target));
-            stopAction();
+            stopAction(false);
         }
 
         public override void stopAction(bool isCancel){

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using Sirenix.OdinInspector;
@@ -160,7 +159,7 @@ namespace JalmeDex{
 				yield return new WaitForSeconds(track.Animation.Duration);
 			}
 
-			stopAction();
+			stopAction(false);
 		}
 
 		public override void stopAction(bool isCancel){

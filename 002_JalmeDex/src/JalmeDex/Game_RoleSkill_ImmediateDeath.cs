@@ -72,13 +72,13 @@ namespace JalmeDex
             float time = Ex.getProp(rRunData, eRoleSkillPropType.buff_time);
             foreach (var refBuff in _buff)
             {
-                Buff tmp_buff = target.addBuff(refBuff.loaded, role, this, nPower, time,overlapLv:_addOverLap);
+                Game_RoleBuff tmp_buff = target.addBuff(refBuff.loaded, role, this, nPower, time,exOverLap:_addOverLap);
                 // With the default _dieOverLap of 0, any added buff meets the threshold and kills
                 // at once; raise it to need that many stacked levels.
                 if (tmp_buff.rOverlapLv >= _dieOverLap)
                 {
                     Ex.setProp(target.getFData(), eRolePropType.rtHp, 0);
-                    target.kill(Vector3.up);
+                    target.kill(Vector3.up, eKillType.normal);
                     Game_Event.onRoleKilled(role, target, 0, eDamageType.anyType);
                 }
             }

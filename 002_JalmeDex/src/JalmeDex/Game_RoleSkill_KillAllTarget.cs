@@ -88,7 +88,7 @@ namespace JalmeDex
             // off, so it runs once either way.
             if (_isMonAiCheckCondition)
             {
-                if (!checkUseCondition(null,false,showHint:true))
+                if (!checkUseCondition(null,false,showHit:true))
                 {
                     return false;
                 }
@@ -111,7 +111,7 @@ namespace JalmeDex
             }
             if (!_isMonAiCheckCondition)
             {
-                if (!checkUseCondition(null, false, showHint: true))
+                if (!checkUseCondition(null, false, showHit: true))
                 {
                     return false;
                 }
@@ -188,7 +188,7 @@ namespace JalmeDex
             {
                 // The buff's overlap level is the number of targets minus one, so one kill gives
                 // level 0, and no targets gives -1.
-                _role.addBuff(_buffPfb.loaded, _role, this, 0, 0, overlapLv: _targetList.Count - 1, customData: new object[] { target });
+                _role.addBuff(_buffPfb.loaded, _role, this, 0, 0, exOverLap: _targetList.Count - 1, exData: new object[] { target });
             }
             stopAction(false);
         }

@@ -69,7 +69,7 @@ namespace JalmeDex
             if (target == null)
             {
                 Game_ExFunc.popHintMsg("hint_noTarget",
-                    _role.rHitPos, _role: _role);
+                    _role.rHitPos, role: _role);
                 return false;
             }
 
@@ -203,7 +203,7 @@ namespace JalmeDex
                 _role.addRtHP(drainHp);
                 // The format shows whole numbers with a sign, so 37.6 appears as "+38".
                 Game_ExFunc.popRiseMsgHitHpRestore(drainHp.ToString("+#0;-#0"), _role.rCenterPos,
-                    Vals.Inst._colorAddHp, _role: _role);
+                    Vals.Inst._colorAddHp, role: _role);
             }
 
             float drainMana = targetMana * _drainManaRate;
@@ -211,7 +211,7 @@ namespace JalmeDex
             {
                 _role.addRtMana(drainMana);
                 Game_ExFunc.popRiseMsgHitHpRestore(drainMana.ToString("+#0;-#0"), _role.rCenterPos,
-                    Vals.Inst._colorAddMana, _role: _role);
+                    Vals.Inst._colorAddMana, role: _role);
             }
 
             Game_Event.glbNotify("glbMsg_on_kill", _role, target, this);
@@ -251,7 +251,7 @@ namespace JalmeDex
 
         public override void stopAction(bool isCancel)
         {
-            fireEvts("end", _role, _role: this, msgData: new object[] {isCancel});
+            fireEvts("end", _role, skill: this, exData: new object[] {isCancel});
             _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
     }

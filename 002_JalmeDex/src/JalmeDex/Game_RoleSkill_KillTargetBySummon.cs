@@ -64,7 +64,7 @@ namespace JalmeDex
             if (target == null)
             {
                 Game_ExFunc.popHintMsg("hint_noTarget",
-                    _role.rHitPos, _role: _role);
+                    _role.rHitPos, role: _role);
                 return false;
             }
 
@@ -179,7 +179,7 @@ namespace JalmeDex
             {
                 _role.addRtHP(drainHp);
                 Game_ExFunc.popRiseMsgHitHpRestore(drainHp.ToString("+#0;-#0"), _role.rCenterPos,
-                    Vals.Inst._colorAddHp, _role: _role);
+                    Vals.Inst._colorAddHp, role: _role);
             }
 
             float drainMana = targetMana * _drainManaRate;
@@ -187,7 +187,7 @@ namespace JalmeDex
             {
                 _role.addRtMana(drainMana);
                 Game_ExFunc.popRiseMsgHitHpRestore(drainMana.ToString("+#0;-#0"), _role.rCenterPos,
-                    Vals.Inst._colorAddMana, _role: _role);
+                    Vals.Inst._colorAddMana, role: _role);
             }
 
             // instant kill animation
@@ -208,7 +208,7 @@ namespace JalmeDex
 
         public override void stopAction(bool isCancel)
         {
-            fireEvts("end", _role, _role: this, msgData: new object[] {isCancel});
+            fireEvts("end", _role, skill: this, exData: new object[] {isCancel});
             _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
     }
@@ -266,7 +266,7 @@ namespace JalmeDex
             }
             else
             {
-                fireEvts("ready", _role, _role: this);
+                fireEvts("ready", _role, skill: this);
                 StartCoroutine(_coProcess = coProcess());
             }
 
@@ -280,7 +280,7 @@ namespace JalmeDex
 
         IEnumerator coProcess()
         {
-            fireEvts("run", _role, _role: this);
+            fireEvts("run", _role, skill: this);
             float timeStamp = -1f;
             while (true)
             {
@@ -355,7 +355,7 @@ namespace JalmeDex
             {
                 _role.addRtHP(drainHp);
                 Game_ExFunc.popRiseMsgHitHpRestore(drainHp.ToString("+#0;-#0"), _role.rCenterPos,
-                    Vals.Inst._colorAddHp, _role: _role);
+                    Vals.Inst._colorAddHp, role: _role);
             }
 
             float drainMana = targetMana * _drainManaRate;
@@ -363,7 +363,7 @@ namespace JalmeDex
             {
                 _role.addRtMana(drainMana);
                 Game_ExFunc.popRiseMsgHitHpRestore(drainMana.ToString("+#0;-#0"), _role.rCenterPos,
-                    Vals.Inst._colorAddMana, _role: _role);
+                    Vals.Inst._colorAddMana, role: _role);
             }
 
             // instant kill animation
@@ -391,7 +391,7 @@ namespace JalmeDex
             // skill as idle.
             _coProcess = null;
 
-            fireEvts("end", _role, _role: this, msgData: new object[] {isCancel});
+            fireEvts("end", _role, skill: this, exData: new object[] {isCancel});
             _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
     }

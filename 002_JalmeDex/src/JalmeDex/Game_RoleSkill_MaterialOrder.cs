@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using DG.Tweening.Core;
@@ -708,7 +707,7 @@ namespace JalmeDex
                     Glb<Game_CamMgr>.Inst.hitShake(_hitPlayerShake._time, _hitPlayerShake._power, _hitPlayerShake._shakeRate, _hitPlayerShakeCurve, true);
                     Ex.setProp(_player.getFData(false), eRolePropType.rtHp, 0, false);
                     _player.isCanRevive = false;
-                    _player.kill(Vector3.up * 20);
+                    _player.kill(Vector3.up * 20, eKillType.normal);
                     Game_Event.onRoleKilled(_role, _player, 0);
                 });
             };

@@ -166,7 +166,7 @@ namespace JalmeDex
             while (timeStamp < jumpTime)
             {
                 // Freezing or death ends the jump in place, and no landing area is made.
-                if (_role == null || _role.rFreezeStatus != eRoleFreezeType.IceNone || !_role.rIsAlive)
+                if (_role == null || _role.rFreezeStatus != eRoleFreezeType.none || !_role.rIsAlive)
                 {
                     _coJump = null;
                     yield break;

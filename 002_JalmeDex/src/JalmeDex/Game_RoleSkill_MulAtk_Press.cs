@@ -85,7 +85,7 @@ namespace JalmeDex
             _role.notify("msg_on_skillEvt", _role, target, this, "run");
             // The strike re-picks the closest opposing role instead of keeping the original
             // target.
-            target = getRole_closest(_role.rTrans.position, Game_ExFunc.getOppositeLayerE(_role));
+            target = Game_ExFunc.getRole_closest(_role.rTrans.position, Game_ExFunc.getOppositeLayerE(_role));
             if (_clipEnd.isNotNull())
             {
                 var rTime = playAniWithEvts(_role, _clipEnd, target, evt =>
@@ -103,7 +103,7 @@ namespace JalmeDex
         {
             // Normal ends close the number with endNumFx, so only a cancel hides it here.
             if (isCancel && _rateUI != null)
-                _rateUI.numUITo(false);
+                _rateUI.numUITo(false, "");
 
             base.stopAction(isCancel);
         }

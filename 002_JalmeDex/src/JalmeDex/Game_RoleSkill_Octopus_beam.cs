@@ -437,7 +437,7 @@ namespace JalmeDex
             // Keeps the check width at least 0.1 so a zero or negative _beamSize still finds
             // targets.
             float realSize = Mathf.Max(_beamSize, .1f);
-            List<Game_Role> tList = getTargetListByForward(_role.getOppositeLayerE(), shootPos, realSize,
+            Game_Role[] tList = getTargetListByForward(_role.getOppositeLayerE(), shootPos, realSize,
                 dir, length, true);
             foreach (var it in tList)
             {

@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using UnityEngine;
 using CommonCode;
 using System.Collections.Generic;

@@ -137,7 +137,7 @@ namespace JalmeDex
                 var target = _role.rAi != null ? _role.rAi.rwTarget : null;
                 // AI mode is marked by the first message argument; it needs a target and starts a
                 // coroutine that keeps re-aiming at it.
-                bool aiMode = CommonCode.Ex.getVal(msgData, 0, "") == AI_MODE;
+                bool aiMode = CommonCode.Ex.getVal(msgData, 0, "") == "AIMode";
                 if (!checkUseCondition(target, aiMode))
                 {
                     return false;
@@ -200,7 +200,7 @@ namespace JalmeDex
                 lastDir.y = 0f;
                 lastDir = lastDir.normalized;
                 
-                fireEvts("msg_setSkillData", skill: this, msgData: lastDir);
+                fireEvts("msg_setSkillData", null, null, this, lastDir);
                 yield return new WaitForSeconds(0.05f);
             }
         }

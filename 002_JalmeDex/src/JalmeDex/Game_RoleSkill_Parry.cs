@@ -51,6 +51,19 @@ namespace JalmeDex
             return true;
         }
 
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            if (getFormType() != eRoleSkill_FormType.none)
+            {
+                return _role.action(this, null);
+            }
+
+            if (!isKeyDown)
+                return false;
+            Game_Role target = _role.rAi != null ? _role.rAi.rwTarget : null;
+            return _role.action(this, target);
+        }
+
         public override IEnumerator coAction(Game_Role target)
         {
             // Cooldown and mana are paid when the action starts, even if the parry is interrupted

@@ -42,6 +42,18 @@ namespace JalmeDex
         }
 
         /// <summary>
+        /// Called with the role's message (name, caster, target, ...); on a passed rate roll the
+        /// _fireEvt events fire on the message's target.
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            if (!checkRate())
+                return false;
+            fireEvts(_fireEvt, _role, CommonCode.Ex.getVal<Game_Role>(msgData, 2, null), this, msgData);
+            return true;
+        }
+
+        /// <summary>
         /// A rate of 0 or less always passes. Otherwise the chance is _rate + power ×
         /// _addPowerRate; for example 0.2 + 1 × 0.1 gives 30%.
         /// </summary>

@@ -88,13 +88,13 @@ namespace JalmeDex
 						{
 							// Reverting calls the setter again with the name only, without
 							// _exPower. Then HP-neutral stats are recalculated.
-							summon.setSpSkill(_skillPfb.rResName);
+							summon.setSpSkill(_skillPfb.rResName, null);
 						}
 						else
 						{
-							summon.setPassiveSkill(_skillPfb.rResName);
+							summon.setPassiveSkill(_skillPfb.rResName, null);
 						}
-						summon.reCalRoleData(changeHP: false);
+						summon.reCalRoleData(false);
 					}
 				}
 				_summonList.Clear();
@@ -150,7 +150,7 @@ namespace JalmeDex
 			{
 				target.setPassiveSkill(_skillPfb.rResName, _skillPfb.rResName, null, _exPower);
 			}
-			target.reCalRoleData(changeHP: false);
+			target.reCalRoleData(false);
 		}
 
 		private bool CheckBanRole(Game_Role role)

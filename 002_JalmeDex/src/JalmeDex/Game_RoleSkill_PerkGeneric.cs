@@ -104,7 +104,7 @@ namespace JalmeDex
 			{
 				// Role checks that choose "my" are applied to the caster. All others are applied
 				// to the target.
-				if (iGame_ConditionCheck_Role.IChooseRole() == eChooseRoleType.my)
+				if (iGame_ConditionCheck_Role.IChooseRole() == eRoleCheck.caster_is_self)
 				{
 					if (_casterConditionList == null)
 					{
@@ -429,7 +429,7 @@ namespace JalmeDex
 
 		private bool checkHitExtraInfo(stHitExtraInfo info)
 		{
-			if (_fatalCondition == eFatalState._none)
+			if (_fatalCondition == eFatalState.whatever)
 			{
 				return true;
 			}
@@ -443,7 +443,7 @@ namespace JalmeDex
 			{
 				return true;
 			}
-			return skill.rSkillType == eRoleSkillType.passive || rSkillType == eRoleSkillType.cast;
+			return skill.rSkillType == eRoleSkillType.passvie || rSkillType == eRoleSkillType.cast;
 		}
 
 		private bool checkLimitedTimes()

@@ -93,7 +93,7 @@ namespace JalmeDex
 			_getHit = false;
 			if (CommonCode.Ex.isNotNull(_clip))
 			{
-				TrackEntry trackEntry = _role.changeAni(_clip, isLoop: true, canRepeat: true);
+				TrackEntry trackEntry = _role.changeAni(_clip, isLoop: true);
 				fireEvts("run", _role, target, this);
 				_role.notify("msg_on_skillEvt", _role, target, this, "run");
 				// The buffs are reapplied on every Spine event of the looping track, using the
@@ -116,7 +116,7 @@ namespace JalmeDex
 		public override void stopAction(bool isCancel)
 		{
 			_getHit = true;
-			cdReset(forceTime: true);
+			cdReset(false);
 			RefGameObject[] addBuffs = _addBuffs;
 			foreach (RefGameObject refGameObject in addBuffs)
 			{

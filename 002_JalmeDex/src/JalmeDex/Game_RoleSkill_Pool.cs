@@ -97,7 +97,7 @@ namespace JalmeDex
 				// Pressing the key while running stops the skill instead of restarting it.
 				if (_coProcess != null)
 				{
-					stopAction();
+					stopAction(false);
 				}
 				else
 				{
@@ -126,7 +126,7 @@ namespace JalmeDex
 				transform.localEulerAngles = Vector3.zero;
 				Vector3 vector = CommonCode.Ex.rotateY(Vector3.back, 45f - num * (float)i) * _hintDisToRole;
 				transform.position = base.transform.position + vector;
-				gameObject.to(visible: false);
+				gameObject.to(false);
 				_fxHintList.Add(gameObject);
 			}
 		}
@@ -167,7 +167,7 @@ namespace JalmeDex
 				// at scale 2 ticks every 0.5 s.
 				timeStamp = _timeInv / getAniScale();
 			}
-			stopAction();
+			stopAction(false);
 		}
 
 		public override void stopAction(bool isCancel)
@@ -195,11 +195,11 @@ namespace JalmeDex
 				{
 					if (i < num)
 					{
-						_fxHintList[i].to(visible: true);
+						_fxHintList[i].to(true);
 					}
 					else
 					{
-						_fxHintList[i].to(visible: false);
+						_fxHintList[i].to(false);
 					}
 				}
 				_lastShowCount = num;

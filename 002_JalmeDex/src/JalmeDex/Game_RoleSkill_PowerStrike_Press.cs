@@ -83,7 +83,7 @@ namespace JalmeDex
 					fire_full_event = true;
 					fireEvts(_fire_full_event, _role, target, this);
 				}
-				move(allowCancel: false);
+				move(false);
 				_readyGroundFx.rTrans.localScale = Vector3.one * radiusCurrent;
 				_readyGroundFx.rTrans.position = _role.rTrans.position;
 				_readyHandFx.rTrans.position = _role.getBonePos("shou_zou");
@@ -107,7 +107,7 @@ namespace JalmeDex
 				});
 				yield return new WaitForSeconds(aniTime);
 			}
-			stopAction();
+			stopAction(false);
 		}
 
 		public override void stopAction(bool isCancel)

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CommonCode;
-using tk2dRuntime;
 using UnityEngine;
 
 namespace JalmeDex

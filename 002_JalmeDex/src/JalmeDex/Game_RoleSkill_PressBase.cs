@@ -104,7 +104,7 @@ namespace JalmeDex
                             if (rSkillDirCtrl)
                             {
                                 //is aimode
-                                bool isAIMode = msgData.getVal<string>(0) == "AIMode";
+                                bool isAIMode = msgData.getVal<string>(0, "") == "AIMode";
                                 //use condition, specially for direction skill
                                 if (checkUseCondition(aTarget, isAIMode) == false)
                                 {
@@ -113,7 +113,7 @@ namespace JalmeDex
                                 //not direction ctrl skill
                                 if (isAIMode)
                                 {
-                                    if(msgData.getVal<string>(1) != "NoTarget" && aTarget == null)
+                                    if(msgData.getVal<string>(1, "") != "NoTarget" && aTarget == null)
                                     {
                                         return false;
                                     }
@@ -178,7 +178,7 @@ namespace JalmeDex
         {
             // Direction input is ignored until openInput has run inside coAction, and only for
             // skills that use direction control.
-            if (rawData.getVal<string>(0).Equals("msg_setSkillData"))
+            if (rawData.getVal<string>(0, "").Equals("msg_setSkillData"))
             {
                 if (_openInput == false)
                 {

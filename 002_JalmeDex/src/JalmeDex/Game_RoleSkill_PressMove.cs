@@ -81,7 +81,7 @@ namespace JalmeDex
                 //
                 Game_Role aTarget = _role.rAi != null ? _role.rAi.rwTarget : null;
                 //
-                if (msgData.getVal<string>(0) == "AIMode")
+                if (msgData.getVal<string>(0, "") == "AIMode")
                 {
                     if (aTarget == null)
                     {

@@ -38,14 +38,14 @@ namespace JalmeDex
             Game_Role_Property[] rd = _role.rRunData;
 
             //remove value
-            Ex.mod(rd, bd, eOp.add, _fromProp, _changeVal, isBase: true, syncRole: _role);
+            Ex.mod(rd, bd, eOp.add, _fromProp, _changeVal, isActive: false, role: _role);
             _changeVal = 0;
             //base value
             float fromVal = Ex.getProp(bd, _fromProp, _role);
             //
             _changeVal = fromVal * _fromRate;
             //add value
-            Ex.mod(rd, bd, eOp.add, _fromProp, _changeVal, isBase: false, syncRole: _role);
+            Ex.mod(rd, bd, eOp.add, _fromProp, _changeVal, isActive: true, role: _role);
 
             //border sync
             _glbBuffMod[0]._tag = _buffMod._tag;

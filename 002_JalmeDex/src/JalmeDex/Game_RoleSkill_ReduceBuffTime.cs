@@ -35,6 +35,26 @@ namespace JalmeDex
             return false;
         }
 
+        /// <summary>
+        /// Shortens the time left of every buff whose tag matches _affectBuffTag on the picked role
+        /// of the message (caster or target); with _useDTime the reduction is per second.
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            Game_Role role = CommonCode.Ex.getVal<Game_Role>(msgData, _pickRole == eChooseTarget.pick_caster ? 1 : 2, null);
+            if (role == null || !role.rIsAlive)
+                return false;
+            float reduce = _useDTime ? _reduceTime * Glb.rGameDTime : _reduceTime;
+            foreach (System.Collections.DictionaryEntry one in role.getBuffs())
+            {
+                var buff = one.Value as Game_RoleBuff;
+                if (buff == null || !buff.rBuffTag.hasMatchWords(_affectBuffTag))
+                    continue;
+                buff.wTimeLeft = Mathf.Max(0f, buff.rTimeLeft - reduce);
+            }
+            return true;
+        }
+
         
 
         #endregion

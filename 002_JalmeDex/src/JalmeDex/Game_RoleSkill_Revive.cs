@@ -197,7 +197,7 @@ namespace JalmeDex
             {
                 GameObject.Instantiate(_fxRiseFail.loaded, _role.rTrans.position, Quaternion.identity);
                 stopAction(false);
-                _role.kill();
+                _role.kill(Vector3.up, eKillType.normal);
                 yield break;
             }
             

@@ -310,7 +310,7 @@ namespace JalmeDex
 		{
 			System.Func<Game_Role, bool> filterCheck = (hitOne) => 
 			{
-				if(hitOne == null || !hitOne.rIsAlive || hitOne.rFreezeStatus != eRoleFreezeStatus.normal)
+				if(hitOne == null || !hitOne.rIsAlive || hitOne.rFreezeStatus != eRoleFreezeType.none)
 					return false;
 
 				return true;

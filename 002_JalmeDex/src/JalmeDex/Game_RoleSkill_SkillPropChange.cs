@@ -105,7 +105,7 @@ namespace JalmeDex
                 Game_Role otherRole = null;
                 if (data.Length >= 3)
                 {
-                    otherRole = CommonCode.Ex.getVal<Game_Role>(data, 2);
+                    otherRole = CommonCode.Ex.getVal<Game_Role>(data, 2, null);
                 }
 
                 for (int i = 0; i < _conditionCheckRoleList.Length; ++i)

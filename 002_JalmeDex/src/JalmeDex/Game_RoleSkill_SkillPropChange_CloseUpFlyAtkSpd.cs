@@ -20,7 +20,7 @@ namespace JalmeDex
         public override int getOverlap(params object[] data)
         {
             int resPower = 0;
-            Game_Role closestRole = getRole_closest(_role.rTrans.position, Game_ExFunc.getOppositeLayerE(_role));
+            Game_Role closestRole = Game_ExFunc.getRole_closest(_role.rTrans.position, Game_ExFunc.getOppositeLayerE(_role));
             if(closestRole == null)
             {
                 return resPower;

@@ -14,7 +14,7 @@ namespace JalmeDex
             {
                 return false;
             }
-            Game_Role target = CommonCode.Ex.getVal<Game_Role>(data, 2);
+            Game_Role target = CommonCode.Ex.getVal<Game_Role>(data, 2, null);
             if (target == null)
             {
                 return false;

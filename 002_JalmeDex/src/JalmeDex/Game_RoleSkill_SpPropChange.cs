@@ -48,7 +48,7 @@ namespace JalmeDex
 
             foreach (var one in list)
             {
-                if (one.IChooseRole() == eTempRole.T1)
+                if (one.IChooseRole() == eRoleCheck.caster_is_self)
                 {
                     if (_casterConditionList == null)
                         _casterConditionList = new List<IGame_ConditionCheck_Role>(3);

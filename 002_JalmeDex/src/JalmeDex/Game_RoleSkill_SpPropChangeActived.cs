@@ -44,7 +44,7 @@ namespace JalmeDex
         /// </summary>
         public override bool canUse()
         {
-            if (_formType != eSkillFormType.same)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 return true;
             }
@@ -60,7 +60,7 @@ namespace JalmeDex
         }
         public override bool use(bool isKeyDown = true, params object[] msgData)
         {
-            if (_formType != eSkillFormType.same)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null))
                     return false;

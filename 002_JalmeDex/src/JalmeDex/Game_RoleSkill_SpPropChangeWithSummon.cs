@@ -60,8 +60,8 @@ namespace JalmeDex
         /// </summary>
         private void SetProp(Game_Role caster, Game_Role target, Game_RolePropChange changeCfg, float power)
         {
-            Game_Role fromRoleRt = changeCfg._fromRole == eTempRole.T1 ? caster : target;
-            Game_Role toRoleRt = changeCfg._toRole == eTempRole.T1 ? caster : target;
+            Game_Role fromRoleRt = changeCfg._fromRole == eChooseTarget.pick_caster ? caster : target;
+            Game_Role toRoleRt = changeCfg._toRole == eChooseTarget.pick_caster ? caster : target;
             if (fromRoleRt == null || toRoleRt == null)
                 return;
 
@@ -74,7 +74,7 @@ namespace JalmeDex
             float fromRawValue = 1f;
             switch (changeCfg._fromType)
             {
-                case eGame_RolePropChange_FromType.val:
+                case eGame_RolePropChange_FromType.curVal:
                     {
                         fromVal = Ex.getProp(fromProps, changeCfg._from, fromRoleRt);
                     }

@@ -75,7 +75,7 @@ namespace JalmeDex
 		{
             // Skills of another form type go straight to the role's action queue with no target
             // and skip the key-down and target checks.
-            if (_formType != eSkillFormType.same)
+            if (getFormType() != eRoleSkill_FormType.none)
             {
                 if (!_role.action(this, null))
                     return false;

@@ -162,7 +162,7 @@ namespace JalmeDex
                     playAniWithEvts(
                         _role,
                         _clipReady,
-                        eventFunc: (key) =>
+                        action: (key) =>
                         {
                             if (key == "jineng")
                             {

@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using Spine;
 using Spine.Unity;
 using System;
@@ -584,8 +583,8 @@ namespace JalmeDex
         {
             if(CommonCode.Ex.getVal<string>(rawData, 0, "").Equals("msg_spSummonNumKill"))
             {
-                var caster = CommonCode.Ex.getVal<Game_Role>(rawData, 1);
-                var target = CommonCode.Ex.getVal<Game_Role>(rawData, 2);
+                var caster = CommonCode.Ex.getVal<Game_Role>(rawData, 1, null);
+                var target = CommonCode.Ex.getVal<Game_Role>(rawData, 2, null);
                 // A kill counts as correct only when the hit minion's index in _summonList equals
                 // _order, so the order is the spawn order, which also fixes each minion's skin
                 // number (index 0 wears skin "1"). A target missing from the list gives -1 and

@@ -629,7 +629,7 @@ namespace JalmeDex
                 // Equipment-granted skills take level and quality from the saved item data;
                 // otherwise the summoner's stats are copied.
                 var save = Game_ItemEquip_Save.loadStr(_skill.rwFromItemData[1]);
-                summonRole.setLv(save._lv, (int)save._quality);
+                summonRole.setLv(save._lv, (int)save._quality, 0f);
             }
             else
             {

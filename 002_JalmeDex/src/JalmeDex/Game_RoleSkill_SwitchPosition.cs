@@ -112,7 +112,7 @@ namespace JalmeDex
             }
             _role.disappear(false);
 
-            _role.changeAni(Ex.ani1_idle);
+            _role.changeAni(_role.getBaseAni(eAniTypeBase.stand));
 
             stopAction();
         }
@@ -124,7 +124,7 @@ namespace JalmeDex
             if (isCancel)
             {
                 _role.disappear(false);
-                _role.changeAni(Ex.ani1_idle);
+                _role.changeAni(_role.getBaseAni(eAniTypeBase.stand));
 
                 var pos = Game_ExFunc.fitOnTerrain(_role.rTrans.position);
             }

@@ -96,7 +96,7 @@ namespace JalmeDex
             if (Ex.isNotNull(_clip) && !_isFirstActive)
             {
                 var tk = _role.changeAni(_clip, false, true);
-                tk.Complete += e => { _role.changeAni(Ex.ani1_idle, true, true); };
+                tk.Complete += e => { _role.changeAni(_role.getBaseAni(eAniTypeBase.stand), true, true); };
             }
 
             if (_isFirstActive)

@@ -77,7 +77,7 @@ namespace JalmeDex
                 return false;
 
             // A first message argument of "AIMode" switches the use condition check into AI mode.
-            if (Ex.getVal<string>(msgData, 0) == "AIMode")
+            if (Ex.getVal<string>(msgData, 0, "") == "AIMode")
             {
                 _aiMode = true;
             }

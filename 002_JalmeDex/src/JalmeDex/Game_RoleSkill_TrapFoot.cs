@@ -160,7 +160,7 @@ namespace JalmeDex
         //--------------------------------------------
         private void moveTarget(Vector3 checkPos)
         {
-            FLOAT radius = rRunData.getProp(eRoleSkillPropType.radius, true);
+            float radius = rRunData.getProp(eRoleSkillPropType.radius, true);
             //
             Func<Game_Role, Boolean> checkFunc = (Game_Role hitOne) =>
             {
@@ -193,7 +193,7 @@ namespace JalmeDex
                 {
                     Vector3 dir = Vector3.forward.rotateY(Random.Range(0f, 360f));
                     dir = dir.normalized;
-                    FLOAT fDis = Random.Range(0.1f, 0.5f);
+                    float fDis = Random.Range(0.1f, 0.5f);
                     Vector3 fPos = centerPos + dir * fDis;
                     hitOne.rTrans.position = fPos;
                     Vector3 flyTarget = fPos.fitOnTerrain();
@@ -227,7 +227,7 @@ namespace JalmeDex
         //--------------------------------------------
         private Boolean checkTrapCondition()
         {
-            Game_RoleSkill_ActiveTrap activeTrap = _role.rMainAttckSkill;
+            Game_RoleSkill activeTrap = _role.rMainAttckSkill;
             if (activeTrap == null)
             {
                 return false;

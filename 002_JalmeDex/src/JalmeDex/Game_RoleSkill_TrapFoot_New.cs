@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using Spine;
 using Spine.Unity;
-using CodeStage.AntiCheatExternal;
 using CommonCode;
 using DG.Tweening;
 

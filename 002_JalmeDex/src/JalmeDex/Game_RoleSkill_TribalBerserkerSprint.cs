@@ -93,7 +93,7 @@ namespace JalmeDex
             if (!this.isPosInRange(target, true,_aiMode))
             {
                 // The hint is throttled by a 3-second time lock so repeated presses don't spam it.
-                if (!Ex.isLocked(OnTimeLock.hint_outOfRange, 3))
+                if (!Ex.isLocked("hint_outOfRange", 3))
                 {
                     Game_ExFunc.popHintMsg("hint_outOfRange", _role.rHitPos, default, default, _role);
                 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Spine;
 using Spine.Unity;
 using CommonCode;
-using CodeStage.AntiCheatExternal;
 using DG.Tweening;
 
 namespace JalmeDex

@@ -139,12 +139,12 @@ namespace JalmeDex
 			setSkillSpd();
 			// The cast position is fixed here and only moves again when _chaseTarget is set; with
 			// cast_self it starts at the caster.
-			Vector3 castPos=_chooseTarget== eChooseTarget.cast_self? _role.rTrans.position: target.rTrans.position;
+			Vector3 castPos=_chooseTarget== eChooseTarget.pick_caster? _role.rTrans.position: target.rTrans.position;
 			_role.faceTo(castPos);
 			Ex.fmod_play(_sndShout, _role);
 			fireEvts("run",_role,target,this);
 			_role.notify("msg_on_skillEvt", _role, target, this, "run");
-			if (isNotNull(_clipStart))
+			if (Ex.isNotNull(_clipStart))
 			{
 				yield return new WaitForSeconds(playAniWithEvts(_role, _clipStart));
 			}
@@ -202,7 +202,7 @@ namespace JalmeDex
 			{
 				if (_chaseTarget)
 				{
-					if (_chooseTarget== eChooseTarget.cast_self)
+					if (_chooseTarget== eChooseTarget.pick_caster)
 					{
 						castPos = _role.rTrans.position;
 					} else if (target != null)
@@ -243,7 +243,7 @@ namespace JalmeDex
 				yield return null;
 			}
 
-			if (isNotNull(_clipStop))
+			if (Ex.isNotNull(_clipStop))
 			{
 				yield return new WaitForSeconds(playAniWithEvts(_role, _clipStop));
 			}

@@ -307,7 +307,7 @@ namespace JalmeDex
 			
 			Game_LightMgr mgr = Glb<Game_LightMgr>.Inst;
 			mgr.changeLightState(cfg._envID, true);
-			mgr.changeFog(cfg._envID);
+			mgr.changeFog(cfg._envID, 2.0f);
 		}
 
 		private void makeFxInPot(RefGameObject pfbFx)

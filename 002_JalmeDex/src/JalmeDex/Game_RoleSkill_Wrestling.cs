@@ -8,7 +8,6 @@ using Spine.Unity;
 using Spine;
 using Sirenix.OdinInspector;
 using JsonFx.Json;
-using JsonFx.Serialization;
 
 namespace JalmeDex
 {

@@ -429,14 +429,14 @@ namespace JalmeDex
             var dirFromCam = holePos - CommonCode.Glb<Game_CamMgr>.Inst.rTrans.position;
             dirFromCam.y = 0;
             var sign = UnityEngine.Random.Range(0, 1f) > 0.5 ? -90 : 90;
-            var randDir = dirFromCam.normalized.rotateY(sign);
+            var randDir = CommonCode.Ex.rotateY(dirFromCam.normalized, sign);
             var checkPos = holePos + randDir * 3;
             if (Game_ExFunc.checkStandPosValid(checkPos))
             {
                 return checkPos;
             }
 
-            randDir = dirFromCam.normalized.rotateY(-sign);
+            randDir = CommonCode.Ex.rotateY(dirFromCam.normalized, -sign);
             checkPos = holePos + randDir * 3;
             if (Game_ExFunc.checkStandPosValid(checkPos))
             {

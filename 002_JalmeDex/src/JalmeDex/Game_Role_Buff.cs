@@ -58,7 +58,7 @@ namespace JalmeDex
                 foreach (var t in tags)
                 {
                     // A tag found in the frozen status value rejects the whole buff.
-                    if (rFinalSpStatus[(int)eRoleSpStatus.frozen]._val.containWords(t))
+                    if (rFinalSpStatus[(int)eRoleSpStatusPropType.ignoreBuffTag]._val.containWords(t))
                     {
                         return null;
                     }
@@ -906,7 +906,7 @@ namespace JalmeDex
             else
             {
                 // Flying movement pauses normal rage decay.
-                if (!rFinalSpStatus[(int)eRoleSpStatus.flyMove]._val.Equals("1"))
+                if (!rFinalSpStatus[(int)eRoleSpStatusPropType.noAngryLostWait]._val.Equals("1"))
                 {
                     if (_angryLostLock > 0)
                     {

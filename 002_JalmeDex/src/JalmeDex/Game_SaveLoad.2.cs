@@ -86,7 +86,7 @@ namespace JalmeDex
                 {
                     Inst.setData(_key_perks, perkId, lv);
 
-                    var hashtable = Inst.getData<Hashtable>(_key_perks);
+                    var hashtable = Inst.getData<Hashtable>(_key_perks, null);
 
                     // Group 0 keeps its own perk table under _key_perks, and rwPerksGroup reads
                     // group 0 from there. After each write, that whole table is copied into
@@ -148,7 +148,7 @@ namespace JalmeDex
 
                         //直接使用期望的技能点数, 计算出剩余属性点数
                         if (Game_Level.rwInst != null && Game_Level.rwInst.rPlayer != null)
-                            Game_Level.rwInst.rPlayer.setPerks(data);
+                            Game_Level.rwInst.rPlayer.setPerks(data, true);
 
                         // This branch is reached when the group holds more perks than
                         // rTotalPerkPoint but no more than role level plus _exPerkMaxCount. The
@@ -170,7 +170,7 @@ namespace JalmeDex
         {
             if (groupID == 0) return getOldDataPerks(groupID);
 
-            return Inst.getData<Hashtable>("key_PerksGroup_" + groupID);
+            return Inst.getData<Hashtable>("key_PerksGroup_" + groupID, null);
         }
 
         public static eWeaponType rwUseWeaponPerk
@@ -207,7 +207,7 @@ namespace JalmeDex
 
         public static Hashtable rWeaponPerkID(int groupID)
         {
-            return Inst.getData<Hashtable>($"_key_WeaponPerksID_{groupID}");
+            return Inst.getData<Hashtable>($"_key_WeaponPerksID_{groupID}", null);
         }
 
         public static void wWeaponPerkID(int groupID, Hashtable value)
@@ -217,7 +217,7 @@ namespace JalmeDex
 
         public static Hashtable getOldDataPerks(int groupID)
         {
-            return Inst.getData<Hashtable>(_key_perks);
+            return Inst.getData<Hashtable>(_key_perks, null);
         }
 
         public static void checkUselessPerks()
@@ -359,7 +359,7 @@ namespace JalmeDex
                         setPerksState();
                     
                     //直接使用期望的技能点数, 计算出剩余属性点数
-                    Game_Level.rwInst.rPlayer.setPerks(perks);
+                    Game_Level.rwInst.rPlayer.setPerks(perks, true);
 
                     //防止暂停可以窃取修复界面,并且直接打开背包偷秘宝
                     var t = Time.timeScale;
@@ -580,7 +580,7 @@ namespace JalmeDex
         //获取临时物品清单
         public static Hashtable getTempItems(string id = "")
         {
-            var ret = Inst.getData<Hashtable>(_key_tempItem + id);
+            var ret = Inst.getData<Hashtable>(_key_tempItem + id, null);
             if (ret == null)
             {
                 // A missing store is created and saved at once, so this never returns null and
@@ -657,7 +657,7 @@ namespace JalmeDex
         //获取隐藏物品清单
         public static Hashtable getHideItems()
         {
-            var ret = Inst.getData<Hashtable>(_key_hideItem);
+            var ret = Inst.getData<Hashtable>(_key_hideItem, null);
             if (ret == null)
             {
                 ret = new Hashtable(128).sync();
@@ -899,7 +899,7 @@ namespace JalmeDex
             if (addVal == 0)
                 return;
 
-            CheckManager.instance.AddCount(global::CheckManager.eCheckType.item, addVal, itemName);
+            CheckManager.instance.AddCount(CheckManager.eCheckType.item, addVal, itemName);
             Check.checkBanItem(itemName, Vals.Inst._exVals._banItemIDList.Split(','));
             
             //背包增加的检查 先把不增加到背包里的事物检查或者走别的逻辑处理了
@@ -1139,7 +1139,7 @@ namespace JalmeDex
 
         public static Hashtable GetPureItems(string key = _key_item)
         {
-            var ret = Inst.getData<Hashtable>(key);
+            var ret = Inst.getData<Hashtable>(key, null);
             if (ret == null)
             {
                 ret = new Hashtable(128).sync();
@@ -1181,7 +1181,7 @@ namespace JalmeDex
 
         public static int getBpGoldRow(string key)
         {
-            return Inst.getData<int>(_key_glbData, "rGoldRow_" + key);
+            return Inst.getData<int>(_key_glbData, "rGoldRow_" + key, 0);
 
         }
 
@@ -1203,7 +1203,7 @@ namespace JalmeDex
 
         public static int getBpGemRow(string key)
         {
-            return Inst.getData<int>(_key_glbData, "rGemRow_" + key);
+            return Inst.getData<int>(_key_glbData, "rGemRow_" + key, 0);
         }
 
         public static void setBpGemRow(ItemGroup group, int val)

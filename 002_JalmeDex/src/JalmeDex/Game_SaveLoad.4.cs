@@ -1,13 +1,11 @@
 using CommonCode;
 using Rewired;
-using Rewired.Data.Mapping;
 using JalmeDex;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using tk2dRuntime.TileMap;
 using Object = UnityEngine.Object;
 using System.Linq;
 using Coffee.UIExtensions;
@@ -218,7 +216,7 @@ namespace JalmeDex
         /// <returns></returns>
         public static int hasItemHint()
         {
-            Hashtable table = Inst.getData<Hashtable>(_key_hintData);
+            Hashtable table = Inst.getData<Hashtable>(_key_hintData, null);
             if (table == null) return 0;
             return table.Count;
         }
@@ -420,7 +418,7 @@ namespace JalmeDex
 
         public static Hashtable getLimitedPackDatas()
         {
-            return Inst.getData<Hashtable>(_key_limited_pack);
+            return Inst.getData<Hashtable>(_key_limited_pack, null);
         }
 
         /// <summary>
@@ -655,7 +653,7 @@ namespace JalmeDex
         {
             get
             {
-                var table = Inst.getData<Hashtable>("rShopSales");
+                var table = Inst.getData<Hashtable>("rShopSales", null);
                 if (table == null)
                 {
                     // An empty table is created and stored on first access, so callers always get

@@ -102,10 +102,10 @@ public static partial class Game_SaveLoad {
 
     public static bool rwIsPublicWelfardCollected {
         get {
-            return Inst.getData(_key_gameActivity_publicWelfard, "isCollected", false);
+            return Inst.getData(_key_GameActivity_publicWelfard, "isCollected", false);
         }
         set {
-            Inst.setData(_key_gameActivity_publicWelfard, "isCollected", value);
+            Inst.setData(_key_GameActivity_publicWelfard, "isCollected", value);
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections.Concurrent;
-using CodeStage.AntiCheatToolkit;
 using Season;
 using System.Text;
 using SCompet;

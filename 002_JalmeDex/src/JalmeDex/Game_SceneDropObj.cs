@@ -46,7 +46,7 @@ namespace JalmeDex
 			Vector3 velocity = Ex.rotateY(Vector3.forward, UnityEngine.Random.Range(0f, 360f));
 			velocity *= UnityEngine.Random.Range(Const._tileSize.x * 0.5f, Const._tileSize.x);
 			Vector3 targetPos = startPos + velocity;
-			targetPos = Game_ExFunc.fitOnTerrainNear(targetPos, topEps: 1f);
+			targetPos = Game_ExFunc.fitOnTerrainNear(targetPos, 1f);
 			targetPos.y += 0.75f;
 
 			// The horizontal move and coDropY both run for delayTime; coDropY overwrites y each

@@ -73,7 +73,7 @@ namespace JalmeDex {
             var enterList = new List<Game_Role>();
             // With checkPlayerTeam only the enemy layer is searched; without it players are
             // searched too.
-            var foundRoles = Game_ExFunc.CheckAreaDirY(transform.position, _radius, 4f, checkPlayerTeam ? eLayer.enemy : eLayer.enemy | eLayer.player, true);
+            var foundRoles = Game_ExFunc.CheckAreaDirY(transform.position, _radius, 4f, checkPlayerTeam ? eLayer.team_1 : eLayer.team_1 | eLayer.team_0, true);
 
             foreach (var role in foundRoles) {
                 if (!defCheckCondition(role)) {

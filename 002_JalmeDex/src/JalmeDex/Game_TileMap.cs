@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
 using System;
-using tk2dRuntime.TileMap;
 using DG.Tweening;
 using YooAsset;
 
@@ -1004,7 +1003,7 @@ namespace JalmeDex
         /// </summary>
         public Game_TileMap_Grid getGrid(int x, int y)
         {
-            if (_data._wh.x.isSafeIndex(x) && _data._wh.y.isSafeIndex(y))
+            if (x >= 0 && x < _data._wh.x && y >= 0 && y < _data._wh.y)
             {
                 return _grids.getVal_XY(x, y, _data._wh.x);
             }

@@ -48,7 +48,7 @@ namespace JalmeDex {
             // first.
             if ((this._activeFrame == Time.frameCount) && ((((int) this._affectTarget) & (1 << role.gameObject.layer)) != 0)) {
                 foreach (RefGameObject obj2 in this._addBuffs) {
-                    role.addBuff(obj2.loaded, rLevelBuffCaster, null, 0, 0f, true, false, eBuffAddGrade.normal, false, null, new object[0]);
+                    role.addBuff(obj2.loaded, rLevelBuffCaster, null, 0, 0f, true, false, 0, false, null, new object[0]);
                 }
             }
         }

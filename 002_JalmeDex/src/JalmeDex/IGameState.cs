@@ -50,21 +50,21 @@ namespace JalmeDex {
 
           // Every prefab is instantiated here as well and counted again, so a freshly loaded
           // prefab adds two instances and two progress steps.
-          o = r.instRes();
+          o = GameObject.Instantiate(r.loaded);
           notifyFunc(o);
         }
 
         // 显示加载进度条
-        Ui_Generic uiLoading = zero.instRef(Vals.Inst._ui_refs._uiLoading.loaded).GetComponent<Ui_Generic>();
+        Ui_LevelLoading uiLoading = GameObject.Instantiate(Vals.Inst._ui_refs._uiLevelLoading.loaded).GetComponent<Ui_LevelLoading>();
         IEnumerator coShowRate = null;
         uiLoading.onMsg("msgProgress", from);
-        uiLoading.ui_show("rc_tongyong");
+        uiLoading.ui_show("rc_tongyong", false);
 
         // 更新当前进度
         coShowRate = coShowLoadedRate(from, to, uiLoading, delegate () {
           coShowRate = null;
         });
-        startCo(coShowRate);
+        Glb.startCo(coShowRate);
 
         if(coShowRate != null) {
           while(coShowRate != null) {

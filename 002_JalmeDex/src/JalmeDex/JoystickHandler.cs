@@ -267,7 +267,7 @@ namespace JalmeDex
 		void MovePlayer(Vector2 dirV)
 		{
 			Game_Role player = Game_Level.rwInst.rPlayer;
-			if (player == null || player.rFreezeStatus != EFreezeStatus.kNull || !player.rIsAlive || !player.rAi.enabled || player.rActionSkill != null)
+			if (player == null || player.rFreezeStatus != eRoleFreezeType.none || !player.rIsAlive || !player.rAi.enabled || player.rActionSkill != null)
 			{
 				return;
 			}

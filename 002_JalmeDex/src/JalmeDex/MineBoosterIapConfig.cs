@@ -18,7 +18,7 @@ namespace JalmeDex
             /// </summary>
             public string rIapId {
                 get {
-                    if (Vals.Inst._versionType._curVersion == versionType.iosCn)
+                    if (Vals.Inst._versionType._curVersion == versionType.CN_IOS)
                     {
                         return _productId.Replace("com.shimmer.", "com.shimmer.cn.");
                     }

@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using Season2;
@@ -157,7 +156,7 @@ namespace JalmeDex
                 Glb<Ui_Battle>.Inst.gameObject.to(true);
                 Glb<Ui_Battle>.Inst.slowUpdate();
             }
-            Game_ExFunc.showCtrlHint();
+            Game_ExFunc.showCtrlHint(null);
             Glb<Ui_Battle>.Inst.gameObject.to(false);
             Game_ExFunc.cancelTimeCtrl();
             // Near-zero time scale pauses play while the activity screen is shown again.
@@ -189,7 +188,7 @@ namespace JalmeDex
                     uiLoad = GameObject.Instantiate(Vals.Inst._ui_refs._uiLevelLoading.loaded).GetComponent<Ui_LevelLoading>();
                     Glb.gcReg(uiLoad.gameObject);
                     uiLoad.ui_init(1001, false);
-                    uiLoad.ui_show("rc_tongyong");
+                    uiLoad.ui_show("rc_tongyong", false);
                 });
                 yield return new WaitForSeconds(1);
             }
@@ -228,7 +227,7 @@ namespace JalmeDex
             // passed here.
             if (uiLoad != null)
             {
-                CommonCode.Ex.delayCallAbsLite(uiLoad.ui_show("tc_tongyong"), () =>
+                CommonCode.Ex.delayCallAbsLite(uiLoad.ui_show("tc_tongyong", false), () =>
                 {
                     if (uiLoad != null)
                     {

@@ -35,15 +35,15 @@ namespace JalmeDex
             // freeze, then a specific freeze type. A missing caster fails each mode.
             if (_allFreezeCaster)
             {
-                if (caster == null || caster.rFreezeStatus == eRoleFreezeType.no)
+                if (caster == null || caster.rFreezeStatus == eRoleFreezeType.none)
                     return false;
             }
             else if (_notFreezeCaster)
             {
-                if (caster == null || caster.rFreezeStatus != eRoleFreezeType.no)
+                if (caster == null || caster.rFreezeStatus != eRoleFreezeType.none)
                     return false;
             }
-            else if (_casterFreeze != eRoleFreezeType.no)
+            else if (_casterFreeze != eRoleFreezeType.none)
             {
                 if (caster == null)
                     return false;
@@ -59,17 +59,17 @@ namespace JalmeDex
             {
                 if (target == null)
                     return false;
-                if (target.rFreezeStatus == eRoleFreezeType.no)
+                if (target.rFreezeStatus == eRoleFreezeType.none)
                     return false;
             }
             else if (_notFreezeTarget)
             {
                 if (target == null)
                     return false;
-                if (target.rFreezeStatus != eRoleFreezeType.no)
+                if (target.rFreezeStatus != eRoleFreezeType.none)
                     return false;
             }
-            else if (_targetFreeze != eRoleFreezeType.no)
+            else if (_targetFreeze != eRoleFreezeType.none)
             {
                 if (target == null)
                     return false;

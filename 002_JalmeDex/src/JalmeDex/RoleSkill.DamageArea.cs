@@ -233,7 +233,7 @@ namespace JalmeDex {
                 _role.rAi.reTarget(this);
             }
 
-            Vector3 hitPos = _chooseTarget == eChooseTarget.pick_self ? _role.rTrans.position : target.rTrans.position;
+            Vector3 hitPos = _chooseTarget == eChooseTarget.pick_caster ? _role.rTrans.position : target.rTrans.position;
             hitPos = Game_ExFunc.fitOnTerrain(hitPos);
 
             if (_fxPfb.loaded != null) {
@@ -270,7 +270,7 @@ namespace JalmeDex {
 
             while (_keepAction) {
                 if (_chaseTarget) {
-                    if (_chooseTarget == eChooseTarget.pick_self) {
+                    if (_chooseTarget == eChooseTarget.pick_caster) {
                         hitPos = _role.rTrans.position;
                     } else {
                         if (target != null) {

@@ -120,10 +120,10 @@ namespace JalmeDex
         /// </summary>
         object[] ChangeAoeListCount(params object[] exData)
         {
-            var role = CommonCode.Ex.getValT<Game_Role>(exData, 1);
-            int listCount = CommonCode.Ex.getVal<int>(exData, 2);
+            var role = CommonCode.Ex.getVal<Game_Role>(exData, 1, null);
+            int listCount = CommonCode.Ex.getVal<int>(exData, 2, 0);
 
-            if (CommonCode.Ex.isNull(role))
+            if (role == null)
             {
                 return exData;
             }
@@ -134,7 +134,7 @@ namespace JalmeDex
                 target = _skill.rCurTarget_logic;
             }
 
-            if (CommonCode.Ex.isNull(target))
+            if (target == null)
             {
                 return exData;
             }

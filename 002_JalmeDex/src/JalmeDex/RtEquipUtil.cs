@@ -188,8 +188,8 @@ namespace JalmeDex
                 //随机出来的属性
                 foreach (var rand in itemSave.getRandProps())
                 {
-                    string key = rand.getVal<string>(1);
-                    string curRandPid = rand.getVal<string>(0);
+                    string key = rand.getVal<string>(1, "");
+                    string curRandPid = rand.getVal<string>(0, "");
                     Data_ItemRandProp randProp = Vals.Inst.getItemRandProp(curRandPid);
                     
                     if (randProp == null)
@@ -200,13 +200,13 @@ namespace JalmeDex
 
                     // Entries whose key is not a known property, or whose third field is "mul",
                     // are skipped in this pass.
-                    if (!TryGetRolePropType(key,out var type) || rand.getVal<string>(2) == "mul")
+                    if (!TryGetRolePropType(key,out var type) || rand.getVal<string>(2, "") == "mul")
                     {
                         continue;
                     }
                     
                     //值是保底开始到随机结束 保持一致 没有6的简单优化
-                    float cRtev = rand.getVal<float>(5);
+                    float cRtev = rand.getVal<float>(5, 0f);
                     // A roll ratio above 1 is reported through the cheat analytics channel but
                     // still applied.
                     if (cRtev > 1)
@@ -214,7 +214,7 @@ namespace JalmeDex
                         Game_ExFunc.sendGaCheat(Game_SaveLoad.rwRoleId + "_" + cRtev.ToString(), "randProps");
                     }
                             
-                    var curV = randProp.getRateVal(cRtev, rand.getVal<int>(4));
+                    var curV = randProp.getRateVal(cRtev, rand.getVal<int>(4, 0));
                     float randPropMul = CalPlayerItemRandPMul(role, equip.rEquipType,curRandPid);
                     curV *= randPropMul;
                     // Random rolls are always added, whatever op the roll data carries, after the

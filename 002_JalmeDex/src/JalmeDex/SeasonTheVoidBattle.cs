@@ -261,10 +261,10 @@ namespace JalmeDex
                 // playAnimation returns the clip duration, so each wait lasts exactly one play of
                 // the clip.
                 yield return new WaitForSeconds(playAnimation(_shenti, "rc_luodi"));
-                var skill = _shenti.setTempBaseSkill(Vals_SeasonBoss_3.Inst._firstAreaSkill.loaded);
+                var skill = _shenti.setTempBaseSkill(Vals_SeasonBoss_3.Inst._firstAreaSkill.loaded, true);
                 if (skill != null)
                 {
-                    skill.use(_player);
+                    skill.use(true, _player);
                 }
                 yield return new WaitForSeconds(playAnimation(_shenti, "rc_houjiao", "houjiao",
                     () =>
@@ -304,10 +304,10 @@ namespace JalmeDex
             else
             {
                 _shenti.rTrans.position = enterPos + Vals_SeasonBoss_3.Inst._shentiRelativePlayerPos;
-                var skill = _shenti.setTempBaseSkill(Vals_SeasonBoss_3.Inst._firstAreaSkill.loaded);
+                var skill = _shenti.setTempBaseSkill(Vals_SeasonBoss_3.Inst._firstAreaSkill.loaded, true);
                 if (skill != null)
                 {
-                    skill.use(_player);
+                    skill.use(true, _player);
                 }
                 _shou.rTrans.position = stopPos;
                 _shou.rTrans.localScale = _shouInitScale;
@@ -404,10 +404,10 @@ namespace JalmeDex
             
             secondArea.selfEnd();
             
-            var skill = _shenti.setTempBaseSkill(Vals_SeasonBoss_3.Inst._secondAreaSkill.loaded);
+            var skill = _shenti.setTempBaseSkill(Vals_SeasonBoss_3.Inst._secondAreaSkill.loaded, true);
             if (skill != null)
             {
-                skill.use(_player);
+                skill.use(true, _player);
             }
 
             time = playAnimation(_shenti, "rc_houjiao", null, ()=>

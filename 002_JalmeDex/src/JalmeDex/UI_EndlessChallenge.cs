@@ -83,7 +83,7 @@ namespace JalmeDex
                 //增加海神祭相关        
                 if (Game_SaveLoad.rwPrivilegePackageSeasonLevelLv >= 1)
                 {
-                    int addCount = (int)PrivilegePackageIapConfig.instance.GetSeasonLevelPackageData(DataNet.eSeasonPackageType.Value_1)._value;
+                    int addCount = (int)PrivilegePackageIapConfig.instance.GetSeasonLevelPackageData(1)._value;
                     count += addCount;
                     leftTimes += addCount; 
                 }
@@ -93,7 +93,7 @@ namespace JalmeDex
                 {
                     count += freeData._count;
                 }
-                textSet(_textFreeCount, string.Format("({0}/{1})", leftTimes, count));
+                Ex.textSet(_textFreeCount, string.Format("({0}/{1})", leftTimes, count));
                 _textFreeCount.MyBestFit();
             }
             _btnGo.gameObject.SetActive(!isFreeTimes);
@@ -133,8 +133,8 @@ namespace JalmeDex
         public void RefreshCost()
         {
             //刷新拥有的货币数
-            textSet(_textGold, Game_SaveLoad.rwGold.toKMBStr());
-            textSet(_textGem, Game_SaveLoad.rwGem.toKMBStr());
+            Ex.textSet(_textGold, Game_SaveLoad.rwGold.toKMBStr());
+            Ex.textSet(_textGem, Game_SaveLoad.rwGem.toKMBStr());
         }
 
         public void RefreshData()
@@ -168,7 +168,7 @@ namespace JalmeDex
                 _cardList[cardCount].gameObject.SetActive(true);
                 _cardList[cardCount].sprite = icon;
                 var uiText = _cardList[cardCount].uiText("textNum");
-                textSet(uiText, string.Format("X{0}", cardConut));
+                Ex.textSet(uiText, string.Format("X{0}", cardConut));
                 uiText.MyBestFit();
                 cardCount++;
             }
@@ -562,11 +562,11 @@ namespace JalmeDex
             WelfareActivity_Data data = Vals_GameActivity.Inst.rWelfareActivityCfg._data.find(val => val.rType == eWelfareActivityType.endlessLevelEventGoldDerate);
             if (Vals_GameActivity.Inst.rWelfareActivityCfg.rIsStartingActivity && data != null)
             {
-                textSet(_textDiscount, string.Format("-{0}%", data._count));
+                Ex.textSet(_textDiscount, string.Format("-{0}%", data._count));
             }
             else
             {
-                textSet(_textDiscount, "");
+                Ex.textSet(_textDiscount, "");
             }
             _cost.gameObject.SetActive(true);
         }
@@ -622,7 +622,7 @@ namespace JalmeDex
                 //海神祭 购买一次增加一些挑战无尽免费次数
                 if (Game_SaveLoad.rwPrivilegePackageSeasonLevelLv >= 1)
                 {
-                    int addCount = (int)PrivilegePackageIapConfig.instance.GetSeasonLevelPackageData(DataNet.eSeasonPackageType.Value_1)._value;
+                    int addCount = (int)PrivilegePackageIapConfig.instance.GetSeasonLevelPackageData(1)._value;
                     leftTimes -= addCount;
                 }
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CommonCode;
 using DG.Tweening;
-using I2.Loc;
 using Rewired;
 using Season2;
 using Season3;
@@ -12,7 +11,6 @@ using Season4;
 using Season6;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Experimental.Rendering.WroUtils;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

@@ -1187,7 +1187,7 @@ namespace JalmeDex {
                                 continue;
                             int max =  _randProp.getRateValI(_beyondLimitRate, _color);
                             int maxVal =  _randProp.getRateValI(1, _color);
-                            int tMax = Vals.Inst.getItemRandProp(propName)._valRange[_color]._max;
+                            int tMax = (int)Vals.Inst.getItemRandProp(propName)._valRange[_color]._max;
                             // Skill property descriptions hold "(a b)" groups; each becomes a + b
                             // × value, computed at the stored rate and at rate 1, and equal
                             // formatted text sets the maximum-roll flag.

@@ -172,7 +172,7 @@ namespace JalmeDex
             {
                 // Builds a preview equipment item with an empty suit name and no random
                 // properties, so the popup shows only base stats.
-                string[] array = item.itemID.genNewEquip((int)item.lv, (eItemQuality)item.quality).toItemData();
+                string[] array = Game_ItemEquip.genNewEquip(item.itemID, (int)item.lv, (eItemQuality)item.quality).toItemData();
                 Game_ItemEquip_Save game_ItemEquip_Save = Game_ItemEquip_Save.loadStr(array[1]);
                 game_ItemEquip_Save._suitName = "";
                 game_ItemEquip_Save._randProps = new Dictionary<string, object[]>();
@@ -181,7 +181,7 @@ namespace JalmeDex
                 Game_Cell descView = _descView;
                 // A left-track slot opens its popup with side 0 and a right-track slot with side
                 // 1. The previous popup is destroyed only when a different one is returned.
-                _descView = Game_ExFunc.popItemDesc(equipData, "shop", null, popForce: true, isLeft ? 0 : 1);
+                _descView = Game_ExFunc.popItemDesc(equipData, "shop", null, true, isLeft ? 0 : 1);
                 if (descView != _descView && descView != null)
                 {
                     descView.gameObject.safeDestory();
@@ -192,7 +192,7 @@ namespace JalmeDex
                 string runeData = Game_ItemRune.genNewRune(item.itemID, (int)item.lv);
                 Game_Cell runeDescView = _descView;
                 bool runeIsLeft = _isLeft;
-                _descView = Game_ExFunc.popItemDesc(runeData, "shop", null, popForce: true, runeIsLeft ? 0 : 1);
+                _descView = Game_ExFunc.popItemDesc(runeData, "shop", null, true, runeIsLeft ? 0 : 1);
                 if (runeDescView != _descView && runeDescView != null)
                 {
                     runeDescView.gameObject.safeDestory();
@@ -202,7 +202,7 @@ namespace JalmeDex
             {
                 Game_Cell itemDescView = _descView;
                 bool itemIsLeft = _isLeft;
-                _descView = Game_ExFunc.popItemDesc(item.itemID, "shop", null, popForce: true, itemIsLeft ? 0 : 1);
+                _descView = Game_ExFunc.popItemDesc(item.itemID, "shop", null, true, itemIsLeft ? 0 : 1);
                 if (itemDescView != _descView && itemDescView != null)
                 {
                     itemDescView.gameObject.safeDestory();

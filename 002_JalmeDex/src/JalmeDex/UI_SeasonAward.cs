@@ -350,7 +350,7 @@ namespace JalmeDex
                             }
                         }
                     }
-                    else if (cfg2.rType == Game_ItemType.BouncePack)
+                    else if (cfg2.rType == eItemType.goods)
                     {
                         var itemGo = Instantiate(_item, _item.transform.parent);
                         itemGo.gameObject.SetActive(true);
@@ -372,7 +372,7 @@ namespace JalmeDex
             }
 
             // Everything granted above is saved once, and Hide saves again on close.
-            Game_SaveLoad.save(included: false);
+            Game_SaveLoad.save(false);
 
 
             yield return 0;

@@ -201,7 +201,7 @@ namespace JalmeDex
                 if (strs.Length < 1 || strs[0].isNull())
                 {
                     var s = $"{Vals.Inst.getRuneTagName("all")}";
-                    sb.Append(Mgr_Local.local(s));
+                    sb.Append(CommonCode.Ex.local(s));
                 }
                 else
                 {
@@ -212,7 +212,7 @@ namespace JalmeDex
 
                         var type = strs[i];
                         var s = $"{Vals.Inst.getRuneTagName(type)}";
-                        sb.Append(Mgr_Local.local(s));
+                        sb.Append(CommonCode.Ex.local(s));
                     }
                 }
 

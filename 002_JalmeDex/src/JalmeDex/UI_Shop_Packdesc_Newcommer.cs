@@ -51,7 +51,7 @@ namespace JalmeDex
                     _itemList[i].uiImage("icon").SetNativeSize();
                     _itemList[i].uiText("num").textSet(packData._items[i].num.ToString());
                     // Coin rows use the generic coin description rather than the amount.
-                    strItem += Mgr_Local.local("coin")  + ":" + Mgr_Local.local("ui_coinDesc");
+                    strItem += CommonCode.Ex.local("coin")  + ":" + CommonCode.Ex.local("ui_coinDesc");
                 }
                 else if (packData._items[i].rwType == Game_CompositeItem.eCompositeItem.item)
                 {
@@ -59,12 +59,12 @@ namespace JalmeDex
                     _itemList[i].uiImage("icon").sprite = item.rIcon;
                     _itemList[i].uiImage("icon").SetNativeSize();
                     _itemList[i].uiText("num").textSet(packData._items[i].num.ToString());
-                    strItem += Mgr_Local.local(item.rGameName) + ":" + Mgr_Local.local(item.rDesc);
+                    strItem += CommonCode.Ex.local(item.rGameName) + ":" + CommonCode.Ex.local(item.rDesc);
                 }
                 else if (packData._items[i].rwType == Game_CompositeItem.eCompositeItem.roleLv)
                 {
-                    _itemList[i].uiText("num").textSet(string.Format(Mgr_Local.local("ui_roleLv_awardTitle"), packData._items[i].num));
-                    strItem += string.Format(Mgr_Local.local("ui_roleLv_awardTitle"), packData._items[i].num);
+                    _itemList[i].uiText("num").textSet(string.Format(CommonCode.Ex.local("ui_roleLv_awardTitle"), packData._items[i].num));
+                    strItem += string.Format(CommonCode.Ex.local("ui_roleLv_awardTitle"), packData._items[i].num);
                 }
 
                 // Adds a newline between entries, but not after the last one.

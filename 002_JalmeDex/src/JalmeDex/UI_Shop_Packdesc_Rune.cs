@@ -170,7 +170,7 @@ namespace JalmeDex
                 int currExp = 0;
                 _runeLv.textSet($"Lv{lv}", LangPack.rFontL);
                 object[] alv = Vals.Inst.getRuneUpgradeInfo(lv, currExp, 0, rune.rIsRuneforced);
-                _runeExp.fillAmount = alv.getVal<float>(2);
+                _runeExp.fillAmount = alv.getVal<float>(2, 0f);
                 StringBuilder sb = new StringBuilder();
                 string[] types = rune.rRuneType.Split(' ');
                 // An empty type string is shown as the "all" tag.

@@ -25,7 +25,7 @@ namespace JalmeDex
             // the on or off graphic flips it.
             foreach (Button button in base.GetComponentsInChildren<Button>(true))
             {
-                Ex_GameObject.AddListener(button, UnityEngine.EventSystems.EventTriggerType.PointerClick, delegate {
+                Ex_GameObject.AddListener(button, UnityEngine.EventSystems.EventTriggerType.PointerClick, delegate () {
                     this.OnClick();
                 });
             }

@@ -317,12 +317,12 @@ public class Ui_TopNavBar : Ui_Generic {
         foreach (GameObject mk in _btnList) {
             mk.to(false);
         }
-        _btnForge.to();
+        _btnForge.to(true);
         // Opening the forge completes its unlock hint, so refreshForgeBtn shows the plain
         // unselected object from then on; the forge new-unlock flag itself is left as it is.
         if (!Game_SaveLoad.isGuideComplete("_hint_unlockSmelt"))
             Game_SaveLoad.setGuideComplete("_hint_unlockSmelt");
-        _btnEquipUnSel.to();
+        _btnEquipUnSel.to(true);
         refreshPerkBtn();
         refreshGhostBtn();
         refreshWareHouseBtn();
@@ -351,8 +351,8 @@ public class Ui_TopNavBar : Ui_Generic {
             mk.to(false);
         }
 
-        _btnPerk.to();
-        _btnEquipUnSel.to();
+        _btnPerk.to(true);
+        _btnEquipUnSel.to(true);
         CheckException(_btnPerk);
             
         refreshForgeBtn();
@@ -434,7 +434,7 @@ public class Ui_TopNavBar : Ui_Generic {
         foreach (GameObject mk in _btnList) {
             mk.to(false);
         }
-        _btnEquip.to();
+        _btnEquip.to(true);
         refreshPerkBtn();
         refreshForgeBtn();
         refreshGhostBtn();

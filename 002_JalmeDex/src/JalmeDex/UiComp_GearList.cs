@@ -1,4 +1,5 @@
 using UnityEngine;
+using CommonCode;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System;

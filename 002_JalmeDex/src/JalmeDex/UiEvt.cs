@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using CodeStage.AntiCheatToolkit;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using CommonCode;
@@ -201,7 +200,7 @@ namespace JalmeDex
             // The callback is polled and must return true to finish. It returns false while the
             // popup reference is alive and cancels the selection only after the popup is
             // destroyed.
-            Ex.coFunc("ui_desc_del", () =>
+            CommonCode.Ex.coFunc("ui_desc_del", () =>
             {
                 if (uiDesc != null)
                     return false;
@@ -232,7 +231,7 @@ namespace JalmeDex
             bool isBookDesc = Glb<Ui_Desc_ItemBook>.hasInst && Glb<Ui_Desc_ItemBook>.Inst.rIsAllMatOk;
 
             Game_Cell uiDesc = Game_ExFunc.popItemDesc(itemStr, Game_ExFunc.rwStayUi, null, false, 1, isBookDesc);
-            Ex.coFunc("ui_desc_del", () =>
+            CommonCode.Ex.coFunc("ui_desc_del", () =>
             {
                 if (uiDesc != null)
                     return false;

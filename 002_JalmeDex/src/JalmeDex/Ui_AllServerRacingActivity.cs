@@ -168,7 +168,7 @@ namespace JalmeDex
 
             // Only boss, DungeonsStar and MineDepth switch panels. Other modes just move the
             // selection marker.
-            if (model == Game_ActivityAllServerRacing.eAllServerRacingModel.boss)
+            if (model == Game_ActivityAllServerRacing.eAllServerRacingModel.BossFirst)
             {
                 _progressPanle.gameObject.SetActive(false);
                 _bossPanel.gameObject.SetActive(true);

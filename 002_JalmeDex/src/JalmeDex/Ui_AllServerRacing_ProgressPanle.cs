@@ -1,5 +1,4 @@
 using CommonCode;
-using I2.Loc;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

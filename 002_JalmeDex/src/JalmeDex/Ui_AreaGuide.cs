@@ -1,6 +1,5 @@
 using System;
 using CommonCode;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;

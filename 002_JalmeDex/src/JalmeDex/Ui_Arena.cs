@@ -1972,7 +1972,7 @@ namespace JalmeDex
                 fromPos.z -= 1000f;
                 disVec = disVec - fromPos;
 
-                _coMove = Ex.fromTo(0, 1, rate =>
+                _coMove = CommonCode.Ex.fromTo(0, 1, rate =>
                 {
                     // The marker may be destroyed mid-tween, in which case the frame is skipped.
                     if (_playerRect == null)
@@ -1993,7 +1993,7 @@ namespace JalmeDex
                 Vector3 fromPos = fromNode.rRect.anchoredPosition3D;
                 Vector3 toPos = (_mapNodes[toNodeId] as Ui_Arena_MapNode).rRect.anchoredPosition3D, disVec = toPos - fromPos;
 
-                _coMove = Ex.fromTo(0, 1, rate =>
+                _coMove = CommonCode.Ex.fromTo(0, 1, rate =>
                 {
                     if (_playerRect == null)
                     {

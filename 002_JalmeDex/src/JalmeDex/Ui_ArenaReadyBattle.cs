@@ -134,7 +134,7 @@ namespace JalmeDex
 
             Ex_GameObject.to(_fxVs.gameObject, true);
             _fxVs.state.SetAnimation(0, "xl", false);
-            yield return Ex.fromTo_raw(0, 1, (rate) =>
+            yield return CommonCode.Ex.fromTo_raw(0, 1, (rate) =>
             {
                 // The tween callbacks can outlive this object, so each one returns once it has
                 // been destroyed.
@@ -153,7 +153,7 @@ namespace JalmeDex
 
             Ex_GameObject.to(_playerName.transform.parent.gameObject, true);
             Ex_GameObject.to(_playerName_1.transform.parent.gameObject, true);
-            yield return Ex.fromTo_raw(0, 1, (rate) =>
+            yield return CommonCode.Ex.fromTo_raw(0, 1, (rate) =>
             {
                 if (this == null) return;
 
@@ -175,7 +175,7 @@ namespace JalmeDex
             playerCopySkin.PlayAnimation(_roleAniOut, true);
             vsRoleCopySkin.PlayAnimation(_roleAniOut, true);
             // This tween is not awaited, so the camera change starts together with the slide out.
-            Ex.fromTo(0, 1, (rate) =>
+            CommonCode.Ex.fromTo(0, 1, (rate) =>
             {
                 if (this == null) return;
 

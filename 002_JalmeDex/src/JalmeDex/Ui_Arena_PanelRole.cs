@@ -679,7 +679,7 @@ namespace JalmeDex
         return;
       // The description is opened against the simulated role, so the stats compare with the viewed
       // player and not with the local one.
-      Game_ExFunc.popItemDesc(equipSlot._userData as string, "equip", (Component) null, true, 0, false, 
+      Game_ExFunc.popItemDesc(equipSlot._userData as string, "equip", (System.Action) null, true, 0, false, 
         (Game_Role) this._simRole);
     }
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using CommonCode;
-using Coffee.UiEffects;
 using Spine;
 using Spine.Unity;
 using DG.Tweening;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using CommonCode;
-using Coffee.UiEffects;
 using Spine;
 using Spine.Unity;
 using DG.Tweening;

@@ -242,7 +242,7 @@ namespace JalmeDex
 
                 // The player object is updated only after the saved slots change; Init then
                 // re-reads the save so the row shows "equiped".
-                Glb<Game_Level>.Inst.rPlayer.setEquip(idx, _backItem, byLog: true);
+                Glb<Game_Level>.Inst.rPlayer.setEquip(idx, _backItem);
                 Init(_itemId);
                 Ex.showTip(Ex.local("hint_bdRecommendation_equiped"),Color.green);
                  if (Glb<Ui_Backpack>.hasInst)

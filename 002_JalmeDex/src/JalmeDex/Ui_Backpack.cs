@@ -1152,7 +1152,7 @@ namespace JalmeDex
                             {
                                 // The random-prop level is read from the second-to-last field of
                                 // the prop array.
-                                int lv = CommonCode.Ex.getVal<int>(prop, prop.Length - 2);
+                                int lv = CommonCode.Ex.getVal<int>(prop, prop.Length - 2, 0);
                                 if (lv == 1)
                                 {
                                     Game_SaveLoad.AddBreakRewardNum(breakKey.randLv1, eItem.rEquipType);
@@ -1170,21 +1170,21 @@ namespace JalmeDex
                                 // A prop whose second field is not a role skill uses the
                                 // single-value description. Otherwise the description holds "(a
                                 // b)" pairs, each evaluated as a + b * value.
-                                if (Game_RoleSkill.getPfb(CommonCode.Ex.getVal<string>(prop, 1)) == null)
+                                if (Game_RoleSkill.getPfb(CommonCode.Ex.getVal<string>(prop, 1, "")) == null)
                                 {
-                                    string randId = CommonCode.Ex.getVal<string>(prop, 0);
+                                    string randId = CommonCode.Ex.getVal<string>(prop, 0, "");
                                     Data_ItemRandProp randPropInfo = Vals.Inst.getItemRandProp(randId);
                                     if (randPropInfo != null)
                                     {
-                                        float val2 = CommonCode.Ex.getVal<float>(prop, 5);
+                                        float val2 = CommonCode.Ex.getVal<float>(prop, 5, 0f);
                                         // A roll fraction above 1 is reported to analytics as
                                         // "randProps".
                                         if (val2 > 1)
                                         {
                                             Game_ExFunc.sendGaCheat(Game_SaveLoad.rwRoleId + "_" + val2, "randProps");
                                         }
-                                        var val = randPropInfo.getRateVal(val2, CommonCode.Ex.getVal<int>(prop, 4));
-                                        var max = randPropInfo.getRateVal(1, CommonCode.Ex.getVal<int>(prop, 4));
+                                        var val = randPropInfo.getRateVal(val2, CommonCode.Ex.getVal<int>(prop, 4, 0));
+                                        var max = randPropInfo.getRateVal(1, CommonCode.Ex.getVal<int>(prop, 4, 0));
                                         var valRange = Vals.Inst.getItemRandProp(randId);
                                         var range = valRange._valRange[lv]._max;
                                         var valStr = string.Format(CommonCode.Ex.local(valRange._desc).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), val);
@@ -1203,8 +1203,8 @@ namespace JalmeDex
                                 }
                                 else
                                 {
-                                    string randId = CommonCode.Ex.getVal<string>(prop, 0);
-                                    var spVal = CommonCode.Ex.getVal<float>(prop, 4);
+                                    string randId = CommonCode.Ex.getVal<string>(prop, 0, "");
+                                    var spVal = CommonCode.Ex.getVal<float>(prop, 4, 0f);
                                     Data_ItemRandProp randPropInfo = Vals.Inst.getItemRandProp(randId);
                                     if (randPropInfo != null)
                                     {
@@ -1219,8 +1219,8 @@ namespace JalmeDex
                                         {
                                             var tStg = valStrs[i].Split(' ');
                                             float num1, num2;
-                                            num1 = CommonCode.Ex.getVal<float>(tStg, 0);
-                                            num2 = CommonCode.Ex.getVal<float>(tStg, 1);
+                                            num1 = CommonCode.Ex.getVal<float>(tStg, 0, 0f);
+                                            num2 = CommonCode.Ex.getVal<float>(tStg, 1, 0f);
                                             // Each "(num1 num2)" pair yields num1 + num2 * rate.
                                             // For example, "(5 10)" with a rate of 0.5 gives 10.
                                             var ss = num1 + num2 * val;
@@ -1373,7 +1373,7 @@ namespace JalmeDex
                                 num--;
                                 if (item.rType == eItemType.equip)
                                 {
-                                    Game_SaveLoad.addItem(Game_ItemEquip.genNewEquip(item.name));
+                                    Game_SaveLoad.addItem(Game_ItemEquip.genNewEquip(item.name, 1));
                                 }
                                 else if (item.rType == eItemType.rune)
                                 {

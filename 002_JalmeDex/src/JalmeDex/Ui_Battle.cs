@@ -1,9 +1,7 @@
 using CodeStage.AntiCheat.ObscuredTypes;
-using Coffee.UISoftMask;
 using CommonCode;
 using DataNet;
 using DG.Tweening;
-using Google.Protobuf.Collections;
 using JsonFx.Json;
 using Season7;
 using Season;
@@ -23,7 +21,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using System.Collections;
-using Sirenix.Utilities;
 using JalmeDex;
 using SCompet;
 
@@ -2567,14 +2564,14 @@ namespace JalmeDex
                 num -= _freeShardsFirst.Length;
                 for (int index = 0; index < num; index++)
                 {
-                    Game_ExFunc.addDungeonShard();
+                    Game_ExFunc.addDungeonShard(1f);
                 }
             }
             else
             {
                 for (int index = 0; index < num; index++)
                 {
-                    Game_ExFunc.addDungeonShard();
+                    Game_ExFunc.addDungeonShard(1f);
                 }
             }
             BattleUiEventManager.Inst.RemoveGift("dungeonShare");
@@ -2795,7 +2792,7 @@ namespace JalmeDex
                         _btRec_kill[0].color = color_;
                         _btRec_kill[1].color = color_;
                         Ex.textSet(_btRec_kill[1], string.Format("{0}{1}", killPerMin, Ex.rich("/Min", _btRec_kill[1].color, 16)));
-                    }, 1f, newDelayFunc: 0f, onDone: () =>
+                    }, 1f, delay: 0f, onEnd: () =>
                     {
                         _coColor = null;
                     });
@@ -2821,7 +2818,7 @@ namespace JalmeDex
                     _btRec_kill[0].color = color_;
                     _btRec_kill[1].color = color_;
                     Ex.textSet(_btRec_kill[1], string.Format("{0}{1}", killPerMin, Ex.rich("/Min", _btRec_kill[1].color, 16)));
-                }, time, onDone: () =>
+                }, time, onEnd: () =>
                  {
                      _coColor = null;
                      _btRec_kill[0].color = end;
@@ -3225,7 +3222,7 @@ namespace JalmeDex
             // The old amount is worked out from the new total minus the gift, for the drop
             // animation.
             oldAmount = currentAmount - num;
-            Game_Event.dropGoldGemCoin(player, type, oldAmount, currentAmount);
+            Game_Event.dropGoldGemCoin(player, type, oldAmount, currentAmount, type == 1 ? 16 : 24);
             Vector3 playerPos = player.rTrans.position;
             Game_ExFunc.instFx(Vals.Inst._lightGiftItem.loaded, playerPos, 1f);
 
@@ -3259,14 +3256,14 @@ namespace JalmeDex
                 num -= _freeShardsFirst.Length;
                 for (int index = 0; index < num; index++)
                 {
-                    Game_ExFunc.addDungeonShard();
+                    Game_ExFunc.addDungeonShard(1f);
                 }
             }
             else
             {
                 for (int index = 0; index < num; index++)
                 {
-                    Game_ExFunc.addDungeonShard();
+                    Game_ExFunc.addDungeonShard(1f);
                 }
             }
             Ex.showTip(Ex.local("hint_welfareGiftShard"), Color.green);

@@ -507,7 +507,7 @@ namespace JalmeDex
             {
                 if (Vals_GameActivity.Inst.rWelfareActivityCfg.WelfareTypeIsShowBattle(datas[i].rType))
                 {
-                    if (Vals_GameActivity.Inst.rWelfareActivityCfg.GetWelfareActivityStatus(datas[i]._welfareID) == WelfareActivity_Result.CanGet)
+                    if (Vals_GameActivity.Inst.rWelfareActivityCfg.GetWelfareActivityStatus(datas[i]._welfareID) == -2)
                     {
                         if (isAddEvent)
                             BattleUiEventManager.Inst.AddGift("welfareActivit");

@@ -152,7 +152,7 @@ namespace JalmeDex
             _shForceLayout = GetComponent<SHForceLayout>();
         }
 
-        List<Game_RoleSkill> _sortSkills = new List<Game_RoleSkill>(Game_RoleSkill.cPrepMax);
+        List<Game_RoleSkill> _sortSkills = new List<Game_RoleSkill>(Const._playerSkillNum);
         Dictionary<int, bool> _skillCdState = new Dictionary<int, bool>(8);
 
         private void OnDisable()
@@ -336,7 +336,7 @@ namespace JalmeDex
             {
                 // Without a saved custom order, the raw skills 1..cPrepMax are taken in order.
                 // getVal(i + 1) skips raw index 0.
-                for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+                for (int i = 0; i < Const._playerSkillNum; i++)
                 {
                     Game_RoleSkill skill = skills.getVal(i + 1, null);
                     if (skill == null)
@@ -351,14 +351,14 @@ namespace JalmeDex
 
             List<Game_RoleSkill> skillsTemp = new List<Game_RoleSkill>();
 
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+            for (int i = 0; i < Const._playerSkillNum; i++)
             {
                 Game_RoleSkill skill = skills.getVal(i + 1, null);
                 skillsTemp.Add(skill);
             }
 
-            Game_RoleSkill[] _skillStateSlot = new Game_RoleSkill[Game_RoleSkill.cPrepMax];
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; ++i)
+            Game_RoleSkill[] _skillStateSlot = new Game_RoleSkill[Const._playerSkillNum];
+            for (int i = 0; i < Const._playerSkillNum; ++i)
             {
                 // IndexArr maps a raw skill index (slot) to a display position (i). For example,
                 // IndexArr = {2, 0, 1} puts raw skill 1 in position 0, raw skill 2 in position 1
@@ -383,7 +383,7 @@ namespace JalmeDex
             // Positions left empty are filled, in order, with the remaining raw skills in their
             // raw order. Skills are never lost when IndexArr is shorter or holds unknown
             // positions.
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+            for (int i = 0; i < Const._playerSkillNum; i++)
             {
                 if (_skillStateSlot[i] != null)
                 {
@@ -428,7 +428,7 @@ namespace JalmeDex
             string[] exSuitInfos = new string[2];
 
             int cPropShowMax = 2;
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+            for (int i = 0; i < Const._playerSkillNum; i++)
             {
                 Game_RoleSkill skill = _sortSkills.getVal(i, null);
                 Ui_Battle_SkillBtn btn = _btnSkillList[i];
@@ -977,7 +977,7 @@ namespace JalmeDex
         /// </summary>
         public Ui_Battle_SkillBtn getSkillBtn(Game_RoleSkill skill)
         {
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+            for (int i = 0; i < Const._playerSkillNum; i++)
             {
                 Game_RoleSkill temp = _sortSkills.getVal(i, null);
 
@@ -994,7 +994,7 @@ namespace JalmeDex
 
         public Ui_Battle_SkillSubBtn getSubSkillBtn(Game_RoleSkill skill)
         {
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+            for (int i = 0; i < Const._playerSkillNum; i++)
             {
                 Game_RoleSkill temp = _sortSkills.getVal(i, null);
 
@@ -1024,7 +1024,7 @@ namespace JalmeDex
                 return;
             }
 
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+            for (int i = 0; i < Const._playerSkillNum; i++)
             {
                 Ui_Battle_SkillSubBtn subBtn = _btnSkillSubList[i];
 
@@ -1543,7 +1543,7 @@ namespace JalmeDex
                     return;
                 }
 
-                if (Game_Level.rwInst != null && Game_Level.rwInst.rPlayer != null && Game_Level.rwInst.rPlayer.rFinalSpStatus[(int)eSpStatus.禁止使用经书]._val.Equals("1"))
+                if (Game_Level.rwInst != null && Game_Level.rwInst.rPlayer != null && Game_Level.rwInst.rPlayer.rFinalSpStatus[(int)eRoleSpStatusPropType.banAgentia]._val.Equals("1"))
                 {
                     Ex.showTip(Ex.local("tip_banAgentia"),
                                  Color.red,
@@ -1596,7 +1596,7 @@ namespace JalmeDex
                 Vector2 uiSize;
 
                 _viewSkills.gameObject.to(false);
-                _viewAgentia.gameObject.to();
+                _viewAgentia.gameObject.to(true);
                 _item.gameObject.to(false);
 
                 // The pooled rows only ever grow. Extra rows are hidden, not destroyed.
@@ -1654,7 +1654,7 @@ namespace JalmeDex
             Game_ExFunc.timeScaleSet(1f);
             _curSelAgentia = null;
             _viewAgentia.gameObject.to(false);
-            _viewSkills.gameObject.to();
+            _viewSkills.gameObject.to(true);
             // StartCoroutine throws on an inactive object, hence the check.
             if (gameObject.activeInHierarchy)
                 StartCoroutine(CheckAutoAgentia());
@@ -1708,7 +1708,7 @@ namespace JalmeDex
 
 
 
-            while (Game_Level.rwInst == null || Game_Level.rwInst.rPlayer == null || !Game_Level.rwInst.rPlayer.rIsAlive || Game_Level.rwInst.rPlayer.rFinalSpStatus[(int)eSpStatus.禁止使用经书]._val.Equals("1"))
+            while (Game_Level.rwInst == null || Game_Level.rwInst.rPlayer == null || !Game_Level.rwInst.rPlayer.rIsAlive || Game_Level.rwInst.rPlayer.rFinalSpStatus[(int)eRoleSpStatusPropType.banAgentia]._val.Equals("1"))
             {
                 yield return null;
             }
@@ -1871,7 +1871,7 @@ namespace JalmeDex
             }
 
 
-            if (Game_Level.rwInst != null && Game_Level.rwInst.rPlayer != null && Game_Level.rwInst.rPlayer.rFinalSpStatus[(int)eSpStatus.禁止使用经书]._val.Equals("1"))
+            if (Game_Level.rwInst != null && Game_Level.rwInst.rPlayer != null && Game_Level.rwInst.rPlayer.rFinalSpStatus[(int)eRoleSpStatusPropType.banAgentia]._val.Equals("1"))
             {
                 return;
             }
@@ -1997,7 +1997,7 @@ namespace JalmeDex
                 yield break;
             }
 
-            for (int i = 0; i < Game_RoleSkill.cPrepMax; i++)
+            for (int i = 0; i < Const._playerSkillNum; i++)
             {
                 Game_RoleSkill skill = _sortSkills.getVal(i, null);
 

@@ -240,7 +240,7 @@ namespace JalmeDex
             var mul = ItemProto.CalBuffEffectMul(_data.ID);
             // The buff strength is scaled per item, and the panel's CheckIsAuto is passed as the
             // buff callback.
-            player.addBuffWithEffectMul(asset.gameObject, player, null,mul,btnCB: _root.CheckIsAuto);
+            player.addBuffWithEffectMul(asset.gameObject, player, null,mul,onEndCallBack: _root.CheckIsAuto);
 
             // One unit is consumed only after the buff was applied; the earlier failure returns
             // consume nothing.

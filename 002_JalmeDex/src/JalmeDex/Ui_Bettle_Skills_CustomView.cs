@@ -1,6 +1,5 @@
 using CommonCode;
 using DG.Tweening;
-using JsonFx.Json.Reflection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +52,7 @@ namespace JalmeDex
         {
             rRectTrans = GetComponent<RectTransform>();
 
-            if (Vals.Inst._versionType._curVersion == versionType.Steam_Version)
+            if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
                 // The Steam item array is reversed in place once, so every later index uses this
                 // reversed order.
@@ -92,7 +91,7 @@ namespace JalmeDex
 
         Ui_Battle_Skills_CustomView_Item[] Get_Ui_Battle_Skills_CustomView_Item()
         {
-            if (Vals.Inst._versionType._curVersion == versionType.Steam_Version)
+            if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
                 return _steam_items;
             }
@@ -101,7 +100,7 @@ namespace JalmeDex
 
         Vector3[] GetItemPos()
         {
-            if (Vals.Inst._versionType._curVersion == versionType.Steam_Version)
+            if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
                return _steamItemPos;
             }
@@ -110,7 +109,7 @@ namespace JalmeDex
 
         Vector3[] GetItemAngle()
         {
-            if (Vals.Inst._versionType._curVersion == versionType.Steam_Version)
+            if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
                 return _steamItemAngle;
             }
@@ -119,7 +118,7 @@ namespace JalmeDex
 
         Vector3[] GetItemScale()
         {
-            if (Vals.Inst._versionType._curVersion == versionType.Steam_Version)
+            if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
                 return _steamItemScale;
             }
@@ -250,7 +249,7 @@ namespace JalmeDex
                     tr.localEulerAngles = a;
                     tr.localScale = s;
 
-                    if (Vals.Inst._versionType._curVersion == versionType.Steam_Version)
+                    if (Vals.Inst._versionType._curVersion == versionType.Steam)
                     {
                         if (_equipCustomDataList[i].skill != null)
                         {

@@ -474,7 +474,7 @@ namespace JalmeDex
             _descSkillName.textSetLocal(skill.rGameName, CommonCode.LangPack.rFontL);
             _descSkill.textSetLocal(skill.rDesc, CommonCode.LangPack.rFontS);
 
-            var cdColor = skill.rSkillType == eRoleSkillType.eCast ? _colorDescCast : _colorDescPassive;
+            var cdColor = skill.rSkillType == eRoleSkillType.cast ? _colorDescCast : _colorDescPassive;
 
             _descSkillName.color = cdColor;
             _descSkill.color = cdColor;
@@ -642,8 +642,8 @@ namespace JalmeDex
                 {
                     Ex_GameObject.to(skillBtn.gameObject, true);
 
-                    var bg = skill.rSkillType == eRoleSkillType.eCast ? _skillBgCast : _skillBgPassive;
-                    var iconNormal = skill.rSkillType == eRoleSkillType.eCast ? _skillIconCast : _skillIconPassive;
+                    var bg = skill.rSkillType == eRoleSkillType.cast ? _skillBgCast : _skillBgPassive;
+                    var iconNormal = skill.rSkillType == eRoleSkillType.cast ? _skillIconCast : _skillIconPassive;
 
                     if (skillBtn._bg.sprite != bg)
                     {

@@ -272,7 +272,7 @@ namespace JalmeDex
 			_prizeContent.transform.DOKill();
 			if (dragTween != null)
 			{
-				dragTween.endCo();
+				Glb.endCo(dragTween);
 			}
 		}
 
@@ -427,7 +427,7 @@ namespace JalmeDex
 				return;
 			}
 			_curSelectItem = item;
-			_curSelectItem.Select();
+			_curSelectItem.Select(true);
 			//高级票
 			if (_isHighTicket)
 			{
@@ -717,7 +717,7 @@ namespace JalmeDex
 			var propData = GActivity_CookingWorkshop.rInfo._propPool.find(val=>val._propId == curItem._giftBoxData._propData._id);
 			bool openHorizontal = false;
 			bool openVertical = false;
-			if (propData._type == Game_ActivityCookingWorkshop.eCookingWorkshopPropType.cross)
+			if (propData._type == Game_ActivityCookingWorkshop.eCookingWorkshopPropType.crossShaped)
 			{
 				openHorizontal = true;
 				openVertical = true;
@@ -1304,7 +1304,7 @@ namespace JalmeDex
 			var cfg = GActivity_CookingWorkshop.rInfo._propPool.find(val => val._propId == propData._id);
 			bool horizontal = false;
 			bool vertical = false;
-			if (cfg._type == Game_ActivityCookingWorkshop.eCookingWorkshopPropType.cross)
+			if (cfg._type == Game_ActivityCookingWorkshop.eCookingWorkshopPropType.crossShaped)
 			{
 				horizontal = true;
 				vertical = true;

@@ -77,7 +77,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 			// The backpack page is restored on close unless the flow is meant to stay on the forge
 			// screen.
 			if(Game_ExFunc.rwStayUi!="forge"){
-				Glb<Ui_Backpack>.Inst.showPage();
+				Glb<Ui_Backpack>.Inst.showPage(int.MaxValue, false, true);
 			}
 		}
 		Glb<Ui_Desc_ItemBook>.Inst=null;
@@ -111,7 +111,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 			slot._itemCfg=mat;
 			slot._icon.sprite=pfb.rIcon;
 			slot._quality.color=Ex.getVal<Color>(Vals.Inst._itemQuaColorDark,(int)qua);
-			Ex.textSet(slot._lv,Ex.rich("lv")+lv.ToString(),LangPack.rFontL);
+			Ex.textSet(slot._lv,Ex.rich("lv", 20)+lv.ToString(),LangPack.rFontL);
 
 			// The first match fills the slot. Later matches stay in allItemData as alternates for
 			// the replace view.
@@ -128,7 +128,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 				Ex_GameObject.to(slot._lineBlank,false);
 				slot._itemStrInSlot=matData[0][1];
 				slot._icon.color=Color.white;
-				Ex.textSet(slot._lv,Ex.rich("lv")+lv.ToString(),LangPack.rFontL);
+				Ex.textSet(slot._lv,Ex.rich("lv", 20)+lv.ToString(),LangPack.rFontL);
 				Material glowMat=ResLoader.Load<Material>("uiItemGlow_3");
 				slot._icon.material=glowMat;
 				slot._icon.material.SetColor("_TintColor",slot._quality.color);
@@ -147,7 +147,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 		var qua2=itemGen._quality;
 		slotGen._icon.sprite=pfbGen.rIcon;
 		slotGen._quality.color=Ex.getVal<Color>(Vals.Inst._itemQuaColorDark,(int)qua2);
-		Ex.textSet(slotGen._lv,Ex.rich("lv")+levGen.ToString(),LangPack.rFontL);
+		Ex.textSet(slotGen._lv,Ex.rich("lv", 20)+levGen.ToString(),LangPack.rFontL);
 		slotGen._itemCfg=itemGen;
 
 		// Forging needs every material present, a book outside lock mode, and Check.isLockEquip to
@@ -208,7 +208,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 			slot._icon.sprite=itemPfb.rIcon;
 			slot._icon.material=null;
 			var itemData = Ex.toItemData(allItemData[_curItemIndex][i][1]);
-			var itemSave = Game_ItemEquip_Save.loadStr(itemData[(int)eItemEquip_Save.quality]);
+			var itemSave = Game_ItemEquip_Save.loadStr(itemData[1]);
 			var quality = itemSave._quality;
 			slot._quality.color=Ex.getVal<Color>(Vals.Inst._itemQuaColorDark,(int)quality);
 			slot._itemStrInSlot = allItemData[_curItemIndex][i][1];
@@ -442,7 +442,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 
 	/// <summary>
 	/// The dummy preview is built with "none" and GenEquipType.None and without the power config.
-	/// The real forge result uses the book's _powerCfg and GenEquipType.Book, so the preview and
+	/// The real forge result uses the book's _powerCfg and GenEquipType.HandBook, so the preview and
 	/// the granted item can differ.
 	/// </summary>
 	string genItem(bool isDummy=true){
@@ -452,7 +452,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 		var qua=mat._quality;
 		string resStr="";
 		if(pfb.rType==eItemType.equip){
-			resStr=Game_ItemEquip.genNewEquip(pfb.name, lv, qua, isDummy?"none":"",isDummy?null:mat._powerCfg,null,false,0f,false,true,isDummy?GenEquipType.None:GenEquipType.Book);
+			resStr=Game_ItemEquip.genNewEquip(pfb.name, lv, qua, isDummy?"none":"",isDummy?null:mat._powerCfg,null,false,0f,false,true,isDummy?GenEquipType.None:GenEquipType.HandBook);
 		}else if(pfb.rType==eItemType.rune){
 			resStr=Game_ItemRune.genNewRune(pfb.name, lv);
 		}else{
@@ -506,7 +506,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 
 			Game_SaveLoad.save(true,null,null);
 
-			Glb<Ui_Backpack>.Inst.showPage();
+			Glb<Ui_Backpack>.Inst.showPage(int.MaxValue, false, true);
 			Glb<Ui_Backpack>.Inst.refresh(true);
 			StartCoroutine(coForge(itemStrShow));
 			Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.recipeBook,0,-1,1);
@@ -520,22 +520,22 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 			var slotMat=_matList[index];
 			if(slotMat.gameObject.activeSelf){
 				string[] itemData= Ex.toItemData(slotMat._itemStrInSlot);
-				Game_Item matPfb=Game_Item.getPfb(itemData[(int)eItemEquip_Save.id]);
+				Game_Item matPfb=Game_Item.getPfb(itemData[0]);
 				if(matPfb != null){
 					if(matPfb.rType==eItemType.equip){
-						Game_ItemEquip_Save itemSave=Game_ItemEquip_Save.loadStr(itemData[(int)eItemEquip_Save.quality]);
+						Game_ItemEquip_Save itemSave=Game_ItemEquip_Save.loadStr(itemData[1]);
 						// Finding one locked material is enough to raise the warning, so the scan
 						// stops at the first one.
 						if(!itemSave._isLocked){ continue; }
 						isNeedCheckItemLock=true;
 						break;
 					}else if(matPfb.rType==eItemType.rune){
-						Game_ItemRune_Save itemSave=new Game_ItemRune_Save(itemData[(int)eItemEquip_Save.quality]);
+						Game_ItemRune_Save itemSave=new Game_ItemRune_Save(itemData[1]);
 						if(!itemSave._isLocked){ continue; }
 						isNeedCheckItemLock=true;
 						break;
 					}else{
-						if(!Game_SaveLoad.IsItemLocked(itemData[(int)eItemEquip_Save.id])){ continue; }
+						if(!Game_SaveLoad.IsItemLocked(itemData[0])){ continue; }
 						isNeedCheckItemLock=true;
 						break;
 					}
@@ -567,9 +567,9 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 		foreach(Ui_Desc_ItemBook_Slot slotMat in _matList){
 			if(slotMat.gameObject.activeSelf){
 				string[] itemData= Ex.toItemData(slotMat._itemStrInSlot);
-				Game_Item matPfb=Game_Item.getPfb(itemData[(int)eItemEquip_Save.id]);
+				Game_Item matPfb=Game_Item.getPfb(itemData[0]);
 				if(matPfb.rType==eItemType.equip){
-					var itemSave=Game_ItemEquip_Save.loadStr(itemData[(int)eItemEquip_Save.quality]);
+					var itemSave=Game_ItemEquip_Save.loadStr(itemData[1]);
 					if(itemSave.hasRune()){
 						return true;
 					}
@@ -589,7 +589,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 			Ui_Desc_ItemBook_Slot slot=_usedSlots[i];
 			float angle=360*2f;
 			Vector3 startVec=slot.rRectTrans.anchoredPosition3D-_genSlot.rRectTrans.anchoredPosition3D;
-			Ex.fromTo(1f,0,(val)=>{
+			CommonCode.Ex.fromTo(1f,0,(val)=>{
 				if(slot==null){return;}
 				float scaleVal=0.75f+0.25f*val;
 				slot.rRectTrans.localScale=new Vector3(scaleVal,scaleVal,scaleVal);
@@ -617,11 +617,11 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 		if(_onClose!=null){_onClose();}
 
 		string[] itemData=Ex.toItemData(resItemStr);
-		Game_Item pfbGen=Game_Item.getPfb(itemData[(int)eItemEquip_Save.id]);
+		Game_Item pfbGen=Game_Item.getPfb(itemData[0]);
 		
 		Ui_ForgeDetail uiForgeDetail=Instantiate(_uiForgeDetail.loaded).GetComponent<Ui_ForgeDetail>();
 		uiForgeDetail.init(resItemStr, pfbGen, 
-			pfbGen.rType==eItemType.equip ? Game_ItemEquip_Save.loadStr(itemData[(int)eItemEquip_Save.quality]) : null);
+			pfbGen.rType==eItemType.equip ? Game_ItemEquip_Save.loadStr(itemData[1]) : null);
 	}
 
 	/// <summary>
@@ -702,7 +702,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 				return;
 			}
 			
-			Ex_GameObject.to(_ImgLock.gameObject);
+			Ex_GameObject.to(_ImgLock.gameObject, true);
 
 			var itemID=_bookId;
 

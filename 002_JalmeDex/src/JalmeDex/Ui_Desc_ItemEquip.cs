@@ -596,14 +596,14 @@ namespace JalmeDex
                         propMax[j - 1] = tempVal1;
                     }
 
-                    string min = Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), propOrig);
-                    string max = Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), propMax);
+                    string min = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), propOrig);
+                    string max = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), propMax);
 
                     // Identical text at the lowest and highest roll means the legendary bonus
                     // cannot roll higher, so it is marked "(max)".
                     if (min == max)
                     {
-                        min = Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#ffea03ff>{").Replace("}", "}(max)</color>"), propOrig);
+                        min = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#ffea03ff>{").Replace("}", "}(max)</color>"), propOrig);
                     }
                     descMin = min;
 
@@ -726,12 +726,12 @@ namespace JalmeDex
                             propMax[j - 1] = tempVal1;
                         }
 
-                        string min1 = Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propOrig);
-                        string max1 = Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propMax);
+                        string min1 = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propOrig);
+                        string max1 = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propMax);
 
                         if (min1 == max1)
                         {
-                            min1 = Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}(max)</color>"), propOrig);
+                            min1 = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}(max)</color>"), propOrig);
                         }
                         descMin = min1;
                         Ex.textSet(Ex.uiText(rt, "msg"), descMin, LangPack.rFontS);
@@ -999,7 +999,7 @@ namespace JalmeDex
                     if (item != null)
                     {
                         item.SetActive(true);
-                        if (rs.rSkillType == eSkillType.active)
+                        if (rs.rSkillType == eRoleSkillType.cast)
                         {
                             switch (rs.rSkillIconType)
                             {

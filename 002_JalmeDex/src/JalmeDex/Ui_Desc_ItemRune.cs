@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
-using CodeStage.AntiCheat.Storage;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 namespace JalmeDex
@@ -295,7 +294,7 @@ namespace JalmeDex
                 {
                     var rSmPfb = rRune as Game_ItemSmelt;
                     var rSmTag = rSmPfb.rRandPropTag;
-                    if (rSmTag != eSmeltRandPropTag.None)
+                    if (rSmTag != eSmeltRandPropTag.all)
                     {
                         Ex.textSetLocal(_smeltTagName, "smeltTagDesc_" + rSmTag.ToString(), LangPack.rFontL);
                         _smeltTag.SetActive(true);

@@ -43,7 +43,7 @@ namespace JalmeDex
         {
 
             // This version type hides the ad button for extra multiple runs.
-            if(Vals_Version.Inst._versionType._curVersion == versionType.tme)
+            if(Vals_Version.Inst._versionType._curVersion == versionType.None)
             {
                 Helper.SetActive(_btnAddAdsHandle, false);
             }

@@ -66,8 +66,8 @@ namespace JalmeDex
         {
             Ui_EquipChange equipChange = this;
 
-            equipChange.setGlbInst();
-            Ui_TopNavBar.Inst.ex_gameObject().to(true);
+            Glb<Ui_EquipChange>.Inst = equipChange;
+            Ui_TopNavBar.Inst?.gameObject.to(true);
             Ui_TopNavBar.Inst._evtBtnForge = equipChange.ui_openUiForge;
             Ui_TopNavBar.Inst._evtBtnPerk = equipChange.ui_openUiPerks;
 
@@ -76,11 +76,11 @@ namespace JalmeDex
             _uiPageGroup.Init(onSelectPageGroup, onAddPageGroup, Game_SaveLoad.rwCurEquipGroupIndex, 
                 Game_SaveLoad.rwEquipGroupUnlockCount, Vals.Inst.GetEquipPackMaxCount());
 
-            _dragTrans.ex_gameObject().to(false);
+            _dragTrans?.gameObject.to(false);
             _dragImg.preserveAspect = true;
 
             Ui_Backpack backpack = Ui_Backpack.Inst;
-            backpack.ex_gameObject().to(true);
+            backpack?.gameObject.to(true);
             // The backpack opens on the Equip group. The other arguments are passed straight to
             // showPage.
             backpack.showPage(int.MaxValue, false,true,null,null,null,null,true,ItemGroup.Equip);
@@ -149,7 +149,7 @@ namespace JalmeDex
             // depends on which half of the screen the cell falls in.
             bool isBelow = Game_CamMgr.Inst.rCam.WorldToScreenPoint((Vector3)getPos).y > Screen.height * 0.5f;
             GuideInfos guideIf = new GuideInfos("ui_guide_msg_smelt_1");
-            guideIf.posType = isBelow ? GuidePos.RightCenter : GuidePos.RightCenterUp;
+            guideIf.posType = isBelow ? GuidePos.RightCenter_Down : GuidePos.RightCenter_Up;
             guideIf.opArea = new Vector3[2] {
                 (Vector3)getPos+Vector3.up*0.01f,
                 opWh};
@@ -192,7 +192,7 @@ namespace JalmeDex
                 Game_ExFunc.closeAllDesc();
                 bool isBelow = Game_CamMgr.Inst.rCam.WorldToScreenPoint((Vector3)getPos).y > Screen.height * 0.5f;
                 GuideInfos guideIf = new GuideInfos(string.Format("ui_guide_msg_rune_{0}", i + 1));
-                guideIf.posType = isBelow ? GuidePos.RightCenter : GuidePos.RightCenterUp;
+                guideIf.posType = isBelow ? GuidePos.RightCenter_Down : GuidePos.RightCenter_Up;
                 guideIf.opArea = new Vector3[2] {
                     (Vector3)getPos,
                     opWh};
@@ -368,7 +368,7 @@ namespace JalmeDex
 
             bool isBelow = Game_CamMgr.Inst.rCam.WorldToScreenPoint((Vector3)getPos).y > Screen.height * 0.5f;
             GuideInfos guideIf = new GuideInfos("ui_guide_msg_firstSuitEquip");
-            guideIf.posType = isBelow ? GuidePos.RightCenter : GuidePos.RightCenterUp;
+            guideIf.posType = isBelow ? GuidePos.RightCenter_Down : GuidePos.RightCenter_Up;
             guideIf.opArea = new Vector3[2] {
                 (Vector3)getPos + Vector3.up * 0.01f,
                 opWh};
@@ -394,7 +394,7 @@ namespace JalmeDex
         {
             if (Ui_Backpack.hasInst)
             {
-                Ui_Backpack.Inst.ex_gameObject().to(false);
+                Ui_Backpack.Inst?.gameObject.to(false);
             }
 
             base.ui_destroy();
@@ -405,11 +405,11 @@ namespace JalmeDex
             Game_GlbRtData._gStopLootTimeCost = false;
             if (Ui_Battle.hasInst)
             {
-                Ui_Battle.Inst.ex_gameObject().to(true);
+                Ui_Battle.Inst?.gameObject.to(true);
                 Ui_Battle.Inst.slowUpdate();
             }
             Game_ExFunc.closeAllDesc();
-            Ui_TopNavBar.Inst.ex_gameObject().to(false);
+            Ui_TopNavBar.Inst?.gameObject.to(false);
         }
 
         /// <summary>
@@ -433,7 +433,7 @@ namespace JalmeDex
             }
             if (Ui_MagicBook.hasInst)
             {
-                Ui_MagicBook.Inst.ex_gameObject().to(false);
+                Ui_MagicBook.Inst?.gameObject.to(false);
             }
         }
 
@@ -445,8 +445,8 @@ namespace JalmeDex
                 return;
             }
             this.gameObject.safeDestory();
-            Vals.Inst._ui_refs._uiPerks.loaded.glbInst().ex_gameObject().to(true);
-            Ui_Backpack.Inst.ex_gameObject().to(false);
+            Vals.Inst._ui_refs._uiPerks.loaded.glbInst()?.gameObject.to(true);
+            Ui_Backpack.Inst?.gameObject.to(false);
             Game_ExFunc.closeAllDesc();
             if (Ui_ItemBreakup.hasInst)
             {
@@ -454,7 +454,7 @@ namespace JalmeDex
             }
             if (Ui_MagicBook.hasInst)
             {
-                Ui_MagicBook.Inst.ex_gameObject().to(false);
+                Ui_MagicBook.Inst?.gameObject.to(false);
             }
         }
 
@@ -473,15 +473,15 @@ namespace JalmeDex
             {
                 Game_GlbFunc.screenLock("ui_loading", true, eScreenLock.msgBlink, "uiFx_arenaLoading", () =>
                 {
-                    Vals.Inst._ui_refs._uiMagicBook.loaded.glbInst().ex_gameObject().to(true);
+                    Vals.Inst._ui_refs._uiMagicBook.loaded.glbInst()?.gameObject.to(true);
                     Game_GlbFunc.screenLock("ui_loading", false);
                 });
             }
             else
             {
-                Vals.Inst._ui_refs._uiMagicBook.loaded.glbInst().ex_gameObject().to(true);
+                Vals.Inst._ui_refs._uiMagicBook.loaded.glbInst()?.gameObject.to(true);
             }
-            Ui_Backpack.Inst.ex_gameObject().to(false);
+            Ui_Backpack.Inst?.gameObject.to(false);
             Game_ExFunc.closeAllDesc();
             if (Ui_ItemBreakup.hasInst)
             {
@@ -528,7 +528,7 @@ namespace JalmeDex
         {
             foreach (var es in _equipSlots)
             {
-                es._placeHint.gameObject.ex_gameObject().to(false);
+                es._placeHint.gameObject?.gameObject.to(false);
                 es.shake(false);
             }
 
@@ -562,7 +562,7 @@ namespace JalmeDex
                         continue;
                     }
 
-                    es._placeHint.gameObject.ex_gameObject().to(true);
+                    es._placeHint.gameObject?.gameObject.to(true);
                     es.shake(true);
                 }
                 return;
@@ -584,16 +584,16 @@ namespace JalmeDex
             {
                 //大剑占用双手
                 Ui_EquipChange_Slot slot_one = _equipSlots[0];
-                slot_one._placeHint.gameObject.ex_gameObject().to(true);
+                slot_one._placeHint.gameObject?.gameObject.to(true);
                 slot_one.shake(true);
                 Ui_EquipChange_Slot slot_two = _equipSlots[1];
-                slot_two._placeHint.gameObject.ex_gameObject().to(true);
+                slot_two._placeHint.gameObject?.gameObject.to(true);
                 slot_two.shake(true);
             }
             else
             {
                 Ui_EquipChange_Slot slot = _equipSlots[(int)em.rEquipType];
-                slot._placeHint.gameObject.ex_gameObject().to(true);
+                slot._placeHint.gameObject?.gameObject.to(true);
                 slot.shake(true);
             }
         }
@@ -601,7 +601,7 @@ namespace JalmeDex
         // 刷新界面
         public void refresh()
         {
-            _dragTrans.ex_gameObject().to(false);
+            _dragTrans?.gameObject.to(false);
             showPlaceHint(null);
 
             object[] equips = Game_SaveLoad.rEquips;
@@ -616,16 +616,16 @@ namespace JalmeDex
                 var es = _equipSlots[i];
                 string sItemData = equips[i] as string;
 
-                es._quality.ex_gameObject().to(true);
+                es._quality?.gameObject.to(true);
                 if (sItemData.isNull())
                 {
-                    es._icon.ex_gameObject().to(false);
+                    es._icon?.gameObject.to(false);
                     Game_ExEffect.Inst.SetEnchant(es._icon, false, true);
-                    es._enchant.ex_gameObject().to(false);
-                    es._iconShadow.ex_gameObject().to(false);
+                    es._enchant?.gameObject.to(false);
+                    es._iconShadow?.gameObject.to(false);
                     es._quality.sprite = _itemSprites[0];
                     es._quality.color = _colorItemNull;
-                    es._slotImg.ex_gameObject().to(true);
+                    es._slotImg?.gameObject.to(true);
 
                     if (es._fxLegendQualiay)
                     {
@@ -637,28 +637,28 @@ namespace JalmeDex
                         es._fxLegendExQualiay.gameObject.SetActive(false);
                     }
                     es._quality.gameObject.SetActive(true);
-                    es._slotName.ex_gameObject().to(true);
-                    es._hintMax.gameObject.ex_gameObject().to(false);
+                    es._slotName?.gameObject.to(true);
+                    es._hintMax.gameObject?.gameObject.to(false);
 
                     // Clearing _userData marks the slot empty for dragging, rune hints and the
                     // placement flash.
                     es._userData = null;
-                    es._lv.text("");
+                    es._lv.textSet("");
                     foreach (var rune in es._runes)
                     {
-                        rune.gameObject.ex_gameObject().to(false);
+                        rune.gameObject?.gameObject.to(false);
                     }
                     es.hideSpHint();
                     es._rebuildHint.SetActive(false);
-                    es._addPower.ex_gameObject().to(false);
+                    es._addPower?.gameObject.to(false);
                 }
                 else
                 {
                     es._quality.color = Color.white;
-                    es._slotImg.ex_gameObject().to(false);
-                    es._slotName.ex_gameObject().to(false);
-                    es._icon.ex_gameObject().to(true);
-                    es._iconShadow.ex_gameObject().to(true);
+                    es._slotImg?.gameObject.to(false);
+                    es._slotName?.gameObject.to(false);
+                    es._icon?.gameObject.to(true);
+                    es._iconShadow?.gameObject.to(true);
 
                     string[] itemData = sItemData.toItemData();
                     Game_ItemEquip em = Game_Item.getPfb(itemData[0]) as Game_ItemEquip;
@@ -668,7 +668,7 @@ namespace JalmeDex
                     es._icon.sprite = em.rIcon;
                     bool enchant = save._enchant.isNotNull();
                     Game_ExEffect.Inst.SetEnchant(es._icon, enchant, true);
-                    es._enchant.ex_gameObject().to(false);
+                    es._enchant?.gameObject.to(false);
                     es._icon.SetNativeSize();
                     es._icon.color = Color.white;
 
@@ -680,15 +680,15 @@ namespace JalmeDex
 
                     if (save._lv < lvMax)
                     {
-                        es._lv.gameObject.ex_gameObject().to(true);
-                        es._hintMax.gameObject.ex_gameObject().to(false);
+                        es._lv.gameObject?.gameObject.to(true);
+                        es._hintMax.gameObject?.gameObject.to(false);
                         // Levels below 1 are shown as Lv1.
-                        es._lv.text("Lv" + CommonCode.Ex.max(save._lv, 1));
+                        es._lv.textSet("Lv" + CommonCode.Ex.max(save._lv, 1));
                     }
                     else
                     {
-                        es._lv.gameObject.ex_gameObject().to(false);
-                        es._hintMax.gameObject.ex_gameObject().to(true);
+                        es._lv.gameObject?.gameObject.to(false);
+                        es._hintMax.gameObject?.gameObject.to(true);
                         es._hintMax.color = Vals.Inst._itemQuaColorDark.getVal<Color>((int)save._quality);
                     }
 
@@ -730,12 +730,12 @@ namespace JalmeDex
                     // "+12%".
                     if (keyProp > 0.005f)//大于千分之5显示数值提示
                     {
-                        es._addPower.ex_gameObject().to(true);
-                        es._addPower.text(string.Format("+{0:0%}", keyProp));
+                        es._addPower?.gameObject.to(true);
+                        es._addPower.textSet(string.Format("+{0:0%}", keyProp));
                     }
                     else
                     {
-                        es._addPower.ex_gameObject().to(false);
+                        es._addPower?.gameObject.to(false);
                     }
 
                     // 已镶嵌的符文
@@ -744,7 +744,7 @@ namespace JalmeDex
                         string runeData = save._rune.getVal<string>(j);
                         if (runeData.isNull())
                         {
-                            es._runes[j].gameObject.ex_gameObject().to(false);
+                            es._runes[j].gameObject?.gameObject.to(false);
                         }
                         else
                         {
@@ -754,11 +754,11 @@ namespace JalmeDex
                             // 运行时吞噬了符文则不显示
                             if (runePfb == null)
                             {
-                                es._runes[j].gameObject.ex_gameObject().to(false);
+                                es._runes[j].gameObject?.gameObject.to(false);
                                 continue;
                             }
                             Image rune = es._runes[j];
-                            rune.gameObject.ex_gameObject().to(true);
+                            rune.gameObject?.gameObject.to(true);
                             rune.sprite = runePfb.rIconTiny;
                             Game_ItemRune runeItem = runePfb as Game_ItemRune;
                             if (runeItem && runeItem.rIsRuneforced)//强化符文显示白色
@@ -866,12 +866,12 @@ namespace JalmeDex
             var curBD = Vals_BDRecommendation.Inst.GetData(Game_SaveLoad.rwCurBDRecommendation);
             if (curBD != null)
             {
-                _textBdRecommend.text(string.Format(Ex.local("ui_curBdRecommend"),curBD._nameLangId.local()), LangPack.rFontS);
+                _textBdRecommend.textSet(string.Format(Ex.local("ui_curBdRecommend"),curBD._nameLangId.local()), LangPack.rFontS);
                 _textBdRecommend.MyBestFit();
             }
             else
             {
-                _textBdRecommend.text("");
+                _textBdRecommend.textSet("");
             }
         }
 
@@ -900,7 +900,7 @@ namespace JalmeDex
                 return;
             }
 
-            _dragTrans.ex_gameObject().to(true);
+            _dragTrans?.gameObject.to(true);
             _dragImg.sprite = equipSlot._icon.sprite;
             _dragImg.SetNativeSize();
             _dragImgShadow.sprite = equipSlot._icon.sprite;
@@ -908,12 +908,12 @@ namespace JalmeDex
             // The source icon is dimmed while dragging; OnEndDrag calls refresh, which brings it
             // back to full opacity.
             equipSlot._icon.color = new Color(1f, 1f, 1f, 0.3f);
-            equipSlot._iconShadow.ex_gameObject().to(false);
+            equipSlot._iconShadow?.gameObject.to(false);
         }
 
         public void OnEndDrag(PointerEventData eventData, Ui_EquipChange_Slot equipSlot)
         {
-            _dragTrans.ex_gameObject().to(false);
+            _dragTrans?.gameObject.to(false);
             this.refresh();
         }
 
@@ -934,7 +934,7 @@ namespace JalmeDex
             this.gameObject.safeDestory();
             if (Ui_Backpack.hasInst)
             {
-                Ui_Backpack.Inst.ex_gameObject().to(false);
+                Ui_Backpack.Inst?.gameObject.to(false);
             }
             Game_ExFunc.closeAllDesc();
             if (Ui_ItemBreakup.hasInst)

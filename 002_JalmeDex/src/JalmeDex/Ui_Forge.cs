@@ -630,7 +630,7 @@ namespace JalmeDex
 			if (item.rType == eItemType.smelt)
 			{
 				var smeltItem = item as Game_ItemSmelt;
-				if (smeltItem != null && smeltItem.rExType != Game_ItemSmelt.Ex_type.Normal)
+				if (smeltItem != null && smeltItem.rExType != eSmeltExType.forge)
 				{
 					return false;
 				}
@@ -736,7 +736,7 @@ namespace JalmeDex
 					{
 						return true;
 					}
-					if (((Game_ItemSmelt)item).rExType != Game_ItemSmelt.Ex_type.Normal)
+					if (((Game_ItemSmelt)item).rExType != eSmeltExType.forge)
 					{
 						return false;
 					}
@@ -2765,7 +2765,7 @@ namespace JalmeDex
 					// smelt, not one that was already there.
 					if (oldLevel < runeLv && runeLv >= 5)
 					{
-						Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.MaxLvRuneCnt);
+						Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.MaxLvRuneCnt, 1);
 					}
 
 					Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.forgeEquip, 0, -1, taskEventCount);
@@ -2899,7 +2899,7 @@ namespace JalmeDex
 					Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.upgradeEquip, newItemSave._lv, -1, 1);
 					// Items of equip type smith, hand_other or hand_two count as weapons for the
 					// task event. Every other equip type counts as armour.
-					if (newItem.rEquipType == eItemEquipType.smith ||
+					if (newItem.rEquipType == eItemEquipType.hand_one ||
 						newItem.rEquipType == eItemEquipType.hand_other ||
 						newItem.rEquipType == eItemEquipType.hand_two)
 					{
@@ -3006,11 +3006,11 @@ namespace JalmeDex
 				baseItemSave._exp = 0;
 				if (baseItemSave._quality == eItemQuality.legend)
 				{
-					Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.LegendEquipCnt);
+					Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.LegendEquipCnt, 1);
 				}
 				if (Check.isMaxQuality(baseItemSave._quality))
 				{
-					Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.UniqueEquipCnt);
+					Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.UniqueEquipCnt, 1);
 				}
 				float addPower = getSmeltPowerAdd(baseItem.rGameName, baseItemSave._rEquipPower, baseItemSave.rMaxEquipPower);
 				if (addPower != 0)
@@ -3505,7 +3505,7 @@ namespace JalmeDex
 								if (_smeltSlots[i]._userData != null)
 								{
 									var item = Game_Item.getPfb((_smeltSlots[i]._userData as string).toItemData()[0]);
-									if (item.rSmeltBonus == "sel_ref" && (item as Game_ItemSmelt).rRandPropTag != eSmeltRandPropTag.None)
+									if (item.rSmeltBonus == "sel_ref" && (item as Game_ItemSmelt).rRandPropTag != eSmeltRandPropTag.all)
 									{
 										var select = Vals.Inst.genItemRandProps(baseItemSave.getRandPropAllowType(selRefbaseItem), equipQuality, ignoreIds, (itemBonus as Game_ItemSmelt).rRandPropTag);
 										if (select != null)
@@ -4264,7 +4264,7 @@ namespace JalmeDex
 						}
 						uiBackPack.refresh(true);
 					}
-					uiBackPack.notifyHint();
+					uiBackPack.notifyHint(null);
 				};
 				var save = Game_ItemEquip_Save.loadStr(des[1]);
 				// Using an item with runes as material needs confirmation. Equipped and locked
@@ -4450,7 +4450,7 @@ namespace JalmeDex
 					{
 						uiBackPack.showPage(eItemType.equip.toBit() | eItemType.rune.toBit(), true, false, canBeSmeltMat, isInSmelt, SeasonRaceCheckBack);
 					}
-					uiBackPack.notifyHint();
+					uiBackPack.notifyHint(null);
 					uiBackPack.refresh(true);
 				}
 			}

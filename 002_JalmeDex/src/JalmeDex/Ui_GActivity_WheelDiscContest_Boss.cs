@@ -3,7 +3,6 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using CommonCode;
-using CodeStage.AntiCheatToolkit;
 
 namespace JalmeDex
 {

@@ -113,7 +113,7 @@ namespace JalmeDex
             _btnRechargeDraw.gameObject.SetActive(GActivity_RechargeDrawConfig.rInfo.rIsStartingActivity);
             // On GB builds the Steam button is left in whatever state the prefab has; this check
             // does not hide it.
-            if (Vals_Version.Inst._versionType._curVersion != versionType.GB)
+            if (Vals_Version.Inst._versionType._curVersion != versionType.GB_TapTap)
             {
                 _btnSteam.gameObject.SetActive(GActivity_ImportSteam.rInfo.rIsStartingActivity);
             }
@@ -228,7 +228,7 @@ namespace JalmeDex
             }
             // The version check repeats the one in onInit, so a GB build never opens the import
             // panel even when that activity is running, since its button stays hidden there.
-            if (GActivity_ImportSteam.rInfo.rIsStartingActivity && Vals_Version.Inst._versionType._curVersion != versionType.GB)
+            if (GActivity_ImportSteam.rInfo.rIsStartingActivity && Vals_Version.Inst._versionType._curVersion != versionType.GB_TapTap)
             {
                 _importSteam.gameObject.SetActive(true);
                 SetCurSelBtn(_btnSteam.gameObject);

@@ -136,23 +136,23 @@ namespace JalmeDex {
 
 			switch (_mode) {
 				case eGameMode.Arena: {
-					descEx = string.Format(descEx, CommonCode.Ex.local(CommonCode.Ex.rich( CommonCode.Ex.local("ui_arenaRank" + Game_SaveLoad.rArenaLv.ToString()))));
+					descEx = string.Format(descEx, CommonCode.Ex.local(CommonCode.Ex.rich( CommonCode.Ex.local("ui_arenaRank" + Game_SaveLoad.rArenaLv.ToString()), "e4c326")));
 					return descEx;
 				}
 				case eGameMode.Dungeon: {
-					descEx = string.Format(descEx, CommonCode.Ex.rich(Vals.Inst.GetDungeonUnlockedName()));
+					descEx = string.Format(descEx, CommonCode.Ex.rich(Vals.Inst.GetDungeonUnlockedName(), "e4c326"));
 					return descEx;
 				}
 				case eGameMode.S6:
 					// Stored depth is zero-based, so a maxDepth of 4 shows 5.
-					descEx = string.Format(descEx, CommonCode.Ex.rich( (Season6.S6Data.Data.maxDepth+1).ToString()));
+					descEx = string.Format(descEx, CommonCode.Ex.rich( (Season6.S6Data.Data.maxDepth+1).ToString(), "e4c326"));
 					return descEx;
 				case eGameMode.S4:
 					// S4 shows no note unless all three conditions hold.
 					if(!Season4.Season4Data.Data.HasClub() || !Season4.Season4Data.Data.IsSameToLastMap() || !Season4.Season4Data.Data.IsInBattle()) {
 						return "";
 					}
-					descEx = string.Format(descEx, CommonCode.Ex.rich(Season4.Season4Data.Data.MaximumUnlockArea().ToString()));
+					descEx = string.Format(descEx, CommonCode.Ex.rich(Season4.Season4Data.Data.MaximumUnlockArea().ToString(), "e4c326"));
 					return descEx;
 				case eGameMode.S3:
 					// The last configured boss is the target; its cost entry is looked up by name.
@@ -171,7 +171,7 @@ namespace JalmeDex {
 						}
 					}
 					// Integer division floors: 3 tickets at cost 2 shows 1.
-					descEx = string.Format(descEx, CommonCode.Ex.rich((canKill/ cost._cost).ToString() ));
+					descEx = string.Format(descEx, CommonCode.Ex.rich((canKill/ cost._cost).ToString(), "e4c326"));
 					return descEx;
 				default:
 					break;

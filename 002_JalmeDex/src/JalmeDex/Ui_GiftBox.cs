@@ -268,7 +268,7 @@ namespace JalmeDex
                             // A book's cover overlay shows the icon of the item the book
                             // generates, placed over the book icon.
                             Game_Item itemCover = Game_Item.getPfb(itemBook.rGenItem._itemId);
-                            Ex_GameObject.to(mSlot._itemIconCover.gameObject);
+                            Ex_GameObject.to(mSlot._itemIconCover.gameObject, true);
                             mSlot._itemIconCover.sprite = itemCover.rIcon;
                             mSlot._itemIconCover.SetNativeSize();
                             // The overlay offset depends on which book sprite is used, matched by
@@ -343,7 +343,7 @@ namespace JalmeDex
                             mSlot._itemShadow.sprite = goodItem.rIcon;
                             Game_ItemBook itemBook = goodItem as Game_ItemBook;
                             Game_Item itemCover = Game_Item.getPfb(itemBook.rGenItem._itemId);
-                            Ex_GameObject.to(mSlot._itemIconCover.gameObject);
+                            Ex_GameObject.to(mSlot._itemIconCover.gameObject, true);
                             mSlot._itemIconCover.sprite = itemCover.rIcon;
                             mSlot._itemIconCover.SetNativeSize();
                             if (mSlot._itemIcon.sprite.name == "ic_book_reform")

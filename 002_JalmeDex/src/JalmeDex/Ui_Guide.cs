@@ -466,7 +466,7 @@ namespace JalmeDex{
 
 			//设置可操作区域
 			{
-				if(info.opType == GuideOpType.None)
+				if(info.opType == GuideOpType.NoOp)
 				{
 					_opBlocks[4].gameObject.to(false);
 					_opBlocks[6].gameObject.to(false);

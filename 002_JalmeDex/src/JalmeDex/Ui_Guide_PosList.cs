@@ -12,7 +12,7 @@ namespace JalmeDex
 		public static RectTransform getRect(string id)
 		{
 			RectTransform rct = Glb<Ui_Guide_PosList>.Inst._rect.Find(id) as RectTransform;
-			if(Vals.Inst._versionType._curVersion == versionType.EPc)
+			if(Vals.Inst._versionType._curVersion == versionType.Steam)
 			{
 				id += "_pc";
 				RectTransform rct1 = Glb<Ui_Guide_PosList>.Inst._rect.Find(id) as RectTransform;

@@ -258,7 +258,7 @@ namespace JalmeDex{
         /// Every effect made here is tracked in _fxList and destroyed with the screen. The rotation
         /// is reset to zero so the prefab's own rotation is not kept.
         /// </summary>
-        public GameObject CreateFx(RefGameObject refFx, Transform parent, bool active)
+        public GameObject CreateFx(RefGameObject refFx, Transform parent, bool active = true)
         {
             GameObject fx = UnityEngine.Object.Instantiate(refFx.loaded, parent);
             fx.transform.localEulerAngles = Vector3.zero;
@@ -614,7 +614,7 @@ namespace JalmeDex{
             ui_destroy();
             if (_opOnInterrupt != null)
                 _opOnInterrupt();
-            Glb<Ui_Battle>.Inst.ui_btnShop();
+            Glb<Ui_Battle>.Inst.ui_btnShop(1);
         }
 
         public void SetEquipHint(string msg)

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System;
-using CodeStage.AntiCheatToolkit;
 
 namespace JalmeDex
 {

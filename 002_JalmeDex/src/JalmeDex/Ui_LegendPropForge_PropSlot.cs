@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using CodeStage.AntiCheatToolkit;
 using UnityEngine.EventSystems;
 
 

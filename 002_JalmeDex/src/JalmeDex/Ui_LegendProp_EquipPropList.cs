@@ -147,6 +147,13 @@ namespace JalmeDex
             }
         }
 
+        void E_Destroy()
+        {
+            // The object may already be gone when the delayed call fires.
+            if (this == null) return;
+            base.ui_destroy();
+        }
+
         public void Hide()
         {
             ui_destroy();

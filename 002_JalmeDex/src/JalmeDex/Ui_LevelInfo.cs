@@ -486,7 +486,7 @@ namespace JalmeDex
                 isDungeonLevel = false;
                 int level = Ex.min(Game_SaveLoad.rwReachLevel, Vals.Inst.getTotalNormalLevelCount() - 1);
                 
-                Ex.log(format:level, color:Color.red);
+                Ex.log(msg:level, color:Color.red);
 
                 // Lists up to ten stages counting back from the reached one, stopping at stage 0.
                 int i = level;
@@ -635,7 +635,7 @@ namespace JalmeDex
             // player.
             if (newLevel != Game_SaveLoad.rwPlayLevel)
             {
-                Ex.log(format: Game_Level.isInLoading(), color: Color.red);
+                Ex.log(msg: Game_Level.isInLoading(), color: Color.red);
                 if (Game_Level.isInLoading())
                 {
                     return;
@@ -678,21 +678,21 @@ namespace JalmeDex
 
         public void onDragStart()
         {
-            Ex.log(format: "onDragStart", color: default(Color));
+            Ex.log(msg: "onDragStart", color: default(Color));
             // Stops any running snap tween so it does not fight the drag.
             _contents.DOKill();
         }
 
         public void onDragEnd()
         {
-            Ex.log(format: "onDragEnd", color: default(Color));
+            Ex.log(msg: "onDragEnd", color: default(Color));
             _scrollRect.StopMovement();
 
             // Snaps to the nearest allowed stage: 1.4 goes to 1, and nothing goes past
             // _lastStandId or below 0.
             float _toLevel = Ex.max(Ex.min(Mathf.RoundToInt(_standId), _lastStandId), 0);
 
-            Ex.fromTo(_contents.anchoredPosition.x, -_toLevel * _distance, (val) => {
+            CommonCode.Ex.fromTo(_contents.anchoredPosition.x, -_toLevel * _distance, (val) => {
                 // The tween may outlive the panel, so it checks the scroll view is still there.
                 if (_scrollRect == null || _scrollRect.content == null) return;
                 _scrollRect.content.anchoredPosition = new Vector2(val, 0);

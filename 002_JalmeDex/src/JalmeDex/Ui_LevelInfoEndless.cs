@@ -252,7 +252,7 @@ namespace JalmeDex
                 System.Action ac = () =>
                 {
                     ui_monType.SetPropertiesShow(properites, _name,
-                    monButton.transform.position);
+                    monButton.transform.position, 1);
                     ui_monType.Show();
                 };
                 Ex_GameObject.AddListener(monButton, EventTriggerType.PointerDown, ac);

@@ -310,7 +310,7 @@ namespace JalmeDex
         public void OpenGuideForum()
         {
             // This guide is skipped for the TypeNoChilina version.
-            if(Vals.Inst._versionType._curVersion==versionType.TypeNoChilina) {
+            if(Vals.Inst._versionType._curVersion==versionType.None) {
                 return;
             }
             StartCoroutine(coOpenGuideForum());

@@ -41,7 +41,7 @@ namespace JalmeDex
             // The letter version shrinks icon, name and effects to 0.8 scale and moves icon and
             // name to fixed offsets; this runs once per Init, so calling Init twice on one item
             // shrinks it again.
-            if (Vals.Inst._versionType._curVersion == versionType.letter)
+            if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
                 _icon.transform.localScale *= 0.8f;
                 _icon.transform.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 15);
@@ -281,23 +281,23 @@ namespace JalmeDex
             Transform trans = _txt_keyCode.transform.parent;
             // Key hints are shown only in the letter version and only when the action has a
             // binding in the "Menu" map; otherwise the hint's parent is hidden.
-            if (Vals_Version.Inst._versionType._curVersion == versionType.letter)
+            if (Vals_Version.Inst._versionType._curVersion == versionType.Steam)
             {
                 EInputAction action = UIOpenHelper.FuncTypeToInputAction(_functionType);
                 ActionElementMap map = Shimmer.Singleton<PlayerInput>.I.Q(action).GetActionElementMap("Menu");
                 if (map == null)
                 {
-                    trans.SetActive(false);
+                    trans.gameObject.SetActive(false);
                 }
                 else
                 {
-                    trans.SetActive(true);
+                    trans.gameObject.SetActive(true);
                     _txt_keyCode.text = map.elementIdentifierName;
                 }
             }
             else
             {
-                trans.SetActive(false);
+                trans.gameObject.SetActive(false);
             }
         }
 

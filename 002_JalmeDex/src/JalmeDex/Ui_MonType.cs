@@ -142,7 +142,7 @@ namespace JalmeDex
                 _shadow.SetActive(false);
 
                 ui_arrows[1].transform.position = endP;
-                var dir = ui_arrows[1].transform.RtAp() - this._monPot.RtAp();
+                var dir = (ui_arrows[1].transform as RectTransform).anchoredPosition - (this._monPot as RectTransform).anchoredPosition;
                 var left = Vector2.left;
                 // Turns the arrow to face along dir, with 90 degrees added on top of the signed
                 // angle to Vector2.left.
@@ -241,7 +241,7 @@ namespace JalmeDex
             {
                 _shadow.SetActive(false);
                 ui_arrows[1].transform.position = endP;
-                var dir = ui_arrows[1].transform.RtAp() - this._monPot.RtAp();
+                var dir = (ui_arrows[1].transform as RectTransform).anchoredPosition - (this._monPot as RectTransform).anchoredPosition;
                 var left = Vector2.left;
                 float ang = (90 + Vector2.SignedAngle(dir, left)) * -1;
                 ui_arrows[1].transform.localEulerAngles = new Vector3(0, 0, ang);

@@ -25,7 +25,7 @@ namespace JalmeDex
         public void showMsg(string msg, float stayTime = 3)
         {
             this._stayTime = stayTime;
-            this.showTip(msg, _curColor);
+            this.showTip(msg, _curColor, false);
         }
     }
 

@@ -146,29 +146,27 @@ namespace JalmeDex
                                     Game_SaveLoad.rwCoin += (int)kv.Value;
                             }
                             else if (Game_SaveLoad.eEndlessMultipleAwardType.dungeonShard == t) {
-                                Game_SaveLoad.addDungeonShard(((string)kv.Key), (int)kv.Value, dontReSave: false,
-                                    isShowPower: false);
+                                Game_SaveLoad.addDungeonShard(((string)kv.Key), (int)kv.Value);
                             }
                             else if (Game_SaveLoad.eEndlessMultipleAwardType.s3Ticket == t) {
                                 var cfg = SingletonConfig<Season3BattleConfig>.instance.GetBossDataLevel((string)kv.Key);
                                 // "s3_ticket" is the normal ticket; other keys name a boss level,
                                 // and a hidden boss below layer 3 gets a hide-boss ticket instead.
                                 if ((string)kv.Key == "s3_ticket") {
-                                    Season3Dao.AddTicket((int)kv.Value, dontReSave: false);
+                                    Season3Dao.AddTicket((int)kv.Value);
                                 }
                                 else if (cfg._isHideBoss && cfg._layer < 3) {
-                                    Season3Dao.AddHideBossBattleTicket((string)kv.Key, (int)kv.Value, dontReSave: false);
+                                    Season3Dao.AddHideBossBattleTicket((string)kv.Key, (int)kv.Value);
                                 }
                                 else {
-                                    Season3Dao.AddBossTicketCount((string)kv.Key, (int)kv.Value, dontReSave: false);
+                                    Season3Dao.AddBossTicketCount((string)kv.Key, (int)kv.Value);
                                 }
                             }
                             else if (Game_SaveLoad.eEndlessMultipleAwardType.s1Mat == t) {
                                 // Unknown season-1 material keys are not granted, but a row is
                                 // still made for them below.
                                 if (Vals_Season.Inst.getS1ItemData((string)kv.Key) != null) {
-                                    SeasonDataOp.addItem((string)kv.Key, (int)kv.Value, changeMax: true,
-                                        dontSave: false, enumTag: true);
+                                    SeasonDataOp.addItem((string)kv.Key, (int)kv.Value, needSave: true);
                                 }
                             }
                             else if (Game_SaveLoad.eEndlessMultipleAwardType.s6Ore == t) {

@@ -150,7 +150,7 @@ namespace JalmeDex
         private void Start()
         {
             Ex_GameObject.to(Glb<Ui_Battle>.Inst.rTopFrame, false);
-            if (Vals_Version.Inst._versionType._curVersion == versionType.youngTitan)
+            if (Vals_Version.Inst._versionType._curVersion == versionType.None)
             {
                 //如果是V11，不能使用广告
                 Helper.SetActive(_adsHandle, false);
@@ -295,7 +295,7 @@ namespace JalmeDex
             if (Game_SaveLoad.rwNeedPushNewSeason)
             {
                 Game_SaveLoad.rwNeedPushNewSeason = false;
-                Game_ExFunc.popMsgBox(rTitle: "ui_pushNewSeason", rContent: $"ui_msg_newSeasonResetDesc");
+                Game_ExFunc.popMsgBox("ui_pushNewSeason", $"ui_msg_newSeasonResetDesc");
             }
 
             Vals_GameActivity.Inst.rSignInCfg.SignIn();
@@ -563,7 +563,7 @@ namespace JalmeDex
                     
                     // Weapons with exactly one skill slot sprite show that sprite, scaled up a
                     // lot, instead of the item icon.
-                    if ((_equip.rEquipType == eItemEquipType.hand_main
+                    if ((_equip.rEquipType == eItemEquipType.hand_one
                         || _equip.rEquipType == eItemEquipType.hand_other
                         || _equip.rEquipType == eItemEquipType.hand_two) && _equip.rSkSlotSpr.Length == 1)
                     {
@@ -646,11 +646,11 @@ namespace JalmeDex
             }
             if (equipGet)
             {
-                Ex.fmod_play(rSnd: _sndCollectWithItem);
+                Ex.fmod_play("", _sndCollectWithItem);
             }
             else
             {
-                Ex.fmod_play(rSnd: _sndCollectOnlyGold);
+                Ex.fmod_play("", _sndCollectOnlyGold);
             }
         }
         bool _isOut = false;
@@ -668,7 +668,7 @@ namespace JalmeDex
             _isOut = true;
 
             var grp = GetComponent<CanvasGroup>();
-            Ex.fromTo(1, 0, val => {
+            CommonCode.Ex.fromTo(1, 0, val => {
                 // The tween can outlive this object.
                 if (gameObject == null) { return; }
                 grp.alpha = val;
@@ -925,7 +925,7 @@ namespace JalmeDex
         // Items only bow to one side, while coins and exp spread to both sides.
         float offVal = (isItem ? UnityEngine.Random.Range(0f, 256f) : UnityEngine.Random.Range(-256f, 256f));
 
-        Ex.fromTo(0, 1, val => {
+        CommonCode.Ex.fromTo(0, 1, val => {
             // The icon or this screen can be destroyed during the flight.
             if (gameObject == null || imgRect == null)
             {
@@ -1045,7 +1045,7 @@ namespace JalmeDex
                 {
                     Game_SaveLoad.addItem(
                             Game_ItemRune.genNewRune(
-                                    _itemObj.name
+                                    _itemObj.name, 1
                                 )
                             );
                 }

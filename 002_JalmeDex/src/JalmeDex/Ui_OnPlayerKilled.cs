@@ -106,12 +106,12 @@ namespace JalmeDex {
                     eventContent.Add("Floor_ID", Game_SaveLoad.rwPlayLevel + 1);
                     eventContent.Add("Enter_Type", Game_SaveLoad.rwPlayLevel + 1 > 200 ? 1 : 0);
                     eventContent.Add("Result", 1);
-                    eventContent.Add("equip_head", "h_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)CommonCode.equip_slot.head] as string));
-                    eventContent.Add("equip_shoulder", "s_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)CommonCode.equip_slot.shoulder] as string));
-                    eventContent.Add("equip_chest", "c_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)CommonCode.equip_slot.chest] as string));
-                    eventContent.Add("equip_shoes", "f_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)CommonCode.equip_slot.shoes] as string));
-                    eventContent.Add("equip_mainhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)CommonCode.equip_slot.mainhand] as string));
-                    eventContent.Add("equip_offhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)CommonCode.equip_slot.offhand] as string));
+                    eventContent.Add("equip_head", "h_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[3] as string));
+                    eventContent.Add("equip_shoulder", "s_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[5] as string));
+                    eventContent.Add("equip_chest", "c_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[2] as string));
+                    eventContent.Add("equip_shoes", "f_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[4] as string));
+                    eventContent.Add("equip_mainhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[0] as string));
+                    eventContent.Add("equip_offhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[1] as string));
                     Game_ExFunc.SendBI(eventName, eventContent);
                 }
 			}

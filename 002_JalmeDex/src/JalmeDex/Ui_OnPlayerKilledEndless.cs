@@ -273,12 +273,12 @@ namespace JalmeDex
             dictionary.Add("Enter_Type", (Game_SaveLoad.rwPlayLevel + 1) > 200 ? 1 : 0);
             dictionary.Add("Result", 1);
             // Each slot is tagged with its own prefix. Both weapon slots share "w_".
-            dictionary.Add("equip_head", "h_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)eEquip.head] as string));
-            dictionary.Add("equip_shoulder", "s_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)eEquip.shoulder] as string));
-            dictionary.Add("equip_chest", "c_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)eEquip.chest] as string));
-            dictionary.Add("equip_shoes", "f_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)eEquip.shoes] as string));
-            dictionary.Add("equip_mainhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)eEquip.weapon1] as string));
-            dictionary.Add("equip_offhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[(int)eEquip.weapon2] as string));
+            dictionary.Add("equip_head", "h_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[3] as string));
+            dictionary.Add("equip_shoulder", "s_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[5] as string));
+            dictionary.Add("equip_chest", "c_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[2] as string));
+            dictionary.Add("equip_shoes", "f_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[4] as string));
+            dictionary.Add("equip_mainhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[0] as string));
+            dictionary.Add("equip_offhand", "w_" + Game_ExFunc.GetBIEquipMsg(Game_SaveLoad.rEquips[1] as string));
             Game_ExFunc.SendBI(eventName, dictionary);
         }
 

@@ -313,7 +313,7 @@ namespace JalmeDex {
                         var lineSizeStart = lineSizeEnd;
                         lineSizeStart.x = 0;
                         lineSpr.dimensions = lineSizeStart;
-                        Ex.fromTo(
+                        CommonCode.Ex.fromTo(
                             0, 1,
                             val => lineSpr.dimensions = Vector2.Lerp(
                                 lineSizeStart,

@@ -108,7 +108,7 @@ namespace JalmeDex
 		    foreach (ParticleSystem fx in _fxSel_disable._fxSel)
 			    Ex_GameObject.to(fx.gameObject, false);
 
-			if (Vals.Inst._versionType._curVersion == versionType.steam)
+			if (Vals.Inst._versionType._curVersion == versionType.Steam)
 			{
 				_scrollRect.viewport.localScale = _zoomSteamVal * Vector3.one;
 				_zoom = _zoomSteamVal;
@@ -297,7 +297,7 @@ namespace JalmeDex
 			Ex_GameObject.to(this.gameObject, false);
 			Game_ItemEquip_Save.clearCache();
 			Game_ExFunc.timeScaleSet();
-			Ex.fmod_volume("bgm");
+			Ex.fmod_volume("bgm", 1f);
 			DOTween.timeScale = 1;
 			Game_GlbRtData._gStopLootTimeCost = false;
 

@@ -75,7 +75,7 @@ namespace JalmeDex
 			refresh();
 			InvokeRepeating("refresh", 1f, 1f);
 
-			if (Vals_Version.Inst._versionType._curVersion == versionType.Mini)
+			if (Vals_Version.Inst._versionType._curVersion == versionType.None)
 			{
 				_propScrollView.GetComponent<ScrollRect>().movementType = ScrollRect.MovementType.Clamped;
 			}
@@ -487,7 +487,7 @@ namespace JalmeDex
 									if (Game_Item.getPfb(t[0]) is Game_ItemRune rune)
 									{
 										if (rune[1] != null && rune[1]._skillDataMod.Length > 0 &&
-										    rune[1]._skillDataMod[0]._op == Game_Props.eOp.add &&
+										    rune[1]._skillDataMod[0]._op == eOp.add &&
 										    rune[1]._skillDataMod[0]._prop._type == eRoleSkillPropType.zFormType)
 										{
 											// A zFormType value of 1 adds the totem tab and 2 the
@@ -761,7 +761,7 @@ namespace JalmeDex
 			_roleListDi.SetActive(isOpen);
 			var group = _roleListView.GetComponent<CanvasGroup>();
 
-            coGroupTween = Ex.fromTo(group.alpha,isOpen? 1:0, ((val) =>
+            coGroupTween = CommonCode.Ex.fromTo(group.alpha,isOpen? 1:0, ((val) =>
             {
                 group.alpha = val;
             }), 0.2f, null, () =>

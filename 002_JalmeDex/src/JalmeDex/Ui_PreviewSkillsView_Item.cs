@@ -14,7 +14,7 @@ namespace JalmeDex
         public void Init(Game_RoleSkill skill)
         {
             // Cast skills get the "castSkill" look; every other skill type uses "passSkill".
-            _state.Change(skill.rSkillType == eSkillType.Cast ? "castSkill" : "passSkill");
+            _state.Change(skill.rSkillType == eRoleSkillType.cast ? "castSkill" : "passSkill");
             Ex.textSetLocal(_textName, skill.rGameName);
             Ex.textSetLocal(_textDesc, skill.rDesc);
             _textDesc.MyBestFit();

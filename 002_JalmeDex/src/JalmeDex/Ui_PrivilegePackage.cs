@@ -41,7 +41,7 @@ namespace JalmeDex {
                     if (Glb<Ui_Battle>.hasInst) {
                         Glb<Ui_Battle>.Inst.gameObject.SetActive(false);
                     }
-                    Glb.glbInst(Vals.Inst._ui_refs._uiShop.loaded).SendMessage("changeTab", (int)Ui_Shop.eShopTab.eLimitIap, SendMessageOptions.DontRequireReceiver);
+                    Glb.glbInst(Vals.Inst._ui_refs._uiShop.loaded).SendMessage("changeTab", (int)StoreManager.sTabID.gift, SendMessageOptions.DontRequireReceiver);
                     Game_ExFunc.sendGa("gameActivity", "LimitIap", "Jump");
                     // Time scale is set near zero rather than zero while the shop is shown.
                     Game_ExFunc.timeScaleSet(1e-06f);

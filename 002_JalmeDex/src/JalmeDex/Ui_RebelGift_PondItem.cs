@@ -127,7 +127,7 @@ namespace JalmeDex
 
             _icon.SetNativeSize();
 
-            if (Vals.Inst._versionType._curVersion != versionType.PandoraBox)
+            if (Vals.Inst._versionType._curVersion != versionType.None)
             {
                 _textRare.gameObject.SetActive(data._isRare);
                 _textRare.GetComponent<Text>().textSet(texts.local("ui_rare"));

@@ -1,7 +1,5 @@
-using CodeStage.AntiCheatToolkit;
 using DataNet;
 using DG.Tweening;
-using HedgehogTeam.EasyTouch;
 using JsonFx.Json;
 using Rewired;
 using System.Collections;
@@ -76,7 +74,7 @@ namespace JalmeDex
             RefreshItems();
             if (_effRemoveAll)
             {
-                Ex.safeDestory(_effRemoveAll);
+                CommonCode.Ex_GameObject.safeDestory(_effRemoveAll);
             }
             _fxSelect.gameObject.SetActive(false);
         }

@@ -1,7 +1,5 @@
-using CodeStage.AntiCheatToolkit;
 using DataNet;
 using DG.Tweening;
-using HedgehogTeam.EasyTouch;
 using JsonFx.Json;
 using Rewired;
 using System.Collections.Generic;

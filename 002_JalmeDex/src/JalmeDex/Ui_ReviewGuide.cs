@@ -118,26 +118,26 @@ namespace JalmeDex
             // blinking message, and the URL opens after 0.1 seconds so the lock can show first.
             Game_GlbFunc.screenLock(("ui_loading".local()));
             Game_SaveLoad.isUrlLinkLock = true;
-            CommonCode.Ex.delayCallAbsLite(2, () => { Game_GlbFunc.screenLock("", msgType: eScreenLock.msgBlink); });
+            CommonCode.Ex.delayCallAbsLite(2, () => { Game_GlbFunc.screenLock("", true, eScreenLock.msgBlink); });
             CommonCode.Ex.delayCallAbsLite(0.1f, () => { Application.OpenURL(url); });
         }
         
         private string getUrl()
         {
             VersionConfigs data = VersionConfigs.Instance;
-            if (Vals.Inst._versionType._curVersion == versionType.ANDROID)
+            if (Vals.Inst._versionType._curVersion == versionType.GooglePlay)
             {
                 return data.URL_Android;
             }
-            else if (Vals.Inst._versionType._curVersion == versionType.iOS)
+            else if (Vals.Inst._versionType._curVersion == versionType.CN_TapTap)
             {
                 return data.URL_TapTap;
             }
-            else if (Vals.Inst._versionType._curVersion == versionType.gb_iOS)
+            else if (Vals.Inst._versionType._curVersion == versionType.GB_TapTap)
             {
                 return data.URL_GB_TapTap;
             }
-            else if (Vals.Inst._versionType._curVersion == versionType.OneStore) {
+            else if (Vals.Inst._versionType._curVersion == versionType.OneStoreKR) {
                 return data.URL_OneStore;
             }
             else

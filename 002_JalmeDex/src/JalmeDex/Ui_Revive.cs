@@ -53,13 +53,13 @@ namespace JalmeDex
             {
                 _gem.gameObject.SetActive(true);   
                 _freeText.SetActive(false);
-                _textDesc.textSetLocal("ui_revive_desc", null, LangPack.rFontL);
+                _textDesc.textSetLocal("ui_revive_desc", LangPack.rFontL);
                 _textCost.textSet(Vals.Inst._exVals._reviveConsumeGem.ToString());
             }
             else
             {
                 _gem.gameObject.SetActive(false);
-                _textDesc.textSetLocal("ui_freeRevive_desc", null, LangPack.rFontL);
+                _textDesc.textSetLocal("ui_freeRevive_desc", LangPack.rFontL);
                 _freeText.SetActive(true);
             }
 
@@ -74,7 +74,7 @@ namespace JalmeDex
 
         public void Show(Action onRevive, Action onGiveUp)
         {
-            if (Vals_Version.Inst._versionType._curVersion == versionType.TapTapIGG_pc)
+            if (Vals_Version.Inst._versionType._curVersion == versionType.None)
             {
                 Shimmer.Helper.SetActive(_btnAdsHandle, false);
             }

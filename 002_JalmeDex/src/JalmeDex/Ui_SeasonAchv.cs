@@ -115,7 +115,7 @@ namespace JalmeDex {
             bool groupUnlock = GetCurGroupUnlock();
             if (_curAchvGroup <= 0) { groupTitle = "ui_seasonAchv_newSeasonPlayerTitle".local(); }
             else                    {
-                groupTitle = "ui_seasonAchv_title".local().format(_curAchvGroup);
+                groupTitle = string.Format("ui_seasonAchv_title".local(), _curAchvGroup);
                 // Group 1 locked because the season itself is not unlocked gets the level-lock
                 // suffix; any other locked group gets the plain lock suffix.
                 if (!groupUnlock && _curAchvGroup == 1 && !Check.isSeasonUnlocked()) {

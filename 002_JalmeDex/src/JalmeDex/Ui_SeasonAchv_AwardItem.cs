@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Season;
+using CommonCode;
 
 namespace JalmeDex
 {
@@ -31,7 +32,7 @@ namespace JalmeDex
             if (data.num > 1)
             {
                 // A count appears only for quantities above one; a single reward shows no number.
-                _textCount.textSet("X{0}".format(data.num));
+                _textCount.textSet(string.Format("X{0}", data.num));
                 _textCount.MyBestFit();
             }
             else

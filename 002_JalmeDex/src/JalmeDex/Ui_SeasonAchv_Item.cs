@@ -85,13 +85,13 @@ namespace JalmeDex {
             // Progress is clamped to the goal, so the bar never overfills. A zero rActiveValue
             // would divide by zero.
             _bar.fillAmount = value.min(_data.rActiveValue) / (float) _data.rActiveValue;
-            _textProgress.textSet("({0}/{1})".format(value.min(_data.rActiveValue), _data.rActiveValue));
+            _textProgress.textSet(string.Format("({0}/{1})", value.min(_data.rActiveValue), _data.rActiveValue));
             _textProgress.MyBestFit();
         }
 
         public void RefreshCoin() {
             foreach (var textCoin in _textCoin) {
-                textCoin.textSet("X{0}".format(_data._rewardScore));
+                textCoin.textSet(string.Format("X{0}", _data._rewardScore));
                 textCoin.MyBestFit();
             }
         }

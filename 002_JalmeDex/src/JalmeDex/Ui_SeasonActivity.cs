@@ -83,8 +83,8 @@ namespace JalmeDex {
             int count = GActivity_SeasonActivity.rInfo.GetAwardNum(_mode);
             // Zero remaining tries is shown in red.
             var countStr = count > 0 ? count.ToString() : count.ToString().rich("E25B50");
-            string tempCount = "{0}/{1}".format(countStr, GActivity_SeasonActivity.rInfo._dailyChallengeCount);
-            _textCount.textSet("saUi_ResidueChallengeCount".local().format(tempCount));
+            string tempCount = string.Format("{0}/{1}", countStr, GActivity_SeasonActivity.rInfo._dailyChallengeCount);
+            _textCount.textSet(string.Format("saUi_ResidueChallengeCount".local(), tempCount));
             _textCount.MyBestFit();
         }
         
@@ -114,7 +114,7 @@ namespace JalmeDex {
             _uiState.Change("hasRecord");
             
             
-            historyScore = ("ui_SeasonActivity_historyScore_" + _mode).local().format($"<size={_historyScoreTextSize}>{historyScore}</size>");
+            historyScore = string.Format(("ui_SeasonActivity_historyScore_" + _mode).local(), $"<size={_historyScoreTextSize}>{historyScore}</size>");
             _historyScore.textSet(historyScore);
             _historyScore.MyBestFit();
         }

@@ -61,7 +61,7 @@ namespace JalmeDex
             {
                 foreach (var d in data)
                 {
-                    if (d._itemType == (int)AwardItemType.Optional)
+                    if (d._itemType == (int)SeasonCardAwardItem.ItemType.Select)
                     {
                         optionalList.Add(d);
                         continue;
@@ -185,7 +185,7 @@ namespace JalmeDex
             this.gameObject.SetActive(false);
             Game_SaveLoad.save(false);
             //道具上报
-            Game_ExFunc.sendGaSourceEvt(GA_source.gems, GAResourceFlowType.Type_Sink, costGem,
+            Game_ExFunc.sendGaSourceEvt(GA_source.gems, GAResourceFlowType.Sink, costGem,
                 GA_itemType.unknown, "gemPurchase");
             int LvInt = -1;
             if (Game_SaveLoad.rwVipLv > 0)

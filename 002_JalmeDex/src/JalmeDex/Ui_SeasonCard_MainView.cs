@@ -5,6 +5,7 @@ using Spine.Unity;
 using Spine;
 using UnityEngine.UI;
 using System;
+using CommonCode;
 
 namespace JalmeDex
 {

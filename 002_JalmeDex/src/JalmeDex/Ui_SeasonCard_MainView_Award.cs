@@ -9,6 +9,7 @@ using System.Linq;
 using DG.Tweening;
 using Unity.Mathematics;
 using YooAsset;
+using CommonCode;
 
 namespace JalmeDex
 {
@@ -204,9 +205,9 @@ namespace JalmeDex
             }
             // Claims are recorded before items are granted, and one save covers both.
             foreach (var lv in _normalReceiveList)
-                SeasonCardSave.instance.ReceiveAward(lv, false);
+                SeasonCardSave.instance.ReceiveAward(lv, false, null);
             foreach (var lv in _highReceiveList)
-                SeasonCardSave.instance.ReceiveAward(lv, true);
+                SeasonCardSave.instance.ReceiveAward(lv, true, null);
             foreach (var item in _itemDatas)
                 Game_CompositeItem.AddItem(item);
             Game_SaveLoad.save(false);
@@ -295,7 +296,7 @@ namespace JalmeDex
                                 wait = false;
                                 _normalReceiveList.Add(info._lv);
                                 Game_ExFunc.sendGa("SeasonPass", "RewardChoose", "norm", $"{info._lv}", ss);
-                                DataNet.Ex_DataNetOp.SendGameLog(DataNet.LogTag.Resource, "赛季通行证", $"自选礼包 false {info._lv} {ss}", DataNet.LogScene.None, DataNet.LogSourceType.None);
+                                Ex_DataNetOp.SendGameLog(DataNet.LogTag.Resource, "赛季通行证", $"自选礼包 false {info._lv} {ss}", DataNet.LogScene.None, DataNet.LogSourceType.None);
                             }, ()=> 
                             {
                                 wait = false;
@@ -341,7 +342,7 @@ namespace JalmeDex
                                 wait = false;
                                 _highReceiveList.Add(info._lv);
                                 Game_ExFunc.sendGa("SeasonPass", "RewardChoose", "high", $"{info._lv}", ss);
-                                DataNet.Ex_DataNetOp.SendGameLog(DataNet.LogTag.Resource, "赛季通行证", $"自选礼包 true {info._lv} {ss}", DataNet.LogScene.None, DataNet.LogSourceType.None);
+                                Ex_DataNetOp.SendGameLog(DataNet.LogTag.Resource, "赛季通行证", $"自选礼包 true {info._lv} {ss}", DataNet.LogScene.None, DataNet.LogSourceType.None);
                             }, () =>
                             {
                                 wait = false;

@@ -5,6 +5,7 @@ using System;
 using UnityEngine.UI;
 using System.Linq;
 using DG.Tweening;
+using CommonCode;
 
 namespace JalmeDex
 {

@@ -7,6 +7,7 @@ using System;
 using UnityEngine.UI;
 using System.Linq;
 using DG.Tweening;
+using CommonCode;
 
 namespace JalmeDex
 {
@@ -135,7 +136,7 @@ namespace JalmeDex
                             ss = ss + "+" + l.num;
                         }
                         Game_ExFunc.sendGa("SeasonPass", "RewardChoose", isHigh ? "high" : "norm", $"{_info._lv}", ss);
-                        DataNet.Ex_DataNetOp.SendGameLog(DataNet.LogTag.Resource, "赛季通行证", $"自选礼包 {isHigh} {_info._lv} {ss}", DataNet.LogScene.None, DataNet.LogSourceType.None);
+                        Ex_DataNetOp.SendGameLog(DataNet.LogTag.Resource, "赛季通行证", $"自选礼包 {isHigh} {_info._lv} {ss}", DataNet.LogScene.None, DataNet.LogSourceType.None);
                     }, () => 
                     {
                         wait = false;

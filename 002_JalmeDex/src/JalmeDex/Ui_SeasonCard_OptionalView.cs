@@ -28,7 +28,7 @@ namespace JalmeDex
         }
         void OnDisable()
         {
-            Ex.closeAllDesc();
+            Game_ExFunc.closeAllDesc();
         }
         public void Init(CompositeItemData[] itemData,int num, Action<List<CompositeItemData>> onOk,Action onCancel,int index=-1,int indeTtotal=-1){
             _onOk=onOk;

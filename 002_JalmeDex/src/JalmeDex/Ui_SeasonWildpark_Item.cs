@@ -121,7 +121,7 @@ namespace JalmeDex
         {
             // Only shop items flagged _isEnterShow are listed, and at most _shopMaxShowCount of
             // them.
-            var items = SingletonConfig<SWConfig>.instance.GetShopInfo(_type)._itemInfo.FindAll((v)=>v._isEnterShow);
+            var items = CommonCode.Ex.findAll(SingletonConfig<SWConfig>.instance.GetShopInfo(_type)._itemInfo, (v)=>v._isEnterShow);
             
             var cnt = CommonCode.Ex.min(_shopMaxShowCount, items.Count);
 

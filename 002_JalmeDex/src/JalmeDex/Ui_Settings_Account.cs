@@ -38,7 +38,7 @@ namespace JalmeDex
         {
             // The logout button is only ever hidden here, never shown, so it keeps whatever state
             // the scene gave it otherwise.
-            if ( !Ex_DataNetOp._rIsEmailLogin || Vals_Version.Inst._versionType._curVersion == versionType.Taptap_0_1_4 )
+            if ( !Ex_DataNetOp._rIsEmailLogin || Vals_Version.Inst._versionType._curVersion == versionType.CN_TapTap )
                 _btnLogout.SetActive( false );
 
             InitUI();
@@ -49,7 +49,7 @@ namespace JalmeDex
         {
             // On this version the mail button opens code binding instead of the account change
             // panel.
-            if ( Vals.Inst._versionType._curVersion == versionType.Thailand_0_1_4 )
+            if ( Vals.Inst._versionType._curVersion == versionType.None )
             {
                 OnBtnBindAccountCode();
                 return;
@@ -133,7 +133,7 @@ namespace JalmeDex
         {
             // The mail image and its text are hidden on both Taptap versions; on others the text
             // and colour are reset each refresh.
-            if ( Vals.Inst._versionType._curVersion == versionType.Taptap_0_1_4 || Vals.Inst._versionType._curVersion == versionType.Taptap_Global_0_1_4 )
+            if ( Vals.Inst._versionType._curVersion == versionType.CN_TapTap || Vals.Inst._versionType._curVersion == versionType.GB_TapTap )
             {
                 _image_mail.gameObject.SetActive( false );
             }
@@ -146,11 +146,11 @@ namespace JalmeDex
             }
             // The server change button is shown only on the Thailand version, and the get-code and
             // delete buttons only elsewhere.
-            _btnChangeServer.gameObject.SetActive( Vals.Inst._versionType._curVersion == versionType.Thailand_0_1_4 );
+            _btnChangeServer.gameObject.SetActive( Vals.Inst._versionType._curVersion == versionType.None );
             // Getting a code also needs the version switch not to ban it.
-            _btnGetAccountCode.gameObject.SetActive( Vals.Inst._versionType._curVersion != versionType.Thailand_0_1_4 && !Vals_Version.Inst._versionSwitch._banGetAccountCode );
+            _btnGetAccountCode.gameObject.SetActive( Vals.Inst._versionType._curVersion != versionType.None && !Vals_Version.Inst._versionSwitch._banGetAccountCode );
 
-            _btnDelAccount.SetActive( Vals.Inst._versionType._curVersion != versionType.Thailand_0_1_4 );
+            _btnDelAccount.SetActive( Vals.Inst._versionType._curVersion != versionType.None );
 
             // The unbind button is always hidden on refresh.
             _btnUnbindAccount.gameObject.SetActive( false );
@@ -512,7 +512,7 @@ namespace JalmeDex
                 // Deletion goes through only on SUCCESS; any other result keeps local data and
                 // only shows the network tip.
                 GlobalAccountDao.DelAllBindAccount((result)=> {
-                    if (result == ResponseCode.SUCCESS)
+                    if (result == SystemCode.SUCCESS)
                     {
                         // The bound platforms and names are logged before logout, while the
                         // account list still holds them.
@@ -627,7 +627,7 @@ namespace JalmeDex
             GlobalAccountDao.GetAccountCodeNum((result,times) =>
             {
                 Game_GlbFunc.screenLock("", false);
-                if (result == ResponseCode.SUCCESS)
+                if (result == SystemCode.SUCCESS)
                 {
                     // A count of zero or less shows the no-times tip without opening the confirm
                     // box.
@@ -645,7 +645,7 @@ namespace JalmeDex
                                 GlobalAccountDao.GetAccountCode((code, msg) =>
                                 {
                                     Game_GlbFunc.screenLock("", false);
-                                    if (code == ResponseCode.SUCCESS)
+                                    if (code == SystemCode.SUCCESS)
                                     {
                                         UIManager.I.Open<Ui_GetAccountCode>(msg);
                                     }

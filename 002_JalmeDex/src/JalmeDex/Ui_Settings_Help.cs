@@ -292,7 +292,7 @@ namespace JalmeDex
             // The parent rebuild is delayed 0.1s so it runs after the per-row sizes above have
             // been applied. The null check uses Unity's destroyed-object equality, so it returns
             // if this component was destroyed before the delay ran out.
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_buffItem.transform.parent.GetComponent<RectTransform>());
@@ -337,7 +337,7 @@ namespace JalmeDex
             // The template is hidden again here because it lives under the same parent as its
             // clones and would otherwise show as an extra empty row.
             _debuffItem.gameObject.to(false);
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_debuffItem.transform.parent.GetComponent<RectTransform>());
@@ -372,7 +372,7 @@ namespace JalmeDex
             }
 
             _sumItem.gameObject.to(false);
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_sumItem.transform.parent.GetComponent<RectTransform>());
@@ -406,7 +406,7 @@ namespace JalmeDex
             sizeDelta.y = a;
             _proMsgText.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_proTitleText.transform.parent.GetComponent<RectTransform>());
@@ -459,7 +459,7 @@ namespace JalmeDex
                 eqItems[i].to(true);
             }
 
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_eqItem.transform.parent.GetComponent<RectTransform>());
@@ -494,7 +494,7 @@ namespace JalmeDex
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_smeItemMsgText[i].transform.parent.GetComponent<RectTransform>());
             }
 
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 // This reads element 0, so _smeItemMsgText must not be empty when the delayed call
@@ -524,7 +524,7 @@ namespace JalmeDex
                 harItems[i].InitSet(_harItemTitle[i], _harItemMsg[i]);
             }
 
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_harItem.transform.parent.GetComponent<RectTransform>());
@@ -556,7 +556,7 @@ namespace JalmeDex
             {
                 pitItems[i].InitSet(_pitItemTitle[i], _pitItemMsg[i]);
             }
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_pitItem.transform.parent.GetComponent<RectTransform>());
@@ -587,7 +587,7 @@ namespace JalmeDex
             {
                 totItems[i].InitSet(_totItemTitle[i], _totItemMsg[i]);
             }
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_totItem.transform.parent.GetComponent<RectTransform>());
@@ -628,7 +628,7 @@ namespace JalmeDex
             }
 
             _eleItem.gameObject.to(false);
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_eleItem.transform.parent.GetComponent<RectTransform>());
@@ -663,7 +663,7 @@ namespace JalmeDex
             }
             
             _elementChargesItem.gameObject.to(false);
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_elementChargesItem.transform.parent.GetComponent<RectTransform>());
@@ -685,7 +685,7 @@ namespace JalmeDex
             {
                 _additionRuleItems[i].InitSet(_additionRuleItemTitle[i], _additionRuleItemMsg[i]);
             }
-            this.delayCallAbsLite(0.1f, () =>
+            Ex.delayCallAbsLite(0.1f, () =>
             {
                 if(this == null) return;
                 LayoutRebuilder.ForceRebuildLayoutImmediate(_additionRuleItems[0].transform.parent.GetComponent<RectTransform>());

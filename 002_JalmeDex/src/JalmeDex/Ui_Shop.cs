@@ -74,8 +74,8 @@ namespace JalmeDex {
         string _preCamStateTag;
 
         protected override void onInit() {
-            if (Vals_Version.Inst._versionType._curVersion == versionType.A4_US) {
-                _adsGem.SetActive(false);
+            if (Vals_Version.Inst._versionType._curVersion == versionType.None) {
+                _adsGem.gameObject.SetActive(false);
             }
 
             slowUpdate();
@@ -220,7 +220,7 @@ namespace JalmeDex {
             // still open beneath does not lose its own setting.
             if(Game_SaveLoad.IsLastUI(gameObject))
                 Game_ExFunc.timeScaleSet(1f);
-            Ex.fmod_volume("bgm");
+            Ex.fmod_volume("bgm", 1f);
             DOTween.timeScale = 1f;
             Game_GlbRtData._gStopLootTimeCost = false;
 
@@ -529,7 +529,7 @@ namespace JalmeDex {
                 Game_SaveLoad.rwShopRefreshHint = false;
                 BattleUiEventManager.Inst.RemoveGift("shopRefresh");
                 
-                Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.enterRandShop, update:1);
+                Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.enterRandShop, count:1);
             }
             // IAP
             else if (index == 1) {
@@ -692,7 +692,7 @@ namespace JalmeDex {
                 bool costByGem = price.getVal<bool>(1);
                 
                 Action onPurchaseSucc = () => {
-                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.buyRandShop, update:1);
+                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.buyRandShop, count:1);
                     int saleItemCount = price.getVal(2, 1);
                     if (Game_Item.getPfb(Ex.toItemData(itemPair.Key as string)[0]) != null) {
                         Game_SaveLoad.addItem(itemPair.Key as string, saleItemCount, true);
@@ -1082,8 +1082,8 @@ namespace JalmeDex {
             // Claimed season card levels are read as a comma-separated string. Levels are counted
             // in order only up to the endless record level; each reached level not listed in the
             // claimed string counts as one to receive.
-            string highGot = Game_SaveLoad.getSeasonCardVal<string>("high", 13);
-            string commGot = Game_SaveLoad.getSeasonCardVal<string>("comm", 13);
+            string highGot = Game_SaveLoad.getSeasonCardVal<string>("high", 13, string.Empty);
+            string commGot = Game_SaveLoad.getSeasonCardVal<string>("comm", 13, string.Empty);
             for (int i = 0; i < data.commonCard.Length; i++) {
                 level = (int)data.commonCard[i]._level;
                 if (level > Game_SaveLoad.rwEndlessRecordLevel) break;

@@ -37,7 +37,7 @@ namespace JalmeDex
 				return;
 			}
 			this.isLock = true;
-			Material material = CommonCode.ResLoader.Load<Material>("uiItemGlow", ResLoader.eType.forever, null);
+			Material material = CommonCode.ResLoader.Load<Material>("uiItemGlow");
 			this.icon.uiImage("icon").material = material;
 			this.icon.uiImage("icon").material.SetColor("_TintColor", this.quality.color);
 			// Equip items reset suit name, legendary prop and random props on the loaded save data
@@ -45,7 +45,7 @@ namespace JalmeDex
 			if (this.type == eItemType.equip)
 			{
 				string[] array = this.nameId.toItemData();
-				Game_Item.getPfb(array[0], null);
+				Game_Item.getPfb(array[0]);
 				Game_ItemEquip_Save game_ItemEquip_Save = Game_ItemEquip_Save.loadStr(array[1]);
 				game_ItemEquip_Save._suitName = "";
 				game_ItemEquip_Save._randPropLegend = "";
@@ -86,7 +86,7 @@ namespace JalmeDex
 				anchoredPosition.y = this.stratPos.y + 20f;
 				base.gameObject.GetComponent<RectTransform>().anchoredPosition = anchoredPosition;
 			}
-			Material material = CommonCode.ResLoader.Load<Material>("uiItemGlow", ResLoader.eType.forever, null);
+			Material material = CommonCode.ResLoader.Load<Material>("uiItemGlow");
 			this.icon.uiImage("icon").material = material;
 			this.icon.uiImage("icon").material.SetColor("_TintColor", this.quality.color);
 			if (this.type == eItemType.equip)
@@ -94,7 +94,7 @@ namespace JalmeDex
 				if (!this.isLock)
 				{
 					string[] array = this.nameId.toItemData();
-					Game_Item.getPfb(array[0], null);
+					Game_Item.getPfb(array[0]);
 					Game_ItemEquip_Save game_ItemEquip_Save = Game_ItemEquip_Save.loadStr(array[1]);
 					game_ItemEquip_Save._suitName = "";
 					game_ItemEquip_Save._randPropLegend = "";

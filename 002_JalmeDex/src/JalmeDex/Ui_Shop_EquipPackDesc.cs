@@ -53,7 +53,7 @@ namespace JalmeDex {
 
         protected override void onInit() {
             base.onInit();
-            if (Vals_Version.Inst._versionType._curVersion == versionType.prjPureGp) { //纯商店包 关闭广告按钮
+            if (Vals_Version.Inst._versionType._curVersion == versionType.None) { //纯商店包 关闭广告按钮
                 Shimmer.Helper.SetActive(_adsHandle, false);
             }
             _randomPoolItem.gameObject.SetActive(false);
@@ -64,7 +64,7 @@ namespace JalmeDex {
         /// config arrays, so it must be inside all of them; descriptions exist only for ids 0 to 2.
         /// </summary>
         public void InitPackEquips(int id, string voucherId, eItemQuality itemQuality, int cost, Action onClose = null) {
-            Game_ExFunc.sendGa(GA_Category.game, new string[2] { "EquipPack", id + "_Show" });
+            Game_ExFunc.sendGa("game", new string[2] { "EquipPack", id + "_Show" });
             _packId = id;
             _voucherId = voucherId;
             _itemQuality = itemQuality;
@@ -122,7 +122,7 @@ namespace JalmeDex {
             _adsHandle._onFinish = () => {
                 openPacks(1);
 
-                delayCallAbs(0.5f, () => {
+                Ex.delayCallAbs(0.5f, () => {
                     foreach (var item in _shopBtnAdsHandle) {
                         item.RefreshState();
                     }
@@ -197,7 +197,7 @@ namespace JalmeDex {
                     if (gemNeed < 51 * count) // 判断条件：小于建议价格
                         Ex_DataNetOp.banAccount(string.Format("开宝箱:{0}/{1}",gemNeed, count));
                     Game_SaveLoad.rwGem -= gemNeed;
-                    Game_ExFunc.sendGaSourceEvt(GA_source.gems, GAResourceFlowType.sink, gemNeed, GA_itemType.equipPack, _voucherId); // 神秘商店-装备包-钻石消耗
+                    Game_ExFunc.sendGaSourceEvt(GA_source.gems, GAResourceFlowType.Sink, gemNeed, GA_itemType.equipPack, _voucherId); // 神秘商店-装备包-钻石消耗
                 });
             }
             else {
@@ -253,7 +253,7 @@ namespace JalmeDex {
                 // The counter is saved after every item, so a ten-open can cross the threshold and
                 // reset partway through.
                 Game_SaveLoad.setEquipPackLevel(_packId, curpackLevel);
-                Game_ExFunc.sendGa(GA_Category.game, new string[3] { "EquipPack", _packId + "_Open", isSuperEq ? "spuer" : level.ToString() });
+                Game_ExFunc.sendGa("game", new string[3] { "EquipPack", _packId + "_Open", isSuperEq ? "spuer" : level.ToString() });
             }
             Game_SaveLoad.save(true);
             Ex_DataNetOp.SendGameLog(LogTag.Action,"装备宝箱",string.Format("开{0}次",count),LogScene.Shop);
@@ -264,7 +264,7 @@ namespace JalmeDex {
             // The reveal waits for the open animation's event; each delayed callback checks this
             // == null because the panel may be destroyed by then.
             te.Event += (TrackEntry t, Spine.Event e) => {
-                delayCallAbsLite(0.15f, () => {
+                Ex.delayCallAbsLite(0.15f, () => {
                     if (this == null) return;
                     if (count == 1) {
                         showObtainEquip(itemStrs[0], () => {
@@ -363,16 +363,16 @@ namespace JalmeDex {
         Game_Item[] getItems(int count) {
             Game_Item[] result = new Game_Item[count];
             for (int i = 0; i < count; ++i) {
-                float random = rand(0f, 1f);
+                float random = Ex.rand(0f, 1f);
                 Game_Item item = null;
                 int randomIndex = -1;
                 if (_packItems.Length > 0 && random < Vals.Inst._IAPPackCfgs._exclusiveEqRate[_packId]) {
-                    randomIndex = rand(0, _packItems.Length);
+                    randomIndex = Ex.rand(0, _packItems.Length);
                     item = _packItems[randomIndex];
                 }
                 else {
                     var packItems = GetTodayPackItems();
-                    randomIndex = rand(0, packItems.Length);
+                    randomIndex = Ex.rand(0, packItems.Length);
                     item = packItems[randomIndex];
                 }
                 result[i] = item;

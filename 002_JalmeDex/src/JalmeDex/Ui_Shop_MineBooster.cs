@@ -41,8 +41,8 @@ namespace JalmeDex
 
         public void RefreshCount()
         {
-            _textUpgradeCount.textSet(string.Format(Mgr_Local.local("ui_count"), Season6.S6Data.Data.mineBoosterIapNum));
-            _textSweepCount.textSet(string.Format(Mgr_Local.local("ui_count"), Season6.S6Data.Data.rwSweepCount));
+            _textUpgradeCount.textSet(string.Format(CommonCode.Ex.local("ui_count"), Season6.S6Data.Data.mineBoosterIapNum));
+            _textSweepCount.textSet(string.Format(CommonCode.Ex.local("ui_count"), Season6.S6Data.Data.rwSweepCount));
         }
 
         public void RefreshUpgrade()

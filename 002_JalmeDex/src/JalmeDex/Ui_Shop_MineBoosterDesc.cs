@@ -18,7 +18,7 @@ namespace JalmeDex
         {
             _textUpgradeOreCount.textSet("×" + MineBoosterIapConfig.Data._upgradeOreCount);
             _textSweepCount.textSet("×" + MineBoosterIapConfig.Data._addSweepCount);
-            _textDesc.textSet(string.Format(Mgr_Local.local("ui_shop_mineBooster_desc4"),
+            _textDesc.textSet(string.Format(CommonCode.Ex.local("ui_shop_mineBooster_desc4"),
                 MineBoosterIapConfig.Data._upgradeOreMaxCount, MineBoosterIapConfig.Data._maxSweepCount));
             // Fits the font after the text is set, because the formatted description length
             // depends on the language.

@@ -51,7 +51,7 @@ namespace JalmeDex
                 {
                     // Shows one day less than the stored remaining days, so 3.4 days shows as "2";
                     // "&" is the placeholder in the localized string.
-                    _timeLeft.textSet(Mgr_Local.local("ui_shop_timeLeft_days")
+                    _timeLeft.textSet(CommonCode.Ex.local("ui_shop_timeLeft_days")
                         .Replace("&", Mathf.FloorToInt(day - 1).ToString()));
                 }
             }

@@ -40,7 +40,7 @@ namespace JalmeDex
 
                 if (day > 0)
                 {
-                    _textTime.textSet(Mgr_Local.local("ui_shop_timeLeft_desc") + Mgr_Local.local("ui_shop_timeLeft_days")
+                    _textTime.textSet(CommonCode.Ex.local("ui_shop_timeLeft_desc") + CommonCode.Ex.local("ui_shop_timeLeft_days")
                         .Replace("&", Mathf.FloorToInt(day - 1).ToString()));
                 }
             }

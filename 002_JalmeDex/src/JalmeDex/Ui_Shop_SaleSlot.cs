@@ -455,7 +455,7 @@ namespace JalmeDex
                 // item types is an IAP_WeekPackDataItem further down; any other type would make
                 // these casts null.
                 var smeltData = data as IAP_WeekPackSmelt;
-                _uiPanel.Show(smeltData._itemStr, smeltData._count, smeltData._itemStr2, smeltData._count2, ("ui_dailyPack_OptionalDesc_" + type.ToString()), smeltData._iapProps._id, ("ui_weekPack_OptionalTitle"), null, PurchaseItem);
+                _uiPanel.Show(smeltData._itemStr, smeltData._count, smeltData._itemStr2, smeltData._count2, ("ui_dailyPack_OptionalDesc_" + type.ToString()), smeltData._iapProps._id, ("ui_weekPack_OptionalTitle"), null, PurchaseItem, null);
             }
             else
             {

@@ -35,7 +35,7 @@ namespace JalmeDex
                 {
                     _icon.transform.localScale = new Vector3(0.6f, 0.6f, 1);
                 }
-                else if (itPfb.rType == eItemType.item)
+                else if (itPfb.rType == eItemType.goods)
                 {
                     _icon.transform.localScale = new Vector3(0.5f, 0.5f, 1);   
                 }

@@ -1,6 +1,5 @@
 namespace JalmeDex
 {
-	using CodeStage.AntiCheatToolkit;
 	using CommonCode;
 	using Season4;
 	using UnityEngine;

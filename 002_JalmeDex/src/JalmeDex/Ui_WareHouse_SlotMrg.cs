@@ -2,9 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
-using CodeStage.AntiCheatToolkit;
 using System.Linq;
 using UnityEngine.EventSystems;
+using CommonCode;
 
 namespace JalmeDex
 {

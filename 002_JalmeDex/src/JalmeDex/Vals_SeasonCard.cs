@@ -24,7 +24,7 @@ public class SeasonCardConfig : SingletonConfig<SeasonCardConfig>
         var json = SingletonUnity<SG_HotFix>.Instance.SynRead("seasonCardConfig.txt");
         if (json.isNotNull())
         {
-            var data = json.loadStr<SeasonCardData>(false);
+            var data = JsonRW.loadStr<SeasonCardData>(json, false);
             if(data == null)
             {
                 return;
@@ -62,7 +62,7 @@ public class SeasonCardData
         {
             // The cn build inserts "cn." after "com.shimmer.", so "com.shimmer.pass" becomes
             // "com.shimmer.cn.pass"; ids without that prefix are unchanged.
-            if (Vals.Inst._versionType._curVersion == versionType.cn)
+            if (Vals.Inst._versionType._curVersion == versionType.CN_IOS)
             {
                 return _productId.Replace("com.shimmer.", "com.shimmer.cn.");
             }
@@ -100,6 +100,14 @@ public class SeasonCardAwardInfo
 [Serializable]
 public class SeasonCardAwardItem
 {
+    // Values of _itemType: a choose-one reward and a bundled gift show their own icons.
+    public enum ItemType
+    {
+        Normal = 0,
+        Select = 1,
+        Gift = 2,
+    }
+
     public CompositeItemData[] _itemData;
     public bool _isHigh;
     public int _itemType;

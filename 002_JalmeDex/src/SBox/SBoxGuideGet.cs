@@ -27,7 +27,7 @@ namespace SBox
         /// onFinish is called right away when the guide is already done or there is no living
         /// player, so callers always get their continuation.
         /// </summary>
-        public void GuidEnter(Action onFinish)
+        public void GuidEnter(Action onFinish = null)
         {
             if (SBoxData.Data.isGuideComplete(GUIDE_KEY))
             {

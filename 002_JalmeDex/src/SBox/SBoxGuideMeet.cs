@@ -20,7 +20,7 @@ namespace SBox
         /// Skips straight to onFinish once the meet guide is done; unlike the get guide, it has no
         /// living-player check.
         /// </summary>
-        public void GuidEnter(Action onFinish)
+        public void GuidEnter(Action onFinish = null)
         {
             if (SBoxData.Data.isGuideComplete(GUIDE_KEY))
             {

@@ -17,7 +17,7 @@ public class SCTrialChoiceGuide : MonoBehaviour
     /// Skips straight to onFinish once the guide has been completed, so onFinish runs exactly once
     /// on both paths.
     /// </summary>
-    public void GuidEnter(Action onFinish)
+    public void GuidEnter(Action onFinish = null)
     {
         if (SCData.Data.isGuideComplete(GUIDE_KEY))
         {

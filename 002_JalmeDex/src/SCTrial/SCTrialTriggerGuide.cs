@@ -15,7 +15,7 @@ namespace SCTrial
     /// </summary>
     public class SCTrialTriggerGuide : MonoBehaviour
     {
-        public void GuidEnter(Action onFinish)
+        public void GuidEnter(Action onFinish = null)
         {
             if (SCData.Data.isGuideComplete(GUIDE_KEY))
             {

@@ -169,7 +169,7 @@ namespace SCompet
             
             Game_ExFunc.popMsgBox("hint", CommonCode.Ex.local("sCompet_exitBattleSure"), "ok",
                 false,
-                okBttHandleMethod: () =>
+                onOk: () =>
                 {
                     // Both buttons re-enable battle and restore time scale, so neither path leaves
                     // the game frozen.
@@ -179,7 +179,7 @@ namespace SCompet
 
                     SCBattleManager.instance.Exit();
                 },
-                cancelBttHandleMethod: () =>
+                onCancel: () =>
                 {
                     ComBattleUtil.EnableBattle(true);
                     Time.timeScale = 1f;

@@ -16,7 +16,7 @@ namespace SCompet
         private const string word1 = "sc_guide_shop1";
         private const string word2 = "sc_guide_shop2";
 
-        public void GuidEnter(System.Action onFinish)
+        public void GuidEnter(System.Action onFinish = null)
         {
             // Already completed: onFinish still fires so callers can chain the next step
             // unconditionally.

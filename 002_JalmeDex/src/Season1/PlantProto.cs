@@ -366,7 +366,7 @@ namespace Season1
             
             var msg = string.Format(("ui_msgBox_msg_speedUpRefine").local(),cost);
             "ui_msgBox_title_speedUpRefine".popMsgBox(msg, "ok", 
-                onYes: () =>
+                onOk: () =>
                 {
                     // Gems are checked and deducted only when the player confirms, so the balance
                     // used is the one at confirmation time, not when the box opened.
@@ -379,7 +379,7 @@ namespace Season1
                     else
                     {
                         "ui_msgBox_title_gemPurchase".popMsgBox("ui_msgBox_msg_lackGem", "ok", true,
-                            onYes: () =>
+                            onOk: () =>
                             {
                                 Ui_Generic._opOnInterrupt?.Invoke();
                                 Glb<Ui_Battle>.Inst.ui_btnShop(1);

@@ -202,7 +202,7 @@ namespace Season1
             if (bFly) Fly(btType, bPlayTrail, bAddItem, isNew && showReapFx);
         }
 
-        public void Fly(byte btTrailType, bool bPlayedTrail, bool bAddItem, bool showReapFx = false)
+        public void Fly(byte btTrailType, bool bPlayedTrail = false, bool bAddItem = true, bool showReapFx = false)
         {
             // Adds a trail only when Show did not already try to create one.
             if (!bPlayedTrail && m_goFXTrail == null && m_arrFXTrailPrefab.Length > (btTrailType - 1) && m_arrFXTrailPrefab[btTrailType - 1] != null)

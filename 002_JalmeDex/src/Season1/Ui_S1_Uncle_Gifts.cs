@@ -85,7 +85,7 @@ namespace Season1
         /// 初始化道具  物品id， 物品数量
         /// </summary>
         /// <param name="groupId"></param>
-        public void initGifts(int groupId, Action onEnd)
+        public void initGifts(int groupId, Action onEnd = null)
         {
             giftsGroupId = groupId;
             _onEnd = onEnd;

@@ -16,7 +16,7 @@ namespace Season2
 
         private Dictionary<string, float> _mulMap = new Dictionary<string, float>();
 
-        private static void Init()
+        public static void Init()
         {
             if (ban)
             {

@@ -14,7 +14,7 @@ namespace Season2
 
         private float _expMulAdd;
 
-        private static void Init()
+        public static void Init()
         {
             if (ban)
             {

@@ -12,7 +12,7 @@ namespace Season2
     {
         
         
-        private static void Init()
+        public static void Init()
         {
             if (ban)
                 return;

@@ -21,7 +21,7 @@ namespace Season2
 
         private TransactionDeptDesign _deptDesign;
 
-        private static void Init()
+        public static void Init()
         {
             if (ban)
             {

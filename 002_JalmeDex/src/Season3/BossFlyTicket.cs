@@ -80,7 +80,7 @@ namespace Season3
             }
         }
 
-        public void Fly(Vector3 toPos, Action onFinish)
+        public void Fly(Vector3 toPos, Action onFinish = null)
         {
             _waitToReleased = true;
             gameObject.SetActive(true);

@@ -66,7 +66,7 @@ namespace Season3
             onFinish?.Invoke(this);
             UnityEngine.Object.Destroy(gameObject);
         }
-        public void FadeHide(Action<FootPrint> onFinish)
+        public void FadeHide(Action<FootPrint> onFinish = null)
         {
             StopAllCoroutines();
             StartCoroutine(DoFadeHide(onFinish));

@@ -306,7 +306,7 @@ namespace Season3
                         string equipName = Game_ItemEquip.genNewEquip(item.gameObject.name, _dataLevel._rBossItemCfg._dropItemLv,
                                                                        _dataLevel._rBossItemCfg._dropItemQuality, (item as Game_ItemEquip).rSubType,
                                                                        _dataLevel._rBossItemCfg._dropItemPowerCfg,
-                                                                       equipType: GenEquipType.Normal);
+                                                                       genEquipType: GenEquipType.Normal);
                         Game_Level.rwInst.addBossTreasure(equipName, 15);
                     }
                     else if (item.rType == eItemType.rune)

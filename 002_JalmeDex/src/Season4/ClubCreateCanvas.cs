@@ -152,7 +152,7 @@ namespace Season4
                 JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_createTeam_desIsNull"));
                 return;
             }
-            JalmeDex.Game_GlbFunc.screenLock("", isLock: true, JalmeDex.eScreenLock.none, "");
+            JalmeDex.Game_GlbFunc.screenLock("", true, JalmeDex.eScreenLock.none, "");
             // Team money and the last map are reset before the request and are not restored if
             // creation fails.
             Season4Data.Data.self.teamMoney = 0;
@@ -165,7 +165,7 @@ namespace Season4
                 {
                     if (result != 0)
                     {
-                        JalmeDex.Game_GlbFunc.screenLock("", isLock: false, JalmeDex.eScreenLock.msgBlink, "");
+                        JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                         JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_createClubFailed"));
                     }
                     else
@@ -175,7 +175,7 @@ namespace Season4
                         Season4Data.Data.ClearClub();
                         Season4Dao.LoadClubInfo(this, delegate
                         {
-                            JalmeDex.Game_GlbFunc.screenLock("", isLock: false, JalmeDex.eScreenLock.msgBlink, "");
+                            JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                             Season4Canvas.instance.ShowClubCanvas();
                         });
                         var log = new S4LogDomain();

@@ -82,10 +82,10 @@ namespace Season4
                 JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_search_error_clubId"));
                 return;
             }
-            JalmeDex.Game_GlbFunc.screenLock("", isLock: true, JalmeDex.eScreenLock.none, "");
+            JalmeDex.Game_GlbFunc.screenLock("", true, JalmeDex.eScreenLock.none, "");
             DataNet.ClubNetDao.SearchClubById(Vals_Season.Inst._teamVersion, clubId, delegate(int result, DataNet.S4ClubSearchReplyEntity obj)
             {
-                JalmeDex.Game_GlbFunc.screenLock("", isLock: false, JalmeDex.eScreenLock.msgBlink, "");
+                JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                 if (result != 0)
                 {
                     JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_searchClubFailed"));
@@ -105,7 +105,7 @@ namespace Season4
 
         public void SearchAll()
         {
-            JalmeDex.Game_GlbFunc.screenLock("", isLock: true, JalmeDex.eScreenLock.none, "");
+            JalmeDex.Game_GlbFunc.screenLock("", true, JalmeDex.eScreenLock.none, "");
             var isAITest = JalmeDex.Game_SaveLoad.rwNetSaveSlot;
             // With the filter off the limit is raised by one, presumably so full teams (count
             // equal to max) are included; exact server meaning of the limit is not shown here.
@@ -118,7 +118,7 @@ namespace Season4
             DataNet.ClubNetDao.RandSearchClubs(Vals_Season.Inst._teamVersion, 10, num,
                 delegate(int result, DataNet.S4ClubSearchReplyEntity obj)
                 {
-                    JalmeDex.Game_GlbFunc.screenLock("", isLock: false, JalmeDex.eScreenLock.msgBlink, "");
+                    JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                     if (result != 0)
                     {
                         JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_searchClubFailed"));
@@ -255,9 +255,9 @@ namespace Season4
         /// </summary>
         void SureJoin(DataNet.S4ClubInfoEntity info)
         {
-            JalmeDex.Game_ExFunc.popMsgBox("hint", CommonCode.Ex.local("s4_joinTeam_sure"), "ok", isCancel: false, delegate
+            JalmeDex.Game_ExFunc.popMsgBox("hint", CommonCode.Ex.local("s4_joinTeam_sure"), "ok", noCancelBtn: false, delegate
             {
-                JalmeDex.Game_GlbFunc.screenLock("", isLock: true, JalmeDex.eScreenLock.none, "");
+                JalmeDex.Game_GlbFunc.screenLock("", true, JalmeDex.eScreenLock.none, "");
                 var userGId = Season4Data.Data.userGId;
                 var userName = Season4Data.Data.userName;
                 var serverName = Season4Data.Data.serverName;
@@ -270,7 +270,7 @@ namespace Season4
                 {
                     if (result != 0)
                     {
-                        JalmeDex.Game_GlbFunc.screenLock("", isLock: false, JalmeDex.eScreenLock.msgBlink, "");
+                        JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                         JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_optFailed"));
                     }
                     
@@ -292,7 +292,7 @@ namespace Season4
         {
             yield return LoadClubInfo();
             yield return LoadMapAndBattleData();
-            JalmeDex.Game_GlbFunc.screenLock("", isLock: false, JalmeDex.eScreenLock.msgBlink, "");
+            JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
             ClubViewCanvas.HideIfNotNull();
             JumpToClubCanvas();
         }
@@ -323,7 +323,7 @@ namespace Season4
             {
                 bool bRetry = false;
                 JalmeDex.Game_ExFunc.popMsgBox("error", "error_msgBox_getSeasonInfo_fail", "retry",
-                    isCancel: true, delegate { bRetry = true; });
+                    noCancelBtn: true, delegate { bRetry = true; });
                 while (!bRetry)
                 {
                     yield return null;
@@ -337,11 +337,11 @@ namespace Season4
         IEnumerator LoadMapAndBattleData()
         {
             var tempCode = -1;
-            JalmeDex.Game_GlbFunc.screenLock("", isLock: true, JalmeDex.eScreenLock.msgBlink, "");
+            JalmeDex.Game_GlbFunc.screenLock("", true, JalmeDex.eScreenLock.msgBlink, "");
             DataNet.ClubNetDao.LoadMapAndBattleData(Season4Data.Data.userGId,
                 delegate(int result, DataNet.S4MapAndBattlesEntity entity)
                 {
-                    JalmeDex.Game_GlbFunc.screenLock("", isLock: false, JalmeDex.eScreenLock.msgBlink, "");
+                    JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                     tempCode = result;
                     if (result == 0)
                     {
@@ -374,7 +374,7 @@ namespace Season4
             {
                 bool bRetry = false;
                 JalmeDex.Game_ExFunc.popMsgBox("error", "error_msgBox_getSeasonInfo_fail", "retry",
-                    isCancel: true, delegate { bRetry = true; });
+                    noCancelBtn: true, delegate { bRetry = true; });
                 while (!bRetry)
                 {
                     yield return null;

@@ -18,7 +18,7 @@ namespace Season4
             return Season4Data.Data.self.isGuideComplete(GUIDE_KEY);
         }
 
-        public void GuidEnter(Action onFinish)
+        public void GuidEnter(Action onFinish = null)
         {
             if (Season4Data.Data.self.isGuideComplete(GUIDE_KEY))
             {

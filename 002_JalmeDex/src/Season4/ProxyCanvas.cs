@@ -38,7 +38,7 @@ namespace Season4
             itemPre.gameObject.SetActive(false);
         }
 
-        public void Show(int gpIndex, Action onOkCB)
+        public void Show(int gpIndex, Action onOkCB = null)
         {
             _connectingServer = false;
             _gpIndex = gpIndex;

@@ -142,7 +142,7 @@ namespace Season4
             () =>
             {
                 Time.timeScale = 1f;
-            }, anchor: TextAnchor.UpperLeft);
+            }, alignment: TextAnchor.UpperLeft);
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace Season4 {
 			_elitDropAddPercent = 0;
 			_elitMonAddPecent = 0;
 		}
-		public void CreateOneWave(JalmeDex.Game_TileMap map, JalmeDex.Data_Level data, int count, Action onFinish) {
+		public void CreateOneWave(JalmeDex.Game_TileMap map, JalmeDex.Data_Level data, int count, Action onFinish = null) {
 			if (map == null) {
 				return;
 			}

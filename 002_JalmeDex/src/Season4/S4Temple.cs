@@ -100,7 +100,7 @@ namespace Season4
         public void SetCameraState(Season2.CameraLookState camState, float time = -1)
         {
             Glb<Game_CamMgr>.Inst.SetLookTrans(transform, camState.lookPoint);
-            Glb<Game_CamMgr>.Inst.changeCamState(camState.stateTag, time: time);
+            Glb<Game_CamMgr>.Inst.changeCamState(camState.stateTag, duration: time);
         }
         /// <summary>
         /// With no player present, neither the look target nor the camera state is restored.
@@ -111,7 +111,7 @@ namespace Season4
             if (player != null)
             {
                 Glb<Game_CamMgr>.Inst.SetLookTrans(transform, player.transform);
-                Glb<Game_CamMgr>.Inst.changeCamState(_cameraOldStateTag, time: time);
+                Glb<Game_CamMgr>.Inst.changeCamState(_cameraOldStateTag, duration: time);
             }
         }
     }

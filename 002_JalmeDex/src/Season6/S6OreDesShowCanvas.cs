@@ -32,7 +32,7 @@ namespace Season6
                 _instance = null;
             }
         }
-        public void Show(int oreIndex, Action onClose)
+        public void Show(int oreIndex, Action onClose = null)
         {
             _onClose = onClose;
             gameObject.SetActive(true);

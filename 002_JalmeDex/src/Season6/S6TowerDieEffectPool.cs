@@ -13,7 +13,7 @@ namespace Season6
         /// Reuses an instance from the pool. Passing null to SetReleaseFun clears any release
         /// callback left by a previous use before Show runs.
         /// </summary>
-        public void PlayEffectAtPos(Vector3 pos, Transform parent)
+        public void PlayEffectAtPos(Vector3 pos, Transform parent = null)
         {
             var effect = GetFromPool();
             effect.transform.SetParent(parent);

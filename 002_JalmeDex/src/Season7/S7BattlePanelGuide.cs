@@ -33,7 +33,7 @@ namespace Season7
 			return S7Data.Data.self.isGuideComplete(GUIDE_KEY);
 		}
 
-		public void GuidEnter(Action onFinish)
+		public void GuidEnter(Action onFinish = null)
 		{
 			if (S7Data.Data.self.isGuideComplete(GUIDE_KEY))
 			{

@@ -39,7 +39,7 @@ public class S7ReadyDayGuide : AS7Guide {
 	/// Calls onFinish at once when the guide is already complete; otherwise it restarts the
 	/// sequence, stopping any guide coroutine already running on this object.
 	/// </summary>
-	public void GuidEnter(Action onFinish) {
+	public void GuidEnter(Action onFinish = null) {
 		if (S7Data.Data.self.isGuideComplete(GUIDE_KEY)) {
 			onFinish?.Invoke();
 			return;

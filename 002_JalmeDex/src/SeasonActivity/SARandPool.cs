@@ -47,6 +47,44 @@ namespace SeasonActivity
             if (resultData.Count < 0) return null;
             return resultData.ToArray();
         }
+
+        /// <summary>
+        /// Draws one value by weight among the entries whose value is not in banVal; entries with
+        /// no weight are never drawn. Returns the default value when nothing can be drawn.
+        /// </summary>
+        public TVal RandData(TVal[] banVal)
+        {
+            if (_valArray == null)
+            {
+                return default(TVal);
+            }
+            var comparer = EqualityComparer<TVal>.Default;
+            int total = 0;
+            foreach (var data in _valArray)
+            {
+                if (data != null && data._rate > 0 && (banVal == null || !banVal.Contains(data._val, comparer)))
+                {
+                    total += data._rate;
+                }
+            }
+            if (total <= 0)
+            {
+                return default(TVal);
+            }
+            int rand = UnityEngine.Random.Range(0, total);
+            foreach (var data in _valArray)
+            {
+                if (data != null && data._rate > 0 && (banVal == null || !banVal.Contains(data._val, comparer)))
+                {
+                    if (rand < data._rate)
+                    {
+                        return data._val;
+                    }
+                    rand -= data._rate;
+                }
+            }
+            return default(TVal);
+        }
     }
 
     /// <summary>

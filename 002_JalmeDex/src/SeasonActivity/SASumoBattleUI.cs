@@ -255,7 +255,7 @@ namespace SeasonActivity
             // A near-zero scale pauses gameplay while the prompt is open; the dialog tweens run
             // unscaled, and both answers restore the scale.
             Time.timeScale = 0.0001f;
-            Game_ExFunc.popMsgBox("hint", local("saSumo_exitBattleSumo"), btnOk: "ok", isDarkBase: false, onOk: () =>
+            Game_ExFunc.popMsgBox("hint", local("saSumo_exitBattleSumo"), btnText: "ok", noCancelBtn: false, onOk: () =>
             {
                 ComBattleUtil.EnableBattle(true);
                 Time.timeScale = 1f;
@@ -264,7 +264,7 @@ namespace SeasonActivity
             {
                 ComBattleUtil.EnableBattle(true);
                 Time.timeScale = 1f;
-            }, jumpVip: 0, jumpContent: TextAnchor.UpperLeft, playBgSound:1);
+            }, btnOkTime: 0, alignment: TextAnchor.UpperLeft, mode: 1);
         }
     }
 }

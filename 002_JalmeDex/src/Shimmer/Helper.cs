@@ -138,7 +138,7 @@ namespace Shimmer
         /// A null component is logged and ignored rather than throwing; forceGameObject is passed
         /// on, but the GameObject overload does not read it.
         /// </summary>
-        public static void SetActive(Component comp, bool active, bool forceGameObject = false)
+        public static void SetActive(this Component comp, bool active, bool forceGameObject = false)
         {
             if (comp == null)
             {

@@ -28,6 +28,8 @@ namespace FENNERA.Bridge
         [UnityEngine.RuntimeInitializeOnLoadMethod(UnityEngine.RuntimeInitializeLoadType.SubsystemRegistration)]
         private static void OnSubsystemRegistration()
         {
+            // The module is Android's native bridge; a player on another platform has no such module.
+            if (Application.platform != RuntimePlatform.Android) return;
             ModulesExecutor.RegisterModule(new AndroidModule());
         }
 

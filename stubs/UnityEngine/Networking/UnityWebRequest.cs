@@ -67,6 +67,7 @@ namespace UnityEngine.Networking
         public UnityWebRequest(string url) => this.url = url;
         public UnityWebRequest(Uri uri) => url = uri.ToString();
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+        public UnityWebRequest(Uri uri, string method) : this(uri.ToString(), method) { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;

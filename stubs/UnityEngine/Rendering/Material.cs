@@ -63,6 +63,8 @@ namespace UnityEngine
         public static void SetGlobalColor(int nameID, Color value) => SetGlobalVector(nameID, value);
         public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
         public static void SetGlobalVector(int nameID, Vector4 value) => s_globals.vectors[nameID] = value;
+        public static Vector4 GetGlobalVector(int nameID) => s_globals.vectors.TryGetValue(nameID, out var v) ? v : Vector4.zero;
+        public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
         public static void SetGlobalTexture(string name, Texture value) => s_globals.textures[PropertyToID(name)] = value;
         public static void SetGlobalTexture(int nameID, Texture value) => s_globals.textures[nameID] = value;
     }

@@ -18,7 +18,7 @@ namespace JalmeDex.Ads
         //视频广告开始加载
         public virtual void exRewardedAdLoading()
         {
-            SingletonUnity<ExVersionFunManager>.Instance.SendFireBaseEvent(FireBaseKey.Ads_RV_request);
+            SingletonUnity<ExVersionFunManager>.Instance.SendFireBaseEvent(FireBaseKey.Ads_RV_request, null);
         }
         //视频广告加载失败
         public virtual void exRewardedAdLoadFail(string errorMsg)
@@ -78,7 +78,7 @@ namespace JalmeDex.Ads
                     // save, even when the total stays above the threshold on later calls.
                     if (rInfo.value <= Game_SaveLoad.rwRewardedAdTotalPrice && !Game_SaveLoad.GetFireBaseDotEventState(rInfo.key.ToString()))
                     {
-                        SingletonUnity<ExVersionFunManager>.Instance.SendFireBaseEvent(rInfo.key);
+                        SingletonUnity<ExVersionFunManager>.Instance.SendFireBaseEvent(rInfo.key, null);
                         // The Adjust key is parsed from the Firebase key name, so both enums must
                         // hold a member with the same name.
                         SingletonUnity<ExVersionFunManager>.Instance.SendAdjustEvent(CommonCode.Ex.toEnum<adjustKey>(rInfo.key.ToString()));
@@ -155,7 +155,7 @@ namespace JalmeDex.Ads
                     // count on day 1 is missed if the 25th ad is watched on day 2.
                     if (rInfo.value == Game_SaveLoad.rwRewardedAdTotalCount && !Game_SaveLoad.GetFireBaseDotEventState(rInfo.key.ToString()))
                     {
-                        SingletonUnity<ExVersionFunManager>.Instance.SendFireBaseEvent(rInfo.key);
+                        SingletonUnity<ExVersionFunManager>.Instance.SendFireBaseEvent(rInfo.key, null);
                         SingletonUnity<ExVersionFunManager>.Instance.SendAdjustEvent(CommonCode.Ex.toEnum<adjustKey>(rInfo.key.ToString()));
                         Game_SaveLoad.SetFireBaseDotEventState(rInfo.key.ToString(), true);
                     }

@@ -18,7 +18,7 @@ namespace JalmeDex.Ads
         /// <summary>
         /// 广告功能是否开启(其他版本不开启) 
         /// </summary>
-        public bool _isEnable => (Vals.Inst._versionType._curVersion == versionType.Normal || Vals.Inst._versionType._curVersion == versionType.HightQuality);
+        public bool _isEnable => (Vals.Inst._versionType._curVersion == versionType.GooglePlay || Vals.Inst._versionType._curVersion == versionType.IOS);
 
         /// <summary>
         /// 广告冷却刷新列表

@@ -111,7 +111,7 @@ namespace JalmeDex.Ads
             set
             {
                 _isShow = value;
-                if (Vals_Version.Inst._versionType._curVersion == versionType.Iap9)
+                if (Vals_Version.Inst._versionType._curVersion == versionType.None)
                 {
                     _isShow = false;
                 }
@@ -157,7 +157,7 @@ namespace JalmeDex.Ads
             // Checked in order: SDK disabled, hidden, or no type means hide. No config also means
             // hide. No loaded ad means the loading state. After that, cooldown types return before
             // the daily-cap branch, so a type that sets both is limited only by cd here.
-            if (!SingletonUnity<FENNERA_AD>.Instance.rIsEnable || _isShow == false || _type == eAdsRewardedIdType.None)
+            if (!SingletonUnity<FENNERA_AD>.Instance.rIsEnable || _isShow == false || _type == eAdsRewardedIdType.none)
             {
                 if (_uiState)
                 {

@@ -1,0 +1,11 @@
+using UnityEngine.EventSystems;
+
+namespace JalmeDex
+{
+    /// <summary>
+    /// Marks scene objects that take pointer input like UI elements.
+    /// </summary>
+    public interface IGuiHandler : IEventSystemHandler
+    {
+    }
+}
