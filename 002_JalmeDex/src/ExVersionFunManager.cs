@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using FENNERA;
 using UnityEngine;
@@ -51,15 +50,15 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
 
         switch (Vals.Inst._versionType._curVersion)
         {
-            case versionType.GP:
+            case versionType.GooglePlay:
                 return "VersionFun_GP";
-            case versionType.Taptap:
+            case versionType.CN_TapTap:
                 return "VersionFun_TapTap";
-            case versionType.IOS_GB:
+            case versionType.IOS:
                 return "VersionFun_IOS_GB";
-            case versionType.IOS_CN:
+            case versionType.CN_IOS:
                 return "VersionFun_IOS_CN";
-            case versionType.Lorrofen:
+            case versionType.CN_Lorrofen:
                 return "VersionFun_Lorrofen";
             case versionType.Steam:
                 return "VersionFun_Steam";
@@ -106,7 +105,7 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
     /// Adds the player's current state ahead of the caller's fields. A caller field with a matching
     /// name is sent twice, not replaced.
     /// </summary>
-    public void SendFireBaseEvent(FireBaseKey key, FireBaseEventData[] data)
+    public void SendFireBaseEvent(FireBaseKey key, FireBaseEventData[] data = null)
     {
         List<FireBaseEventData> datas = new List<FireBaseEventData>();
         datas.Add(new FireBaseEventData()
@@ -171,8 +170,8 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
     {
         switch (Vals.Inst._versionType._curVersion)
         {
-            case versionType.IOS_GB:
-            case versionType.IOS_CN:
+            case versionType.IOS:
+            case versionType.CN_IOS:
                 if(_coCheckSystematicNot != null)
                 {
                     StopCoroutine(_coCheckSystematicNot);

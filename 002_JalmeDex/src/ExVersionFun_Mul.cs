@@ -17,7 +17,7 @@ public class ExVersionFun_Mul
             return;
 
         // The IOS_CN and Taptap builds keep only warnings and above; all others log everything.
-        if (type == versionType.IOS_CN || type == versionType.Taptap)
+        if (type == versionType.CN_IOS || type == versionType.CN_TapTap)
         {
             Debug.unityLogger.filterLogType = LogType.Warning;
         }
@@ -38,15 +38,15 @@ public class ExVersionFun_Mul
         hasStartYiDun = true;
         switch (type)
         {
-            case versionType.GP:
+            case versionType.GooglePlay:
                 break;
-            case versionType.IOS_GB:
+            case versionType.IOS:
                 break;
-            case versionType.Taptap:
+            case versionType.CN_TapTap:
                 break;
-            case versionType.Lorrofen:
+            case versionType.CN_Lorrofen:
                 break;
-            case versionType.IOS_CN:
+            case versionType.CN_IOS:
                 break;
             case versionType.Google_CN:
                 break;

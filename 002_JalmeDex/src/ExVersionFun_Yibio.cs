@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using FENNERA;
 using UnityEngine;
 

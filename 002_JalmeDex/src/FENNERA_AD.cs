@@ -30,7 +30,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
     {
         m_isInit = false;
         FENNERA.FENNERA.Ad.RemoveListener(this);
-        Executor.AdExecutor.RemoveAdObjCycle(this);
+        FENNERA.Executor.AdExecutor.RemoveAdObjCycle(this);
         if (null != m_coUpdate)
         {
             CommonCode.Glb.endCo(m_coUpdate);
@@ -44,7 +44,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
             return;
 
         FENNERA.FENNERA.Ad.RegisterListener(this);
-        Executor.AdExecutor.RegisterAdObjCycle(this);
+        FENNERA.Executor.AdExecutor.RegisterAdObjCycle(this);
         m_coUpdate = coUpdate();
         StartCoroutine(m_coUpdate);
 
@@ -83,7 +83,7 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
     }
 
     Dictionary<string, System.Action<bool>> m_dicShowAd = new Dictionary<string, System.Action<bool>>();
-    public void ShowRewardAds(Ads.eAdsRewardedIdType type, System.Action<bool> onFinish)
+    public void ShowRewardAds(JalmeDex.Ads.eAdsRewardedIdType type, System.Action<bool> onFinish)
     {
         // Keyed by the ad location name; a second request for the same type before a callback
         // replaces the earlier callback, which then never fires.

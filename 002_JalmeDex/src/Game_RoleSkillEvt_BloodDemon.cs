@@ -91,7 +91,7 @@ public class Game_RoleSkillEvt_BloodDemon : Game_RoleSkillEvt {
 					continue;
 				}
 				// Summons whose resource name is in the ban list are never linked.
-				if (_banRole.find(pred: val => val.rResName == role.name) != null) {
+				if (_banRole.find(val => val.rResName == role.name) != null) {
 					continue;
 				}
 

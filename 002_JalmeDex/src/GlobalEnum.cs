@@ -29,6 +29,7 @@ public enum ChannelType
     Migu,
     Steam,
     Lorrofen,
+    QQ,
 }
 
 public enum EEffectType

@@ -9,7 +9,7 @@ public static class LegendPropOnCreate {
 		this Game_ItemEquip_Save equipSave, Game_ItemEquip equip, int newRandVal, int oldRandVal = 0) {
 		var cfg = Vals_LegendProp.Inst.GetLegendPropCfg(equipSave.rRandPropLegend);
 		Vals_LegendProp.Inst.GetPropInfo(
-			equipSave, out var id, out var modType, out var isExRate);
+			equipSave, out int id, out int modType, out var isExRate);
 		switch (cfg._typeOnCreate) {
 			case LegenPropTypeOnCreate.equipLv:
 				// Level and power take the delta so re-applying after a re-roll does not stack the

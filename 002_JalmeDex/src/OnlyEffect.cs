@@ -13,7 +13,7 @@ public class OnlyEffect : MonoBehaviour
     {
         // Add and remove must pair up, so EffectType should not change while the object is
         // enabled.
-        if (EffectType != EEffectType.None)
+        if (EffectType != EEffectType.none)
         {
             SingletonUnity<fx_tool_pool>.Instance.AddCount(EffectType);
         }
@@ -21,7 +21,7 @@ public class OnlyEffect : MonoBehaviour
 
     private void OnDisable()
     {
-        if (EffectType != EEffectType.None)
+        if (EffectType != EEffectType.none)
         {
             SingletonUnity<fx_tool_pool>.Instance.RemoveCount(EffectType);
         }
@@ -29,7 +29,7 @@ public class OnlyEffect : MonoBehaviour
 
     public bool IsLimit()
     {
-        if (EffectType == EEffectType.None)
+        if (EffectType == EEffectType.none)
         {
             return false;
         }

@@ -31,7 +31,7 @@ public class RoleHelpFun : MonoBehaviour
             var copyFrom = role.rAniComp.skinChange;
             var copyTo = copyObj.GetComponent<ExSpine_RtSkinChange>();
             copyTo.applyFromTarget(copyFrom.rRepackSkin);
-            copyTo.setShader();
+            copyTo.setShader("Spine/Skeleton");
             copyTo.copyHideSlots(copyFrom);
         }
 

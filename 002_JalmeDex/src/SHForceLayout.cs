@@ -133,11 +133,11 @@ public class SHForceLayout : MonoBehaviour
                 // below is still applied.
                 if (!item.IsGameObjectActiveSelf)
                 {
-                    trans.SetActive();
+                    trans.SetActive(true);
                 }
                 else if (item.IsGameObjectActiveSelf && trans.gameObject.activeSelf)
                 {
-                    trans.SetActive();
+                    trans.SetActive(true);
                 }
 
                 trans.GetComponent<RectTransform>().anchoredPosition = item.Pos;

@@ -45,7 +45,7 @@ public class SHNormalGrid : MonoBehaviour
             Transform obj = Content.GetChild(i);
             // The callback runs before the item is activated.
             refreshAction?.Invoke(i, obj.gameObject);
-            obj.SetActive();
+            obj.SetActive(true);
         }
 
         for (int i = count; i < Content.childCount; i++)

@@ -39,7 +39,7 @@ public class SHNormalList : MonoBehaviour
 
             Transform obj = Content.GetChild(i);
             refreshAction?.Invoke(i, obj.gameObject);
-            obj.SetActive();
+            obj.SetActive(true);
         }
 
         for (int i = count; i < Content.childCount; i++)

@@ -24,14 +24,14 @@ public class SHTabPageList : MonoBehaviour
     {
         TouchHelper.OnClick(InteractButton, OnClickButton, null, false, 0f, false);
         // The list starts collapsed, since _isDropListShow begins false.
-        SetActive(Content, _isDropListShow, true);
+        SetActive(Content.gameObject, _isDropListShow, true);
         RefreshExpandList();
     }
 
     private bool OnClickButton(GameObject obj, PointerEventData eventdata, object userdata)
     {
         _isDropListShow = !_isDropListShow;
-        SetActive(Content, _isDropListShow, true);
+        SetActive(Content.gameObject, _isDropListShow, true);
         // The callback receives the new expanded state, after it has been flipped.
         _clickAction?.Invoke(_isDropListShow);
         RefreshExpandList();
@@ -76,12 +76,12 @@ public class SHTabPageList : MonoBehaviour
             var child = Content.GetChild(i);
             if (refreshAction != null)
                 refreshAction.Invoke(i, child.GetComponent<SHTabPage>());
-            SetActive(child,true,true);
+            SetActive(child.gameObject,true,true);
         }
 
         for (int i = count; i < Content.childCount; i++)
         {
-            SetActive(Content.GetChild(i),false,true);
+            SetActive(Content.GetChild(i).gameObject,false,true);
         }
     }
 

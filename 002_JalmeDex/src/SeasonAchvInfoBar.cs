@@ -1,3 +1,4 @@
+using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using System;
+using CommonCode;
 using JalmeDex;
 
 using UnityEngine.UI;

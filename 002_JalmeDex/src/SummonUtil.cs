@@ -23,7 +23,7 @@ public static class SummonUtil
             ret_role = obj.GetComponent<Game_Role>();
 
             ret_role.setLv(1, 0, 0, 0);
-            ret_role.initSkills(init_equip_prop: true);
+            ret_role.initSkills(true);
 
             ret_role.rwDropTpye = eRoleDropType.none;
 

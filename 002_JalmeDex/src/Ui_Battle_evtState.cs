@@ -173,7 +173,7 @@ public class Ui_Battle_evtState : MonoBehaviour {
             RectTransform _evtMountPoint = null;
             foreach (Image i in _evtImages)
             { 
-                var _evtMountPoint_id = i.gameObject.getUserdata<string>(0);
+                var _evtMountPoint_id = i.gameObject.getUserdata<string>(0, null);
                 if(_evtMountPoint_id== "fuck")
                 {
                     _evtMountPoint = i.rectTransform;

@@ -118,36 +118,36 @@ public class Ui_BindAccountCode : Ui_Generic {
 		// Same zone binds now; another zone first reloads into that zone, caching the code.
 		if (Game_SaveLoad.GetLastSeverZone() == serverZone) {
 			Game_ExFunc.popMsgBox("hint", "hint_bindAccountCode_hint", "#1E7C33FF".strColor(), "ui_guide_btn_cfm", false, () => {
-				Game_GlbFunc.screenLock(tip: "", isLock: true);
+				Game_GlbFunc.screenLock("", true);
 				DataNet.GlobalAccountDao.UseAccountCodeBindSteam(
-					accountCode: inputCode,
+					accountBindCode: inputCode,
 					Game_SaveLoad.rwGameClientId, result => {
-						Game_GlbFunc.screenLock(tip: "", isLock: false);
+						Game_GlbFunc.screenLock("", false);
 						// Ignores repeat results within half a second.
 						if ("bindAccountCodeLock".isLocked(0.5f)) {
 							return;
 						}
 
 						if (result == 0) {
-							Game_GlbFunc.screenLock(tip: "", isLock: true);
+							Game_GlbFunc.screenLock("", true);
 							// Success and failure of logout both reset prefs, store the zone and
 							// reload.
 							Ex_DataNetOp.logOut(() => {
-								Game_GlbFunc.screenLock(tip: "", isLock: false);
+								Game_GlbFunc.screenLock("", false);
 								this.Hide();
 								// Prefs are wiped before the zone is stored so the new zone
 								// survives the reload.
 								Game_GlbFunc.PlayerPrefsDeleteAll();
 								Game_SaveLoad.rwBindAccountCodeCache = "";
 								Game_SaveLoad.SetLastSeverZone(serverZone);
-								Game_GlbFunc.reloadGame();
+								Game_GlbFunc.reloadGame(Game_SaveLoad.rwNetSaveSlot);
 							}, (result2) => {
-								Game_GlbFunc.screenLock(tip: "", isLock: false);
+								Game_GlbFunc.screenLock("", false);
 								this.Hide();
 								Game_GlbFunc.PlayerPrefsDeleteAll();
 								Game_SaveLoad.rwBindAccountCodeCache = "";
 								Game_SaveLoad.SetLastSeverZone(serverZone);
-								Game_GlbFunc.reloadGame();
+								Game_GlbFunc.reloadGame(Game_SaveLoad.rwNetSaveSlot);
 							});
 						} else {
 							if (result == 4002) { //账户码失效
@@ -165,7 +165,7 @@ public class Ui_BindAccountCode : Ui_Generic {
 				// Cache is set after the wipe so the code is prefilled after reload.
 				Game_SaveLoad.rwBindAccountCodeCache = inputCode;
 				Game_SaveLoad.SetLastSeverZone(serverZone);
-				Game_GlbFunc.reloadGame();
+				Game_GlbFunc.reloadGame(Game_SaveLoad.rwNetSaveSlot);
 			}, null);
 		}
 

@@ -3,7 +3,6 @@ using Shimmer;
 using Shimmer.Manager;
 using UnityEngine;
 using System.Collections.Generic;
-using Rewired.UI;
 using System;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

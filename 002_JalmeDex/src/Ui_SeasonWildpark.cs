@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using CodeStage.AntiCheatToolkit;
 using CommonCode;
 using DG.Tweening;
 using JalmeDex;

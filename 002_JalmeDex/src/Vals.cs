@@ -2086,7 +2086,7 @@ public class Vals : MonoBehaviour
         float baseVal = Inst._exVals._funcFactor_base;
         float power = Inst._exVals._funcFactor_power;
         float add = Inst._exVals._funcFactor_add.getVal(addLv, default(ObscuredFloat));
-        return Ex.floor((baseVal * Mathf.Pow(factor, power) + add) * (1f + exPower));
+        return CommonCode.Ex.floor((baseVal * Mathf.Pow(factor, power) + add) * (1f + exPower));
     }
 
     #endregion

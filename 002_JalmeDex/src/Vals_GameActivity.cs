@@ -257,7 +257,7 @@ public class Vals_GameActivity : MonoBehaviour
 
         // Only smelt or untyped items are granted here. Other item types fall through, and nothing
         // is added for them.
-        if (itemPfb.rType == eItemType.smelt || itemPfb.rType == eItemType.none)
+        if (itemPfb.rType == eItemType.smelt || itemPfb.rType == eItemType.other)
         {
             Game_SaveLoad.addItem(itemStr1[0], itemCount, true, false, ItemGroup.None);
             return;

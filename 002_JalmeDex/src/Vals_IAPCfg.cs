@@ -212,7 +212,7 @@ public class Vals_IAPCfg : UnityEngine.MonoBehaviour
             }
             version = cfg.version;
             // Enum.Parse throws on a name it does not know; a missing type defaults to unityIAP.
-            iapType = cfg.iapType.isNotNull() ? (IAPType)Enum.Parse(typeof(IAPType), cfg.iapType) : IAPType.unityIAP;
+            iapType = cfg.iapType.isNotNull() ? (IAPType)Enum.Parse(typeof(IAPType), cfg.iapType) : IAPType.IAP_Unity;
             purchaserId = cfg.purchaserId;
         }
     }

@@ -153,7 +153,7 @@ namespace BRIVERA
                     // Guest, so such entries never count as a real binding.
                     Enum.TryParse<ChannelType>(b.platform, out c);
                     Ex.log(string.Format("账号类型：{0}=>{1}", b.platform, c));
-                    if (c > ChannelType.Guest)
+                    if (c > ChannelType.None)
                     {
                         return false;
                     }

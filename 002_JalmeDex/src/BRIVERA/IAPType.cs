@@ -49,5 +49,10 @@ namespace BRIVERA
         /// 使用Steam Sdk 支付
         /// </summary>
         IAP_Steam,
+
+        /// <summary>
+        /// 不使用内购 (no class of this name, so the purchaser falls back to noneIAP)
+        /// </summary>
+        NoneIAP,
     }
 }

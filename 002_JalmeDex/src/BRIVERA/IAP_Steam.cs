@@ -3,7 +3,6 @@ using CommonCode;
 using JalmeDex;
 using UnityEngine;
 using JsonFx.Json;
-using ProtoBuf;
 using FENNERA;
 using Ex = JalmeDex.Ex;
 

@@ -3,6 +3,7 @@ using JalmeDex;
 using CommonCode;
 using FENNERA;
 using UnityEngine;
+using Ex = JalmeDex.Ex;
 
 namespace BRIVERA
 {

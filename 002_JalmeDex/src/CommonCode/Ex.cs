@@ -649,7 +649,7 @@ namespace CommonCode {
         /// Works like the dictionary getVal but always tries to convert. An index outside the array
         /// returns defVal.
         /// </summary>
-        public static T getVal<T>(this object[] list, int index, T defVal) {
+        public static T getVal<T>(this object[] list, int index, T defVal = default(T)) {
             if (index < 0 || index >= list.Length) return defVal;
             var val = list[index];
             if (val is T) {

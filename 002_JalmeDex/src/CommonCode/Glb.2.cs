@@ -46,6 +46,8 @@ namespace CommonCode {
 
         public static bool IsExistSubstitute = false;
         public static float SubstituteShowPress = 0;
+        // the level being played; null while a level is unloaded and the next one loads
+        public static Game_Cell rwCurLevel { get; set; }
         private static void reset() {
             _glbObj = null;
             _updater = null;

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 namespace CommonCode {
-	[AttributeUsage(AttributeTargets.Method)]
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Field)]
 	public class CustomAtbData : Attribute {
 		public object[] _data = new object[0];
 		public CustomAtbData(params object[] data) {

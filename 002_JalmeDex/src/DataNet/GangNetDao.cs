@@ -1473,7 +1473,7 @@ namespace DataNet
 
             // Defend queries our own gang's stronghold. Every other StrongholdType queries the
             // opponent recorded by the last getGangBattleInfo.
-            if (strongholdType == StrongholdType.Defend)
+            if (strongholdType == StrongholdType.MYSTRONGHOLD)
             {
                 form.AddField("gangId", MYGANGID);
             }else

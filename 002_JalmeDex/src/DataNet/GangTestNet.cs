@@ -1,4 +1,3 @@
-using CodeStage.AntiCheatToolkit;
 using Coffee.UIExtensions;
 using Network;
 using Network.Msg;
@@ -1173,7 +1172,7 @@ namespace DataNet
         {
             // The handler casts every RES_CHAT_MESSAGE payload to ResChatMessageMessage. Calling
             // this again registers another handler through RegistHandler.
-            TCPClientManager.Instance.RegistHandler((int)ServerMessageType.RES_CHAT_MESSAGE, (msg) =>
+            TCPClientManager.Instance.RegistHandler(ResChatMessageMessage.MSGID, (msg) =>
             {
                 ResChatMessageMessage resch = (ResChatMessageMessage)msg;
                 Debug.Log("收到消息:" + resch.getMsgContent());

@@ -133,9 +133,9 @@ namespace DataNet
         string Decompress(string str)
         {
             string dStr = str;
-            if (dStr.StartsWith(GameCommon.gzip1Tag))
+            if (dStr.StartsWith(SG_GZIP.versionGZIP))
             {
-                dStr = dStr.Remove(0, GameCommon.gzip1Tag.Length);
+                dStr = dStr.Remove(0, SG_GZIP.versionGZIP.Length);
                 int len = dStr.Length;
                 print("长度:" + len);
                 if (check)

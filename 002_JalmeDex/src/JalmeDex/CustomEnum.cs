@@ -52,6 +52,7 @@ namespace JalmeDex
         check_0 = 10,
         check_1 = 11,
         check_all = 12,
+        uiSelect = 28,
         scene_air = 29,
         dark = 30,
         voidness = 31
@@ -245,6 +246,7 @@ namespace JalmeDex
     {
         pick_caster,
         pick_target,
+        last_cast_pos,
     }
 
     public enum eChoseArea
@@ -397,6 +399,8 @@ namespace JalmeDex
 
     public enum eItemEquipType
     {
+        // No equipment slot: the loot filter's "two-handed or untyped" pick.
+        null_dontHave = -1,
         hand_one,
         hand_other,
         body,

@@ -150,7 +150,7 @@ namespace JalmeDex
                 // State 3 triggers a fresh login; state 9 forces a reload; other states reload
                 // only once loseCount reaches warnCount.
                 case 3:
-                    Ex_DataNetOp.login();
+                    Ex_DataNetOp.login(null, null);
                     return;
                 case 9:
                     // Near-zero time scale freezes play while the box is shown; the reload runs

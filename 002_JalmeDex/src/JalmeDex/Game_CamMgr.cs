@@ -10,6 +10,7 @@ namespace JalmeDex
 	public class Game_CamMgr : MonoBehaviour
 	{
 		public static Game_CamMgr Inst { get { return Glb<Game_CamMgr>.Inst; } }
+		public static bool hasInst { get { return Glb<Game_CamMgr>.hasInst; } }
 	    public bool xx = false;
 		[SerializeField]
 		private List<Game_CamState> _defCamState;

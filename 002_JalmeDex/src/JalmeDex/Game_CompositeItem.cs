@@ -206,14 +206,14 @@ namespace JalmeDex
                 }
                 if (cmd == "s3_ticket")
                 {
-                    Season3.Season3Dao.AddTicket(itemData.num, isWait: false);
+                    Season3.Season3Dao.AddTicket(itemData.num);
                 }
                 else
                 {
                     if (isHideToken)
-                        Season3.Season3Dao.AddHideBossBattleTicket(cmdArgsArr[0], itemData.num, isWait: false);
+                        Season3.Season3Dao.AddHideBossBattleTicket(cmdArgsArr[0], itemData.num);
                     else
-                        Season3.Season3Dao.AddBossTicketCount(cmdArgsArr[0], itemData.num, isWait: false);
+                        Season3.Season3Dao.AddBossTicketCount(cmdArgsArr[0], itemData.num);
                 }
                 return;
             }

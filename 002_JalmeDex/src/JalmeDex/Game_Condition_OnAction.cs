@@ -132,6 +132,184 @@ namespace JalmeDex {
 
 		void initConditions() {
 			getRoleConditions();
+			_skillConditionList = this.GetComponents<IGame_ConditionCheck_Skill>();
+			_exMsgConditionList = this.GetComponents<IGame_ConditionCheck_ExMsg>();
+			_aniEvtKeys = _aniEvtKey.isNotNull() ? _aniEvtKey.Split(' ') : null;
+		}
+
+		/// <summary>
+		/// The message (msg, caster, target, skill, ...) must be the one named by _timePt and pass
+		/// every configured check; counters, cooldown and use limits are spent only when all the
+		/// rest holds.
+		/// </summary>
+		public override bool isOk(params object[] data) {
+			if( Ex.getVal<string>(data, 0, "") != Const.GeteRoleMsgTypeString(_timePt) )
+				return false;
+			var caster = Ex.getVal<Game_Role>(data, 1, null);
+			var target = Ex.getVal<Game_Role>(data, 2, null);
+			var castSkill = data.Length > 3 ? data[3] as Game_RoleSkill : null;
+			if( caster == null || _role == null )
+				return false;
+			if( target == null )
+				target = caster;
+			switch(_roleCheck) {
+				case eRoleCheck.caster_is_self: if( caster != _role ) return false; break;
+				case eRoleCheck.target_is_self: if( target != _role ) return false; break;
+				case eRoleCheck.target_is_enemy: if( !isEnemy(target) ) return false; break;
+				case eRoleCheck.casterIsSelf_targetIsEnemy: if( caster != _role || !isEnemy(target) ) return false; break;
+				case eRoleCheck.casterIsEnemy_targetIsSelf: if( !isEnemy(caster) || target != _role ) return false; break;
+			}
+			if( _banSameFrame && _lastUpdateFrame == Time.frameCount )
+				return false;
+			if( _triggerTimeInv > 0.01f && Time.time < _nextTriggerTime )
+				return false;
+
+			if( castSkill != null ) {
+				if( _skillRuneType.isNotNull() && !castSkill.rRuneTypeAllowed.hasMatchWords(_skillRuneType) )
+					return false;
+				if( _checkMainSkill && castSkill != caster.rMainAttckSkill )
+					return false;
+				if( _mustBaseSkill && castSkill != caster.rBaseSkill )
+					return false;
+				if( _skillHasDmg && !castSkill.IsDamageSkill )
+					return false;
+				if( _skillConditionList != null ) {
+					foreach( var check in _skillConditionList ) {
+						if( !check.ICheckSkillCondition(castSkill) )
+							return false;
+					}
+				}
+			} else if( _skillRuneType.isNotNull() || _checkMainSkill || _mustBaseSkill || _skillHasDmg ) {
+				return false;
+			}
+			if( _aniEvtKeys != null || _checkSkillEvt.isNotNull() ) {
+				var evtKey = Ex.getVal<string>(data, 4, "");
+				if( _aniEvtKeys != null && !CommonCode.Ex.containWord(_aniEvtKeys, evtKey) )
+					return false;
+				if( _checkSkillEvt.isNotNull() && !_checkSkillEvt.hasMatchWords(evtKey) )
+					return false;
+			}
+			if( _checkAddBuffTag.isNotNull() ) {
+				var buff = data.Length > 4 ? data[4] as Game_RoleBuff : null;
+				if( buff == null || !buff.rBuffTag.hasMatchWords(_checkAddBuffTag) )
+					return false;
+			}
+			if( _exMsgConditionList != null ) {
+				foreach( var check in _exMsgConditionList ) {
+					if( !check.ICheckExMsgCondition(data) )
+						return false;
+				}
+			}
+
+			if( _casterNotBoss && caster.rMisc._roleType == eRoleType.boss )
+				return false;
+			if( _targetNotBoss && target.rMisc._roleType == eRoleType.boss )
+				return false;
+			float dis = Vector3.Distance(caster.rTrans.position, target.rTrans.position);
+			float farThan = _farThanUsePower && _skill != null ? Ex.getProp(_skill.rRunData, eRoleSkillPropType.radius, true) : _disFarThan;
+			if( farThan >= 0 && dis <= farThan )
+				return false;
+			if( _disLessThan >= 0 && dis >= _disLessThan )
+				return false;
+			if( _casterPropCheck != null && _casterPropCheck.Length > 0 && !caster.checkProp(_casterPropCheck) )
+				return false;
+			if( _targetPropCheck != null && _targetPropCheck.Length > 0 && !target.checkProp(_targetPropCheck) )
+				return false;
+			if( _rolePropCmp != null && _rolePropCmp.Length > 0 && !rolePropCmp(_rolePropCmp, caster, target) )
+				return false;
+			if( !hasAnyBuff(caster, _casterHasBuff, false) || !hasAnyBuff(target, _targetHasBuff, true) )
+				return false;
+			if( _casterHasBuffWithTag.isNotNull() && !caster.hasBuffWithTag(_casterHasBuffWithTag) )
+				return false;
+			if( _targetHasBuffWithTag.isNotNull() && !target.hasBuffWithTag(_targetHasBuffWithTag) )
+				return false;
+			if( !isFreezeOk(caster, _allFreezeCaster, _casterFreeze) || !isFreezeOk(target, _allFreezeTarget, _targetFreeze) )
+				return false;
+			if( _casterSkin.isNotNull() && !isSkin(caster, _casterSkin) )
+				return false;
+			if( _targetSkin.isNotNull() && !isSkin(target, _targetSkin) )
+				return false;
+			if( _casterDropTypeAllowed != null && _casterDropTypeAllowed.Length > 0 && System.Array.IndexOf(_casterDropTypeAllowed, caster.rwDropTpye) < 0 )
+				return false;
+			if( _targetDropTypeAllowed != null && _targetDropTypeAllowed.Length > 0 && System.Array.IndexOf(_targetDropTypeAllowed, target.rwDropTpye) < 0 )
+				return false;
+			if( _roleTypeAllowed != null && _roleTypeAllowed.Length > 0 ) {
+				string monType = target.rMisc._roleType == eRoleType.boss ? eRoleTypeAllowed.Boss.ToString() : target.rwMonType.ToString();
+				if( !System.Array.Exists(_roleTypeAllowed, val => val.ToString() == monType) )
+					return false;
+			}
+			if( _checkRoleTypes != null && _checkRoleTypes.Length > 0 && System.Array.IndexOf(_checkRoleTypes, target.rMisc._roleType) < 0 )
+				return false;
+			if( !checkAllConditions(caster, target) )
+				return false;
+
+			// Chance scales with skill power, as in the other conditions.
+			float power = _skill != null ? Ex.getProp(_skill.rRunData, eRoleSkillPropType.power, true) : 0f;
+			float rate = _randRate + _randRatePerPower * power;
+			if( rate > 0 && UnityEngine.Random.Range(0f, 1f) > rate )
+				return false;
+			// Counts down from _triggerPerCount; the event that reaches zero triggers.
+			if( _triggerPerCount > 1 && --_count > 0 )
+				return false;
+			if( _numBeforeAct > 0 ) {
+				if( ++_numBeforeActAlready < _numBeforeAct )
+					return false;
+				_numBeforeActAlready = 0;
+			}
+			if( _allowedTime > 0 ) {
+				if( _allowedTimeUsed <= 0 )
+					return false;
+				_allowedTimeUsed--;
+			}
+			_lastUpdateFrame = Time.frameCount;
+			onTriggerEvt();
+			if( _fireEvent.isNotNull() && _skill != null ) {
+				var fireSkill = _isFireSelfSkill || castSkill == null ? _skill : castSkill;
+				if( _delayTime > 0.01f )
+					CommonCode.Ex.delayCallLite(_delayTime, () => fireSkill.fireEvts(_fireEvent, caster, target, fireSkill));
+				else
+					fireSkill.fireEvts(_fireEvent, caster, target, fireSkill);
+			}
+			return true;
+		}
+
+		bool isEnemy(Game_Role one) {
+			return one != null && GameRolesManager.rIsPlayerTeam(one) != GameRolesManager.rIsPlayerTeam(_role);
+		}
+
+		/// <summary>
+		/// An empty list passes; otherwise one listed buff must be on the role, and on the target
+		/// it must also reach the overlap level asked for.
+		/// </summary>
+		bool hasAnyBuff(Game_Role role, RefGameObject[] buffs, bool checkOverlap) {
+			if( buffs == null || buffs.Length == 0 )
+				return true;
+			foreach( var v in buffs ) {
+				var buff = role.hasBuff(v.rResName);
+				if( buff == null )
+					continue;
+				if( checkOverlap && _checkBuffMaxOverLap && !buff.rIsOverlapMax )
+					continue;
+				if( checkOverlap && _checkBuffOverLap > 0 && buff.rOverlapLv < _checkBuffOverLap )
+					continue;
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// With allFreeze any freeze passes and an unfrozen role fails; otherwise an unfrozen role
+		/// passes and a frozen one must match the freeze type.
+		/// </summary>
+		static bool isFreezeOk(Game_Role role, bool allFreeze, eRoleFreezeType freezeType) {
+			if( allFreeze )
+				return role.rFreezeStatus != eRoleFreezeType.none;
+			return role.rFreezeStatus == eRoleFreezeType.none || role.rFreezeStatus == freezeType;
+		}
+
+		static bool isSkin(Game_Role role, string skin) {
+			var ani = role.rAni;
+			return ani != null && ani.Skeleton != null && ani.Skeleton.Skin != null && ani.Skeleton.Skin.Name == skin;
 		}
 
 		/// <summary>

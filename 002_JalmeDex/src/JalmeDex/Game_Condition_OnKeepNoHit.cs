@@ -16,7 +16,18 @@ namespace JalmeDex {
 			if(!_isCheckOk ) InvokeRepeating("checkAndUse",1,1);
 		}
 		/// <summary>
-		/// Nothing here updates _lastHitTimeStamp, so it keeps its starting value.
+		/// A hit on this role restarts the wait and fails; any other message passes once the role
+		/// has gone _activeOnNoHitInTime seconds without a hit.
+		/// </summary>
+		public override bool isOk(params object[] data) {
+			if( Ex.getVal<string>(data, 0, "") == "msg_on_hit" && Ex.getVal<Game_Role>(data, 2, null) == _role ) {
+				_lastHitTimeStamp = Time.realtimeSinceStartup;
+				return false;
+			}
+			return Time.realtimeSinceStartup - _lastHitTimeStamp > _activeOnNoHitInTime;
+		}
+		/// <summary>
+		/// Polling only reads _lastHitTimeStamp; hits reach it through isOk.
 		/// </summary>
 		void checkAndUse() {
 			if(Time.realtimeSinceStartup - _lastHitTimeStamp>_activeOnNoHitInTime) {

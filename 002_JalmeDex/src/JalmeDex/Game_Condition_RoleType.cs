@@ -7,6 +7,19 @@ namespace JalmeDex {
 		[SerializeField] eRoleType[] _targetCannotBeType;
 		public override bool isRt() {return true;}
 		/// <summary>
+		/// The message carries (msg, caster, target, ...); each role present must not be of a
+		/// type listed for its side.
+		/// </summary>
+		public override bool isOk(params object[] data) {
+			var caster = Ex.getVal<Game_Role>(data, 1, null);
+			var target = Ex.getVal<Game_Role>(data, 2, null);
+			if( caster != null && _casterCannotBeType != null && !checkCannotBe(caster, _casterCannotBeType) )
+				return false;
+			if( target != null && _targetCannotBeType != null && !checkCannotBe(target, _targetCannotBeType) )
+				return false;
+			return true;
+		}
+		/// <summary>
 		/// Fails if the role's type is any listed type; an empty list passes.
 		/// </summary>
 		bool checkCannotBe(Game_Role role, eRoleType[] checkArray) {

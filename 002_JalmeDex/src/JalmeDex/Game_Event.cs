@@ -1994,7 +1994,7 @@ namespace JalmeDex
                 int dropItemNum = UnityEngine.Random.Range(dropNumMin, dropNumMax + 1);
                 for (int i = 0; i < dropItemNum; i++)
                 {
-                    RefGameObject lootRes = Vals.Inst.randLoot(resGroup, 1);
+                    RefGameObject lootRes = Vals.Inst.randLoot(resGroup, 1f, false);
                     if (lootRes != null && lootRes.loaded != null)
                     {
                         Ex.log("final loot : " + lootRes.rResName);

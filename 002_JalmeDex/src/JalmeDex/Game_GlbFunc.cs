@@ -608,7 +608,7 @@ namespace JalmeDex
 						}
 					case "IAP_seasonCard":
 						{
-							Game_SaveLoad.SetSeasonCardVal("high", (int)Vals.Inst._exVals._seasonNumber);
+							Game_SaveLoad.SetSeasonCardVal("high", (int)Vals.Inst._exVals._seasonNumber, "0");
 
 							Ex.showTip(Ex.local("tips_redeem_Iap_seasonCard"), Color.green);
 							break;
@@ -893,7 +893,7 @@ namespace JalmeDex
 
 				if (Game_Level.rIsInLevel && Game_Level.rwInst.rPlayer != null)
 				{
-					string exData = Game_Level.rwInst.rPlayer.RSkillEcData;
+					var exData = Game_Level.rwInst.rPlayer.RSkillEcData;
 					arenaData._exData = exData;
 				}
 
@@ -930,7 +930,7 @@ namespace JalmeDex
 
 				if (Game_Level.rIsInLevel && Game_Level.rwInst.rPlayer != null)
 				{
-					string exData = Game_Level.rwInst.rPlayer.RSkillEcData;
+					var exData = Game_Level.rwInst.rPlayer.RSkillEcData;
 					arenaData._exData = exData;
 				}
 
@@ -1015,7 +1015,7 @@ namespace JalmeDex
 			arenaData._historicalSeasonData._scompetCups.AddRange(SCompet.SCData.Data.GetAllCups());
 			if (Game_Level.rIsInLevel && Game_Level.rwInst.rPlayer != null)
 			{
-				string exData = Game_Level.rwInst.rPlayer.RSkillEcData;
+				var exData = Game_Level.rwInst.rPlayer.RSkillEcData;
 				arenaData._exData = exData;
 			}
 			string jsonStr = CommonCode.JsonRW.saveStr(arenaData, false);

@@ -154,7 +154,7 @@ namespace JalmeDex
                 return null;
             }
 
-            return _randProps.getVal(key);
+            return _randProps.getVal(key, null);
         }
 
         public void setRandProp(params object[] randPropData)

@@ -23,6 +23,24 @@ namespace JalmeDex
         /// <param name="exData">新Level的ExData</param>
         /// <param name="onLoaded">场景已加载回调</param>
         /// <returns>lua:void 传送到新Level</returns>
+        /// <summary>
+        /// Clean-up before a teleport swaps the level; this build runs no Lua, so the managed
+        /// heap is collected instead.
+        /// </summary>
+        static void _luaGC()
+        {
+            GC.Collect();
+        }
+
+        /// <summary>
+        /// Whether the teleport also releases unused assets; like every other level change it
+        /// always does.
+        /// </summary>
+        static bool requireJmp()
+        {
+            return true;
+        }
+
         static IEnumerator coTeleport(Data_Level levelData, bool isInfinite, string mode = null, Hashtable exData = null, Action onLoaded = null)
         {
             Vector3 posPlayer;
@@ -1026,7 +1044,7 @@ namespace JalmeDex
                     // player's whole team. The player then gets it once more below.
                     if (role == player)
                     {
-                        List<Game_Role> teams = Game_ExFunc.getSelfTeam(_player);
+                        var teams = Game_ExFunc.getSelfTeam(_player);
                         foreach (Game_Role team in teams)
                         {
                             if (bActive)

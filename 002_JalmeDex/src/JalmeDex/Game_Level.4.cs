@@ -434,7 +434,7 @@ public abstract partial class Game_Level :Game_Cell, IProduct
 	#endregion
 
 	#region 天使任务专用接口
-	public void addInBossDic(Game_Role boss, bool kill) {
+	public void addInBossDic(Game_Role boss, bool kill = false) {
 		_bossKillDic.Add(boss, kill);
 	}
 	public void clearBossDic() {

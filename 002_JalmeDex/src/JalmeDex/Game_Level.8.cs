@@ -130,9 +130,9 @@ namespace JalmeDex
                     num += privilege;
 
                     if (cfg._type == eItemType.equip)
-                        its = Vals.Inst.randLoot(num, cfg._type, LootType.Main);
+                        its = Vals.Inst.randLoot(num, cfg._type, LootType.Main, true);
                     else if(cfg._type == eItemType.rune && !isAdv)
-                        its = Vals.Inst.randLoot(num, cfg._type, LootType.Shop);
+                        its = Vals.Inst.randLoot(num, cfg._type, LootType.Shop, true);
                     else if (cfg._type == eItemType.rune && isAdv)
                     {
                         // Here entry 0's weight is lowered by lootSubRate instead of raising the
@@ -197,7 +197,7 @@ namespace JalmeDex
                             }
                             else
                             {
-                                Game_Item[] shopLoot = Vals.Inst.randLoot(1, cfg._type, LootType.Shop);
+                                Game_Item[] shopLoot = Vals.Inst.randLoot(1, cfg._type, LootType.Shop, true);
                                 if (shopLoot != null && shopLoot.Length != 0)
                                 {
                                     lst.Add(shopLoot[0]);
@@ -555,7 +555,7 @@ namespace JalmeDex
             long score = 0, curShowScore = score, offScore = score;
             float timeSpeed = .5f, textTime = timeSpeed, curTime = 0;
             float timeLeft = 20;
-            Data_Level level = Vals_GameActivity.Inst.rDamageActivitiesCfg;
+            Game_ActivityDamage level = Vals_GameActivity.Inst.rDamageActivitiesCfg;
             // onClose handles the skip button and a declined challenge: it stops the coroutine,
             // hides the UI, removes drops and plays the death animation before deleting the
             // snowman.

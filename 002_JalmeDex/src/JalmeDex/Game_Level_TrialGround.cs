@@ -198,7 +198,7 @@ namespace JalmeDex
 
             }, false);
 
-        }, error1: delegate ()
+        }, onCancel: delegate ()
         {
           // Cancelling the confirm box resumes normal time.
           Game_ExFunc.timeScaleSet(1);

@@ -274,7 +274,7 @@ namespace JalmeDex {
         //=============================================================
         //恢复光照状态
         //=============================================================
-        public void restoreLightState(float outTime) {
+        public void restoreLightState(float outTime = 0.5f) {
             changeLightState(_curLightStateTag, true, outTime);
         }
 

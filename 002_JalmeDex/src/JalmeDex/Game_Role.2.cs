@@ -359,7 +359,7 @@ namespace JalmeDex
 				_tempList.Clear();
 			}
 		}
-		public Game_RoleSkill SetPassiveOrSPSkill(string key, string skillName, object[] runeData = null, int exPower = 0, string[] fromItemData = null)
+		public Game_RoleSkill SetPassiveOrSPSkill(string key, string skillName = null, object[] runeData = null, int exPower = 0, string[] fromItemData = null)
 		{
 			// With no skill name, the key is cleared from both the passive and the sp
 			// dictionaries, because the type cannot be looked up from a prefab.
@@ -397,7 +397,7 @@ namespace JalmeDex
 			}
 			return false;
 		}
-		public Game_RoleSkill setPassiveSkill(string key, string skillName, object[] runeData = null, int exPower = 0, string[] fromItemData = null)
+		public Game_RoleSkill setPassiveSkill(string key, string skillName = null, object[] runeData = null, int exPower = 0, string[] fromItemData = null)
 		{
 			if (Ex.isNull(key))	return null;
 
@@ -472,7 +472,7 @@ namespace JalmeDex
 			return skill;
 		}
 
-		public Game_RoleSkill setSpSkill(string key, string skillName, object[] runeData = null, int exPower = 0, string[] fromItemData = null)
+		public Game_RoleSkill setSpSkill(string key, string skillName = null, object[] runeData = null, int exPower = 0, string[] fromItemData = null)
 		{
 			if(this._rtSpSkills == null)
                 this._rtSpSkills = new Dictionary<string, Game_RoleSkill>(16);

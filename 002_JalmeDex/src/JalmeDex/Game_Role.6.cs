@@ -101,7 +101,7 @@ namespace JalmeDex
 
 
         //统一杀死接口
-        public void kill(Vector3 forceVec, eKillType killType)
+        public void kill(Vector3 forceVec = default(Vector3), eKillType killType = eKillType.normal)
         {
             if (_uiStatus != null)
             {

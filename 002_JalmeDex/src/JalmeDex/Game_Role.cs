@@ -274,6 +274,8 @@ namespace JalmeDex{
 
 
 		public Game_Role_ElemChargesMgr rRoleElemChargesMgr{ get=>_roleElemChargesMgr; }
+		Game_Role_SkillMgr _roleSkillMgr;
+		public Game_Role_SkillMgr rRoleSkillMgr{ get{ return _roleSkillMgr ?? (_roleSkillMgr = new Game_Role_SkillMgr(this)); } }
 		void initElemCharges(){
 			if(Vals.Inst._roleElemChargesMgr.loaded != null && _roleElemChargesMgr == null){
 				var prefab = Vals.Inst._roleElemChargesMgr.loaded;

@@ -261,7 +261,7 @@ namespace JalmeDex
 			if (skill)
 			{
 				Game_Role curTarget = null;
-				Game_Role[] roles = gameObject.layer == Ex.toInt(eLayer.team_0) ? GameRolesManager.rTeam_1 : GameRolesManager.rTeam_0;
+				var roles = gameObject.layer == Ex.toInt(eLayer.team_0) ? GameRolesManager.rTeam_1 : GameRolesManager.rTeam_0;
 				foreach (var role in roles)
 				{
 					if (role == null || role.rIsAlive == false || role.rwStealth)

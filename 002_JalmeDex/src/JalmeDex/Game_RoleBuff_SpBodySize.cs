@@ -55,7 +55,7 @@ namespace JalmeDex
                             _role.rTrans.localScale = val;
                         }
                     },
-                    to: initScale,
+                    endValue: initScale,
                     duration: 1.5f
                 );
             }

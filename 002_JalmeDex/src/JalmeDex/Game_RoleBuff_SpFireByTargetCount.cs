@@ -40,7 +40,7 @@ namespace JalmeDex
                         Game_ExFunc.getOppositeLayerE(buff.rCaster),
                         (Ex.getProp(buff.rCastSkill.rRunData, eRoleSkillPropType.radius)),
                         buff.rRole.rTrans.position,
-                        dynamicFilter: null
+                        exCheckCondition: null
                     );
                     cnt += armeis.Length / _perCnt;
                 }
@@ -58,10 +58,10 @@ namespace JalmeDex
                     point = Game_ExFunc.fitOnTerrain(point);
                 }
 
-                GameObject fx = Game_ExFunc.instFxAOE(
-                    fxPfb: buff.rCastSkill.getRepFx(_fxPfb).loaded,
+                Game_Fx fx = Game_ExFunc.instFxAOE(
+                    pfb: buff.rCastSkill.getRepFx(_fxPfb).loaded,
                     radius: Ex.getProp(buff.rCastSkill.rRunData, eRoleSkillPropType.radius),
-                    point: point
+                    pos: point
                 );
 
                 fx.GetComponent<Game_CastObj_IntervalHitAreaByPos>().init(

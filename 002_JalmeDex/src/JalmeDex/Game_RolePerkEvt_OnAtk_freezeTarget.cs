@@ -41,7 +41,7 @@ namespace JalmeDex
             // damage comes from the perk's run data.
             _skill.checkArea(_role, _range, pos, null, (Game_Role hitOne, Game_Role[] hitList) => {
 				Game_RoleSkill.onHit(_role, hitOne, _skill, 0, default, null, null, null);
-			},isTargetAttack:true);
+			},affectEnemy:true);
 		}
 	}
 }

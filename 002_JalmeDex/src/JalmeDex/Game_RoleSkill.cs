@@ -374,6 +374,16 @@ namespace JalmeDex
                 return _role;
             }
         }
+        /// <summary>
+        /// The target the owner's AI is currently after; null without a role or an AI.
+        /// </summary>
+        public Game_Role rCurTarget_logic
+        {
+            get
+            {
+                return (_role == null || _role.rAi == null) ? null : _role.rAi.rwTarget;
+            }
+        }
         public string rGameName
         {
             get

@@ -50,7 +50,7 @@ namespace JalmeDex
                 _targets.Clear();
                 // Picks the enemy team list by the caster's layer: a team_0 caster scans team 1,
                 // any other layer scans team 0.
-                List<Game_Role> _team = _role.gameObject.layer == Ex.toInt(eLayer.team_0) ? GameRolesManager.rTeam_1_temp : GameRolesManager.rTeam_0_temp;
+                var _team = _role.gameObject.layer == Ex.toInt(eLayer.team_0) ? GameRolesManager.rTeam_1_temp : GameRolesManager.rTeam_0_temp;
                 foreach (Game_Role _one in _team)
                 {
                     if (_one != null && null != _one.wArrowInStack && _one.wArrowInStack.Count > 0)

@@ -94,7 +94,7 @@ namespace JalmeDex
             }
 
             Vector3 _pos = _role.rTrans.position;
-            eLayer _oppLayer = _role.getOppositeLayer();
+            eLayer _oppLayer = _role.getOppositeLayerE();
 
             float checkStamp = 0;
             int _msrank = _skill.rRunData.getPropInt(eRoleSkillPropType.mul);

@@ -49,6 +49,30 @@ namespace JalmeDex
         }
 
         /// <summary>
+        /// Each marked role that a hit qualifies is detonated once after _delayTime; the mark is
+        /// used up. The list of detonated roles starts anew every frame.
+        /// </summary>
+        public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
+        {
+            if (_lastUpdateFrame != Time.frameCount)
+            {
+                _lastUpdateFrame = Time.frameCount;
+                _bombList.Clear();
+            }
+            if (target == null || !target.rIsAlive || skill == null)
+            {
+                return;
+            }
+            if (_bombList.Contains(target) || !condition(target, skill))
+            {
+                return;
+            }
+            _bombList.Add(target);
+            target.delBuff(_checkBuff.rResName);
+            StartCoroutine(coDetonateWithPos(_delayTime, role, target, _skill != null ? _skill : skill));
+        }
+
+        /// <summary>
         /// Hits from this skill need the mark buff; hits from its child skills need it at max
         /// stacks. Once _bombNum roles are listed, no more qualify.
         /// </summary>

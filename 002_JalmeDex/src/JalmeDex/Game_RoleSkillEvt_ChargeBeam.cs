@@ -97,7 +97,7 @@ namespace JalmeDex
 
                 float beamLength = Ex.getProp( _skill.rRunData, eRoleSkillPropType.atkDis, true );
                 eLayer enemyLayer = _role.getOppositeLayerE();
-                Game_Role enemy = _skill.getRole_closest( _role.rTrans.position, enemyLayer );
+                Game_Role enemy = _skill.getRole_closest( _role.rTrans.position, enemyLayer, beamLength );
                 if( enemy == null || !enemy.rIsAlive ) return;
 
                 float atkRadius = Ex.getProp( _skill.rRunData, eRoleSkillPropType.radius, true );

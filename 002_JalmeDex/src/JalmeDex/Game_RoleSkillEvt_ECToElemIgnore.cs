@@ -37,12 +37,12 @@ namespace JalmeDex
          */
         public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
         {
-            if (key.Equals(this._key_start))
+            if (key.Equals(_key_start))
             {
                 // Each start key adds another handler, and end removes only one.
                 this._role.rRoleElemChargesMgr.onCantAddRtElemCharges += this.onCantAddRtElemCharges;
             }
-            else if (key.Equals(this._key_end))
+            else if (key.Equals(_key_end))
             {
                 this.end();
             }

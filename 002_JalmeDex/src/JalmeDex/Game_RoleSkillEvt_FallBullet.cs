@@ -161,7 +161,7 @@ namespace JalmeDex
                         var hasHit = false;
                         // The hit check uses the skill's own radius, not the radius passed in,
                         // which can be flyDis for the area strike.
-                        skill.checkArea<Game_Role>(role, skill.rRunData.getProp(eRoleSkillPropType.radius), targetPos,
+                        skill.checkArea(role, skill.rRunData.getProp(eRoleSkillPropType.radius), targetPos,
                             null,
                             delegate(Game_Role hitOne, Game_Role[] hitList)
                             {
@@ -214,7 +214,7 @@ namespace JalmeDex
                                         }
 
                                         var hasHit = false;
-                                        skill.checkArea<Game_Role>(role, skill.rRunData.getProp(eRoleSkillPropType.radius),
+                                        skill.checkArea(role, skill.rRunData.getProp(eRoleSkillPropType.radius),
                                             targetPos, null,
                                             delegate(Game_Role hitOne, Game_Role[] hitList)
                                             {

@@ -89,7 +89,7 @@ public class Game_RoleSkillEvt_FinalDot : Game_RoleSkillEvt
             hitSingle(caster, hitOne, skill);
         });
 
-        skill.checkArea<Game_Role>(caster, radius, composeTargetPos, checkValid, actionOnHit);
+        skill.checkArea(caster, radius, composeTargetPos, checkValid, actionOnHit);
     }
 
 

@@ -117,6 +117,31 @@ namespace JalmeDex
 			return null;
 		}
 
+		/// <summary>
+		/// The start key spends the lit pips: each adds _vaillantPerAdd to the skill's damage
+		/// factor and _ascendPerAdd to its ascend, a full meter also fires _exFire, and the meter
+		/// empties. The end key takes the bonus away again.
+		/// </summary>
+		public	override void fire( string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData )
+		{
+			if( key.Equals(_key_end) )
+			{
+				_skill.removeDynamicVal( eRoleSkillPropType.damage_x );
+				_skill.removeDynamicVal( eRoleSkillPropType.ascend );
+				return;
+			}
+			if( !key.Equals(_key_start) || _vaillantNum <= 0 )
+				return;
+
+			_skill.addDynamicVal( eRoleSkillPropType.damage_x, _vaillantNum * _vaillantPerAdd );
+			_skill.addDynamicVal( eRoleSkillPropType.ascend, _vaillantNum * _ascendPerAdd );
+			if( _vaillantNum == 9 && _exFire.isNotNull( ) )
+				_skill.fireEvts( _exFire, role, target, _skill, exData );
+			_vaillantNum = 0;
+			if( _vaillantImages != null )
+				resetUi( );
+		}
+
 		void resetUi( )
 		{
 			if( _fullLoopFx )

@@ -114,8 +114,8 @@ namespace JalmeDex
             {
                 Game_RolePropChange item = _changes[i];
                 // Here caster means the role picked by _roleCheck, not always the skill's caster.
-                Game_Role fromRole = (item._fromRole == eRoleCheck.caster_is_self ? role : target);
-                Game_Role toRole = (item._toRole == eRoleCheck.caster_is_self ? role : target);
+                Game_Role fromRole = (item._fromRole == eChooseTarget.pick_caster ? role : target);
+                Game_Role toRole = (item._toRole == eChooseTarget.pick_caster ? role : target);
                 if(fromRole == null || toRole == null)
                     continue;
                 Game_Role_Property[] fromData = fromRole.getFData(false);

@@ -66,7 +66,7 @@ namespace JalmeDex {
             }
 			
 			if(_tempBuffList.Count > 0) {
-				_tempBuffList.ForEach(buff => role.restartBuff(buff, 0));
+				_tempBuffList.ForEach(buff => role.restartBuff(buff, 0, 0f, 0));
 			}
         }
     }

@@ -44,6 +44,40 @@ namespace JalmeDex
         }
 
         /// <summary>
+        /// The start key begins the count and the end key stops it; any other key is a hit, and
+        /// a hit while intensified lands _dmageTimes times in all and uses the intensify up, so
+        /// the count starts again.
+        /// </summary>
+        public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
+        {
+            if (key.Equals(_key_start))
+            {
+                _startCo = true;
+                return;
+            }
+            if (key.Equals(_key_end))
+            {
+                _startCo = false;
+                _intensify = false;
+                return;
+            }
+            if (!_intensify || target == null || !target.rIsAlive)
+            {
+                return;
+            }
+            _intensify = false;
+            if (_loopFx)
+            {
+                _loopFx.selfEnd();
+                _loopFx = null;
+            }
+            for (int i = 1; i < _dmageTimes; i++)
+            {
+                Game_RoleSkill.onHit(role, target, skill != null ? skill : _skill, 0, default(Vector3), _hitFxPfb);
+            }
+        }
+
+        /// <summary>
         /// Starts the process once _startCo is set, and again whenever a finished run has cleared
         /// the handle.
         /// </summary>

@@ -33,5 +33,40 @@ namespace JalmeDex
             
         }
 
+        /// <summary>
+        /// Draws one entry by weight, each weight raised by ascendPerAddWeight for every point of
+        /// the skill's ascend; the drawn damageMul becomes the skill's damage factor until the
+        /// next draw (a factor of 1 adds nothing).
+        /// </summary>
+        public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
+        {
+            var useSkill = _skill != null ? _skill : skill;
+            if (useSkill == null || _ratioCfg == null || _ratioCfg.Length == 0)
+            {
+                return;
+            }
+            float ascend = useSkill.rRunData.getProp(eRoleSkillPropType.ascend);
+            int total = 0;
+            foreach (var cfg in _ratioCfg)
+            {
+                cfg.rateVal = Mathf.Max(0, cfg.weight + (int)(cfg.ascendPerAddWeight * ascend));
+                total += cfg.rateVal;
+            }
+            if (total <= 0)
+            {
+                return;
+            }
+            int roll = UnityEngine.Random.Range(0, total);
+            foreach (var cfg in _ratioCfg)
+            {
+                if (roll < cfg.rateVal)
+                {
+                    useSkill.addDynamicVal(eRoleSkillPropType.damage_x, cfg.damageMul - 1);
+                    return;
+                }
+                roll -= cfg.rateVal;
+            }
+        }
+
     }
 }

@@ -124,7 +124,7 @@ namespace JalmeDex
                         }
                         if (_fxUpgrade.loaded != null)
                         {
-                            Game_ExFunc.instFx(_fxUpgrade.loaded, _role.getBonePos(), Game_ExFunc.getFxScale(_role.rMisc._mass), _role.transform);
+                            Game_ExFunc.instFx(_fxUpgrade.loaded, _role.rHitPos, Game_ExFunc.getFxScale(_role.rMisc._mass), _role.transform);
                         }
                     }
 

@@ -88,8 +88,8 @@ namespace JalmeDex
 		{
 			// The original is frozen and its AI turned off so it cannot act during the 0.6 second
 			// shake before it is removed.
-			hitOne.freeze(skill, eRoleFreezeType.forceEx);
-			hitOne.changeAni("", delayIdle: false);
+			hitOne.freeze(skill, eRoleFreezeType.forceEx, true);
+			hitOne.changeAni("", endToStand: false);
 			hitOne.actionStop();
 			if (hitOne.rAi != null)
 			{
@@ -166,7 +166,7 @@ namespace JalmeDex
 						component.rMisc._roleType = eRoleType.summon;
 						if (CommonCode.Ex.isNotNull(_enterClip))
 						{
-							component.changeAni(_enterClip, delayIdle: false);
+							component.changeAni(_enterClip, endToStand: false);
 						}
 						else
 						{

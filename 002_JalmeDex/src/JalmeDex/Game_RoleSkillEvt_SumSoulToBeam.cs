@@ -234,7 +234,7 @@ namespace JalmeDex
                 }
                 else
                 {
-                    target = skill.getRole_closest(role.rTrans.position, Game_ExFunc.getOppositeLayerE(role), 100f, null, null);
+                    target = skill.getRole_closest(role.rTrans.position, Game_ExFunc.getOppositeLayerE(role), 100f);
                     if (target)
                     {//智能变向
                         role.faceTo(target);

@@ -180,10 +180,10 @@ namespace JalmeDex
 			// With _pick == self the ring centres on the caster, or on _portalPos when fired by
 			// the portal key; otherwise it centres on the target, or on the caster if there is no
 			// target.
-			Vector3 rolePos = (_pick == eChooseTarget.pick_caster) ? ((key == this._key_portal) ? _portalPos : role.rTrans.position) : targetPos;
+			Vector3 rolePos = (_pick == eChooseTarget.pick_caster) ? ((key == _key_portal) ? _portalPos : role.rTrans.position) : targetPos;
 			Vector3 dir = summoner.rwDir;
 			// Portal-triggered casts spawn at the portal point itself, with no offset ring.
-			float summonDisToCaster = ((key == this._key_portal) ? 0f : _summonDisToCaster);
+			float summonDisToCaster = ((key == _key_portal) ? 0f : _summonDisToCaster);
 			// Per-cast count is max(_summonPerCast, 1) plus the summon_num prop, then clamped to
 			// summonMax; _summonAllCast fills to capacity at once.
 			int summonPerCast = CommonCode.Ex.max(this._summonPerCast, 1) + this._skill.rRunData.getPropInt(eRoleSkillPropType.summon_num, true);
@@ -427,7 +427,7 @@ namespace JalmeDex
 				}
 				if (CommonCode.Ex.isNotNull(this._summonEndClip))
 				{
-					TrackEntry trackEntry = summonRole.changeAni(this._summonEndClip, false, false, 0f);
+					TrackEntry trackEntry = summonRole.changeAni(this._summonEndClip, false, false);
 					if (trackEntry != null)
 					{
 						trackEntry.Complete += delegate(TrackEntry e)
@@ -511,7 +511,7 @@ namespace JalmeDex
 				float num = 0f;
 				if (CommonCode.Ex.isNotNull(this._summonStartClip))
 				{
-					TrackEntry trackEntry = summon.changeAni(this._summonStartClip, false, true, 0f);
+					TrackEntry trackEntry = summon.changeAni(this._summonStartClip, false, true);
 					if (trackEntry != null)
 					{
 						// Delay equals clip duration divided by time scale, e.g. a 1.2s clip at
@@ -526,7 +526,7 @@ namespace JalmeDex
 				}
 				else
 				{
-					summon.changeAni(summon.getBaseAni(eAniTypeBase.stand), true, true, 0f);
+					summon.changeAni(summon.getBaseAni(eAniTypeBase.stand), true, true);
 				}
 				CommonCode.Ex.delayCall(summon, num, delegate()
 				{

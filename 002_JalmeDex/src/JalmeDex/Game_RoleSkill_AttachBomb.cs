@@ -49,5 +49,25 @@ namespace JalmeDex
             return false;
         }
 
+        /// <summary>
+        /// At most once per _bombFxInv seconds: the bomb effect appears where the projectile ended
+        /// (or at the attacked target) and the _key events fire there. Message data is (name,
+        /// caster, target, skill, projectile or direction).
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            if (Time.time < _nextTriggerTime)
+                return false;
+            _nextTriggerTime = Time.time + _bombFxInv;
+
+            Game_Role target = CommonCode.Ex.getVal<Game_Role>(msgData, 2, null);
+            Game_CastObj fly = CommonCode.Ex.getVal<Game_CastObj>(msgData, 4, null);
+            Vector3 pos = fly != null ? fly.transform.position : (target != null ? target.rHitPos : _role.rHitPos);
+            if (_bombFxPfb.loaded != null)
+                Game_ExFunc.instFx(getRepFx(_bombFxPfb), pos);
+            fireEvts(_key, _role, target, this, pos);
+            return true;
+        }
+
     }
 }

@@ -56,6 +56,51 @@ namespace JalmeDex
             return false;
         }
 
+        /// <summary>
+        /// Follows the projectile of the msg_on_castObj message (name, caster, target, skill,
+        /// projectile) and drops a _trail piece every _trailDis of its path.
+        /// </summary>
+        public override bool use(bool isKeyDown = true, params object[] msgData)
+        {
+            Game_CastObj fly = CommonCode.Ex.getVal<Game_CastObj>(msgData, 4, null);
+            if (fly == null || _trail.loaded == null)
+                return false;
+            StartCoroutine(coTrail(fly, CommonCode.Ex.getVal<Game_Role>(msgData, 2, null)));
+            return true;
+        }
+
+        System.Collections.IEnumerator coTrail(Game_CastObj fly, Game_Role target)
+        {
+            Vector3 lastPos = fly.transform.position;
+            while (fly != null && _role != null)
+            {
+                Vector3 pos = fly.transform.position;
+                if ((pos - lastPos).magnitude >= _trailDis)
+                {
+                    lastPos = pos;
+                    dropTrail(Game_ExFunc.fitOnTerrain(pos), target);
+                }
+                yield return null;
+            }
+        }
+
+        // 落点被重叠检查拒绝时不放；拖尾若是发射物，则以本技能命中，命中时播放音效
+        void dropTrail(Vector3 pos, Game_Role target)
+        {
+            if (banPos(pos))
+                return;
+            GameObject obj = Game_ExFunc.instFx(getRepFx(_trail), pos);
+            Game_CastObj cast = obj != null ? obj.GetComponent<Game_CastObj>() : null;
+            if (cast == null)
+                return;
+            cast._evtHit += (c, hitPos, hitOne, stackPfb, exDamage) =>
+            {
+                if (hitOne != null && _role != null)
+                    Ex.fmod_play(_sndHit, _role);
+            };
+            cast.init(_role, target, this);
+        }
+
         #region 重叠检查
         public bool banPos(Vector3 newPos)
         {

@@ -135,6 +135,12 @@ namespace JalmeDex
         public eRolePropType _type;
         [SerializeField]
         public float _val;
+
+        public Game_Role_Property(eRolePropType type, float val)
+        {
+            _type = type;
+            _val = val;
+        }
     }
 
     /// <summary>

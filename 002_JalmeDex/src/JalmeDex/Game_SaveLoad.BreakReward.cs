@@ -18,7 +18,7 @@ public static partial class Game_SaveLoad {
         // slot; two-hand slots are skipped because they share the one-hand count.
         foreach (breakKey key in Enum.GetValues(typeof(breakKey))) {
             foreach (eItemEquipType type in Enum.GetValues(typeof(eItemEquipType))) {
-                if (type == eItemEquipType.hand_two)
+                if (type == eItemEquipType.hand_two || type == eItemEquipType.null_dontHave)
                     continue;
                 int _code = getBreakRewardCode(key);
                 // A code of 0 has no bits, so checking the other slots for this key is skipped.
@@ -81,7 +81,7 @@ public static partial class Game_SaveLoad {
                 while (true) {
                     bool _isEnough = true;
                     foreach (eItemEquipType type in Enum.GetValues(typeof(eItemEquipType))) {
-                        if (type != eItemEquipType.hand_two && GetBreakRewardNum(key, type) - _used <= 0) {
+                        if (type != eItemEquipType.hand_two && type != eItemEquipType.null_dontHave && GetBreakRewardNum(key, type) - _used <= 0) {
                             _isEnough = false;
                             break;
                         }

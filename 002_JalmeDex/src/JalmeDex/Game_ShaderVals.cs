@@ -6,6 +6,7 @@ namespace JalmeDex {
     /// </summary>
     [ExecuteInEditMode]
     public class Game_ShaderVals : MonoBehaviour {
+        public static Game_ShaderVals Inst { get { return CommonCode.Glb<Game_ShaderVals>.Inst; } }
         [SerializeField]
         [Range(0, 3)]
         private float _fogDensity = 1;

@@ -537,7 +537,7 @@ namespace JalmeDex
         /// traps, shows all renderers and turns on the collider. It can also raise the room from
         /// below with a tween.
         /// </summary>
-        public void delayLoadOrGen(List<string[]> contentData, string[] staticContentData, bool moveIn = true)
+        public void delayLoadOrGen(List<string[]> contentData = null, string[] staticContentData = null, bool moveIn = true)
         {
             // Repeated calls do nothing, so content is never placed twice.
             if (_loaded)

@@ -548,12 +548,17 @@ namespace JalmeDex
 		arrowStackCount = 112,
 		arrowStackMax = 113,
 		summonHpRestore = 114,
-		/// <summary>
-		/// This is the last real entry before count; count has to stay one above the highest real
-		/// value.
-		/// </summary>
 		spellSingSkip = 115,
-		count = 116,
+		/// <summary>
+		/// Targeting props from target_zigzag_low to target_onlyHighest form one range that is
+		/// copied or skipped as a block. count has to stay one above the highest real value.
+		/// </summary>
+		target_zigzag_low = 116,
+		target_onlyHighest = 117,
+		duration = 118,
+		mul_y = 119,
+		degrees = 120,
+		count = 121,
 	}
 	public enum eRoleSkillType
 	{

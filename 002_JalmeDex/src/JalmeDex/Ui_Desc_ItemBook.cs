@@ -9,6 +9,8 @@ using CommonCode;
 
 namespace JalmeDex {
 public class Ui_Desc_ItemBook : Ui_Generic_ex {
+	public static Ui_Desc_ItemBook Inst { get { return Glb<Ui_Desc_ItemBook>.Inst; } }
+	public static bool hasInst { get { return Glb<Ui_Desc_ItemBook>.hasInst; } }
 	[SerializeField]Text _bookName;
 	[SerializeField]Text _bookDesc;
 	[SerializeField]Ui_Desc_ItemBook_Slot _genSlot;
@@ -594,7 +596,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 				float scaleVal=0.75f+0.25f*val;
 				slot.rRectTrans.localScale=new Vector3(scaleVal,scaleVal,scaleVal);
 
-				slot.rRectTrans.anchoredPosition3D=_genSlot.rRectTrans.anchoredPosition3D+Ex.rotateZ(startVec,angle*val)*val;
+				slot.rRectTrans.anchoredPosition3D=_genSlot.rRectTrans.anchoredPosition3D+CommonCode.Ex.rotateZ(startVec,angle*val)*val;
 			},1,_moveCurve,()=>{
 				itemCount+=1;
 				Ex_GameObject.to(slot._icon.gameObject,false);
@@ -621,7 +623,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 		
 		Ui_ForgeDetail uiForgeDetail=Instantiate(_uiForgeDetail.loaded).GetComponent<Ui_ForgeDetail>();
 		uiForgeDetail.init(resItemStr, pfbGen, 
-			pfbGen.rType==eItemType.equip ? Game_ItemEquip_Save.loadStr(itemData[1]) : null);
+			pfbGen.rType==eItemType.equip ? Game_ItemEquip_Save.loadStr(itemData[1]) : null, null, null);
 	}
 
 	/// <summary>

@@ -910,7 +910,7 @@ namespace JalmeDex
 				Ex.textSetLocal(_skillDesc, rs.rDesc, LangPack.rFontS);
                 _skillDesc.onHyperlinkClick = (msg, title) =>
                 {
-                    Singleton<UIManager>.I.Open<Ui_ExDescView>(title, msg);
+                    UIManager.I.Open<Ui_ExDescView>(title, msg);
                 };
                 RectTransform rtDesc = _skillDesc.transform as RectTransform;
                 Vector2 sizeDesc = rtDesc.sizeDelta;
@@ -1104,7 +1104,7 @@ namespace JalmeDex
                 Ex.textSet(_skillDesc, "", LangPack.rFontS);
                 _skillDesc.onHyperlinkClick = (msg, title) =>
                 {
-                    Singleton<UIManager>.I.Open<Ui_ExDescView>(title, msg);
+                    UIManager.I.Open<Ui_ExDescView>(title, msg);
                 };
                 foreach (var tag in _runeTags)
                 {
@@ -1453,7 +1453,7 @@ namespace JalmeDex
             _enchantDesc.MyBestFit();
             _enchantDesc.onHyperlinkClick = (msg, title) =>
             {
-                Singleton<UIManager>.I.Open<Ui_ExDescView>(title, msg);
+                UIManager.I.Open<Ui_ExDescView>(title, msg);
             };
 
             Action canEnchant = () =>

@@ -120,7 +120,7 @@ namespace JalmeDex {
             _seasonExclusive.transform.parent.gameObject.SetActive(false);
             _seasonExclusive.text = "";
 
-            if (type == HandbookType.Season || type == HandbookType.All)//命运刻纹图鉴 物品随机到了S1货币，需要特殊显示呢为 S1 + 100通币
+            if (type == HandbookType.Season || type == HandbookType.RandShop)//命运刻纹图鉴 物品随机到了S1货币，需要特殊显示呢为 S1 + 100通币
             {
                 Data_SeasonLoot[] seasons = Vals.Inst.rSeasonLoot;
                 // Stops at the first season whose loot contains this item, so its cost and number
@@ -150,7 +150,7 @@ namespace JalmeDex {
             }
             // The season badge stays visible for All, but pricing and popup style fall back to the
             // normal path.
-            if (type == HandbookType.All)
+            if (type == HandbookType.RandShop)
                 _isSeasonExclusive = false;
 
             _icon.sprite = equip.rIcon;

@@ -10,6 +10,7 @@ namespace JalmeDex
 {
     public class Ui_GameActivity : Ui_Generic_ex
     {
+        public static Ui_GameActivity Inst { get { return Glb<Ui_GameActivity>.Inst; } }
         [SerializeField] private GameObject _uiNewYear;
         [SerializeField] private GameObject _uiRebelGift;
         [SerializeField] private GameObject _uiNewPower;

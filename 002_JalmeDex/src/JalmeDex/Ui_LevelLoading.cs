@@ -25,7 +25,7 @@ namespace JalmeDex{
 			_ani.GetComponent<Renderer>().sortingOrder = sortOrder;
 		}
 
-		public float ui_show(string aniIn, bool loop){
+		public float ui_show(string aniIn, bool loop = false){
 			var entry = _ani.state.SetAnimation(0, aniIn, loop);
 			//解决spine动画第一帧有拖影
 			if(!_hasStart){

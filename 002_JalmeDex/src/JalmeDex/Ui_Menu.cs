@@ -11,6 +11,7 @@ namespace JalmeDex
 {
     public class Ui_Menu : Ui_Generic_ex
     {
+        public static Ui_Menu Inst { get { return Glb<Ui_Menu>.Inst; } }
         [SerializeField] private Ui_Menu_FunctionItem _item;
         [SerializeField] private Ui_Settings_Season _seasonView;
         [SerializeField] private Ui_Settings_Account _accountView;

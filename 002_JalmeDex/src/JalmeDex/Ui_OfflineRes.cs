@@ -722,7 +722,7 @@ namespace JalmeDex
                             {
                                 for (int i = 0, len = _shard.Length; i < len; i++)
                                 {
-                                    Game_SaveLoad.addDungeonShard(_shard[i]._id, 1, dialog: true);
+                                    Game_SaveLoad.addDungeonShard(_shard[i]._id, 1);
                                 }
                                 isReset = true;
                             }
@@ -807,7 +807,7 @@ namespace JalmeDex
                         foreach (string _itemEquipSave in Game_SaveLoad.rwOldSmeltReset)
                         {
                             Game_ItemEquip_Save _equip = Game_ItemEquip_Save.loadStr(_itemEquipSave);
-                            if (_equip != null && _equip._quality != eItemQuality.unknow)
+                            if (_equip != null && System.Enum.IsDefined(typeof(eItemQuality), _equip._quality))
                             {
                                 Game_Item _item = _itemRef.loaded.GetComponent<Game_Item>();
                                 string _itemKey = _item.name;

@@ -76,7 +76,7 @@ namespace JalmeDex
 			{
 				Glb<Ui_Shop>.Inst.hideAllDesc();
 			}
-			_uiPanel.Show(tempStr, data, "ui_dailyPack_OptionalDesc_" + type, "ui_dailyPack_OptionalTitle", null, onPurchaseItem);
+			_uiPanel.Show(tempStr, data, "ui_dailyPack_OptionalDesc_" + type, "ui_dailyPack_OptionalTitle", null, onPurchaseItem, null);
 		}
 		public void AddUpTimeText(Text text)
 		{

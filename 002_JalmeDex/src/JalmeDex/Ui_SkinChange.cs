@@ -278,11 +278,11 @@ namespace JalmeDex
             {
                 // hand_two lights up both hand slots. The slots array is indexed by eItemEquipType
                 // values here, so the slot order must match that enum.
-                Ui_SkinChange_Slot slot = _SkinSlots[(int)eItemEquipType.hand_left];
+                Ui_SkinChange_Slot slot = _SkinSlots[(int)eItemEquipType.hand_one];
                 slot._placeHint.gameObject.to(true);
                 slot.shake(true);
 
-                slot = _SkinSlots[(int)eItemEquipType.hand_right];
+                slot = _SkinSlots[(int)eItemEquipType.hand_other];
                 slot._placeHint.gameObject.to(true);
                 slot.shake(true);
 

@@ -33,7 +33,7 @@ namespace JalmeDex
             if (_curSelectItem != null)
                 _curSelectItem.ChangeState(false);
             _curSelectItem = item;
-            _curSelectItem.ChangeState();
+            _curSelectItem.ChangeState(true);
             onChangeType?.Invoke(_curSelectItem.rType);
         }
 

@@ -262,7 +262,7 @@ namespace JalmeDex
 
 		private void OnInputStart()
 		{
-			if (Vals.Inst._versionType._curVersion == versionType.J && Glb<Ui_Menu>.Inst != null)
+			if (Vals.Inst._versionType._curVersion == versionType.Steam && Glb<Ui_Menu>.Inst != null)
 			{
 				Glb<Ui_Menu>.Inst.MenuUIInput?.Disable();
 			}
@@ -270,7 +270,7 @@ namespace JalmeDex
 
 		private void OnInputEnd()
 		{
-			if (Vals.Inst._versionType._curVersion == versionType.J && Glb<Ui_Menu>.Inst != null)
+			if (Vals.Inst._versionType._curVersion == versionType.Steam && Glb<Ui_Menu>.Inst != null)
 			{
 				Glb<Ui_Menu>.Inst.MenuUIInput?.Enable();
 			}

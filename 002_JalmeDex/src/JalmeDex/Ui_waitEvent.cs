@@ -52,7 +52,7 @@ namespace JalmeDex {
 			this._bg.SetActive(true);
 			CanvasGroup group = base.gameObject.GetComponent<CanvasGroup>();
 			group.alpha = 0.0f;
-			Ex.fromTo(0.0f, 1f, (val) => {
+			CommonCode.Ex.fromTo(0.0f, 1f, (val) => {
 				// The tween may outlive this object; Unity's null check stops writes after
 				// destroy.
 				if (this == null) {
@@ -73,7 +73,7 @@ namespace JalmeDex {
 		public void Hide(Action onClose = null) {
 			this._onClose = onClose;
 			CanvasGroup group = base.gameObject.GetComponent<CanvasGroup>();
-			Ex.fromTo(1f, 0.0f, (val) => {
+			CommonCode.Ex.fromTo(1f, 0.0f, (val) => {
 				if (this == null) {
 					return;
 				}

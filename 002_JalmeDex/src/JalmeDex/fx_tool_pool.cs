@@ -307,7 +307,7 @@ namespace JalmeDex
         public bool IsLimit(EEffectType type, int count)
         {
             //改为 >= 否则最大数量为6个时只会同时存在5个
-            return _limitDict.GetValue(type) >= count;
+            return _limitDict.GetValue(type, 0) >= count;
         }
 
         /// <summary> 这只限制 OnlyEffect类型的 </summary>

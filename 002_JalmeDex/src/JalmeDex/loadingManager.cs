@@ -41,7 +41,7 @@ namespace JalmeDex
         static void onRuntimeInit()
         {
             //设置游戏分辨率
-            if (Vals.Inst._versionType._curVersion == versionType.XieLv)
+            if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
                 ResolutionSettings.ResolutionManager mng = new ResolutionSettings.ResolutionManager();
                 mng.LoadSettings();
@@ -154,6 +154,11 @@ namespace JalmeDex
             Season2.PotionEffectListener.Init();
             Season2.S2PlayerEffectAddListener.Init();
             Season2.TalentDeptEffectListener.Init();
+            Season2.TransactionDeptEffectListener.Init();
+            Season2.SmeltDeptEffectListener.Init();
+            Season2.ArenaDeptEffectListener.Init();
+            Season2.SuitDeptEffectListener.Init();
+            Season2.DecomposeDeptEffectListener.Init();
             UnityTypeBindings.Register();
             SCompet.SCEEnterPopCanvas.Init();
             Main.InitGame();
@@ -177,7 +182,7 @@ namespace JalmeDex
 
             //通知游戏，正常结束循环
             Game_SaveLoad.rwNetSaveSlot = Game_SaveLoad.rwNetLoadSlot;
-            Ex_CheatCheck.Inst.readSignature();
+            Ex_CheatCheck.Inst.readSignature(false);
             isNetOk = !Check.isNoNet;
 
             CommonCode.Ex.log($"开始与服务器通信 @{Time.realtimeSinceStartup}", Color.green);
@@ -524,7 +529,7 @@ namespace JalmeDex
                                 reloadGame(0);
                             }, () =>
                             {
-                                FENNERACommon.QuitGame();
+                                FENNERA.FENNERACommon.QuitGame();
                             });
 
                             Ex_DataNetOp.GetCurAccountUserID(Game_SaveLoad.rwNetLoadSlot, (int id) =>
@@ -543,7 +548,7 @@ namespace JalmeDex
                                 bLoginOk = -1;
                             }, () =>
                             {
-                                FENNERACommon.QuitGame();
+                                FENNERA.FENNERACommon.QuitGame();
                             });
                         }
                     });
@@ -916,7 +921,7 @@ namespace JalmeDex
                         Game_ExFunc.popMsgBox("error", "error_getRoleInfoFail", "ok", false, () => reloadGame(Game_SaveLoad.rwNetLoadSlot, false, false),
                         () =>
                         {
-                            FENNERACommon.QuitGame();
+                            FENNERA.FENNERACommon.QuitGame();
                         });
                         while (isOk == -1)
                             yield return null;
@@ -992,7 +997,7 @@ namespace JalmeDex
                             Game_ExFunc.popMsgBox("error", "error_getRoleInfoFail", "ok", false, () => reloadGame(Game_SaveLoad.rwNetLoadSlot, false, false),
                             () =>
                             {
-                                FENNERACommon.QuitGame();
+                                FENNERA.FENNERACommon.QuitGame();
                             });
                         }
                         else
@@ -1033,7 +1038,7 @@ namespace JalmeDex
                     Ex_DataNetOp.SendGameLog(LogTag.Action, "切换设备登录", "确认登录", LogScene.None, LogSourceType.None, null, false);
                 }, () =>
                 {
-                    FENNERACommon.QuitGame();
+                    FENNERA.FENNERACommon.QuitGame();
                 }, 10);
                 while (isOk == 0) yield return null;
             }
@@ -1084,7 +1089,7 @@ namespace JalmeDex
                     bool bRetry = false;
                     Game_GlbFunc.errorCodeMsgBox(isOk, "retry", false, () => { bRetry = true; }, () =>
                     {
-                        FENNERACommon.QuitGame();
+                        FENNERA.FENNERACommon.QuitGame();
                     });
                     while (!bRetry) yield return null;
                 }
@@ -1098,7 +1103,7 @@ namespace JalmeDex
                 Game_ExFunc.popMsgBox("hint", "ui_loading_accountTransferred", "ui_accountTransfer_navigateTapTap", true, () =>
                 {
                     Application.OpenURL("https://www.taptap.com/app/154361");
-                    FENNERACommon.QuitGame();
+                    FENNERA.FENNERACommon.QuitGame();
                     isWait = false;
                 });
                 while (isWait) yield return null;
@@ -1133,7 +1138,7 @@ namespace JalmeDex
             }
             bool isForce = true;
             bool isOk = false; ;
-            Game_ExFunc.popMsgBox("error", "error_msg_oldGameVersion", "ok", isForce, () => { Application.OpenURL(VersionConfigs.Instance.GetURL()); FENNERACommon.QuitGame(); },
+            Game_ExFunc.popMsgBox("error", "error_msg_oldGameVersion", "ok", isForce, () => { Application.OpenURL(VersionConfigs.Instance.GetURL()); FENNERA.FENNERACommon.QuitGame(); },
             () =>
             {
                 Application.Quit();
@@ -1188,7 +1193,7 @@ namespace JalmeDex
                             Game_SaveLoad.rwArenaMapLv = mapData._mapLv;
                         }
                     }
-                });
+                }, null);
 
             if (Check.isArenaUnlocked() && Game_SaveLoad.rCanPreLoadNow)
                 Game_SaveLoad.rwNeedPreReload = true;
@@ -1255,7 +1260,7 @@ namespace JalmeDex
                             {
                                 Game_ExFunc.popMsgBox("error", "error_msgBox_getSeasonInfo_fail", "retry", true, () => checkSeason = -1, () =>
                                 {
-                                    FENNERACommon.QuitGame();
+                                    FENNERA.FENNERACommon.QuitGame();
                                 });
                             }
                         });
@@ -1274,7 +1279,7 @@ namespace JalmeDex
                 {
                     Game_ExFunc.popMsgBox("error", "error_msgBox_getSeasonInfo_fail", "retry", true, () => checkSeason = -1, () =>
                         {
-                            FENNERACommon.QuitGame();
+                            FENNERA.FENNERACommon.QuitGame();
                         });
                 }
                 );
@@ -1297,7 +1302,7 @@ namespace JalmeDex
                 {
                     Game_ExFunc.popMsgBox("error", "error_msgBox_getSeasonInfo_fail", "retry", true, () => checkNew = -1, () =>
                         {
-                            FENNERACommon.QuitGame();
+                            FENNERA.FENNERACommon.QuitGame();
                         });
                 }
                 );
@@ -1334,7 +1339,7 @@ namespace JalmeDex
             {
                 bool isForce = true;
                 bool isOk = false;
-                Game_ExFunc.popMsgBox("error", "error_msg_oldSeasonVersion", "ok", isForce, () => { Application.OpenURL(VersionConfigs.Instance.GetURL()); FENNERACommon.QuitGame(); },
+                Game_ExFunc.popMsgBox("error", "error_msg_oldSeasonVersion", "ok", isForce, () => { Application.OpenURL(VersionConfigs.Instance.GetURL()); FENNERA.FENNERACommon.QuitGame(); },
                 () =>
                 {
                     isOk = true;

@@ -475,7 +475,7 @@ namespace JalmeDex
                 {
                     _mapItems[i].Refresh(_mapAtkIcon, _mapAtkColor, ShowMapBoxDesc, HidePopBox, true);
                 }
-                else if (data._type == eWheelDiscContestPropType.Normal)
+                else if (data._type == eWheelDiscContestPropType.None)
                 {
                     _mapItems[i].Refresh(_mapAwardColor, ShowMapBoxDesc, HidePopBox);
                 }
@@ -1669,7 +1669,7 @@ namespace JalmeDex
             }
             Ex.fmod_eventPlay("", "UI/ui_monopoly_restart", Vector3.zero);
             //角色出现动画
-            _player.PlayFxFlash();
+            _player.PlayFxFlash(true);
             Ex.fmod_eventPlay("", "UI/ui_monopoly_smoke", Vector3.zero);
             yield return new WaitForSecondsRealtime(0.2f);
             //地图物品出现，连起来播出现动画
@@ -1698,7 +1698,7 @@ namespace JalmeDex
                         mapItem.Refresh(_mapAtkIcon, _mapAtkColor, ShowMapBoxDesc, HidePopBox, true);
                     });
                 }
-                else if (data._type == eWheelDiscContestPropType.Normal)
+                else if (data._type == eWheelDiscContestPropType.None)
                 {
                     mapItem.TweenRefresh(() => {
                         mapItem.Refresh(_mapAwardColor, ShowMapBoxDesc, HidePopBox);

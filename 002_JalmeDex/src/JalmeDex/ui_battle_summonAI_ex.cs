@@ -224,14 +224,13 @@ namespace JalmeDex
         private List<Game_Role> getPlayerSummons()
         {
             List<Game_Role> roleTeam = new List<Game_Role>();
-            int count = GameRolesManager.rTeam_0.Count;
-            for (int i = 0; i < count; i++)
+            foreach (var role in GameRolesManager.rTeam_0)
             {
                 // Takes team 0 roles typed as summon, skipping any whose name contains
                 // "role_guideMan".
-                if (!GameRolesManager.rTeam_0[i].rGameName.Contains("role_guideMan") && GameRolesManager.rTeam_0[i].rMisc._roleType == Vals.eRoleType.summon)
+                if (!role.rGameName.Contains("role_guideMan") && role.rMisc._roleType == eRoleType.summon)
                 {
-                    roleTeam.Add(GameRolesManager.rTeam_0[i]);
+                    roleTeam.Add(role);
                 }
             }
 

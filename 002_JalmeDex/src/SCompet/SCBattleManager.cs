@@ -382,7 +382,7 @@ namespace SCompet
             // never goes down.
             if (score > _serverScore)
             {
-                SeasonCompetDao.SetUserRankData(userOrder, competId, score, Game_SaveLoad.rMainEquipType.ToString());
+                SeasonCompetDao.SetUserRankData(userOrder, competId, score, Game_SaveLoad.rMainEquipType.ToString(), null);
             }
         }
 

@@ -48,7 +48,7 @@ namespace Season1
             // key is not yet marked real; setReal below makes later clears silent.
             if (!SeasonDataOp.isReal(saveKey))
             {
-                JalmeDex.Game_SaveLoad.AddSeasonAchvProgress(eActiveAchvType.S1UnlockHidePage);
+                JalmeDex.Game_SaveLoad.AddSeasonAchvProgress(eActiveAchvType.S1UnlockHidePage, 1);
                 JalmeDex.Ex.fmod_play("", JalmeDex.Vals_Audio.Inst["unlock_page"]);
             }
             SeasonDataOp.setReal(saveKey);

@@ -633,7 +633,7 @@ namespace Season2
             yield return Game_Level.rwInst.CallBossEnterByType(boss, enterPos, eBossEnterType.rise);
 
 
-            boss.changeAni(Vals.Inst._specialAniName["idle"], true, true);
+            boss.changeAni("", true, true);
             Ex.fmod_play("bgm", Vals_Audio.Inst["bgm_boss"]);
             Ui_Battle battle = Ui_Battle.Inst;
 

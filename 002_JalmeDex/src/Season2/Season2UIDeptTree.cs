@@ -72,7 +72,7 @@ namespace Season2 {
 			DeptDao.onMissMemberByMoneyEvent += DeptDao_onMissMemberByDisputeEvent;
 			Season2Dao.onFindASpyEvent += OnFindSpy;
 
-			if (Vals.Inst._versionType._curVersion == versionType.steam) {
+			if (Vals.Inst._versionType._curVersion == versionType.Steam) {
 				groupRoot.localScale = new Vector3 (groupRootSteamScale, groupRootSteamScale, groupRootSteamScale);
 			}
 		}

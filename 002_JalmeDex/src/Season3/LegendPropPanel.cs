@@ -86,7 +86,7 @@ namespace Season3
                 }
             }
 
-            var itemList = new List<Game_Item>(Vals.Inst.GetLootItems(mLootType:LootType.Main));
+            var itemList = new List<Game_Item>(Vals.Inst.GetLootItems(null, LootType.Main));
             foreach (var bossLoot in allBossLoot)
             {
                 var array = Vals.Inst.GetLootItem(bossLoot, false, eItemType.equip);
@@ -158,7 +158,7 @@ namespace Season3
         /// </summary>
         public void Show(string bossName)
         {
-            var equipItems = Vals.Inst.GetLootItems(mLootType: LootType.Main);
+            var equipItems = Vals.Inst.GetLootItems(null, LootType.Main);
             List<Vals_LegendProp.legendProp> legends = new List<Vals_LegendProp.legendProp>();
             
             var itemList = new List<Game_Item>(equipItems);

@@ -249,7 +249,7 @@ namespace Season3
             monObj.name = prie.name;
             var mon = monObj.GetComponent<Game_Role>();
             mon.notAddKillCount = true;
-            mon.rwDropTpye = monType == MonType.Elite ? eRoleDropType.EliteMonster : eRoleDropType.Monster;
+            mon.rwDropTpye = monType == MonType.Elite ? eRoleDropType.elite : eRoleDropType.normal;
             mon.rwMonType = monType;
             mon.setLv(cfg._lv, cfg._quality, cfg._exPower, cfg._equipPower);
             mon.initSkills();

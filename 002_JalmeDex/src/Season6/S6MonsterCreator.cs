@@ -704,10 +704,10 @@ namespace Season6
             mon.rwDropTpye = dropType;
             mon.rwMonType  = monType;
             mon.setLv(cfg._lv + _monLvAdd, cfg._quality, cfg._exPower, cfg._equipPower);
-            mon.initSkills(append: true);
+            mon.initSkills(true);
             mon.changeAni("");
             Game_Level.rwInst.addLevelBuff(mon, true);
-            Game_Level.rwInst.addLevelSkill(mon, append: true);
+            Game_Level.rwInst.addLevelSkill(mon, true);
                  
             _monsters.Add(mon);
 
@@ -845,11 +845,11 @@ namespace Season6
                 mon._misc._roleType = roleType;
             }
             mon.setLv(cfg._lv + _monLvAdd, cfg._quality, cfg._exPower, cfg._equipPower);
-            mon.initSkills(append: true);
+            mon.initSkills(true);
             mon.changeAni("");
 
             Game_Level.rwInst.addLevelBuff(mon, true);
-            Game_Level.rwInst.addLevelSkill(mon, append: true);
+            Game_Level.rwInst.addLevelSkill(mon, true);
 
             mon.transform.position = tileGrid.rCenterPos.fitOnTerrain();
             _monsters.Add(mon);

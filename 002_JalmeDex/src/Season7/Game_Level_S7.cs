@@ -532,7 +532,7 @@ public class Game_Level_S7 : Game_Level
     {
         yield return coBattleReady();
         JalmeDex.Ex.fmod_play("bgm", "event:/bgm/bgm_Union");
-        Ex_GameObject.to(Glb<Ui_Battle>.Inst.gameObject);
+        Ex_GameObject.to(Glb<Ui_Battle>.Inst.gameObject, true);
 
         var map = _player.rwStandGrid.rMap;
         if (_summonBuffer.Count > 0)
@@ -889,7 +889,7 @@ public class Game_Level_S7 : Game_Level
         yield return CoReliveReady();
         // This mirrors the end of coS7Battle: the UI comes back, AIs resume, touch is restored,
         // damage and mana cost are turned back on, and the direction canvas is shown.
-        Ex_GameObject.to(Glb<Ui_Battle>.Inst.gameObject);
+        Ex_GameObject.to(Glb<Ui_Battle>.Inst.gameObject, true);
         if (null != _player.rAi)
         {
             _player.rAi.to(true);

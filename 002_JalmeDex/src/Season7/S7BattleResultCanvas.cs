@@ -395,7 +395,7 @@ namespace Season7
             JalmeDex.Game_Role player;
             JalmeDex.ExSpine_RtSkinChange player2;
             player = Game_Level.rwInst.rPlayer;
-            player2 = RoleHelpFun.copyRole(player, noAi: true).GetComponent<JalmeDex.ExSpine_RtSkinChange>();
+            player2 = RoleHelpFun.copyRole(player, "playerCopy", true).GetComponent<JalmeDex.ExSpine_RtSkinChange>();
             _copyPlayerSkin = player2;
             _copyPlayerSkin.AddAllSkins(player.rSkins);
             // Kept hidden until RoleAppear places it under roleRoot.

@@ -24,7 +24,7 @@ namespace Season7
         /// </summary>
         [Header("对手之间最小距离")] public float vsRoleDis = 10f;
 
-        public SimulateAIType testAIType = SimulateAIType.ClientEventAI;
+        public SimulateAIType testAIType = SimulateAIType.Attack;
         public List<int> vsUserIds = new();
         public int testAffixIndex = 0;
 

@@ -136,7 +136,7 @@ namespace Season7
             _showAiType = false;
             saveBtt.SetActive(false);
             changeBtt.SetActive(false);
-            var strongRoleS = bdData.loadStr<ArenaRoleInfo>(false);
+            var strongRoleS = JsonRW.loadStr<ArenaRoleInfo>(bdData, false);
             _userName = strongRoleS._roleName;
             rolePanel.exInit(new object[] { strongRoleS });
             aiTypeDropList.gameObject.SetActive(true);
@@ -249,7 +249,7 @@ namespace Season7
 
         private void DoShow(string bdData,SimulateAIType aiType, bool showAiType)
         {
-            var strongRoleS = bdData.loadStr<ArenaRoleInfo>(false);
+            var strongRoleS = JsonRW.loadStr<ArenaRoleInfo>(bdData, false);
             _userName = strongRoleS._roleName;
             // Name precedence: an explicit override first, then the local save for one's own id,
             // then the guild member record, and otherwise the name stored in the build.

@@ -2,6 +2,7 @@ using DataNet;
 using System;
 using System.Collections;
 using UnityEngine;
+using DG.Tweening;
 using Season2;
 namespace Season7
 {

@@ -7,6 +7,7 @@ using FENNERA;
 using Season2;
 using JalmeDex;
 using UnityEngine;
+using Spine.Unity;
 using UnityEngine.UI;
 using static JalmeDex.Ex;
 using Ex = JalmeDex.Ex;
@@ -620,7 +621,7 @@ namespace SeasonActivity
             boss.changeAni();
             // The boss shield is stacked to specialMonHp layers, so that much energy, added over
             // casts, is needed to kill it.
-            boss.addBuff(SingletonConfig<SABattleConfig_ElemCharges>.instance._buffShield.loaded,player: boss, overlape: _waveInfo.specialMonHp);
+            boss.addBuff(SingletonConfig<SABattleConfig_ElemCharges>.instance._buffShield.loaded,caster: boss, exOverLap: _waveInfo.specialMonHp);
             boss.addBuff(SingletonConfig<SABattleConfig_ElemCharges>.instance._buffShieldFx.loaded, boss);
             Game_Level.rwInst.addLevelBuff(boss, true);
             Game_Level.rwInst.addLevelSkill(boss, true);
@@ -703,7 +704,7 @@ namespace SeasonActivity
             role.initSkills(true);
             role.rTrans.position = grid.rCenterPos.fitOnTerrain();
             role.changeAni();
-            role.addBuff(SingletonConfig<SABattleConfig_ElemCharges>.instance._buffShield.loaded,player: role, overlape: shieldOverLap);
+            role.addBuff(SingletonConfig<SABattleConfig_ElemCharges>.instance._buffShield.loaded,caster: role, exOverLap: shieldOverLap);
             addLevelBuff(role, true);
             addLevelSkill(role, true);
             role.refreshUiStatus();
@@ -982,7 +983,7 @@ namespace SeasonActivity
                 dropObj.transform.position =
                     grid.rCenterPos.fitOnTerrain();
                 dropObj.mapGrid = grid;
-                dropObj.Init(radius);
+                dropObj.Init(radius, null, null, null);
                 _trapObjs.Add(dropObj);
                 list.Remove(grid);
             }

@@ -99,7 +99,7 @@ namespace SeasonActivity
                 .GetActionElementMap("Default");
             _txt_keyCode.text = keyCode.elementIdentifierName;
 
-            _skillState.Change(Vals.Inst._versionType._curVersion == versionType.PC?"pc":"mobile");
+            _skillState.Change(Vals.Inst._versionType._curVersion == versionType.Steam?"pc":"mobile");
             _skillState.Change("normal");
             _textTime.textSet("");
             _skillMask.gameObject.SetActive(true);

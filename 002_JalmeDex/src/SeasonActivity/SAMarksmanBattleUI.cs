@@ -151,7 +151,7 @@ namespace SeasonActivity
 			// The key label is always filled in, but it is shown only on the Windows build.
 			Rewired.ActionElementMap actionElementMap = PlayerInput.I.Q(EInputAction.SpecialSkill).GetActionElementMap("Default");
 			_txt_keyCode.text = actionElementMap.elementIdentifierName;
-			_keyCode.gameObject.SetActive(Vals.Inst._versionType._curVersion == versionType.Windows);
+			_keyCode.gameObject.SetActive(Vals.Inst._versionType._curVersion == versionType.Steam);
 		}
 
 		public void SetWave(string msg)

@@ -98,7 +98,7 @@ namespace SeasonActivity
                 {
                     rtSkin.addEquipParts(i, itemEquip.rSkSlotSpr);
                 }
-                if (itemEquip.rEquipType == JalmeDex.eItemEquipType.weapon && itemEquip.rSubType.Contains("shield"))
+                if (itemEquip.rEquipType == JalmeDex.eItemEquipType.hand_one && itemEquip.rSubType.Contains("shield"))
                 {
                     hasShield = true;
                 }

@@ -196,10 +196,7 @@ namespace UnityEngine
         }
 
         // As in Unity, simulating leaves the system paused at the simulated time.
-        public void Simulate(float t) => Simulate(t, true, true, true);
-        public void Simulate(float t, bool withChildren) => Simulate(t, withChildren, true, true);
-        public void Simulate(float t, bool withChildren, bool restart) => Simulate(t, withChildren, restart, true);
-        public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)
+        public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true)
         {
             var r = R;
             float e = restart || !r.started ? t : Elapsed + t;
