@@ -19,6 +19,9 @@ public class RankUI_NewComer : Ui_Generic_ex
 {
     static RankUI_NewComer _instance;
 
+    public static bool hasInst { get { return _instance != null; } }
+    public static RankUI_NewComer Inst { get { return _instance; } }
+
     public static RankUI_NewComer instance
     {
         get
