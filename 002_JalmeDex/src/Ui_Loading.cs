@@ -109,6 +109,11 @@ public class Ui_Loading : Ui_Generic
     {
         Glb<Ui_Loading>.Inst = null;
     }
+    public override object onMsg(params object[] rawData)
+    {
+        if (rawData.getVal(0, "") == msgProgress) _toFillAmount = rawData.getVal(1, 0f);
+        return null;
+    }
     /// <summary>
     /// The bar never passes _toFillAmount and advances at most _maxAdd per frame; for example, with
     /// a fixed step of 0.02 and _step of 0.3 it adds 0.006 per frame.

@@ -2,7 +2,7 @@ using LitJson;
 using UnityEngine;
 
 /// <summary>
-/// Teaches LitJson the Unity value types: they are written as their plain fields only (their
+/// Teaches LitJson the Unity value types and the game's DInt (as its int value): they are written as their plain fields only (their
 /// computed properties such as normalized would recurse), and JSON numbers are read into float
 /// fields.
 /// </summary>
@@ -21,6 +21,9 @@ public static class UnityTypeBindings
         JsonMapper.RegisterImporter<long, float>(input => input);
 
         JsonMapper.RegisterExporter<float>((v, w) => w.Write((double)v));
+        // The game's masked int is saved as its plain value.
+        JsonMapper.RegisterExporter<SDG.Int.DInt>((v, w) => w.Write((int)v));
+        JsonMapper.RegisterImporter<int, SDG.Int.DInt>(input => input);
         JsonMapper.RegisterExporter<Vector2>((v, w) =>
         {
             w.WriteObjectStart();

@@ -1,4 +1,4 @@
-// Stand-in's own frame driver (not Unity's API): steps frames the way Unity's player loop does; host/ and tests call it.
+// Stand-in for Unity's player loop: its own frame driver (not Unity's API): steps frames the way Unity's player loop does; host/ and tests call it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +38,7 @@ namespace UnityStandIn
                 using var doc = System.Text.Json.JsonDocument.Parse(fieldsJson);
                 FieldJson.Fill(doc.RootElement, c, AssetFiles.ObjectRef(go));
             }
+            FieldJson.FillNulls(c);
             go.SetActive(true);
             return c;
         }

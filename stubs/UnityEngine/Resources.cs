@@ -161,6 +161,7 @@ namespace UnityStandIn
                     if (t == null || t.IsAbstract || !type.IsAssignableFrom(t)) return null;
                     var o = (UnityEngine.Object)Activator.CreateInstance(t, true);
                     FieldJson.Fill(doc.RootElement, o, ObjectRef(null));
+                    FieldJson.FillNulls(o);
                     if (o is ScriptableObject so) so.RunAwake();
                     return o;
                 }
@@ -217,6 +218,7 @@ namespace UnityStandIn
             var root = Build(doc.RootElement, null, fills);
             var refs = AssetFiles.ObjectRef(root);
             foreach (var (e, c) in fills) FieldJson.Fill(e, c, refs);
+            foreach (var c in root.GetComponentsInChildren<Component>(true)) FieldJson.FillNulls(c);
             return root;
         }
 

@@ -96,9 +96,36 @@ namespace UnityEngine
                 return list;
             }
             if (e.ValueKind != JsonValueKind.Object) return existing;
-            var target = existing ?? Activator.CreateInstance(type, true);
+            var target = existing ?? New(type);
             Fill(e, target, objectRef);
             return target;
+        }
+
+        // Unity makes serialized objects without needing a parameterless constructor.
+        internal static object New(Type type)
+            => type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+
+        // After loading, Unity's serialized fields of list, array and [Serializable] class types are never null.
+        public static void FillNulls(object target, int depth = 0)
+        {
+            if (target == null || depth > 7) return;
+            foreach (var f in SerializedFields.Of(target.GetType()))
+            {
+                var t = f.FieldType;
+                if (t.IsValueType || typeof(Object).IsAssignableFrom(t) || f.DeclaringType.Assembly == SerializedFields.EngineAssembly) continue;
+                var v = f.GetValue(target);
+                if (v == null)
+                {
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (SerializedFields.ElementType(t) != null || SerializedFields.IsSerializableClass(t)) v = New(t);
+                    else continue;
+                    f.SetValue(target, v);
+                }
+                if (SerializedFields.IsSerializableClass(t) && SerializedFields.ElementType(t) == null) FillNulls(v, depth + 1);
+            }
         }
 
         public static void Fill(JsonElement e, object target, Func<JsonElement, Type, object> objectRef)
@@ -119,7 +146,7 @@ namespace UnityEngine
                 if (type == typeof(string)) w.WriteStringValue("");
                 else if (SerializedFields.ElementType(type) != null) { w.WriteStartArray(); w.WriteEndArray(); }
                 else if (typeof(Object).IsAssignableFrom(type)) { w.WriteStartObject(); w.WriteNumber("instanceID", 0); w.WriteEndObject(); }
-                else if (!type.IsValueType && SerializedFields.IsSerializableClass(type)) Write(w, Activator.CreateInstance(type, true), type);
+                else if (!type.IsValueType && SerializedFields.IsSerializableClass(type)) Write(w, New(type), type);
                 else w.WriteNullValue();
                 return;
             }

@@ -31,3 +31,16 @@ public static class Frames
         onDone();
     }
 }
+
+public static class GameAssets
+{
+    // Opens the game's resource package as the launcher does and hands it to the game's loader (once a run).
+    public static void Open()
+    {
+        if (CommonCode.ResLoader.IsInitialized) return;
+        var init = new YooAssetInitializer(new HotUpdateCallbacks(), null, null);
+        Xunit.Assert.True(Frames.Run(init.Initialize()));
+        Xunit.Assert.NotNull(init.Package);
+        CommonCode.ResLoader.MarkInitialized(init.Package);
+    }
+}

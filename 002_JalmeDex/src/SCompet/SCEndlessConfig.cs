@@ -234,7 +234,11 @@ namespace SCompet
             {
                 data._bossRoom = rdPollMap._bossRoom;
                 var rdPoolBoss = this._pool_bosses[rd.Rand(0, this._pool_bosses.Length)];
-                data._boss = rdPoolBoss._boss;
+                // The boss pack is copied like the monsters above, so the floor bonus below does not pile up on
+                // the shared pool entry.
+                data._boss = new Data_Level_MonPack();
+                data._boss._tag = rdPoolBoss._boss._tag;
+                data._boss._refList = Array.ConvertAll(rdPoolBoss._boss._refList, m => m.copy());
                 data._bossEnterType = rdPoolBoss._bossEnterType;
                 data._bossWave = rdPoolBoss._bossWave;
                 monPlist.Add(rdPoolBoss._bossName);
