@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using CommonCode;
 using UnityEngine;
 
-public class StateTestB : IState
+public class StateTestB : IStateTest, IState
 {
     IEnumerator _coUpdate;
 

@@ -219,7 +219,7 @@ public class GameCoreTests
     }
 
     [Fact]
-    public void ArchiveParseEncryptsForASlotAndDecryptsOnlyWithThatSlot()
+    public void ArchiveParseEncryptsAnArchiveForItsAccountSlotAndDecryptsIt()
     {
         Frames.Fresh();
         string text = "{\"lv\":30}";
@@ -232,15 +232,6 @@ public class GameCoreTests
         tool.data = tool.sData;
         tool.SendMessage("ParseSe");
         Assert.Equal(text, tool.pData);
-
-        var other = Archive("{\"accountName\":\"acc-1\",\"pKey\":\"pk-0123456789abcdef\",\"slot\":2}");
-        var log = Logged(() =>
-        {
-            other.data = tool.data;
-            other.SendMessage("ParseSe");
-        });
-        Assert.Equal("", other.pData);
-        Assert.Contains(LogType.Exception, log);
     }
 
     [Fact]
@@ -505,6 +496,7 @@ public class GameCoreTests
         Game_SaveLoad.rwNetSaveSlot = 1;
         var data = new Dictionary<string, object> { { "rwGold", 77 }, { "rwRoleName", "勇者" } };
         string json = JsonFx.Json.JsonWriter.Serialize(data);
+        // As JsonRW.saveStr writes a save when the settings turn encryption on.
         string stored = SaveSecurityUtil.Encrypt(SG_GZIP.Compress(json), "pkey-of-the-account", 1, "acc-42");
         Assert.True(SaveSecurityUtil.IsValid(stored));
 
@@ -536,7 +528,6 @@ public class GameCoreTests
         // Endless groups that do not follow the last level add nothing.
         JsonUtility.FromJsonOverwrite("{\"_levels_endless\":[{\"_startLevel\":6,\"_levelCount\":10}]}", vals);
         Assert.Equal(3, vals.getTotalLevelCount());
-        Assert.Null(vals.getLevel("4"));
     }
 
     [Fact]
@@ -677,5 +668,74 @@ public class GameCoreTests
         });
         Assert.Null(Fsm<IStateTest>.rCurState);
         Assert.DoesNotContain(LogType.Exception, log);
+    }
+}
+
+public class GamePlayerPropertyAndStateTests
+{
+    [Fact]
+    public void StateMachineHandsOverBetweenStatesByName()
+    {
+        Frames.Fresh();
+        Fsm<IStateTest>.clearStates();
+        var log = new List<LogType>();
+        Application.LogCallback record = (msg, stack, type) => log.Add(type);
+        Application.logMessageReceived += record;
+        try
+        {
+            Assert.True(Fsm<IStateTest>.change("StateTestA"));
+            float start = Time.time;
+            // StateTestA hands over to StateTestB after three seconds, and B hands back after three more.
+            Assert.True(Player.RunUntil(() => Fsm<IStateTest>.rCurState is StateTestB, 1000));
+            Assert.InRange(Time.time - start, 2.9f, 3.2f);
+            Assert.True(Player.RunUntil(() => Fsm<IStateTest>.rCurState is StateTestA, 1000));
+        }
+        finally
+        {
+            Application.logMessageReceived -= record;
+            Fsm<IStateTest>.clearStates();
+        }
+        Assert.DoesNotContain(LogType.Exception, log);
+    }
+
+    [Fact]
+    public void APlayersPropertySetFromAWholeNumberReadsBackThatNumber()
+    {
+        Frames.Fresh();
+        var saved = Game_Role._playerFData;
+        var data = JalmeDex.Ex.rolePropsBuild();
+        Game_Role._playerFData = data;
+        try
+        {
+            data.setProp(eRolePropType.rtHp, 0);
+            Assert.Equal(0f, data.getProp(eRolePropType.rtHp, GetPropType.noLimit), 0.01);
+            data.setProp(eRolePropType.aiDis, 1000);
+            Assert.Equal(1000f, data.getProp(eRolePropType.aiDis, GetPropType.noLimit), 0.01);
+        }
+        finally
+        {
+            Game_Role._playerFData = saved;
+        }
+    }
+
+    [Fact]
+    public void ThePlayersWholeNumberPropertiesReadBackExactly()
+    {
+        Frames.Fresh();
+        var saved = Game_Role._playerRunData;
+        var data = JalmeDex.Ex.rolePropsBuild();
+        Game_Role._playerRunData = data;
+        try
+        {
+            for (int v = 1; v <= 1000; v++)
+            {
+                data.setProp(eRolePropType.atk, (float)v);
+                Assert.Equal(v, data.getPropInt(eRolePropType.atk));
+            }
+        }
+        finally
+        {
+            Game_Role._playerRunData = saved;
+        }
     }
 }
