@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI; // 必须的
-using UnityEngine.Internal;
 
 
 public class LimitInputField :MonoBehaviour

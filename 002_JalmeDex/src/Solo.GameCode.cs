@@ -11,7 +11,6 @@ using System.Linq;
 using DG.Tweening;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Profiling;
 using CommonCode;
 using SuperScrollView;
 using Math = System.Math;

@@ -1,7 +1,6 @@
 using CommonCode;
 using System;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Paints a low-resolution texture that dims the screen but fades to _centerAlpha inside a

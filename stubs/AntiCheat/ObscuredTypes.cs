@@ -44,8 +44,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public int CompareTo(object obj) => obj is ObscuredInt o ? CompareTo(o) : Value.CompareTo(obj);
 
         public override string ToString() => Value.ToString();
-        public string ToString(string format) => Value.ToString(format);
-        public string ToString(IFormatProvider provider) => Value.ToString(provider);
         public string ToString(string format, IFormatProvider provider) => Value.ToString(format, provider);
     }
 
@@ -66,9 +64,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredFloat(float value) => new ObscuredFloat(value);
         public static implicit operator float(ObscuredFloat value) => value.Value;
 
-        public static ObscuredFloat operator ++(ObscuredFloat input) => new ObscuredFloat(input.Value + 1f);
-        public static ObscuredFloat operator --(ObscuredFloat input) => new ObscuredFloat(input.Value - 1f);
-
         public bool Equals(ObscuredFloat other) => Value.Equals(other.Value);
         public override bool Equals(object obj) => obj is ObscuredFloat o && Equals(o);
         public override int GetHashCode() => Value.GetHashCode();
@@ -76,8 +71,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public int CompareTo(object obj) => obj is ObscuredFloat o ? CompareTo(o) : Value.CompareTo(obj);
 
         public override string ToString() => Value.ToString();
-        public string ToString(string format) => Value.ToString(format);
-        public string ToString(IFormatProvider provider) => Value.ToString(provider);
         public string ToString(string format, IFormatProvider provider) => Value.ToString(format, provider);
     }
 
@@ -98,9 +91,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredDouble(double value) => new ObscuredDouble(value);
         public static implicit operator double(ObscuredDouble value) => value.Value;
 
-        public static ObscuredDouble operator ++(ObscuredDouble input) => new ObscuredDouble(input.Value + 1d);
-        public static ObscuredDouble operator --(ObscuredDouble input) => new ObscuredDouble(input.Value - 1d);
-
         public bool Equals(ObscuredDouble other) => Value.Equals(other.Value);
         public override bool Equals(object obj) => obj is ObscuredDouble o && Equals(o);
         public override int GetHashCode() => Value.GetHashCode();
@@ -108,8 +98,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public int CompareTo(object obj) => obj is ObscuredDouble o ? CompareTo(o) : Value.CompareTo(obj);
 
         public override string ToString() => Value.ToString();
-        public string ToString(string format) => Value.ToString(format);
-        public string ToString(IFormatProvider provider) => Value.ToString(provider);
         public string ToString(string format, IFormatProvider provider) => Value.ToString(format, provider);
     }
 

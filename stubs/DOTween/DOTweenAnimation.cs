@@ -6,7 +6,7 @@ namespace DG.Tweening
 {
     public class DOTweenAnimation : MonoBehaviour
     {
-        public enum AnimationType { None, Move, LocalMove, Rotate, LocalRotate, Scale, Color, Fade }
+        public enum AnimationType { Move = 1, LocalMove, Rotate, LocalRotate, Scale, Color, Fade }
 
         public AnimationType animationType;
         public Component target;

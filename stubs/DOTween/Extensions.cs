@@ -174,15 +174,6 @@ namespace DG.Tweening
             if (!t.isComplete) t.Play();
         }
 
-        internal static void Restart(this Tween t)
-        {
-            if (t == null || !t.active || t.parent != null) return;
-            t.isBackwards = false;
-            t.Reset(true, true);
-            t.isPlaying = true;
-        }
-
-        public static bool IsActive(this Tween t) => t != null && t.active;
         public static bool IsPlaying(this Tween t) => t != null && t.active && t.isPlaying;
     }
 }

@@ -8,7 +8,7 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public enum PathType { Linear, CatmullRom }
-    public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
+    public enum PathMode { Full3D = 1 }
 }
 
 namespace DG.Tweening.Plugins.Core.PathCore

@@ -75,9 +75,6 @@ namespace DG.Tweening
             => DOTween.Shake(() => target.transform.localPosition, x => target.transform.localPosition = x, duration, new Vector3(strength, strength, strength),
                 vibrato, randomness, true, fadeOut).SetTarget(target);
 
-        public static TweenerCore<Color, Color, ColorOptions> DOFade(this Material target, float endValue, float duration)
-            => Alpha(DOTween.To(() => target.color, x => target.color = x, new Color(0f, 0f, 0f, endValue), duration)).SetTarget(target);
-
         public static TweenerCore<Color, Color, ColorOptions> DOFade(this Material target, float endValue, string property, float duration)
             => Alpha(DOTween.To(() => target.GetColor(property), x => target.SetColor(property, x), new Color(0f, 0f, 0f, endValue), duration)).SetTarget(target);
 

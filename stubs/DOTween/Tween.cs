@@ -6,7 +6,6 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public delegate void TweenCallback<in T>(T value);
     public delegate float EaseFunction(float time, float duration, float overshootOrAmplitude, float period);
 
     public enum Ease
@@ -14,11 +13,11 @@ namespace DG.Tweening
         Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
         InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo, InCirc, OutCirc, InOutCirc,
         InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack, InBounce, OutBounce, InOutBounce,
-        Flash, InFlash, OutFlash, InOutFlash, INTERNAL_Zero, INTERNAL_Custom
+        INTERNAL_Zero = 36, INTERNAL_Custom
     }
 
     public enum LoopType { Restart, Yoyo, Incremental }
-    public enum UpdateType { Normal, Late, Fixed, Manual }
+    public enum UpdateType { Normal, Late, Fixed }
 
     public abstract class Tween
     {

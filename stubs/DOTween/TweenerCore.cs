@@ -299,6 +299,6 @@ namespace DG.Tweening.Plugins.Options
 
 namespace DG.Tweening
 {
-    internal enum AxisConstraint { None = 0, X = 2, Y = 4, Z = 8, W = 16 }
+    internal enum AxisConstraint { None = 0, X = 2, Y = 4, Z = 8 }
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
 }

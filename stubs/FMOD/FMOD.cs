@@ -34,16 +34,12 @@ namespace FMOD.Studio
     public enum PLAYBACK_STATE
     {
         PLAYING,
-        SUSTAINING,
-        STOPPED,
-        STARTING,
-        STOPPING,
+        STOPPED = 2,
     }
 
     public enum STOP_MODE
     {
         ALLOWFADEOUT,
-        IMMEDIATE,
     }
 
     // The studio system knows every event path (banks are taken as loaded), so a lookup by path or "{guid}" succeeds.

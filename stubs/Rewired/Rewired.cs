@@ -7,16 +7,11 @@ namespace Rewired
     public enum ControllerType
     {
         Keyboard = 0,
-        Mouse = 1,
-        Joystick = 2,
-        Custom = 20,
     }
 
     public enum UpdateLoopType
     {
         Update = 0,
-        FixedUpdate = 1,
-        OnGUI = 2,
     }
 
     public static class ReInput

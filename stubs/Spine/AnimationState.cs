@@ -35,22 +35,11 @@ namespace Spine
         internal float animationStart, animationEnd, animationLast = -1, nextAnimationLast = -1;
         internal float timeScale = 1, mixTime, mixDuration;
 
-        public int TrackIndex => trackIndex;
         public Animation Animation => animation;
         public bool Loop { get => loop; set => loop = value; }
-        public float Delay { get => delay; set => delay = value; }
         public float TrackTime { get => trackTime; set => trackTime = value; }
-        public float TrackEnd { get => trackEnd; set => trackEnd = value; }
-        public float AnimationStart { get => animationStart; set => animationStart = value; }
-        public float AnimationEnd { get => animationEnd; set => animationEnd = value; }
-        public float AnimationLast { get => animationLast; set { animationLast = value; nextAnimationLast = value; } }
         public float TimeScale { get => timeScale; set => timeScale = value; }
         public float EventThreshold { get; set; }
-        public float MixTime { get => mixTime; set => mixTime = value; }
-        public float MixDuration { get => mixDuration; set => mixDuration = value; }
-        public TrackEntry Next => next;
-        public TrackEntry MixingFrom => mixingFrom;
-        public bool IsComplete => trackTime >= animationEnd - animationStart;
 
         public float AnimationTime
         {
@@ -94,7 +83,6 @@ namespace Spine
         public AnimationState(AnimationStateData data) => Data = data ?? throw new ArgumentNullException(nameof(data), "data cannot be null.");
 
         public AnimationStateData Data { get; set; }
-        public ExposedList<TrackEntry> Tracks => tracks;
         public float TimeScale { get; set; } = 1;
 
         public event TrackEntryDelegate Start, Interrupt, End, Dispose, Complete;

@@ -14,7 +14,6 @@ namespace Spine
         public AtlasPage page;
         public string name;
         public int x, y, width, height;
-        public float u, v, u2, v2;
         public bool rotate;
         public override string ToString() => name;
     }

@@ -12,13 +12,6 @@ namespace Spine
 
         public ExposedList() : this(4) { }
         public ExposedList(int capacity) => Items = new T[Math.Max(capacity, 0)];
-        public ExposedList(IEnumerable<T> collection) : this() { foreach (var x in collection) Add(x); }
-
-        public T this[int index]
-        {
-            get { if ((uint)index >= (uint)Count) throw new ArgumentOutOfRangeException(nameof(index)); return Items[index]; }
-            set { if ((uint)index >= (uint)Count) throw new ArgumentOutOfRangeException(nameof(index)); Items[index] = value; }
-        }
 
         public void Add(T item)
         {

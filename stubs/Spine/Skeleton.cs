@@ -32,7 +32,6 @@ namespace Spine
         }
 
         public SkeletonData Data { get; }
-        public ExposedList<Bone> Bones => bones;
         public ExposedList<Slot> Slots => slots;
         public ExposedList<Slot> DrawOrder => drawOrder;
         public Skin Skin { get => skin; set => SetSkin(value); }
@@ -47,7 +46,6 @@ namespace Spine
         public float Time { get; set; }
 
         public bool FlipX { get => ScaleX < 0; set => ScaleX = Math.Abs(ScaleX) * (value ? -1 : 1); }
-        public bool FlipY { get => ScaleY < 0; set => ScaleY = Math.Abs(ScaleY) * (value ? -1 : 1); }
 
         public void Update(float delta) => Time += delta;
 
@@ -129,25 +127,6 @@ namespace Spine
             return Data.DefaultSkin?.GetAttachment(slotIndex, attachmentName);
         }
 
-        public void SetAttachment(string slotName, string attachmentName)
-        {
-            if (slotName == null) throw new ArgumentNullException(nameof(slotName));
-            for (int i = 0; i < slots.Count; i++)
-            {
-                var slot = slots.Items[i];
-                if (slot.Data.Name != slotName) continue;
-                Attachment a = null;
-                if (attachmentName != null)
-                {
-                    a = GetAttachment(i, attachmentName);
-                    if (a == null) throw new Exception("Attachment not found: " + attachmentName + ", for slot: " + slotName);
-                }
-                slot.Attachment = a;
-                return;
-            }
-            throw new Exception("Slot not found: " + slotName);
-        }
-
         public override string ToString() => Data.Name ?? base.ToString();
     }
 
@@ -166,7 +145,6 @@ namespace Spine
         public BoneData Data { get; }
         public Skeleton Skeleton { get; }
         public Bone Parent { get; }
-        public ExposedList<Bone> Children => children;
         public float X { get; set; }
         public float Y { get; set; }
         public float Rotation { get; set; }

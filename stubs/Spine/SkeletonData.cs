@@ -17,7 +17,6 @@ namespace Spine
         public ExposedList<SlotData> Slots => slots;
         public ExposedList<Skin> Skins => skins;
         public Skin DefaultSkin { get; set; }
-        public ExposedList<EventData> Events => events;
         public ExposedList<Animation> Animations => animations;
 
         public BoneData FindBone(string boneName)
@@ -31,12 +30,6 @@ namespace Spine
             if (boneName == null) throw new ArgumentNullException(nameof(boneName));
             for (int i = 0; i < bones.Count; i++) if (bones.Items[i].Name == boneName) return i;
             return -1;
-        }
-
-        public SlotData FindSlot(string slotName)
-        {
-            if (slotName == null) throw new ArgumentNullException(nameof(slotName));
-            return slots.Find(s => s.Name == slotName);
         }
 
         public int FindSlotIndex(string slotName)
@@ -215,7 +208,6 @@ namespace Spine
 
     public interface Timeline
     {
-        int PropertyId { get; }
     }
 
     public class EventTimeline : Timeline
@@ -228,8 +220,6 @@ namespace Spine
 
         public float[] Frames { get; }
         public Event[] Events { get; }
-        public int FrameCount => Frames.Length;
-        public int PropertyId => 7 << 24;
 
         public void SetFrame(int frameIndex, Event e)
         {

@@ -10,7 +10,6 @@ namespace SuperScrollView
     public class ItemPrefabConfData
     {
         public GameObject mItemPrefab;
-        public int mInitCreateCount;
     }
 
     public class LoopListViewItem2 : MonoBehaviour
@@ -31,7 +30,6 @@ namespace SuperScrollView
         int m_itemIndexBeingMade = -1;
 
         public int ItemTotalCount { get; private set; }
-        public int ShownItemCount => m_shown.Count;
         public RectTransform ContainerTrans => (mScrollRect != null && mScrollRect.content != null ? mScrollRect.content : transform) as RectTransform;
 
         public void InitListView(int itemTotalCount, Func<LoopListView2, int, LoopListViewItem2> onGetItemByIndex)

@@ -13,18 +13,13 @@ namespace UnityEngine
         protected static Exception NoJava() => new AndroidJavaException("No Android runtime: AndroidJavaObject is only available on Android");
 
         protected AndroidJavaObject() { }
-        public AndroidJavaObject(string className, params object[] args) => throw NoJava();
 
         public void Call(string methodName, params object[] args) => throw NoJava();
         public T Call<T>(string methodName, params object[] args) => throw NoJava();
         public void CallStatic(string methodName, params object[] args) => throw NoJava();
         public T CallStatic<T>(string methodName, params object[] args) => throw NoJava();
         public T Get<T>(string fieldName) => throw NoJava();
-        public void Set<T>(string fieldName, T val) => throw NoJava();
         public T GetStatic<T>(string fieldName) => throw NoJava();
-        public void SetStatic<T>(string fieldName, T val) => throw NoJava();
-        public IntPtr GetRawObject() => IntPtr.Zero;
-        public IntPtr GetRawClass() => IntPtr.Zero;
         public void Dispose() { }
     }
 
@@ -37,6 +32,5 @@ namespace UnityEngine
     {
         public readonly string javaInterface;
         public AndroidJavaProxy(string javaInterface) => this.javaInterface = javaInterface;
-        public virtual AndroidJavaObject Invoke(string methodName, object[] args) => null;
     }
 }

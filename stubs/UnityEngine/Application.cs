@@ -8,20 +8,13 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13,
-        LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, PS4 = 25, XboxOne = 27,
-        tvOS = 31, Switch = 32, Lumin = 33, Stadia = 34, GameCoreXboxSeries = 36, GameCoreXboxOne = 37, PS5 = 38
+        OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, tvOS = 31
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
-    public enum ThreadPriority { Low, BelowNormal, Normal, High = 4 }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork = 2 }
     public enum SystemLanguage
     {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
-        French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
-        Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
-        Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18
+        Chinese = 6, English = 10, Japanese = 22, Korean, ChineseSimplified = 40, ChineseTraditional, Unknown
     }
 
     public static class Application
@@ -35,7 +28,6 @@ namespace UnityEngine
         public static event Action quitting;
         public static event Func<bool> wantsToQuit;
         public static event Action<bool> focusChanged;
-        public static event Action lowMemory;
 
         internal static void RaiseLog(string condition, string stack, LogType type)
         {
@@ -76,41 +68,16 @@ namespace UnityEngine
                 return p.Replace('\\', '/');
             }
         }
-        public static string temporaryCachePath
-        {
-            get
-            {
-                var p = Path.Combine(AppContext.BaseDirectory, "TemporaryCache");
-                Directory.CreateDirectory(p);
-                return p.Replace('\\', '/');
-            }
-        }
-        public static string consoleLogPath => Path.Combine(persistentDataPath, "Player.log");
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isConsolePlatform => false;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isBatchMode => true;
         public static string version { get; set; } = "1.0.0";
-        public static string productName { get; set; } = "JalmeDex";
-        public static string companyName { get; set; } = "";
         public static string identifier { get; set; } = "com.jalmedex.game";
-        public static string bundleIdentifier => identifier;
-        public static string unityVersion => "2022.3.0f1";
-        public static string installerName => "";
-        public static string buildGUID => "";
-        public static string absoluteURL => "";
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.DeveloperBuild;
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static string lastOpenedURL { get; private set; }
 
         public static void OpenURL(string url)
@@ -132,17 +99,10 @@ namespace UnityEngine
         }
 
         public static bool HasQuit => m_quitRequested;
-        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
-        public static void RequestAdvertisingIdentifierAsync(Action<string, bool, string> callback) => callback?.Invoke("", false, "not supported");
-        public static bool HasUserAuthorization(UserAuthorization mode) => false;
-        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 
-    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
-
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
+    public enum ScreenOrientation { LandscapeLeft = 3, AutoRotation = 5 }
+    public enum DeviceOrientation { LandscapeLeft = 3, LandscapeRight }
 
     public static class SleepTimeout
     {
@@ -170,16 +130,11 @@ namespace UnityEngine
         public static bool autorotateToPortraitUpsideDown { get; set; }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static Rect safeArea => new Rect(0, 0, width, height);
-        public static Rect[] cutouts => new Rect[0];
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { currentResolution };
-        public static float brightness { get; set; } = 1f;
 
         public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
         public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) => SetResolution(w, h, fullscreen);
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
     }
 
     public static class PlayerPrefs
@@ -216,7 +171,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) => Prefs[key] = value ?? "";
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => Prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;

@@ -1,7 +1,6 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour: components on a GameObject, enabling, coroutines, Invoke.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -18,38 +17,16 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_gameObject.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => m_gameObject.TryGetComponent(type, out component);
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_gameObject.GetComponents(results);
-        public Component[] GetComponents(Type type) => m_gameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type t) => m_gameObject.GetComponentInChildren(t);
-        public Component GetComponentInChildren(Type t, bool includeInactive) => m_gameObject.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => m_gameObject.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_gameObject.GetComponentsInChildren(includeInactive, results);
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => m_gameObject.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => m_gameObject.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type t) => m_gameObject.GetComponentInParent(t);
-        public T[] GetComponentsInParent<T>() => m_gameObject.GetComponentsInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_gameObject.GetComponentsInParent<T>(includeInactive);
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => m_gameObject.GetComponentsInParent(includeInactive, results);
 
         public void SendMessage(string methodName) => m_gameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => m_gameObject.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => m_gameObject.SendMessage(methodName, value, options);
         public void SendMessage(string methodName, SendMessageOptions options) => m_gameObject.SendMessage(methodName, options);
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-            => m_gameObject.SendMessageUpwards(methodName, value, options);
-        public void BroadcastMessage(string methodName) => m_gameObject.BroadcastMessage(methodName);
-        public void BroadcastMessage(string methodName, object parameter) => m_gameObject.BroadcastMessage(methodName, parameter);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => m_gameObject.BroadcastMessage(methodName, parameter, options);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => m_gameObject.BroadcastMessage(methodName, options);
 
         internal override void DestroyNow()
         {
@@ -81,9 +58,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
         public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -108,8 +82,6 @@ namespace UnityEngine
             if (c != null) c.m_methodName = methodName;
             return c;
         }
-
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
 
         public void StopCoroutine(IEnumerator routine) => Coroutine.Stop(this, c => c.m_root == routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutine.Stop(this, c => c == routine); }
@@ -139,7 +111,5 @@ namespace UnityEngine
 
         public void CancelInvoke() => Coroutine.Stop(this, c => c.m_invoke != null);
         public void CancelInvoke(string methodName) => Coroutine.Stop(this, c => c.m_invoke == methodName);
-        public bool IsInvoking() => Coroutine.Any(this, c => c.m_invoke != null);
-        public bool IsInvoking(string methodName) => Coroutine.Any(this, c => c.m_invoke == methodName);
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -45,27 +44,12 @@ namespace UnityEngine
         public override void Reset() => m_WaitUntilTime = -1f;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) => m_Predicate = predicate;
-        public override bool keepWaiting => m_Predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool m_isDone;
         float m_progress;
         public event Action<AsyncOperation> completed;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
 
         public virtual bool isDone => m_isDone;
         public virtual float progress => m_isDone ? 1f : m_progress;
@@ -120,9 +104,6 @@ namespace UnityEngine
             foreach (var c in s_running.ToArray())
                 if (c.m_owner == (object)owner && match(c)) c.Finish();
         }
-
-        internal static bool Any(MonoBehaviour owner, Func<Coroutine, bool> match)
-            => s_running.Any(c => c.m_owner == (object)owner && !c.m_done && match(c));
 
         void Finish()
         {

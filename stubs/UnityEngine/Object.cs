@@ -9,12 +9,9 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+        None = 0, HideInHierarchy = 1, HideInInspector = 2,
+        DontSave = 52, HideAndDontSave = 61
     }
-
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
 
     public class Object
     {
@@ -74,8 +71,6 @@ namespace UnityEngine
             return o;
         }
 
-        public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
-
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -129,9 +124,6 @@ namespace UnityEngine
             obj.DestroyNow();
         }
 
-        public static void DestroyObject(Object obj) => Destroy(obj);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
-
         internal virtual void DestroyNow() { m_destroyed = true; }
 
         public static void DontDestroyOnLoad(Object target)
@@ -144,17 +136,10 @@ namespace UnityEngine
 
         // ---- Find ----
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
         public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => FindAll(type, includeInactive).FirstOrDefault();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
         public static T[] FindObjectsOfType<T>() where T : Object => FindAll(typeof(T), false).Cast<T>().ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => FindAll(type, false).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
-            => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
 
         static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {

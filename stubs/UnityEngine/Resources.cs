@@ -11,8 +11,6 @@ namespace UnityEngine
 {
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(string className) => CreateInstance(TypeFinder.Find(className));
-
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
@@ -29,8 +27,6 @@ namespace UnityEngine
             m?.Invoke(this, null);
             Lifecycle.FindMethod(GetType(), "OnEnable")?.Invoke(this, null);
         }
-
-        public void SetDirty() { }
     }
 
     public class TextAsset : Object
@@ -51,7 +47,6 @@ namespace UnityEngine
         }
 
         public byte[] bytes => m_bytes;
-        public long dataSize => m_bytes.Length;
         public override string ToString() => text;
     }
 
@@ -69,24 +64,12 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance) => UnityStandIn.AssetFiles.Load(Folder, path, systemTypeInstance);
 
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type)
         {
             var req = new ResourceRequest { m_asset = Load(path, type) };
             req.Complete();
             return req;
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static Object[] LoadAll(string path, Type type)
-        {
-            var dir = Path.Combine(Folder, path ?? "");
-            if (!Directory.Exists(dir)) return new Object[0];
-            return Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
-                .Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => UnityStandIn.AssetFiles.LoadFile(f, type)).Where(o => o != null).ToArray();
         }
 
         public static T GetBuiltinResource<T>(string path) where T : Object => (T)GetBuiltinResource(typeof(T), path);
@@ -99,7 +82,6 @@ namespace UnityEngine
 
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
     }
 }
 

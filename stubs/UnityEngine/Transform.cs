@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { Self = 1 }
 
     public class Transform : Component, IEnumerable
     {
@@ -30,8 +30,6 @@ namespace UnityEngine
         }
 
         public bool hasChanged { get; set; }
-        public int hierarchyCapacity { get; set; }
-        public int hierarchyCount => m_children.Count;
 
         public virtual Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; hasChanged = true; } }
         public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; hasChanged = true; } }
@@ -68,36 +66,15 @@ namespace UnityEngine
             var local = localPosition + m_localRotation * Vector3.Scale(m_localScale, p);
             return m_parent == null ? local : m_parent.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var inParent = m_parent == null ? p : m_parent.InverseTransformPoint(p);
             return DivideScale(Quaternion.Inverse(m_localRotation) * (inParent - localPosition), m_localScale);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
 
         static Vector3 DivideScale(Vector3 v, Vector3 s)
             => new Vector3(s.x != 0 ? v.x / s.x : 0, s.y != 0 ? v.y / s.y : 0, s.z != 0 ? v.z / s.z : 0);
-
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public Vector3 InverseTransformVector(Vector3 v) => DivideScale(Quaternion.Inverse(rotation) * v, lossyScale);
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
-
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo)
-            => position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-        public void Translate(Vector3 translation, Transform relativeTo)
-            => position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
 
         public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
         public void Rotate(Vector3 eulers, Space relativeTo)
@@ -106,8 +83,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = m_localRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
-        public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
@@ -123,7 +98,6 @@ namespace UnityEngine
         }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -190,8 +164,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n) => Find(n);
-
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t != null; t = t.m_parent)
@@ -212,11 +184,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public void DetachChildren()
-        {
-            foreach (var c in m_children.ToArray()) c.SetParent(null, true);
-        }
-
         public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
     }
 
@@ -229,15 +196,13 @@ namespace UnityEngine
     [Flags]
     public enum DrivenTransformProperties
     {
-        None = 0, All = -1, AnchoredPositionX = 2, AnchoredPositionY = 4, AnchoredPosition = 6, SizeDeltaX = 4096, SizeDeltaY = 8192,
-        SizeDelta = 12288, AnchorMinX = 256, AnchorMinY = 512, AnchorMaxX = 1024, AnchorMaxY = 2048, Anchors = 3840,
-        PivotX = 16384, PivotY = 32768, Pivot = 49152, Rotation = 64, ScaleX = 128, ScaleY = 256 | 128, Scale = 896
+        SizeDeltaX = 4096, SizeDeltaY = 8192
     }
 
     public sealed class RectTransform : Transform
     {
         public enum Edge { Left, Right, Top, Bottom }
-        public enum Axis { Horizontal, Vertical }
+        public enum Axis { }
 
         Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
         Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
@@ -245,8 +210,6 @@ namespace UnityEngine
         Vector2 m_sizeDelta = new Vector2(100f, 100f);
         Vector2 m_pivot = new Vector2(0.5f, 0.5f);
         float m_z;
-
-        public static event Action<RectTransform> reapplyDrivenProperties;
 
         RectTransform() { }
 
@@ -374,7 +337,5 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
     }
 }

@@ -11,7 +11,6 @@ using UnityEngine.SceneManagement;
 namespace YooAsset
 {
     public enum EOperationStatus { None, Processing, Succeed, Failed }
-    public enum EPlayMode { EditorSimulateMode, OfflinePlayMode, HostPlayMode, WebPlayMode, CustomPlayMode }
 
     public interface IRemoteServices
     {
@@ -50,12 +49,6 @@ namespace YooAsset
         public string Error { get; protected set; }
         public float Progress { get; protected set; }
         public bool IsDone => Poll();
-
-        public event Action<AsyncOperationBase> Completed
-        {
-            add { if (IsDone) value(this); else m_completed += value; }
-            remove => m_completed -= value;
-        }
 
         protected virtual bool Poll() => Status == EOperationStatus.Succeed || Status == EOperationStatus.Failed;
 
@@ -159,8 +152,6 @@ namespace YooAsset
         public string Address { get; internal set; }
         public string AssetPath { get; internal set; }
         public Type AssetType { get; internal set; }
-        public bool IsInvalid => AssetPath == null;
-        public string Error { get; internal set; }
     }
 
     public abstract class HandleBase : IEnumerator, IDisposable
@@ -199,10 +190,6 @@ namespace YooAsset
             add { if (IsDone) value(this); else m_completed += value; }
             remove => m_completed -= value;
         }
-
-        public TAsset GetAssetObject<TAsset>() where TAsset : UnityEngine.Object => AssetObject as TAsset;
-        public GameObject InstantiateSync() => AssetObject is GameObject go ? UnityEngine.Object.Instantiate(go) : null;
-        public GameObject InstantiateSync(Transform parent) => AssetObject is GameObject go ? UnityEngine.Object.Instantiate(go, parent) : null;
     }
 
     public sealed class SubAssetsHandle : HandleBase
@@ -218,7 +205,6 @@ namespace YooAsset
 
         public TObject GetSubAssetObject<TObject>(string assetName) where TObject : UnityEngine.Object
             => SubAssetObjects.OfType<TObject>().FirstOrDefault(o => o.name == assetName);
-        public TObject[] GetSubAssetObjects<TObject>() where TObject : UnityEngine.Object => SubAssetObjects.OfType<TObject>().ToArray();
     }
 
     public sealed class SceneHandle : HandleBase
@@ -249,15 +235,6 @@ namespace YooAsset
             m_op.allowSceneActivation = true;
             return true;
         }
-
-        public Scene SceneObject => SceneManager.GetSceneByName(m_name);
-        public string SceneName => m_name;
-        public event Action<SceneHandle> Completed
-        {
-            add { if (IsDone) value(this); else m_op.completed += _ => value(this); }
-            remove { }
-        }
-        public bool ActivateScene() => SceneManager.SetActiveScene(SceneObject);
     }
 
     public class ResourcePackage
@@ -272,7 +249,6 @@ namespace YooAsset
         string m_version;
 
         public string PackageName { get; }
-        public bool InitializeStatus => m_version != null;
 
         internal ResourcePackage(string name) => PackageName = name;
 
@@ -309,8 +285,6 @@ namespace YooAsset
             return new UpdatePackageManifestOperation(null);
         }
 
-        public string GetPackageVersion() => m_version;
-
         public ResourceDownloaderOperation CreateResourceDownloader(int downloadingMaxNumber, int failedTryAgain) => new ResourceDownloaderOperation();
 
         static string FindFile(string location)
@@ -337,9 +311,7 @@ namespace YooAsset
         }
 
         public AssetHandle LoadAssetSync<TObject>(string location) where TObject : UnityEngine.Object => Load(location, typeof(TObject));
-        public AssetHandle LoadAssetSync(string location, Type type) => Load(location, type);
         public AssetHandle LoadAssetAsync<TObject>(string location, uint priority = 0) where TObject : UnityEngine.Object => Load(location, typeof(TObject));
-        public AssetHandle LoadAssetAsync(string location, Type type, uint priority = 0) => Load(location, type);
 
         public SubAssetsHandle LoadSubAssetsSync<TObject>(string location) where TObject : UnityEngine.Object
         {
@@ -358,8 +330,6 @@ namespace YooAsset
             if (suspendLoad) op.allowSceneActivation = false;
             return new SceneHandle(name, op);
         }
-
-        public SceneHandle LoadSceneSync(string location, LoadSceneMode sceneMode = LoadSceneMode.Single) => LoadSceneAsync(location, sceneMode);
     }
 
     public static class YooAssets
@@ -377,14 +347,9 @@ namespace YooAsset
             return s_packages[packageName] = new ResourcePackage(packageName);
         }
 
-        public static ResourcePackage GetPackage(string packageName)
-            => s_packages.TryGetValue(packageName, out var p) ? p : throw new Exception($"Can not found resource package : {packageName}");
         public static ResourcePackage TryGetPackage(string packageName) => s_packages.TryGetValue(packageName, out var p) ? p : null;
-        public static bool ContainsPackage(string packageName) => s_packages.ContainsKey(packageName);
         public static void SetDefaultPackage(ResourcePackage package) => s_default = package;
 
-        public static AssetHandle LoadAssetSync<TObject>(string location) where TObject : UnityEngine.Object => s_default.LoadAssetSync<TObject>(location);
-        public static AssetHandle LoadAssetAsync<TObject>(string location) where TObject : UnityEngine.Object => s_default.LoadAssetAsync<TObject>(location);
         public static SceneHandle LoadSceneAsync(string location, LoadSceneMode sceneMode = LoadSceneMode.Single,
             LocalPhysicsMode physicsMode = LocalPhysicsMode.None, bool suspendLoad = false, uint priority = 100)
             => s_default.LoadSceneAsync(location, sceneMode, physicsMode, suspendLoad, priority);

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public abstract class tk2dBaseSprite : MonoBehaviour
 {
-    public enum Anchor { LowerLeft, LowerCenter, LowerRight, MiddleLeft, MiddleCenter, MiddleRight, UpperLeft, UpperCenter, UpperRight }
+    public enum Anchor { LowerLeft, MiddleLeft = 3, MiddleCenter, MiddleRight }
 
     [SerializeField] tk2dSpriteCollectionData collection;
     [SerializeField] protected Color _color = Color.white;
@@ -76,12 +76,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
         collection = newCollection;
         _spriteId = -1;
         SetSprite(newSpriteId);
-    }
-
-    public bool SetSprite(tk2dSpriteCollectionData newCollection, string spriteName)
-    {
-        collection = newCollection;
-        return SetSprite(spriteName);
     }
 }
 

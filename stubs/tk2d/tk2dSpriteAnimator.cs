@@ -8,15 +8,12 @@ public class tk2dSpriteAnimationFrame
     public tk2dSpriteCollectionData spriteCollection;
     public int spriteId;
     public bool triggerEvent;
-    public string eventInfo = "";
-    public int eventInt;
-    public float eventFloat;
 }
 
 [Serializable]
 public class tk2dSpriteAnimationClip
 {
-    public enum WrapMode { Loop, LoopSection, Once, PingPong, RandomFrame, RandomLoop, Single }
+    public enum WrapMode { Loop, LoopSection, PingPong = 3, RandomFrame, RandomLoop, Single }
 
     public string name = "Default";
     public tk2dSpriteAnimationFrame[] frames = new tk2dSpriteAnimationFrame[0];
@@ -25,18 +22,11 @@ public class tk2dSpriteAnimationClip
     public WrapMode wrapMode = WrapMode.Loop;
 
     public bool Empty => name.Length == 0 || frames == null || frames.Length == 0;
-    public tk2dSpriteAnimationFrame GetFrame(int frame) => frames[frame];
 }
 
 public class tk2dSpriteAnimation : MonoBehaviour
 {
     public tk2dSpriteAnimationClip[] clips = new tk2dSpriteAnimationClip[0];
-
-    public tk2dSpriteAnimationClip GetClipByName(string name)
-    {
-        foreach (var c in clips) if (c != null && c.name == name) return c;
-        return null;
-    }
 
     public tk2dSpriteAnimationClip GetClipById(int id) => id >= 0 && id < clips.Length && clips[id] != null && !clips[id].Empty ? clips[id] : null;
 }
@@ -56,27 +46,12 @@ public class tk2dSpriteAnimator : MonoBehaviour
     bool playing, paused;
     tk2dBaseSprite sprite;
 
-    public tk2dSpriteAnimation Library { get => library; set => library = value; }
     public tk2dSpriteAnimationClip DefaultClip => library == null ? null : library.GetClipById(defaultClipId);
-    public tk2dSpriteAnimationClip CurrentClip => currentClip;
-    public bool Playing => playing && !paused;
     public tk2dBaseSprite Sprite => sprite ??= GetComponent<tk2dBaseSprite>();
 
     void Start()
     {
         if (playAutomatically) Play(DefaultClip);
-    }
-
-    public bool IsPlaying(string name) => Playing && currentClip != null && currentClip.name == name;
-    public bool IsPlaying(tk2dSpriteAnimationClip clip) => Playing && currentClip != null && currentClip == clip;
-
-    public void Play() { if (currentClip == null) currentClip = DefaultClip; Play(currentClip); }
-
-    public void Play(string name)
-    {
-        var clip = library == null ? null : library.GetClipByName(name);
-        if (clip == null) { Debug.LogError("Unable to find clip named '" + name + "' in library"); return; }
-        Play(clip);
     }
 
     public void Play(tk2dSpriteAnimationClip clip) => Play(clip, 0, -1);
@@ -102,11 +77,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
             clipTime = UnityEngine.Random.Range(0, clip.frames.Length);
         UpdateAnimation(0);
     }
-
-    public void Stop() => playing = false;
-
-    public void Pause() => paused = true;
-    public void Resume() => paused = false;
 
     void LateUpdate() => UpdateAnimation(Time.deltaTime);
 

@@ -12,12 +12,9 @@ public class tk2dSpriteDefinition
     public Vector2 texelSize = Vector2.zero;
     public Vector3[] positions = new Vector3[0];
     public Vector2[] uvs = new Vector2[0];
-    public int[] indices = { 0, 3, 1, 2, 3, 0 };
     public int materialId;
     [NonSerialized] public Material material;
     [NonSerialized] public Material materialInst;
-
-    public Bounds GetBounds() => new Bounds(new Vector3(boundsData[0].x, boundsData[0].y, boundsData[0].z), new Vector3(boundsData[1].x, boundsData[1].y, boundsData[1].z));
 
     public Bounds GetUntrimmedBounds() => new Bounds(new Vector3(untrimmedBoundsData[0].x, untrimmedBoundsData[0].y, untrimmedBoundsData[0].z), new Vector3(untrimmedBoundsData[1].x, untrimmedBoundsData[1].y, untrimmedBoundsData[1].z));
 }

@@ -1,6 +1,5 @@
 using JalmeDex;
 using UnityEngine;
-using UnityEngine.SocialPlatforms.GameCenter;
 
 namespace CommonCode
 {

@@ -6,7 +6,6 @@ using System.Text;
 using CommonCode;
 using JsonFx.Json;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 using FENNERA;
 

@@ -5,7 +5,6 @@ namespace JalmeDex
   using System.Linq;
   using CommonCode;
   using UnityEngine;
-  using UnityEngine.AI;
 
 
   // =================================================

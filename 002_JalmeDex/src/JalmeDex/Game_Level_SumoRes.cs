@@ -1,7 +1,6 @@
 namespace JalmeDex
 {
   using UnityEngine;
-  using UnityEngine.AI;
     using UnityEngine.SceneManagement;
 
 

@@ -3,7 +3,6 @@ namespace JalmeDex
   using System.Collections;
   using CommonCode;
   using UnityEngine;
-  using UnityEngine.AI;
     using UnityEngine.SceneManagement;
     using UnityEngine.UI;
 

@@ -6,7 +6,6 @@ using DG.Tweening;
 using System;
 using Spine;
 using Spine.Unity;
-using UnityEngine.Assertions;
 
 namespace JalmeDex{
 	public partial class Game_Role : Game_Cell

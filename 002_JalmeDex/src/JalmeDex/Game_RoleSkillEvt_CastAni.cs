@@ -2,7 +2,6 @@ using System;
 using FMODUnity;
 using Spine;
 using UnityEngine;
-using UnityEngine.Animations;
 using Spine.Unity;
 using Shimmer;
 using CommonCode;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CommonCode;
 using UnityEngine;
-using UnityEngine.Profiling;
 using Season4;
 
 namespace JalmeDex

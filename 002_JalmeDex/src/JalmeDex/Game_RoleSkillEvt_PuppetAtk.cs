@@ -8,7 +8,6 @@ using Spine;
 using Spine.Unity;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 using Random = UnityEngine.Random;
 
 

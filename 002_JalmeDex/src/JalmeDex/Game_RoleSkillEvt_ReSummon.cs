@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 
 using Sirenix.OdinInspector;
-using UnityEngine.U2D;
 
 using JalmeDex;
 using LitJson;

@@ -3,7 +3,6 @@ using CommonCode;
 using DG.Tweening;
 using JalmeDex;
 using UnityEngine;
-using UnityEngine.U2D;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 

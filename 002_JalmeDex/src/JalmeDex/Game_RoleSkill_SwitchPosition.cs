@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UnityEngine.AI;
 using System.Collections.Generic;
 using CommonCode;
 

@@ -4,7 +4,6 @@ using Rewired;
 
 using DG.Tweening;
 using UnityEngine.UI;
-using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 
 namespace JalmeDex

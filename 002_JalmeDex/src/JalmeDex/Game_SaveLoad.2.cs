@@ -2,7 +2,6 @@ using System;
 using CommonCode;
 using UnityEngine;
 using System.Collections;
-using UnityEngine.SocialPlatforms;
 using System.Collections.Generic;
 using Random = UnityEngine.Random;
 

@@ -5,7 +5,6 @@ using JalmeDex;
 using System.Collections;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Profiling;
 using UnityEngine.UI;
 
 

@@ -15,7 +15,6 @@ using Spine;
 using Spine.Unity;
 using System.Collections.Generic;
 using System;
-using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using UnityEngine;
 using UnityEngine.Events;

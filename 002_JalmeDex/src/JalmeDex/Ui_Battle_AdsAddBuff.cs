@@ -2,7 +2,6 @@ using CommonCode;
 using JalmeDex.Ads;
 using Season2;
 using UnityEngine;
-using UnityEngine.U2D;
 using UnityEngine.UI;
 
 namespace JalmeDex

@@ -3,7 +3,6 @@ using JalmeDex.Ads;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.U2D;
 using static UnityEngine.UI.Image;
 
 namespace JalmeDex {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
-using UnityEngine.Assertions;
 using CodeStage.AntiCheat.ObscuredTypes;
 using JalmeDex.Ads;
 using Shimmer;

@@ -2,7 +2,6 @@ using System;
 using CommonCode;
 using DataNet;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.UI;
 
 namespace JalmeDex

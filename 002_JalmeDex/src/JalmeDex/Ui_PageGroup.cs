@@ -4,7 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using CommonCode;
 using UnityEngine;
-using UnityEngine.Sprites;
 using UnityEngine.UI;
 
 namespace JalmeDex

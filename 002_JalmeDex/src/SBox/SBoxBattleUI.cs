@@ -5,7 +5,6 @@ using DG.Tweening;
 using Season2;
 using JalmeDex;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using UnityEngine.Assertions;
 using JalmeDex;
 using DataNet;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Spine.Unity;
 using System;
 using UnityEngine;
 using DG.Tweening;
-using UnityEngine.UIElements;
 
 
 

@@ -4,7 +4,6 @@ using DG.Tweening;
 using Season2;
 using UnityEngine.Rendering;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
 
 namespace Season3

@@ -2,7 +2,6 @@ using DG.Tweening;
 using Season2;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SocialPlatforms.Impl;
 
 namespace Season3 
 {

@@ -3,7 +3,6 @@ using JalmeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UIElements;
 using Ex = CommonCode.Ex;
 namespace Season4
 {

@@ -5,7 +5,6 @@ using JalmeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 
 namespace Season4
 {

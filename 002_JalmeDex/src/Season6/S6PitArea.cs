@@ -5,7 +5,6 @@ using JalmeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 namespace Season6
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CommonCode;
 using JalmeDex;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Ex = JalmeDex.Ex;
 

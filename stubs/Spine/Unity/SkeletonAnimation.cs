@@ -8,21 +8,14 @@ namespace Spine.Unity
 
     public interface ISkeletonComponent
     {
-        SkeletonDataAsset SkeletonDataAsset { get; }
-        Skeleton Skeleton { get; }
     }
 
     public interface IAnimationStateComponent
     {
-        AnimationState AnimationState { get; }
     }
 
     public interface ISkeletonAnimation
     {
-        event UpdateBonesDelegate UpdateLocal;
-        event UpdateBonesDelegate UpdateWorld;
-        event UpdateBonesDelegate UpdateComplete;
-        Skeleton Skeleton { get; }
     }
 
     [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]

@@ -13,7 +13,6 @@ namespace Spine.Unity
         public float timeScale = 1f;
         public bool unscaledTime;
 
-        Texture overrideTexture;
         Mesh mesh;
         protected Skeleton skeleton;
         protected AnimationState state;
@@ -22,7 +21,6 @@ namespace Spine.Unity
         public event UpdateBonesDelegate UpdateWorld;
         public event UpdateBonesDelegate UpdateComplete;
 
-        public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset;
         public bool IsValid => skeleton != null;
 
         public Skeleton Skeleton
@@ -44,18 +42,11 @@ namespace Spine.Unity
             }
         }
 
-        public Texture OverrideTexture
-        {
-            get => overrideTexture;
-            set => overrideTexture = value;
-        }
-
-        // The texture drawn: the override, else the texture of the atlas asset's first material.
+        // The texture drawn: the texture of the atlas asset's first material.
         public override Texture mainTexture
         {
             get
             {
-                if (overrideTexture != null) return overrideTexture;
                 var atlases = skeletonDataAsset != null ? skeletonDataAsset.atlasAssets : null;
                 if (atlases == null || atlases.Length == 0 || atlases[0] == null || atlases[0].materials.Length == 0 || atlases[0].materials[0] == null) return null;
                 return atlases[0].materials[0].mainTexture;

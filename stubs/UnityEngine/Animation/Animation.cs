@@ -95,7 +95,6 @@ namespace UnityEngine
 
         public AnimationClip clip { get => m_Animation; set => m_Animation = value; }
         public WrapMode wrapMode { get => m_WrapMode; set => m_WrapMode = value; }
-        public bool playAutomatically { get => m_PlayAutomatically; set => m_PlayAutomatically = value; }
 
         public AnimationState this[string name] => R.states.FirstOrDefault(s => s.name == name);
         public IEnumerator GetEnumerator() => R.states.ToList().GetEnumerator();
@@ -129,8 +128,6 @@ namespace UnityEngine
         string AddDefault() { AddClip(m_Animation, m_Animation.name); return m_Animation.name; }
 
         public void CrossFade(string animation) => Play(animation);
-        public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);
 
         // A queued clip starts when the playing ones end (CompleteOthers), or at once (PlayNow).
         public AnimationState PlayQueued(string animation) => PlayQueued(animation, QueueMode.CompleteOthers);
@@ -144,7 +141,6 @@ namespace UnityEngine
         }
 
         public void Stop() { foreach (var s in R.states) Stop(s); R.queue.Clear(); }
-        public void Stop(string name) { var s = this[name]; if (s != null) Stop(s); }
         static void Stop(AnimationState s) { s.enabled = false; s.time = 0; s.weight = 0; }
 
         // Evaluates the states at their current times: fires the events whose time has been passed.

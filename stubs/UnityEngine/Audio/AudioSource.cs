@@ -21,12 +21,9 @@ namespace UnityEngine
         Run R => m_run != null && ReferenceEquals(m_run.owner, this) ? m_run : m_run = new Run { owner = this };
 
         public AudioClip clip { get => m_audioClip; set => m_audioClip = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public float volume { get; set; } = 1f;
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public int priority { get; set; } = 128;
-        public float time { get => R.time; set => R.time = Mathf.Max(0, value); }
         public bool isPlaying => (R.playing && !R.paused) || R.oneShots.Count > 0;
 
         public void Play()
@@ -37,9 +34,7 @@ namespace UnityEngine
             r.playing = clip != null;
         }
         public void Stop() { var r = R; r.playing = r.paused = false; r.time = 0; r.oneShots.Clear(); }
-        public void Pause() { if (R.playing) R.paused = true; }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null && clip.length > 0) R.oneShots.Add(clip.length); }
 
         void OnEnable()

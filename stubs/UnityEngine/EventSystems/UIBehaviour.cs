@@ -11,7 +11,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
         protected virtual void OnRectTransformDimensionsChange() { }
         protected virtual void OnTransformParentChanged() { }
         protected virtual void OnCanvasHierarchyChanged() { }
@@ -45,7 +44,6 @@ namespace UnityEngine.EventSystems
         }
 
         // No pointer device is read, so no pointer is ever over the UI.
-        public bool IsPointerOverGameObject() => false;
         public bool IsPointerOverGameObject(int pointerId) => false;
 
         // Asks every active raycaster; the top-most hit (higher sorting order, then drawn later) comes first.

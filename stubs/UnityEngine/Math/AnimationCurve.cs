@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
 
     [Serializable]
     public struct Keyframe
@@ -50,37 +50,6 @@ namespace UnityEngine
         public WrapMode preWrapMode { get => m_PreInfinity; set => m_PreInfinity = value; }
         public WrapMode postWrapMode { get => m_PostInfinity; set => m_PostInfinity = value; }
 
-        public int AddKey(float time, float value)
-        {
-            int i = AddKey(new Keyframe(time, value));
-            if (i > 0 && i < m_Curve.Count - 1)
-            {
-                var k = m_Curve[i];
-                k.inTangent = k.outTangent = (m_Curve[i + 1].value - m_Curve[i - 1].value) / (m_Curve[i + 1].time - m_Curve[i - 1].time);
-                m_Curve[i] = k;
-            }
-            return i;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Curve.Count && m_Curve[i].time < key.time) i++;
-            if (i < m_Curve.Count && m_Curve[i].time == key.time) return -1;
-            m_Curve.Insert(i, key);
-            return i;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Curve.RemoveAt(index);
-            int i = AddKey(key);
-            if (i < 0) { m_Curve.Insert(index, key); i = index; }
-            return i;
-        }
-
-        public void RemoveKey(int index) => m_Curve.RemoveAt(index);
-
         public float Evaluate(float time)
         {
             int n = m_Curve.Count;
@@ -105,18 +74,12 @@ namespace UnityEngine
             return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * m0 + (s3 - s2) * m1 + (-2f * s3 + 3f * s2) * k1.value;
         }
 
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float t = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-            => timeStart == timeEnd ? new AnimationCurve(new Keyframe(timeStart, valueStart))
-                : new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 
         public override bool Equals(object o) => o is AnimationCurve c && Equals(c);
 

@@ -1,9 +1,9 @@
-// Stand-in for Unity's Gradient, GradientColorKey, GradientAlphaKey and GradientMode: colour and alpha keys evaluated by time.
+// Stand-in for Unity's Gradient, GradientColorKey, GradientAlphaKey and GradientMode: holders of colour and alpha keys.
 using System;
 
 namespace UnityEngine
 {
-    public enum GradientMode { Blend = 0, Fixed = 1, PerceptualBlend = 2 }
+    public enum GradientMode { }
 
     [Serializable]
     public struct GradientColorKey
@@ -42,27 +42,6 @@ namespace UnityEngine
         }
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
-
-        Vector4 Sample(int n, Func<int, float> time, Func<int, Vector4> val, float t)
-        {
-            if (n == 0) return Vector4.one;
-            if (t <= time(0)) return val(0);
-            for (int i = 1; i < n; i++)
-            {
-                if (t > time(i)) continue;
-                if (mode == GradientMode.Fixed) return val(i);
-                float span = time(i) - time(i - 1);
-                return Vector4.LerpUnclamped(val(i - 1), val(i), span > 0f ? (t - time(i - 1)) / span : 1f);
-            }
-            return val(n - 1);
-        }
-
-        public Color Evaluate(float time)
-        {
-            var c = Sample(m_ColorKeys.Length, i => m_ColorKeys[i].time, i => (Vector4)m_ColorKeys[i].color, time);
-            var a = Sample(m_AlphaKeys.Length, i => m_AlphaKeys[i].time, i => new Vector4(m_AlphaKeys[i].alpha, 0f, 0f, 0f), time);
-            return new Color(c.x, c.y, c.z, m_AlphaKeys.Length == 0 ? 1f : a.x);
-        }
 
         public override bool Equals(object o) => o is Gradient g && Equals(g);
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Random: a seeded Xorshift128 stream like Unity's, with Range, value, unit shapes, rotation and ColorHSV.
+// Stand-in for Unity's Random: a seeded Xorshift128 stream like Unity's, with Range, value and unit shapes.
 using System;
 
 namespace UnityEngine
@@ -28,9 +28,6 @@ namespace UnityEngine
             s_w = s_z * 1812433253u + 1u;
         }
 
-        [Obsolete("Deprecated. Use InitState() function or Random.state property instead.")]
-        public static int seed { get => s_seed; set => InitState(value); }
-
         public static State state
         {
             get => new State { s0 = (int)s_x, s1 = (int)s_y, s2 = (int)s_z, s3 = (int)s_w };
@@ -56,8 +53,6 @@ namespace UnityEngine
         }
 
         [Obsolete("Use Random.Range instead")]
-        public static float RandomRange(float min, float max) => Range(min, max);
-        [Obsolete("Use Random.Range instead")]
         public static int RandomRange(int min, int max) => Range(min, max);
 
         public static Vector2 insideUnitCircle
@@ -76,35 +71,6 @@ namespace UnityEngine
                 float z = Range(-1f, 1f), angle = value * Mathf.PI * 2f, r = Mathf.Sqrt(Math.Max(0f, 1f - z * z));
                 return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
             }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Cbrt(value);
-
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value, u2 = value * Mathf.PI * 2f, u3 = value * Mathf.PI * 2f;
-                float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
-                return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
-            }
-        }
-
-        public static Quaternion rotationUniform => rotation;
-
-        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-            => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
-            => ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-        {
-            float h = Mathf.Lerp(hueMin, hueMax, value), s = Mathf.Lerp(saturationMin, saturationMax, value), v = Mathf.Lerp(valueMin, valueMax, value);
-            var c = Color.HSVToRGB(h, s, v, true);
-            c.a = Mathf.Lerp(alphaMin, alphaMax, value);
-            return c;
         }
     }
 }

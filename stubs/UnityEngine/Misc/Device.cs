@@ -42,7 +42,7 @@ namespace UnityEngine
         public static void Vibrate() { }
     }
 
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { ForceSoftware = 1 }
 
     public static class Cursor
     {

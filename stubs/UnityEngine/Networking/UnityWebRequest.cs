@@ -18,14 +18,11 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { Success = 1, ConnectionError, ProtocolError }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_client = new HttpClient(new SocketsHttpHandler { UseCookies = false });
         static int s_inFlight;
@@ -36,36 +33,25 @@ namespace UnityEngine.Networking
         CancellationTokenSource m_cancel;
         UnityWebRequestAsyncOperation m_op;
         volatile bool m_done;
-        float m_uploadProgress;
 
         public string url { get; set; }
         public Uri uri { get => new Uri(url); set => url = value.ToString(); }
         public string method { get; set; } = kHttpVerbGET;
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool disposeCertificateHandlerOnDispose { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public CertificateHandler certificateHandler { get; set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public Result result { get; private set; }
         public bool isDone => m_done;
         public bool isNetworkError => result == Result.ConnectionError;
-        public bool isHttpError => result == Result.ProtocolError;
-        public bool isModifiable => m_op == null;
         public float downloadProgress => m_done ? 1f : 0f;
-        public float uploadProgress => m_done ? 1f : m_uploadProgress;
         public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
         public ulong uploadedBytes => m_done ? (ulong)(uploadHandler?.data?.Length ?? 0) : 0;
 
         public UnityWebRequest() { }
-        public UnityWebRequest(string url) => this.url = url;
-        public UnityWebRequest(Uri uri) => url = uri.ToString();
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(Uri uri, string method) : this(uri.ToString(), method) { }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -74,13 +60,9 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        public static UnityWebRequest Get(Uri uri) => Get(uri.ToString());
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
 
         public static UnityWebRequest Put(string uri, byte[] bodyData)
             => new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? ""));
 
         public static UnityWebRequest Post(string uri, string postData)
         {
@@ -90,13 +72,6 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest PostWwwForm(string uri, string form) => Post(uri, form);
-
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")));
-            r.uploadHandler.contentType = contentType;
-            return r;
-        }
 
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
@@ -113,12 +88,9 @@ namespace UnityEngine.Networking
         }
 
         public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s ?? "");
 
         public void SetRequestHeader(string name, string value) => m_headers[name] = value;
-        public string GetRequestHeader(string name) => m_headers.TryGetValue(name, out var v) ? v : null;
         public string GetResponseHeader(string name) => m_responseHeaders != null && m_responseHeaders.TryGetValue(name, out var v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => m_responseHeaders;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -184,7 +156,6 @@ namespace UnityEngine.Networking
             }
             finally
             {
-                m_uploadProgress = 1f;
                 m_done = true;
                 Interlocked.Decrement(ref s_inFlight);
                 UnityStandIn.MainThread.Post(() => m_op.Finish());
@@ -211,7 +182,6 @@ namespace UnityEngine.Networking
     {
         protected byte[] m_data;
         public bool isDone { get; protected set; }
-        public string error { get; protected set; }
         public virtual byte[] data => m_data;
         public virtual string text => m_data == null ? null : Encoding.UTF8.GetString(m_data);
         internal virtual void Receive(byte[] bytes) { m_data = bytes; isDone = true; }
@@ -220,29 +190,12 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
-    }
-
-    public sealed class DownloadHandlerFile : DownloadHandler
-    {
-        readonly string m_path;
-        public bool removeFileOnAbort { get; set; }
-        public DownloadHandlerFile(string path) => m_path = path;
-        public DownloadHandlerFile(string path, bool append) => m_path = path;
-        internal override void Receive(byte[] bytes)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(m_path)));
-            File.WriteAllBytes(m_path, bytes);
-            isDone = true;
-        }
-        public override byte[] data => null;
     }
 
     public abstract class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
-        public float progress => 1f;
         public virtual void Dispose() { }
     }
 
@@ -271,8 +224,6 @@ namespace UnityEngine
             m_request.SendWebRequest();
         }
 
-        public string url => m_request.url;
-        public bool isDone => m_request.isDone;
         public override bool keepWaiting => !m_request.isDone;
         public string error => m_request.isDone ? m_request.error : null;
         public byte[] bytes => m_request.isDone ? m_request.downloadHandler.data ?? new byte[0] : new byte[0];
@@ -290,8 +241,6 @@ namespace UnityEngine
         public void AddField(string fieldName, string value, Encoding e) => m_fields.Add((fieldName, e.GetBytes(value ?? "")));
         public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
         public void AddBinaryData(string fieldName, byte[] contents) => m_fields.Add((fieldName, contents));
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName) => m_fields.Add((fieldName, contents));
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType) => m_fields.Add((fieldName, contents));
 
         // The url-encoded body, as Unity writes it for a form of plain fields.
         public byte[] data

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
+    public enum ParticleSystemGradientMode { Color, Gradient }
 
     public sealed class ParticleSystem : Component
     {
@@ -19,8 +19,6 @@ namespace UnityEngine
             [SerializeField] AnimationCurve m_CurveMax;
 
             public MinMaxCurve(float constant) { m_Mode = ParticleSystemCurveMode.Constant; m_ConstantMin = m_ConstantMax = constant; m_CurveMax = null; }
-            public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
-            public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
             // The largest value the curve gives, used for lifetimes.
             internal float Max => m_Mode switch
             {
@@ -35,18 +33,13 @@ namespace UnityEngine
         public struct MinMaxGradient
         {
             [SerializeField] ParticleSystemGradientMode m_Mode;
-            [SerializeField] Gradient m_GradientMin;
             [SerializeField] Gradient m_GradientMax;
-            [SerializeField] Color m_ColorMin;
             [SerializeField] Color m_ColorMax;
 
             public MinMaxGradient(Color color) : this() { m_Mode = ParticleSystemGradientMode.Color; m_ColorMax = color; }
             public MinMaxGradient(Gradient gradient) : this() { m_Mode = ParticleSystemGradientMode.Gradient; m_GradientMax = gradient; }
-            public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
-            public Color color { get => m_ColorMax; set => m_ColorMax = value; }
             public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
         }
 
         // Modules are views on the system, as in Unity: setting a value on a copy sets it on the system.
@@ -54,8 +47,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem m_ps;
             internal MainModule(ParticleSystem ps) => m_ps = ps;
-            public float duration { get => m_ps.m_duration; set => m_ps.m_duration = value; }
-            public bool loop { get => m_ps.m_looping; set => m_ps.m_looping = value; }
             public bool playOnAwake { get => m_ps.m_playOnAwake; set => m_ps.m_playOnAwake = value; }
             public MinMaxCurve startLifetime { get => m_ps.m_startLifetime; set => m_ps.m_startLifetime = value; }
             public MinMaxGradient startColor { get => m_ps.m_startColor; set => m_ps.m_startColor = value; }
@@ -93,7 +84,6 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
         public SubEmittersModule subEmitters => new SubEmittersModule(this);
         public bool loop { get => m_looping; set => m_looping = value; }
-        public float duration => m_duration;
 
         // Play state on the frame clock. It lives in one object, so an instantiated copy starts afresh.
         sealed class Run
@@ -127,13 +117,6 @@ namespace UnityEngine
         bool Alive { get { var r = R; return r.started && !r.cleared && Elapsed < EmitEnd + Lifetime; } }
 
         public bool isPlaying { get { var r = R; return r.started && !r.stopped && !r.paused && Alive; } }
-        public bool isPaused => R.paused;
-        public bool isStopped => !R.paused && !Alive;
-        public float time
-        {
-            get { float e = Math.Max(0, Elapsed); return m_looping && m_duration > 0 ? e % m_duration : Math.Min(e, m_duration); }
-            set { var r = R; if (!r.started) r.started = r.paused = true; Anchor(r, value); }
-        }
 
         const float EmissionRate = 10f;
 
@@ -184,15 +167,6 @@ namespace UnityEngine
             var r = R;
             if (r.started && !r.paused) { Anchor(r, Elapsed); r.paused = true; }
             if (withChildren) foreach (var c in Children) c.Pause(false);
-        }
-
-        // Only a stopped system's particles can be cleared for good; a playing one emits again.
-        public void Clear() => Clear(true);
-        public void Clear(bool withChildren)
-        {
-            var r = R;
-            if (r.stopped) r.cleared = true;
-            if (withChildren) foreach (var c in Children) c.Clear(false);
         }
 
         // As in Unity, simulating leaves the system paused at the simulated time.

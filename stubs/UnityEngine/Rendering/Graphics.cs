@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public static void Blit(Texture source, RenderTexture dest) => Copy(source, dest);
         public static void Blit(Texture source, RenderTexture dest, Material mat) => Copy(source, dest);
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) => Copy(source, dest);
 
         // A null destination is the screen, which shows nothing here.
         static void Copy(Texture source, RenderTexture dest)

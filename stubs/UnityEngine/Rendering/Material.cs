@@ -1,6 +1,5 @@
 // Stand-in for Unity's Material, MaterialPropertyBlock and Shader: property values kept per id (names map to stable ids), keywords and tags kept, nothing drawn.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -60,18 +59,14 @@ namespace UnityEngine
         public static void SetGlobalFloat(string name, float value) => SetGlobalFloat(PropertyToID(name), value);
         public static void SetGlobalFloat(int nameID, float value) => s_globals.floats[nameID] = value;
         public static void SetGlobalColor(string name, Color value) => SetGlobalVector(PropertyToID(name), value);
-        public static void SetGlobalColor(int nameID, Color value) => SetGlobalVector(nameID, value);
         public static void SetGlobalVector(string name, Vector4 value) => SetGlobalVector(PropertyToID(name), value);
         public static void SetGlobalVector(int nameID, Vector4 value) => s_globals.vectors[nameID] = value;
         public static Vector4 GetGlobalVector(int nameID) => s_globals.vectors.TryGetValue(nameID, out var v) ? v : Vector4.zero;
-        public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
         public static void SetGlobalTexture(string name, Texture value) => s_globals.textures[PropertyToID(name)] = value;
-        public static void SetGlobalTexture(int nameID, Texture value) => s_globals.textures[nameID] = value;
     }
 
     public class Material : Object
     {
-        static readonly int s_color = Shader.PropertyToID("_Color");
         static readonly int s_mainTex = Shader.PropertyToID("_MainTex");
 
         ShaderValues m_values = new ShaderValues();
@@ -96,33 +91,20 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        public Color color { get => HasValue(s_color) ? GetColor(s_color) : Color.white; set => SetColor(s_color, value); }
         public Texture mainTexture { get => GetTexture(s_mainTex); set => SetTexture(s_mainTex, value); }
         public int renderQueue { get => m_renderQueue >= 0 ? m_renderQueue : shader != null ? shader.renderQueue : 2000; set => m_renderQueue = value; }
-
-        bool HasValue(int id) => Values.vectors.ContainsKey(id);
-
-        // The stand-in's shaders declare nothing, so every property is taken.
-        public bool HasProperty(string name) => true;
-        public bool HasProperty(int nameID) => true;
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => Values.floats[nameID] = value;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => Values.GetFloat(nameID);
         public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => Values.vectors[nameID] = value;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => Values.GetVector(nameID);
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => Values.vectors[nameID] = value;
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => Values.textures[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => Values.GetTexture(nameID);
 
         public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
@@ -161,11 +143,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => m_values.floats[nameID] = value;
-        public float GetFloat(string name) => m_values.GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => m_values.GetFloat(nameID);
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => m_values.vectors[nameID] = value;
-        public Color GetColor(string name) => m_values.GetVector(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => m_values.GetVector(nameID);
     }
 }

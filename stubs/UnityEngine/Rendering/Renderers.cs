@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderers and meshes: holders that keep what is set (materials, sprite, colour, sorting, line points, mesh data) and draw nothing; bounds come from the mesh or sprite and the transform.
+// Stand-in for Unity's renderers and meshes: holders that keep what is set (materials, sprite, colour, sorting, line points, mesh data) and draw nothing; a mesh works out its own bounds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,8 +6,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum MotionVectorGenerationMode { Object = 1, ForceNoMotion }
+    public enum SpriteDrawMode { Simple }
 
     public class Renderer : Component
     {
@@ -16,9 +16,7 @@ namespace UnityEngine
         MaterialPropertyBlock m_block;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public MotionVectorGenerationMode motionVectorGenerationMode { get; set; } = MotionVectorGenerationMode.Object;
@@ -64,36 +62,10 @@ namespace UnityEngine
             dest.Clear();
             m_block?.m_values.CopyTo(dest.m_values);
         }
-
-        internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
-
-        // The world box around the local bounds' corners.
-        public Bounds bounds
-        {
-            get
-            {
-                var local = LocalBounds;
-                var m = transform.localToWorldMatrix;
-                var b = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                {
-                    var c = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
-                    b.Encapsulate(m.MultiplyPoint3x4(c));
-                }
-                return b;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer
     {
-        internal override Bounds LocalBounds => GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? base.LocalBounds;
-    }
-
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-        internal override Bounds LocalBounds => sharedMesh?.bounds ?? base.LocalBounds;
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -102,7 +74,6 @@ namespace UnityEngine
 
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         // The sliced/tiled size; in simple mode it is the sprite's own size.
         public Vector2 size
@@ -110,7 +81,6 @@ namespace UnityEngine
             get => drawMode == SpriteDrawMode.Simple && sprite != null ? (Vector2)sprite.bounds.size : m_size;
             set => m_size = value;
         }
-        internal override Bounds LocalBounds => sprite != null ? sprite.bounds : base.LocalBounds;
     }
 
     public sealed class LineRenderer : Renderer
@@ -127,7 +97,6 @@ namespace UnityEngine
             if (index < 0 || index >= m_positions.Length) throw new ArgumentOutOfRangeException(nameof(index), $"Index out of bounds (index {index}, positionCount {m_positions.Length})");
             m_positions[index] = position;
         }
-        public Vector3 GetPosition(int index) => m_positions[index];
         public void SetPositions(Vector3[] positions) { positionCount = positions.Length; positions.CopyTo(m_positions, 0); }
 
         public float startWidth { get; set; } = 1f;
@@ -138,9 +107,6 @@ namespace UnityEngine
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public void Clear() { }
     }
 
@@ -185,13 +151,6 @@ namespace UnityEngine
             RecalculateBounds();
         }
 
-        public void Clear() => Clear(true);
-        public void Clear(bool keepVertexLayout)
-        {
-            m_vertices = new Vector3[0]; m_normals = new Vector3[0]; m_uv = new Vector2[0]; m_colors = new Color[0]; m_triangles = new int[0];
-            bounds = default;
-        }
-
         public void RecalculateBounds()
         {
             if (m_vertices.Length == 0) { bounds = default; return; }
@@ -221,7 +180,6 @@ namespace UnityEngine
     public struct CombineInstance
     {
         public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
     }
 

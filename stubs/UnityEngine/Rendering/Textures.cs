@@ -3,13 +3,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Shadowmap, RGB565, ARGB4444, ARGB1555, Default, ARGB2101010, DefaultHDR, ARGB64, ARGBFloat, RGFloat, RGHalf, RFloat, RHalf, R8 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444, RGB24, RGBA32, ARGB32, RGB565 = 7, R16 = 9, DXT1, DXT5 = 12, RGBA4444, BGRA32, ETC_RGB4 = 34, ASTC_4x4 = 48, ETC2_RGBA8 = 47 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum RenderTextureFormat { ARGB32 }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft = 3, MiddleCenter }
 
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderTextureReadWrite { sRGB = 2 }
 
     public class Texture : Object
     {
@@ -18,11 +16,6 @@ namespace UnityEngine
 
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0, height > 0 ? 1f / height : 0);
 
         // The texel store, rows from the bottom as in Unity; an instantiated copy takes its own store on first use.
         internal Color32[] Pixels
@@ -54,25 +47,15 @@ namespace UnityEngine
             this.height = height;
             format = textureFormat;
         }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
         public TextureFormat format { get; private set; }
-        public bool isReadable => true;
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); Array.Fill(t.Pixels, (Color32)c); return t; }
 
         public Color GetPixel(int x, int y) => Pixels.Length == 0 ? Color.clear : (Color)Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = color; }
-        public Color[] GetPixels() => Array.ConvertAll(Pixels, c => (Color)c);
-        public void SetPixels(Color[] colors) { var px = Pixels; for (int i = 0; i < px.Length && i < colors.Length; i++) px[i] = colors[i]; }
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
-        public void SetPixels32(Color32[] colors) { var px = Pixels; for (int i = 0; i < px.Length && i < colors.Length; i++) px[i] = colors[i]; }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
         public bool Reinitialize(int width, int height) { this.width = width; this.height = height; Pixels = new Color32[width * height]; return true; }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
 
         // Copies from the active render texture (the screen, when none is active, draws nothing: black).
         public void ReadPixels(Rect source, int destX, int destY) => ReadPixels(source, destX, destY, true);
@@ -92,7 +75,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
@@ -100,17 +82,12 @@ namespace UnityEngine
             this.depth = depth;
             this.format = format;
         }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public bool IsCreated() => m_created;
-        bool m_created;
-        public bool Create() => m_created = true;
-        public void Release() => m_created = false;
+        public bool Create() => true;
+        public void Release() { }
         public static RenderTexture active { get; set; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) => new RenderTexture(width, height, depthBuffer, format);
         public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
     }
@@ -122,10 +99,8 @@ namespace UnityEngine
         public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
         // Around the pivot, in world units.
         public Bounds bounds => new Bounds(new Vector3((rect.width * 0.5f - pivot.x) / pixelsPerUnit, (rect.height * 0.5f - pivot.y) / pixelsPerUnit, 0), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
-        public bool packed => false;
 
         // The full-rect mesh's texture coordinates: top-left, top-right, bottom-left, bottom-right.
         public Vector2[] uv
@@ -142,30 +117,17 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
             => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
-        {
-            var s = Create(texture, rect, pivot, pixelsPerUnit);
-            s.border = border;
-            return s;
-        }
     }
-
-    public enum SpriteMeshType { FullRect, Tight }
 
     public sealed class Font : Object
     {
         public Font() { }
         public Font(string name) => this.name = name;
         public int fontSize { get; set; } = 16;
-        public bool dynamic => true;
-        public string[] fontNames { get; set; } = new string[0];
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
-        public static string[] GetOSInstalledFontNames() => new string[0];
-        public bool HasCharacter(char c) => true;
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
 
         // No glyphs are rasterized: a wide (CJK, full-width) character advances by the size, others by a little over half of it.
-        public bool GetCharacterInfo(char ch, out CharacterInfo info) => GetCharacterInfo(ch, out info, 0, FontStyle.Normal);
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) => GetCharacterInfo(ch, out info, size, FontStyle.Normal);
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
         {
@@ -186,5 +148,5 @@ namespace UnityEngine
         public int glyphHeight { get; set; }
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold, BoldAndItalic = 3 }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
         public void SetAlpha(float alpha) => m_Color.a = alpha;
-        public float GetAlpha() => m_Color.a;
     }
 }
 
@@ -22,7 +21,6 @@ namespace UnityEngine.UI
         Transform transform { get; }
         void LayoutComplete();
         void GraphicUpdateComplete();
-        bool IsDestroyed();
     }
 
     public interface IClippable

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI value controls (Slider, Scrollbar, ScrollRect, InputField, Dropdown): they hold and clamp their values and raise their change events; nothing is drawn.
+// Stand-in for Unity's UI value controls (Slider, ScrollRect, InputField, Dropdown): they hold and clamp their values and raise their change events; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -17,14 +17,9 @@ namespace UnityEngine.UI
         [SerializeField] float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         float ClampValue(float input)
         {
@@ -38,41 +33,6 @@ namespace UnityEngine.UI
             if (m_Value == newValue) return;
             m_Value = newValue;
             if (sendCallback) m_OnValueChanged.Invoke(newValue);
-        }
-    }
-
-    public class Scrollbar : Selectable
-    {
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
-
-        [SerializeField] float m_Value;
-        [SerializeField] float m_Size = 0.2f;
-        [SerializeField] int m_NumberOfSteps;
-        [SerializeField] ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public int numberOfSteps { get => m_NumberOfSteps; set { m_NumberOfSteps = value; Set(m_Value, true); } }
-
-        public float value
-        {
-            get
-            {
-                float v = m_Value;
-                if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
-                return v;
-            }
-            set => Set(value, true);
-        }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        void Set(float input, bool sendCallback)
-        {
-            float old = value;
-            m_Value = Mathf.Clamp01(input);
-            if (old == value) return;
-            if (sendCallback) m_OnValueChanged.Invoke(value);
         }
     }
 
@@ -96,7 +56,6 @@ namespace UnityEngine.UI
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public float scrollSensitivity { get; set; } = 1f;
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         RectTransform viewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
 
         // The view's and the content's rects, both in the view's local space.
@@ -292,9 +251,7 @@ namespace UnityEngine.UI
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public RectTransform template { get => m_Template; set => m_Template = value; }
-        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options; set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         // Kept within the options; a change shows the new caption and raises onValueChanged.
         public int value

@@ -72,8 +72,6 @@ namespace UnityEngine.UI
         }
 
         // The tint lands on the renderer at once (no tween); the graphic's own color is left as set.
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true);
-
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB)
         {
             var c = canvasRenderer.GetColor();
@@ -82,7 +80,7 @@ namespace UnityEngine.UI
         public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
     }
 
-    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
+    public enum CanvasUpdate { PreRender = 3 }
 
     public abstract class MaskableGraphic : Graphic, IClippable
     {
@@ -94,7 +92,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic, ILayoutElement
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple }
 
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1f;
@@ -107,14 +105,10 @@ namespace UnityEngine.UI
         public bool useSpriteMesh { get; set; }
         public override Texture mainTexture => m_Sprite?.texture;
 
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth => 0;
         public virtual float preferredWidth => m_Sprite != null ? m_Sprite.rect.width : 0;
-        public virtual float flexibleWidth => -1;
         public virtual float minHeight => 0;
         public virtual float preferredHeight => m_Sprite != null ? m_Sprite.rect.height : 0;
-        public virtual float flexibleHeight => -1;
         public virtual int layoutPriority => 0;
 
         public override void SetNativeSize()

@@ -7,14 +7,10 @@ namespace UnityEngine.UI
 {
     public interface ILayoutElement
     {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
         float minWidth { get; }
         float preferredWidth { get; }
-        float flexibleWidth { get; }
         float minHeight { get; }
         float preferredHeight { get; }
-        float flexibleHeight { get; }
         int layoutPriority { get; }
     }
 
@@ -54,17 +50,14 @@ namespace UnityEngine.UI
 
         public virtual float minWidth => padding.horizontal;
         public virtual float preferredWidth => padding.horizontal;
-        public virtual float flexibleWidth => -1;
         public virtual float minHeight => padding.vertical;
         public virtual float preferredHeight => padding.vertical;
-        public virtual float flexibleHeight => -1;
         public virtual int layoutPriority => 0;
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
         public bool childForceExpandHeight { get; set; } = true;
     }
 
@@ -73,9 +66,9 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-        public enum Axis { Horizontal, Vertical }
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public enum Corner { }
+        public enum Axis { }
+        public enum Constraint { Flexible, FixedRowCount = 2 }
 
         public Corner startCorner { get; set; }
         public Axis startAxis { get; set; }
@@ -88,7 +81,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, PreferredSize = 2 }
         public FitMode horizontalFit { get; set; }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
@@ -97,8 +90,8 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+        public enum ScaleMode { ScaleWithScreenSize = 1 }
+        public enum ScreenMatchMode { Expand = 1 }
 
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
@@ -109,7 +102,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class AspectRatioFitter : UIBehaviour
     {
-        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+        public enum AspectMode { WidthControlsHeight = 1, EnvelopeParent = 4 }
         public AspectMode aspectMode { get; set; }
         public float aspectRatio { get; set; } = 1f;
     }

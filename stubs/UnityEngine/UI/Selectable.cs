@@ -9,7 +9,7 @@ namespace UnityEngine.UI
 {
     public struct Navigation
     {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        [Flags] public enum Mode { None = 0, Automatic = 3 }
 
         public Mode mode { get; set; }
 

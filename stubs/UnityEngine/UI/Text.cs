@@ -134,7 +134,7 @@ namespace UnityEngine
 namespace UnityEngine.UI
 {
     public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
+    public enum VerticalWrapMode { Overflow = 1 }
 
     public class Text : MaskableGraphic, ILayoutElement
     {
@@ -191,11 +191,8 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
         public virtual float minWidth => 0;
         public virtual float preferredWidth => cachedTextGeneratorForLayout.GetPreferredWidth(m_Text, GetGenerationSettings(Vector2.zero)) / pixelsPerUnit;
-        public virtual float flexibleWidth => -1;
         public virtual float minHeight => 0;
         public virtual float preferredHeight
         {
@@ -205,7 +202,6 @@ namespace UnityEngine.UI
                 return cachedTextGeneratorForLayout.GetPreferredHeight(m_Text, GetGenerationSettings(new Vector2(width, 0))) / pixelsPerUnit;
             }
         }
-        public virtual float flexibleHeight => -1;
         public virtual int layoutPriority => 0;
     }
 }

@@ -1,12 +1,8 @@
 // Stand-in for Unity's UnityEngine.Video: a clip "plays" for its length on the frame clock, then raises loopPointReached.
-using System;
-
 namespace UnityEngine.Video
 {
-    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
-    public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
-    public enum VideoSource { VideoClip, Url }
-    public enum VideoAspectRatio { NoScaling, FitVertically, FitHorizontally, FitInside, FitOutside, Stretch }
+    public enum VideoRenderMode { RenderTexture = 2 }
+    public enum VideoAudioOutputMode { Direct = 2 }
 
     public sealed class VideoClip : Object
     {
@@ -14,54 +10,37 @@ namespace UnityEngine.Video
         [SerializeField] uint m_width;
         [SerializeField] uint m_height;
         [SerializeField] double m_frameRate = 30;
-        [SerializeField] string m_originalPath = "";
 
         public double length => m_length;
         public uint width => m_width;
         public uint height => m_height;
-        public double frameRate => m_frameRate;
-        public ulong frameCount => (ulong)(m_length * m_frameRate);
-        public string originalPath => m_originalPath;
     }
 
     public sealed class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
-        public delegate void ErrorEventHandler(VideoPlayer source, string message);
-        public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
 
         public event EventHandler prepareCompleted;
         public event EventHandler loopPointReached;
         public event EventHandler started;
-        public event ErrorEventHandler errorReceived;
 
         float m_audioVolume = 1f;
 
         public VideoClip clip { get; set; }
         public string url { get; set; }
-        public VideoSource source { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool isLooping { get; set; }
-        public bool waitForFirstFrame { get; set; } = true;
-        public bool skipOnDrop { get; set; } = true;
         public VideoRenderMode renderMode { get; set; }
         public VideoAudioOutputMode audioOutputMode { get; set; }
-        public VideoAspectRatio aspectRatio { get; set; }
         public RenderTexture targetTexture { get; set; }
-        public Camera targetCamera { get; set; }
         public float playbackSpeed { get; set; } = 1f;
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
         public double time { get; set; }
         public double length => clip != null ? clip.length : 0;
-        public long frame => clip != null ? (long)(time * clip.frameRate) : 0;
-        public ulong frameCount => clip?.frameCount ?? 0;
-        public Texture texture => targetTexture;
 
         public void SetDirectAudioVolume(ushort trackIndex, float volume) => m_audioVolume = volume;
-        public float GetDirectAudioVolume(ushort trackIndex) => m_audioVolume;
-        public void SetDirectAudioMute(ushort trackIndex, bool mute) { }
 
         // Preparing takes one frame; playing advances time by the frame clock and ends at the clip's length.
         public void Prepare()
