@@ -15,6 +15,12 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
         public Camera worldCamera { get; set; }
         public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+        // A root overlay canvas sits at the screen's centre, so its world space is screen pixels, as in Unity.
+        void OnEnable()
+        {
+            if (transform.parent == null) transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        }
+
         public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
     }
 
