@@ -52,7 +52,7 @@ public static class Launcher
         foreach (var zone in net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
             foreach (var u in (zone.netGateUrls ?? new System.Collections.Generic.List<string>()).Append(zone.idVerifyUrl).Append(zone.logServerUrl))
                 if (Uri.TryCreate(u, UriKind.Absolute, out var uri)) gamePorts.Add(uri.Port);
-        foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port));
+        foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)) });
         foreach (var server in servers) server.Start();
         return servers.ToArray();
     }

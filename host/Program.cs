@@ -1,4 +1,5 @@
-// Runs the launcher until the game's first scene is loaded and has run for a while, or the app quits.
+// Runs the launcher until the game's first scene is loaded and has run for a while, or the app quits; then takes the
+// player's taps from standard input, a line at a time (TouchScreen), until its end.
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityStandIn;
@@ -11,7 +12,8 @@ public static class Program
         var servers = Launcher.StartServers();
         Launcher.Boot();
         bool loaded = Player.RunUntil(() => SceneManager.GetActiveScene().name == "loadingScene" || Application.HasQuit, 20000);
-        if (loaded && !Application.HasQuit) Player.RunFrames(frames);
+        if (loaded && !Application.HasQuit) TouchScreen.Wait(frames);
+        for (string line; loaded && !Application.HasQuit && (line = System.Console.ReadLine()) != null;) TouchScreen.Run(line);
         Debug.Log($"[host] stopped in scene '{SceneManager.GetActiveScene().name}' at frame {Time.frameCount}, HotUpdateContext.IsReady={HotUpdateContext.IsReady}");
         foreach (var server in servers) server.Dispose();
         return loaded ? 0 : 1;

@@ -30,8 +30,10 @@ namespace StandInServers
         readonly Dictionary<string, Account> m_sessions = new Dictionary<string, Account>();
         int m_nextRole = 100001;
 
-        // The comma list that /ip/gameDataStatus answers (versions or channels whose features the gate switches).
-        public string GameStatus { get; set; } = "";
+        // The game's editions (versionType names) and those of them that must sign in: /ip/gameDataStatus lists the
+        // others, which the game lets play as guests. By default none must sign in.
+        public string[] Editions { get; set; } = Array.Empty<string>();
+        public HashSet<string> SignInEditions { get; } = new HashSet<string>();
         public string ServerName { get; set; } = "s1";
 
         public GameServer(int port = 0) : base(port)
@@ -41,7 +43,7 @@ namespace StandInServers
             Route("PUT", "/ip/getMaintainMsg", _ => Answer(Success, ""));
             Route("PUT", "/ip/surls", _ => Answer(Success, ServerList()));
             Route("PUT", "/ip/surls2", _ => Answer(Success, ServerList()));
-            Route("PUT", "/ip/gameDataStatus", _ => Answer(Success, GameStatus));
+            Route("PUT", "/ip/gameDataStatus", _ => Answer(Success, string.Join(",", Editions.Where(e => !SignInEditions.Contains(e)))));
             Route("PUT", "/idverify/getConfig", _ => Answer(Success, "false"));
             Route("PUT", "/game/login/getTime", _ => Answer(Success, Now()));
 
@@ -145,7 +147,7 @@ namespace StandInServers
         {
             int order = Order(f);
             if (!a.Roles.TryGetValue(order, out var role))
-                a.Roles[order] = role = new Role { Id = m_nextRole++, Order = order, DeviceId = a.DeviceId, CreateTime = Now() };
+                a.Roles[order] = role = new Role { Id = m_nextRole++, Order = order, CreateTime = Now() };
             return role;
         }
 

@@ -329,7 +329,7 @@ namespace UnityEngine
                 case null: return null;
                 case Object o: return Map(o);
                 case string _: return v;
-                case Events.UnityEventBase ev: return ev.CloneWithoutRuntimeListeners();
+                case Events.UnityEventBase ev: return ev.CloneWithoutRuntimeListeners(Map);
             }
             var t = v.GetType();
             if (t.IsPrimitive || t.IsEnum) return v;

@@ -7,6 +7,7 @@ using JalmeDex;
 using SDG.Int;
 using Season;
 using UnityEngine;
+using UnityStandIn;
 using Xunit;
 
 public static class SeasonRun
@@ -17,6 +18,19 @@ public static class SeasonRun
     {
         Frames.Fresh();
         GameAssets.Open();
+        SyncClock();
+    }
+
+    // The game's clock is the server's, synced as loading does it.
+    static void SyncClock()
+    {
+        if (Game_SaveLoad.rIsSyncServerTimeOk) return;
+        using var server = new StandInServers.GameServer();
+        server.Start();
+        DataNet.DataNetManager.SetServerUrl(server.BaseUrl);
+        bool done = false;
+        Game_SaveLoad.syncServerTime(() => done = true, () => done = true);
+        Xunit.Assert.True(Player.RunUntil(() => done, 20000) && Game_SaveLoad.rIsSyncServerTimeOk);
     }
 
     // Another account on the same device: its id is the key every season save is written under.

@@ -1,0 +1,98 @@
+// The player's hand and the display: a finger on an object at a path, text typed into an input field, and the
+// screen as a list of the active objects under a Canvas. Unity reads these from the device; here they come
+// from the host's standard input (or a test).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandIn;
+
+public static class TouchScreen
+{
+    public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+    // The active object at the path; of several, the one made last (drawn on top).
+    public static GameObject Find(string path)
+        => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => PathOf(t) == path).Select(t => t.gameObject).LastOrDefault();
+
+    static GameObject HandlerOf<T>(GameObject go) where T : IEventSystemHandler
+    {
+        for (var t = go.transform; t != null; t = t.parent)
+            if (t.GetComponents<Component>().Any(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled))) return t.gameObject;
+        return null;
+    }
+
+    // Pointer down, up and click, each to the first object up the hierarchy that takes it, as the input module sends them.
+    public static bool Tap(string path)
+    {
+        var go = Find(path);
+        if (go == null) { Debug.LogWarning($"[screen] nothing active at {path}"); return false; }
+        var data = new PointerEventData(EventSystem.current) { position = Vector2.zero, pointerEnter = go };
+        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerEnterHandler);
+        var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+        var click = HandlerOf<IPointerClickHandler>(go);
+        ExecuteEvents.Execute(pressed ?? click, data, ExecuteEvents.pointerUpHandler);
+        if (click != null) ExecuteEvents.Execute(click, data, ExecuteEvents.pointerClickHandler);
+        ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerExitHandler);
+        return pressed != null || click != null;
+    }
+
+    // The text typed into the input field at the path, ending the edit.
+    public static bool Type(string path, string text)
+    {
+        var field = Find(path)?.GetComponent<InputField>();
+        if (field == null) { Debug.LogWarning($"[screen] no input field active at {path}"); return false; }
+        field.ActivateInputField();
+        field.text = text;
+        field.DeactivateInputField();
+        return true;
+    }
+
+    // Each active object under a Canvas, by path, with its text and whether it takes taps.
+    public static string Show()
+    {
+        var sb = new StringBuilder();
+        foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
+        {
+            if (t.GetComponentInParent<Canvas>() == null) continue;
+            sb.Append(PathOf(t));
+            var text = t.GetComponent<Text>();
+            if (text != null && text.enabled && !string.IsNullOrEmpty(text.text)) sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+            var input = t.GetComponent<InputField>();
+            if (input != null) sb.Append(" [input]");
+            else if (HandlerOf<IPointerClickHandler>(t.gameObject) == t.gameObject || t.GetComponents<Component>().Any(c => c is IPointerDownHandler && !(c is Selectable)))
+                sb.Append(" [button]");
+            sb.AppendLine();
+        }
+        return sb.ToString();
+    }
+
+    // One line of the host's input; false at an unknown command.
+    public static bool Run(string line)
+    {
+        var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return true;
+        switch (words[0])
+        {
+            case "tap" when words.Length > 1: Tap(line.Trim().Substring(4).Trim()); break;
+            case "type" when words.Length > 2: Type(words[1], words[2]); break;
+            case "wait": Wait(words.Length > 1 && int.TryParse(words[1], out var n) ? n : 1); break;
+            case "screen": Console.Write(Show()); break;
+            default: Console.WriteLine($"[screen] unknown: {line}"); return false;
+        }
+        return true;
+    }
+
+    // n frames, giving real background work (HTTP) wall-clock time as it goes.
+    public static void Wait(int frames)
+    {
+        for (int i = 0; i < frames && !Application.HasQuit; i++)
+        {
+            Player.Step();
+            for (int ms = 0; ms < 10000 && Player.HasWaitingWork(); ms++) System.Threading.Thread.Sleep(1);
+        }
+    }
+}
