@@ -12,33 +12,44 @@ public static class Launcher
         "{\"logoVideoClip\":{\"asset\":\"Assets/Game/HotUpdate/Logo.asset\"}," +
         "\"beforePatchMessageBoxPrefab\":{\"asset\":\"Assets/Game/HotUpdate/BeforePatchMessageBox.prefab\"}}";
 
-    // Scenes are not written: a scene loaded by name gets its root component here.
-    static readonly (string scene, string component)[] SceneRoots =
+    // Scenes are not written: a scene loaded by name gets its objects here, in order, each with its components and the
+    // values the scene gives their fields: the root component, and the objects the code finds and never makes.
+    // main: the state players start in (GameState_Title is a test screen that no path reaches), and the camera's chase state.
+    const string MainFields = "{\"_startGameState\":{\"asset\":\"Assets/Game/AssetsBundle/GameResource/GameState_Battle.prefab\"}}";
+    const string CamMgrFields = "{\"_defCamState\":[{\"_tag\":\"normal\",\"_chaseDis\":20}]}";
+    static readonly (string scene, string obj, (string type, string fields)[] components)[] SceneRoots =
     {
-        ("loadingScene", "JalmeDex.loadingManager"),
+        ("loadingScene", "loadingManager", new[] { ("JalmeDex.loadingManager", (string)null) }),
+        ("main", "Main Camera", new[] { ("UnityEngine.Camera", null), ("JalmeDex.Game_CamMgr", CamMgrFields) }),
+        ("main", "Directional Light", new[] { ("UnityEngine.Light", (string)null), ("JalmeDex.Game_LightMgr", null) }),
+        ("main", "EventSystem", new[] { ("UnityEngine.EventSystems.EventSystem", (string)null) }),
+        ("main", "Main", new[] { ("Main", MainFields) }),
     };
 
     public static HotUpdateManager Boot()
     {
-        foreach (var (scene, component) in SceneRoots)
+        foreach (var scene in SceneRoots.GroupBy(r => r.scene))
         {
-            var name = component;
-            Player.RegisterScene(scene, s =>
+            Player.RegisterScene(scene.Key, s =>
             {
-                var type = typeof(HotUpdateManager).Assembly.GetType(name);
-                if (type == null)
+                foreach (var (_, obj, components) in scene)
                 {
-                    Debug.LogWarning($"[host] {name} is not in the build yet: the run ends at the load of {s.name}");
-                    return;
+                    var types = components.Select(c => (typeof(HotUpdateManager).Assembly.GetType(c.type) ?? typeof(Camera).Assembly.GetType(c.type), c.fields)).ToArray();
+                    if (types.Any(t => t.Item1 == null))
+                    {
+                        Debug.LogWarning($"[host] {obj} is not in the build yet: the run ends at the load of {s.name}");
+                        return;
+                    }
+                    Player.CreateSceneObject(obj, types);
                 }
-                Player.CreateSceneObject(name.Substring(name.LastIndexOf('.') + 1), type);
             });
         }
         return (HotUpdateManager)Player.CreateSceneObject("HotUpdateManager", typeof(HotUpdateManager), HotUpdateManagerFields);
     }
 
     // The servers' stand-ins, on the ports that the settings name: the account server (VersionConfigs), the
-    // SDK's server (FENNERA_Settings) and the game's own servers (DataNetConfig's zones: gate, real-name, log).
+    // SDK's server (FENNERA_Settings), the game's own servers (DataNetConfig's zones: gate, real-name, log) and its
+    // hot-update file server (the zones' hotUpdateUrls).
     public static StandInServers.StandInServer[] StartServers()
     {
         var servers = new System.Collections.Generic.List<StandInServers.StandInServer>();
@@ -53,6 +64,9 @@ public static class Launcher
             foreach (var u in (zone.netGateUrls ?? new System.Collections.Generic.List<string>()).Append(zone.idVerifyUrl).Append(zone.logServerUrl))
                 if (Uri.TryCreate(u, UriKind.Absolute, out var uri)) gamePorts.Add(uri.Port);
         foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)) });
+        foreach (var port in (net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
+                     .SelectMany(z => z.hotUpdateUrls ?? new System.Collections.Generic.List<string>()).Select(u => new Uri(u).Port).Distinct())
+            servers.Add(new StandInServers.FileServer(port: port));
         foreach (var server in servers) server.Start();
         return servers.ToArray();
     }

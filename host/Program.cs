@@ -9,6 +9,7 @@ public static class Program
     public static int Main(string[] args)
     {
         int frames = args.Length > 0 && int.TryParse(args[0], out var n) ? n : 600;
+        Player.RealTime = true;
         var servers = Launcher.StartServers();
         Launcher.Boot();
         bool loaded = Player.RunUntil(() => SceneManager.GetActiveScene().name == "loadingScene" || Application.HasQuit, 20000);

@@ -1,4 +1,4 @@
-// Stand-in for the game's own servers (gate, real-name config, game server): gate lists, time, sign-in sessions, role slots and their saves, answered from what they are sent.
+// Stand-in for the game's own servers (gate, real-name config, game, login and log servers): gate lists, time, sign-in sessions, global accounts with their bound e-mail and third-party accounts, role slots with their saves and season data, clubs and gangs that nobody has joined, logs; answered from what they are sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,21 +13,48 @@ namespace StandInServers
         sealed class Role
         {
             public int Id, Order;
-            public string UserName = "", Info = "", DeviceId = "", CreateTime, SaveTime = "", Data = "";
+            public string UserName = "", Info = "", DeviceId = "", CreateTime, SaveTime = "", Data = "", ArenaMap = "";
+            public int ArenaScore;
+            public readonly Dictionary<int, Season> Seasons = new Dictionary<int, Season>();
+            public bool ArenaBan, SeasonBan;
+        }
+
+        sealed class Season
+        {
+            public int Score;
+            public string Data = "", Tag = "";
+            public string Ban; // the reason sent with the season's ban
         }
 
         sealed class Account
         {
-            public string Name, PKey, DeviceId;
+            public string Name, PKey, DeviceId, Global;
             public readonly Dictionary<int, Role> Roles = new Dictionary<int, Role>();
             public string Info = "";
+            public string Ban; // the reason the game sent when it banned the account
         }
 
-        const int Success = 0, NoLogin = 3;
+        // An account of the login server's global account: an e-mail (system) account has a password and no platform.
+        sealed class Bind
+        {
+            public string Name, Password, Platform, Data;
+        }
+
+        sealed class GlobalAccount
+        {
+            public string Id;
+            public readonly List<Bind> Binds = new List<Bind>();
+        }
+
+        const int AccountBan = 8;
+        const int Success = 0, Failed = 1, NoLogin = 3, AccountExists = 4, AccountNotExist = 5, PasswordError = 6, AccountHasBind = 5001, GangNotEntered = 10005;
 
         readonly object m_lock = new object();
         readonly Dictionary<string, Account> m_accounts = new Dictionary<string, Account>();
         readonly Dictionary<string, Account> m_sessions = new Dictionary<string, Account>();
+        readonly Dictionary<string, GlobalAccount> m_globals = new Dictionary<string, GlobalAccount>();
+        readonly Dictionary<string, GlobalAccount> m_tokens = new Dictionary<string, GlobalAccount>();
+        readonly List<Dictionary<string, string>> m_logs = new List<Dictionary<string, string>>();
         int m_nextRole = 100001;
 
         // The game's editions (versionType names) and those of them that must sign in: /ip/gameDataStatus lists the
@@ -35,6 +62,14 @@ namespace StandInServers
         public string[] Editions { get; set; } = Array.Empty<string>();
         public HashSet<string> SignInEditions { get; } = new HashSet<string>();
         public string ServerName { get; set; } = "s1";
+        // The current season (whatever number the game asks for) runs three months from this day.
+        public DateTime SeasonBegin { get; set; } = DateTime.Today.AddDays(1 - DateTime.Today.Day);
+
+        // The log server's entries (/log/addLognew), each its form fields.
+        public List<Dictionary<string, string>> Logs
+        {
+            get { lock (m_lock) return m_logs.ToList(); }
+        }
 
         public GameServer(int port = 0) : base(port)
         {
@@ -46,6 +81,7 @@ namespace StandInServers
             Route("PUT", "/ip/gameDataStatus", _ => Answer(Success, string.Join(",", Editions.Where(e => !SignInEditions.Contains(e)))));
             Route("PUT", "/idverify/getConfig", _ => Answer(Success, "false"));
             Route("PUT", "/game/login/getTime", _ => Answer(Success, Now()));
+            Route("PUT", "/log/addLognew", r => Locked(r, f => { m_logs.Add(f); return Answer(Success, ""); }));
 
             // Sign-in: one account per account name; a new one when the name is empty or unknown.
             Route("PUT", "/game/login/loginN", Login);
@@ -53,8 +89,63 @@ namespace StandInServers
             Route("PUT", "/game/login/newHeartBeat", r => Answer(SessionOf(r) == null ? NoLogin : Success, ""));
             Route("PUT", "/game/gameUser/logout", Logout);
 
+            // Login server: global accounts and the e-mail and third-party accounts bound to them.
+            Route("PUT", "/account/createSystem", r => Locked(r, f => CreateGlobal(new Bind { Name = Field(f, "accountName"), Password = Field(f, "password") })));
+            Route("PUT", "/account/createThirdAccount", r => Locked(r, f => CreateGlobal(new Bind { Name = Field(f, "accountName"), Platform = Field(f, "platform") })));
+            Route("PUT", "/account/bindSystem", r => Locked(r, f => AddBind(Field(f, "account"), new Bind { Name = Field(f, "systemAccount"), Password = Field(f, "password") })));
+            Route("PUT", "/account/bindThird", r => Locked(r, f => AddBind(Field(f, "account"), new Bind { Name = Field(f, "thirdAccount"), Platform = Field(f, "platform") })));
+            Route("PUT", "/account/systemLogin", r => Locked(r, f => GlobalLogin(Field(f, "accountName"), null, Field(f, "password"))));
+            Route("PUT", "/account/thirdLogin", r => Locked(r, f => GlobalLogin(Field(f, "accountName"), Field(f, "platform"), null)));
+            Route("PUT", "/account/getBindList", r => Locked(r, f => m_globals.TryGetValue(Field(f, "account"), out var g)
+                ? Answer(Success, "{\"list\":[" + string.Join(",", g.Binds.Select(b => "{\"accountName\":" + Str(b.Name) +
+                    (b.Platform == null ? ",\"password\":" + Str(b.Password) : ",\"platform\":" + Str(b.Platform)) + "}")) + "]}")
+                : Answer(AccountNotExist, "")));
+            Route("PUT", "/account/systemChangePassword", r => Locked(r, f =>
+            {
+                var b = Find(Field(f, "account"), null).Bind;
+                if (b == null) return Answer(AccountNotExist, "");
+                if (b.Password != Field(f, "oldPassword")) return Answer(PasswordError, "");
+                b.Password = Field(f, "newPassword");
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/account/findPassword", r => Locked(r, f => Answer(Find(Field(f, "accountName"), null).Bind == null ? AccountNotExist : Success, "")));
+            Route("PUT", "/account/uploadData", r => Locked(r, f =>
+            {
+                var b = Find(Field(f, "thirdAccount"), Field(f, "platform")).Bind;
+                if (b == null) return Answer(AccountNotExist, "");
+                b.Data = Field(f, "agentData");
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/account/delThirdAccount", r => Locked(r, f =>
+            {
+                var (g, b) = Find(Field(f, "accountName"), Field(f, "platform"));
+                return Answer(g != null && g.Binds.Remove(b) ? Success : AccountNotExist, "");
+            }));
+            Route("PUT", "/account/delAllBind", r => Locked(r, f =>
+            {
+                if (!m_globals.Remove(Field(f, "account"), out var g)) return Answer(AccountNotExist, "");
+                foreach (var a in m_accounts.Values.Where(a => a.Global == g.Id)) a.Global = null;
+                return Answer(Success, "");
+            }));
+            // A migration request waits for a review that never happens here.
+            Route("PUT", "/account/accountMigrate", r => Locked(r, f => Answer(m_globals.ContainsKey(Field(f, "accountName")) ? Success : AccountNotExist, "")));
+            Route("PUT", "/account/queryAccountMigrate", r => Locked(r, f => Answer(m_globals.ContainsKey(Field(f, "accountName")) ? Success : AccountNotExist, "{\"migrated\":false}")));
+
+            // Game server side of a global account: its game account (one per global account), made at its first sign-in.
+            Route("PUT", "/game/login/bindAccount", r => Locked(r, f =>
+            {
+                if (!m_accounts.TryGetValue(Field(f, "account"), out var a) || !m_globals.ContainsKey(Field(f, "globalAccount"))) return Answer(AccountNotExist, "");
+                if (a.Global != null) return Answer(AccountHasBind, "");
+                a.Global = Field(f, "globalAccount");
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/login/globalAccountLogin", r => Locked(r, f =>
+                TokenAccount(f) is Account a ? SignIn(a, Field(f, "deviceId")) : Answer(Failed, "")));
+            Route("PUT", "/game/login/globalAccountGetUserList", r => Locked(r, f =>
+                TokenAccount(f) is Account a ? Answer(Success, RoleList(a)) : Answer(Failed, "")));
+
             // Role slots of the signed-in account.
-            Route("PUT", "/game/gameUser/list", r => WithAccount(r, (a, f) => Answer(Success, "{\"list\":[" + string.Join(",", a.Roles.Values.OrderBy(x => x.Order).Select(RoleJson)) + "]}")));
+            Route("PUT", "/game/gameUser/list", r => WithAccount(r, (a, f) => Answer(Success, RoleList(a))));
             Route("PUT", "/game/gameUser/getInfoByOrder", r => WithAccount(r, (a, f) => Answer(Success, RoleJson(RoleOf(a, f)))));
             Route("PUT", "/game/gameUser/saveInfo", r => WithAccount(r, (a, f) =>
             {
@@ -88,6 +179,62 @@ namespace StandInServers
                 a.Info = Field(f, "data");
                 return Answer(Success, "");
             }));
+
+            // Seasons: the role's data of each season number, and the current season.
+            Route("PUT", "/game/season/getAllData", r => WithAccount(r, (a, f) =>
+            {
+                var role = RoleOf(a, f);
+                var s = SeasonOf(role, f);
+                return Answer(Success, "{\"userId\":" + role.Id + ",\"seasonNum\":" + Field(f, "seasonNum") + ",\"score\":" + s.Score +
+                                       ",\"data\":" + Str(s.Data) + ",\"ban\":" + (s.Ban != null || role.SeasonBan ? "true" : "false") + ",\"tag\":" + Str(s.Tag) + "}");
+            }));
+            foreach (var path in new[] { "/game/season/setAllData", "/game/season/setData" })
+                Route("PUT", path, r => WithAccount(r, (a, f) =>
+                {
+                    var s = SeasonOf(RoleOf(a, f), f);
+                    s.Data = Field(f, "data");
+                    if (f.ContainsKey("score")) s.Score = int.Parse(Field(f, "score"));
+                    if (f.ContainsKey("tag")) s.Tag = Field(f, "tag");
+                    return Answer(Success, "");
+                }));
+            Route("PUT", "/game/season/getSeasonInfo", r => WithAccount(r, (a, f) => Answer(Success,
+                "{\"num\":" + Field(f, "seasonNum") + ",\"beginTime\":" + Str(Time(SeasonBegin)) + ",\"endTime\":" + Str(Time(SeasonBegin.AddMonths(3))) +
+                ",\"nowTime\":" + Str(Now()) + ",\"data\":\"\"}")));
+            // A role made since the season began is new in it.
+            Route("PUT", "/game/season/isNewPlayer", r => WithAccount(r, (a, f) =>
+                Answer(Success, DateTime.Parse(RoleOf(a, f).CreateTime, CultureInfo.InvariantCulture) >= SeasonBegin ? "true" : "false")));
+
+            // Bans that the game reports: an account so banned is refused at its next sign-in (8); a role's arena and season bans.
+            Route("PUT", "/game/login/banAccount", r => WithAccount(r, (a, f) => { a.Ban = Field(f, "description"); return Answer(Success, ""); }));
+            Route("PUT", "/game/arena/setBan", r => WithAccount(r, (a, f) => { RoleOf(a, f).ArenaBan = bool.Parse(Field(f, "ban")); return Answer(Success, ""); }));
+            Route("PUT", "/game/arena/setArenaAndSeasonBan", r => WithAccount(r, (a, f) =>
+            {
+                var role = RoleOf(a, f);
+                role.ArenaBan = role.SeasonBan = bool.Parse(Field(f, "ban"));
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/season/setBan", r => WithAccount(r, (a, f) => { SeasonOf(RoleOf(a, f), f).Ban = Field(f, "des"); return Answer(Success, ""); }));
+
+            // Arena: the role's score and its map.
+            Route("PUT", "/game/arena/getScore", r => WithAccount(r, (a, f) => Answer(Success, RoleOf(a, f).ArenaScore.ToString(CultureInfo.InvariantCulture))));
+            foreach (var path in new[] { "/game/arena/setLvAndScore", "/game/arena/setAll" })
+                Route("PUT", path, r => WithAccount(r, (a, f) =>
+                {
+                    RoleOf(a, f).ArenaScore = int.Parse(Field(f, "score"));
+                    return Answer(Success, "");
+                }));
+            Route("PUT", "/game/arena/getMatchData", r => WithAccount(r, (a, f) => Answer(Success, RoleOf(a, f).ArenaMap)));
+            Route("PUT", "/game/arena/setMatchData", r => WithAccount(r, (a, f) =>
+            {
+                RoleOf(a, f).ArenaMap = Field(f, "data");
+                return Answer(Success, "");
+            }));
+
+            // Club (team) and gang servers: the player has joined neither.
+            Route("PUT", "/game/login/getClubUrl", r => WithAccount(r, (a, f) => Answer(Success, BaseUrl)));
+            Route("PUT", "/game/club/getClubInfo", r => WithAccount(r, (a, f) => Answer(Success, "{\"memberId\":0,\"status\":0,\"time\":" + Str(Now()) + ",\"clubId\":0}")));
+            Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => Answer(GangNotEntered, "")));
+            Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
         }
 
         // The body and the answer travel with the "bs1" byte transform that the x-p-mode header names (each byte
@@ -114,7 +261,8 @@ namespace StandInServers
             return resp;
         }
 
-        static string Now() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+        static string Now() => Time(DateTime.Now);
+        static string Time(DateTime t) => t.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         static string Str(string s) => JsonSerializer.Serialize(s ?? "");
         static string Field(Dictionary<string, string> f, string key) => f.TryGetValue(key, out var v) ? v : "";
         static int Order(Dictionary<string, string> f) => int.TryParse(Field(f, "order"), out var o) ? o : 0;
@@ -122,7 +270,8 @@ namespace StandInServers
         string ServerList() =>
             "{\"servers\":[{\"id\":1,\"address\":" + Str(BaseUrl) + ",\"cnAlias\":" + Str(ServerName) + ",\"enAlias\":" + Str(ServerName) +
             ",\"areaNum\":1,\"serverName\":" + Str(ServerName) + ",\"status\":0,\"weight\":1,\"serverNum\":\"1\"}],\"areas\":[]," +
-            "\"bestServerName\":" + Str(ServerName) + ",\"nowTime\":\"" + Now() + "\"}";
+            "\"bestServerName\":" + Str(ServerName) + ",\"nowTime\":\"" + Now() + "\",\"loginServerAddress\":" + Str(BaseUrl) +
+            ",\"clubServerAddress\":" + Str(BaseUrl) + ",\"gangServerAddress\":" + Str(BaseUrl) + "}";
 
         Account SessionOf(Request req)
         {
@@ -143,6 +292,12 @@ namespace StandInServers
             lock (m_lock) return handler(account, FormOf(req));
         }
 
+        Response Locked(Request req, Func<Dictionary<string, string>, Response> handler)
+        {
+            var form = FormOf(req);
+            lock (m_lock) return handler(form);
+        }
+
         Role RoleOf(Account a, Dictionary<string, string> f)
         {
             int order = Order(f);
@@ -150,6 +305,15 @@ namespace StandInServers
                 a.Roles[order] = role = new Role { Id = m_nextRole++, Order = order, CreateTime = Now() };
             return role;
         }
+
+        static Season SeasonOf(Role r, Dictionary<string, string> f)
+        {
+            int num = int.Parse(Field(f, "seasonNum"));
+            if (!r.Seasons.TryGetValue(num, out var s)) r.Seasons[num] = s = new Season();
+            return s;
+        }
+
+        string RoleList(Account a) => "{\"list\":[" + string.Join(",", a.Roles.Values.OrderBy(x => x.Order).Select(RoleJson)) + "]}";
 
         string RoleJson(Role r) =>
             "{\"id\":" + r.Id + ",\"globalId\":" + Str(r.Id.ToString()) + ",\"userName\":" + Str(r.UserName) + ",\"userOrder\":" + r.Order +
@@ -167,14 +331,78 @@ namespace StandInServers
                     account = new Account { Name = name, PKey = Guid.NewGuid().ToString("N") };
                     m_accounts[name] = account;
                 }
-                account.DeviceId = Field(f, "deviceId");
-                var session = Guid.NewGuid().ToString("N");
-                m_sessions[session] = account;
-                var token = Guid.NewGuid().ToString("N");
-                string msg = "{\"TK\":" + Str(token) + ",\"AK\":" + Str(account.PKey) + ",\"SK\":" + Str(token.Substring(0, 8)) +
-                             ",\"accountPKey\":" + Str(account.PKey) + ",\"accountName\":" + Str(account.Name) + "}";
-                return Answer(Success, msg, session);
+                return SignIn(account, Field(f, "deviceId"));
             }
+        }
+
+        Response SignIn(Account account, string deviceId)
+        {
+            if (account.Ban != null) return Answer(AccountBan, "");
+            account.DeviceId = deviceId;
+            var session = Guid.NewGuid().ToString("N");
+            m_sessions[session] = account;
+            var token = Guid.NewGuid().ToString("N");
+            string msg = "{\"TK\":" + Str(token) + ",\"AK\":" + Str(account.PKey) + ",\"SK\":" + Str(token.Substring(0, 8)) +
+                         ",\"accountPKey\":" + Str(account.PKey) + ",\"accountName\":" + Str(account.Name) + "}";
+            return Answer(Success, msg, session);
+        }
+
+        // The global account that holds an account of that name (e-mail accounts: any case) and platform (null: e-mail).
+        (GlobalAccount Global, Bind Bind) Find(string name, string platform)
+        {
+            foreach (var g in m_globals.Values)
+                foreach (var b in g.Binds)
+                    if (b.Platform == platform && string.Equals(b.Name, name, platform == null ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal))
+                        return (g, b);
+            return (null, null);
+        }
+
+        // A new global account holding the account; its id is the answer.
+        // An email account in the store, as one the player made on another device.
+        public void AddEmailAccount(string name, string password)
+        {
+            lock (m_lock) CreateGlobal(new Bind { Name = name, Password = password });
+        }
+
+        Response CreateGlobal(Bind bind)
+        {
+            if (Find(bind.Name, bind.Platform).Bind != null) return Answer(bind.Platform == null ? AccountExists : AccountHasBind, "");
+            var g = new GlobalAccount { Id = "g" + Guid.NewGuid().ToString("N").Substring(0, 16) };
+            g.Binds.Add(bind);
+            m_globals[g.Id] = g;
+            return Answer(Success, g.Id);
+        }
+
+        Response AddBind(string global, Bind bind)
+        {
+            if (!m_globals.TryGetValue(global, out var g)) return Answer(AccountNotExist, "");
+            if (Find(bind.Name, bind.Platform).Bind != null) return Answer(bind.Platform == null ? AccountExists : AccountHasBind, "");
+            g.Binds.Add(bind);
+            return Answer(Success, "");
+        }
+
+        // Signs in to the login server: a token for the game server, which the player last played on (this one).
+        Response GlobalLogin(string name, string platform, string password)
+        {
+            var (g, b) = Find(name, platform);
+            if (b == null) return Answer(AccountNotExist, "");
+            if (platform == null && b.Password != password) return Answer(PasswordError, "");
+            var token = Guid.NewGuid().ToString("N");
+            m_tokens[token] = g;
+            return Answer(Success, "{\"accountName\":" + Str(g.Id) + ",\"platform\":" + Str(platform) + ",\"lastServer\":" + Str(ServerName) + ",\"token\":" + Str(token) + "}");
+        }
+
+        // The game account of the global account that a login-server token names (made at its first use).
+        Account TokenAccount(Dictionary<string, string> f)
+        {
+            if (!m_tokens.Remove(Field(f, "token"), out var g) || g.Id != Field(f, "account") || !m_globals.ContainsKey(g.Id)) return null;
+            var account = m_accounts.Values.FirstOrDefault(a => a.Global == g.Id);
+            if (account == null)
+            {
+                account = new Account { Name = "acc" + Guid.NewGuid().ToString("N").Substring(0, 16), PKey = Guid.NewGuid().ToString("N"), Global = g.Id };
+                m_accounts[account.Name] = account;
+            }
+            return account;
         }
 
         Response Logout(Request req)

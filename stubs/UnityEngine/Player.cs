@@ -28,23 +28,42 @@ namespace UnityStandIn
         // A scene's object as Unity's scene loader makes it: the component's serialized fields are set from
         // JSON ({"asset":"Assets/..."} names an asset file) before the object wakes.
         public static Component CreateSceneObject(string name, Type component, string fieldsJson = null)
+            => CreateSceneObject(name, (component, fieldsJson));
+
+        // The same with several components on the object, in order; returns the last.
+        public static Component CreateSceneObject(string name, params (Type component, string fieldsJson)[] components)
         {
             RunLoadHooks(beforeScene: true);
             var go = new GameObject(name);
             go.SetActive(false);
-            var c = go.AddComponent(component);
-            if (!string.IsNullOrEmpty(fieldsJson))
+            Component c = null;
+            foreach (var (component, fieldsJson) in components)
             {
-                using var doc = System.Text.Json.JsonDocument.Parse(fieldsJson);
-                FieldJson.Fill(doc.RootElement, c, AssetFiles.ObjectRef(go));
+                c = go.AddComponent(component);
+                if (!string.IsNullOrEmpty(fieldsJson))
+                {
+                    using var doc = System.Text.Json.JsonDocument.Parse(fieldsJson);
+                    FieldJson.Fill(doc.RootElement, c, AssetFiles.ObjectRef(go));
+                }
+                FieldJson.FillNulls(c);
             }
-            FieldJson.FillNulls(c);
             go.SetActive(true);
             return c;
         }
 
+        // A device's frames run in real time: when set (the host), a frame waits until the wall clock has caught up
+        // with the frame clock, so realtime waits and the server's clock agree with the game's time.
+        public static bool RealTime;
+        static readonly System.Diagnostics.Stopwatch s_wall = new System.Diagnostics.Stopwatch();
+
         public static void Step()
         {
+            if (RealTime)
+            {
+                if (!s_wall.IsRunning) s_wall.Start();
+                double ahead = Time.unscaledTime + FrameTime - s_wall.Elapsed.TotalSeconds;
+                if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+            }
             RunLoadHooks(beforeScene: false);
             Time.Advance(FrameTime);
             MainThread.Drain();
@@ -114,6 +133,9 @@ namespace UnityStandIn
             }
         }
 
+        // The app sent to the background (true) or brought back (false): OnApplicationPause on every active script, as on a device.
+        public static void Pause(bool paused) => Lifecycle.BroadcastAll("OnApplicationPause", paused);
+
         public static int RunFrames(int frames)
         {
             for (int i = 0; i < frames; i++) Step();
@@ -160,6 +182,7 @@ namespace UnityStandIn
             Lifecycle.Reset();
             SceneManager.Reset();
             Time.Reset();
+            s_wall.Reset();
             Application.m_quitRequested = false;
             s_loadHooksRun = 0;
         }

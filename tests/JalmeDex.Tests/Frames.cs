@@ -1,5 +1,9 @@
 // Test helper: a fresh engine stand-in per test, and coroutines of the game's own code run on its frames.
+using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using StandInServers;
 using UnityEngine;
 using UnityStandIn;
 
@@ -42,5 +46,36 @@ public static class GameAssets
         Xunit.Assert.True(Frames.Run(init.Initialize()));
         Xunit.Assert.NotNull(init.Package);
         CommonCode.ResLoader.MarkInitialized(init.Package);
+    }
+}
+
+// The servers' stand-ins that the start needs, on free ports where the settings name them; the settings are put
+// back when they are disposed.
+public sealed class StartServers : IDisposable
+{
+    readonly GameServer m_game = new GameServer { Editions = Enum.GetNames(typeof(versionType)) };
+    public GameServer Game => m_game;
+    readonly AccountServer m_account = new AccountServer();
+    readonly List<DataNet.ServerZoneInfo> m_zones = DataNet.DataNetConfig.Instance.serverZoneInfo.ToList();
+    readonly string m_accountUrl = VersionConfigs.Instance.accountServerUrl;
+
+    public StartServers()
+    {
+        m_game.Start();
+        m_account.Start();
+        VersionConfigs.Instance.accountServerUrl = m_account.BaseUrl;
+        var zones = DataNet.DataNetConfig.Instance.serverZoneInfo;
+        for (int i = 0; i < zones.Count; i++)
+            zones[i] = new DataNet.ServerZoneInfo { type = zones[i].type, netGateUrls = new List<string> { m_game.BaseUrl }, idVerifyUrl = m_game.BaseUrl,
+                logServerUrl = m_game.BaseUrl, hotUpdateUrls = zones[i].hotUpdateUrls };
+    }
+
+    public void Dispose()
+    {
+        m_game.Dispose();
+        m_account.Dispose();
+        VersionConfigs.Instance.accountServerUrl = m_accountUrl;
+        DataNet.DataNetConfig.Instance.serverZoneInfo.Clear();
+        DataNet.DataNetConfig.Instance.serverZoneInfo.AddRange(m_zones);
     }
 }

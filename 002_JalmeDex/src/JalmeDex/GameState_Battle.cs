@@ -6,8 +6,8 @@ using UnityEngine;
 
 namespace JalmeDex {
   /// <summary>
-  /// Battle state; its asyncLoad override does no preloading, so the base progress bar is never
-  /// shown for it.
+  /// Battle state; its asyncLoad override loads its panels and HUD itself instead of the base
+  /// _preload list, so the base progress bar is never shown for it.
   /// </summary>
   public class GameState_Battle : IGameState {
     [SerializeField]
@@ -45,7 +45,8 @@ namespace JalmeDex {
     }
 
     public override IEnumerator asyncLoad(float from, float to, params object[] data) {
-      yield return null;
+      yield return coFirstLoad();
+      yield return coExLoad();
     }
 
     // 协程：第一次加载界面

@@ -1,0 +1,74 @@
+// The player's path from the start, as the host runs it with the player's taps: loading, signing in and the game
+// scene `main` in its first state.
+using System.Linq;
+using JalmeDex;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+using Xunit;
+
+public static class Start
+{
+    // The start as the host runs it, with the servers' stand-ins on free ports.
+    public static StartServers Game(bool mustSignIn = false)
+    {
+        Frames.Fresh();
+        GameAssets.Open();
+        var servers = new StartServers();
+        if (mustSignIn) servers.Game.SignInEditions.Add(Vals.Inst._versionType._curVersion.ToString());
+        // A new process: no account signed in yet, and the gate's sign-in switch at its start value.
+        DataNet.DataNetManager.globalAccount = null;
+        typeof(Ex_DataNetOp).GetField("_forceLogin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+        Launcher.Boot();
+        return servers;
+    }
+
+    public static bool Until(System.Func<bool> condition) => Player.RunUntil(condition, 100000);
+
+    public static bool Shown<T>() where T : Object => Object.FindObjectOfType<T>() != null;
+
+    // In the battle state of `main`, its HUD made.
+    public static bool InBattle() => SceneManager.GetActiveScene().name == "main" && GameState.rCurState is GameState_Battle && Shown<Ui_Battle>();
+
+    public static void Tap(string path) => Assert.True(TouchScreen.Tap(path), path);
+}
+
+public class FlowTests
+{
+    [Fact]
+    public void ANewPlayerGoesOnAsAGuestIntoTheBattleStateWithItsHud()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        Assert.False(Start.Shown<Ui_Account_Change>());
+        Assert.Contains("Ui_Battle(Clone)/BtnMenu [button]", TouchScreen.Show());
+        Assert.Contains(servers.Game.Logs, l => l.Values.Contains("进入游戏"));
+    }
+
+    [Fact]
+    public void AnEditionThatMustSignInSignsInWithAnEmailAccountAndAWrongPasswordIsRefused()
+    {
+        using var servers = Start.Game(mustSignIn: true);
+        servers.Game.AddEmailAccount("player@example.com", "secret1");
+        Assert.True(Start.Until(() => Start.Shown<Ui_Account_Change>()));
+
+        void SignIn(string password)
+        {
+            Start.Tap("Ui_Account_Change(Clone)/BtnEmail");
+            Assert.True(Start.Until(() => Start.Shown<Ui_Settings_Mail_Change>()));
+            Assert.True(TouchScreen.Type("Ui_Settings_Mail_Change(Clone)/InputMail", "player@example.com"));
+            Assert.True(TouchScreen.Type("Ui_Settings_Mail_Change(Clone)/InputPsw", password));
+            Start.Tap("Ui_Settings_Mail_Change(Clone)/BtnConfirm");
+        }
+
+        SignIn("wrong");
+        Assert.True(Start.Until(() => !Start.Shown<Ui_Settings_Mail_Change>() && Start.Shown<Ui_Account_Change>()));
+        Assert.Null(DataNet.DataNetManager.globalAccount);
+
+        SignIn("secret1");
+        Assert.True(Start.Until(() => Start.Shown<Ui_Settings_AccountSwitch>()));
+        Start.Tap("Ui_Settings_AccountSwitch(Clone)/BtnSwitch");
+        Assert.True(Start.Until(Start.InBattle));
+        Assert.NotNull(DataNet.DataNetManager.globalAccount);
+    }
+}
