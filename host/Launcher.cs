@@ -14,15 +14,21 @@ public static class Launcher
 
     // Scenes are not written: a scene loaded by name gets its objects here, in order, each with its components and the
     // values the scene gives their fields: the root component, and the objects the code finds and never makes.
-    // main: the state players start in (GameState_Title is a test screen that no path reaches), and the camera's chase state.
+    // main: the state players start in (GameState_Title is a test screen that no path reaches), and the camera's chase states (normal, a boss's entrance and fight).
     const string MainFields = "{\"_startGameState\":{\"asset\":\"Assets/Game/AssetsBundle/GameResource/GameState_Battle.prefab\"}}";
-    const string CamMgrFields = "{\"_defCamState\":[{\"_tag\":\"normal\",\"_chaseDis\":20}]}";
+    const string CamMgrFields = "{\"_defCamState\":[{\"_tag\":\"normal\",\"_chaseDis\":20},{\"_tag\":\"boss\",\"_chaseDis\":20},{\"_tag\":\"high\",\"_chaseDis\":20}]}";
+    // The world-space canvas that floating texts (damage, misses, hints) are laid on: its image and text layers are itself.
+    const string Ui3dWorldFields = "{\"_rect_imgs\":{\"ref\":\"\"},\"_rect_texts\":{\"ref\":\"\"}}";
+    // The points that drops fly to (gold, items, shards, loot time, activities): all at itself.
+    const string FlyPosFields = "{\"_gold\":{\"ref\":\"\"},\"_item\":{\"ref\":\"\"},\"_shard\":{\"ref\":\"\"},\"_lootTime\":{\"ref\":\"\"},\"_gameActivity\":{\"ref\":\"\"}}";
     static readonly (string scene, string obj, (string type, string fields)[] components)[] SceneRoots =
     {
         ("loadingScene", "loadingManager", new[] { ("JalmeDex.loadingManager", (string)null) }),
-        ("main", "Main Camera", new[] { ("UnityEngine.Camera", null), ("JalmeDex.Game_CamMgr", CamMgrFields) }),
+        ("main", "Main Camera", new[] { ("UnityEngine.Camera", null), ("JalmeDex.Game_CamMgr", CamMgrFields), ("JalmeDex.Game_ShaderVals", null) }),
         ("main", "Directional Light", new[] { ("UnityEngine.Light", (string)null), ("JalmeDex.Game_LightMgr", null) }),
         ("main", "EventSystem", new[] { ("UnityEngine.EventSystems.EventSystem", (string)null) }),
+        ("main", "Ui_3dWorld", new[] { ("UnityEngine.RectTransform", (string)null), ("UnityEngine.Canvas", null), ("JalmeDex.Ui_3dWorld", Ui3dWorldFields) }),
+        ("main", "Ex_FlyPosList", new[] { ("UnityEngine.RectTransform", (string)null), ("JalmeDex.Ex_FlyPosList", FlyPosFields) }),
         ("main", "Main", new[] { ("Main", MainFields) }),
     };
 

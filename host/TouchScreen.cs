@@ -12,7 +12,17 @@ using UnityStandIn;
 
 public static class TouchScreen
 {
-    public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+    // The names from the root; of several same-named siblings, each is told by its place among them: name[0], name[1]...
+    public static string PathOf(Transform t)
+    {
+        string name = t.name;
+        if (t.parent != null)
+        {
+            var same = Enumerable.Range(0, t.parent.childCount).Select(t.parent.GetChild).Where(c => c.name == t.name).ToList();
+            if (same.Count > 1) name += "[" + same.IndexOf(t) + "]";
+        }
+        return t.parent == null ? name : PathOf(t.parent) + "/" + name;
+    }
 
     // The active object at the path; of several, the one made last (drawn on top).
     public static GameObject Find(string path)
@@ -25,12 +35,16 @@ public static class TouchScreen
         return null;
     }
 
+    // Where the object is on the screen: a UI object's world space is screen pixels; another is seen by the main camera.
+    static Vector2 ScreenPoint(GameObject go)
+        => go.transform is RectTransform || Camera.main == null ? (Vector2)go.transform.position : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
+
     // Pointer down, up and click, each to the first object up the hierarchy that takes it, as the input module sends them.
     public static bool Tap(string path)
     {
         var go = Find(path);
         if (go == null) { Debug.LogWarning($"[screen] nothing active at {path}"); return false; }
-        var data = new PointerEventData(EventSystem.current) { position = Vector2.zero, pointerEnter = go };
+        var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(go), pressPosition = ScreenPoint(go), pointerEnter = go };
         ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerEnterHandler);
         var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
         var click = HandlerOf<IPointerClickHandler>(go);
@@ -38,6 +52,32 @@ public static class TouchScreen
         if (click != null) ExecuteEvents.Execute(click, data, ExecuteEvents.pointerClickHandler);
         ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerExitHandler);
         return pressed != null || click != null;
+    }
+
+    // A finger put down on the object and drawn by (dx, dy) screen pixels over the frames, then lifted: pointer down,
+    // begin drag, a drag each frame, end drag and pointer up, each to the first object up the hierarchy that takes it.
+    public static bool Drag(string path, float dx, float dy, int frames)
+    {
+        var go = Find(path);
+        if (go == null) { Debug.LogWarning($"[screen] nothing active at {path}"); return false; }
+        var start = ScreenPoint(go);
+        var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, pointerEnter = go };
+        var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+        var dragged = HandlerOf<IDragHandler>(go);
+        data.dragging = true;
+        ExecuteEvents.Execute(dragged, data, ExecuteEvents.beginDragHandler);
+        for (int i = 1; i <= Math.Max(1, frames); i++)
+        {
+            var at = start + new Vector2(dx, dy) * i / Math.Max(1, frames);
+            data.delta = at - data.position;
+            data.position = at;
+            ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
+            Wait(1);
+        }
+        data.dragging = false;
+        ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
+        ExecuteEvents.Execute(pressed ?? dragged, data, ExecuteEvents.pointerUpHandler);
+        return dragged != null;
     }
 
     // The text typed into the input field at the path, ending the edit.
@@ -79,6 +119,10 @@ public static class TouchScreen
         {
             case "tap" when words.Length > 1: Tap(line.Trim().Substring(4).Trim()); break;
             case "type" when words.Length > 2: Type(words[1], words[2]); break;
+            case "drag" when words.Length > 2:
+                var d = words[2].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Drag(words[1], float.Parse(d[0]), float.Parse(d[1]), d.Length > 2 ? int.Parse(d[2]) : 30);
+                break;
             case "wait": Wait(words.Length > 1 && int.TryParse(words[1], out var n) ? n : 1); break;
             case "screen": Console.Write(Show()); break;
             default: Console.WriteLine($"[screen] unknown: {line}"); return false;

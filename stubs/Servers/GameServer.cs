@@ -1,7 +1,8 @@
-// Stand-in for the game's own servers (gate, real-name config, game, login and log servers): gate lists, time, sign-in sessions, global accounts with their bound e-mail and third-party accounts, role slots with their saves and season data, clubs and gangs that nobody has joined, logs; answered from what they are sent.
+// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), clubs and gangs that nobody has joined, logs; answered from what they are sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -32,6 +33,17 @@ namespace StandInServers
             public readonly Dictionary<int, Role> Roles = new Dictionary<int, Role>();
             public string Info = "";
             public string Ban; // the reason the game sent when it banned the account
+            public int AccountCodes; // account codes made
+        }
+
+        // A gift code of RedemptionCodes.json: its reward, whether only one role may take it, and its last day.
+        sealed class GiftCode
+        {
+            public string Code { get; set; }
+            public string Reward { get; set; }
+            public bool OnePlayer { get; set; }
+            public DateTime? Until { get; set; }
+            public readonly HashSet<int> TakenBy = new HashSet<int>();
         }
 
         // An account of the login server's global account: an e-mail (system) account has a password and no platform.
@@ -48,6 +60,8 @@ namespace StandInServers
 
         const int AccountBan = 8;
         const int Success = 0, Failed = 1, NoLogin = 3, AccountExists = 4, AccountNotExist = 5, PasswordError = 6, AccountHasBind = 5001, GangNotEntered = 10005;
+        const int CodeNotExist = 1001, CodeExpired = 1002, CodeTakenByOther = 1003, CodeTakenBySelf = 1004, AccountCodeNoTimes = 4000,
+            AccountCodeInvalid = 4002, GangMemberNotExist = 10012, AccountCodesPerAccount = 3;
 
         readonly object m_lock = new object();
         readonly Dictionary<string, Account> m_accounts = new Dictionary<string, Account>();
@@ -55,6 +69,8 @@ namespace StandInServers
         readonly Dictionary<string, GlobalAccount> m_globals = new Dictionary<string, GlobalAccount>();
         readonly Dictionary<string, GlobalAccount> m_tokens = new Dictionary<string, GlobalAccount>();
         readonly List<Dictionary<string, string>> m_logs = new List<Dictionary<string, string>>();
+        readonly Dictionary<string, GiftCode> m_giftCodes = LoadGiftCodes();
+        readonly Dictionary<string, Account> m_accountCodes = new Dictionary<string, Account>();
         int m_nextRole = 100001;
 
         // The game's editions (versionType names) and those of them that must sign in: /ip/gameDataStatus lists the
@@ -180,6 +196,49 @@ namespace StandInServers
                 return Answer(Success, "");
             }));
 
+            // Gift codes (RedemptionCodes.json): check answers whether this role may take the code, receive takes it and
+            // answers its reward ("gold+100,gem+5"); unknown 1001, past its last day 1002, a one-role code another role
+            // took 1003, already taken by this role 1004.
+            Route("PUT", "/game/redemption/check", r => WithAccount(r, (a, f) => Answer(Redeem(RoleOf(a, f), Field(f, "code"), false), "")));
+            Route("PUT", "/game/redemption/receive", r => WithAccount(r, (a, f) =>
+            {
+                int code = Redeem(RoleOf(a, f), Field(f, "code"), true);
+                return Answer(code, code == Success ? m_giftCodes[Field(f, "code")].Reward : "");
+            }));
+
+            // Account codes: a few per account; a code moves a Steam account onto the global account of the account
+            // that made it (a new global account if it has none).
+            Route("PUT", "/game/login/getTodayBindCodeRemainingGenTimes", r => WithAccount(r, (a, f) =>
+                Answer(Success, "{\"remainingTimes\":" + (AccountCodesPerAccount - a.AccountCodes) + "}")));
+            Route("PUT", "/game/login/generateAccountBindCode", r => WithAccount(r, (a, f) =>
+            {
+                if (a.AccountCodes >= AccountCodesPerAccount) return Answer(AccountCodeNoTimes, "");
+                a.AccountCodes++;
+                var code = "W" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
+                m_accountCodes[code] = a;
+                return Answer(Success, "{\"accountBindCode\":" + Str(code) + "}");
+            }));
+            Route("PUT", "/account/changeSteamBinding", r => Locked(r, f =>
+            {
+                if (!m_accountCodes.Remove(Field(f, "accountBindCode").ToUpperInvariant(), out var a)) return Answer(AccountCodeInvalid, "");
+                var (old, bind) = Find(Field(f, "steamAccountName"), "Steam");
+                old?.Binds.Remove(bind);
+                if (a.Global == null || !m_globals.ContainsKey(a.Global))
+                {
+                    a.Global = "g" + Guid.NewGuid().ToString("N").Substring(0, 16);
+                    m_globals[a.Global] = new GlobalAccount { Id = a.Global };
+                }
+                m_globals[a.Global].Binds.Add(new Bind { Name = Field(f, "steamAccountName"), Platform = "Steam" });
+                return Answer(Success, "");
+            }));
+
+            // Real-name server: a name with an 18-character id number passes; the limits of an identity go by the age
+            // that the number's birth date (characters 7-14) gives, a visitor's are a guest's (group ids 1 guest ... 5 adult).
+            Route("PUT", "/idverify/check", r => Locked(r, f => Answer(Field(f, "name").Length > 0 && Field(f, "idNum").Length == 18 ? Success : Failed, "")));
+            Route("PUT", "/idverify/getIdVerifyData", r => Locked(r, f => Answer(Success, IdLimits(f))));
+            Route("PUT", "/idverify/login", _ => Answer(Success, ""));
+            Route("PUT", "/idverify/logout", _ => Answer(Success, ""));
+
             // Seasons: the role's data of each season number, and the current season.
             Route("PUT", "/game/season/getAllData", r => WithAccount(r, (a, f) =>
             {
@@ -235,6 +294,7 @@ namespace StandInServers
             Route("PUT", "/game/club/getClubInfo", r => WithAccount(r, (a, f) => Answer(Success, "{\"memberId\":0,\"status\":0,\"time\":" + Str(Now()) + ",\"clubId\":0}")));
             Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => Answer(GangNotEntered, "")));
             Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
+            Route("PUT", "/game/gang/checkMemberIdEntity", r => WithAccount(r, (a, f) => Answer(GangMemberNotExist, "")));
         }
 
         // The body and the answer travel with the "bs1" byte transform that the x-p-mode header names (each byte
@@ -403,6 +463,36 @@ namespace StandInServers
                 m_accounts[account.Name] = account;
             }
             return account;
+        }
+
+        static Dictionary<string, GiftCode> LoadGiftCodes()
+        {
+            var file = Path.Combine(AppContext.BaseDirectory, "RedemptionCodes.json");
+            var codes = File.Exists(file) ? JsonSerializer.Deserialize<List<GiftCode>>(File.ReadAllText(file), new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) : null;
+            return (codes ?? new List<GiftCode>()).ToDictionary(g => g.Code);
+        }
+
+        int Redeem(Role role, string code, bool take)
+        {
+            if (!m_giftCodes.TryGetValue(code, out var g)) return CodeNotExist;
+            if (g.Until < DateTime.Today) return CodeExpired;
+            if (g.TakenBy.Contains(role.Id)) return CodeTakenBySelf;
+            if (g.OnePlayer && g.TakenBy.Count > 0) return CodeTakenByOther;
+            if (take) g.TakenBy.Add(role.Id);
+            return Success;
+        }
+
+        static string IdLimits(Dictionary<string, string> f)
+        {
+            int group = 1;
+            if (Field(f, "visitor") != "True" && DateTime.TryParseExact(Field(f, "idNum").Length == 18 ? Field(f, "idNum").Substring(6, 8) : "", "yyyyMMdd",
+                    CultureInfo.InvariantCulture, DateTimeStyles.None, out var birth))
+            {
+                int age = DateTime.Today.Year - birth.Year - (DateTime.Today.DayOfYear < birth.DayOfYear ? 1 : 0);
+                group = age < 8 ? 2 : age < 16 ? 3 : age < 18 ? 4 : 5;
+            }
+            return group == 5 ? "{\"id\":5,\"maxPayOnce\":0,\"maxPayMon\":0,\"totalPlayTime\":0,\"dayPlayTime\":0,\"banTimes\":\"\"}"
+                : "{\"id\":" + group + ",\"maxPayOnce\":50,\"maxPayMon\":200,\"totalPlayTime\":1,\"dayPlayTime\":1.5,\"banTimes\":\"22,8\"}";
         }
 
         Response Logout(Request req)

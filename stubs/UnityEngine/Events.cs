@@ -11,11 +11,12 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
 
     // A call wired in the view: the target object, the component on it (its type's name; none: the object itself),
-    // the method or property setter ("set_x"), and a fixed argument (none: the event's own argument, if any).
+    // the method or property setter ("set_x"), and a fixed argument, a value or an object (none: the event's own
+    // argument, if any).
     [Serializable]
     public class PersistentCall
     {
-        public Object target;
+        public Object target, objectArgument;
         public string component, method, argument;
 
         internal void Invoke(object eventArg, bool hasEventArg)
@@ -24,13 +25,19 @@ namespace UnityEngine.Events
             object obj = string.IsNullOrEmpty(component) ? target : go?.GetComponent(TypeFinder.Find(component));
             if (!(obj is Object o) || !o || string.IsNullOrEmpty(method)) return;
             var ms = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(x => x.Name == method).ToArray();
-            var m = ms.FirstOrDefault(x => x.GetParameters().Length == (argument != null || hasEventArg ? 1 : 0)) ?? ms.FirstOrDefault(x => x.GetParameters().Length == 0);
+            bool fixedArg = argument != null || objectArgument != null;
+            var m = ms.FirstOrDefault(x => x.GetParameters().Length == (fixedArg || hasEventArg ? 1 : 0)) ?? ms.FirstOrDefault(x => x.GetParameters().Length == 0);
             if (m == null) { Debug.LogError($"[UnityEvent] {obj.GetType().Name} has no method {method}"); return; }
             var ps = m.GetParameters();
-            object arg = ps.Length == 0 ? null : argument == null ? eventArg : Convert(argument, ps[0].ParameterType);
+            object arg = ps.Length == 0 ? null : objectArgument != null ? ObjectOf(objectArgument, ps[0].ParameterType)
+                : argument == null ? eventArg : Convert(argument, ps[0].ParameterType);
             try { m.Invoke(obj, ps.Length == 0 ? null : new[] { arg }); }
             catch (TargetInvocationException e) { throw e.InnerException ?? e; }
         }
+
+        // An object argument of the parameter's type: the object itself, or its component of that type.
+        static object ObjectOf(Object o, Type t)
+            => t.IsInstanceOfType(o) ? o : (o as GameObject ?? (o as Component)?.gameObject)?.GetComponent(t);
 
         static object Convert(string s, Type t)
             => t == typeof(string) ? s : t.IsEnum ? Enum.Parse(t, s) : System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
@@ -47,7 +54,7 @@ namespace UnityEngine.Events
         {
             var copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
             copy.m_PersistentCalls = (m_PersistentCalls ?? new List<PersistentCall>())
-                .Select(c => new PersistentCall { target = map(c.target), component = c.component, method = c.method, argument = c.argument }).ToList();
+                .Select(c => new PersistentCall { target = map(c.target), objectArgument = map(c.objectArgument), component = c.component, method = c.method, argument = c.argument }).ToList();
             return copy;
         }
 

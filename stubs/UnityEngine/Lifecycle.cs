@@ -103,16 +103,17 @@ namespace UnityEngine
         {
             var affected = new List<GameObject>();
             Collect(go, affected, onlySelf);
-            foreach (var g in affected)
-                foreach (var b in g.m_components.OfType<Behaviour>().ToArray())
+            // Objects activated together wake in script execution order (DefaultExecutionOrder), then hierarchy order.
+            foreach (var (g, b) in affected.SelectMany(g => g.m_components.OfType<Behaviour>().ToArray().Select(b => (g, b)))
+                         .OrderBy(x => x.b.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0).ToArray())
+            {
+                if (nowActive) { if (g.activeInHierarchy) Activate(b); }
+                else
                 {
-                    if (nowActive) { if (g.activeInHierarchy) Activate(b); }
-                    else
-                    {
-                        Deactivate(b);
-                        if (b is MonoBehaviour mb) Coroutine.Stop(mb, c => true);
-                    }
+                    Deactivate(b);
+                    if (b is MonoBehaviour mb) Coroutine.Stop(mb, c => true);
                 }
+            }
         }
 
         static void Collect(GameObject g, List<GameObject> list, bool onlySelf)

@@ -20,9 +20,10 @@ namespace UnityEngine
         internal bool m_destroyed;
         string m_name;
 
+        // As in Unity, a name is never null: an object made or named with null is named "".
         public string name
         {
-            get => this is Component c && c.m_gameObject is GameObject g ? g.name : m_name;
+            get => this is Component c && c.m_gameObject is GameObject g ? g.name : m_name ?? "";
             set { if (this is Component c && c.m_gameObject is GameObject g) g.name = value; else m_name = value; }
         }
 
@@ -139,7 +140,14 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => FindAll(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindAll(typeof(T), false).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => FindAll(type, false).ToArray();
+        // As in Unity, the array is of the type asked for, so `FindObjectsOfType(typeof(T)) as T[]` holds the objects.
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var all = FindAll(type, false).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, all.Length);
+            Array.Copy(all, typed, all.Length);
+            return typed;
+        }
 
         static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {

@@ -169,7 +169,8 @@ namespace UnityStandIn
             return (2, 2);
         }
 
-        // Field values that name another object: {"ref":"Child/Path"} inside the prefab, {"asset":"Assets/..."} a file.
+        // Field values that name another object: {"ref":"Child/Path"} inside the prefab (with "component": that
+        // component of the object), {"asset":"Assets/..."} a file.
         internal static Func<JsonElement, Type, object> ObjectRef(GameObject root) => (e, t) =>
         {
             if (e.ValueKind != JsonValueKind.Object) return null;
@@ -178,6 +179,7 @@ namespace UnityStandIn
                 var path = r.GetString();
                 var go = string.IsNullOrEmpty(path) ? root : root.transform.Find(path)?.gameObject;
                 if (go == null) return null;
+                if (e.TryGetProperty("component", out var c)) return go.GetComponent(TypeFinder.Find(c.GetString()));
                 if (t.IsAssignableFrom(typeof(GameObject))) return go;
                 return go.GetComponent(t);
             }

@@ -346,7 +346,7 @@ namespace UnityEngine
                 foreach (var item in (IList)v) list.Add(CopyValue(item, t.GetGenericArguments()[0], engine));
                 return list;
             }
-            if (SerializedFields.IsSerializableClass(t) && !t.IsValueType && !engine && t.GetConstructor(Type.EmptyTypes) != null)
+            if (SerializedFields.IsSerializableClass(t) && !t.IsValueType && t.GetConstructor(Type.EmptyTypes) != null)
             {
                 var copy = Activator.CreateInstance(t, true);
                 foreach (var f in SerializedFields.Of(t)) f.SetValue(copy, CopyValue(f.GetValue(v), f.FieldType, false));

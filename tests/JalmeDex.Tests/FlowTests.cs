@@ -31,6 +31,22 @@ public static class Start
     public static bool InBattle() => SceneManager.GetActiveScene().name == "main" && GameState.rCurState is GameState_Battle && Shown<Ui_Battle>();
 
     public static void Tap(string path) => Assert.True(TouchScreen.Tap(path), path);
+
+    static bool Shows(string path) => TouchScreen.Find(path) != null;
+
+    // A new player's first-play guide as the player takes it: its messages tapped away, the tap controls chosen, then
+    // the HUD's skip button, into the first main-line level.
+    public static void PastGuide()
+    {
+        Assert.True(Until(() => InBattle() && Game_Level.rwInst is Game_Level_Guide));
+        Assert.True(Until(() => Shows("OperationSelectPanel(Clone)/Click") || Shows("Ui_Guide(Clone)") && TouchScreen.Tap("Ui_Guide(Clone)") && false));
+        Tap("OperationSelectPanel(Clone)/Click");
+        Assert.True(Until(() => Shows("OperationSelectPanel(Clone)/BtnOk")));
+        Tap("OperationSelectPanel(Clone)/BtnOk");
+        Assert.True(Until(() => Shows("Ui_Battle(Clone)/BtnAuxiliary")));
+        Tap("Ui_Battle(Clone)/BtnAuxiliary");
+        Assert.True(Until(() => Game_Level.rwInst is not Game_Level_Guide && Game_Level.rIsInLevel && !Game_Level.isInLoading()));
+    }
 }
 
 public class FlowTests

@@ -7,7 +7,8 @@ using UnityEngine;
 namespace JalmeDex {
   /// <summary>
   /// Battle state; its asyncLoad override loads its panels and HUD itself instead of the base
-  /// _preload list, so the base progress bar is never shown for it.
+  /// _preload list, so the base progress bar is never shown for it, then enters the save's
+  /// current main-line level (a new player's first-play guide level first).
   /// </summary>
   public class GameState_Battle : IGameState {
     [SerializeField]
@@ -47,6 +48,10 @@ namespace JalmeDex {
     public override IEnumerator asyncLoad(float from, float to, params object[] data) {
       yield return coFirstLoad();
       yield return coExLoad();
+      var levelData = Vals.Inst.getLevelByIndex(Game_SaveLoad.rwPlayLevel);
+      yield return Game_Level.preload(levelData, null, from, to);
+      bool firstPlay = !Game_SaveLoad.isGuideComplete("_guide_firstPlay");
+      Game_Level.load(firstPlay ? Data_Level._null : levelData, Game_SaveLoad.rwPlayLevel <= Game_SaveLoad.rwClearLevel, null, firstPlay ? "Game_Level_Guide" : null);
     }
 
     // 协程：第一次加载界面

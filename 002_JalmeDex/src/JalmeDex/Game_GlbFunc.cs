@@ -42,7 +42,7 @@ namespace JalmeDex
 		static GameObject _screenLock;
 		static SkeletonAnimation _screenAni;
 
-		public static void screenLock(this string msg, bool b = false, eScreenLock style = eScreenLock.msgBlink, string aniName = "", Action onAniEnd = null)
+		public static void screenLock(this string msg, bool b = true, eScreenLock style = eScreenLock.msgBlink, string aniName = "", Action onAniEnd = null)
 		{
 			#region 解锁
 

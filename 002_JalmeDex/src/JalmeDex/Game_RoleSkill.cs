@@ -3152,7 +3152,7 @@ namespace JalmeDex
         #endregion
 
         #region skill sypeed
-        SkillSpd _skillSpd;
+        SkillSpd _skillSpd = new SkillSpd();
         float _skillDuration;
         public bool IsDamageSkill;
         /// <summary>

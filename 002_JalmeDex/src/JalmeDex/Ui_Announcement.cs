@@ -94,8 +94,7 @@ namespace JalmeDex
         }
         protected override void onInit()
         {
-            if (_inst == null)
-                rInst.HotFixBreakUpCfg();
+            HotFixBreakUpCfg();
             // A closed announcement destroys itself before registering, so Glb never points at it.
             if (!isOpen)
             {

@@ -117,6 +117,7 @@ namespace JalmeDex
 
             //tip
             var instTip = GameObject.Instantiate(CommonCode.ResLoader.Load<GameObject>("ui/Ui_Tip"));
+            DontDestroyOnLoad(instTip);
 
             //purchase
             var instPurchase = GameObject.Instantiate(CommonCode.ResLoader.Load<GameObject>("Purchaser"));

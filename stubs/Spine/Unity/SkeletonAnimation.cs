@@ -18,7 +18,8 @@ namespace Spine.Unity
     {
     }
 
-    [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
+    // The project's script execution order runs Spine's components before the game's scripts, whose Awake reads the skeleton.
+    [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer)), DefaultExecutionOrder(-1)]
     public class SkeletonRenderer : MonoBehaviour, ISkeletonComponent
     {
         public delegate void SkeletonRendererDelegate(SkeletonRenderer skeletonRenderer);

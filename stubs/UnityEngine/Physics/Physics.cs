@@ -1,4 +1,5 @@
-// Stand-in for Unity's 3D physics: there is no physics world, so every cast hits nothing; colliders and rigidbodies are holders of what is set on them.
+// Stand-in for Unity's 3D physics: no simulation runs; a box cast sweeps its box against the box colliders of the scene (their axis-aligned
+// world bounds), other casts hit nothing; colliders and rigidbodies are holders of what is set on them.
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal }
@@ -28,7 +29,32 @@ namespace UnityEngine
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Miss(out hitInfo);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => s_none;
 
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation = default, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
+        // The box swept along the direction hits an enabled box collider on an active object of a layer in the mask when the
+        // ray from its centre meets the collider's world bounds grown by the box's half extents, within maxDistance.
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation = default, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            var dir = direction.normalized;
+            foreach (var col in Object.FindObjectsOfType<BoxCollider>())
+            {
+                if (!col.enabled || !col.gameObject.activeInHierarchy || (layerMask & (1 << col.gameObject.layer)) == 0) continue;
+                var t = col.transform;
+                var c = t.TransformPoint(col.center);
+                var e = Vector3.Scale(col.size, t.lossyScale) * 0.5f;
+                float near = 0, far = maxDistance;
+                bool miss = false;
+                for (int i = 0; i < 3 && !miss; i++)
+                {
+                    float lo = c[i] - Mathf.Abs(e[i]) - halfExtents[i], hi = c[i] + Mathf.Abs(e[i]) + halfExtents[i];
+                    if (Mathf.Abs(dir[i]) < 1e-9f) { miss = center[i] < lo || center[i] > hi; continue; }
+                    float t0 = (lo - center[i]) / dir[i], t1 = (hi - center[i]) / dir[i];
+                    if (t0 > t1) (t0, t1) = (t1, t0);
+                    near = Mathf.Max(near, t0); far = Mathf.Min(far, t1);
+                    miss = near > far;
+                }
+                if (!miss) return true;
+            }
+            return false;
+        }
         public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation = default, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => s_none;
 
     }

@@ -1,0 +1,175 @@
+// The main menu's jobs from the start by taps (HUD menu button, settings, account, saves, gift codes), then the rules
+// they rest on.
+using BRIVERA;
+using CommonCode;
+using DataNet;
+using JalmeDex;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class MenuTests
+{
+    const string Menu = "Ui_Menu(Clone)/", Slot = "Ui_Menu(Clone)/Account/Slots/Slot(Clone)/";
+
+    // The HUD's menu button, tapped once the level takes it, by a player past the first level's guide (before it the
+    // button does nothing and nothing is saved).
+    static void OpenMenu()
+    {
+        Game_SaveLoad.setGuideComplete("_guide_firstPlay");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnMenu") && Start.Shown<Ui_Menu>()));
+    }
+
+    static bool Shows(string path) => TouchScreen.Find(path) != null;
+
+    // Until the server has answered what the screen lock waits for.
+    static void Answered() => Assert.True(Start.Until(Game_GlbFunc.isScreenLocked) && Start.Until(() => !Game_GlbFunc.isScreenLocked()));
+
+    // A reload of the game (a new slot or account) back into the battle state.
+    static void Reloaded()
+    {
+        Assert.True(Start.Until(() => SceneManager.GetActiveScene().name == "loadingScene"));
+        Assert.True(Start.Until(Start.InBattle));
+    }
+
+    [Fact]
+    public void TheLanguageSwitchChangesTheShownTexts()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        OpenMenu();
+        Assert.Contains("/Name \"Help\"", TouchScreen.Show());
+        void Language(string name)
+        {
+            Start.Tap(Menu + "Settings/BtnLang");
+            Start.Tap("Ui_LangChange(Clone)/Contents/Btn" + name);
+        }
+        Start.Tap(Menu + "BtnSettings");
+        Language("ChineseSimplified");
+        Assert.Contains("/Name \"帮助\"", TouchScreen.Show());
+        Assert.DoesNotContain("/Name \"Help\"", TouchScreen.Show());
+        Language("English");
+        Assert.Contains("/Name \"Help\"", TouchScreen.Show());
+    }
+
+    [Fact]
+    public void ABoundEmailAccountSignsInAfterAReloadAndAWrongPasswordIsRefused()
+    {
+        // An edition whose account view lists the e-mail channel (the shipped ones list none).
+        var edition = VersionConfigs.Instance.curVersion;
+        VersionConfigs.Instance.curVersion = versionType.app_google;
+        try
+        {
+            using var servers = Start.Game();
+            servers.Game.AddEmailAccount("player@example.com", "secret1");
+            Assert.True(Start.Until(Start.InBattle));
+            OpenMenu();
+            Start.Tap(Menu + "BtnAccount");
+            void SignIn(string password)
+            {
+                Start.Tap(Menu + "Account/BtnMail");
+                Start.Tap("Ui_Account_Change(Clone)/BtnSwitch");
+                Assert.True(TouchScreen.Type("Ui_Settings_Mail_Change(Clone)/InputMail", "player@example.com"));
+                Assert.True(TouchScreen.Type("Ui_Settings_Mail_Change(Clone)/InputPsw", password));
+                Start.Tap("Ui_Settings_Mail_Change(Clone)/BtnConfirm");
+                Answered();
+            }
+            SignIn("wrong");
+            Assert.False(Start.Shown<Ui_Settings_AccountSwitch>());
+            Assert.Null(DataNetManager.globalAccount);
+
+            SignIn("secret1");
+            Start.Tap("Ui_Settings_AccountSwitch(Clone)/BtnSwitch");
+            Reloaded();
+            Assert.NotNull(DataNetManager.globalAccount);
+            Assert.Equal("player@example.com", FENNERA_Login.GetAccountID(ChannelType.Email));
+        }
+        finally { VersionConfigs.Instance.curVersion = edition; }
+    }
+
+    [Fact]
+    public void ACloudSaveLoadsBackIntoAnotherSlotAndASlotIsDeleted()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        string role = Game_SaveLoad.rwRoleId;
+        OpenMenu();
+        Start.Tap(Menu + "BtnAccount");
+        Assert.True(Start.Until(() => Shows(Slot + "BtnCreate")));
+        Start.Tap(Slot + "BtnCreate");
+        Reloaded();
+        int other = Game_SaveLoad.rwNetSaveSlot;
+        Assert.NotEqual(0, other);
+        Assert.NotEqual(role, Game_SaveLoad.rwRoleId);
+
+        // Slot 0 only in the cloud, as on another device.
+        Game_SaveLoad.clearSave(0);
+        OpenMenu();
+        Start.Tap(Menu + "BtnAccount");
+        Assert.True(Start.Until(() => Shows(Slot + "BtnSel")));
+        Start.Tap(Slot + "BtnSel");
+        Reloaded();
+        Assert.Equal(0, Game_SaveLoad.rwNetSaveSlot);
+        Assert.Equal(role, Game_SaveLoad.rwRoleId);
+
+        OpenMenu();
+        Start.Tap(Menu + "BtnAccount");
+        Assert.True(Start.Until(() => Shows(Slot + "BtnDel")));
+        Start.Tap(Slot + "BtnDel");
+        Assert.True(Start.Until(() => TouchScreen.Show().Contains("Ui_MsgBox(Clone)/BtnOk/Text \"yes\""))); // its countdown over
+        Start.Tap("Ui_MsgBox(Clone)/BtnOk");
+        Assert.True(Start.Until(() => !Shows(Slot + "BtnDel")));
+    }
+
+    [Fact]
+    public void AGiftCodeRewardsOnceAndIsRefusedTheSecondTime()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        int gold = Game_SaveLoad.rwGold;
+        void Redeem(string code)
+        {
+            OpenMenu();
+            Start.Tap(Menu + "BtnCode");
+            Assert.True(TouchScreen.Type(Menu + "CodeGift/Frame/Input", code));
+            // The button takes one tap in 0.2 s: tapped until the code is sent.
+            Assert.True(Start.Until(() => TouchScreen.Tap(Menu + "CodeGift/BtnSend") && Game_GlbFunc.isScreenLocked()));
+            Answered();
+        }
+        Redeem("welcome100");
+        Assert.Contains("Ui_GiftBox(Clone)/Frame/Res/Slot(Clone)/Name \"100\"", TouchScreen.Show());
+        Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
+        Start.Tap("Ui_GiftBox(Clone)/Frame/BtnOk");
+        Assert.True(Start.Until(() => !Start.Shown<Ui_Menu>()));
+
+        Redeem("WELCOME100");
+        Assert.False(Start.Shown<Ui_GiftBox>());
+        Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
+    }
+}
+
+// The rules under them: a gift code's reward text and the language packs.
+public class MenuRuleTests
+{
+    // Entries split by ',' and their fields by '+'; a purchase entry is granted but not listed.
+    [Fact]
+    public void AGiftRewardIsListedEntryByEntryWithoutItsPurchases()
+    {
+        var gifts = Game_GlbFunc.unpackGift("gold+100, gem+5,IAP_pack1+1", ',', true);
+        Assert.Equal(new[] { new[] { "gold", "100" }, new[] { "gem", "5" } }, gifts);
+    }
+
+    // A language without a pack falls back to English, and that is what is kept.
+    [Fact]
+    public void ALanguageWithoutAPackFallsBackToEnglish()
+    {
+        Frames.Fresh();
+        GameAssets.Open();
+        LangPack.rwLang = "ChineseSimplified";
+        Assert.Equal("帮助", LangPack.getLocalStr("ui_functionName_help"));
+        LangPack.rwLang = "Thai";
+        Assert.Equal("English", LangPack.rwCurLang);
+        Assert.Equal("English", PlayerPrefs.GetString("langRegion"));
+        Assert.Equal("Help", LangPack.getLocalStr("ui_functionName_help"));
+    }
+}
