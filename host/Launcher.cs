@@ -29,6 +29,8 @@ public static class Launcher
         ("main", "EventSystem", new[] { ("UnityEngine.EventSystems.EventSystem", (string)null) }),
         ("main", "Ui_3dWorld", new[] { ("UnityEngine.RectTransform", (string)null), ("UnityEngine.Canvas", null), ("JalmeDex.Ui_3dWorld", Ui3dWorldFields) }),
         ("main", "Ex_FlyPosList", new[] { ("UnityEngine.RectTransform", (string)null), ("JalmeDex.Ex_FlyPosList", FlyPosFields) }),
+        // The front canvas that screen-lock spinners are laid on.
+        ("main", "Ex_ScreenFront", new[] { ("UnityEngine.RectTransform", (string)null), ("UnityEngine.Canvas", null), ("JalmeDex.Ex_ScreenFront", null) }),
         ("main", "Main", new[] { ("Main", MainFields) }),
     };
 
@@ -54,8 +56,8 @@ public static class Launcher
     }
 
     // The servers' stand-ins, on the ports that the settings name: the account server (VersionConfigs), the
-    // SDK's server (FENNERA_Settings), the game's own servers (DataNetConfig's zones: gate, real-name, log) and its
-    // hot-update file server (the zones' hotUpdateUrls).
+    // SDK's server (FENNERA_Settings), the game's own servers (DataNetConfig's zones: gate, real-name, log) with the gang
+    // chat server that the gate hands out (on a free port), and its hot-update file server (the zones' hotUpdateUrls).
     public static StandInServers.StandInServer[] StartServers()
     {
         var servers = new System.Collections.Generic.List<StandInServers.StandInServer>();
@@ -69,7 +71,9 @@ public static class Launcher
         foreach (var zone in net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
             foreach (var u in (zone.netGateUrls ?? new System.Collections.Generic.List<string>()).Append(zone.idVerifyUrl).Append(zone.logServerUrl))
                 if (Uri.TryCreate(u, UriKind.Absolute, out var uri)) gamePorts.Add(uri.Port);
-        foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)) });
+        var chat = new StandInServers.ChatServer();
+        chat.Start();
+        foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)), Chat = chat });
         foreach (var port in (net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
                      .SelectMany(z => z.hotUpdateUrls ?? new System.Collections.Generic.List<string>()).Select(u => new Uri(u).Port).Distinct())
             servers.Add(new StandInServers.FileServer(port: port));

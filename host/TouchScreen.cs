@@ -55,8 +55,9 @@ public static class TouchScreen
     }
 
     // A finger put down on the object and drawn by (dx, dy) screen pixels over the frames, then lifted: pointer down,
-    // begin drag, a drag each frame, end drag and pointer up, each to the first object up the hierarchy that takes it.
-    public static bool Drag(string path, float dx, float dy, int frames)
+    // begin drag, a drag each frame, end drag and pointer up, each to the first object up the hierarchy that takes it;
+    // lifted over an object (`onto`), that object and its parents are offered the drop first, as the input module does.
+    public static bool Drag(string path, float dx, float dy, int frames, GameObject onto = null)
     {
         var go = Find(path);
         if (go == null) { Debug.LogWarning($"[screen] nothing active at {path}"); return false; }
@@ -64,6 +65,7 @@ public static class TouchScreen
         var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start, pointerEnter = go };
         var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
         var dragged = HandlerOf<IDragHandler>(go);
+        data.pointerDrag = dragged;
         data.dragging = true;
         ExecuteEvents.Execute(dragged, data, ExecuteEvents.beginDragHandler);
         for (int i = 1; i <= Math.Max(1, frames); i++)
@@ -74,6 +76,7 @@ public static class TouchScreen
             ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
             Wait(1);
         }
+        if (onto != null) ExecuteEvents.ExecuteHierarchy(onto, data, ExecuteEvents.dropHandler);
         data.dragging = false;
         ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
         ExecuteEvents.Execute(pressed ?? dragged, data, ExecuteEvents.pointerUpHandler);
@@ -119,6 +122,12 @@ public static class TouchScreen
         {
             case "tap" when words.Length > 1: Tap(line.Trim().Substring(4).Trim()); break;
             case "type" when words.Length > 2: Type(words[1], words[2]); break;
+            case "drag" when words.Length > 2 && words[2].StartsWith("onto "):
+                var onto = Find(words[2].Substring(5).Trim());
+                if (onto == null || Find(words[1]) == null) return false;
+                var by = ScreenPoint(onto) - ScreenPoint(Find(words[1]));
+                Drag(words[1], by.x, by.y, 30, onto);
+                break;
             case "drag" when words.Length > 2:
                 var d = words[2].Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 Drag(words[1], float.Parse(d[0]), float.Parse(d[1]), d.Length > 2 ? int.Parse(d[2]) : 30);

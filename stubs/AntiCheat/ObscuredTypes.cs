@@ -20,8 +20,8 @@ namespace CodeStage.AntiCheat.ObscuredTypes
     [Serializable]
     public struct ObscuredInt : IEquatable<ObscuredInt>, IComparable<ObscuredInt>, IComparable, IFormattable
     {
-        private int cryptoKey;
-        private int hiddenValue;
+        [UnityEngine.SerializeField] private int cryptoKey;
+        [UnityEngine.SerializeField] private int hiddenValue;
 
         private ObscuredInt(int value)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), clubs and gangs that nobody has joined, logs; answered from what they are sent.
+// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches, newcomer and season ranks, clubs made and joined, gangs that nobody has joined, the chat server's address, logs; answered from what they are sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,8 +15,11 @@ namespace StandInServers
         {
             public int Id, Order;
             public string UserName = "", Info = "", DeviceId = "", CreateTime, SaveTime = "", Data = "", ArenaMap = "";
-            public int ArenaScore;
+            public int ArenaScore, ArenaLv, RoleLv, EqLv;
+            public string ArenaTag = "", ArenaData; // the arena role data: null until the role sends it
+            public int? RookieScore; // the newcomer rank score: null until the role signs up
             public readonly Dictionary<int, Season> Seasons = new Dictionary<int, Season>();
+            public readonly Dictionary<int, (int Score, string Tag)> Compets = new Dictionary<int, (int, string)>(); // season competition scores by id
             public bool ArenaBan, SeasonBan;
         }
 
@@ -72,14 +75,35 @@ namespace StandInServers
         readonly Dictionary<string, GiftCode> m_giftCodes = LoadGiftCodes();
         readonly Dictionary<string, Account> m_accountCodes = new Dictionary<string, Account>();
         int m_nextRole = 100001;
+        readonly Dictionary<int, Club> m_clubs = new Dictionary<int, Club>();
+        int m_nextClub = 1, m_nextMember = 1;
+
+        // A club (season 4 team) and its members by their global role id.
+        sealed class Club
+        {
+            public int Id, Version;
+            public string Name, Info, CreateTime;
+            public bool Hide;
+            public readonly List<Member> Members = new List<Member>();
+        }
+
+        sealed class Member
+        {
+            public int Id, TotalScore;
+            public string UserGId, UserName, ServerName, JoinTime;
+        }
 
         // The game's editions (versionType names) and those of them that must sign in: /ip/gameDataStatus lists the
         // others, which the game lets play as guests. By default none must sign in.
         public string[] Editions { get; set; } = Array.Empty<string>();
         public HashSet<string> SignInEditions { get; } = new HashSet<string>();
         public string ServerName { get; set; } = "s1";
+        // The gang chat stand-in whose address /ip/getChatServerUrl hands out.
+        public ChatServer Chat { get; set; }
         // The current season (whatever number the game asks for) runs three months from this day.
         public DateTime SeasonBegin { get; set; } = DateTime.Today.AddDays(1 - DateTime.Today.Day);
+        // The season competition (id 1) runs in this mode (RogueLike or Trial) from yesterday for a month.
+        public string CompetMode { get; set; } = "RogueLike";
 
         // The log server's entries (/log/addLognew), each its form fields.
         public List<Dictionary<string, string>> Logs
@@ -279,9 +303,38 @@ namespace StandInServers
             foreach (var path in new[] { "/game/arena/setLvAndScore", "/game/arena/setAll" })
                 Route("PUT", path, r => WithAccount(r, (a, f) =>
                 {
-                    RoleOf(a, f).ArenaScore = int.Parse(Field(f, "score"));
+                    var role = RoleOf(a, f);
+                    role.ArenaScore = int.Parse(Field(f, "score"));
+                    role.ArenaLv = int.Parse(Field(f, "lv"));
+                    if (f.ContainsKey("data")) SetArena(role, f);
                     return Answer(Success, "");
                 }));
+            Route("PUT", "/game/arena/setData", r => WithAccount(r, (a, f) => { SetArena(RoleOf(a, f), f); return Answer(Success, ""); }));
+            Route("PUT", "/game/arena/load", r => WithAccount(r, (a, f) => Answer(Success, ArenaJson(RoleOf(a, f), false))));
+            Route("PUT", "/game/arena/getDataByUserId", r => WithAccount(r, (a, f) =>
+                RoleById(Field(f, "id")) is Role role ? Answer(Success, ArenaJson(role, false)) : Answer(Failed, "")));
+            // Opponents: for each condition, up to its count of other roles with arena data of that arena level, role
+            // levels, equipment level and (if any are named) weapon tags; an empty entry (id 0) where none is left.
+            Route("PUT", "/game/arena/matchArea", r => WithAccount(r, (a, f) =>
+            {
+                var self = RoleOf(a, f);
+                var taken = new HashSet<Role> { self };
+                var list = new List<string>();
+                foreach (var c in JsonDocument.Parse(Field(f, "conditions")).RootElement.GetProperty("list").EnumerateArray())
+                {
+                    int lv = c.GetProperty("lv").GetInt32(), min = c.GetProperty("minRoleLv").GetInt32(), max = c.GetProperty("maxRoleLv").GetInt32(),
+                        maxEq = c.GetProperty("maxEqLv").GetInt32();
+                    var tags = c.GetProperty("tags").EnumerateArray().Select(t => t.GetString()).ToList();
+                    for (int i = 0; i < c.GetProperty("count").GetInt32(); i++)
+                    {
+                        var match = AllRoles().FirstOrDefault(x => !taken.Contains(x) && x.ArenaData != null && !x.ArenaBan && x.ArenaLv == lv &&
+                            x.RoleLv >= min && x.RoleLv <= max && x.EqLv <= maxEq && (tags.Count == 0 || tags.Contains(x.ArenaTag)));
+                        if (match != null) taken.Add(match);
+                        list.Add(match == null ? "{\"id\":0}" : ArenaJson(match, true));
+                    }
+                }
+                return Answer(Success, "{\"list\":[" + string.Join(",", list) + "]}");
+            }));
             Route("PUT", "/game/arena/getMatchData", r => WithAccount(r, (a, f) => Answer(Success, RoleOf(a, f).ArenaMap)));
             Route("PUT", "/game/arena/setMatchData", r => WithAccount(r, (a, f) =>
             {
@@ -289,12 +342,103 @@ namespace StandInServers
                 return Answer(Success, "");
             }));
 
-            // Club (team) and gang servers: the player has joined neither.
+            // Newcomer rank: roles that signed up, by score.
+            foreach (var path in new[] { "/game/rookieRank/signUp", "/game/rookieRank/setScore" })
+                Route("PUT", path, r => WithAccount(r, (a, f) => { RoleOf(a, f).RookieScore = int.Parse(Field(f, "score")); return Answer(Success, ""); }));
+            Route("PUT", "/game/rookieRank/getRankData", r => WithAccount(r, (a, f) =>
+                Answer(Success, "{\"reportEndAt\":" + new DateTimeOffset(SeasonBegin.AddMonths(3)).ToUnixTimeSeconds() + "}")));
+            Route("PUT", "/game/rookieRank/getRankMembers", r => WithAccount(r, (a, f) =>
+                Answer(Success, "{\"members\":[" + string.Join(",", RookieRanks().Skip(int.Parse(Field(f, "offset"))).Take(int.Parse(Field(f, "limit")))
+                    .Select(x => RookieJson(x.Role, x.Rank))) + "]}")));
+            Route("PUT", "/game/rookieRank/getSelfRank", r => WithAccount(r, (a, f) =>
+            {
+                var self = RookieRanks().FirstOrDefault(x => x.Role == RoleOf(a, f));
+                return Answer(Success, self.Role == null ? "{}" : "{\"member\":" + RookieJson(self.Role, self.Rank) + "}");
+            }));
+            // Season rank: the roles with data of that season, by season score.
+            Route("PUT", "/game/globalRank/getSeasonRankList", r => WithAccount(r, (a, f) =>
+                Answer(Success, "{\"list\":[" + string.Join(",", SeasonRanks(f).Take(int.Parse(Field(f, "count"))).Select((x, i) =>
+                    "{\"userId\":" + x.Id + ",\"serverName\":" + Str(ServerName) + ",\"userName\":" + Str(x.UserName) + ",\"createTime\":" + Str(x.CreateTime) +
+                    ",\"score\":" + SeasonOf(x, f).Score + ",\"rank\":" + (i + 1) + ",\"tag\":" + Str(SeasonOf(x, f).Tag) + "}")) + "]}")));
+            Route("PUT", "/game/globalRank/getMySeasonRank", r => WithAccount(r, (a, f) =>
+                Answer(Success, (SeasonRanks(f).IndexOf(RoleOf(a, f)) + 1).ToString(CultureInfo.InvariantCulture))));
+            Route("PUT", "/game/globalRank/getDataByUserId", r => WithAccount(r, (a, f) =>
+                RoleById(Field(f, "id")) is Role role ? Answer(Success, ArenaJson(role, true)) : Answer(Success, "")));
+
+            // Season competition: the one running, and the roles' best scores in it, ranked.
+            Route("PUT", "/seasonCompet/newlist", _ => Answer(Success, "{\"list\":[{\"id\":1,\"mode\":" + Str(CompetMode) + ",\"beginTime\":" +
+                Str(Time(DateTime.Today.AddDays(-1))) + ",\"endTime\":" + Str(Time(DateTime.Today.AddMonths(1))) + ",\"ban\":false,\"info\":\"\",\"test\":false}]}"));
+            Route("PUT", "/game/seasonCompet/getRankData", r => WithAccount(r, (a, f) =>
+            {
+                var role = RoleOf(a, f);
+                role.Compets.TryGetValue(int.Parse(Field(f, "competId")), out var c);
+                return Answer(Success, "{\"userId\":" + role.Id + ",\"competId\":" + Field(f, "competId") + ",\"score\":" + c.Score + ",\"ban\":false,\"tag\":" + Str(c.Tag) + "}");
+            }));
+            Route("PUT", "/game/seasonCompet/setRankData", r => WithAccount(r, (a, f) =>
+            {
+                RoleOf(a, f).Compets[int.Parse(Field(f, "competId"))] = (int.Parse(Field(f, "score")), Field(f, "tag"));
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/globalRank/getMyCompetRank", r => WithAccount(r, (a, f) =>
+            {
+                int id = int.Parse(Field(f, "competId")), score = RoleOf(a, f).Compets.TryGetValue(id, out var c) ? c.Score : -1;
+                return Answer(Success, (1 + m_accounts.Values.SelectMany(x => x.Roles.Values).Count(x => x.Compets.TryGetValue(id, out var o) && o.Score > score)).ToString(CultureInfo.InvariantCulture));
+            }));
+
+            // Club (team) server: clubs made and joined in the run, their members by global role id.
             Route("PUT", "/game/login/getClubUrl", r => WithAccount(r, (a, f) => Answer(Success, BaseUrl)));
-            Route("PUT", "/game/club/getClubInfo", r => WithAccount(r, (a, f) => Answer(Success, "{\"memberId\":0,\"status\":0,\"time\":" + Str(Now()) + ",\"clubId\":0}")));
+            Route("PUT", "/game/club/getClubInfo", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                return Answer(Success, "{\"memberId\":" + (m?.Id ?? 0) + ",\"status\":0,\"time\":" + Str(Now()) + ",\"clubId\":" + (club?.Id ?? 0) +
+                                       (club == null ? "" : ",\"club\":" + ClubJson(club)) + "}");
+            }));
+            Route("PUT", "/game/club/createClub", r => WithAccount(r, (a, f) =>
+            {
+                if (ClubOf(Field(f, "userGId")).Club != null) return Answer(Failed, "");
+                var club = new Club { Id = m_nextClub++, Version = int.Parse(Field(f, "teamVersion")), Name = Field(f, "clubName"), Info = Field(f, "info"),
+                    Hide = bool.Parse(Field(f, "hide")), CreateTime = Now() };
+                club.Members.Add(NewMember(f));
+                m_clubs[club.Id] = club;
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/club/joinClub", r => WithAccount(r, (a, f) =>
+            {
+                if (ClubOf(Field(f, "userGId")).Club != null || !m_clubs.TryGetValue(int.Parse(Field(f, "clubId")), out var club)) return Answer(Failed, "");
+                club.Members.Add(NewMember(f));
+                return Answer(Success, "");
+            }));
+            // The leader leaving hands the club to the next member; the last one leaving ends it.
+            Route("PUT", "/game/club/leaveClub", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                if (club == null) return Answer(Failed, "");
+                club.Members.Remove(m);
+                if (club.Members.Count == 0) m_clubs.Remove(club.Id);
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/club/deleteClub", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                return Answer(club != null && club.Members[0] == m && m_clubs.Remove(club.Id) ? Success : Failed, "");
+            }));
+            Route("PUT", "/game/club/randSearchClubs", r => WithAccount(r, (a, f) => Answer(Success, ClubList(m_clubs.Values.Where(c =>
+                !c.Hide && c.Version == int.Parse(Field(f, "teamVersion")) && c.Members.Count < int.Parse(Field(f, "maxMemberCount"))).Take(int.Parse(Field(f, "count")))))));
+            Route("PUT", "/game/club/searchClubById", r => WithAccount(r, (a, f) => Answer(Success, ClubList(m_clubs.Values.Where(c =>
+                c.Id == int.Parse(Field(f, "clubId")) && c.Version == int.Parse(Field(f, "teamVersion")))))));
+            Route("PUT", "/game/club/getClubMembers", r => WithAccount(r, (a, f) => m_clubs.TryGetValue(int.Parse(Field(f, "clubId")), out var club)
+                ? Answer(Success, "{\"list\":[" + string.Join(",", club.Members.Select(m => "{\"id\":" + m.Id + ",\"userGId\":" + Str(m.UserGId) +
+                    ",\"userName\":" + Str(m.UserName) + ",\"serverName\":" + Str(m.ServerName) + ",\"teamVersion\":" + club.Version + ",\"score\":0,\"totalScore\":" +
+                    m.TotalScore + ",\"lastVisitTime\":" + Str(Now()) + ",\"joinTime\":" + Str(m.JoinTime) + "}")) + "],\"nowTime\":" + Str(Now()) + "}")
+                : Answer(Failed, "")));
+
+            // Gang server: the player has joined none.
             Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => Answer(GangNotEntered, "")));
             Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
             Route("PUT", "/game/gang/checkMemberIdEntity", r => WithAccount(r, (a, f) => Answer(GangMemberNotExist, "")));
+
+            // Chat server: the address of the gang chat stand-in.
+            Route("PUT", "/ip/getChatServerUrl", _ => Chat == null ? Answer(Failed, "") : Answer(Success, "{\"address\":\"127.0.0.1\",\"port\":" + Chat.Port + "}"));
         }
 
         // The body and the answer travel with the "bs1" byte transform that the x-p-mode header names (each byte
@@ -371,6 +515,53 @@ namespace StandInServers
             int num = int.Parse(Field(f, "seasonNum"));
             if (!r.Seasons.TryGetValue(num, out var s)) r.Seasons[num] = s = new Season();
             return s;
+        }
+
+        IEnumerable<Role> AllRoles() => m_accounts.Values.SelectMany(a => a.Roles.Values);
+        Role RoleById(string id) => AllRoles().FirstOrDefault(x => x.Id.ToString(CultureInfo.InvariantCulture) == id);
+
+        static void SetArena(Role role, Dictionary<string, string> f)
+        {
+            role.ArenaData = Field(f, "data");
+            role.ArenaTag = Field(f, "tag");
+            role.RoleLv = int.Parse(Field(f, "roleLv"));
+            if (f.ContainsKey("eqLv")) role.EqLv = int.Parse(Field(f, "eqLv"));
+        }
+
+        // A role's arena entry (with its name: a match or a rank entry); empty before the role sent its arena data.
+        static string ArenaJson(Role r, bool named) => r.ArenaData == null ? "" :
+            "{\"id\":" + r.Id + ",\"userId\":" + r.Id + ",\"lv\":" + r.ArenaLv + ",\"eqLv\":" + r.EqLv + ",\"score\":" + r.ArenaScore + ",\"tag\":" + Str(r.ArenaTag) +
+            ",\"roleLv\":" + r.RoleLv + ",\"data\":" + Str(r.ArenaData) + ",\"ban\":" + (r.ArenaBan ? "true" : "false") + (named ? ",\"userName\":" + Str(r.UserName) : "") + "}";
+
+        List<(Role Role, int Rank)> RookieRanks() =>
+            AllRoles().Where(x => x.RookieScore != null).OrderByDescending(x => x.RookieScore).Select((x, i) => (x, i + 1)).ToList();
+
+        string RookieJson(Role r, int rank) => "{\"uid\":" + Str(ServerName + "_" + r.Id) + ",\"score\":" + r.RookieScore + ",\"rank\":" + rank +
+                                              ",\"attachment\":" + Str("{\"userName\":" + Str(r.UserName) + "}") + "}";
+
+        List<Role> SeasonRanks(Dictionary<string, string> f) =>
+            AllRoles().Where(x => x.Seasons.ContainsKey(int.Parse(Field(f, "seasonNum")))).OrderByDescending(x => SeasonOf(x, f).Score).ToList();
+
+        (Club Club, Member Member) ClubOf(string userGId)
+        {
+            foreach (var c in m_clubs.Values)
+                foreach (var m in c.Members)
+                    if (m.UserGId == userGId) return (c, m);
+            return (null, null);
+        }
+
+        Member NewMember(Dictionary<string, string> f) => new Member { Id = m_nextMember++, UserGId = Field(f, "userGId"), UserName = Field(f, "userName"),
+            ServerName = Field(f, "serverName"), TotalScore = int.Parse(Field(f, "totalScore")), JoinTime = Now() };
+
+        static string ClubJson(Club c) =>
+            "{\"id\":" + c.Id + ",\"version\":" + c.Version + ",\"leaderId\":" + Str(c.Members[0].UserGId) + ",\"leaderServer\":" + Str(c.Members[0].ServerName) +
+            ",\"clubName\":" + Str(c.Name) + ",\"info\":" + Str(c.Info) + ",\"hide\":" + (c.Hide ? "true" : "false") + ",\"memberCount\":" + c.Members.Count +
+            ",\"createTime\":" + Str(c.CreateTime) + ",\"finishCount\":0,\"beginMapTime\":\"\"}";
+
+        static string ClubList(IEnumerable<Club> clubs)
+        {
+            var list = clubs.ToList();
+            return "{\"total\":" + list.Count + ",\"rows\":[" + string.Join(",", list.Select(ClubJson)) + "]}";
         }
 
         string RoleList(Account a) => "{\"list\":[" + string.Join(",", a.Roles.Values.OrderBy(x => x.Order).Select(RoleJson)) + "]}";

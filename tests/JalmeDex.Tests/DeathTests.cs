@@ -1,5 +1,5 @@
-// Death in a level, as the host plays it: the player felled by a monster's hits is offered a revive (Ui_Revive);
-// revived, or giving up onto the death screen (Ui_OnPlayerKilled) and replaying from the base level.
+// Death in a level, as the host plays it: the player felled by a monster's hits is offered a revive (Ui_Revive), once
+// a level; felled again, the death screen (Ui_OnPlayerKilled) replays from the base level.
 using System.Linq;
 using JalmeDex;
 using UnityEngine;
@@ -27,7 +27,7 @@ public class DeathTests
     static bool ReviveOffered() => TouchScreen.Find("Ui_Revive(Clone)/View") != null;
 
     [Fact]
-    public void APlayerKilledIsRevivedThenGivingUpReplaysFromTheBaseLevel()
+    public void APlayerKilledIsRevivedOnceThenFelledAgainReplaysFromTheBaseLevel()
     {
         using var servers = Start.Game();
         Start.PastGuide();
@@ -42,29 +42,22 @@ public class DeathTests
         Assert.Equal(0, Game_SaveLoad.rwFreeRevive);
 
         KilledByAMonster();
-        Assert.True(Start.Until(ReviveOffered));
-        Start.Tap("Ui_Revive(Clone)/View/BtnGiveUp");
         Assert.True(Start.Until(() => TouchScreen.Find("Ui_OnPlayerKilled(Clone)/BtnReplay") != null));
+        Assert.False(Start.Shown<Ui_Revive>());
         Start.Tap("Ui_OnPlayerKilled(Clone)/BtnReplay");
         Assert.True(Start.Until(() => !Start.Shown<Ui_OnPlayerKilled>() && InLevel()));
         Assert.Equal(0, Game_SaveLoad.rwPlayLevel);
     }
 
     [Fact]
-    public void AReviveTakesAFreeReviveFirstThenGemsAndWithoutEitherThePlayerStaysDown()
+    public void WithoutAFreeReviveOrGemsThePlayerStaysDown()
     {
         using var servers = Start.Game();
         Start.PastGuide();
         Assert.True(Start.Until(InLevel));
         int cost = Vals.Inst._exVals._reviveConsumeGem;
         Game_SaveLoad.rwFreeRevive = 0;
-        Game_SaveLoad.rwGem = cost + 1;
-
-        KilledByAMonster();
-        Assert.True(Start.Until(ReviveOffered));
-        Start.Tap("Ui_Revive(Clone)/View/BtnRevive");
-        Assert.True(Start.Until(() => Player.rIsAlive));
-        Assert.Equal(1, Game_SaveLoad.rwGem);
+        Game_SaveLoad.rwGem = cost - 1;
 
         KilledByAMonster();
         Assert.True(Start.Until(ReviveOffered));
@@ -72,6 +65,6 @@ public class DeathTests
         Assert.True(Start.Until(() => Start.Shown<Ui_MsgBox>()));
         Assert.False(Player.rIsAlive);
         Assert.True(Player.rwWaitRevive);
-        Assert.Equal(1, Game_SaveLoad.rwGem);
+        Assert.Equal(cost - 1, Game_SaveLoad.rwGem);
     }
 }

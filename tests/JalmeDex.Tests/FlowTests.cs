@@ -34,18 +34,25 @@ public static class Start
 
     static bool Shows(string path) => TouchScreen.Find(path) != null;
 
-    // A new player's first-play guide as the player takes it: its messages tapped away, the tap controls chosen, then
-    // the HUD's skip button, into the first main-line level.
+    // A new player's first-play guide as the player takes it: its messages tapped away (each once the guide's screen
+    // lock is off, as its mask lets a finger through), the tap controls chosen, then
+    // the HUD's skip button, into the first main-line level and past its first guides.
     public static void PastGuide()
     {
         Assert.True(Until(() => InBattle() && Game_Level.rwInst is Game_Level_Guide));
-        Assert.True(Until(() => Shows("OperationSelectPanel(Clone)/Click") || Shows("Ui_Guide(Clone)") && TouchScreen.Tap("Ui_Guide(Clone)") && false));
+        Assert.True(Until(() => Shows("OperationSelectPanel(Clone)/Click") || Shows("Ui_Guide(Clone)") && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)") && false));
         Tap("OperationSelectPanel(Clone)/Click");
         Assert.True(Until(() => Shows("OperationSelectPanel(Clone)/BtnOk")));
         Tap("OperationSelectPanel(Clone)/BtnOk");
         Assert.True(Until(() => Shows("Ui_Battle(Clone)/BtnAuxiliary")));
         Tap("Ui_Battle(Clone)/BtnAuxiliary");
         Assert.True(Until(() => Game_Level.rwInst is not Game_Level_Guide && Game_Level.rIsInLevel && !Game_Level.isInLoading()));
+        // The level's first guides, which hold its time still: a nickname typed in, its greeting, the level bar.
+        Assert.True(Until(() => Shows("Ui_Guide(Clone)/Msg/Input/Field") || Shows("Ui_Guide(Clone)") && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)") && false));
+        Assert.True(TouchScreen.Type("Ui_Guide(Clone)/Msg/Input/Field", "Hero"));
+        Tap("Ui_Guide(Clone)/Msg/Input/BtnConfirm");
+        Assert.True(Until(() => Shows("Ui_Guide(Clone)/Block/Light") || Shows("Ui_Guide(Clone)") && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)") && false));
+        Assert.True(Until(() => !Shows("Ui_Guide(Clone)") || !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
     }
 }
 

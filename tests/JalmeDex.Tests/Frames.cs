@@ -53,6 +53,7 @@ public static class GameAssets
 // back when they are disposed.
 public sealed class StartServers : IDisposable
 {
+    readonly ChatServer m_chat = new ChatServer();
     readonly GameServer m_game = new GameServer { Editions = Enum.GetNames(typeof(versionType)) };
     public GameServer Game => m_game;
     readonly AccountServer m_account = new AccountServer();
@@ -61,6 +62,8 @@ public sealed class StartServers : IDisposable
 
     public StartServers()
     {
+        m_chat.Start();
+        m_game.Chat = m_chat;
         m_game.Start();
         m_account.Start();
         VersionConfigs.Instance.accountServerUrl = m_account.BaseUrl;
@@ -73,6 +76,7 @@ public sealed class StartServers : IDisposable
     public void Dispose()
     {
         m_game.Dispose();
+        m_chat.Dispose();
         m_account.Dispose();
         VersionConfigs.Instance.accountServerUrl = m_accountUrl;
         DataNet.DataNetConfig.Instance.serverZoneInfo.Clear();

@@ -10,7 +10,7 @@ using Xunit;
 
 public class MenuTests
 {
-    const string Menu = "Ui_Menu(Clone)/", Slot = "Ui_Menu(Clone)/Account/Slots/Slot(Clone)/";
+    const string Menu = "Ui_Menu(Clone)/", Slot = "Ui_Menu(Clone)/Account/Slots/Slot(Clone)";
 
     // The HUD's menu button, tapped once the level takes it, by a player past the first level's guide (before it the
     // button does nothing and nothing is saved).
@@ -83,8 +83,45 @@ public class MenuTests
             Reloaded();
             Assert.NotNull(DataNetManager.globalAccount);
             Assert.Equal("player@example.com", FENNERA_Login.GetAccountID(ChannelType.Email));
+
+            // Its password changed from the same view: a wrong old one is refused before any request.
+            OpenMenu();
+            Start.Tap(Menu + "BtnAccount");
+            Start.Tap(Menu + "Account/BtnMail");
+            Assert.True(Start.Until(() => Shows("Ui_Account_Change(Clone)/BtnChangePSW")));
+            Start.Tap("Ui_Account_Change(Clone)/BtnChangePSW");
+            void Change(string old)
+            {
+                Assert.True(TouchScreen.Type(Menu + "Account/PswChange/InputOld", old));
+                Assert.True(TouchScreen.Type(Menu + "Account/PswChange/InputNew", "secret2"));
+                Start.Tap(Menu + "Account/PswChange/BtnConfirm");
+            }
+            Change("wrong");
+            Assert.False(Game_GlbFunc.isScreenLocked());
+            Change("secret1");
+            Answered();
+            Assert.Equal("secret2", Ex_DataNetOp._rwSystemAccount[1]);
+            Assert.False(Shows(Menu + "Account/PswChange"));
         }
         finally { VersionConfigs.Instance.curVersion = edition; }
+    }
+
+    // The sound switches kept in the player's prefs, the policy link opened, and the menu's quit ending the run.
+    [Fact]
+    public void TheSettingsKeepTheSoundSwitchesOpenThePolicyAndTheMenuQuitsTheGame()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        OpenMenu();
+        Start.Tap(Menu + "BtnSettings");
+        Start.Tap(Menu + "Settings/Bgm/On");
+        Assert.Equal(0, PlayerPrefs.GetInt("setting_bgm"));
+        Assert.True(Shows(Menu + "Settings/Bgm/Off"));
+        Start.Tap(Menu + "Settings/BtnPolicy");
+        Assert.True(Start.Until(() => Application.lastOpenedURL == "http://www.studio.example/policy"));
+        Start.Tap(Menu + "BtnQuit");
+        Start.Tap("Ui_MsgBox(Clone)/BtnOk");
+        Assert.True(Application.HasQuit);
     }
 
     [Fact]
@@ -95,8 +132,8 @@ public class MenuTests
         string role = Game_SaveLoad.rwRoleId;
         OpenMenu();
         Start.Tap(Menu + "BtnAccount");
-        Assert.True(Start.Until(() => Shows(Slot + "BtnCreate")));
-        Start.Tap(Slot + "BtnCreate");
+        Assert.True(Start.Until(() => Shows(Slot + "[1]/BtnCreate")));
+        Start.Tap(Slot + "[1]/BtnCreate");
         Reloaded();
         int other = Game_SaveLoad.rwNetSaveSlot;
         Assert.NotEqual(0, other);
@@ -106,19 +143,19 @@ public class MenuTests
         Game_SaveLoad.clearSave(0);
         OpenMenu();
         Start.Tap(Menu + "BtnAccount");
-        Assert.True(Start.Until(() => Shows(Slot + "BtnSel")));
-        Start.Tap(Slot + "BtnSel");
+        Assert.True(Start.Until(() => Shows(Slot + "[0]/BtnSel")));
+        Start.Tap(Slot + "[0]/BtnSel");
         Reloaded();
         Assert.Equal(0, Game_SaveLoad.rwNetSaveSlot);
         Assert.Equal(role, Game_SaveLoad.rwRoleId);
 
         OpenMenu();
         Start.Tap(Menu + "BtnAccount");
-        Assert.True(Start.Until(() => Shows(Slot + "BtnDel")));
-        Start.Tap(Slot + "BtnDel");
+        Assert.True(Start.Until(() => Shows(Slot + "[1]/BtnDel")));
+        Start.Tap(Slot + "[1]/BtnDel");
         Assert.True(Start.Until(() => TouchScreen.Show().Contains("Ui_MsgBox(Clone)/BtnOk/Text \"yes\""))); // its countdown over
         Start.Tap("Ui_MsgBox(Clone)/BtnOk");
-        Assert.True(Start.Until(() => !Shows(Slot + "BtnDel")));
+        Assert.True(Start.Until(() => !Shows(Slot + "[1]/BtnDel")));
     }
 
     [Fact]

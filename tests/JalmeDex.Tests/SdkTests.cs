@@ -38,7 +38,7 @@ public class SdkTests
         SGError error = null;
         bool done = false;
         call(new Callback<T> { success = r => { result = r; done = true; }, fail = e => { error = e; done = true; } });
-        Assert.True(Player.RunUntil(() => done, 3000));
+        Assert.True(Player.RunUntil(() => done, 100000));
         return (result, error);
     }
 

@@ -364,7 +364,8 @@ namespace Network
                         short length = (short)(buffer.WriterIndex() + 4 + 4);
                         sendOrder = sendOrder ^ (length - 4);
                         writer.Write((byte)126);
-                        writer.Write(length);
+                        writer.Write((byte)(length >> 8));
+                        writer.Write((byte)length);
                     }
                     else
                     {

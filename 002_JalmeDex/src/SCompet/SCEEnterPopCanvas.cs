@@ -40,7 +40,7 @@ namespace SCompet
         }
         
         /// <summary>
-        /// Returns true while a RoguleLike competition is running, even on days when the popup was
+        /// Returns true while a RogueLike competition is running, even on days when the popup was
         /// already shown. The popup itself appears at most once per day.
         /// </summary>
         public static bool CheckPop()
@@ -78,7 +78,7 @@ namespace SCompet
                 // Marked as checked before the mode test, so a competition in another mode also
                 // stops further checks until the next scene load.
                 _hasChecked = true;
-                if (NetSeasonRace.rInst.rCurCompet.mode != "RoguleLike")
+                if (NetSeasonRace.rInst.rCurCompet.mode != "RogueLike")
                 {
                     return false;
                 }

@@ -74,6 +74,7 @@ namespace Spine.Unity
         [SerializeField] protected string _animationName;
         public bool loop;
         public float timeScale = 1;
+        public bool unscaledTime;
 
         public event UpdateBonesDelegate UpdateLocal;
         public event UpdateBonesDelegate UpdateWorld;
@@ -134,7 +135,7 @@ namespace Spine.Unity
             }
         }
 
-        public void Update() => Update(Time.deltaTime, false);
+        public void Update() => Update(unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime, false);
 
         public void Update(float deltaTime) => Update(deltaTime, true);
 

@@ -1,0 +1,66 @@
+// Dungeons and game modes, as the host plays them: the HUD's game-mode screen (Ui_GameMode), its dungeon card's go, the
+// dungeon screen (Ui_Dungeon) with the player's shards of mode, room and feature, its level entered in the shard's mode; then the rules a dungeon's clear rests on.
+using System.Linq;
+using JalmeDex;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+public class DungeonTests
+{
+    static readonly string[] Shards = { "T1_mode_normal", "T1_room_a", "T1_feature_gold" };
+
+    static bool Shows(string path) => TouchScreen.Find(path) != null;
+
+    [Fact]
+    public void ADungeonIsEnteredFromTheGameModeScreenInTheModeOfThePlayersShard()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        foreach (var id in Shards) Game_SaveLoad.addDungeonShard(id);
+
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => Shows("Ui_GameMode(Clone)/Content/ModeDungeon/NotSelect")));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeDungeon/NotSelect");
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeDungeon/Select/BtnGo");
+        // The dungeon screen's first-visit guide: its messages tapped away, its marked places tapped.
+        int idle = 0;
+        Assert.True(Start.Until(() => Ui_Guide.isInGuide()
+            ? (TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") || TouchScreen.Tap("Ui_Guide(Clone)")) && (idle = 0) > 0
+            : ++idle > 60 && Shows("Ui_Dungeon(Clone)/BtnGo")));
+        Start.Tap("Ui_Dungeon(Clone)/BtnGo");
+        Assert.True(Start.Until(() => Game_Level.rwInst != null && Game_Level.rwInst.rMode == "Game_Level_Normal" && Game_Level.rwInst.rData._id == "T1" && !Game_Level.isInLoading()));
+    }
+
+    [Fact]
+    public void ADungeonsStarComesWhenEachOfItsShardsIsDoneAndItsProgressStartsAgain()
+    {
+        Frames.Fresh();
+        GameAssets.Open();
+        Game_SaveLoad.loadFromStr("{}");
+        var t1 = Vals.Inst.getDungeon("T1");
+        var ids = Vals.Inst.getDungeonShardCfgs("T1").Select(s => s._id).ToArray();
+        foreach (var id in ids.Skip(1)) Game_SaveLoad.addDungeonShardComplete(id);
+        Assert.Equal(0, Vals.Inst.refreshDungeonStarLevel(t1));
+        Assert.Equal((ids.Length - 1f) / ids.Length, Vals.Inst.getCurrentDungeonRate("T1"), 3);
+
+        Game_SaveLoad.addDungeonShardComplete(ids[0]);
+        Assert.Equal(1, Vals.Inst.refreshDungeonStarLevel(t1));
+        Assert.True(Vals.Inst.isDungeonClear("T1"));
+        Assert.Equal(0f, Vals.Inst.getCurrentDungeonRate("T1"));
+        Assert.Equal(1, Vals.Inst.refreshDungeonStarLevel(t1));
+    }
+
+    [Fact]
+    public void ComboScoresWithTheMultiplierOfTheLongestChainReachedAndAwardsDrawFromTheirWeights()
+    {
+        var combo = new DunComboData { scoreMuls = { new DunComboMulData { count = 3, mul = 2 }, new DunComboMulData { count = 6, mul = 3 } } };
+        Assert.Equal(new[] { 1, 1, 2, 2, 3, 3 }, new[] { 0, 2, 3, 5, 6, 9 }.Select(combo.GetMul));
+
+        var award = new Vals_Dungeon.DungeonAward();
+        award.Init(new Vals_Dungeon.Json_DungeonAward { _type = "rune", _loots = new Vals_Dungeon.DungeonLoot[0], _baseDropNum = new[] { "1-70, 2-30", "3" } });
+        Assert.Equal(eItemType.rune, award._type);
+        Assert.Equal(new[] { (1, 70), (2, 30) }, award._baseDropNum[0]._valList.Select(v => (v._val, v._rate)));
+        Assert.Equal(new[] { (3, 1) }, award._baseDropNum[1]._valList.Select(v => (v._val, v._rate)));
+    }
+}

@@ -1,0 +1,60 @@
+// The season view from the start by taps (the main menu's season tile): the season's time from the server, a
+// closed season answered by the code's own message, an open one entered with its first guide saved.
+using System.Linq;
+using JalmeDex;
+using Xunit;
+
+public class SeasonPlayTests
+{
+    const string View = "Ui_SeasonView(Clone)/";
+
+    // The main menu's season tile, found by its name, tapped by a player past the first level's guide.
+    static void OpenSeasonView()
+    {
+        Assert.True(Start.Until(Start.InBattle));
+        Game_SaveLoad.setGuideComplete("_guide_firstPlay");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnMenu") && Start.Shown<Ui_Menu>()));
+        var tile = TouchScreen.Show().Split('\n').First(l => l.EndsWith("/Name \"Season\""));
+        Start.Tap(tile.Substring(0, tile.LastIndexOf("/Name")));
+        Assert.True(Start.Shown<Ui_SeasonView>());
+    }
+
+    [Fact]
+    public void TheSeasonViewShowsTheServersSeasonAndAClosedSeasonIsComingSoon()
+    {
+        using var servers = Start.Game();
+        OpenSeasonView();
+        Assert.Contains(View + "Center/Title/Time \"" + servers.Game.SeasonBegin.ToShortDateString() + "\"", TouchScreen.Show());
+        Start.Tap(View + "Bottom/BtnProperty");
+        Assert.Contains(View + "Center/Unopen/Msg \"Coming soon\"", TouchScreen.Show());
+        Start.Tap(View + "Bottom/BtnClose");
+        Assert.True(Start.Until(() => !Start.Shown<Ui_SeasonView>()));
+    }
+
+    [Fact]
+    public void AnOpenSeasonShowsItsTabsAndItsFirstGuideIsSaved()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        var season = Vals_Season.Inst;
+        int unlockOn = Vals.Inst._exVals._unlockSeasonOnClear;
+        season._isSeasonLock = false;
+        Vals.Inst._exVals._unlockSeasonOnClear = 0;
+        try
+        {
+            OpenSeasonView();
+            Assert.True(Start.Until(() => TouchScreen.Find("Ui_Guide(Clone)") != null));
+            Start.Tap("Ui_Guide(Clone)");
+            Assert.True(Start.Until(() => Game_SaveLoad.isGuideComplete("_guide_seasonView", false)));
+            Start.Tap(View + "Bottom/BtnProperty");
+            var screen = TouchScreen.Show();
+            Assert.Contains(View + "Center/Property", screen);
+            Assert.DoesNotContain("Unopen", screen);
+        }
+        finally
+        {
+            season._isSeasonLock = true;
+            Vals.Inst._exVals._unlockSeasonOnClear = unlockOn;
+        }
+    }
+}
