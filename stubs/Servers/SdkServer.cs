@@ -42,6 +42,7 @@ namespace StandInServers
         readonly Dictionary<string, Account> m_accountsByToken = new Dictionary<string, Account>();
         readonly Dictionary<string, Order> m_orders = new Dictionary<string, Order>();
         readonly List<List<JsonElement>> m_biBatches = new List<List<JsonElement>>();
+        readonly Dictionary<string, (byte[] data, long got)> m_biUploads = new Dictionary<string, (byte[] data, long got)>();
         long m_nextRole = 100000;
 
         public string AppId { get; }
@@ -65,6 +66,7 @@ namespace StandInServers
             AppSecret = appSecret;
             Route("POST", "/auth/user/login", req => App(req) ?? Login(req));
             Route("POST", "/LogServer/log/report", BiReport);
+            Route("POST", "/LogServer/log/upload", BiUpload);
             Route("POST", "/aggregate/user/configuration", req => App(req) ?? Configuration());
             Route("POST", "/iap/user/create", req => App(req) ?? User(req, CreateOrder));
             Route("POST", "/iap/user/verify", req => App(req) ?? User(req, VerifyOrder));
@@ -153,9 +155,44 @@ namespace StandInServers
             var b = Body(req);
             if (Str(b, "app") != AppId || Str(b, "token") != AppSecret) return new Response { Status = 400, Body = Encoding.UTF8.GetBytes("unknown app") };
             if (!b.TryGetProperty("log", out var log)) return new Response { Status = 400 };
-            byte[] bytes = log.ValueKind == JsonValueKind.String ? Convert.FromBase64String(log.GetString()) : log.EnumerateArray().Select(x => (byte)x.GetInt32()).ToArray();
+            byte[] bytes = Bytes(log);
             if (Str(b, "size") != bytes.Length.ToString()) return new Response { Status = 400, Body = Encoding.UTF8.GetBytes("size mismatch") };
-            if (Str(b, "compress") == "true")
+            AddBatch(bytes, Str(b, "compress") == "true");
+            return Json(new JsonObject { ["code"] = 0 });
+        }
+
+        static byte[] Bytes(JsonElement e) =>
+            e.ValueKind == JsonValueKind.String ? Convert.FromBase64String(e.GetString()) : e.EnumerateArray().Select(x => (byte)x.GetInt32()).ToArray();
+
+        // A large body comes in blocks under one file name: each is kept at its offset, and once the whole length is
+        // there and its MD5 matches, the events are taken in as one batch.
+        Response BiUpload(Request req)
+        {
+            var b = Body(req);
+            if (Str(b, "app") != AppId || Str(b, "token") != AppSecret) return new Response { Status = 400, Body = Encoding.UTF8.GetBytes("unknown app") };
+            if (!b.TryGetProperty("content", out var content) || !long.TryParse(Str(b, "start"), out long start) || !long.TryParse(Str(b, "total"), out long total))
+                return new Response { Status = 400 };
+            byte[] block = Bytes(content), whole = null;
+            string name = Str(b, "filename");
+            lock (m_lock)
+            {
+                if (!m_biUploads.TryGetValue(name, out var file)) file = (new byte[total], 0);
+                Array.Copy(block, 0, file.data, start, Math.Min(block.Length, total - start));
+                m_biUploads[name] = file = (file.data, file.got + block.Length);
+                if (file.got >= total) { whole = file.data; m_biUploads.Remove(name); }
+            }
+            if (whole != null)
+            {
+                if (Convert.ToHexString(System.Security.Cryptography.MD5.HashData(whole)).ToLowerInvariant() != Str(b, "md5"))
+                    return new Response { Status = 400, Body = Encoding.UTF8.GetBytes("md5 mismatch") };
+                AddBatch(whole, Str(b, "compress") == "true");
+            }
+            return Json(new JsonObject { ["code"] = 0 });
+        }
+
+        void AddBatch(byte[] bytes, bool compress)
+        {
+            if (compress)
             {
                 using var gz = new GZipStream(new MemoryStream(bytes), CompressionMode.Decompress);
                 using var ms = new MemoryStream();
@@ -165,7 +202,6 @@ namespace StandInServers
             var events = Encoding.UTF8.GetString(bytes).Split('\n', StringSplitOptions.RemoveEmptyEntries)
                 .Select(line => { using var d = JsonDocument.Parse(line); return d.RootElement.Clone(); }).ToList();
             lock (m_lock) m_biBatches.Add(events);
-            return Json(new JsonObject { ["code"] = 0 });
         }
 
         Response Configuration()
