@@ -67,6 +67,7 @@ public static class TouchScreen
         var dragged = HandlerOf<IDragHandler>(go);
         data.pointerDrag = dragged;
         data.dragging = true;
+        data.delta = new Vector2(dx, dy) / Math.Max(1, frames); // the first step's move, that the drag starts on
         ExecuteEvents.Execute(dragged, data, ExecuteEvents.beginDragHandler);
         for (int i = 1; i <= Math.Max(1, frames); i++)
         {

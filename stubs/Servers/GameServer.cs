@@ -431,6 +431,17 @@ namespace StandInServers
                     ",\"userName\":" + Str(m.UserName) + ",\"serverName\":" + Str(m.ServerName) + ",\"teamVersion\":" + club.Version + ",\"score\":0,\"totalScore\":" +
                     m.TotalScore + ",\"lastVisitTime\":" + Str(Now()) + ",\"joinTime\":" + Str(m.JoinTime) + "}")) + "],\"nowTime\":" + Str(Now()) + "}")
                 : Answer(Failed, "")));
+            // A member's name and scores as the game sends them.
+            Route("PUT", "/game/club/setMemberAllInfo", r => WithAccount(r, (a, f) =>
+            {
+                if (ClubOf(Field(f, "userGId")).Member is not Member m) return Answer(Failed, "");
+                (m.UserName, m.ServerName, m.TotalScore) = (Field(f, "userName"), Field(f, "serverName"), int.Parse(Field(f, "totalScore")));
+                return Answer(Success, "");
+            }));
+            // A club's territory map: none is made in the run, so a member has no map and no battles in it.
+            foreach (var path in new[] { "/game/club/loadMapData", "/game/club/loadMapAndBattleData" })
+                Route("PUT", path, r => WithAccount(r, (a, f) => ClubOf(Field(f, "userGId")).Club is Club club
+                    ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":false,\"mapData\":\"\",\"userDatas\":[],\"markData\":\"\"}") : Answer(Failed, "")));
 
             // Gang server: the player has joined none.
             Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => Answer(GangNotEntered, "")));

@@ -26,16 +26,18 @@ namespace StandInServers
 
     public class StandInServer : IDisposable
     {
-        readonly HttpListener m_listener = new HttpListener();
+        HttpListener m_listener = new HttpListener();
+        readonly bool m_freePort;
         readonly Dictionary<string, Func<Request, Response>> m_routes = new Dictionary<string, Func<Request, Response>>();
 
-        public int Port { get; }
+        public int Port { get; private set; }
         public string BaseUrl => $"http://127.0.0.1:{Port}";
 
         // Port 0 takes a free port.
         public StandInServer(int port = 0)
         {
-            Port = port == 0 ? FreePort() : port;
+            m_freePort = port == 0;
+            Port = m_freePort ? FreePort() : port;
             m_listener.Prefixes.Add(BaseUrl + "/");
         }
 
@@ -52,7 +54,17 @@ namespace StandInServers
 
         public void Start()
         {
-            m_listener.Start();
+            for (int tries = 1; ; tries++)
+            {
+                try { m_listener.Start(); break; }
+                catch (HttpListenerException) when (m_freePort && tries < 5)
+                {
+                    // Another socket took the free port meanwhile: another one.
+                    m_listener = new HttpListener();
+                    Port = FreePort();
+                    m_listener.Prefixes.Add(BaseUrl + "/");
+                }
+            }
             Task.Run(Loop);
         }
 

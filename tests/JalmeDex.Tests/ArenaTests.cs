@@ -1,5 +1,5 @@
-// Arena, rankings, clubs and gang chat from the start, through the game's own calls to its servers, then the rules
-// they rest on.
+// Arena, rankings, clubs and gang chat from the start, through the game's own calls to its servers (the newcomer rank from
+// the HUD, clubs from the game-mode screen's season 4 card, by taps), then the rules they rest on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,50 +51,81 @@ public class ArenaTests
     }
 
     [Fact]
-    public void TheNewcomerRankListsThePlayerInItsPlace()
+    public void TheNewcomerRankOpenedFromTheHudListsThePlayerInItsPlace()
     {
         using var servers = Start.Game();
         Assert.True(Start.Until(Start.InBattle));
-        int slot = Game_SaveLoad.rwNetSaveSlot;
-        Game_SaveLoad.rwNetSaveSlot = slot + 1;
-        Assert.Equal(0, Call(done => NewComerRankDao.SignUpNewComerRank(500, done)));
-        Game_SaveLoad.rwNetSaveSlot = slot;
-        Assert.Equal(0, Call(done => NewComerRankDao.SignUpNewComerRank(300, done)));
+        // The rank opens from the first level here (13 by default): the player signs up on reaching a level.
+        int unlockOn = Vals.Inst._exVals._unlockNewcomerRankOnClear;
+        Vals.Inst._exVals._unlockNewcomerRankOnClear = 1;
+        try
+        {
+            int slot = Game_SaveLoad.rwNetSaveSlot;
+            Game_SaveLoad.rwNetSaveSlot = slot + 1;
+            Assert.Equal(0, Call(done => NewComerRankDao.SignUpNewComerRank(500, done)));
+            Game_SaveLoad.rwNetSaveSlot = slot;
+            Game_SaveLoad.onNewLevelReach(Game_SaveLoad.rwReachLevel);
+            Assert.True(Start.Until(() => NewcomerRankState.isActive));
 
-        List<GlobalRankUserEntity> list = null;
-        Assert.Equal(0, Call(done => NewComerRankDao.GetNewComerRankList((r, l) => { list = l; done(r); })));
-        Assert.Equal(new[] { (500, 1), (300, 2) }, list.Select(e => (e.score, e.rank)));
-        Assert.Equal((Game_SaveLoad.rwRoleId_real, Ex_DataNetOp.getServerName()), (list[1].userId, list[1].serverName));
-        GlobalRankUserEntity self = null;
-        Assert.Equal(0, Call(done => NewComerRankDao.GetMyNewComerRank((r, e) => { self = e; done(r); })));
-        Assert.Equal(2, self.rank);
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnNewComerRank") && Start.Shown<RankUI_NewComer>()));
+            const string View = "RankUI_NewComer(Clone)/";
+            Assert.True(Start.Until(() => TouchScreen.Find(View + "Self") != null && TouchScreen.Find(View + "List/Proto(Clone)[1]") != null));
+            var screen = TouchScreen.Show();
+            // The other role's 500 first, then the player's floor (0), which is also the player's own row.
+            Assert.Contains(View + "List/Proto(Clone)[0]/Score \"500\"", screen);
+            Assert.Contains(View + "List/Proto(Clone)[1]/Score \"0\"", screen);
+            Assert.Contains(View + "Self/Score \"0\"", screen);
+            Start.Tap(View + "BtnClose");
+            Assert.True(Start.Until(() => !Start.Shown<RankUI_NewComer>() && TouchScreen.Find("Ui_Battle(Clone)/BtnMenu") != null));
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockNewcomerRankOnClear = unlockOn;
+        }
     }
 
     [Fact]
-    public void AClubIsMadeFoundJoinedAndLeft()
+    public void AClubIsFoundJoinedLeftAndMadeFromItsCanvas()
     {
         using var servers = Start.Game();
-        Assert.True(Start.Until(Start.InBattle));
-        Assert.Equal(0, Call(ClubNetDao.LoadClubServerUrl));
-        Assert.Equal(0, Call(done => ClubNetDao.CreateClub(1, "s1_1", "Ann", "s1", 10, "Wolves", "we hunt", false, done)));
-        S4ClubSearchReplyEntity found = null;
-        Assert.Equal(0, Call(done => ClubNetDao.RandSearchClubs(1, 10, 30, (r, e) => { found = e; done(r); })));
-        var club = Assert.Single(found.rows);
-        Assert.Equal(("Wolves", 1), (club.clubName, club.memberCount));
-
-        IEnumerable<string> Members()
+        Start.PastGuide();
+        // Another role's club; season 4 opens from the first level here (200 by default).
+        Assert.Equal(0, Call(done => ClubNetDao.CreateClub(Vals_Season.Inst._teamVersion, "s1_99", "Ann", "s1", 10, "Wolves", "we hunt", false, done)));
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0;
+        try
         {
-            S4ClubMembersReplyEntity members = null;
-            Assert.Equal(0, Call(done => ClubNetDao.GetClubMembers(club.id, (r, e) => { members = e; done(r); })));
-            return members.list.Select(m => m.userName);
+            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
+            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
+            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/", Club = "Season4Canvas(Clone)/ClubCanvas(Clone)/Info/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnJoin")));
+            Assert.True(Start.Until(() => TouchScreen.Find(Create + "Search/List/Item(Clone)/Name")?.GetComponent<UnityEngine.UI.Text>().text == "Wolves"));
+            Start.Tap(Create + "Search/List/Item(Clone)/BtnJoin");
+            TapMsgBoxOk();
+            // The member rows on the screen, by the names they show.
+            string Members() => TouchScreen.Find(Club + "Show/Members") is GameObject list ? string.Join(",", list.GetComponentsInChildren<Season4.ClubMemberInfoShow>()
+                .Where(m => m.gameObject.activeInHierarchy).Select(m => m.nameTxt.text)) : "";
+            Assert.True(Start.Until(() => Members().StartsWith("Ann,") && Members().Split(',').Length == 2));
+
+            Start.Tap(Club + "BtnLeave");
+            TapMsgBoxOk();
+            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
+            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
+            Start.Tap(Create + "Create/BtnSure");
+            Assert.True(Start.Until(() => TouchScreen.Find(Club + "Show/Name")?.GetComponent<UnityEngine.UI.Text>().text == "Bears"));
+            Assert.True(Start.Until(() => Members() != "" && !Members().Contains(',') && Members() != "Ann"));
         }
-        Assert.Equal(0, Call(done => ClubNetDao.JoinClub("s1_2", "Bob", "s1", 5, club.id, 1, done)));
-        Assert.Equal(new[] { "Ann", "Bob" }, Members());
-        Assert.Equal(0, Call(done => ClubNetDao.LeaveClub("s1_2", done)));
-        Assert.Equal(new[] { "Ann" }, Members());
-        S4GetClubInfoReplyEntity info = null;
-        Assert.Equal(0, Call(done => ClubNetDao.GetClubInfo(1, "s1_2", club.id, (r, e) => { info = e; done(r); })));
-        Assert.Equal(0, info.clubId);
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
+
+    static void TapMsgBoxOk()
+    {
+        Assert.True(Start.Until(() => Start.Shown<Ui_MsgBox>()));
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectOfType<Ui_MsgBox>().transform) + "/BtnOk");
     }
 
     [Fact]

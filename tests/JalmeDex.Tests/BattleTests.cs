@@ -1,4 +1,5 @@
-// The battle from the start: a new player's first main-line level, entered by the battle state past the guide.
+// The battle from the start: a new player's first main-line level, entered by the battle state past the guide, and
+// played to its clear by the player's own AI with auto path turned on in the menu's controls.
 using System.Linq;
 using JalmeDex;
 using UnityEngine;
@@ -28,5 +29,46 @@ public class BattleTests
         // The second room's monsters come.
         Assert.True(Start.Until(() => GameRolesManager.rTeam_1_Count > 0));
         Assert.All(GameRolesManager.rTeam_1, m => Assert.Contains(m.name, level.rData._monPreload));
+    }
+
+    // The menu's controls page: auto path on, so the player's AI walks on from room to room.
+    public static void AutoPathOn()
+    {
+        const string Menu = "Ui_Menu(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnMenu") && Start.Shown<Ui_Menu>()));
+        Start.Tap(Menu + "BtnSettings");
+        Start.Tap(Menu + "Settings/BtnOperation");
+        Assert.True(Start.Until(() => TouchScreen.Tap(Menu + "Settings/Operation/AutoPath/Off") && Game_SaveLoad.autoFindPath));
+        Start.Tap(Menu + "BtnClose");
+    }
+
+    // The player plays on until the condition: the boss's guide messages tapped away, the boss chest opened and its
+    // screens closed, the day's pop-ups closed.
+    public static bool PlayUntil(System.Func<bool> condition)
+    {
+        int frame = 0;
+        return Start.Until(() =>
+        {
+            if (++frame % 30 != 0) return condition();
+            if (Start.Shown<Ui_Guide>() && !Game_GlbFunc.isScreenLocked() && !TouchScreen.Tap("Ui_Guide(Clone)/Block/Light")) TouchScreen.Tap("Ui_Guide(Clone)");
+            foreach (var button in new[] { "Ui_BossTreasure(Clone)/BtnBox", "Ui_BossTreasure(Clone)/BtnOk", "Ui_BossTreasure(Clone)/AllClear/BtnOk", "GActivityCapsuleToysAD(Clone)/BtnClose" })
+                if (TouchScreen.Find(button) != null) TouchScreen.Tap(button);
+            return condition();
+        });
+    }
+
+    [Fact]
+    public void TheFirstLevelClearedByThePlayerSavesItsDropsAndGoesOnToTheNextLevel()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        AutoPathOn();
+        Assert.True(PlayUntil(() => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == "2" && !Game_Level.isInLoading()));
+
+        // The save holds the next level, the gold picked up and the boss chest's gear.
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.Equal(1, Game_SaveLoad.rwPlayLevel);
+        Assert.True(Game_SaveLoad.rwGold >= 50, $"gold {Game_SaveLoad.rwGold}");
+        Assert.NotEmpty(Game_SaveLoad.getGroupItems(ItemGroup.Equip).Concat(Game_SaveLoad.getGroupItems(ItemGroup.Rune)));
     }
 }

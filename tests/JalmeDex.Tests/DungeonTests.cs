@@ -1,5 +1,6 @@
 // Dungeons and game modes, as the host plays them: the HUD's game-mode screen (Ui_GameMode), its dungeon card's go, the
-// dungeon screen (Ui_Dungeon) with the player's shards of mode, room and feature, its level entered in the shard's mode; then the rules a dungeon's clear rests on.
+// dungeon screen (Ui_Dungeon) with the player's shards of mode, room and feature, its level entered in the shard's mode and
+// played to its clear; then the rules a dungeon's clear rests on.
 using System.Linq;
 using JalmeDex;
 using UnityEngine;
@@ -13,12 +14,14 @@ public class DungeonTests
     static bool Shows(string path) => TouchScreen.Find(path) != null;
 
     [Fact]
-    public void ADungeonIsEnteredFromTheGameModeScreenInTheModeOfThePlayersShard()
+    public void ADungeonEnteredFromTheGameModeScreenInTheModeOfThePlayersShardIsPlayedToItsClear()
     {
         using var servers = Start.Game();
         Start.PastGuide();
+        BattleTests.AutoPathOn();
         foreach (var id in Shards) Game_SaveLoad.addDungeonShard(id);
 
+        Assert.True(Start.Until(() => TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || Shows("Ui_Battle(Clone)/BtnGameMode")));
         Start.Tap("Ui_Battle(Clone)/BtnGameMode");
         Assert.True(Start.Until(() => Shows("Ui_GameMode(Clone)/Content/ModeDungeon/NotSelect")));
         Start.Tap("Ui_GameMode(Clone)/Content/ModeDungeon/NotSelect");
@@ -30,6 +33,14 @@ public class DungeonTests
             : ++idle > 60 && Shows("Ui_Dungeon(Clone)/BtnGo")));
         Start.Tap("Ui_Dungeon(Clone)/BtnGo");
         Assert.True(Start.Until(() => Game_Level.rwInst != null && Game_Level.rwInst.rMode == "Game_Level_Normal" && Game_Level.rwInst.rData._id == "T1" && !Game_Level.isInLoading()));
+
+        // Its boss killed, its award taken, the player is back in the main line; the save holds the shards done, the
+        // dungeon's first (free) challenge used, and the award's rune.
+        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()));
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.All(Shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
+        Assert.False(Game_SaveLoad.hasDungeonFireChallenge("T1"));
+        Assert.NotEmpty(Game_SaveLoad.getGroupItems(ItemGroup.Rune));
     }
 
     [Fact]

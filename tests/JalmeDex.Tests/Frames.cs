@@ -17,6 +17,7 @@ public static class Frames
     {
         Player.Reset();
         PlayerPrefs.DeleteAll();
+        Time.timeScale = 1; // a fresh engine's, whatever the last run left
     }
 
     // Runs a coroutine to its end; false when it has not ended within maxFrames.

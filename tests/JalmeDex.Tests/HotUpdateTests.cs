@@ -65,6 +65,7 @@ public class HotUpdateTests
         {
             urls[0] = url;
             Directory.Delete(folder, true);
+            if (Directory.Exists(cache)) Directory.Delete(cache, true); // later starts would read these files from the cache
         }
     }
 

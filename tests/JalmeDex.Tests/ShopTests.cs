@@ -3,6 +3,7 @@
 using System.Linq;
 using JalmeDex;
 using JalmeDex.Ads;
+using StandInServers;
 using UnityEngine;
 using Xunit;
 
@@ -88,12 +89,108 @@ public class ShopTests
         Assert.True(Start.Until(Start.InBattle));
         MenuTile(eMenuFunctionType.gameActivity);
         const string SignIn = "Ui_GameActivity(Clone)/Panels/SignIn/Items/Day1/BtnSignIn";
-        Assert.True(Start.Until(() => TouchScreen.Find(SignIn) != null));
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameActivity(Clone)/Btns/SignIn")));
         Start.Tap(SignIn);
         Assert.Equal(3, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
         Assert.False(TouchScreen.Tap(SignIn));
         Assert.NotNull(TouchScreen.Find("Ui_GameActivity(Clone)/Panels/SignIn/Items/Day1/Received"));
         Assert.Equal(3, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+    }
+
+    // The activities' configs served by the hot-update file server stand-in, as the host serves them; the game reads
+    // them on its first use of the activity settings, as in a new process. Afterwards the files downloaded are gone.
+    sealed class ActivityFiles : System.IDisposable
+    {
+        readonly FileServer m_server = new FileServer();
+        readonly System.Collections.Generic.List<string> m_urls = DataNet.DataNetConfig.Instance.rServerZoneInfo.hotUpdateUrls;
+        readonly string m_url;
+
+        public ActivityFiles()
+        {
+            m_server.Start();
+            m_url = m_urls[0];
+            m_urls[0] = m_server.BaseUrl;
+            Forget();
+        }
+
+        static void Forget()
+        {
+            foreach (var (type, field) in new[] { (typeof(Vals_GameActivity), "_buf"), (typeof(GActivity_CapsuleToysConfig), "_instance"),
+                (typeof(GActivity_RechargeDrawConfig), "_instance") })
+                type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        }
+
+        public void Dispose()
+        {
+            m_urls[0] = m_url;
+            m_server.Dispose();
+            Forget();
+            var cache = System.IO.Path.Combine(Application.persistentDataPath, "HUpdate");
+            if (System.IO.Directory.Exists(cache)) System.IO.Directory.Delete(cache, true);
+        }
+    }
+
+    const string Activity = "Ui_GameActivity(Clone)/";
+
+    [Fact]
+    public void AnExchangeTakesItsCostOnceAndGivesItsGoods()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Assert.True(Start.Until(Start.InBattle));
+        Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.killMon, 0, -1, 6); // six kills: the exchange's task, done twice, gives four tokens
+        var exchange = Vals_GameActivity.Inst.rExchangeActivityCfg;
+        Assert.Equal(4, exchange.GetExchangeActivityConsumeCount("candy"));
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Find(Activity + "Btns/Exchange") != null));
+        Start.Tap(Activity + "Btns/Exchange");
+        Start.Tap(Activity + "Panels/ExchangeActivity/Task/BtnExchange");
+        const string Buy = Activity + "Panels/ExchangeActivity/Exchange/Items/Item(Clone)/BtnExchange";
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Start.Tap(Buy);
+        Assert.Equal(iron + 5, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.Equal(2, exchange.GetExchangeActivityConsumeCount("candy"));
+        Start.Tap(Buy);
+        Assert.Equal(iron + 5, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.Equal(2, exchange.GetExchangeActivityConsumeCount("candy"));
+    }
+
+    [Fact]
+    public void ACapsuleDrawTakesItsTicket()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Assert.True(Start.Until(Start.InBattle));
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Find(Activity + "Btns/CapsuleToys") != null));
+        Start.Tap(Activity + "Btns/CapsuleToys");
+        Game_CompositeItem.AddItem(new CompositeItemData { typeStr = "capsuleToysTicket", num = 1 }); // a reward of one ticket
+        const string Toys = Activity + "Panels/CapsuleToys/";
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Start.Tap(Toys + "BtnOpen");
+        Assert.True(Start.Until(() => TouchScreen.Find(Toys + "Award/BtnOk") != null));
+        Assert.Equal(0, GActivity_CapsuleToysConfig.rInfo.rwTicket);
+        Assert.Equal(iron + 2, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Start.Tap(Toys + "Award/BtnOk");
+        Start.Tap(Toys + "BtnOpen");
+        TouchScreen.Wait(120);
+        Assert.Equal(iron + 2, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+    }
+
+    [Fact]
+    public void ARechargeDrawIsRefusedWithoutAPaidRecharge()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Assert.True(Start.Until(Start.InBattle));
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/RechargeDraw")));
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Start.Tap(Activity + "Panels/RechargeDraw/BtnOpen");
+        TouchScreen.Wait(60);
+        Assert.Equal(iron, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.Equal(0f, GActivity_RechargeDrawConfig.rInfo.rwExpendValue);
+        Assert.Contains(Activity + "Panels/RechargeDraw/Items/Item0/Stock \"3/3\"", TouchScreen.Show());
     }
 
     // The rules under them.
