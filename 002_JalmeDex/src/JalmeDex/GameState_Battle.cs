@@ -137,6 +137,8 @@ namespace JalmeDex {
 
     // 状态加载完成
     public override void onStateChangeEnd() {
+      // Startup is over (Main keeps auto save off until here): auto save is on from now.
+      SaveLoad._allowAutoSave = true;
     }
   }
 }
