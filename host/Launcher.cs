@@ -57,7 +57,8 @@ public static class Launcher
 
     // The servers' stand-ins, on the ports that the settings name: the account server (VersionConfigs), the
     // SDK's server (FENNERA_Settings), the game's own servers (DataNetConfig's zones: gate, real-name, log) with the gang
-    // chat server that the gate hands out (on a free port), and its hot-update file server (the zones' hotUpdateUrls).
+    // chat server that the gate hands out (on a free port) and the other players' arena roles (ArenaRoles.json) and gangs (Gangs.json), and its
+    // hot-update file server (the zones' hotUpdateUrls).
     public static StandInServers.StandInServer[] StartServers()
     {
         var servers = new System.Collections.Generic.List<StandInServers.StandInServer>();
@@ -73,7 +74,8 @@ public static class Launcher
                 if (Uri.TryCreate(u, UriKind.Absolute, out var uri)) gamePorts.Add(uri.Port);
         var chat = new StandInServers.ChatServer();
         chat.Start();
-        foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)), Chat = chat });
+        foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)), Chat = chat,
+            ArenaRoles = StandInServers.GameServer.LoadArenaRoles(), OtherGangs = StandInServers.GameServer.LoadOtherGangs() });
         foreach (var port in (net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
                      .SelectMany(z => z.hotUpdateUrls ?? new System.Collections.Generic.List<string>()).Select(u => new Uri(u).Port).Distinct())
             servers.Add(new StandInServers.FileServer(port: port));

@@ -1,4 +1,4 @@
-// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches, newcomer and season ranks, clubs made and joined, gangs that nobody has joined, the chat server's address, logs; answered from what they are sent.
+// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches (other players' roles seeded from ArenaRoles.json by the host), newcomer and season ranks, clubs made and joined, gangs made, joined and left and their gang fight's match, the chat server's address, logs; answered from what they are sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,6 +77,25 @@ namespace StandInServers
         int m_nextRole = 100001;
         readonly Dictionary<int, Club> m_clubs = new Dictionary<int, Club>();
         int m_nextClub = 1, m_nextMember = 1;
+        readonly Dictionary<int, Gang> m_gangs = new Dictionary<int, Gang>();
+        readonly Dictionary<string, (int Id, int Type, string Data)> m_gangBDs = new Dictionary<string, (int, int, string)>(); // saved BDs by global role id
+        int m_nextGang = 1, m_nextGangMember = 1;
+        const int GangNameExists = 10001, GangEntered = 10002, GangNotExist = 10003, GangNotFound = 10014, GangNoBattle = 10020, GangHasMembers = 10028,
+            GangFull = 10032, GangReviewEnter = 1, GangFreeEnter = 2, GangMaxMembers = 30, GangActivity = 1;
+
+        // A gang (season 7) and its members by their global role id, the first its master; Match: the gang fight's match status.
+        sealed class Gang
+        {
+            public int Id, Cond, Match;
+            public string Name, Notice, Introduce, CreateTime;
+            public readonly List<GangMember> Members = new List<GangMember>(), Applies = new List<GangMember>();
+        }
+
+        sealed class GangMember
+        {
+            public int Id, Lv;
+            public string GlobalId, UserName, ServerName, Head, JoinTime;
+        }
 
         // A club (season 4 team) and its members by their global role id.
         sealed class Club
@@ -104,6 +123,71 @@ namespace StandInServers
         public DateTime SeasonBegin { get; set; } = DateTime.Today.AddDays(1 - DateTime.Today.Day);
         // The season competition (id 1) runs in this mode (RogueLike or Trial) from yesterday for a month.
         public string CompetMode { get; set; } = "RogueLike";
+        // Roles of other players with the arena data that their game sent before this run (as /game/arena/setAll keeps it),
+        // each in an account of its own: whom the arena matches. None unless set (the host sets those of ArenaRoles.json).
+        public IEnumerable<ArenaUpload> ArenaRoles
+        {
+            set
+            {
+                lock (m_lock)
+                    foreach (var u in value)
+                    {
+                        var account = new Account { Name = "arena_" + m_nextRole };
+                        m_accounts[account.Name] = account;
+                        account.Roles[0] = new Role { Id = m_nextRole++, CreateTime = Now(), UserName = u.UserName, RoleLv = u.RoleLv, EqLv = u.EqLv,
+                            ArenaLv = u.ArenaLv, ArenaScore = u.ArenaScore, ArenaTag = u.ArenaTag ?? "", ArenaData = u.ArenaData };
+                    }
+            }
+        }
+
+        public sealed class ArenaUpload
+        {
+            public string UserName { get; set; }
+            public int RoleLv { get; set; }
+            public int EqLv { get; set; }
+            public int ArenaLv { get; set; }
+            public int ArenaScore { get; set; }
+            public string ArenaTag { get; set; }
+            public string ArenaData { get; set; }
+        }
+
+        public static List<ArenaUpload> LoadArenaRoles()
+        {
+            var file = Path.Combine(AppContext.BaseDirectory, "ArenaRoles.json");
+            return File.Exists(file) ? JsonSerializer.Deserialize<List<ArenaUpload>>(File.ReadAllText(file), new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) : new List<ArenaUpload>();
+        }
+        // Other players' gangs made before this run, each with its master (a role of no account here): whom the gang list
+        // offers. None unless set (the host sets those of Gangs.json).
+        public IEnumerable<GangUpload> OtherGangs
+        {
+            set
+            {
+                lock (m_lock)
+                    foreach (var u in value)
+                    {
+                        var g = new Gang { Id = m_nextGang++, Name = u.Name, Introduce = u.Introduce ?? "", Notice = "", Cond = u.EnterCondition, CreateTime = Now() };
+                        g.Members.Add(new GangMember { Id = m_nextGangMember++, GlobalId = "gang_" + g.Id, UserName = u.Master, ServerName = ServerName, Lv = u.MasterLv, JoinTime = Now() });
+                        m_gangs[g.Id] = g;
+                    }
+            }
+        }
+
+        public sealed class GangUpload
+        {
+            public string Name { get; set; }
+            public string Introduce { get; set; }
+            public string Master { get; set; }
+            public int MasterLv { get; set; }
+            public int EnterCondition { get; set; }
+        }
+
+        public static List<GangUpload> LoadOtherGangs()
+        {
+            var file = Path.Combine(AppContext.BaseDirectory, "Gangs.json");
+            return File.Exists(file) ? JsonSerializer.Deserialize<List<GangUpload>>(File.ReadAllText(file), new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) : new List<GangUpload>();
+        }
+        // Time the player spends away from the game beyond the wall clock: the server's time runs that much ahead.
+        public TimeSpan Away { get; set; }
 
         // The log server's entries (/log/addLognew), each its form fields.
         public List<Dictionary<string, string>> Logs
@@ -120,7 +204,7 @@ namespace StandInServers
             Route("PUT", "/ip/surls2", _ => Answer(Success, ServerList()));
             Route("PUT", "/ip/gameDataStatus", _ => Answer(Success, string.Join(",", Editions.Where(e => !SignInEditions.Contains(e)))));
             Route("PUT", "/idverify/getConfig", _ => Answer(Success, "false"));
-            Route("PUT", "/game/login/getTime", _ => Answer(Success, Now()));
+            Route("PUT", "/game/login/getTime", _ => Answer(Success, Time(DateTime.Now + Away)));
             Route("PUT", "/log/addLognew", r => Locked(r, f => { m_logs.Add(f); return Answer(Success, ""); }));
 
             // Sign-in: one account per account name; a new one when the name is empty or unknown.
@@ -313,7 +397,7 @@ namespace StandInServers
             Route("PUT", "/game/arena/load", r => WithAccount(r, (a, f) => Answer(Success, ArenaJson(RoleOf(a, f), false))));
             Route("PUT", "/game/arena/getDataByUserId", r => WithAccount(r, (a, f) =>
                 RoleById(Field(f, "id")) is Role role ? Answer(Success, ArenaJson(role, false)) : Answer(Failed, "")));
-            // Opponents: for each condition, up to its count of other roles with arena data of that arena level, role
+            // Opponents: for each condition, up to its count of other roles with arena data of that arena level (any for -1), role
             // levels, equipment level and (if any are named) weapon tags; an empty entry (id 0) where none is left.
             Route("PUT", "/game/arena/matchArea", r => WithAccount(r, (a, f) =>
             {
@@ -327,7 +411,7 @@ namespace StandInServers
                     var tags = c.GetProperty("tags").EnumerateArray().Select(t => t.GetString()).ToList();
                     for (int i = 0; i < c.GetProperty("count").GetInt32(); i++)
                     {
-                        var match = AllRoles().FirstOrDefault(x => !taken.Contains(x) && x.ArenaData != null && !x.ArenaBan && x.ArenaLv == lv &&
+                        var match = AllRoles().FirstOrDefault(x => !taken.Contains(x) && x.ArenaData != null && !x.ArenaBan && (lv < 0 || x.ArenaLv == lv) &&
                             x.RoleLv >= min && x.RoleLv <= max && x.EqLv <= maxEq && (tags.Count == 0 || tags.Contains(x.ArenaTag)));
                         if (match != null) taken.Add(match);
                         list.Add(match == null ? "{\"id\":0}" : ArenaJson(match, true));
@@ -443,8 +527,86 @@ namespace StandInServers
                 Route("PUT", path, r => WithAccount(r, (a, f) => ClubOf(Field(f, "userGId")).Club is Club club
                     ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":false,\"mapData\":\"\",\"userDatas\":[],\"markData\":\"\"}") : Answer(Failed, "")));
 
-            // Gang server: the player has joined none.
-            Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => Answer(GangNotEntered, "")));
+            // Gang server (season 7): gangs made, searched, joined and left in the run, by their members' global role ids; a free
+            // gang takes an applicant at once, one that reviews keeps the application; each member's saved BD; the gang fight's
+            // match (1 while matching); no other gang is ever matched, so no battle starts (10020).
+            Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => GangOf(Field(f, "myGloblId")).Gang is Gang g
+                ? Answer(Success, GangJson(g, Field(f, "myGloblId"))) : Answer(GangNotEntered, "")));
+            Route("PUT", "/game/gang/getGangList", r => WithAccount(r, (a, f) =>
+                Answer(Success, "{\"total\":" + m_gangs.Count + ",\"rows\":[" + string.Join(",", m_gangs.Values.Select(g => GangJson(g, Field(f, "myGloblId")))) + "]}")));
+            Route("PUT", "/game/gang/searchGangById", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
+                ? Answer(Success, GangJson(g, Field(f, "myglobId"))) : Answer(GangNotFound, "")));
+            Route("PUT", "/game/gang/createGang", r => WithAccount(r, (a, f) =>
+            {
+                if (GangOf(Field(f, "myGlobalId")).Gang != null) return Answer(GangEntered, "");
+                if (m_gangs.Values.Any(x => x.Name == Field(f, "gangName"))) return Answer(GangNameExists, "");
+                var g = new Gang { Id = m_nextGang++, Name = Field(f, "gangName"), Notice = Field(f, "notice"), Introduce = Field(f, "introduce"),
+                    Cond = int.Parse(Field(f, "enterCondition")), CreateTime = Now() };
+                g.Members.Add(NewGangMember(f, Field(f, "myGlobalId"), "masterLv"));
+                m_gangs[g.Id] = g;
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/gang/applyEnterGang", r => WithAccount(r, (a, f) =>
+            {
+                if (!m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)) return Answer(GangNotExist, "");
+                if (GangOf(Field(f, "globlId")).Gang != null) return Answer(GangEntered, "");
+                if (g.Members.Count >= GangMaxMembers) return Answer(GangFull, "");
+                if (g.Cond == GangFreeEnter) g.Members.Add(NewGangMember(f, Field(f, "globlId"), "playerLv"));
+                else if (g.Cond == GangReviewEnter) g.Applies.Add(NewGangMember(f, Field(f, "globlId"), "playerLv"));
+                else return Answer(Failed, "");
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/gang/getApplyList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
+            Route("PUT", "/game/gang/getGangNewUpLog", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
+            Route("PUT", "/game/gang/getGangMemberList", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
+                ? Answer(Success, "{\"total\":" + g.Members.Count + ",\"rows\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) + "]}") : Answer(GangNotExist, "")));
+            Route("PUT", "/game/gang/getGangSimpleMemberList", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
+                ? Answer(Success, "{\"total\":" + g.Members.Count + ",\"rows\":[" + string.Join(",", g.Members.Select(m =>
+                    "{\"memberId\":" + m.Id + ",\"bdId\":0,\"gameUserName\":" + Str(m.UserName) + "}")) + "]}") : Answer(GangNotExist, "")));
+            Route("PUT", "/game/gang/updateMemberInfo", r => WithAccount(r, (a, f) =>
+            {
+                if (m_gangs.Values.SelectMany(g => g.Members).FirstOrDefault(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "memberId")) is not GangMember m)
+                    return Answer(GangMemberNotExist, "");
+                (m.Lv, m.UserName, m.Head) = (int.Parse(Field(f, "playerLv")), Field(f, "gameUserName"), Field(f, "playerHead"));
+                return Answer(Success, "");
+            }));
+            // A member leaves (or is removed); the master leaving hands the gang to the next member, the last one ends it.
+            Route("PUT", "/game/gang/removeGangMember", r => WithAccount(r, (a, f) =>
+            {
+                var g = m_gangs.Values.FirstOrDefault(x => x.Members.Any(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "removeMemberId")));
+                if (g == null) return Answer(GangMemberNotExist, "");
+                g.Members.RemoveAll(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "removeMemberId"));
+                if (g.Members.Count == 0) m_gangs.Remove(g.Id);
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/gang/delGang", r => WithAccount(r, (a, f) =>
+            {
+                if (GangOf(Field(f, "myGloblId")).Gang is not Gang g) return Answer(GangNotExist, "");
+                if (g.Members.Count > 1) return Answer(GangHasMembers, "");
+                m_gangs.Remove(g.Id);
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/gangfight/saveMemberBD", r => WithAccount(r, (a, f) =>
+            {
+                m_gangBDs[Field(f, "myGloblId")] = (m_gangBDs.TryGetValue(Field(f, "myGloblId"), out var old) ? old.Id : m_gangBDs.Count + 1,
+                    int.Parse(Field(f, "type")), Field(f, "data"));
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/gangfight/getGangDBByGlobId", r => WithAccount(r, (a, f) => m_gangBDs.TryGetValue(Field(f, "myGloblId"), out var bd)
+                ? Answer(Success, "{\"id\":" + bd.Id + ",\"globlId\":" + Str(Field(f, "myGloblId")) + ",\"type\":" + bd.Type + ",\"data\":" + Str(bd.Data) + "}")
+                : Answer(Failed, "")));
+            Route("PUT", "/game/gangfight/getMatchInfo", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
+                ? Answer(Success, "{\"id\":" + g.Id + ",\"gangId\":" + g.Id + ",\"gangName\":" + Str(g.Name) + ",\"status\":" + g.Match +
+                    ",\"activityId\":" + GangActivity + ",\"isBan\":false}") : Answer(GangNotExist, "")));
+            foreach (var (path, status) in new[] { ("/game/gangfight/startMatchFight", 1), ("/game/gangfight/cancelMath", 0) })
+                Route("PUT", path, r => WithAccount(r, (a, f) =>
+                {
+                    var g = m_gangs.Values.FirstOrDefault(x => x.Members.Any(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "myMemberId")));
+                    if (g == null) return Answer(GangMemberNotExist, "");
+                    g.Match = status;
+                    return Answer(Success, "");
+                }));
+            Route("PUT", "/game/gangfight/getGangBattleInfo", r => WithAccount(r, (a, f) => Answer(GangNoBattle, "")));
             Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
             Route("PUT", "/game/gang/checkMemberIdEntity", r => WithAccount(r, (a, f) => Answer(GangMemberNotExist, "")));
 
@@ -568,6 +730,29 @@ namespace StandInServers
             "{\"id\":" + c.Id + ",\"version\":" + c.Version + ",\"leaderId\":" + Str(c.Members[0].UserGId) + ",\"leaderServer\":" + Str(c.Members[0].ServerName) +
             ",\"clubName\":" + Str(c.Name) + ",\"info\":" + Str(c.Info) + ",\"hide\":" + (c.Hide ? "true" : "false") + ",\"memberCount\":" + c.Members.Count +
             ",\"createTime\":" + Str(c.CreateTime) + ",\"finishCount\":0,\"beginMapTime\":\"\"}";
+
+        (Gang Gang, GangMember Member) GangOf(string globalId)
+        {
+            foreach (var g in m_gangs.Values)
+                foreach (var m in g.Members)
+                    if (m.GlobalId == globalId) return (g, m);
+            return (null, null);
+        }
+
+        GangMember NewGangMember(Dictionary<string, string> f, string globalId, string lvField) => new GangMember { Id = m_nextGangMember++, GlobalId = globalId,
+            UserName = Field(f, "gameUserName"), ServerName = Field(f, "serverName"), Lv = int.Parse(Field(f, lvField)), Head = Field(f, "playerHead"), JoinTime = Now() };
+
+        static string GangMemberJson(Gang g, GangMember m) =>
+            "{\"id\":" + m.Id + ",\"gangId\":" + g.Id + ",\"globlId\":" + Str(m.GlobalId) + ",\"gameUserName\":" + Str(m.UserName) + ",\"playerLv\":" + m.Lv +
+            ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? 0 : 2) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) + "}";
+
+        // A gang as the game reads it, with whether that role applied to it; its gang fight runs from yesterday for a week.
+        string GangJson(Gang g, string globalId) =>
+            "{\"gangId\":" + g.Id + ",\"curActivityId\":" + GangActivity + ",\"startTime\":" + Str(Time(DateTime.Today.AddDays(-1))) + ",\"endMatchTime\":\"\"" +
+            ",\"endTime\":" + Str(Time(DateTime.Today.AddDays(7))) + ",\"gangName\":" + Str(g.Name) + ",\"masterGloblId\":" + Str(g.Members[0].GlobalId) +
+            ",\"masterGUserName\":" + Str(g.Members[0].UserName) + ",\"notice\":" + Str(g.Notice) + ",\"introduce\":" + Str(g.Introduce) + ",\"gangCurNum\":" + g.Members.Count +
+            ",\"isApplay\":" + (g.Applies.Any(m => m.GlobalId == globalId) ? 1 : 0) + ",\"gangMembers\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) +
+            "],\"enterGangCond\":" + g.Cond + ",\"createTime\":" + Str(g.CreateTime) + ",\"maxLimit\":" + GangMaxMembers + "}";
 
         static string ClubList(IEnumerable<Club> clubs)
         {

@@ -216,6 +216,10 @@ namespace UnityEngine
         {
             if (s_cache.TryGetValue(name, out var t)) return t;
             t = Type.GetType(name);
+            // Every script assembly is loaded in Unity: load the referenced ones not touched yet (e.g. tk2d).
+            if (t == null)
+                foreach (var r in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetReferencedAssemblies()).ToList())
+                    try { Assembly.Load(r); } catch (Exception) { }
             if (t == null)
                 foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
                 {

@@ -1,5 +1,5 @@
-// Arena, rankings, clubs and gang chat from the start, through the game's own calls to its servers (the newcomer rank from
-// the HUD, clubs from the game-mode screen's season 4 card, by taps), then the rules they rest on.
+// Arena, rankings, clubs, gangs and gang chat from the start, through the game's own calls to its servers (the newcomer rank
+// from the HUD, clubs from the game-mode screen's season 4 card, gangs from the menu's gang tile, by taps), then the rules they rest on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,6 +48,44 @@ public class ArenaTests
         Assert.Equal(2, matched.Count);
         Assert.Equal((40, "sword", 3), (matched[0].score, matched[0].tag, matched[0].roleLv));
         Assert.Null(matched[1]);
+    }
+
+    [Fact]
+    public void AnArenaFightWonFromTheGameModeScreenIsSavedOnTheServerAndMovesTheRank()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        // The player's fights are played by its AI: auto path on in the menu's controls.
+        BattleTests.AutoPathOn();
+        int slot = Game_SaveLoad.rwNetSaveSlot;
+        // Another player's role with the arena data its game sent (level 1, nothing equipped), of an edition that does not
+        // ban its uploads from matching.
+        Vals_Version.Inst._isBanArena = false;
+        var other = new ArenaRoleInfo_SubDataV2 { _equips = new object[6], _perks = new System.Collections.Hashtable(), _skins = new object[0] };
+        Assert.Equal(0, Call(done => Ex_DataNetOp.setArenaData(slot + 1, 0, 0, "", 1, 0, CommonCode.JsonRW.saveStr(other, false), () => done(0), () => done(1))));
+        Vals_Version.Inst._isBanArena = true;
+
+        Assert.True(Start.Until(() => TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || TouchScreen.Find("Ui_Battle(Clone)/BtnGameMode") != null));
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeArena/NotSelect")));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeArena/Select/BtnGo");
+        // The map's battle node, matched with the other role, picked by the arena's first-visit guide; then the fight.
+        const string Arena = "Ui_Arena(Clone)/", End = "Ui_ArenaEndBattle(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Find(Arena + "Buttons/btn_battle") != null || Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)") && false));
+        Start.Tap(Arena + "Buttons/btn_battle");
+        Assert.True(Start.Until(() => TouchScreen.Find(End + "BtnOk") != null));
+        var screen = TouchScreen.Show();
+        Assert.Contains(End + "Victory", screen);
+        Assert.Contains(End + "Score/Score \"10\"", screen);
+        Start.Tap(End + "BtnOk");
+        // Back in the main line, the arena's map opened again over it with the new score, the screen free.
+        Assert.True(Start.Until(() => Game_Level.rwInst is not Game_Level_Arena && !Game_GlbFunc.isScreenLocked() &&
+            TouchScreen.Find(Arena + "TopBar/Score")?.GetComponent<UnityEngine.UI.Text>().text == "10"));
+
+        // The win's score kept by the server, and the rank it moves the player to.
+        int score = -1;
+        Assert.Equal(0, Call(done => Ex_DataNetOp.getArenaScore(slot, s => { score = s; done(0); }, () => done(1))));
+        Assert.Equal((10, 1), (score, Game_SaveLoad.rArenaLv));
     }
 
     [Fact]
@@ -114,7 +152,13 @@ public class ArenaTests
             Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
             Start.Tap(Create + "Create/BtnSure");
             Assert.True(Start.Until(() => TouchScreen.Find(Club + "Show/Name")?.GetComponent<UnityEngine.UI.Text>().text == "Bears"));
-            Assert.True(Start.Until(() => Members() != "" && !Members().Contains(',') && Members() != "Ann"));
+            // One row, the player's (named as season 4 read the role's name at startup, before the guide's nickname).
+            Assert.True(Start.Until(() => TouchScreen.Find(Club + "Show/Members/Member(Clone)") != null && !Members().Contains(',') && Members() != "Ann"));
+            // The club's log keeps its founding, in the words of the season's log language (Config_S4/LogLang).
+            var log = Season4.Season4Data.Data.self.log.logs.Last(l => l.logType == Season4.S4LogType.CreateClub);
+            var info = Season4.S4LogInfoBeanUtil.CreateLogInfoBeanByType(log.logType);
+            info.ParseInfoString(log.info);
+            Assert.Equal("The club <color=#FFFFFFFF>Bears</color> was founded.", info.GetUIDescription(Color.white));
         }
         finally
         {
@@ -163,5 +207,46 @@ public class ArenaTests
         Assert.Equal(new[] { "s1_1: hello gang", "s1_1: " + longText }, got);
         second.Close();
         TCPClientManager.Instance.closeMSGServer();
+    }
+
+    [Fact]
+    public void AGangIsJoinedLeftMadeAndMatchedFromTheMenu()
+    {
+        using var servers = Start.Game();
+        servers.Game.OtherGangs = new[] { new StandInServers.GameServer.GangUpload { Name = "Wolves", Master = "Ann", MasterLv = 10, EnterCondition = 2 } };
+        Start.PastGuide();
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockS7OnClear - 1; // level 1 cleared: the gangs open
+        const string Entry = "S7Canvas(Clone)/S7JoinOrCreateCanvas(Clone)/", Gang = "S7Canvas(Clone)/S7GangCanvas(Clone)/";
+        bool Shows(string path) => TouchScreen.Find(path) != null;
+        string TextOf(string path) => TouchScreen.Find(path)?.GetComponent<UnityEngine.UI.Text>().text;
+        // The guides that lead the way, tapped as they come: from the HUD's head to the menu's gang tile, then the season's.
+        bool Guide() => Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && (TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") | TouchScreen.Tap("Ui_Guide(Clone)"));
+        Assert.True(Start.Until(() => Shows(Entry + "Normal/TabJoin") && !Ui_Guide.isInGuide() ||
+                                      (Shows("GActivityCapsuleToysAD(Clone)") && TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || Guide()) && false));
+        Start.Tap(Entry + "Normal/TabJoin");
+        Start.Tap(Entry + "BtnEnterJoin");
+        Assert.True(Start.Until(() => TextOf(Entry + "Join/List/Item(Clone)/Name") == "Wolves"));
+        Start.Tap(Entry + "Join/List/Item(Clone)/Normal/BtnJoin");
+        TapMsgBoxOk();
+        Assert.True(Start.Until(() => TextOf(Gang + "Panels/Info/Name") == "Wolves"));
+        Start.Tap(Gang + "Tabs/Tab1");
+        Assert.True(Start.Until(() => TextOf(Gang + "Panels/Members/List/Member(Clone)[1]/Name") == "Hero"));
+        Assert.Equal(("Ann", "2/30"), (TextOf(Gang + "Panels/Members/List/Member(Clone)[0]/Name"), TextOf(Gang + "Panels/Members/Count")));
+
+        Start.Tap(Gang + "Tabs/Tab0");
+        Assert.True(Start.Until(() => Shows(Gang + "Panels/Info/BtnExit")));
+        Start.Tap(Gang + "Panels/Info/BtnExit");
+        TapMsgBoxOk();
+        Assert.True(Start.Until(() => Shows(Entry + "Normal/TabCreate")));
+        Start.Tap(Entry + "Normal/TabCreate");
+        Start.Tap(Entry + "BtnEnterCreate");
+        Assert.True(TouchScreen.Type(Entry + "Create/Name", "Bears"));
+        Start.Tap(Entry + "Create/BtnCreate");
+        Assert.True(Start.Until(() => TextOf(Gang + "Panels/Info/Name") == "Bears" && TextOf(Gang + "Panels/Info/MemberCount") == "1/30"));
+        // The gang fight: its master signs the gang up for a match, which waits for another gang.
+        Start.Tap(Gang + "Tabs/Tab4");
+        Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Btts/BtnMatch") && !Ui_Guide.isInGuide() || Guide() && false));
+        Start.Tap(Gang + "Panels/Battle/Btts/BtnMatch");
+        Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Matching") && Shows(Gang + "Panels/Battle/Btts/BtnCancelMatch")));
     }
 }

@@ -82,6 +82,22 @@ public class GearTests
 
     // With the forge unlocked, the top bar's forge tab over the backpack: the bow as the base and the armour as its material; without gold the upgrade is refused by
     // the code's message and nothing is taken, with gold its cost and the armour are taken and the bow gains exp.
+    // The base and its material dragged into the forge: without gold the smelt is refused by the code's message and
+    // both stay; with 25 gold its cost of 10 is taken.
+    static void SmeltRefusedWithoutGoldThenPaid(System.Func<string> basePath, System.Func<string> materialPath, ItemGroup group)
+    {
+        Drag(basePath(), "Ui_Forge(Clone)/BaseSlot");
+        Drag(materialPath(), "Ui_Forge(Clone)/Smelt/Slot0");
+        Game_SaveLoad.rwGold = 0;
+        Start.Tap("Ui_Forge(Clone)/SmeltPanel/BtnSmelt");
+        Assert.Contains("ui_msgBox_msg_lackGold", TouchScreen.Show());
+        Assert.Equal(2, Game_SaveLoad.getGroupItems(group).Length);
+        Game_SaveLoad.rwGold = 25;
+        System.Threading.Thread.Sleep(1100); // the smelt button takes one tap a second, in real time
+        Start.Tap("Ui_Forge(Clone)/SmeltPanel/BtnSmelt");
+        Assert.Equal(15, Game_SaveLoad.rwGold);
+    }
+
     [Fact]
     public void AForgeUpgradeTakesItsCostFromTheSaveAndIsRefusedWithoutIt()
     {
@@ -93,17 +109,138 @@ public class GearTests
         Assert.True(Start.Until(Start.Shown<Ui_Forge>));
         TouchScreen.Wait(5);
         string Pack(string name) => TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Backpack_Slot>().First(s => (s._userData as string)?.StartsWith(name) == true).transform);
-        Drag(Pack("equip_wp_bowWind"), "Ui_Forge(Clone)/BaseSlot");
-        Drag(Pack("equip_armor_parry"), "Ui_Forge(Clone)/Smelt/Slot0");
-        Game_SaveLoad.rwGold = 0;
-        Start.Tap("Ui_Forge(Clone)/SmeltPanel/BtnSmelt");
-        Assert.Contains("ui_msgBox_msg_lackGold", TouchScreen.Show());
-        Assert.Equal(2, Game_SaveLoad.getGroupItems(ItemGroup.Equip).Length);
-        Game_SaveLoad.rwGold = 25;
-        System.Threading.Thread.Sleep(1100); // the smelt button takes one tap a second, in real time
-        Start.Tap("Ui_Forge(Clone)/SmeltPanel/BtnSmelt");
-        Assert.Equal(15, Game_SaveLoad.rwGold);
+        SmeltRefusedWithoutGoldThenPaid(() => Pack("equip_wp_bowWind"), () => Pack("equip_armor_parry"), ItemGroup.Equip);
         var bow = Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single();
         Assert.True(Game_ItemEquip_Save.loadStr(bow.toItemData()[1])._exp > 0);
+        Assert.True(Start.Until(() => Start.Shown<Ui_ForgeDetail>() && Start.Shown<Ui_Desc_ItemEquip>()));
+    }
+
+    // With the warehouse unlocked (its guide and the forge's and perks' seen: a guide shown holds the slots' taps), the
+    // top bar's warehouse tab over the backpack: the bow taken off is dragged in, then with quick access on a tap on its
+    // warehouse slot takes it back out into the backpack, kept in the save.
+    [Fact]
+    public void AnItemPutIntoTheWarehouseAndTakenOutIsKept()
+    {
+        using var servers = Start.Game();
+        OpenBackpack((int)Vals.Inst._exVals._unlockWarehouseClear - 1, "_hint_unlockWareHouse", "_guide_smelt", "_guide_perk", "_hint_unlockGhost");
+        Drag(Slots + "1", PackSlot);
+        string bow = Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single();
+        Tab("WareHouse");
+        Assert.True(Start.Until(Start.Shown<Ui_WareHouse>));
+        TouchScreen.Wait(5);
+        Drag(PackSlot, "Ui_WareHouse(Clone)");
+        Assert.Empty(Game_SaveLoad.getGroupItems(ItemGroup.Equip));
+        Start.Tap("Ui_WareHouse(Clone)/BtnQuickAccess");
+        System.Threading.Thread.Sleep(150); // a slot takes no click within 0.1 s of a drag, in real time
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_WareHouse_Slot>().First(s => s.rUserData == bow).transform));
+        Assert.Equal(bow, Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single());
+        Assert.Empty(WarehouseSave.instance.GetItems(ItemGroup.Equip, 0));
+    }
+
+    // With the perks unlocked (the save's reach level given, their guides seen), the top bar's perk tab: a start perk
+    // tapped and picked spends the one point of level 1, kept in the save; the reset, confirmed, takes its gold and frees it.
+    [Fact]
+    public void APerkPickedSpendsItsPointAndTheResetTakesItsGoldAndFreesIt()
+    {
+        using var servers = Start.Game();
+        OpenBackpack((int)Vals.Inst._exVals._unlockPerkOnClear - 1, "_guide_smelt", "_guide_perk");
+        Tab("Perk");
+        Assert.True(Start.Until(Start.Shown<Ui_Perks>));
+        const string Perks = "Ui_Perks(Clone)/";
+        Start.Tap(Perks + "ScrollRect/Viewport/Content/Ui_Perks_Atk(Clone)/perk_atk_2");
+        Start.Tap(Perks + "Desc/CanActive/BtnPick");
+        Assert.Equal(1, Game_SaveLoad.getPerk("perk_atk_2"));
+        Assert.Contains(Perks + "PerkPoint \"1/1\"", TouchScreen.Show());
+        Game_SaveLoad.rwGold = 100;
+        Start.Tap(Perks + "BtnReset");
+        Start.Tap("Ui_MsgBox(Clone)/BtnOk");
+        Assert.Equal(0, Game_SaveLoad.getPerk("perk_atk_2"));
+        Assert.Equal(0, Game_SaveLoad.rwGold);
+    }
+
+    // The menu's handbook tile: a chapter a main-line level, the first one shown with the gear its boss drops.
+    [Fact]
+    public void TheHandbookFromTheMenuListsTheLevelsAndTheGearTheirBossDrops()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        Game_SaveLoad.setGuideComplete("_guide_firstPlay");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnMenu") && Start.Shown<Ui_Menu>()));
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Menu_FunctionItem>().First(i => i.rFunctionType == eMenuFunctionType.handBook).transform));
+        Assert.True(Start.Until(Start.Shown<Ui_HandBook>));
+        TouchScreen.Wait(10);
+        Assert.Equal(new[] { "level_1", "level_2" }, UnityEngine.Object.FindObjectsOfType<Ui_HandBook_Levels>().Select(l => l.GetComponentInChildren<UnityEngine.UI.Text>().text).OrderBy(n => n));
+        Assert.Contains("Ui_HandBook(Clone)/Dropdown/Label \"level_1\"", TouchScreen.Show());
+        Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Ui_DropEquip_Slot>().Length);
+    }
+
+    // With the forge unlocked, the top bar's forge tab over the backpack's runes: two runes (as drops give them), one
+    // the material of the other; without gold the upgrade is refused by the code's message, with gold its cost is taken,
+    // the material rune is used up and the forge's detail view shows the upgraded rune, its exp kept in the save.
+    [Fact]
+    public void ARuneUpgradeTakesItsCostAndTheOtherRuneAndIsRefusedWithoutGold()
+    {
+        using var servers = Start.Game();
+        OpenBackpack((int)Vals.Inst._exVals._unlockSmeltOnClear - 1, "_guide_smelt", "_guide_perk");
+        Game_SaveLoad.addItem(Game_ItemRune.genNewRune("rune_power", 1));
+        Game_SaveLoad.addItem(Game_ItemRune.genNewRune("rune_power", 1));
+        Tab("Forge");
+        Assert.True(Start.Until(Start.Shown<Ui_Forge>));
+        TouchScreen.Wait(5);
+        Start.Tap("Ui_Backpack(Clone)/Groups/Tabs/Rune");
+        TouchScreen.Wait(5);
+        string[] runes = Game_SaveLoad.getGroupItems(ItemGroup.Rune);
+        string Pack(string rune) => TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Backpack_Slot>().First(s => s._userData as string == rune).transform);
+        SmeltRefusedWithoutGoldThenPaid(() => Pack(runes[0]), () => Pack(runes[1]), ItemGroup.Rune);
+        Assert.True(Start.Until(Start.Shown<Ui_ForgeDetail>));
+        Assert.True(Start.Until(Start.Shown<Ui_Desc_ItemRune>));
+        var rune = Game_SaveLoad.getGroupItems(ItemGroup.Rune).Single();
+        Assert.Equal(runes[0].Split('+')[1], rune.Split('+')[1]);
+        Assert.Equal("10", rune.Split('+')[3]);
+    }
+
+    // A rune in the backpack's rune group, tapped: its description shows its name, level and tag, and its lock
+    // button locks it in the save (a rune keeps its lock in its own string).
+    [Fact]
+    public void ARunesDescriptionShowsItsPropertiesAndItsLockButtonLocksIt()
+    {
+        using var servers = Start.Game();
+        OpenBackpack();
+        Game_SaveLoad.addItem(Game_ItemRune.genNewRune("rune_power", 1));
+        Start.Tap("Ui_Backpack(Clone)/Groups/Tabs/Rune");
+        TouchScreen.Wait(5);
+        string rune = Game_SaveLoad.getGroupItems(ItemGroup.Rune).Last();
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Backpack_Slot>().First(s => s._userData as string == rune).transform));
+        string shown = TouchScreen.Show();
+        Assert.Contains("Ui_Desc_ItemRune(Clone)/Lv \"Lv1\"", shown);
+        Assert.Contains("Ui_Desc_ItemRune(Clone)/Name \"power\"", shown);
+        Start.Tap("Ui_Desc_ItemRune(Clone)/BtnLock");
+        Assert.True(new Game_ItemRune_Save(Game_SaveLoad.getGroupItems(ItemGroup.Rune).Last())._isLocked);
+    }
+
+    // With the legend forge unlocked (the save's first clear of the endless boss 500), the menu's legend forge tile: the
+    // bow taken off is dragged into its slot; without a legend essence the forge is refused by the code's message, with
+    // one it is confirmed, takes the essence and gives the bow its legend property, kept in the save.
+    [Fact]
+    public void ALegendForgeTakesItsEssenceAndIsRefusedWithoutIt()
+    {
+        using var servers = Start.Game();
+        OpenBackpack();
+        Drag(Slots + "1", PackSlot);
+        Start.Tap("Ui_EquipChange(Clone)/BtnClose");
+        Game_SaveLoad.addEndlessBossCompleteTime(500);
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnMenu") && Start.Shown<Ui_Menu>()));
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Menu_FunctionItem>().First(i => i.rFunctionType == eMenuFunctionType.legendPropForge).transform));
+        Assert.True(Start.Until(Start.Shown<Ui_LegendPropForge>));
+        TouchScreen.Wait(5);
+        string bow = Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single();
+        Drag(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Backpack_Slot>().First(s => s._userData as string == bow).transform), "Ui_LegendPropForge(Clone)/EquipSlot");
+        Start.Tap("Ui_LegendPropForge(Clone)/BtnOk");
+        Assert.Contains("hint_legendPropForge_smeltDeficiency", TouchScreen.Show());
+        Game_SaveLoad.addItem("equip_smelt_legendEssence", 1);
+        Start.Tap("Ui_LegendPropForge(Clone)/BtnOk");
+        Start.Tap("Ui_MsgBox(Clone)/BtnOk");
+        Assert.True(Start.Until(() => Game_SaveLoad.getItemNumInAnyGroup("equip_smelt_legendEssence") == 0));
+        Assert.Equal("legend_atk", Game_ItemEquip_Save.loadStr(Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single().toItemData()[1]).rRandPropLegend);
     }
 }

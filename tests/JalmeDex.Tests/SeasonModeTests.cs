@@ -1,5 +1,6 @@
 // The season modes from the start as the player takes them: the season competition (SCompet), entered from the season
-// view's race tab, its rogue-like floor played in battle and its progress saved.
+// view's race tab, its rogue-like floor played in battle and its progress saved; the trial (SCTrial) from the same tab;
+// season 6's mine from the game-mode screen.
 using System.Linq;
 using JalmeDex;
 using SCompet;
@@ -43,5 +44,56 @@ public class SeasonModeTests
         Game_SaveLoad.loadLocal();
         Assert.Equal(1, (int)SCData.Data.endlessData.normal.floor);
         Assert.Equal(1, (int)SCData.Data.endlessData.normal.maxFloorRecord);
+    }
+
+    [Fact]
+    public void TheMineIsEnteredFromTheGameModeScreenAndItsGuideAndCompensationAreSaved()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        // The mine opens at level 200; this build has two main-line levels, so it opens after the first here.
+        var exVals = Vals.Inst._exVals;
+        int unlockOn = exVals._unlockS6OnClear;
+        exVals._unlockS6OnClear = 2;
+        try
+        {
+            Game_SaveLoad.rwReachLevel = 1;
+            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+            Assert.True(Start.Until(() => TouchScreen.Find("Ui_GameMode(Clone)/Content/ModeS6/NotSelect") != null));
+            Start.Tap("Ui_GameMode(Clone)/Content/ModeS6/NotSelect");
+            Start.Tap("Ui_GameMode(Clone)/Content/ModeS6/Select/BtnGo");
+            // The mine's four guide steps, each tapped where it points, then the one-time compensation.
+            Assert.True(Start.Until(() => TouchScreen.Find("S6CompensateCanvas(Clone)/Count") != null
+                || TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+        }
+        finally
+        {
+            exVals._unlockS6OnClear = unlockOn;
+        }
+        Assert.True(Start.Shown<Season6.S6MapGridCanvas>());
+        int granted = Season6.S6Config.instance.data.compensateNum;
+        Assert.Contains("S6CompensateCanvas(Clone)/Count \"" + granted + "\"", TouchScreen.Show());
+        var saved = Season6.S6Dao.LoadData();
+        Assert.True(saved.finishGuid);
+        Assert.Equal(granted, saved.cpNum2);
+    }
+
+    [Fact]
+    public void TheTrialIsEnteredFromTheRaceTabAndItsPaidFirstFloorIsSaved()
+    {
+        using var servers = Start.Game();
+        servers.Game.CompetMode = "Trial";
+        OpenSeasonViewUnlocked();
+        foreach (var guide in new[] { SCTrial.SCTrialEnterGuide.GUIDE_KEY, "scTrial_pass", "scTrial_shield" }) SCData.Data.setGuideComplete(guide);
+        Game_SaveLoad.rwGold = 500; // the first try's price, as the player would have earned it
+        Start.Tap("Ui_SeasonView(Clone)/Bottom/BtnRace");
+        Assert.True(Start.Until(() => TouchScreen.Find("SCTrialEnterCanvas(Clone)/BtnBattle") != null));
+        Assert.Contains("SCTrialEnterCanvas(Clone)/BtnBattle/Gold \"500\"", TouchScreen.Show());
+        Start.Tap("SCTrialEnterCanvas(Clone)/BtnBattle");
+        Assert.True(Start.Until(() => Game_Level.rwInst is SCTrial.Game_Level_SC_Trial && !Game_Level.isInLoading() && GameRolesManager.rTeam_1_Count > 0));
+        Assert.Contains("SCTrialBattleUI(Clone)/Bar/Floor \"1\"", TouchScreen.Show());
+        Game_SaveLoad.loadLocal();
+        Assert.Equal(1, Game_SaveLoad.rwDayTrialTimes);
+        Assert.Equal(1, (int)SCData.Data.trialData.floor);
     }
 }

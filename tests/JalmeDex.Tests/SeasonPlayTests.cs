@@ -59,4 +59,25 @@ public class SeasonPlayTests
             Vals.Inst._exVals._unlockSeasonOnClear = unlockOn;
         }
     }
+
+    // Season 2 from the top bar's ghost tab, unlocked after level 1: its first-open guide adds two ghosts and is
+    // tapped through (its messages, then its highlighted spots: the tab, the first free ghost, its info, its appoint
+    // button), so that ghost leads a new group in the department tree, kept in the season's own save.
+    [Fact]
+    public void TheGhostTabsGuideMakesAGhostAGroupsLeaderKeptInTheSeasonsSave()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.rwReachLevel = 1;
+        Start.Tap("Ui_Battle(Clone)/BtnBackpack");
+        foreach (var step in new[] { "clickGhost", "ghost_1", "ghost_2", "ghost_3", "ghost_4", "ghost_5", "ghost_6" })
+        {
+            Assert.True(Start.Until(() => !Game_GlbFunc.isScreenLocked() && TouchScreen.Show().Contains("\"ui_guide_msg_" + step + "\"")), step);
+            if (step != "ghost_6") TouchScreen.Tap(TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null ? "Ui_Guide(Clone)/Block/Light" : "Ui_Guide(Clone)");
+        }
+        Assert.Contains("Season2Canvas(Clone)/Tree/Scroll/Content/GroupRoot/Group(Clone)/Leader/Count \"1/5\"", TouchScreen.Show());
+        var saved = Season2.Season2Dao.LoadData();
+        Assert.Equal(5, (int)saved.nowPage.groups.Single().leader.property.lead);
+        Assert.Single(saved.freeMembers);
+    }
 }

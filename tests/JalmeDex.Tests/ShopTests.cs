@@ -97,6 +97,60 @@ public class ShopTests
         Assert.Equal(3, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
     }
 
+    [Fact]
+    public void TheSeasonCardShowsItsLockedPassAndItsPriceAndStaysLockedUnpaid()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        MenuTile(eMenuFunctionType.seasonCard);
+        const string Card = "Ui_SeasonCard(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Tap(Card + "MainView/Right/Locked/BtnBuy")));
+        Assert.True(Start.Until(() => TouchScreen.Find(Card + "BuyView/BtnBuy") != null));
+        TouchScreen.Wait(60);
+        Assert.Contains(Card + "BuyView/BtnBuy/Price \"ui_btn_iap_getPrice\"", TouchScreen.Show()); // the store lists no products off-device
+        Start.Tap(Card + "BuyView/BtnBuy");
+        Assert.True(Start.Until(() => servers.Game.Logs.Any(l => l.Values.Any(v => v.Contains("创建订单失败")))));
+        Assert.False(SeasonCardSave.Data._awardData._isUnlockHigh);
+    }
+
+    [Fact]
+    public void TheGiftTabShowsItsPrivilegeDailyAndLimitedPacksAndAPackBoughtUnpaidGrantsNothing()
+    {
+        using var servers = Start.Game();
+        OpenShop();
+        Start.Tap(Shop + "Tabs/Gift");
+        const string Gift = Shop + "ViewGift/Content/";
+        var screen = TouchScreen.Show();
+        Assert.Contains(Gift + "Privilege/BtnBuy [button]", screen); // the first level, to buy
+        Assert.Contains(Gift + "DailyPack/Rune/BtnBuy/Price \"ui_btn_iap_getPrice\"", screen); // the store lists no products off-device
+        Assert.DoesNotContain(Gift + "DailyPack/Rune/LockBuy", screen);
+        Start.Tap(Gift + "Ui_Shop_NewCommerPack(Clone)"); // the newcomer pack, on sale from the first level
+        Assert.NotNull(TouchScreen.Find(Shop + "NewcommerPackDesc/BtnBuy/Price"));
+        Start.Tap(Shop + "NewcommerPackDesc/BtnBuy");
+        Assert.True(Start.Until(() => servers.Game.Logs.Any(l => l.Values.Any(v => v.Contains("创建订单失败")))));
+        Assert.Equal(0, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.False(Game_SaveLoad.isPackPurchased("newPack1"));
+    }
+
+    [Fact]
+    public void ANoviceRewardIsClaimedOnceAndThePaidTrackStaysLockedUnpaid()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        Game_SaveLoad.setGuideComplete("_guide_firstPlay");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnNovicesReward") && Start.Shown<UI_NewNovicesReward>()));
+        const string Free = "Ui_NewNovicesReward(Clone)/Free/Items/Item(Clone)/BtnOk", Pay = "Ui_NewNovicesReward(Clone)/Pay/Items/Item(Clone)/BtnOk";
+        Start.Tap(Free);
+        Assert.Equal(10, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.Null(TouchScreen.Find(Free));
+        Assert.NotNull(TouchScreen.Find("Ui_NewNovicesReward(Clone)/Free/Items/Item(Clone)/Received"));
+        Start.Tap("Ui_NewNovicesReward(Clone)/Pay/BtnBuy");
+        Assert.True(Start.Until(() => servers.Game.Logs.Any(l => l.Values.Any(v => v.Contains("创建订单失败")))));
+        Start.Tap(Pay);
+        Assert.False(Game_SaveLoad.rwIsPayNovicesReward);
+        Assert.Equal(10, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+    }
+
     // The activities' configs served by the hot-update file server stand-in, as the host serves them; the game reads
     // them on its first use of the activity settings, as in a new process. Afterwards the files downloaded are gone.
     sealed class ActivityFiles : System.IDisposable

@@ -1653,7 +1653,7 @@ namespace JalmeDex
                     go.transform.position = toNode.rRect.position;
                     Ex.delayCallAbsLite(1.0f, () =>
                     {
-                        Game_GlbFunc.screenLock("");
+                        Game_GlbFunc.screenLock("", false);
                         enterArenaBattle(toNode, onBattleWin);
                     });
                 });

@@ -302,7 +302,7 @@ namespace JalmeDex
 					equip = newEquip;
 				});
 
-				while (true)
+				while (smeltBonusList != null && smeltBonusList.Count > 0)
 				{
 					//设置为普通模式
 					_hasPage2 = false;
@@ -319,8 +319,8 @@ namespace JalmeDex
 						c.ShowArrow(false);
 					}
 
-					// Dequeue is called before any emptiness check. The loop therefore expects at
-					// least one pair on entry and breaks after the pair that empties the queue.
+					// A plain smelt has no bonus and skips the loop; it breaks after the pair that
+					// empties the queue.
 					var smelt = smeltBonusList.Dequeue();
 					_curProcType = smelt.Value;
 					// Both selection indices are reset per bonus. A leftover value would let the

@@ -87,7 +87,7 @@ namespace JalmeDex {
         }
         /** 初始化可用节点与节点关系 */
         public void init( Ui_Perks uiPerk ) {
-            _itemList = GetComponentsInChildren<Ui_Perks_CategoryItem>();
+            _itemList = GetComponentsInChildren<Ui_Perks_CategoryItem>( true );
             foreach ( var item in _itemList ) {
                 item._ui = uiPerk;
                 item._userdata = new Ui_Perks_Category_Node( item.transform.position, item.name );

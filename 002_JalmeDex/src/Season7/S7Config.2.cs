@@ -593,7 +593,7 @@ namespace Season7
 			if (accept) acceptNum = 1;
 			GangNetDao.agreeEnterGang(entity.id, acceptNum, code =>
 			{
-				Game_GlbFunc.screenLock("");
+				Game_GlbFunc.screenLock("", false);
 				if (code == 0 && accept)
 					ReloadMyGangInfo(null);
 				onFinish?.Invoke(code);
@@ -663,14 +663,14 @@ namespace Season7
 			// stage clears the gang info.
 			if (!S7Data.Data.HasGang())
 			{
-				Game_GlbFunc.screenLock("");
+				Game_GlbFunc.screenLock("", false);
 				onFinish?.Invoke();
 				yield break;
 			}
 			yield return LoadMatchAndBattle();
 			if (!S7Data.Data.HasGang())
 			{
-				Game_GlbFunc.screenLock("");
+				Game_GlbFunc.screenLock("", false);
 				onFinish?.Invoke();
 				yield break;
 			}
@@ -689,7 +689,7 @@ namespace Season7
 			yield return LoadBattleRecords();
 			ResetTryCount();
 			yield return LoadEnemeyMembers();
-			Game_GlbFunc.screenLock("");
+			Game_GlbFunc.screenLock("", false);
 			onFinish?.Invoke();
 		}
 		
