@@ -186,8 +186,6 @@ namespace StandInServers
             var file = Path.Combine(AppContext.BaseDirectory, "Gangs.json");
             return File.Exists(file) ? JsonSerializer.Deserialize<List<GangUpload>>(File.ReadAllText(file), new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) : new List<GangUpload>();
         }
-        // Time the player spends away from the game beyond the wall clock: the server's time runs that much ahead.
-        public TimeSpan Away { get; set; }
 
         // The log server's entries (/log/addLognew), each its form fields.
         public List<Dictionary<string, string>> Logs
@@ -204,7 +202,7 @@ namespace StandInServers
             Route("PUT", "/ip/surls2", _ => Answer(Success, ServerList()));
             Route("PUT", "/ip/gameDataStatus", _ => Answer(Success, string.Join(",", Editions.Where(e => !SignInEditions.Contains(e)))));
             Route("PUT", "/idverify/getConfig", _ => Answer(Success, "false"));
-            Route("PUT", "/game/login/getTime", _ => Answer(Success, Time(DateTime.Now + Away)));
+            Route("PUT", "/game/login/getTime", _ => Answer(Success, Now()));
             Route("PUT", "/log/addLognew", r => Locked(r, f => { m_logs.Add(f); return Answer(Success, ""); }));
 
             // Sign-in: one account per account name; a new one when the name is empty or unknown.

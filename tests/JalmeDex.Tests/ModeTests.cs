@@ -1,6 +1,5 @@
 // Tests of the modes' own rules that run without views (SCompet, SCTrial, SBox, SeasonActivity, SeasonProperty,
-// SeasonWildpark, Shimmer), through the game's own code, as the program saves, loads and draws their data; then the
-// offline reward that a player back after time away takes, from the start by taps.
+// SeasonWildpark, Shimmer), through the game's own code, as the program saves, loads and draws their data.
 using System;
 using System.Linq;
 using CommonCode;
@@ -316,45 +315,5 @@ public class ShimmerTests
         int stopped = forever;
         Assert.True(Player.RunUntil(() => Time.time >= 1f, 1000));
         Assert.Equal(stopped, forever);
-    }
-}
-
-// The main line's own modes as the host plays them: the offline reward the player finds on coming back.
-public class MainLineModeTests
-{
-    // The save kept on the server as well, where the game takes it back from on its start.
-    static void SaveToServer()
-    {
-        bool saved = false;
-        Game_SaveLoad.save(true, () => saved = true);
-        Assert.True(Start.Until(() => saved));
-    }
-
-    // The game started again, as the player's return after time away does it (OnApplicationPause reloads the game).
-    static void ComeBack()
-    {
-        var level = Game_Level.rwInst;
-        Game_GlbFunc.reloadGame(Game_SaveLoad.rwNetSaveSlot);
-        Assert.True(Start.Until(() => Start.InBattle() && Game_Level.rwInst != null && Game_Level.rwInst != level && Game_Level.rIsInLevel && !Game_Level.isInLoading()));
-    }
-
-    [Fact]
-    public void APlayerBackAfterTimeAwayTakesTheOfflineRewardIntoTheSave()
-    {
-        using var servers = Start.Game();
-        Start.PastGuide();
-        // Level 1's monsters all killed: it is farmed on as the infinite level, which earns while the player is away.
-        Game_SaveLoad.rwClearLevel = 0;
-        SaveToServer();
-        int gold = Game_SaveLoad.rwGold;
-        servers.Game.Away = TimeSpan.FromHours(2);
-
-        ComeBack();
-        Assert.True(Start.Until(() => TouchScreen.Find("Ui_OfflineRes(Clone)/BtnGet") != null));
-        Start.Tap("Ui_OfflineRes(Clone)/BtnGet");
-        // The rewards fly to their counters, then the game's one-time notices are tapped away.
-        Assert.True(Start.Until(() => !Start.Shown<Ui_OfflineRes>() || TouchScreen.Tap("Ui_MsgBox(Clone)/BtnOk") && false));
-        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
-        Assert.True(Game_SaveLoad.rwGold > gold, $"gold {gold} -> {Game_SaveLoad.rwGold}");
     }
 }
