@@ -56,7 +56,8 @@ public static class TouchScreen
 
     // A finger put down on the object and drawn by (dx, dy) screen pixels over the frames, then lifted: pointer down,
     // begin drag, a drag each frame, end drag and pointer up, each to the first object up the hierarchy that takes it;
-    // lifted over an object (`onto`), that object and its parents are offered the drop first, as the input module does.
+    // lifted over an object (`onto`), that object is the one the pointer entered and it and its parents are offered the
+    // drop first, as the input module does.
     public static bool Drag(string path, float dx, float dy, int frames, GameObject onto = null)
     {
         var go = Find(path);
@@ -77,7 +78,7 @@ public static class TouchScreen
             ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
             Wait(1);
         }
-        if (onto != null) ExecuteEvents.ExecuteHierarchy(onto, data, ExecuteEvents.dropHandler);
+        if (onto != null) { data.pointerEnter = onto; ExecuteEvents.ExecuteHierarchy(onto, data, ExecuteEvents.dropHandler); }
         data.dragging = false;
         ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
         ExecuteEvents.Execute(pressed ?? dragged, data, ExecuteEvents.pointerUpHandler);

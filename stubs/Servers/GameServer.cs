@@ -1,4 +1,4 @@
-// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches (other players' roles seeded from ArenaRoles.json by the host), newcomer and season ranks, clubs made and joined, gangs made, joined and left and their gang fight's match, the chat server's address, logs; answered from what they are sent.
+// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches (other players' roles seeded from ArenaRoles.json by the host), newcomer and season ranks, clubs made and joined, gangs made, joined and left and their gang fight's match, the chat server's address, season hunting bosses' damage and ranks, all-server racing's first kills and their awards, logs; answered from what they are sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -80,6 +80,20 @@ namespace StandInServers
         readonly Dictionary<int, Gang> m_gangs = new Dictionary<int, Gang>();
         readonly Dictionary<string, (int Id, int Type, string Data)> m_gangBDs = new Dictionary<string, (int, int, string)>(); // saved BDs by global role id
         int m_nextGang = 1, m_nextGangMember = 1;
+        // Season hunting bosses (/game/boss/*): each role's damage by season and hunting ground (the day's first uploads add up), its uploads of the day, each boss's damage.
+        readonly Dictionary<(int Compet, int Type, int UserId), (int BossId, long Damage, string Name, string Time)> m_bossRanks = new Dictionary<(int, int, int), (int, long, string, string)>();
+        readonly Dictionary<int, (DateTime Day, int Times)> m_bossUploads = new Dictionary<int, (DateTime, int)>();
+        readonly Dictionary<int, long> m_bossDamage = new Dictionary<int, long>();
+        const int BossUploadsADay = 2;
+        // All-server racing (/activity/*): by activity id and tag, the role ahead (for a boss, its first killer) and whether it took its award.
+        sealed class FirstKill
+        {
+            public string UserId, ServerName, KillInfo, CreateTime;
+            public int FirstValue, MaxValue;
+            public bool IsAward;
+        }
+        readonly Dictionary<(string Activity, string Tag), FirstKill> m_firstKills = new Dictionary<(string, string), FirstKill>();
+        const int FirstKillTaken = 2102;
         const int GangNameExists = 10001, GangEntered = 10002, GangNotExist = 10003, GangNotFound = 10014, GangNoBattle = 10020, GangHasMembers = 10028,
             GangFull = 10032, GangReviewEnter = 1, GangFreeEnter = 2, GangMaxMembers = 30, GangActivity = 1;
 
@@ -187,6 +201,9 @@ namespace StandInServers
             return File.Exists(file) ? JsonSerializer.Deserialize<List<GangUpload>>(File.ReadAllText(file), new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) : new List<GangUpload>();
         }
 
+        // Time the player spends away from the game beyond the wall clock: the server's time runs that much ahead.
+        public TimeSpan Away { get; set; }
+
         // The log server's entries (/log/addLognew), each its form fields.
         public List<Dictionary<string, string>> Logs
         {
@@ -202,7 +219,7 @@ namespace StandInServers
             Route("PUT", "/ip/surls2", _ => Answer(Success, ServerList()));
             Route("PUT", "/ip/gameDataStatus", _ => Answer(Success, string.Join(",", Editions.Where(e => !SignInEditions.Contains(e)))));
             Route("PUT", "/idverify/getConfig", _ => Answer(Success, "false"));
-            Route("PUT", "/game/login/getTime", _ => Answer(Success, Now()));
+            Route("PUT", "/game/login/getTime", _ => Answer(Success, Time(DateTime.Now + Away)));
             Route("PUT", "/log/addLognew", r => Locked(r, f => { m_logs.Add(f); return Answer(Success, ""); }));
 
             // Sign-in: one account per account name; a new one when the name is empty or unknown.
@@ -467,6 +484,35 @@ namespace StandInServers
                 return Answer(Success, (1 + m_accounts.Values.SelectMany(x => x.Roles.Values).Count(x => x.Compets.TryGetValue(id, out var o) && o.Score > score)).ToString(CultureInfo.InvariantCulture));
             }));
 
+            // Season hunting bosses: a boss's damage (on the gang server's address), each role's damage by hunting ground, its uploads left today, ranks by damage.
+            Route("PUT", "/hunting/boss/damageRecord", r => WithAccount(r, (a, f) =>
+            {
+                int boss = int.Parse(Field(f, "bossId"));
+                long damage = long.Parse(Field(f, "damage"), CultureInfo.InvariantCulture);
+                m_bossDamage[boss] = m_bossDamage.GetValueOrDefault(boss) + damage;
+                return Answer(Success, "{\"bossId\":" + boss + ",\"sumDamage\":" + m_bossDamage[boss] + ",\"firstDamage\":" + damage + "}");
+            }));
+            Route("PUT", "/game/boss/getDamageRecordTimes", r => WithAccount(r, (a, f) =>
+                Answer(Success, "{\"remain_times\":" + (BossUploadsADay - BossUploadsToday(int.Parse(Field(f, "userId")))) + "}")));
+            Route("PUT", "/game/boss/userDamageRecord", r => WithAccount(r, (a, f) =>
+            {
+                int user = int.Parse(Field(f, "userId")), times = BossUploadsToday(user) + 1;
+                m_bossUploads[user] = (DateTime.Today, times);
+                var key = (int.Parse(Field(f, "competId")), int.Parse(Field(f, "bossType")), user);
+                long damage = long.Parse(Field(f, "damage"), CultureInfo.InvariantCulture);
+                if (times <= BossUploadsADay)
+                    m_bossRanks[key] = (int.Parse(Field(f, "bossId")), m_bossRanks.GetValueOrDefault(key).Damage + damage, Field(f, "userName"), Now());
+                return Answer(Success, "{\"remain_times\":" + Math.Max(0, BossUploadsADay - times) + "}");
+            }));
+            Route("PUT", "/game/boss/getBossRank", r => WithAccount(r, (a, f) => Answer(Success, BossRankList(BossRanks(f, true)))));
+            Route("PUT", "/game/boss/getBossAllRank", r => WithAccount(r, (a, f) => Answer(Success, BossRankList(BossRanks(f, false)))));
+            Route("PUT", "/game/boss/getSelfBossRank", r => WithAccount(r, (a, f) =>
+                Answer(Success, BossRanks(f, true).FirstOrDefault(x => x.UserId == int.Parse(Field(f, "userId"))).Json ?? "{\"damage\":0}")));
+            Route("PUT", "/game/boss/getSelfBossAllRankInfo", r => WithAccount(r, (a, f) =>
+                Answer(Success, BossRanks(f, false).FirstOrDefault(x => x.UserId == int.Parse(Field(f, "userId"))).Json ?? "{\"damage\":0}")));
+            Route("PUT", "/game/boss/getBossSelfRank", r => WithAccount(r, (a, f) =>
+                Answer(Success, (BossRanks(f, false).FindIndex(x => x.UserId == int.Parse(Field(f, "userId"))) + 1).ToString(CultureInfo.InvariantCulture))));
+
             // Club (team) server: clubs made and joined in the run, their members by global role id.
             Route("PUT", "/game/login/getClubUrl", r => WithAccount(r, (a, f) => Answer(Success, BaseUrl)));
             Route("PUT", "/game/club/getClubInfo", r => WithAccount(r, (a, f) =>
@@ -608,6 +654,34 @@ namespace StandInServers
             Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
             Route("PUT", "/game/gang/checkMemberIdEntity", r => WithAccount(r, (a, f) => Answer(GangMemberNotExist, "")));
 
+            // All-server racing: a tag's record is the role furthest ahead until one reaches its target, then it is taken (2102).
+            Route("PUT", "/activity/getNewFirstKill", r => WithAccount(r, (a, f) =>
+            {
+                var rows = Field(f, "tagIds").Split(',').Where(t => m_firstKills.ContainsKey((Field(f, "activityId"), t)))
+                    .Select(t => FirstKillJson(t, Field(f, "activityId"), m_firstKills[(Field(f, "activityId"), t)])).ToList();
+                return Answer(Success, "{\"total\":" + rows.Count + ",\"rows\":[" + string.Join(",", rows) + "]}");
+            }));
+            Route("PUT", "/activity/saveFirstKill", r => WithAccount(r, (a, f) =>
+            {
+                var key = (Field(f, "activityId"), Field(f, "tagId"));
+                int value = int.Parse(Field(f, "firstValue")), max = int.Parse(Field(f, "maxValue"));
+                if (m_firstKills.TryGetValue(key, out var k) && (k.FirstValue >= k.MaxValue || k.FirstValue >= value)) return Answer(k.FirstValue >= k.MaxValue ? FirstKillTaken : Success, "");
+                m_firstKills[key] = new FirstKill { UserId = Field(f, "userId"), ServerName = Field(f, "serverName"), KillInfo = Field(f, "killInfo"),
+                    CreateTime = Now(), FirstValue = value, MaxValue = max };
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/activity/updateKillInfo", r => WithAccount(r, (a, f) =>
+            {
+                foreach (var k in m_firstKills.Where(x => x.Key.Activity == Field(f, "activityId") && x.Value.UserId == Field(f, "userId"))) k.Value.KillInfo = Field(f, "killInfo");
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/activity/saveAwardLog", r => WithAccount(r, (a, f) =>
+            {
+                if (!m_firstKills.TryGetValue((Field(f, "activityId"), Field(f, "tagId")), out var k) || k.UserId != Field(f, "userId") || k.IsAward) return Answer(Failed, "");
+                k.IsAward = true;
+                return Answer(Success, "");
+            }));
+
             // Chat server: the address of the gang chat stand-in.
             Route("PUT", "/ip/getChatServerUrl", _ => Chat == null ? Answer(Failed, "") : Answer(Success, "{\"address\":\"127.0.0.1\",\"port\":" + Chat.Port + "}"));
         }
@@ -689,6 +763,17 @@ namespace StandInServers
         }
 
         IEnumerable<Role> AllRoles() => m_accounts.Values.SelectMany(a => a.Roles.Values);
+        int BossUploadsToday(int user) => m_bossUploads.TryGetValue(user, out var u) && u.Day == DateTime.Today ? u.Times : 0;
+
+        // The season's hunting ranks by damage: of one hunting ground (bossType), or each role's total over all of them.
+        List<(int UserId, string Json)> BossRanks(Dictionary<string, string> f, bool byType) => m_bossRanks
+            .Where(x => x.Key.Compet == int.Parse(Field(f, "competId")) && (!byType || x.Key.Type == int.Parse(Field(f, "bossType"))))
+            .GroupBy(x => x.Key.UserId).Select(g => (User: g.Key, Damage: g.Sum(x => x.Value.Damage), Last: g.Last().Value)).OrderByDescending(x => x.Damage)
+            .Select(x => (x.User, "{\"userId\":" + x.User + ",\"bossId\":" + x.Last.BossId + ",\"serverName\":" + Str(ServerName) + ",\"damage\":" + x.Damage +
+                ",\"userName\":" + Str(x.Last.Name) + ",\"createTime\":" + Str(x.Last.Time) + ",\"saveTime\":" + Str(x.Last.Time) + "}")).ToList();
+
+        static string BossRankList(List<(int UserId, string Json)> rows) => "{\"total\":" + rows.Count + ",\"rows\":[" + string.Join(",", rows.Select(x => x.Json)) + "]}";
+
         Role RoleById(string id) => AllRoles().FirstOrDefault(x => x.Id.ToString(CultureInfo.InvariantCulture) == id);
 
         static void SetArena(Role role, Dictionary<string, string> f)
@@ -751,6 +836,11 @@ namespace StandInServers
             ",\"masterGUserName\":" + Str(g.Members[0].UserName) + ",\"notice\":" + Str(g.Notice) + ",\"introduce\":" + Str(g.Introduce) + ",\"gangCurNum\":" + g.Members.Count +
             ",\"isApplay\":" + (g.Applies.Any(m => m.GlobalId == globalId) ? 1 : 0) + ",\"gangMembers\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) +
             "],\"enterGangCond\":" + g.Cond + ",\"createTime\":" + Str(g.CreateTime) + ",\"maxLimit\":" + GangMaxMembers + "}";
+
+        static string FirstKillJson(string tag, string activity, FirstKill k) =>
+            "{\"userId\":" + Str(k.UserId) + ",\"tagId\":" + Str(tag) + ",\"serverName\":" + Str(k.ServerName) + ",\"killInfo\":" + Str(k.KillInfo) +
+            ",\"createTime\":" + Str(k.CreateTime) + ",\"firstValue\":" + k.FirstValue + ",\"maxValue\":" + k.MaxValue + ",\"isAward\":" + (k.IsAward ? "true" : "false") +
+            ",\"activityId\":" + activity + "}";
 
         static string ClubList(IEnumerable<Club> clubs)
         {

@@ -89,6 +89,54 @@ public class ArenaTests
     }
 
     [Fact]
+    public void AWeekendNpcFoughtOnTheArenaMapShowsItsEndAndGivesItsReward()
+    {
+        using var servers = Start.Game();
+        // The game takes the day from the server's time: the server's clock on the coming Saturday.
+        servers.Game.Away = TimeSpan.FromDays(((int)DayOfWeek.Saturday - (int)DateTime.Today.DayOfWeek + 7) % 7);
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        int slot = Game_SaveLoad.rwNetSaveSlot, iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        // Other players' roles for the map's battle node and (a level above the player's) for its NPC node, each matched with one.
+        Vals_Version.Inst._isBanArena = false;
+        var data = CommonCode.JsonRW.saveStr(new ArenaRoleInfo_SubDataV2 { _equips = new object[6], _perks = new System.Collections.Hashtable(), _skins = new object[0] }, false);
+        Assert.Equal(0, Call(done => Ex_DataNetOp.setArenaData(slot + 1, 0, 0, "", 1, 0, data, () => done(0), () => done(1))));
+        Assert.Equal(0, Call(done => Ex_DataNetOp.setArenaData(slot + 2, 0, 0, "", Game_SaveLoad.rwRoleLv + 1, 0, data, () => done(0), () => done(1))));
+        Vals_Version.Inst._isBanArena = true;
+
+        Assert.True(Start.Until(() => TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || TouchScreen.Find("Ui_Battle(Clone)/BtnGameMode") != null));
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeArena/NotSelect")));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeArena/Select/BtnGo");
+        // The weekend's rules on the day's first visit, the guide's first battle node, won; then the NPC on the path after it.
+        const string Arena = "Ui_Arena(Clone)/", End = "Ui_ArenaNpcEndBattle(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Find(Arena + "Buttons/btn_battle") != null || (Start.Shown<Ui_MsgBox>() ?
+            TouchScreen.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectOfType<Ui_MsgBox>().transform) + "/BtnOk") :
+            Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)")) && false));
+        Start.Tap(Arena + "Buttons/btn_battle");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_ArenaEndBattle(Clone)/BtnOk")));
+        Assert.True(Start.Until(() => Game_Level.rwInst is not Game_Level_Arena && !Game_GlbFunc.isScreenLocked() && TouchScreen.Find(Arena + "Map") != null));
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Arena_MapNode>().First(n => n._nodeData.StartsWith("npc")).transform));
+        Assert.True(Start.Until(() => TouchScreen.Find("Ui_Arena_PanelNpc(Clone)") != null));
+        Start.Tap(Arena + "Buttons/btn_battle");
+        // The NPC's end: the win's score, its chest opened by a tap, its reward taken by OK.
+        Assert.True(Start.Until(() => TouchScreen.Find(End + "Box") != null && TouchScreen.Find(End + "Score/Add") != null));
+        Start.Tap(End + "Box");
+        Assert.True(Start.Until(() => TouchScreen.Find(End + "BtnOk") != null));
+        var screen = TouchScreen.Show();
+        Assert.Contains(End + "Victory", screen);
+        Assert.Contains(End + "Score/Add \"+10\"", screen);
+        Start.Tap(End + "BtnOk");
+        Assert.Equal(iron + 2, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        // Back on the map, closed with the screen free.
+        Assert.True(Start.Until(() => Game_Level.rwInst is not Game_Level_Arena && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap(Arena + "BtnClose")));
+        Assert.True(Start.Until(() => Start.Shown<Ui_GameMode>() && !Game_GlbFunc.isScreenLocked()));
+        int score = -1;
+        Assert.Equal(0, Call(done => Ex_DataNetOp.getArenaScore(slot, s => { score = s; done(0); }, () => done(1))));
+        Assert.Equal(20, score);
+    }
+
+    [Fact]
     public void TheNewcomerRankOpenedFromTheHudListsThePlayerInItsPlace()
     {
         using var servers = Start.Game();

@@ -13,13 +13,13 @@ public class DungeonTests
 
     static bool Shows(string path) => TouchScreen.Find(path) != null;
 
-    [Fact]
-    public void ADungeonEnteredFromTheGameModeScreenInTheModeOfThePlayersShardIsPlayedToItsClear()
+    // A new player past the guide, with auto path on and the shards given, goes from the HUD's game-mode screen to the
+    // dungeon screen and taps its go.
+    static void GoWith(string[] shards)
     {
-        using var servers = Start.Game();
         Start.PastGuide();
         BattleTests.AutoPathOn();
-        foreach (var id in Shards) Game_SaveLoad.addDungeonShard(id);
+        foreach (var id in shards) Game_SaveLoad.addDungeonShard(id);
 
         Assert.True(Start.Until(() => TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || Shows("Ui_Battle(Clone)/BtnGameMode")));
         Start.Tap("Ui_Battle(Clone)/BtnGameMode");
@@ -32,6 +32,27 @@ public class DungeonTests
             ? (TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") || TouchScreen.Tap("Ui_Guide(Clone)")) && (idle = 0) > 0
             : ++idle > 60 && Shows("Ui_Dungeon(Clone)/BtnGo")));
         Start.Tap("Ui_Dungeon(Clone)/BtnGo");
+    }
+
+    // The HUD's gift panel's daily shards: a new player's first are the fixed mode, room and feature shards.
+    [Fact]
+    public void TheHudsDailyShardGiftGivesANewPlayerItsFirstShards()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Assert.True(Start.Until(() => Shows("Ui_Battle(Clone)/MsgRect/BtnGiftInfo") || TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") && false));
+        Start.Tap("Ui_Battle(Clone)/MsgRect/BtnGiftInfo");
+        Assert.True(Start.Until(() => Shows("Ui_Battle(Clone)/GiftInfo/Rect/View/Hints/DungeonShard")));
+        Start.Tap("Ui_Battle(Clone)/GiftInfo/Rect/View/Hints/DungeonShard");
+        Assert.All(Shards, id => Assert.Equal(1, Game_SaveLoad.getDungeonShardNum(id)));
+        Assert.Equal(3, Game_SaveLoad.getTotalShardNums());
+    }
+
+    [Fact]
+    public void ADungeonEnteredFromTheGameModeScreenInTheModeOfThePlayersShardIsPlayedToItsClear()
+    {
+        using var servers = Start.Game();
+        GoWith(Shards);
         Assert.True(Start.Until(() => Game_Level.rwInst != null && Game_Level.rwInst.rMode == "Game_Level_Normal" && Game_Level.rwInst.rData._id == "T1" && !Game_Level.isInLoading()));
 
         // Its boss killed, its award taken, the player is back in the main line; the save holds the shards done, the
@@ -41,6 +62,40 @@ public class DungeonTests
         Assert.All(Shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
         Assert.False(Game_SaveLoad.hasDungeonFireChallenge("T1"));
         Assert.NotEmpty(Game_SaveLoad.getGroupItems(ItemGroup.Rune));
+    }
+
+    [Fact]
+    public void ASumoDungeonEndsWhenTheMonstersOfItsLastWaveAreDownAndSavesItsShardsDone()
+    {
+        string[] shards = { "T1_mode_sumo", "T1_room_a", "T1_feature_gold" };
+        using var servers = Start.Game();
+        GoWith(shards);
+        Assert.True(Start.Until(() => Game_Level.rwInst is Game_Level_Sumo && !Game_Level.isInLoading()));
+
+        // Its bar counts the waves; the last one's monsters down, its award taken, the player is back in the main line.
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find("Ui_Battle(Clone)/LevelInfo/levelInfo_sumo/Wave")?.GetComponent<UnityEngine.UI.Text>().text == "2/2"));
+        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()));
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.All(shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
+        Assert.False(Game_SaveLoad.isDungeonShardComplete("T1_mode_normal"));
+    }
+
+    [Fact]
+    public void AHunterDungeonEndsAtItsKillsWithinItsTimeAndThePlayerIsBackInTheMainLineAtTheDungeonScreen()
+    {
+        string[] shards = { "T1_mode_hunter", "T1_room_a", "T1_feature_gold" };
+        using var servers = Start.Game();
+        GoWith(shards);
+        Assert.True(Start.Until(() => Game_Level.rwInst is Game_Level_Hunter && !Game_Level.isInLoading()));
+        Assert.Contains("levelInfo_hunter/KillCountLeft \"4\"", TouchScreen.Show());
+
+        // Its four kills made before its time is up (the player never falls), its award taken: back in the main-line
+        // level, the dungeon screen open over it, the shards done.
+        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()));
+        Assert.Equal("1", Game_Level.rwInst.rData._id);
+        Assert.True(Start.Until(() => Start.Shown<Ui_Dungeon>()));
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.All(shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
     }
 
     [Fact]

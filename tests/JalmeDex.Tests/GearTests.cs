@@ -243,4 +243,30 @@ public class GearTests
         Assert.True(Start.Until(() => Game_SaveLoad.getItemNumInAnyGroup("equip_smelt_legendEssence") == 0));
         Assert.Equal("legend_atk", Game_ItemEquip_Save.loadStr(Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single().toItemData()[1]).rRandPropLegend);
     }
+
+    static void MenuTile(eMenuFunctionType type)
+    {
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnMenu") && Start.Shown<Ui_Menu>()));
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Menu_FunctionItem>().First(i => i.rFunctionType == type).transform));
+    }
+
+    // A skin the player was given (as a gift code's skin reward is added), the menu's skin tile: the skin dragged from
+    // its pack onto the body slot is worn, kept in the save and taken by the player's skin changer.
+    [Fact]
+    public void ASkinDraggedOntoItsSlotIsWornAndKeptInTheSave()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.addItem("skin_robeRed", 1, true);
+        MenuTile(eMenuFunctionType.skin);
+        Assert.True(Start.Until(Start.Shown<Ui_SkinChange>));
+        TouchScreen.Wait(5);
+        var pack = UnityEngine.Object.FindObjectsOfType<Ui_Skinpack_Slot>().Single(s => s._userData != null);
+        Drag(TouchScreen.PathOf(pack.transform), "Ui_SkinChange(Clone)/Slots/Body");
+        string worn = Game_SaveLoad.rSkins[(int)eSkinEquipType.body] as string;
+        Assert.StartsWith("skin_robeRed+", worn);
+        Assert.Empty(Game_SaveLoad.GetSkinPackItems());
+        Assert.Equal(worn, Game_Level.rwInst.rPlayer.rSkins[(int)eSkinEquipType.body]);
+        Assert.True(Game_Level.rwInst.rPlayer.rAniComp.skinChange.HasReplace(eItemEquipType.body));
+    }
 }

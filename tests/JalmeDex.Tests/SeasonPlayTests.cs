@@ -1,5 +1,6 @@
 // The season view from the start by taps (the main menu's season tile): the season's time from the server, a
-// closed season answered by the code's own message, an open one entered with its first guide saved.
+// closed season answered by the code's own message, an open one entered with its first guide saved; season 3's
+// bosses from the game-mode screen, one fought and its ticket saved.
 using System.Linq;
 using JalmeDex;
 using Season3;
@@ -62,22 +63,92 @@ public class SeasonPlayTests
 
     // Season 2 from the top bar's ghost tab, unlocked after level 1: its first-open guide adds two ghosts and is
     // tapped through (its messages, then its highlighted spots: the tab, the first free ghost, its info, its appoint
-    // button), so that ghost leads a new group in the department tree, kept in the season's own save.
+    // button, the group's count, its add button, the affairs department, its needs, its OK), so that ghost leads a
+    // new group with a new department, whose place the other ghost is dragged into, kept in the season's own save.
     [Fact]
-    public void TheGhostTabsGuideMakesAGhostAGroupsLeaderKeptInTheSeasonsSave()
+    public void TheGhostTabsGuideMakesAGroupWithADepartmentKeptInTheSeasonsSave()
     {
         using var servers = Start.Game();
         Start.PastGuide();
         Game_SaveLoad.rwReachLevel = 1;
         Start.Tap("Ui_Battle(Clone)/BtnBackpack");
-        foreach (var step in new[] { "clickGhost", "ghost_1", "ghost_2", "ghost_3", "ghost_4", "ghost_5", "ghost_6" })
+        foreach (var step in new[] { "clickGhost", "ghost_1", "ghost_2", "ghost_3", "ghost_4", "ghost_5", "ghost_6", "ghost_7", "ghost_8", "ghost_9", "ghost_10", "ghost_11" })
         {
             Assert.True(Start.Until(() => !Game_GlbFunc.isScreenLocked() && TouchScreen.Show().Contains("\"ui_guide_msg_" + step + "\"")), step);
-            if (step != "ghost_6") TouchScreen.Tap(TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null ? "Ui_Guide(Clone)/Block/Light" : "Ui_Guide(Clone)");
+            if (step != "ghost_11") TouchScreen.Tap(TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null ? "Ui_Guide(Clone)/Block/Light" : "Ui_Guide(Clone)");
         }
-        Assert.Contains("Season2Canvas(Clone)/Tree/Scroll/Content/GroupRoot/Group(Clone)/Leader/Count \"1/5\"", TouchScreen.Show());
+        const string Group = "Season2Canvas(Clone)/Tree/Scroll/Content/GroupRoot/Group(Clone)/";
+        Assert.True(TouchScreen.Drag(TouchScreen.PathOf(Season2.UIFreeList.instance.nowItems[0].transform), 0, 300, 10, TouchScreen.Find(Group + "Depts/Dept(Clone)")));
+        Assert.True(Start.Until(() => TouchScreen.Show().Contains(Group + "Leader/Count \"2/5\"")));
         var saved = Season2.Season2Dao.LoadData();
-        Assert.Equal(5, (int)saved.nowPage.groups.Single().leader.property.lead);
-        Assert.Single(saved.freeMembers);
+        var dept = saved.nowPage.groups.Single().depts.Single();
+        Assert.Equal("dept_system_affairs", dept.deptName);
+        Assert.Single(dept.members);
+        Assert.Empty(saved.freeMembers);
+        Assert.Equal(90, (int)saved.money);
+    }
+
+    // The season view's hunting tab with the season open: its first guide leads to the open hunting ground's entry, whose
+    // canvas loads the day's uploads and the ranks from the game server; its rules guide is kept in the save.
+    [Fact]
+    public void AHuntingGroundIsEnteredFromTheSeasonViewByItsGuide()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        int unlockOn = Vals.Inst._exVals._unlockSeasonOnClear;
+        Vals_Season.Inst._isSeasonLock = false;
+        Vals.Inst._exVals._unlockSeasonOnClear = 0;
+        Game_SaveLoad.setGuideComplete("_guide_seasonView");
+        try
+        {
+            OpenSeasonView();
+            Start.Tap(View + "Bottom/BtnWildpark");
+            foreach (var step in new[] { "ui_guide_sw_first1", "ui_guide_sw_first2", "ui_guide_sw_first3" })
+            {
+                Assert.True(Start.Until(() => !Game_GlbFunc.isScreenLocked() && TouchScreen.Show().Contains("\"" + step + "\"")), step);
+                TouchScreen.Tap(TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null ? "Ui_Guide(Clone)/Block/Light" : "Ui_Guide(Clone)");
+            }
+            Assert.True(Start.Until(() => Game_SaveLoad.isGuideComplete("_guide_sw_first1", false)));
+            var screen = TouchScreen.Show();
+            Assert.Contains("SeasonWildparkCanvas(Clone)/Rules", screen);
+            Assert.Contains("SeasonWildparkCanvas(Clone)/Center/Battle/Bosses/Item(Clone)/Count", screen);
+            Assert.Equal(2, Game_SaveLoad.rSWDailyChallengeCount);
+        }
+        finally
+        {
+            Vals_Season.Inst._isSeasonLock = true;
+            Vals.Inst._exVals._unlockSeasonOnClear = unlockOn;
+        }
+    }
+
+    [Fact]
+    public void ASeason3BossIsFoughtFromTheGameModeScreenAndItsTicketIsSaved()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockS3OnClear - 1;
+        Game_SaveLoad.addItem("s3_ticket"); // a season ticket, as the season's drops give it
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => TouchScreen.Find("Ui_GameMode(Clone)/Content/ModeS3/NotSelect") != null));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeS3/NotSelect");
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeS3/Select/BtnGo");
+        const string box = "Season3Canvas(Clone)/BossTree/Root/Layer1/Box";
+        // The tree's layers are laid out a frame after it shows: the boss's box answers from then on.
+        Assert.True(Start.Until(() => TouchScreen.Tap(box) && TouchScreen.Find("BossInfoCanvas(Clone)/BossPanel") != null));
+        Assert.Contains("BossInfoCanvas(Clone)/BossPanel/Needs/Ticket(Clone)/HasNum \"1/1\"", TouchScreen.Show());
+        Start.Tap("BossInfoCanvas(Clone)/BossPanel/Needs/BtnChallenge");
+        Assert.True(Start.Until(() => S3SpaceManager.IsBattleBoss && GameRolesManager.rTeam_1.Any(m => m != null && m.rIsAlive)));
+        Assert.Equal(0, (int)Season3Data.Data.ticket);
+
+        var player = Game_Level.rwInst.rPlayer;
+        Assert.True(Start.Until(() =>
+        {
+            foreach (var m in GameRolesManager.rTeam_1.Where(m => m != null && m.rIsAlive).ToList())
+                Game_Event.onHit(player, m, player.rBaseSkill, 100000f, Vector3.zero, null);
+            if (TouchScreen.Find("Ui_Guide(Clone)") != null && !Game_GlbFunc.isScreenLocked()) TouchScreen.Tap("Ui_Guide(Clone)");
+            return Season3Dao.GetBossTicketCount("s3_boss_ogre") == 1;
+        }));
+        // The boss's chest opened by taps; the ticket is kept in the season's save.
+        Assert.True(Start.Until(() => (TouchScreen.Tap("Ui_BossTreasure(Clone)/BtnOk") || TouchScreen.Tap("Ui_BossTreasure(Clone)/BtnBox")) && false || Season3Dao.LoadData()?.GetBossTicketCount("s3_boss_ogre") == 1));
     }
 }

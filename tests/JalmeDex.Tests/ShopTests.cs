@@ -98,6 +98,37 @@ public class ShopTests
     }
 
     [Fact]
+    public void TheHudsAdBuffOfferIsNotGrantedWhileNoAdIsReady()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        Game_SaveLoad.setGuideComplete("_guide_firstPlay");
+        const string Buff = "Ui_Battle(Clone)/GiftInfo/Rect/View/Hints/AdsRoleBuff";
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/MsgRect/BtnGiftInfo")));
+        Assert.True(Start.Until(() => TouchScreen.Find(Buff) != null));
+        Start.Tap(Buff);
+        Start.Tap("Ui_Battle_AdsAddBuff(Clone)/Item1/BtnAds");
+        Assert.Contains("Ui_Tip(Clone)/Frame/Msg \"hint_adsLoading\"", TouchScreen.Show());
+        Assert.Equal(0, Game_SaveLoad.GetRewardedAdBuffData(eAdsRewardedIdType.addRoleBuff1)._lv);
+    }
+
+    [Fact]
+    public void ADailyPackPickIsShownAndItsPurchaseIsRefusedUnpaid()
+    {
+        using var servers = Start.Game();
+        OpenShop();
+        Start.Tap(Shop + "Tabs/Gift");
+        Start.Tap(Shop + "ViewGift/Content/DailyPack/Smelt/BtnBuy");
+        const string Panel = Shop + "OtionalDesc/";
+        Assert.True(Start.Until(() => TouchScreen.Tap(Panel + "Content/Item(Clone)")));
+        Assert.True(Start.Until(() => TouchScreen.Tap(Panel + "ItemView/BtnAdd") && TouchScreen.Show().Contains(Panel + "Num \"1/1\"")));
+        Assert.Contains(Panel + "Content/Item(Clone)/Frame/Num \"x1\"", TouchScreen.Show());
+        Start.Tap(Panel + "BtnOk");
+        Assert.True(Start.Until(() => servers.Game.Logs.Any(l => l.Values.Any(v => v.Contains("创建订单失败")))));
+        Assert.Equal(0, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+    }
+
+    [Fact]
     public void TheSeasonCardShowsItsLockedPassAndItsPriceAndStaysLockedUnpaid()
     {
         using var servers = Start.Game();
@@ -170,7 +201,8 @@ public class ShopTests
         static void Forget()
         {
             foreach (var (type, field) in new[] { (typeof(Vals_GameActivity), "_buf"), (typeof(GActivity_CapsuleToysConfig), "_instance"),
-                (typeof(GActivity_RechargeDrawConfig), "_instance") })
+                (typeof(GActivity_RechargeDrawConfig), "_instance"), (typeof(GActivity_SeasonActivity), "_instance"),
+                (typeof(GActivity_WheelDiscContest), "_instance"), (typeof(GActivity_CookingWorkshop), "_instance") })
                 type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
 
@@ -245,6 +277,89 @@ public class ShopTests
         Assert.Equal(iron, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
         Assert.Equal(0f, GActivity_RechargeDrawConfig.rInfo.rwExpendValue);
         Assert.Contains(Activity + "Panels/RechargeDraw/Items/Item0/Stock \"3/3\"", TouchScreen.Show());
+    }
+
+    [Fact]
+    public void TheWheelDiscContestAndTheCookingWorkshopRefuseTheirFirstStepWithoutDiceOrHammers()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Assert.True(Start.Until(Start.InBattle));
+        MenuTile(eMenuFunctionType.gameActivity);
+        const string Go = Activity + "view/UiRoot/Ui_GActivity_WheelDiscContest(Clone)/Dice/BtnGo";
+        Assert.True(Start.Until(() => TouchScreen.Tap(Go)));
+        TouchScreen.Wait(30);
+        Assert.Contains("ui_wheelDiscContest_deficiencyDice", TouchScreen.Show());
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/CookingWorkshop")));
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Panels/CookingWorkshop/Items/Item(Clone)[0]")));
+        TouchScreen.Wait(30);
+        Assert.Equal(0, GActivity_CookingWorkshop.rInfo.rwTicket);
+        Assert.Equal(iron, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+    }
+
+    [Fact]
+    public void AFirstBossKillIsRecordedOnTheServerAndItsAwardClaimedOnce()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Assert.True(Start.Until(Start.InBattle));
+        var racing = Vals_GameActivity.Inst.rAllServerRacing;
+        Game_SaveLoad.addEndlessBossCompleteTime(500); // the endless boss 500 cleared: a first kill, sent to the server
+        Assert.True(Start.Until(() => racing.GetProgress(Game_ActivityAllServerRacing.eAllServerRacingType.boss500) == 1));
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/AllServerRacing")));
+        const string Award = Activity + "Panels/ActivityAllServerRacing/Boss/Item(Clone)/BtnAward";
+        Assert.True(Start.Until(() => TouchScreen.Find(Award) != null));
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Start.Tap(Award);
+        Assert.True(Start.Until(() => Game_SaveLoad.getItemNumInAnyGroup("mat_iron") == iron + 5));
+        Assert.True(racing.GetAwardStatus("boss500"));
+        TouchScreen.Wait(60);
+        Assert.Null(TouchScreen.Find(Award));
+        Assert.NotNull(TouchScreen.Find(Activity + "Panels/ActivityAllServerRacing/Boss/Item(Clone)/Tap/Kill"));
+    }
+
+    [Fact]
+    public void TheSeasonActivityOpensWithItsAwardsAndItsGoLeadsToTheRolePickOwnRoleFirst()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Assert.True(Start.Until(Start.InBattle));
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/SASumo")));
+        Assert.Contains(Activity + "Panels/SeasonActivity/Award/Items/Item(Clone)/Msg \"5\"", TouchScreen.Show()); // the fifth wave's award
+        Assert.Equal(3, GActivity_SeasonActivity.rInfo.GetAwardNum(SeasonActivity.eSAGameMode.Sumo));
+        Start.Tap(Activity + "Panels/SeasonActivity/BtnGo");
+        const string Pick = "SARolePrefabCanvas(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Find(Pick + "BtnRight") != null));
+        Assert.Contains(Pick + "Center/Title \"saRolePrefab_selfName\"", TouchScreen.Show());
+        Start.Tap(Pick + "BtnRight");
+        Assert.Contains(Pick + "Center/Title \"saRolePrefab_sumoWrestler\"", TouchScreen.Show());
+    }
+
+    [Fact]
+    public void TheNewYearBossIsFoughtForItsTimeAndItsBestScoreAndRewardAreSaved()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Start.PastGuide(); // with the guide's gear
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/NewYear")));
+        Start.Tap(Activity + "Panels/NewYear/Bosses/Boss0");
+        Start.Tap(Activity + "Panels/NewYear/BossPanel/BtnBattle");
+        const string Result = "UI_NewYearBResultCanvas(Clone)/";
+        Game_SaveLoad.rwGem = 10; // a revive's gems, should the boss fell the player
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("Ui_Revive(Clone)/View/BtnRevive") && false || TouchScreen.Find(Result + "BtnOk") != null),
+            TouchScreen.Show()); // the boss hit by the player's own AI until its time is up
+        var newYear = Vals_GameActivity.Inst.newYearCfg;
+        Assert.True(newYear.GetData().GetBossBestScore(0) > 0);
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Start.Tap(Result + "BtnOk");
+        Assert.Equal(iron + 2, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.Equal(1, newYear.GetData().GetBossRewardCount(0));
+        Assert.True(Start.Until(() => TouchScreen.Find(Activity + "Panels/NewYear/Bosses/Boss0") != null)); // back in the main line, the activity open again
+        Assert.IsNotType<Game_Level_ActivityNewYear>(Game_Level.rwInst);
     }
 
     // The rules under them.

@@ -370,5 +370,30 @@ namespace JalmeDex
             Ex.fmod_play("", Vals_Audio.Inst["onLevelVictory"]);
             yield return coOnLevelClear();
         }
+
+        public override object onMsg(params object[] rawData)
+        {
+            if (rawData.getVal(0, "") == "msg_on_kill")
+            {
+                var caster = rawData.getVal(1, null as Game_Role);
+                var uiLvInfo = Ui_Battle.Inst.getLevelInfo("competition");
+                if (checkRole(caster, _player))
+                {
+                    ++_playerKillCount;
+                    uiLvInfo._playerProgress.value = (float)_playerKillCount / _targetCount;
+                    if (_playerKillCount == _targetCount)
+                    {
+                        StartCoroutine(coVictory());
+                    }
+                }
+                else if (checkRole(caster, _vsRole))
+                {
+                    ++_vsRoleKillCount;
+                    uiLvInfo._enemyProgress.value = (float)_vsRoleKillCount / _targetCount;
+                }
+            }
+
+            return null;
+        }
     }
 }

@@ -74,7 +74,7 @@ namespace JalmeDex
                 JsonRW.loadStr<Dictionary<string, object>>(_exData.getVal<Data_DungeonShard>(_exData_dungeon, null).
                     _data);
             _needKill = data.getVal<int>(_key_needKill, -1);
-            _timeOut = data.getVal<float>(_key_timeOut, -1f);
+            _timeOut = data.getVal<float>(_key_timeOut, -1f, true);
 
             exInit();
             

@@ -1208,7 +1208,7 @@ namespace JalmeDex
         {
             StopAllCoroutines();
 
-            Game_GlbFunc.screenLock("");
+            Game_GlbFunc.screenLock("", false);
             Ex_GameObject.to(gameObject, false);
             Game_ItemEquip_Save.clearCache();
             if (!Glb<Ui_GameMode>.hasInst)
@@ -1895,7 +1895,7 @@ namespace JalmeDex
                 refreshPanel();
             }
 
-            Game_GlbFunc.screenLock("");
+            Game_GlbFunc.screenLock("", false);
             saveArenaMap();
         }
 
