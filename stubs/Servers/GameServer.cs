@@ -1,4 +1,4 @@
-// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches (other players' roles seeded from ArenaRoles.json by the host), newcomer and season ranks, clubs made and joined, gangs made, joined and left and their gang fight's match, the chat server's address, season hunting bosses' damage and ranks, all-server racing's first kills and their awards, logs; answered from what they are sent.
+// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches (other players' roles seeded from ArenaRoles.json by the host), newcomer and season ranks, clubs made and joined with their territory maps and marks, gangs made, joined and left and their gang fight (match, battles, strongholds' defence, attacks' records), the chat server's address, season hunting bosses' damage and ranks, all-server racing's first kills and their awards, logs; answered from what they are sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -80,6 +80,9 @@ namespace StandInServers
         readonly Dictionary<int, Gang> m_gangs = new Dictionary<int, Gang>();
         readonly Dictionary<string, (int Id, int Type, string Data)> m_gangBDs = new Dictionary<string, (int, int, string)>(); // saved BDs by global role id
         int m_nextGang = 1, m_nextGangMember = 1;
+        readonly List<GangBattle> m_gangBattles = new List<GangBattle>();
+        readonly List<Stronghold> m_strongholds = new List<Stronghold>();
+        readonly List<GangRecord> m_gangRecords = new List<GangRecord>();
         // Season hunting bosses (/game/boss/*): each role's damage by season and hunting ground (the day's first uploads add up), its uploads of the day, each boss's damage.
         readonly Dictionary<(int Compet, int Type, int UserId), (int BossId, long Damage, string Name, string Time)> m_bossRanks = new Dictionary<(int, int, int), (int, long, string, string)>();
         readonly Dictionary<int, (DateTime Day, int Times)> m_bossUploads = new Dictionary<int, (DateTime, int)>();
@@ -95,7 +98,8 @@ namespace StandInServers
         readonly Dictionary<(string Activity, string Tag), FirstKill> m_firstKills = new Dictionary<(string, string), FirstKill>();
         const int FirstKillTaken = 2102;
         const int GangNameExists = 10001, GangEntered = 10002, GangNotExist = 10003, GangNotFound = 10014, GangNoBattle = 10020, GangHasMembers = 10028,
-            GangFull = 10032, GangReviewEnter = 1, GangFreeEnter = 2, GangMaxMembers = 30, GangActivity = 1;
+            GangFull = 10032, GangReviewEnter = 1, GangFreeEnter = 2, GangMaxMembers = 30, GangActivity = 1, GangPoints = 3, GangPointSlots = 3,
+            GangFightSeconds = 86400;
 
         // A gang (season 7) and its members by their global role id, the first its master; Match: the gang fight's match status.
         sealed class Gang
@@ -103,6 +107,29 @@ namespace StandInServers
             public int Id, Cond, Match;
             public string Name, Notice, Introduce, CreateTime;
             public readonly List<GangMember> Members = new List<GangMember>(), Applies = new List<GangMember>();
+        }
+
+        // A gang fight between two matched gangs (by id, with their names then), on its battle day from the match for a day;
+        // each gang's strongholds (GangPoints, each with GangPointSlots places) defended by its members' saved BDs, and the records saved.
+        sealed class GangBattle
+        {
+            public int Id, One, Two;
+            public string OneName, TwoName;
+            public long CreateTime;
+        }
+
+        sealed class Stronghold
+        {
+            public int Id, BattleId, GangId;
+            public readonly List<(int Bd, int Pos)>[] Defense = Enumerable.Range(0, GangPoints).Select(_ => new List<(int, int)>()).ToArray();
+            public readonly string[] Other = new string[GangPoints];
+        }
+
+        // An attack's record; GangId: the gang attacked.
+        sealed class GangRecord
+        {
+            public int Id, GangId, BattleId, StrongNum, Star, Kill;
+            public string GlobalId, ShowData, CreateTime;
         }
 
         sealed class GangMember
@@ -118,6 +145,8 @@ namespace StandInServers
             public string Name, Info, CreateTime;
             public bool Hide;
             public readonly List<Member> Members = new List<Member>();
+            // Its territory map as the leader's game made it, and the points marked and looked at on it.
+            public string MapData = "", MarkData = "";
         }
 
         sealed class Member
@@ -182,6 +211,9 @@ namespace StandInServers
                         var g = new Gang { Id = m_nextGang++, Name = u.Name, Introduce = u.Introduce ?? "", Notice = "", Cond = u.EnterCondition, CreateTime = Now() };
                         g.Members.Add(new GangMember { Id = m_nextGangMember++, GlobalId = "gang_" + g.Id, UserName = u.Master, ServerName = ServerName, Lv = u.MasterLv, JoinTime = Now() });
                         m_gangs[g.Id] = g;
+                        if (u.Bd == null) continue;
+                        m_gangBDs[g.Members[0].GlobalId] = (m_gangBDs.Count + 1, 0, u.Bd);
+                        g.Match = 1;
                     }
             }
         }
@@ -193,6 +225,7 @@ namespace StandInServers
             public string Master { get; set; }
             public int MasterLv { get; set; }
             public int EnterCondition { get; set; }
+            public string Bd { get; set; } // the master's saved BD (the game's arena role data); a gang with one is signed up for the gang fight
         }
 
         public static List<GangUpload> LoadOtherGangs()
@@ -566,14 +599,30 @@ namespace StandInServers
                 (m.UserName, m.ServerName, m.TotalScore) = (Field(f, "userName"), Field(f, "serverName"), int.Parse(Field(f, "totalScore")));
                 return Answer(Success, "");
             }));
-            // A club's territory map: none is made in the run, so a member has no map and no battles in it.
-            foreach (var path in new[] { "/game/club/loadMapData", "/game/club/loadMapAndBattleData" })
+            // A club's territory map: the one the leader's game made (a new one clears the marks), its marks and looks; members' battles on it are not kept.
+            Route("PUT", "/game/club/createMapData", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                if (club == null || club.Members[0] != m) return Answer(Failed, "");
+                (club.MapData, club.MarkData) = (Field(f, "data"), "");
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/club/setMarkData", r => WithAccount(r, (a, f) =>
+            {
+                if (ClubOf(Field(f, "userGId")).Club is not Club club) return Answer(Failed, "");
+                club.MarkData = Field(f, "data");
+                return Answer(Success, "");
+            }));
+            foreach (var path in new[] { "/game/club/loadMapData", "/game/club/loadMapAndBattleData", "/game/club/loadAllBattleData" })
                 Route("PUT", path, r => WithAccount(r, (a, f) => ClubOf(Field(f, "userGId")).Club is Club club
-                    ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":false,\"mapData\":\"\",\"userDatas\":[],\"markData\":\"\"}") : Answer(Failed, "")));
+                    ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":false,\"mapData\":" + Str(club.MapData) + ",\"userDatas\":[],\"markData\":" + Str(club.MarkData) + "}")
+                    : Answer(Failed, "")));
+            // Help asked between members on the map (proxies): none is asked in the run.
+            Route("PUT", "/game/clubProxy/getAllProxies", r => WithAccount(r, (a, f) => Answer(Success, "{\"list\":[]}")));
 
             // Gang server (season 7): gangs made, searched, joined and left in the run, by their members' global role ids; a free
             // gang takes an applicant at once, one that reviews keeps the application; each member's saved BD; the gang fight's
-            // match (1 while matching); no other gang is ever matched, so no battle starts (10020).
+            // match (1 while matching, 2 once it meets another gang signed up: a battle, see MatchGangs).
             Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => GangOf(Field(f, "myGloblId")).Gang is Gang g
                 ? Answer(Success, GangJson(g, Field(f, "myGloblId"))) : Answer(GangNotEntered, "")));
             Route("PUT", "/game/gang/getGangList", r => WithAccount(r, (a, f) =>
@@ -606,7 +655,7 @@ namespace StandInServers
                 ? Answer(Success, "{\"total\":" + g.Members.Count + ",\"rows\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) + "]}") : Answer(GangNotExist, "")));
             Route("PUT", "/game/gang/getGangSimpleMemberList", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
                 ? Answer(Success, "{\"total\":" + g.Members.Count + ",\"rows\":[" + string.Join(",", g.Members.Select(m =>
-                    "{\"memberId\":" + m.Id + ",\"bdId\":0,\"gameUserName\":" + Str(m.UserName) + "}")) + "]}") : Answer(GangNotExist, "")));
+                    "{\"memberId\":" + m.Id + ",\"bdId\":" + (m_gangBDs.TryGetValue(m.GlobalId, out var bd) ? bd.Id : 0) + ",\"gameUserName\":" + Str(m.UserName) + "}")) + "]}") : Answer(GangNotExist, "")));
             Route("PUT", "/game/gang/updateMemberInfo", r => WithAccount(r, (a, f) =>
             {
                 if (m_gangs.Values.SelectMany(g => g.Members).FirstOrDefault(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "memberId")) is not GangMember m)
@@ -648,9 +697,65 @@ namespace StandInServers
                     var g = m_gangs.Values.FirstOrDefault(x => x.Members.Any(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "myMemberId")));
                     if (g == null) return Answer(GangMemberNotExist, "");
                     g.Match = status;
+                    if (status == 1 && m_gangs.Values.FirstOrDefault(x => x != g && x.Match == 1) is Gang other) MatchGangs(other, g);
                     return Answer(Success, "");
                 }));
-            Route("PUT", "/game/gangfight/getGangBattleInfo", r => WithAccount(r, (a, f) => Answer(GangNoBattle, "")));
+            Route("PUT", "/game/gangfight/getGangBattleInfo", r => WithAccount(r, (a, f) =>
+                m_gangBattles.LastOrDefault(b => b.One == int.Parse(Field(f, "myGangId")) || b.Two == int.Parse(Field(f, "myGangId"))) is GangBattle b
+                ? Answer(Success, BattleJson(b)) : Answer(GangNoBattle, "")));
+            Route("PUT", "/game/gangfight/getGangBattleInfoById", r => WithAccount(r, (a, f) =>
+                m_gangBattles.FirstOrDefault(b => b.Id == int.Parse(Field(f, "battleId"))) is GangBattle b ? Answer(Success, BattleJson(b)) : Answer(GangNoBattle, "")));
+            Route("PUT", "/game/gangfight/getGangStrongholdInfo", r => WithAccount(r, (a, f) =>
+                m_strongholds.FirstOrDefault(s => s.BattleId == int.Parse(Field(f, "battileId")) && s.GangId == int.Parse(Field(f, "gangId"))) is Stronghold s
+                ? Answer(Success, StrongholdJson(s)) : Answer(GangNoBattle, "")));
+            Route("PUT", "/game/gangfight/getGangDBById", r => WithAccount(r, (a, f) => m_gangBDs.FirstOrDefault(x => x.Value.Id == int.Parse(Field(f, "bdId"))) is var bd && bd.Key != null
+                ? Answer(Success, BDJson(bd.Key, bd.Value)) : Answer(Failed, "")));
+            Route("PUT", "/game/gangfight/getGangAllBD", r => WithAccount(r, (a, f) =>
+            {
+                if (!m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)) return Answer(GangNotExist, "");
+                var rows = g.Members.Where(m => m_gangBDs.ContainsKey(m.GlobalId)).Select(m => BDJson(m.GlobalId, m_gangBDs[m.GlobalId])).ToList();
+                return Answer(Success, "{\"total\":" + rows.Count + ",\"rows\":[" + string.Join(",", rows) + "]}");
+            }));
+            // Defence: one saved BD placed in a stronghold's place (taken from any other place), or a stronghold's whole defence replaced.
+            Route("PUT", "/game/gangfight/configDefense", r => WithAccount(r, (a, f) =>
+            {
+                if (m_strongholds.FirstOrDefault(s => s.Id == int.Parse(Field(f, "strongholdId"))) is not Stronghold s) return Answer(GangNoBattle, "");
+                int bd = int.Parse(Field(f, "dbId")), pos = int.Parse(Field(f, "pos"));
+                foreach (var d in s.Defense) d.RemoveAll(x => x.Bd == bd);
+                s.Defense[int.Parse(Field(f, "strongNum")) - 1].RemoveAll(x => x.Pos == pos);
+                s.Defense[int.Parse(Field(f, "strongNum")) - 1].Add((bd, pos));
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/gangfight/replyDefense", r => WithAccount(r, (a, f) =>
+            {
+                if (m_strongholds.FirstOrDefault(s => s.Id == int.Parse(Field(f, "strongholdId"))) is not Stronghold s) return Answer(GangNoBattle, "");
+                var n = int.Parse(Field(f, "strongNum")) - 1;
+                s.Defense[n].Clear();
+                foreach (var d in JsonDocument.Parse(Field(f, "defenseData")).RootElement.GetProperty("defenseDatas").EnumerateArray())
+                    s.Defense[n].Add((d.GetProperty("gangMemberBDId").GetInt32(), d.GetProperty("position").GetInt32()));
+                s.Other[n] = Field(f, "otherData");
+                return Answer(Success, "");
+            }));
+            // An attack on a stronghold of a battle on its battle day; its record (the gang attacked, the place, stars as sent) answers its id.
+            Route("PUT", "/game/gangfight/attackStronghold", r => WithAccount(r, (a, f) =>
+                m_strongholds.FirstOrDefault(s => s.Id == int.Parse(Field(f, "strongholdId"))) is Stronghold s && BattleStatus(m_gangBattles.First(b => b.Id == s.BattleId)) == 1
+                ? Answer(Success, "") : Answer(GangNoBattle, "")));
+            Route("PUT", "/game/gangfight/saveGangFightRecordNew", r => WithAccount(r, (a, f) =>
+            {
+                if (m_gangBattles.FirstOrDefault(b => b.Id == int.Parse(Field(f, "gangBattleId"))) is not GangBattle b) return Answer(GangNoBattle, "");
+                var rec = new GangRecord { Id = m_gangRecords.Count + 1, BattleId = b.Id, GangId = b.One == int.Parse(Field(f, "mygangId")) ? b.Two : b.One,
+                    GlobalId = Field(f, "myGloblId"), StrongNum = int.Parse(Field(f, "gangStrongNum")), Star = int.Parse(Field(f, "starNum")),
+                    Kill = int.Parse(Field(f, "killNum")), ShowData = Field(f, "showData"), CreateTime = Now() };
+                m_gangRecords.Add(rec);
+                return Answer(Success, rec.Id.ToString(CultureInfo.InvariantCulture));
+            }));
+            Route("PUT", "/game/gangfight/getGangFightRecordByBattleIdNew", r => WithAccount(r, (a, f) =>
+            {
+                var rows = m_gangRecords.Where(x => x.BattleId == int.Parse(Field(f, "battleId"))).ToList();
+                return Answer(Success, "{\"total\":" + rows.Count + ",\"rows\":[" + string.Join(",", rows.Select(x => "{\"gangId\":" + x.GangId + ",\"activityId\":" + GangActivity +
+                    ",\"battleId\":" + x.BattleId + ",\"globalId\":" + Str(x.GlobalId) + ",\"attackStrongNum\":" + x.StrongNum + ",\"starNum\":" + x.Star +
+                    ",\"killNum\":" + x.Kill + ",\"createTime\":" + Str(x.CreateTime) + ",\"showData\":" + Str(x.ShowData) + "}")) + "]}");
+            }));
             Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
             Route("PUT", "/game/gang/checkMemberIdEntity", r => WithAccount(r, (a, f) => Answer(GangMemberNotExist, "")));
 
@@ -835,7 +940,42 @@ namespace StandInServers
             ",\"endTime\":" + Str(Time(DateTime.Today.AddDays(7))) + ",\"gangName\":" + Str(g.Name) + ",\"masterGloblId\":" + Str(g.Members[0].GlobalId) +
             ",\"masterGUserName\":" + Str(g.Members[0].UserName) + ",\"notice\":" + Str(g.Notice) + ",\"introduce\":" + Str(g.Introduce) + ",\"gangCurNum\":" + g.Members.Count +
             ",\"isApplay\":" + (g.Applies.Any(m => m.GlobalId == globalId) ? 1 : 0) + ",\"gangMembers\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) +
-            "],\"enterGangCond\":" + g.Cond + ",\"createTime\":" + Str(g.CreateTime) + ",\"maxLimit\":" + GangMaxMembers + "}";
+            "],\"enterGangCond\":" + g.Cond + ",\"createTime\":" + Str(g.CreateTime) + ",\"maxLimit\":" + GangMaxMembers + ",\"readyTime\":0,\"intervalTime\":" + GangFightSeconds + "}";
+
+        // Two gangs signed up for the gang fight meet: a battle, each gang's strongholds defended by its members' saved BDs in turn.
+        void MatchGangs(Gang one, Gang two)
+        {
+            var b = new GangBattle { Id = m_gangBattles.Count + 1, One = one.Id, OneName = one.Name, Two = two.Id, TwoName = two.Name,
+                CreateTime = DateTimeOffset.UtcNow.Add(Away).ToUnixTimeMilliseconds() };
+            m_gangBattles.Add(b);
+            foreach (var g in new[] { one, two })
+            {
+                g.Match = 2;
+                var s = new Stronghold { Id = m_strongholds.Count + 1, BattleId = b.Id, GangId = g.Id };
+                var bds = g.Members.Where(m => m_gangBDs.ContainsKey(m.GlobalId)).Select(m => m_gangBDs[m.GlobalId].Id).Take(GangPoints * GangPointSlots).ToList();
+                for (var i = 0; i < bds.Count; i++) s.Defense[i / GangPointSlots].Add((bds[i], i % GangPointSlots));
+                m_strongholds.Add(s);
+            }
+        }
+
+        // 1 on its battle day, 2 after it.
+        int BattleStatus(GangBattle b) => DateTimeOffset.UtcNow.Add(Away).ToUnixTimeMilliseconds() < b.CreateTime + GangFightSeconds * 1000L ? 1 : 2;
+
+        // A battle as the game reads it; each side's stars are those of its attacks on the other.
+        string BattleJson(GangBattle b) =>
+            "{\"id\":" + b.Id + ",\"createTime\":" + b.CreateTime + ",\"activityId\":" + GangActivity + ",\"oneGangId\":" + b.One +
+            ",\"oneStar\":" + m_gangRecords.Where(x => x.BattleId == b.Id && x.GangId == b.Two).Sum(x => x.Star) + ",\"oneGangName\":" + Str(b.OneName) +
+            ",\"twoGangId\":" + b.Two + ",\"twoStar\":" + m_gangRecords.Where(x => x.BattleId == b.Id && x.GangId == b.One).Sum(x => x.Star) +
+            ",\"twoGangName\":" + Str(b.TwoName) + ",\"battleStatus\":" + BattleStatus(b) + "}";
+
+        string StrongholdJson(Stronghold s) =>
+            "{\"id\":" + s.Id + ",\"gangBattleId\":" + s.BattleId + ",\"gangId\":" + s.GangId + ",\"strongholdNum\":" + GangPoints + ",\"strongholdData\":[" +
+            string.Join(",", Enumerable.Range(0, GangPoints).Select(i => "{\"id\":" + (i + 1) + ",\"status\":0,\"globalId\":\"\",\"fightTime\":0,\"limitNum\":" + GangPointSlots +
+                ",\"starNum\":" + m_gangRecords.Where(x => x.BattleId == s.BattleId && x.GangId == s.GangId && x.StrongNum == i + 1).Sum(x => x.Star) +
+                ",\"otherData\":" + Str(s.Other[i]) + ",\"defenseData\":[" + string.Join(",", s.Defense[i].Select(d => "{\"gangMemberBDId\":" + d.Bd + ",\"position\":" + d.Pos + "}")) + "]}")) + "]}";
+
+        static string BDJson(string globalId, (int Id, int Type, string Data) bd) =>
+            "{\"id\":" + bd.Id + ",\"globlId\":" + Str(globalId) + ",\"type\":" + bd.Type + ",\"data\":" + Str(bd.Data) + "}";
 
         static string FirstKillJson(string tag, string activity, FirstKill k) =>
             "{\"userId\":" + Str(k.UserId) + ",\"tagId\":" + Str(tag) + ",\"serverName\":" + Str(k.ServerName) + ",\"killInfo\":" + Str(k.KillInfo) +

@@ -214,6 +214,7 @@ public class ArenaTests
         }
     }
 
+
     static void TapMsgBoxOk()
     {
         Assert.True(Start.Until(() => Start.Shown<Ui_MsgBox>()));
@@ -296,5 +297,13 @@ public class ArenaTests
         Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Btts/BtnMatch") && !Ui_Guide.isInGuide() || Guide() && false));
         Start.Tap(Gang + "Panels/Battle/Btts/BtnMatch");
         Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Matching") && Shows(Gang + "Panels/Battle/Btts/BtnCancelMatch")));
+        // Another gang signs up with its master's saved BD: matching again meets it, on the battle day, each side's master defending.
+        servers.Game.OtherGangs = new[] { new StandInServers.GameServer.GangUpload { Name = "Foxes", Master = "Bob", MasterLv = 12, EnterCondition = 1, Bd = "{}" } };
+        Start.Tap(Gang + "Panels/Battle/Btts/BtnCancelMatch");
+        Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Btts/BtnMatch")));
+        Start.Tap(Gang + "Panels/Battle/Btts/BtnMatch");
+        Assert.True(Start.Until(() => Season7.S7Data.Data.enemyBPData?.strongholdData?[0].defenseData.Count == 1));
+        Assert.Equal(("Foxes", 1, 1), (Season7.S7Data.Data.battleInfo.oneGangName, Season7.S7Data.Data.battleInfo.battleStatus,
+            Season7.S7Data.Data.friendBPData.strongholdData[0].defenseData.Count));
     }
 }

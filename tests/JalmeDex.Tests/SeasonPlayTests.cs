@@ -61,6 +61,41 @@ public class SeasonPlayTests
         }
     }
 
+    // The season view's property tab with the season open: a slot opens the forge, whose locked property is forged
+    // for its unlock gold and put into the slot, kept in the save.
+    [Fact]
+    public void ASeasonPropertyIsForgedForItsGoldAndPutIntoASlotKeptInTheSave()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        int unlockOn = Vals.Inst._exVals._unlockSeasonOnClear;
+        Vals_Season.Inst._isSeasonLock = false;
+        Vals.Inst._exVals._unlockSeasonOnClear = 0;
+        Game_SaveLoad.setGuideComplete("_guide_seasonView");
+        try
+        {
+            OpenSeasonView();
+            Start.Tap(View + "Bottom/BtnProperty");
+            const string Slot = View + "Center/Property/HomePage/Slot1/Attack(Clone)", Forge = View + "Center/Property/Forge/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(Slot)));
+            Start.Tap(Forge + "List/Item(Clone)");
+            Game_SaveLoad.rwGold = 150;
+            Start.Tap(Forge + "BtnForge");
+            Assert.Equal(50, (int)Game_SaveLoad.rwGold);
+            Start.Tap(Forge + "BtnUse");
+            Start.Tap(Forge + "BtnClose");
+            Assert.Contains(Slot + "/Name \"sp_atk\"", TouchScreen.Show());
+            var saved = CommonCode.JsonRW.loadStr<SeasonProperty.SPSaveEntity>(Game_SaveLoad.rwSeasonProperty, false);
+            Assert.Equal("sp_atk", saved._useProperty[0]);
+            Assert.InRange(saved._unlockPropertyId.Single()._val, 0f, 0.5f);
+        }
+        finally
+        {
+            Vals_Season.Inst._isSeasonLock = true;
+            Vals.Inst._exVals._unlockSeasonOnClear = unlockOn;
+        }
+    }
+
     // Season 2 from the top bar's ghost tab, unlocked after level 1: its first-open guide adds two ghosts and is
     // tapped through (its messages, then its highlighted spots: the tab, the first free ghost, its info, its appoint
     // button, the group's count, its add button, the affairs department, its needs, its OK), so that ghost leads a

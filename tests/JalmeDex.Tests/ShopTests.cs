@@ -42,6 +42,26 @@ public class ShopTests
     }
 
     [Fact]
+    public void ASkinOnSaleIsRefusedWithoutGoldAndBoughtWithItIntoTheSave()
+    {
+        using var servers = Start.Game();
+        OpenShop();
+        const string Slot = Shop + "ViewSkin/Content/SaleSlot";
+        Start.Tap(Shop + "Tabs/Skin");
+        Assert.Contains(Slot + "/Cost/Text \"50\"", TouchScreen.Show());
+        Start.Tap(Slot);
+        Game_SaveLoad.rwGold = 0;
+        Start.Tap(Shop + "ViewSkin/BtnPurchase");
+        Assert.Contains("ui_msgBox_msg_lackGold", TouchScreen.Show());
+        Assert.Empty(Game_SaveLoad.GetSkinPackItems());
+        Game_SaveLoad.rwGold = 60;
+        Start.Tap(Shop + "ViewSkin/BtnPurchase");
+        Assert.Equal(10, Game_SaveLoad.rwGold);
+        Assert.StartsWith("skin_robeRed+", Game_SaveLoad.GetSkinPackItems().Keys.Cast<string>().Single());
+        Assert.NotNull(TouchScreen.Find(Slot + "/SoldOut"));
+    }
+
+    [Fact]
     public void AMoneyPurchaseIsRefusedUnpaidAndGrantsNothing()
     {
         using var servers = Start.Game();

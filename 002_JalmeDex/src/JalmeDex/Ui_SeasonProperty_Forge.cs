@@ -88,6 +88,34 @@ namespace JalmeDex
             RefreshItems();
         }
 
+        /// <summary>
+        /// Forges the selected property for the gold of its unlock data (a locked one, which is then
+        /// unlocked with a rolled value) or of its enhanced data (an unlocked one not at max, whose
+        /// value is rolled again, never below the current one); short of gold the game's gold
+        /// purchase offers gems.
+        /// </summary>
+        public void BtnForge()
+        {
+            SPData data = SPConfig.instance.GetData(_selectId);
+            SPSaveData save = SPSave.Data._unlockPropertyId.Find(val => val._id == _selectId);
+            if (data == null || (save != null && data.isMax(save._val)))
+            {
+                return;
+            }
+            var cost = (save == null ? data._unlockData : data._enhancedData).find(val => val.rwType == Game_CompositeItem.eCompositeItem.gold);
+            Game_ExFunc.goldPurchase(cost == null ? 0 : cost.num, () =>
+            {
+                if (save == null)
+                {
+                    save = new SPSaveData() { _id = _selectId };
+                    SPSave.Data._unlockPropertyId.Add(save);
+                }
+                save._val = data.genRateVal(save._val);
+                SPSave.instance.Save();
+                RefreshItems();
+            }, GA_itemType.upgrade, _selectId);
+        }
+
         public void BtnClose()
         {
             gameObject.SetActive(false);

@@ -190,7 +190,7 @@ public class Ui_Shop_Skin : MonoBehaviour {
 		}
 		else { //未购买
 			Ex_GameObject.to(slot._soldOut.gameObject, false);
-			int		price	= Sec_Bit.decode( Ex.getVal(priceTag, 0, 0) );
+			int		price	= Sec_Bit.decode( Ex.getVal(priceTag, 0, 0), 0b01110011_00111100_01010000_00010001 );
 			bool	isGem	= Ex.getVal(priceTag, 1, false);
 			Ex_GameObject.to(slot._iconGem.gameObject, isGem);
 			Ex_GameObject.to(slot._iconGold.gameObject, !isGem);
@@ -253,7 +253,7 @@ public class Ui_Shop_Skin : MonoBehaviour {
 		
 		//刷新购买按钮
 		var priceTag	= itemPair.Value as object[];
-		int price		= Sec_Bit.decode( Ex.getVal(priceTag, 0, 0) );
+		int price		= Sec_Bit.decode( Ex.getVal(priceTag, 0, 0), 0b01110011_00111100_01010000_00010001 );
 		bool isGem		= Ex.getVal(priceTag, 1, false);
 		Ex.textSet( Ex.uiText(_btnPurchase, "cost"), price > 0 ? price.ToString("N0") : Ex.local("ui_shop_free") );
 		if (price > 0)
@@ -317,7 +317,7 @@ public class Ui_Shop_Skin : MonoBehaviour {
 			}
 			var itemPair = _salesList[_selSaleIndex];
 			var priceTag	= itemPair.Value as object[];
-			DInt price		= (DInt)Sec_Bit.decode( Ex.getVal(priceTag, 0, 0) );
+			DInt price		= (DInt)Sec_Bit.decode( Ex.getVal(priceTag, 0, 0), 0b01110011_00111100_01010000_00010001 );
 			bool isGem		= Ex.getVal(priceTag, 1, false);
 			// Shared success path: grants the item, marks the offer bought at priceTag[2], saves,
 			// and then rebuilds the list, which also clears the selection.
