@@ -24,7 +24,7 @@ public static class Launcher
     static readonly (string scene, string obj, (string type, string fields)[] components)[] SceneRoots =
     {
         ("loadingScene", "loadingManager", new[] { ("JalmeDex.loadingManager", (string)null) }),
-        ("main", "Main Camera", new[] { ("UnityEngine.Camera", null), ("JalmeDex.Game_CamMgr", CamMgrFields), ("JalmeDex.Game_ShaderVals", null) }),
+        ("main", "Main Camera", new[] { ("UnityEngine.Camera", null), ("JalmeDex.Game_CamMgr", CamMgrFields), ("JalmeDex.Game_ShaderVals", null), ("UnityEngine.EventSystems.PhysicsRaycaster", null) }),
         ("main", "Directional Light", new[] { ("UnityEngine.Light", (string)null), ("JalmeDex.Game_LightMgr", null) }),
         ("main", "EventSystem", new[] { ("UnityEngine.EventSystems.EventSystem", (string)null) }),
         ("main", "Ui_3dWorld", new[] { ("UnityEngine.RectTransform", (string)null), ("UnityEngine.Canvas", null), ("JalmeDex.Ui_3dWorld", Ui3dWorldFields) }),

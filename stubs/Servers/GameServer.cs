@@ -1,4 +1,4 @@
-// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches (other players' roles seeded from ArenaRoles.json by the host), newcomer and season ranks, clubs made and joined with their territory maps and marks, gangs made, joined and left and their gang fight (match, battles, strongholds' defence, attacks' records), the chat server's address, season hunting bosses' damage and ranks, all-server racing's first kills and their awards, logs; answered from what they are sent.
+// Stand-in for the game's own servers (gate, real-name, game, login and log servers): gate lists, time, real-name checks, sign-in sessions, global accounts with their bound e-mail and third-party accounts, account codes, role slots with their saves and season data, gift codes (RedemptionCodes.json), arena roles and their matches (other players' roles seeded from ArenaRoles.json by the host), newcomer and season ranks, clubs made and joined with their territory maps and marks, gangs made, joined and left and their gang fight (match, battles, strongholds' defence, attacks' records and stars, members' scores, the rank), the chat server's address, season hunting bosses' damage and ranks, all-server racing's first kills and their awards, logs; answered from what they are sent.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -653,6 +653,9 @@ namespace StandInServers
             Route("PUT", "/game/gang/getGangNewUpLog", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
             Route("PUT", "/game/gang/getGangMemberList", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
                 ? Answer(Success, "{\"total\":" + g.Members.Count + ",\"rows\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) + "]}") : Answer(GangNotExist, "")));
+            Route("PUT", "/game/gang/getGangMemberById", r => WithAccount(r, (a, f) =>
+                m_gangs.Values.SelectMany(g => g.Members.Select(m => (g, m))).FirstOrDefault(x => x.m.Id == int.Parse(Field(f, "memberId"))) is var (g, m) && m != null
+                ? Answer(Success, GangMemberJson(g, m)) : Answer(GangMemberNotExist, "")));
             Route("PUT", "/game/gang/getGangSimpleMemberList", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
                 ? Answer(Success, "{\"total\":" + g.Members.Count + ",\"rows\":[" + string.Join(",", g.Members.Select(m =>
                     "{\"memberId\":" + m.Id + ",\"bdId\":" + (m_gangBDs.TryGetValue(m.GlobalId, out var bd) ? bd.Id : 0) + ",\"gameUserName\":" + Str(m.UserName) + "}")) + "]}") : Answer(GangNotExist, "")));
@@ -736,7 +739,8 @@ namespace StandInServers
                 s.Other[n] = Field(f, "otherData");
                 return Answer(Success, "");
             }));
-            // An attack on a stronghold of a battle on its battle day; its record (the gang attacked, the place, stars as sent) answers its id.
+            // An attack on a stronghold of a battle on its battle day; its record (the gang attacked, the place, its stars: the empty places
+            // passed and the defenders felled) answers its id.
             Route("PUT", "/game/gangfight/attackStronghold", r => WithAccount(r, (a, f) =>
                 m_strongholds.FirstOrDefault(s => s.Id == int.Parse(Field(f, "strongholdId"))) is Stronghold s && BattleStatus(m_gangBattles.First(b => b.Id == s.BattleId)) == 1
                 ? Answer(Success, "") : Answer(GangNoBattle, "")));
@@ -744,7 +748,7 @@ namespace StandInServers
             {
                 if (m_gangBattles.FirstOrDefault(b => b.Id == int.Parse(Field(f, "gangBattleId"))) is not GangBattle b) return Answer(GangNoBattle, "");
                 var rec = new GangRecord { Id = m_gangRecords.Count + 1, BattleId = b.Id, GangId = b.One == int.Parse(Field(f, "mygangId")) ? b.Two : b.One,
-                    GlobalId = Field(f, "myGloblId"), StrongNum = int.Parse(Field(f, "gangStrongNum")), Star = int.Parse(Field(f, "starNum")),
+                    GlobalId = Field(f, "myGloblId"), StrongNum = int.Parse(Field(f, "gangStrongNum")), Star = int.Parse(Field(f, "starNum")) + int.Parse(Field(f, "killNum")),
                     Kill = int.Parse(Field(f, "killNum")), ShowData = Field(f, "showData"), CreateTime = Now() };
                 m_gangRecords.Add(rec);
                 return Answer(Success, rec.Id.ToString(CultureInfo.InvariantCulture));
@@ -755,6 +759,20 @@ namespace StandInServers
                 return Answer(Success, "{\"total\":" + rows.Count + ",\"rows\":[" + string.Join(",", rows.Select(x => "{\"gangId\":" + x.GangId + ",\"activityId\":" + GangActivity +
                     ",\"battleId\":" + x.BattleId + ",\"globalId\":" + Str(x.GlobalId) + ",\"attackStrongNum\":" + x.StrongNum + ",\"starNum\":" + x.Star +
                     ",\"killNum\":" + x.Kill + ",\"createTime\":" + Str(x.CreateTime) + ",\"showData\":" + Str(x.ShowData) + "}")) + "]}");
+            }));
+            // The gang fight's rank: gangs that fought, by the stars of their attacks, with their battles ended won, lost or tied by stars.
+            Route("PUT", "/game/gangfight/getGangFightRank", r => WithAccount(r, (a, f) =>
+            {
+                int StarsOf(int gang, GangBattle b) => m_gangRecords.Where(x => x.BattleId == b.Id && x.GangId != gang).Sum(x => x.Star);
+                var rows = m_gangBattles.SelectMany(b => new[] { (Id: b.One, Name: b.OneName), (Id: b.Two, Name: b.TwoName) }).Distinct().Select(x =>
+                {
+                    var battles = m_gangBattles.Where(b => b.One == x.Id || b.Two == x.Id).ToList();
+                    var ended = battles.Where(b => BattleStatus(b) == 2).Select(b => StarsOf(x.Id, b) - StarsOf(b.One == x.Id ? b.Two : b.One, b)).ToList();
+                    return (x.Id, x.Name, Scoring: battles.Sum(b => StarsOf(x.Id, b)), Won: ended.Count(d => d > 0), Lost: ended.Count(d => d < 0), Tied: ended.Count(d => d == 0));
+                }).OrderByDescending(x => x.Scoring).Select((x, i) => (x.Id, Json: "{\"rankNum\":" + (i + 1) + ",\"gangId\":" + x.Id + ",\"scoring\":" + x.Scoring +
+                    ",\"gangName\":" + Str(x.Name) + ",\"victorNum\":" + x.Won + ",\"failNum\":" + x.Lost + ",\"tieNum\":" + x.Tied + "}")).ToList();
+                var mine = rows.FirstOrDefault(x => x.Id == int.Parse(Field(f, "myGangId"))).Json ?? "{\"rankNum\":0,\"gangId\":" + Field(f, "myGangId") + "}";
+                return Answer(Success, "{\"total\":" + rows.Count + ",\"myRank\":" + mine + ",\"rows\":[" + string.Join(",", rows.Select(x => x.Json)) + "]}");
             }));
             Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
             Route("PUT", "/game/gang/checkMemberIdEntity", r => WithAccount(r, (a, f) => Answer(GangMemberNotExist, "")));
@@ -930,9 +948,11 @@ namespace StandInServers
         GangMember NewGangMember(Dictionary<string, string> f, string globalId, string lvField) => new GangMember { Id = m_nextGangMember++, GlobalId = globalId,
             UserName = Field(f, "gameUserName"), ServerName = Field(f, "serverName"), Lv = int.Parse(Field(f, lvField)), Head = Field(f, "playerHead"), JoinTime = Now() };
 
-        static string GangMemberJson(Gang g, GangMember m) =>
+        // A member's gang fight score and title experience: the stars of its attacks.
+        string GangMemberJson(Gang g, GangMember m) =>
             "{\"id\":" + m.Id + ",\"gangId\":" + g.Id + ",\"globlId\":" + Str(m.GlobalId) + ",\"gameUserName\":" + Str(m.UserName) + ",\"playerLv\":" + m.Lv +
-            ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? 0 : 2) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) + "}";
+            ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? 0 : 2) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) +
+            ",\"gangFightScoring\":" + m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star) + ",\"titleExp\":" + m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star) + "}";
 
         // A gang as the game reads it, with whether that role applied to it; its gang fight runs from yesterday for a week.
         string GangJson(Gang g, string globalId) =>

@@ -76,6 +76,10 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName, object value)
         {
             var m = Lifecycle.FindMethod(GetType(), methodName);
+            // Of overloads by that name, the one whose parameter takes the argument.
+            if (m != null && value != null)
+                m = System.Linq.Enumerable.FirstOrDefault(m.DeclaringType.GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic),
+                    x => x.Name == methodName && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(value)) ?? m;
             if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
             var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
             var c = StartCoroutine(routine);

@@ -264,14 +264,16 @@ public class ArenaTests
         using var servers = Start.Game();
         servers.Game.OtherGangs = new[] { new StandInServers.GameServer.GangUpload { Name = "Wolves", Master = "Ann", MasterLv = 10, EnterCondition = 2 } };
         Start.PastGuide();
+        BattleTests.AutoPathOn(); // the player's AI goes for the gang fight's opponent
         Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockS7OnClear - 1; // level 1 cleared: the gangs open
         const string Entry = "S7Canvas(Clone)/S7JoinOrCreateCanvas(Clone)/", Gang = "S7Canvas(Clone)/S7GangCanvas(Clone)/";
         bool Shows(string path) => TouchScreen.Find(path) != null;
         string TextOf(string path) => TouchScreen.Find(path)?.GetComponent<UnityEngine.UI.Text>().text;
         // The guides that lead the way, tapped as they come: from the HUD's head to the menu's gang tile, then the season's.
         bool Guide() => Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && (TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") | TouchScreen.Tap("Ui_Guide(Clone)"));
-        Assert.True(Start.Until(() => Shows(Entry + "Normal/TabJoin") && !Ui_Guide.isInGuide() ||
-                                      (Shows("GActivityCapsuleToysAD(Clone)") && TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || Guide()) && false));
+        // The daily pop-ups closed as they come.
+        bool PopUp() => new[] { "GActivityCapsuleToysAD", "GActivityCookingWorkshopAD", "GActivityWheelDiscContestAD" }.Any(p => TouchScreen.Tap(p + "(Clone)/BtnClose"));
+        Assert.True(Start.Until(() => Shows(Entry + "Normal/TabJoin") && !Ui_Guide.isInGuide() || (PopUp() || Guide()) && false), TouchScreen.Show());
         Start.Tap(Entry + "Normal/TabJoin");
         Start.Tap(Entry + "BtnEnterJoin");
         Assert.True(Start.Until(() => TextOf(Entry + "Join/List/Item(Clone)/Name") == "Wolves"));
@@ -298,12 +300,24 @@ public class ArenaTests
         Start.Tap(Gang + "Panels/Battle/Btts/BtnMatch");
         Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Matching") && Shows(Gang + "Panels/Battle/Btts/BtnCancelMatch")));
         // Another gang signs up with its master's saved BD: matching again meets it, on the battle day, each side's master defending.
-        servers.Game.OtherGangs = new[] { new StandInServers.GameServer.GangUpload { Name = "Foxes", Master = "Bob", MasterLv = 12, EnterCondition = 1, Bd = "{}" } };
+        servers.Game.OtherGangs = new[] { new StandInServers.GameServer.GangUpload { Name = "Foxes", Master = "Bob", MasterLv = 12, EnterCondition = 1,
+            Bd = CommonCode.JsonRW.saveStr(new ArenaRoleInfo { _roleName = "Bob", _roleData = CommonCode.JsonRW.saveStr(new ArenaRoleInfo_SubDataV2 { _equips = new object[6], _perks = new System.Collections.Hashtable(), _skins = new object[0] }, false) }, false) } };
         Start.Tap(Gang + "Panels/Battle/Btts/BtnCancelMatch");
         Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Btts/BtnMatch")));
         Start.Tap(Gang + "Panels/Battle/Btts/BtnMatch");
         Assert.True(Start.Until(() => Season7.S7Data.Data.enemyBPData?.strongholdData?[0].defenseData.Count == 1));
         Assert.Equal(("Foxes", 1, 1), (Season7.S7Data.Data.battleInfo.oneGangName, Season7.S7Data.Data.battleInfo.battleStatus,
             Season7.S7Data.Data.friendBPData.strongholdData[0].defenseData.Count));
+        // The battle day: the enemy's strongholds, the day's guide opening the first one's defence, an attack on it fought by the
+        // player's own AI against Bob's BD, its result, and the record's stars kept on the server, counted on the battle day's bar.
+        const string Day = "S7Canvas(Clone)/S7BattleDayCanvas(Clone)/", Enemy = "S7Canvas(Clone)/S7EnemyBattleDayConfigCanvas(Clone)/";
+        Assert.True(Start.Until(() => Shows(Enemy + "Btts/BtnBattle") && TextOf(Enemy + "Members/Member(Clone)[0]/Name") == "Bob" && !Ui_Guide.isInGuide() || Guide() && false));
+        Assert.Equal(("Foxes", "1/3"), (TextOf(Day + "Data/EnemyCamp/Name"), TextOf(Day + "Maps/Enemy/Ground/Point(Clone)[0]/Count")));
+        Start.Tap(Enemy + "Btts/BtnBattle");
+        Assert.True(BattleTests.PlayUntil(() => Shows("S7BattleResultCanvas(Clone)/BtnOk")));
+        Assert.True(Shows("S7BattleResultCanvas(Clone)/Win"));
+        Start.Tap("S7BattleResultCanvas(Clone)/BtnOk");
+        // Back on the battle day, the record from the server: three stars, Bob felled and two empty places passed.
+        Assert.True(Start.Until(() => TextOf(Day + "Data/SelfCamp/Star") == "3"));
     }
 }

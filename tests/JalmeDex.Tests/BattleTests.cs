@@ -72,4 +72,38 @@ public class BattleTests
         Assert.True(Game_SaveLoad.rwGold >= 50, $"gold {Game_SaveLoad.rwGold}");
         Assert.NotEmpty(Game_SaveLoad.getGroupItems(ItemGroup.Equip).Concat(Game_SaveLoad.getGroupItems(ItemGroup.Rune)));
     }
+
+    // A main-line level not yet cleared holds a chest in its second room where its floor's chest rate says so (the
+    // shipped Config_SBox/SBoxConfig holds none: the rate set here): the player walking in meets it (its first guide kept
+    // in the save), its OK starts its fight, its monsters beaten it goes to the HUD's chest bar, and at the level's clear
+    // it is opened: its reward shown and kept in the save.
+    [Fact]
+    public void AChestInTheFirstLevelIsMetFoughtForAndOpenedAtTheClearWithItsRewardSaved()
+    {
+        using var servers = Start.Game();
+        _ = SBox.SBoxMapGenLisenter.instance; // a new process's listener (the last test's went with its engine)
+        var floor = SingletonConfig<SBox.SBoxConfig>.instance.data.GetFloor(1);
+        floor.boxRate = 1;
+        try
+        {
+            Start.PastGuide();
+            AutoPathOn();
+            Assert.True(PlayUntil(() => TouchScreen.Find("SBoxOpenSureCanvas(Clone)/BtnOk") != null && SBox.SBoxData.Data.guides.Contains("meet")));
+            Start.Tap("SBoxOpenSureCanvas(Clone)/BtnOk");
+            Assert.IsType<SBox.SBoxTower>(Game_Level.SpecialEventProxy);
+            Assert.True(PlayUntil(() => SBox.SBoxData.Data.GetBoxTotalCount() == 1 && Game_Level.SpecialEventProxy == null));
+
+            Assert.True(PlayUntil(() => TouchScreen.Find("SBoxRewardCanvas(Clone)/BtnOk") != null), TouchScreen.Show());
+            int gold = Game_SaveLoad.rwGold;
+            Start.Tap("SBoxRewardCanvas(Clone)/BtnOk");
+            Assert.True(Start.Until(() => TouchScreen.Find("SBoxRewardCanvas(Clone)/List/BtnOk") != null));
+            Assert.Contains("SBoxRewardCanvas(Clone)/List/Content/Item(Clone)/Other/Count \"30\"", TouchScreen.Show());
+            Start.Tap("SBoxRewardCanvas(Clone)/List/BtnOk");
+            Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+            Assert.True(Game_SaveLoad.rwGold >= gold + 30, $"gold {gold} -> {Game_SaveLoad.rwGold}");
+            Assert.Equal(0, SBox.SBoxData.Data.GetBoxTotalCount());
+            Assert.Contains("meet", SBox.SBoxData.Data.guides);
+        }
+        finally { floor.boxRate = 0; }
+    }
 }

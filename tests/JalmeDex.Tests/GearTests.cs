@@ -269,4 +269,34 @@ public class GearTests
         Assert.Equal(worn, Game_Level.rwInst.rPlayer.rSkins[(int)eSkinEquipType.body]);
         Assert.True(Game_Level.rwInst.rPlayer.rAniComp.skinChange.HasReplace(eItemEquipType.body));
     }
+
+    // With the magic book unlocked (the save's reach level given) and its first pot unlocked with a recipe learned
+    // (both kept in the season's save), the menu's magic book tile: the recipe tapped without its material is refused
+    // by the code's message; with the material gathered and the book opened again, the recipe puts one into the pot,
+    // taken from the save, the pot refines it and its potion is reaped into the book's items, kept in the save.
+    [Fact]
+    public void APotionIsBrewedFromItsMaterialAndRefusedWithoutIt()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockAgentiaOnClear - 1;
+        Season.SeasonDataOp.saveS1Data("pot1_statu", (int)Season1.ePotStatus.Reality);
+        Season.SeasonDataOp.saveS1Data("pot1_Formula", "formula_potion_buff_atk");
+        const string Pot = "MagicBook(Clone)/Books/Page1R/Page/", Recipe = "MagicBook(Clone)/Books/Page1L/Page/Formula/Item(Clone)";
+        MenuTile(eMenuFunctionType.magicBook);
+        Assert.True(Start.Until(() => TouchScreen.Find(Recipe) != null));
+        Start.Tap(Recipe);
+        Assert.Contains("tip_magicBook_materialsLack", TouchScreen.Show());
+        Start.Tap("Ui_MagicBook(Clone)/BtnClose");
+        Season.SeasonDataOp.addItem("plant_moonGrass", 2);
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Menu_FunctionItem>().First(i => i.rFunctionType == eMenuFunctionType.magicBook).transform));
+        Assert.True(Start.Until(() => TouchScreen.Find(Recipe) != null));
+        System.Threading.Thread.Sleep(1100); // the recipe takes one tap a second, in real time
+        Start.Tap(Recipe);
+        Assert.True(Start.Until(() => TouchScreen.Tap(Pot + "RefineBtn")));
+        Assert.Equal(1, Season.SeasonDataOp.getItemNum("plant_moonGrass"));
+        Assert.True(Start.Until(() => TouchScreen.Tap(Pot + "ReapBtn")));
+        Assert.True(Start.Until(() => Season.SeasonDataOp.getItemNum("potion_buff_atk") == 1));
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Season1.ItemProto>(), i => i.CurItemData?.ID == "potion_buff_atk" && i.Count == 1);
+    }
 }

@@ -147,11 +147,100 @@ public class SeasonPlayTests
             Assert.Contains("SeasonWildparkCanvas(Clone)/Rules", screen);
             Assert.Contains("SeasonWildparkCanvas(Clone)/Center/Battle/Bosses/Item(Clone)/Count", screen);
             Assert.Equal(2, Game_SaveLoad.rSWDailyChallengeCount);
+            // The boss card's go: the boss fought for its time or until the player, felled, gives up its revive (each hit
+            // to its last hit point raises its level), its award's damage uploaded and ranked on the game server, back at
+            // the hunting ground with one upload left.
+            Start.Tap("SeasonWildparkCanvas(Clone)/Center/Battle/Bosses/Item(Clone)/BtnGo");
+            Assert.True(Start.Until(() => Game_Level.rwInst is SeasonWildpark.Game_Level_SeasonWildpark lv && lv.rBoss != null));
+            var level = (SeasonWildpark.Game_Level_SeasonWildpark)Game_Level.rwInst;
+            int frame = 0;
+            Assert.True(Start.Until(() =>
+            {
+                if (TouchScreen.Find("Ui_Guide(Clone)") != null && !Game_GlbFunc.isScreenLocked())
+                    TouchScreen.Tap(TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null ? "Ui_Guide(Clone)/Block/Light" : "Ui_Guide(Clone)");
+                else if (TouchScreen.Find("Ui_Revive(Clone)/View/BtnGiveUp") != null)
+                    TouchScreen.Tap("Ui_Revive(Clone)/View/BtnGiveUp");
+                else if (level != null && level.rBoss != null && ++frame % 30 == 0)
+                    Game_Event.onHit(level.rPlayer, level.rBoss, level.rPlayer.rBaseSkill, 1e7f, Vector3.zero, null);
+                return TouchScreen.Find("SWAwardCanvas(Clone)/Uploading/BtnUploading") != null;
+            }));
+            string rankCoin = TouchScreen.Show().Split('\n').First(l => l.StartsWith("SWAwardCanvas(Clone)/Uploading/RankCoin ")).Split('"')[1].Substring(1);
+            Assert.NotEqual("0", rankCoin);
+            Start.Tap("SWAwardCanvas(Clone)/Uploading/BtnUploading");
+            Assert.True(Start.Until(() => TouchScreen.Find("SWAwardCanvas(Clone)/OverView/BtnClose") != null));
+            Start.Tap("SWAwardCanvas(Clone)/OverView/BtnClose");
+            Assert.True(Start.Until(() => TouchScreen.Find("SeasonWildparkCanvas(Clone)/Center/Battle/Ranks/Item(Clone)/Damage") != null));
+            Assert.Contains("SeasonWildparkCanvas(Clone)/Center/Battle/Ranks/Item(Clone)/Damage \"" + CommonCode.Ex.toKMBStr(long.Parse(rankCoin)) + "\"", TouchScreen.Show());
+            Assert.Equal(1, Game_SaveLoad.rSWDailyChallengeCount);
         }
         finally
         {
             Vals_Season.Inst._isSeasonLock = true;
             Vals.Inst._exVals._unlockSeasonOnClear = unlockOn;
+        }
+    }
+
+    // The season view's rank tab: the roles ranked on the game server by their season score (the player's, from its
+    // level 1 clear, sent with its save), the player's own row marked among them.
+    [Fact]
+    public void TheSeasonRankListsTheRankedRolesWithThePlayersOwnRowMarked()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.rwClearLevel = 0; // level 1 cleared: the record the season rank counts
+        bool saved = false;
+        Game_SaveLoad.save(true, () => saved = true);
+        Assert.True(Start.Until(() => saved));
+        OpenSeasonView();
+        Start.Tap(View + "Bottom/BtnRank");
+        const string Row = "SeasonRankUI(Clone)/List/Proto(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Find(Row + "Self") != null), TouchScreen.Show());
+        Assert.Contains(Row + "Score \"1\"", TouchScreen.Show());
+    }
+
+    [Fact]
+    public void AClubsTerritoryMapIsEnteredFromItsCanvasAndAPointOnItMarkedOnTheServer()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0; // season 4 opens from the first level here (200 by default)
+        try
+        {
+            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
+            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
+            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/", Map = "Season4Canvas(Clone)/MapCanvas(Clone)/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
+            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
+            Start.Tap(Create + "Create/BtnSure");
+            // The leader begins the club's map: the game builds it, the server keeps it, the map opens with its guides.
+            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
+            var data = Season4.Season4Data.Data;
+            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
+                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+
+            // In mark mode, a finger on the map's event layer over the start point: the layer hands it to the point that the
+            // camera's physics raycaster finds under the finger; the mark is sent and kept by the server.
+            Start.Tap(Map + "Marks/Root/BtnMark");
+            var area = data.global.mapData.areas[0];
+            int start = Season4.MapData.GetGlobalPosIndex(area.startP, 0);
+            var node = Season4.MapRenderer.instance.GetNode(start);
+            var finger = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = Camera.main.WorldToScreenPoint(node.transform.position) };
+            var layer = TouchScreen.Find(Map + "UI/Events");
+            UnityEngine.EventSystems.ExecuteEvents.Execute(layer, finger, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(layer, finger, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+            Assert.Equal("0%", TouchScreen.Find("ComPointInfoCanvas(Clone)/NotOc/Progress")?.GetComponent<UnityEngine.UI.Text>().text);
+            Start.Tap(Map + "Marks/Root/BtnSure");
+            Assert.True(Start.Until(() => node.markedTip.activeSelf && area.points[area.startP].marked));
+            DataNet.S4AllBattlesEntity kept = null;
+            DataNet.ClubNetDao.LoadAllBattleData(data.userGId, (r, e) => kept = e);
+            Assert.True(Start.Until(() => kept != null));
+            Assert.Equal(new System.Collections.Generic.List<int> { start }, JsonUtility.FromJson<Season4.MarkDataEnttiy>(kept.markData).markPoints);
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
         }
     }
 }

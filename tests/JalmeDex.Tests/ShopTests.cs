@@ -359,6 +359,31 @@ public class ShopTests
     }
 
     [Fact]
+    public void ASeasonActivitySumoRoundIsFoughtWithTheOwnRoleUntilItsTimeIsUpAndItsBestWaveAndAwardAreSaved()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        Start.PastGuide(); // with the guide's gear
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/SASumo")));
+        Start.Tap(Activity + "Panels/SeasonActivity/BtnGo");
+        Assert.True(Start.Until(() => TouchScreen.Tap("SARolePrefabCanvas(Clone)/BtnEnter")));
+        const string Result = "SAAwardCanvas(Clone)/", Wave = "Ui_Battle(Clone)/SASumoBattleUI(Clone)/Wave", Revive = "Ui_Revive(Clone)/View/BtnRevive";
+        Game_SaveLoad.rwGem = 10; // a revive's gems, should a monster fell the player
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Wave)?.GetComponent<UnityEngine.UI.Text>().text == "5"), TouchScreen.Show());
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Result + "BtnGiveUp") != null || TouchScreen.Find(Revive) != null && TouchScreen.Tap(Revive) && false),
+            TouchScreen.Show()); // the waves fought by the player's own AI until the time is up
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Start.Tap(Result + "BtnGiveUp");
+        Assert.Equal(iron + 2, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.True(Start.Until(() => TouchScreen.Find(Activity + "Panels/SeasonActivity/BtnGo") != null)); // back in the main line, the activity open again
+        Assert.IsNotType<SeasonActivity.Game_Level_SASumo>(Game_Level.rwInst);
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.True(int.Parse(GActivity_SeasonActivity.rInfo.GetHistoryScore(SeasonActivity.eSAGameMode.Sumo, SeasonActivity.eSADifficultyMode.Common)) >= 5);
+        Assert.Equal(2, GActivity_SeasonActivity.rInfo.GetAwardNum(SeasonActivity.eSAGameMode.Sumo));
+    }
+
+    [Fact]
     public void TheNewYearBossIsFoughtForItsTimeAndItsBestScoreAndRewardAreSaved()
     {
         using var servers = Start.Game();

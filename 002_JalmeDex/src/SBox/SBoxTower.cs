@@ -90,6 +90,7 @@ namespace SBox
 
         private void OnDestroy()
         {
+            BlockChangeLevel(false);
             onMoveOrDestroy?.Invoke(this);
             onMoveOrDestroy = null;
         }

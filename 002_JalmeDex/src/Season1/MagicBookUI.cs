@@ -578,7 +578,7 @@ namespace Season1 {
                     onfinish();
                 }
             };
-            tempItem.Show( matID, btType, bTail, count, true, true, isNew, showReapFx );
+            tempItem.Show( matID, btType, bTail, count, true, btType == 1, isNew, showReapFx );
             tempItem.OnAddItem += SingletonUnity<ItemMgr>.Instance.AddItem;
         }
 

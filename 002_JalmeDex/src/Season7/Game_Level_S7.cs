@@ -589,7 +589,7 @@ public class Game_Level_S7 : Game_Level
 
         StartCoroutine(_coTimeCount = coTimeCount(SingletonConfig<S7Config>.instance.data.time));
 
-        // The battle runs until _stopGame is set. In the shown code only the timeout sets it.
+        // The battle runs until _stopGame is set: by the timeout, the player's fall or the last position won (onMsg).
         while (!_stopGame)
         {
             yield return null;
@@ -706,6 +706,31 @@ public class Game_Level_S7 : Game_Level
             yield return null;
         }
         ManualExit();
+    }
+
+    // A fighter felled (Game_Event sends "msg_on_kill" with caster and target): the opponent's fall wins its position,
+    // and empty positions after it, with a star dropped, and the next position's opponent comes; the player's fall or
+    // the last position won ends the fight.
+    public override object onMsg(params object[] rawData)
+    {
+        if (rawData.getVal(0, "") != "msg_on_kill" || _stopGame)
+            return base.onMsg(rawData);
+        var target = rawData.getVal<object>(2, null);
+        if (target == (object)_player)
+            _stopGame = true;
+        else if (_vsRole != null && target == (object)_vsRole)
+        {
+            ++killVsRoleCount;
+            do ++winCount; while (winCount < totalPosCount && _vsRoleInfos[winCount] == null);
+            _vsDiePos = _vsRole.rTrans.position;
+            StartCoroutine(DoDropStar(_vsDiePos));
+            AComCanvas<S7BattleUI>.instance.ShowFinished(winCount, totalPosCount);
+            if (winCount >= totalPosCount)
+                _stopGame = true;
+            else
+                StartCoroutine(WaitReviveVsRole());
+        }
+        return null;
     }
 
     void OnLvEnd()

@@ -241,8 +241,8 @@ namespace Season7
                 }
 
                 Game_LightMgr lm = Glb<Game_LightMgr>.Inst;
-                lm.ChangeFogState(Season4.MapCanvas.instance.transform, envSet.fog, envSet.fog._tag, time); //切换场景环境
-                lm.ChangeLightState(Season4.MapCanvas.instance.transform, envSet.light, envSet.light._tag, true, time);
+                lm.ChangeFogState(instance.transform, envSet.fog, envSet.fog._tag, time); //切换场景环境
+                lm.ChangeLightState(instance.transform, envSet.light, envSet.light._tag, true, time);
             }
             catch
             {

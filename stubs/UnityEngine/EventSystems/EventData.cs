@@ -37,5 +37,6 @@ namespace UnityEngine.EventSystems
         public BaseRaycaster module;
         public int depth;
         public int sortingOrder;
+        public float distance;
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's 3D physics: no simulation runs; a box cast sweeps its box against the box colliders of the scene (their axis-aligned
-// world bounds), other casts hit nothing; colliders and rigidbodies are holders of what is set on them.
+// world bounds), a ray cast by RaycastAll hits box colliders by their shape and transform, other casts hit nothing; colliders
+// and rigidbodies are holders of what is set on them.
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal }
@@ -10,7 +11,10 @@ namespace UnityEngine
         Vector3 m_Point;
         Vector3 m_Normal;
         Collider m_Collider;
+        float m_Distance;
 
+        internal RaycastHit(Collider collider, Vector3 point, float distance) { m_Collider = collider; m_Point = point; m_Distance = distance; m_Normal = default; }
+        public float distance { get => m_Distance; set => m_Distance = value; }
         public Vector3 point { get => m_Point; set => m_Point = value; }
         public Vector3 normal { get => m_Normal; set => m_Normal = value; }
         public Collider collider => m_Collider;
@@ -24,7 +28,19 @@ namespace UnityEngine
         static readonly RaycastHit[] s_none = new RaycastHit[0];
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Miss(out hitInfo);
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => s_none;
+        // Every enabled box collider on an active object of a layer in the mask that the ray enters within maxDistance
+        // (a ray starting inside a collider does not hit it), in no set order.
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            var hits = new System.Collections.Generic.List<RaycastHit>();
+            foreach (var col in Object.FindObjectsOfType<Collider>())
+            {
+                if (!col.enabled || !col.gameObject.activeInHierarchy || (layerMask & (1 << col.gameObject.layer)) == 0) continue;
+                float d = col.Enter(ray);
+                if (d > 0 && d <= maxDistance) hits.Add(new RaycastHit(col, ray.GetPoint(d), d));
+            }
+            return hits.ToArray();
+        }
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Miss(out hitInfo);
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => s_none;
@@ -63,12 +79,32 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
+        // How far along the ray it enters this collider's shape; 0 for a miss.
+        internal virtual float Enter(Ray ray) => 0;
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
+
+        // The ray in the box's own space (its transform's rotation and scale taken out), against the box's slabs.
+        internal override float Enter(Ray ray)
+        {
+            var o = transform.InverseTransformPoint(ray.origin);
+            var d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+            float near = 0, far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float lo = center[i] - Mathf.Abs(size[i]) / 2, hi = center[i] + Mathf.Abs(size[i]) / 2;
+                if (Mathf.Abs(d[i]) < 1e-9f) { if (o[i] < lo || o[i] > hi) return 0; continue; }
+                float t0 = (lo - o[i]) / d[i], t1 = (hi - o[i]) / d[i];
+                if (t0 > t1) (t0, t1) = (t1, t0);
+                near = Mathf.Max(near, t0); far = Mathf.Min(far, t1);
+                if (near > far) return 0;
+            }
+            return near;
+        }
     }
 
     public class SphereCollider : Collider
