@@ -180,14 +180,15 @@ public class SeasonTwoTests
     public void IntervalsElapsedSinceTheLastTimeAreCountedAndTheRemainderCarried()
     {
         SeasonRun.Start();
-        string last = Season2.DateUtil.FormateDateTime(DateTime.Now.AddSeconds(-150));
+        // The game's clock (another test may have synced it with a server that is ahead).
+        string last = Season2.DateUtil.FormateDateTime(Season2.Season2Util.GetNowTime().AddSeconds(-150));
         Season2.DateUtil.CalTimeInterval(last, 60, out string near, out float left, out int count);
         Assert.Equal(2, count);
         Assert.InRange(left, 28f, 31f);
         var nearTime = Season2.DateUtil.ParseDateTimeOrZero(near);
-        Assert.InRange((DateTime.Now - nearTime).TotalSeconds, 28, 33);
+        Assert.InRange((Season2.Season2Util.GetNowTime() - nearTime).TotalSeconds, 28, 33);
 
-        Season2.DateUtil.CalTimeInterval(Season2.DateUtil.FormateDateTime(DateTime.Now.AddHours(1)), 60, out _, out left, out count);
+        Season2.DateUtil.CalTimeInterval(Season2.DateUtil.FormateDateTime(Season2.Season2Util.GetNowTime().AddHours(1)), 60, out _, out left, out count);
         Assert.Equal(0, count);
         Assert.InRange(left, 59f, 60f);
         Season2.DateUtil.CalTimeInterval("never", 60, out _, out left, out count);
