@@ -50,8 +50,8 @@ namespace CodeStage.AntiCheat.ObscuredTypes
     [Serializable]
     public struct ObscuredFloat : IEquatable<ObscuredFloat>, IComparable<ObscuredFloat>, IComparable, IFormattable
     {
-        private int cryptoKey;
-        private int hiddenValue;
+        [UnityEngine.SerializeField] private int cryptoKey;
+        [UnityEngine.SerializeField] private int hiddenValue;
 
         private ObscuredFloat(float value)
         {

@@ -319,5 +319,20 @@ public class ArenaTests
         Start.Tap("S7BattleResultCanvas(Clone)/BtnOk");
         // Back on the battle day, the record from the server: three stars, Bob felled and two empty places passed.
         Assert.True(Start.Until(() => TextOf(Day + "Data/SelfCamp/Star") == "3"));
+        // Its tabs: the rank (the gang first by its stars), the record (the attack just fought) and the chat.
+        const string Rank = "S7Canvas(Clone)/S7RankCanvas(Clone)/List/Item(Clone)[0]/", Record = "S7Canvas(Clone)/S7BattleRecordCanvas(Clone)/List/Item(Clone)/",
+            Chat = "S7Canvas(Clone)/S7FloatChatCanvas(Clone)/Chat/";
+        Start.Tap(Day + "Btts/Rank");
+        Assert.True(Start.Until(() => TextOf(Rank + "Name") == "Bears"), TouchScreen.Show());
+        Assert.Equal(("1", "3"), (TextOf(Rank + "Rank"), TextOf(Rank + "Score")));
+        Start.Tap(Day + "Btts/Record");
+        Assert.True(Start.Until(() => TextOf(Record + "Name") == "Hero" && Shows(Record + "Stars/Star2/Valid")), TouchScreen.Show());
+        Start.Tap(Day + "Btts/Chat");
+        Assert.True(Start.Until(() => Shows(Chat + "BtnSend")) && TouchScreen.Type(Chat + "Input", "hi"));
+        Start.Tap(Chat + "BtnSend");
+        Assert.True(Start.Until(() => TouchScreen.Show().Contains("/Right/Text \"hi\"")), TouchScreen.Show());
+        // The gang screen's back button returns to the menu it was opened from.
+        Start.Tap("S7Canvas(Clone)/BtnBack");
+        Assert.True(Start.Until(() => !Shows("S7Canvas(Clone)") && Shows("Ui_Menu(Clone)/Tiles")), TouchScreen.Show());
     }
 }

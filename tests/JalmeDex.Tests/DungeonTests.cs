@@ -98,6 +98,31 @@ public class DungeonTests
         Assert.All(shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
     }
 
+    // Past the last main-line level the player goes on into the endless floors (the skip-guide setting on: the guides
+    // that reaching level 2 unlocks ask for drags, and the day's season race pop-up closed); the HUD's quit button takes
+    // the player back to the last main-line level, whose endless button opens the endless challenge screen, and its free
+    // go enters the group's first floor again.
+    [Fact]
+    public void PastTheMainLineThePlayerGoesIntoTheEndlessFloorsQuitsAndComesBackByTheChallengeScreensFreeGo()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        Game_SaveLoad.isSkipGuide = true;
+        bool At(string id) => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == id && !Game_Level.isInLoading();
+
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")));
+        Assert.True(Check.isInEndlessLevel);
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnQuitEndless") && Shows("Ui_MsgBox(Clone)/BtnOk")));
+        Start.Tap("Ui_MsgBox(Clone)/BtnOk");
+        Assert.True(BattleTests.PlayUntil(() => At("2") && Shows("Ui_Battle(Clone)/BtnNextEndless")));
+        Start.Tap("Ui_Battle(Clone)/BtnNextEndless");
+        Assert.True(Start.Until(() => Shows("Ui_EndlessChallenge(Clone)/BtnFreeGo")));
+        Start.Tap("Ui_EndlessChallenge(Clone)/BtnFreeGo");
+        Assert.True(Start.Until(() => At("3") && Check.isInEndlessLevel));
+        Assert.Equal(1, Game_SaveLoad.rwEndlessTimes);
+    }
+
     [Fact]
     public void ADungeonsStarComesWhenEachOfItsShardsIsDoneAndItsProgressStartsAgain()
     {

@@ -270,33 +270,37 @@ public class GearTests
         Assert.True(Game_Level.rwInst.rPlayer.rAniComp.skinChange.HasReplace(eItemEquipType.body));
     }
 
-    // With the magic book unlocked (the save's reach level given) and its first pot unlocked with a recipe learned
-    // (both kept in the season's save), the menu's magic book tile: the recipe tapped without its material is refused
-    // by the code's message; with the material gathered and the book opened again, the recipe puts one into the pot,
-    // taken from the save, the pot refines it and its potion is reaped into the book's items, kept in the save.
+    // With the magic book unlocked (the save's reach level given, as level 1's clear gives it), a monster felled in play
+    // drops its season material, moon grass. Its first pot unlocked (kept in the season's save: in play a reality potion
+    // poured over the gray pot unlocks it, measured on its art), the menu's magic book tile: the grass dragged from the
+    // book's item bar into the pot, the stir and the fire scrolled to clockwise and medium, refined and reaped: the potion
+    // is in the book's items and the save, and the recipe it matched is learned, listed beside the pot.
     [Fact]
-    public void APotionIsBrewedFromItsMaterialAndRefusedWithoutIt()
+    public void AMaterialDroppedInPlayIsBrewedFreelyInThePotAndTeachesItsRecipe()
     {
         using var servers = Start.Game();
         Start.PastGuide();
+        BattleTests.AutoPathOn();
+        Game_SaveLoad.isSkipGuide = true; // the settings' skip-guides switch on: the season guides that open with the book lead elsewhere
         Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockAgentiaOnClear - 1;
+        Vals.Inst._exVals._rateAgentiaItem = 1; // every kill drops its material (the shipped rate is the code's 0.1)
+        const string Compet = "SCEEnterPopCanvas(Clone)/BtnClose"; // the season competition's pop-up, closed as it comes
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Compet) != null && TouchScreen.Tap(Compet) && false || Season.SeasonDataOp.getItemNum("plant_moonGrass") > 0));
         Season.SeasonDataOp.saveS1Data("pot1_statu", (int)Season1.ePotStatus.Reality);
-        Season.SeasonDataOp.saveS1Data("pot1_Formula", "formula_potion_buff_atk");
-        const string Pot = "MagicBook(Clone)/Books/Page1R/Page/", Recipe = "MagicBook(Clone)/Books/Page1L/Page/Formula/Item(Clone)";
+        const string Pot = "MagicBook(Clone)/Books/Page1R/Page/";
         MenuTile(eMenuFunctionType.magicBook);
-        Assert.True(Start.Until(() => TouchScreen.Find(Recipe) != null));
-        Start.Tap(Recipe);
-        Assert.Contains("tip_magicBook_materialsLack", TouchScreen.Show());
-        Start.Tap("Ui_MagicBook(Clone)/BtnClose");
-        Season.SeasonDataOp.addItem("plant_moonGrass", 2);
-        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Menu_FunctionItem>().First(i => i.rFunctionType == eMenuFunctionType.magicBook).transform));
-        Assert.True(Start.Until(() => TouchScreen.Find(Recipe) != null));
-        System.Threading.Thread.Sleep(1100); // the recipe takes one tap a second, in real time
-        Start.Tap(Recipe);
+        Assert.True(Start.Until(() => UnityEngine.Object.FindObjectsOfType<Season1.ItemProto>().Any(i => i.CurItemData?.ID == "plant_moonGrass" && i.isActiveAndEnabled)));
+        int grass = Season.SeasonDataOp.getItemNum("plant_moonGrass");
+        var item = UnityEngine.Object.FindObjectsOfType<Season1.ItemProto>().First(i => i.CurItemData?.ID == "plant_moonGrass" && i.isActiveAndEnabled);
+        TouchScreen.Drag(TouchScreen.PathOf(item.transform), 0, 100, 30, TouchScreen.Find(Pot + "PotCollider")); // the grass used up, its slot gone
+        Assert.Equal(grass - 1, Season.SeasonDataOp.getItemNum("plant_moonGrass"));
+        Season1.ScrollBtn Scroll(string name) => TouchScreen.Find(Pot + name).GetComponent<Season1.ScrollBtn>();
+        Assert.True(TouchScreen.Drag(Pot + "Stir", -100, 0, 10) && TouchScreen.Drag(Pot + "Fire", -100, 0, 10));
+        Assert.True(Start.Until(() => Scroll("Stir").CurIndex == (int)Season1.eStirType.CW && Scroll("Fire").CurIndex == (int)Season1.eFireType.Medium));
         Assert.True(Start.Until(() => TouchScreen.Tap(Pot + "RefineBtn")));
-        Assert.Equal(1, Season.SeasonDataOp.getItemNum("plant_moonGrass"));
         Assert.True(Start.Until(() => TouchScreen.Tap(Pot + "ReapBtn")));
         Assert.True(Start.Until(() => Season.SeasonDataOp.getItemNum("potion_buff_atk") == 1));
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Season1.ItemProto>(), i => i.CurItemData?.ID == "potion_buff_atk" && i.Count == 1);
+        Assert.Equal("formula_potion_buff_atk", Season.SeasonDataOp.getS1Data("pot1_Formula", ""));
+        Assert.NotNull(TouchScreen.Find("MagicBook(Clone)/Books/Page1L/Page/Formula/Item(Clone)"));
     }
 }

@@ -1,6 +1,6 @@
 // The season modes from the start as the player takes them: the season competition (SCompet), entered from the season
 // view's race tab, its rogue-like floor played in battle and its progress saved; the trial (SCTrial) from the same tab;
-// season 6's mine from the game-mode screen.
+// season 6's mine from the game-mode screen; season 3's bosses from the game-mode screen, one fought and its ticket saved.
 using System.Linq;
 using JalmeDex;
 using SCompet;
@@ -95,5 +95,40 @@ public class SeasonModeTests
         Game_SaveLoad.loadLocal();
         Assert.Equal(1, Game_SaveLoad.rwDayTrialTimes);
         Assert.Equal(1, (int)SCData.Data.trialData.floor);
+    }
+
+    [Fact]
+    public void ASeason3BossIsFoughtFromTheGameModeScreenAndItsTicketIsSaved()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockS3OnClear - 1;
+        Season.SeasonDataOp.setGuideComplete("_season1_CG"); // the magic book's intro, seen when it unlocked on the way here
+        Game_SaveLoad.addItem("s3_ticket"); // a season ticket, as the season's drops give it
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => TouchScreen.Find("Ui_GameMode(Clone)/Content/ModeS3/NotSelect") != null));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeS3/NotSelect");
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeS3/Select/BtnGo");
+        const string box = "Season3Canvas(Clone)/BossTree/Root/Layer1/Box";
+        // The tree's layers are laid out a frame after it shows: the boss's box answers from then on.
+        Assert.True(Start.Until(() => TouchScreen.Tap(box) && TouchScreen.Find("BossInfoCanvas(Clone)/BossPanel") != null));
+        Assert.Contains("BossInfoCanvas(Clone)/BossPanel/Needs/Ticket(Clone)/HasNum \"1/1\"", TouchScreen.Show());
+        Start.Tap("BossInfoCanvas(Clone)/BossPanel/Needs/BtnChallenge");
+        Assert.True(Start.Until(() => Season3.S3SpaceManager.IsBattleBoss && GameRolesManager.rTeam_1.Any(m => m != null && m.rIsAlive)));
+        Assert.Equal(0, (int)Season3.Season3Data.Data.ticket);
+
+        Assert.True(Start.Until(() =>
+        {
+            foreach (var m in GameRolesManager.rTeam_1.Where(m => m != null && m.rIsAlive).ToList())
+                Game_Event.onHit(Player, m, Player.rBaseSkill, 100000f, Vector3.zero, null);
+            if (TouchScreen.Find("Ui_Guide(Clone)") != null && !Game_GlbFunc.isScreenLocked()) TouchScreen.Tap("Ui_Guide(Clone)");
+            return Season3.Season3Dao.GetBossTicketCount("s3_boss_ogre") == 1;
+        }));
+        // The boss's chest opened by taps once the kill's slow motion is over and a moment has passed (the level's clear reads
+        // the chest's loot then; with this build's boss falling at once, no death flight, a chest taken sooner races it); the
+        // ticket is kept in the season's save.
+        Assert.True(Start.Until(() => Time.timeScale == 1f));
+        TouchScreen.Wait(60);
+        Assert.True(Start.Until(() => (TouchScreen.Tap("Ui_BossTreasure(Clone)/BtnOk") || TouchScreen.Tap("Ui_BossTreasure(Clone)/BtnBox")) && false || Season3.Season3Dao.LoadData()?.GetBossTicketCount("s3_boss_ogre") == 1));
     }
 }

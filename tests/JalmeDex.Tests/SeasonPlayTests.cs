@@ -197,4 +197,53 @@ public class SeasonPlayTests
         Assert.True(Start.Until(() => TouchScreen.Find(Row + "Self") != null), TouchScreen.Show());
         Assert.Contains(Row + "Score \"1\"", TouchScreen.Show());
     }
+
+    [Fact]
+    public void AClubsTerritoryMapIsEnteredFromItsCanvasAndAPointOnItMarkedOnTheServer()
+    {
+        // Season 4's data holder lives as long as the game's process; a test's fresh engine destroys it, so its
+        // first-use switch goes back to a new process's (else the next holder loses what the start filled in).
+        typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        using var servers = Start.Game();
+        Start.PastGuide();
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0; // season 4 opens from the first level here (200 by default)
+        try
+        {
+            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
+            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
+            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/", Map = "Season4Canvas(Clone)/MapCanvas(Clone)/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
+            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
+            Start.Tap(Create + "Create/BtnSure");
+            // The leader begins the club's map: the game builds it, the server keeps it, the map opens with its guides.
+            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
+            var data = Season4.Season4Data.Data;
+            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
+                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+
+            // In mark mode, a finger on the map's event layer over the start point: the layer hands it to the point that the
+            // camera's physics raycaster finds under the finger; the mark is sent and kept by the server.
+            Start.Tap(Map + "Marks/Root/BtnMark");
+            var area = data.global.mapData.areas[0];
+            int start = Season4.MapData.GetGlobalPosIndex(area.startP, 0);
+            var node = Season4.MapRenderer.instance.GetNode(start);
+            var finger = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = Camera.main.WorldToScreenPoint(node.transform.position) };
+            var layer = TouchScreen.Find(Map + "UI/Events");
+            UnityEngine.EventSystems.ExecuteEvents.Execute(layer, finger, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+            UnityEngine.EventSystems.ExecuteEvents.Execute(layer, finger, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+            Assert.Equal("0%", TouchScreen.Find("ComPointInfoCanvas(Clone)/NotOc/Progress")?.GetComponent<UnityEngine.UI.Text>().text);
+            Start.Tap(Map + "Marks/Root/BtnSure");
+            Assert.True(Start.Until(() => node.markedTip.activeSelf && area.points[area.startP].marked));
+            DataNet.S4AllBattlesEntity kept = null;
+            DataNet.ClubNetDao.LoadAllBattleData(data.userGId, (r, e) => kept = e);
+            Assert.True(Start.Until(() => kept != null));
+            Assert.Equal(new System.Collections.Generic.List<int> { start }, JsonUtility.FromJson<Season4.MarkDataEnttiy>(kept.markData).markPoints);
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
 }

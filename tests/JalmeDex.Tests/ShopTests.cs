@@ -368,6 +368,14 @@ public class ShopTests
         Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/SASumo")));
         Start.Tap(Activity + "Panels/SeasonActivity/BtnGo");
         Assert.True(Start.Until(() => TouchScreen.Tap("SARolePrefabCanvas(Clone)/BtnEnter")));
+        const string Info = "SALvInfoCanvas(Clone)/"; // the bar's rules button, once the wave's monsters are out: they, then the rules
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/SASumoBattleUI(Clone)/BtnExInfo") && TouchScreen.Find(Info + "Mon") != null));
+        Assert.Contains(Info + "Mon/Content/Item(Clone)/Msg \"", TouchScreen.Show());
+        Assert.True(Time.timeScale < 0.001f);
+        Start.Tap(Info + "BtnRule");
+        Assert.Contains(Info + "Rule/Msg \"saSumo_challengeRuleMsg\"", TouchScreen.Show());
+        Start.Tap(Info + "BtnClose");
+        Assert.Equal(1f, Time.timeScale);
         const string Result = "SAAwardCanvas(Clone)/", Wave = "Ui_Battle(Clone)/SASumoBattleUI(Clone)/Wave", Revive = "Ui_Revive(Clone)/View/BtnRevive";
         Game_SaveLoad.rwGem = 10; // a revive's gems, should a monster fell the player
         Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Wave)?.GetComponent<UnityEngine.UI.Text>().text == "5"), TouchScreen.Show());
