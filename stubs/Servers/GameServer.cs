@@ -952,7 +952,9 @@ namespace StandInServers
         string GangMemberJson(Gang g, GangMember m) =>
             "{\"id\":" + m.Id + ",\"gangId\":" + g.Id + ",\"globlId\":" + Str(m.GlobalId) + ",\"gameUserName\":" + Str(m.UserName) + ",\"playerLv\":" + m.Lv +
             ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? 0 : 2) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) +
-            ",\"gangFightScoring\":" + m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star) + ",\"titleExp\":" + m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star) + "}";
+            ",\"gangFightScoring\":" + StarsOf(m) + ",\"titleExp\":" + StarsOf(m) + "}";
+
+        int StarsOf(GangMember m) => m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star);
 
         // A gang as the game reads it, with whether that role applied to it; its gang fight runs from yesterday for a week.
         string GangJson(Gang g, string globalId) =>
