@@ -39,12 +39,13 @@ public static class TouchScreen
     static Vector2 ScreenPoint(GameObject go)
         => go.transform is RectTransform || Camera.main == null ? (Vector2)go.transform.position : (Vector2)Camera.main.WorldToScreenPoint(go.transform.position);
 
-    // Pointer down, up and click, each to the first object up the hierarchy that takes it, as the input module sends them.
-    public static bool Tap(string path)
+    // Pointer down, up and click, each to the first object up the hierarchy that takes it, as the input module sends them;
+    // the finger is where the object is on the screen, or where another (`at`) is: a world object under an event layer.
+    public static bool Tap(string path, GameObject at = null)
     {
         var go = Find(path);
         if (go == null) { Debug.LogWarning($"[screen] nothing active at {path}"); return false; }
-        var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(go), pressPosition = ScreenPoint(go), pointerEnter = go };
+        var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(at ?? go), pressPosition = ScreenPoint(at ?? go), pointerEnter = go };
         ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerEnterHandler);
         var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
         var click = HandlerOf<IPointerClickHandler>(go);
@@ -55,9 +56,9 @@ public static class TouchScreen
     }
 
     // A finger put down on the object and drawn by (dx, dy) screen pixels over the frames, then lifted: pointer down,
-    // begin drag, a drag each frame, end drag and pointer up, each to the first object up the hierarchy that takes it;
+    // begin drag, a drag each frame, pointer up and end drag, each to the first object up the hierarchy that takes it;
     // lifted over an object (`onto`), that object is the one the pointer entered and it and its parents are offered the
-    // drop first, as the input module does.
+    // drop between the pointer up and the end of the drag, as the input module does.
     public static bool Drag(string path, float dx, float dy, int frames, GameObject onto = null)
     {
         var go = Find(path);
@@ -78,10 +79,10 @@ public static class TouchScreen
             ExecuteEvents.Execute(dragged, data, ExecuteEvents.dragHandler);
             Wait(1);
         }
+        ExecuteEvents.Execute(pressed ?? dragged, data, ExecuteEvents.pointerUpHandler);
         if (onto != null) { data.pointerEnter = onto; ExecuteEvents.ExecuteHierarchy(onto, data, ExecuteEvents.dropHandler); }
         data.dragging = false;
         ExecuteEvents.Execute(dragged, data, ExecuteEvents.endDragHandler);
-        ExecuteEvents.Execute(pressed ?? dragged, data, ExecuteEvents.pointerUpHandler);
         return dragged != null;
     }
 
@@ -122,7 +123,11 @@ public static class TouchScreen
         if (words.Length == 0) return true;
         switch (words[0])
         {
-            case "tap" when words.Length > 1: Tap(line.Trim().Substring(4).Trim()); break;
+            case "tap" when words.Length > 1:
+                var tap = line.Trim().Substring(4).Trim().Split(" at ", 2);
+                if (tap.Length > 1 && Find(tap[1]) == null) return false;
+                Tap(tap[0], tap.Length > 1 ? Find(tap[1]) : null);
+                break;
             case "type" when words.Length > 2: Type(words[1], words[2]); break;
             case "drag" when words.Length > 2 && words[2].StartsWith("onto "):
                 var onto = Find(words[2].Substring(5).Trim());

@@ -1,6 +1,8 @@
-// Stand-in for Rewired's input system: ready, with a system player that has no controller maps and nothing pressed.
+// Stand-in for Rewired's input system: ready, with a system player whose keyboard maps are the Input Manager's and nothing pressed.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 
 namespace Rewired
 {
@@ -66,8 +68,23 @@ namespace Rewired
 
             public void SetMapsEnabled(bool state, string categoryName) => m_categoryEnabled[categoryName ?? ""] = state;
 
-            // The player has no controller maps loaded, so no map is found.
-            public ControllerMap GetMap(ControllerType controllerType, int controllerId, string categoryName, string layoutName) => null;
+            // The keyboard's maps as Rewired's Input Manager sets them up, from Assets/Rewired/KeyboardMaps.json (each
+            // map's category, layout and buttons: an action id and its key); none for a map not set up there.
+            public ControllerMap GetMap(ControllerType controllerType, int controllerId, string categoryName, string layoutName)
+            {
+                var file = Path.Combine(UnityEngine.Application.dataPath, "Rewired", "KeyboardMaps.json");
+                if (!File.Exists(file)) return null;
+                using var doc = JsonDocument.Parse(File.ReadAllText(file));
+                foreach (var m in doc.RootElement.EnumerateArray())
+                {
+                    if (m.GetProperty("category").GetString() != categoryName || m.GetProperty("layout").GetString() != layoutName) continue;
+                    var map = new ControllerMap();
+                    foreach (var b in m.GetProperty("buttons").EnumerateArray())
+                        map.GetButtonMaps().Add(new ActionElementMap { actionId = b.GetProperty("actionId").GetInt32(), elementIdentifierName = b.GetProperty("key").GetString() });
+                    return map;
+                }
+                return null;
+            }
         }
     }
 

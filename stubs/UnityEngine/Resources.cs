@@ -151,6 +151,7 @@ namespace UnityStandIn
                 {
                     var (w, h) = ImageSize(file);
                     var tex = new Texture2D(w, h);
+                    tex.LoadImage(File.ReadAllBytes(file)); // the art's texels, as Unity imports them
                     if (type == typeof(Sprite)) return Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f));
                     return type.IsAssignableFrom(typeof(Texture2D)) ? tex : null;
                 }

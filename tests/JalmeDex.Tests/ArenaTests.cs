@@ -319,18 +319,29 @@ public class ArenaTests
         Start.Tap("S7BattleResultCanvas(Clone)/BtnOk");
         // Back on the battle day, the record from the server: three stars, Bob felled and two empty places passed.
         Assert.True(Start.Until(() => TextOf(Day + "Data/SelfCamp/Star") == "3"));
-        // Its tabs: the rank (the gang first by its stars), the record (the attack just fought) and the chat.
+        // Its tabs: the rank (the gang first by its stars) with its reward view, the record (the attack just fought), the members
+        // (the player with its attack used and its BD) and the chat with an emoji.
         const string Rank = "S7Canvas(Clone)/S7RankCanvas(Clone)/List/Item(Clone)[0]/", Record = "S7Canvas(Clone)/S7BattleRecordCanvas(Clone)/List/Item(Clone)/",
-            Chat = "S7Canvas(Clone)/S7FloatChatCanvas(Clone)/Chat/";
+            Chat = "S7Canvas(Clone)/S7FloatChatCanvas(Clone)/Chat/", Reward = "S7Canvas(Clone)/S7RankRewardViewCanvas(Clone)/List/Item(Clone)[0]/",
+            Members = "S7Canvas(Clone)/S7FloatMemberInfoCanvas(Clone)/";
         Start.Tap(Day + "Btts/Rank");
         Assert.True(Start.Until(() => TextOf(Rank + "Name") == "Bears"), TouchScreen.Show());
         Assert.Equal(("1", "3"), (TextOf(Rank + "Rank"), TextOf(Rank + "Score")));
+        Start.Tap("S7Canvas(Clone)/S7RankCanvas(Clone)/BtnInfo");
+        Assert.True(Start.Until(() => TextOf(Reward + "Rewards/Reward(Clone)/Count") == "50" && Shows(Reward + "Rewards/Reward(Clone)/Gem")), TouchScreen.Show());
+        Start.Tap("S7Canvas(Clone)/S7RankRewardViewCanvas(Clone)/BtnClose");
         Start.Tap(Day + "Btts/Record");
         Assert.True(Start.Until(() => TextOf(Record + "Name") == "Hero" && Shows(Record + "Stars/Star2/Valid")), TouchScreen.Show());
+        Start.Tap(Day + "Btts/Members");
+        Assert.True(Start.Until(() => TextOf(Members + "Members/Member(Clone)/Select/Count") == "1/2" && TextOf(Members + "Info/Role/Head/Name") == "Hero"), TouchScreen.Show());
         Start.Tap(Day + "Btts/Chat");
         Assert.True(Start.Until(() => Shows(Chat + "BtnSend")) && TouchScreen.Type(Chat + "Input", "hi"));
         Start.Tap(Chat + "BtnSend");
         Assert.True(Start.Until(() => TouchScreen.Show().Contains("/Right/Text \"hi\"")), TouchScreen.Show());
+        Start.Tap(Chat + "BtnPhiz");
+        Start.Tap(Chat + "Phizs/Phiz(Clone)"); // picked, then sent by a second tap
+        Start.Tap(Chat + "Phizs/Phiz(Clone)");
+        Assert.True(Start.Until(() => TouchScreen.Show().Contains("/Right/Phiz")), TouchScreen.Show());
         // The gang screen's back button returns to the menu it was opened from.
         Start.Tap("S7Canvas(Clone)/BtnBack");
         Assert.True(Start.Until(() => !Shows("S7Canvas(Clone)") && Shows("Ui_Menu(Clone)/Tiles")), TouchScreen.Show());

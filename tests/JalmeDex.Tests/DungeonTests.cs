@@ -98,29 +98,100 @@ public class DungeonTests
         Assert.All(shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
     }
 
+    static bool At(string id) => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == id && !Game_Level.isInLoading();
+
     // Past the last main-line level the player goes on into the endless floors (the skip-guide setting on: the guides
-    // that reaching level 2 unlocks ask for drags, and the day's season race pop-up closed); the HUD's quit button takes
-    // the player back to the last main-line level, whose endless button opens the endless challenge screen, and its free
-    // go enters the group's first floor again.
+    // that reaching level 2 unlocks ask for drags, and the day's season race pop-up closed).
+    static void IntoTheEndlessFloors()
+    {
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        Game_SaveLoad.isSkipGuide = true;
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")));
+        Assert.True(Check.isInEndlessLevel);
+    }
+
+    // The HUD's quit button takes the player back to the last main-line level, whose endless button opens the endless
+    // challenge screen (its boss node opens the boss panel, whose go is refused before the boss floor is reached), and
+    // its free go enters the group's first floor again.
     [Fact]
     public void PastTheMainLineThePlayerGoesIntoTheEndlessFloorsQuitsAndComesBackByTheChallengeScreensFreeGo()
     {
         using var servers = Start.Game();
-        Start.PastGuide();
-        BattleTests.AutoPathOn();
-        Game_SaveLoad.isSkipGuide = true;
-        bool At(string id) => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == id && !Game_Level.isInLoading();
-
-        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")));
-        Assert.True(Check.isInEndlessLevel);
+        IntoTheEndlessFloors();
         Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnQuitEndless") && Shows("Ui_MsgBox(Clone)/BtnOk")));
         Start.Tap("Ui_MsgBox(Clone)/BtnOk");
         Assert.True(BattleTests.PlayUntil(() => At("2") && Shows("Ui_Battle(Clone)/BtnNextEndless")));
         Start.Tap("Ui_Battle(Clone)/BtnNextEndless");
         Assert.True(Start.Until(() => Shows("Ui_EndlessChallenge(Clone)/BtnFreeGo")));
+        Start.Tap("Ui_EndlessChallenge(Clone)/BossNode");
+        Start.Tap("Ui_EndlessChallenge(Clone)/BossPanel/BtnGo");
+        Start.Tap("Ui_EndlessChallenge(Clone)/BossPanel/BtnClose");
+        Assert.False(Shows("Ui_EndlessChallenge(Clone)/BossPanel"));
         Start.Tap("Ui_EndlessChallenge(Clone)/BtnFreeGo");
         Assert.True(Start.Until(() => At("3") && Check.isInEndlessLevel));
         Assert.Equal(1, Game_SaveLoad.rwEndlessTimes);
+    }
+
+    // A player felled by a monster's hits on an endless floor, the revive offer given up, sees the endless death screen;
+    // its button takes the player back to the last main-line level, kept in the save.
+    [Fact]
+    public void APlayerKilledOnAnEndlessFloorSeesTheEndlessDeathScreenWhoseButtonGoesBackToTheLastMainLineLevel()
+    {
+        using var servers = Start.Game();
+        IntoTheEndlessFloors();
+        var player = Game_Level.rwInst.rPlayer;
+        Game_Role monster = null;
+        Assert.True(Start.Until(() => (monster = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive && m.rBaseSkill != null)) != null));
+        Assert.True(Start.Until(() =>
+        {
+            if (player.rIsAlive) Game_Event.onHit(monster, player, monster.rBaseSkill, 100f, Vector3.zero, null);
+            return !player.rIsAlive;
+        }));
+        // The revive offer given up (a run with a multiplier asks first: the game starts with one, the challenge screen
+        // sets none), the endless death screen, not the main line's.
+        Assert.True(Start.Until(() => Shows("Ui_Revive(Clone)/View/BtnGiveUp")));
+        Start.Tap("Ui_Revive(Clone)/View/BtnGiveUp");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_MsgBox(Clone)/BtnOk") || Shows("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay")));
+        Assert.True(Start.Until(() => Shows("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay")));
+        Assert.False(Start.Shown<Ui_OnPlayerKilled>());
+
+        Start.Tap("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay");
+        Assert.True(Start.Until(() => !Start.Shown<Ui_OnPlayerKilledEndless>() && At("2") && Game_Level.rwInst.rPlayer?.rIsAlive == true));
+        Assert.False(Check.isInEndlessLevel);
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.Equal(1, Game_SaveLoad.rwPlayLevel);
+    }
+
+    // On an endless floor the HUD's level bar opens the endless level info (floors, drops, the floor's monsters); its
+    // OK takes the player back to the last main-line level.
+    [Fact]
+    public void OnAnEndlessFloorTheLevelBarOpensTheEndlessLevelInfoWhoseOkGoesBackToTheLastMainLineLevel()
+    {
+        using var servers = Start.Game();
+        IntoTheEndlessFloors();
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/LevelInfo/levelInfo_endless")));
+        Assert.True(Start.Until(() => Shows("Ui_LevelInfoEndless(Clone)/BtnOk")));
+        Start.Tap("Ui_LevelInfoEndless(Clone)/BtnMonDesc");
+        Assert.True(Start.Until(() => Shows("Ui_LevelInfoEndless(Clone)/Rect/Frame/CellLevel(Clone)[0]")));
+        Start.Tap("Ui_LevelInfoEndless(Clone)/BtnOk");
+        Assert.True(Start.Until(() => At("2") && !Start.Shown<Ui_LevelInfoEndless>()));
+        Assert.Equal(1, Game_SaveLoad.rwPlayLevel);
+    }
+
+    // On level 1 the HUD's level bar opens the level info (the levels around it, the level's monsters); its close
+    // button shuts it and gives time back.
+    [Fact]
+    public void OnTheFirstLevelTheLevelBarOpensTheLevelInfoWhoseCloseShutsIt()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Assert.True(Start.Until(() => TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") && false || TouchScreen.Tap("Ui_Battle(Clone)/LevelInfo/levelInfo_base")));
+        Assert.True(Start.Until(() => Shows("Ui_LevelInfo(Clone)/Rect/Frame/CellLevel(Clone)[0]") && !Shows("Ui_LevelInfo(Clone)/BtnOk")));
+        Assert.Equal("1", TouchScreen.Find("Ui_LevelInfo(Clone)/Levels/Contents/LevelProto(Clone)[0]/Name").GetComponent<UnityEngine.UI.Text>().text);
+        Start.Tap("Ui_LevelInfo(Clone)/BtnClose");
+        Assert.True(Start.Until(() => !Start.Shown<Ui_LevelInfo>()));
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]

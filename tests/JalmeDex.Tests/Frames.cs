@@ -18,6 +18,7 @@ public static class Frames
         Player.Reset();
         PlayerPrefs.DeleteAll();
         Time.timeScale = 1; // a fresh engine's, whatever the last run left
+        UIEventSystem.EnableInput = true; // a new process's, whatever screen the last test left locking input
     }
 
     // Runs a coroutine to its end; false when it has not ended within maxFrames.

@@ -270,11 +270,66 @@ public class GearTests
         Assert.True(Game_Level.rwInst.rPlayer.rAniComp.skinChange.HasReplace(eItemEquipType.body));
     }
 
+    const string Book = "MagicBook(Clone)/Books/";
+
+    // The magic book's next-page button (the book turns no page before its pages are set up), the page then turned.
+    static void NextPage()
+    {
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_MagicBook(Clone)/BtnNext") && Season1.MagicBookUI.Instance.isPageFliping()));
+        Assert.True(Start.Until(() => !Season1.MagicBookUI.Instance.isPageFliping()));
+    }
+
+    static Season1.ItemProto BookItem(string id)
+        => UnityEngine.Object.FindObjectsOfType<Season1.ItemProto>().FirstOrDefault(i => i.CurItemData?.ID == id && i.isActiveAndEnabled);
+
+    // With the magic book unlocked, a new player's first opening of the menu's magic book tile: the preface's uncle guide
+    // tapped through opens his gift, whose button flies the reality potion into the book's item bar. A page on, the potion
+    // dragged onto the gray pot is poured over it, its cover measured on the pot's art, and the pot is unlocked, kept in
+    // the season's save.
+    [Fact]
+    public void TheUnclesRealityPotionPouredOverTheGrayPotUnlocksIt()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockAgentiaOnClear - 1;
+        MenuTile(eMenuFunctionType.magicBook);
+        const string Gift = "Ui_S1_Uncle_Gifts(Clone)/BtnObtain";
+        Assert.True(Start.Until(() => TouchScreen.Find(Gift) != null || Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)") && false));
+        Start.Tap(Gift);
+        Assert.True(Start.Until(() => BookItem("potion_reality") != null));
+        NextPage();
+        Drag(TouchScreen.PathOf(BookItem("potion_reality").transform), Book + "Page2L/Page/PotGray");
+        Assert.True(Start.Until(() => Season.SeasonDataOp.getS1Data("pot1_statu", 0) == (int)Season1.ePotStatus.Reality));
+        Assert.Null(TouchScreen.Find(Book + "Page2L/Page/PotGray"));
+        Assert.Equal(0, Season.SeasonDataOp.getItemNum("potion_reality"));
+    }
+
+    // The book's pharmacy, two pages on: moon grass dragged onto it, refined and reaped, gives its recipe's potion.
+    [Fact]
+    public void GrassRefinedInThePharmacyGivesItsPotion()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.isSkipGuide = true;
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockAgentiaOnClear - 1;
+        Season.SeasonDataOp.addItem("plant_moonGrass", 2, true, false, true);
+        MenuTile(eMenuFunctionType.magicBook);
+        Assert.True(Start.Until(() => BookItem("plant_moonGrass") != null));
+        NextPage();
+        NextPage();
+        const string Ph = Book + "Page3R/Page/";
+        Drag(TouchScreen.PathOf(BookItem("plant_moonGrass").transform), Ph + "PharmacyCollider");
+        Assert.True(Start.Until(() => TouchScreen.Tap(Ph + "RefineBtn")));
+        Assert.True(Start.Until(() => TouchScreen.Find(Ph + "ReapBtn") != null && TouchScreen.Tap(Ph + "ReapBtn")));
+        Assert.True(Start.Until(() => Season.SeasonDataOp.getItemNum("potion_reality") == 1));
+        Assert.Equal(1, Season.SeasonDataOp.getItemNum("plant_moonGrass"));
+    }
+
     // With the magic book unlocked (the save's reach level given, as level 1's clear gives it), a monster felled in play
-    // drops its season material, moon grass. Its first pot unlocked (kept in the season's save: in play a reality potion
-    // poured over the gray pot unlocks it, measured on its art), the menu's magic book tile: the grass dragged from the
-    // book's item bar into the pot, the stir and the fire scrolled to clockwise and medium, refined and reaped: the potion
-    // is in the book's items and the save, and the recipe it matched is learned, listed beside the pot.
+    // drops its season material, moon grass. Its first pot unlocked (kept in the season's save, as the reality potion's
+    // pour leaves it), the menu's magic book tile, a page on: the grass dragged from the book's item bar into the pot, the
+    // stir and the fire scrolled to clockwise and medium, refined and reaped: the potion is in the book's items and the
+    // save, and the recipe it matched is learned, listed beside the pot.
     [Fact]
     public void AMaterialDroppedInPlayIsBrewedFreelyInThePotAndTeachesItsRecipe()
     {
@@ -287,12 +342,12 @@ public class GearTests
         const string Compet = "SCEEnterPopCanvas(Clone)/BtnClose"; // the season competition's pop-up, closed as it comes
         Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Compet) != null && TouchScreen.Tap(Compet) && false || Season.SeasonDataOp.getItemNum("plant_moonGrass") > 0));
         Season.SeasonDataOp.saveS1Data("pot1_statu", (int)Season1.ePotStatus.Reality);
-        const string Pot = "MagicBook(Clone)/Books/Page1R/Page/";
+        const string Pot = Book + "Page2R/Page/";
         MenuTile(eMenuFunctionType.magicBook);
-        Assert.True(Start.Until(() => UnityEngine.Object.FindObjectsOfType<Season1.ItemProto>().Any(i => i.CurItemData?.ID == "plant_moonGrass" && i.isActiveAndEnabled)));
+        Assert.True(Start.Until(() => BookItem("plant_moonGrass") != null));
+        NextPage();
         int grass = Season.SeasonDataOp.getItemNum("plant_moonGrass");
-        var item = UnityEngine.Object.FindObjectsOfType<Season1.ItemProto>().First(i => i.CurItemData?.ID == "plant_moonGrass" && i.isActiveAndEnabled);
-        TouchScreen.Drag(TouchScreen.PathOf(item.transform), 0, 100, 30, TouchScreen.Find(Pot + "PotCollider")); // the grass used up, its slot gone
+        TouchScreen.Drag(TouchScreen.PathOf(BookItem("plant_moonGrass").transform), 0, 100, 30, TouchScreen.Find(Pot + "PotCollider")); // the grass used up, its slot gone
         Assert.Equal(grass - 1, Season.SeasonDataOp.getItemNum("plant_moonGrass"));
         Season1.ScrollBtn Scroll(string name) => TouchScreen.Find(Pot + name).GetComponent<Season1.ScrollBtn>();
         Assert.True(TouchScreen.Drag(Pot + "Stir", -100, 0, 10) && TouchScreen.Drag(Pot + "Fire", -100, 0, 10));
@@ -301,6 +356,6 @@ public class GearTests
         Assert.True(Start.Until(() => TouchScreen.Tap(Pot + "ReapBtn")));
         Assert.True(Start.Until(() => Season.SeasonDataOp.getItemNum("potion_buff_atk") == 1));
         Assert.Equal("formula_potion_buff_atk", Season.SeasonDataOp.getS1Data("pot1_Formula", ""));
-        Assert.NotNull(TouchScreen.Find("MagicBook(Clone)/Books/Page1L/Page/Formula/Item(Clone)"));
+        Assert.NotNull(TouchScreen.Find(Book + "Page2L/Page/Formula/Item(Clone)"));
     }
 }

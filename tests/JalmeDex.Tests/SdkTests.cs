@@ -103,6 +103,26 @@ public class SdkTests
         Assert.Equal("unknown app", refused.errMsg);
     }
 
+    // The start's login gives the SDK its account: a player signed in by e-mail at the start is logged into the SDK
+    // under its global account once the role's data is loaded.
+    [Fact]
+    public void TheStartLogsASignedInPlayerIntoTheSdkUnderItsGlobalAccount()
+    {
+        using var servers = global::Start.Game(mustSignIn: true);
+        using var sdk = new SdkServer(FENNERA_Settings.Instance.AppId, FENNERA_Settings.Instance.AppSecret);
+        sdk.Start();
+        FENNERA_Settings.Instance.CustomeServer = sdk.BaseUrl;
+        servers.Game.AddEmailAccount("player@example.com", "secret1");
+        Assert.True(global::Start.Until(() => TouchScreen.Tap("Ui_Account_Change(Clone)/BtnEmail")));
+        Assert.True(global::Start.Until(() => TouchScreen.Type("Ui_Settings_Mail_Change(Clone)/InputMail", "player@example.com")));
+        Assert.True(TouchScreen.Type("Ui_Settings_Mail_Change(Clone)/InputPsw", "secret1"));
+        global::Start.Tap("Ui_Settings_Mail_Change(Clone)/BtnConfirm");
+        Assert.True(global::Start.Until(() => TouchScreen.Tap("Ui_Settings_AccountSwitch(Clone)/BtnSwitch")));
+        Assert.True(global::Start.Until(global::Start.InBattle));
+        Assert.NotNull(DataNet.DataNetManager.globalAccount);
+        Assert.True(global::Start.Until(() => AccountExecutor.AccountInfo?.gameClientId == DataNet.DataNetManager.globalAccount));
+    }
+
     // The store's side of a purchase, as a store plug-in answers it: the store took the payment and gives its receipt.
     sealed class TestStore : PayExecutor.Handle
     {

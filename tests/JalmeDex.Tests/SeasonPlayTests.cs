@@ -223,16 +223,14 @@ public class SeasonPlayTests
             Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
                 TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
 
-            // In mark mode, a finger on the map's event layer over the start point: the layer hands it to the point that the
-            // camera's physics raycaster finds under the finger; the mark is sent and kept by the server.
+            // In mark mode, a finger on the map's event layer over the start point, as the host takes `tap <layer> at <point>`:
+            // the layer hands it to the point that the camera's physics raycaster finds under the finger; the mark is sent and
+            // kept by the server.
             Start.Tap(Map + "Marks/Root/BtnMark");
             var area = data.global.mapData.areas[0];
             int start = Season4.MapData.GetGlobalPosIndex(area.startP, 0);
             var node = Season4.MapRenderer.instance.GetNode(start);
-            var finger = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = Camera.main.WorldToScreenPoint(node.transform.position) };
-            var layer = TouchScreen.Find(Map + "UI/Events");
-            UnityEngine.EventSystems.ExecuteEvents.Execute(layer, finger, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
-            UnityEngine.EventSystems.ExecuteEvents.Execute(layer, finger, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+            Assert.True(TouchScreen.Run("tap " + Map + "UI/Events at " + TouchScreen.PathOf(node.transform)));
             Assert.Equal("0%", TouchScreen.Find("ComPointInfoCanvas(Clone)/NotOc/Progress")?.GetComponent<UnityEngine.UI.Text>().text);
             Start.Tap(Map + "Marks/Root/BtnSure");
             Assert.True(Start.Until(() => node.markedTip.activeSelf && area.points[area.startP].marked));

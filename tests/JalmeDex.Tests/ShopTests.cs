@@ -358,16 +358,22 @@ public class ShopTests
         Assert.Contains(Pick + "Center/Title \"saRolePrefab_sumoWrestler\"", TouchScreen.Show());
     }
 
+    // A season activity's mode entered from its button and go with the player's own role (the guide's gear).
+    static void EnterSeasonActivity(string mode)
+    {
+        Start.PastGuide();
+        MenuTile(eMenuFunctionType.gameActivity);
+        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/SA" + mode)));
+        Start.Tap(Activity + "Panels/SeasonActivity/BtnGo");
+        Assert.True(Start.Until(() => TouchScreen.Tap("SARolePrefabCanvas(Clone)/BtnEnter")));
+    }
+
     [Fact]
     public void ASeasonActivitySumoRoundIsFoughtWithTheOwnRoleUntilItsTimeIsUpAndItsBestWaveAndAwardAreSaved()
     {
         using var servers = Start.Game();
         using var files = new ActivityFiles();
-        Start.PastGuide(); // with the guide's gear
-        MenuTile(eMenuFunctionType.gameActivity);
-        Assert.True(Start.Until(() => TouchScreen.Tap(Activity + "Btns/SASumo")));
-        Start.Tap(Activity + "Panels/SeasonActivity/BtnGo");
-        Assert.True(Start.Until(() => TouchScreen.Tap("SARolePrefabCanvas(Clone)/BtnEnter")));
+        EnterSeasonActivity("Sumo");
         const string Info = "SALvInfoCanvas(Clone)/"; // the bar's rules button, once the wave's monsters are out: they, then the rules
         Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/SASumoBattleUI(Clone)/BtnExInfo") && TouchScreen.Find(Info + "Mon") != null));
         Assert.Contains(Info + "Mon/Content/Item(Clone)/Msg \"", TouchScreen.Show());
@@ -390,6 +396,35 @@ public class ShopTests
         Assert.True(int.Parse(GActivity_SeasonActivity.rInfo.GetHistoryScore(SeasonActivity.eSAGameMode.Sumo, SeasonActivity.eSADifficultyMode.Common)) >= 5);
         Assert.Equal(2, GActivity_SeasonActivity.rInfo.GetAwardNum(SeasonActivity.eSAGameMode.Sumo));
     }
+
+    // A mode's round fought to its last wave by the player's own AI (revived with its gems, should the monster fell it):
+    // its bar's wave, two iron taken at the result, the activity open again, the mode's best and award in the save.
+    static void ARoundIsFoughtToItsLastWaveAndItsBestAndAwardAreSaved(SeasonActivity.eSAGameMode mode, string best)
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles();
+        EnterSeasonActivity(mode.ToString());
+        const string Result = "SAAwardCanvas(Clone)/", Revive = "Ui_Revive(Clone)/View/BtnRevive";
+        Game_SaveLoad.rwGem = 10;
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Result + "BtnGiveUp") != null || TouchScreen.Find(Revive) != null && TouchScreen.Tap(Revive) && false),
+            TouchScreen.Show());
+        Assert.Contains($"Ui_Battle(Clone)/SA{mode}BattleUI(Clone)/Wave \"1/1\"", TouchScreen.Show());
+        int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
+        Start.Tap(Result + "BtnGiveUp");
+        Assert.Equal(iron + 2, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.True(Start.Until(() => TouchScreen.Find(Activity + "Panels/SeasonActivity/BtnGo") != null));
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.Equal(best, GActivity_SeasonActivity.rInfo.GetHistoryScore(mode, SeasonActivity.eSADifficultyMode.Common));
+        Assert.Equal(2, GActivity_SeasonActivity.rInfo.GetAwardNum(mode));
+    }
+
+    [Fact]
+    public void ASeasonActivityMarksmanRoundIsShotToItsLastWaveAndItsRatingAndAwardAreSaved()
+        => ARoundIsFoughtToItsLastWaveAndItsBestAndAwardAreSaved(SeasonActivity.eSAGameMode.Marksman, "saMarksman_rating_c");
+
+    [Fact]
+    public void ASeasonActivityElemChargesRoundIsFoughtToItsLastWaveAndItsBestWaveAndAwardAreSaved()
+        => ARoundIsFoughtToItsLastWaveAndItsBestAndAwardAreSaved(SeasonActivity.eSAGameMode.ElemCharges, "1");
 
     [Fact]
     public void TheNewYearBossIsFoughtForItsTimeAndItsBestScoreAndRewardAreSaved()

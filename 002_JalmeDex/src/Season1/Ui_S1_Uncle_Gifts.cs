@@ -119,7 +119,7 @@ namespace Season1
                     temp.ItemIcon = _items[j]._icon;
                     if (gifts[j]._itemId == "gold")
                     {
-                        temp.Show(_spGold, true, _goldPos.position, gifts[j]._count);
+                        temp.Show(_spGold, true, _goldPos.position, gifts[j]._count, true, true);
                         temp.OnAddItem += (string strId, int count, bool isNew, bool needSave) =>
                         {
                             Game_SaveLoad.rwGold += count;
@@ -137,7 +137,7 @@ namespace Season1
                     }
                     else if (gifts[j]._itemId == "gem")
                     {
-                        temp.Show(_spGem, true, _gemPos.position, gifts[j]._count);
+                        temp.Show(_spGem, true, _gemPos.position, gifts[j]._count, true, true);
                         temp.OnAddItem += (string strId, int count, bool isNew, bool needSave) =>
                         {
                             Game_SaveLoad.rwGem += count;
@@ -156,7 +156,7 @@ namespace Season1
                     {
                         // Items other than gold and gem go through the item manager, which does
                         // its own bookkeeping.
-                        temp.Show(gifts[j]._itemId, (byte)1, true, gifts[j]._count);
+                        temp.Show(gifts[j]._itemId, (byte)1, true, gifts[j]._count, true, true);
                         temp.OnAddItem += SingletonUnity<ItemMgr>.Instance.AddItem;
                     }
                     temp.OnFinish += onFlyEnd;
