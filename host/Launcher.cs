@@ -57,8 +57,9 @@ public static class Launcher
 
     // The servers' stand-ins, on the ports that the settings name: the account server (VersionConfigs), the
     // SDK's server (FENNERA_Settings), the game's own servers (DataNetConfig's zones: gate, real-name, log) with the gang
-    // chat server that the gate hands out (on a free port) and the other players' arena roles (ArenaRoles.json) and gangs (Gangs.json), and its
-    // hot-update file server (the zones' hotUpdateUrls).
+    // chat server that the gate hands out (on a free port), the other players' arena roles (ArenaRoles.json) and gangs (Gangs.json) and the
+    // season competition's mode (environment variable SEASON_COMPET_MODE: RogueLike, the default, or Trial), and its hot-update file server
+    // (the zones' hotUpdateUrls).
     public static StandInServers.StandInServer[] StartServers()
     {
         var servers = new System.Collections.Generic.List<StandInServers.StandInServer>();
@@ -75,7 +76,8 @@ public static class Launcher
         var chat = new StandInServers.ChatServer();
         chat.Start();
         foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)), Chat = chat,
-            ArenaRoles = StandInServers.GameServer.LoadArenaRoles(), OtherGangs = StandInServers.GameServer.LoadOtherGangs() });
+            ArenaRoles = StandInServers.GameServer.LoadArenaRoles(), OtherGangs = StandInServers.GameServer.LoadOtherGangs(),
+            CompetMode = Environment.GetEnvironmentVariable("SEASON_COMPET_MODE") ?? "RogueLike" });
         foreach (var port in (net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
                      .SelectMany(z => z.hotUpdateUrls ?? new System.Collections.Generic.List<string>()).Select(u => new Uri(u).Port).Distinct())
             servers.Add(new StandInServers.FileServer(port: port));

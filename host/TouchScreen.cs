@@ -136,8 +136,11 @@ public static class TouchScreen
                 Drag(words[1], by.x, by.y, 30, onto);
                 break;
             case "drag" when words.Length > 2:
-                var d = words[2].Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                Drag(words[1], float.Parse(d[0]), float.Parse(d[1]), d.Length > 2 ? int.Parse(d[2]) : 30);
+                var d = words[2].Split(" onto ", 2);
+                var to = d.Length > 1 ? Find(d[1].Trim()) : null;
+                if (d.Length > 1 && to == null) return false;
+                d = d[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Drag(words[1], float.Parse(d[0]), float.Parse(d[1]), d.Length > 2 ? int.Parse(d[2]) : 30, to);
                 break;
             case "wait": Wait(words.Length > 1 && int.TryParse(words[1], out var n) ? n : 1); break;
             case "screen": Console.Write(Show()); break;

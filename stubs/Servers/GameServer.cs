@@ -134,7 +134,7 @@ namespace StandInServers
 
         sealed class GangMember
         {
-            public int Id, Lv;
+            public int Id, Lv, Spent; // Spent: the gang fight score spent on gang buffs
             public string GlobalId, UserName, ServerName, Head, JoinTime;
         }
 
@@ -666,6 +666,14 @@ namespace StandInServers
                 (m.Lv, m.UserName, m.Head) = (int.Parse(Field(f, "playerLv")), Field(f, "gameUserName"), Field(f, "playerHead"));
                 return Answer(Success, "");
             }));
+            // A member's gang fight score set by the game (a gang buff bought with it): kept as what it spent of its stars.
+            Route("PUT", "/game/gang/updateMemberScoring", r => WithAccount(r, (a, f) =>
+            {
+                if (m_gangs.Values.SelectMany(g => g.Members).FirstOrDefault(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "myMemberId")) is not GangMember m)
+                    return Answer(GangMemberNotExist, "");
+                m.Spent = StarsOf(m) - int.Parse(Field(f, "scoring"));
+                return Answer(Success, "");
+            }));
             // A member leaves (or is removed); the master leaving hands the gang to the next member, the last one ends it.
             Route("PUT", "/game/gang/removeGangMember", r => WithAccount(r, (a, f) =>
             {
@@ -948,11 +956,11 @@ namespace StandInServers
         GangMember NewGangMember(Dictionary<string, string> f, string globalId, string lvField) => new GangMember { Id = m_nextGangMember++, GlobalId = globalId,
             UserName = Field(f, "gameUserName"), ServerName = Field(f, "serverName"), Lv = int.Parse(Field(f, lvField)), Head = Field(f, "playerHead"), JoinTime = Now() };
 
-        // A member's gang fight score and title experience: the stars of its attacks.
+        // A member's gang fight score (less what it spent) and title experience: the stars of its attacks.
         string GangMemberJson(Gang g, GangMember m) =>
             "{\"id\":" + m.Id + ",\"gangId\":" + g.Id + ",\"globlId\":" + Str(m.GlobalId) + ",\"gameUserName\":" + Str(m.UserName) + ",\"playerLv\":" + m.Lv +
             ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? 0 : 2) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) +
-            ",\"gangFightScoring\":" + StarsOf(m) + ",\"titleExp\":" + StarsOf(m) + "}";
+            ",\"gangFightScoring\":" + (StarsOf(m) - m.Spent) + ",\"titleExp\":" + StarsOf(m) + "}";
 
         int StarsOf(GangMember m) => m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star);
 

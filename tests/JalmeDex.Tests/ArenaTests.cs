@@ -283,6 +283,21 @@ public class ArenaTests
         Start.Tap(Gang + "Tabs/Tab1");
         Assert.True(Start.Until(() => TextOf(Gang + "Panels/Members/List/Member(Clone)[1]/Name") == "Hero"));
         Assert.Equal(("Ann", "2/30"), (TextOf(Gang + "Panels/Members/List/Member(Clone)[0]/Name"), TextOf(Gang + "Panels/Members/Count")));
+        // The fight tab's buttons, for a member too: the player's BD (after the tab's and the AI type's guides), the rank rewards and
+        // the rank (no fights yet), each closed.
+        const string BD = "S7Canvas(Clone)/S7BDSetCanvas(Clone)/", RankView = "S7Canvas(Clone)/S7RankCanvas(Clone)/", RewardView = "S7Canvas(Clone)/S7RankRewardViewCanvas(Clone)/";
+        Start.Tap(Gang + "Tabs/Tab4");
+        Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Btts/BtnSetBD") && !Ui_Guide.isInGuide() || Guide() && false));
+        Start.Tap(Gang + "Panels/Battle/Btts/BtnSetBD");
+        Assert.True(Start.Until(() => TextOf(BD + "Info/Role/Head/Name") == "Hero" && !Ui_Guide.isInGuide() || Guide() && false), TouchScreen.Show());
+        Start.Tap(BD + "BtnClose");
+        Start.Tap(Gang + "Panels/Battle/BtnRewardTip");
+        Assert.True(Start.Until(() => TextOf(RewardView + "List/Item(Clone)[0]/Rewards/Reward(Clone)/Count") == "50"), TouchScreen.Show());
+        Start.Tap(RewardView + "BtnClose");
+        Start.Tap(Gang + "Panels/Battle/Btts/BtnRank");
+        Assert.True(Start.Until(() => TextOf(RankView + "Record")?.Length > 0 && !Shows(RankView + "List/Item(Clone)")), TouchScreen.Show());
+        Start.Tap(RankView + "BtnClose");
+        Assert.True(Start.Until(() => !Shows(BD) && !Shows(RewardView) && !Shows(RankView)), TouchScreen.Show());
 
         Start.Tap(Gang + "Tabs/Tab0");
         Assert.True(Start.Until(() => Shows(Gang + "Panels/Info/BtnExit")));
@@ -294,6 +309,14 @@ public class ArenaTests
         Assert.True(TouchScreen.Type(Entry + "Create/Name", "Bears"));
         Start.Tap(Entry + "Create/BtnCreate");
         Assert.True(Start.Until(() => TextOf(Gang + "Panels/Info/Name") == "Bears" && TextOf(Gang + "Panels/Info/MemberCount") == "1/30"));
+        // The chat tab: a message sent, shown as the player's own and relayed back by the chat server.
+        string relayed = null;
+        Start.Tap(Gang + "Tabs/Tab2");
+        Assert.True(Start.Until(() => Shows(Gang + "Panels/Chat/BtnSend") && Season7.S7ChatDao.IsConnected()));
+        TCPClientManager.Instance.RegistHandler(ResChatMessageMessage.MSGID, m => relayed = ((ResChatMessageMessage)m).getMsgContent());
+        Assert.True(TouchScreen.Type(Gang + "Panels/Chat/Input", "hello"));
+        Start.Tap(Gang + "Panels/Chat/BtnSend");
+        Assert.True(Start.Until(() => TouchScreen.Show().Contains("/Right/Text \"hello\"") && relayed?.Contains("hello") == true), TouchScreen.Show());
         // The gang fight: its master signs the gang up for a match, which waits for another gang.
         Start.Tap(Gang + "Tabs/Tab4");
         Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Btts/BtnMatch") && !Ui_Guide.isInGuide() || Guide() && false));
@@ -342,6 +365,13 @@ public class ArenaTests
         Start.Tap(Chat + "Phizs/Phiz(Clone)"); // picked, then sent by a second tap
         Start.Tap(Chat + "Phizs/Phiz(Clone)");
         Assert.True(Start.Until(() => TouchScreen.Show().Contains("/Right/Phiz")), TouchScreen.Show());
+        // The gang screen's buff tab: the player's score (the win's three stars), a buff bought with two of them, running and kept.
+        const string Buff = Gang + "Panels/Buff/";
+        Start.Tap(Gang + "Tabs/Tab3");
+        Assert.True(Start.Until(() => TextOf(Buff + "Score")?.EndsWith("3") == true && Shows(Buff + "List/Item(Clone)/Normal/BtnActive")), TouchScreen.Show());
+        Start.Tap(Buff + "List/Item(Clone)/Normal/BtnActive");
+        Assert.True(Start.Until(() => TextOf(Buff + "Score")?.EndsWith("1") == true && TextOf(Buff + "List/Item(Clone)/Active/Time")?.Length > 0), TouchScreen.Show());
+        Assert.NotNull(Season7.S7Data.Data.self.GetGangBuff(0));
         // The gang screen's back button returns to the menu it was opened from.
         Start.Tap("S7Canvas(Clone)/BtnBack");
         Assert.True(Start.Until(() => !Shows("S7Canvas(Clone)") && Shows("Ui_Menu(Clone)/Tiles")), TouchScreen.Show());

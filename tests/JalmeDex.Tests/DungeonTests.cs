@@ -57,7 +57,7 @@ public class DungeonTests
 
         // Its boss killed, its award taken, the player is back in the main line; the save holds the shards done, the
         // dungeon's first (free) challenge used, and the award's rune.
-        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()));
+        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()), TouchScreen.Show());
         Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
         Assert.All(Shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
         Assert.False(Game_SaveLoad.hasDungeonFireChallenge("T1"));
@@ -74,7 +74,7 @@ public class DungeonTests
 
         // Its bar counts the waves; the last one's monsters down, its award taken, the player is back in the main line.
         Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find("Ui_Battle(Clone)/LevelInfo/levelInfo_sumo/Wave")?.GetComponent<UnityEngine.UI.Text>().text == "2/2"));
-        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()));
+        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()), TouchScreen.Show());
         Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
         Assert.All(shards, id => Assert.True(Game_SaveLoad.isDungeonShardComplete(id), id));
         Assert.False(Game_SaveLoad.isDungeonShardComplete("T1_mode_normal"));
@@ -91,7 +91,7 @@ public class DungeonTests
 
         // Its four kills made before its time is up (the player never falls), its award taken: back in the main-line
         // level, the dungeon screen open over it, the shards done.
-        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()));
+        Assert.True(BattleTests.PlayUntil(() => Game_Level.rwInst != null && string.IsNullOrEmpty(Game_Level.rwInst.rMode) && !Game_Level.isInLoading()), TouchScreen.Show());
         Assert.Equal("1", Game_Level.rwInst.rData._id);
         Assert.True(Start.Until(() => Start.Shown<Ui_Dungeon>()));
         Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
@@ -131,6 +131,31 @@ public class DungeonTests
         Start.Tap("Ui_EndlessChallenge(Clone)/BtnFreeGo");
         Assert.True(Start.Until(() => At("3") && Check.isInEndlessLevel));
         Assert.Equal(1, Game_SaveLoad.rwEndlessTimes);
+    }
+
+    // The boss of floor 3 drops the card of the group's boss floor into its chest; past the group's last floor (the record at
+    // the boss floor) the endless finish screen goes back to the main line, whose endless button opens the challenge
+    // screen: the boss panel's go takes the card into the boss fight, which the player's own AI wins, its clear saved.
+    [Fact]
+    public void AFloorBossesCardTakesThePlayerFromTheBossPanelIntoTheEndlessBossFightWhoseClearIsSaved()
+    {
+        using var servers = Start.Game();
+        IntoTheEndlessFloors();
+        Assert.True(BattleTests.PlayUntil(() => Shows("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay")));
+        Assert.Equal(1, Game_SaveLoad.getEndlessBossCardNum(5));
+        Assert.Equal(5, Game_SaveLoad.rwEndlessRecordLevel);
+        Start.Tap("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay");
+        Assert.True(BattleTests.PlayUntil(() => At("2") && Shows("Ui_Battle(Clone)/BtnNextEndless")));
+        Start.Tap("Ui_Battle(Clone)/BtnNextEndless");
+        Assert.True(Start.Until(() => Shows("Ui_EndlessChallenge(Clone)/BossNode/Click")));
+        Start.Tap("Ui_EndlessChallenge(Clone)/BossNode");
+        Start.Tap("Ui_EndlessChallenge(Clone)/BossPanel/BtnGo");
+        Assert.True(Start.Until(() => Game_Level.rwInst is Game_Level_FightBoss && At("5")));
+        Assert.Equal(0, Game_SaveLoad.getEndlessBossCardNum(5));
+
+        Assert.True(BattleTests.PlayUntil(() => At("2") && Start.Shown<Ui_EndlessChallenge>()), TouchScreen.Show());
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.Equal(1, Game_SaveLoad.getEndlessBossCompleteTimes(5));
     }
 
     // A player felled by a monster's hits on an endless floor, the revive offer given up, sees the endless death screen;

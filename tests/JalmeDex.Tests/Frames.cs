@@ -19,6 +19,10 @@ public static class Frames
         PlayerPrefs.DeleteAll();
         Time.timeScale = 1; // a fresh engine's, whatever the last run left
         UIEventSystem.EnableInput = true; // a new process's, whatever screen the last test left locking input
+        // A new process's level proxies (a mode sets them while it runs), whatever mode the last test left unfinished.
+        JalmeDex.Game_Level.onFinishEndlessBattleBossProxy = JalmeDex.Game_Level_FightBoss.onBossClearProxy = JalmeDex.Game_Level_FightBoss.bossBattleProxy = null;
+        JalmeDex.Game_Level.afterBossLevelChangeProxy = null;
+        JalmeDex.Game_Level_FightBoss.mapRoomPreProxy = null;
     }
 
     // Runs a coroutine to its end; false when it has not ended within maxFrames.

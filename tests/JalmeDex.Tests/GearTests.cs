@@ -80,6 +80,31 @@ public class GearTests
         Assert.True(Game_ItemEquip_Save.loadStr(bow.toItemData()[1])._isLocked);
     }
 
+    // The equipment screen's props button: the player's properties, computed from what is worn; the armour taken off,
+    // the view opened again shows the lower defence.
+    [Fact]
+    public void ThePropsViewShowsThePlayersPropertiesRecomputedWhenArmourIsTakenOff()
+    {
+        using var servers = Start.Game();
+        OpenBackpack();
+        string Defence()
+        {
+            Start.Tap("Ui_EquipChange(Clone)/BtnProps");
+            TouchScreen.Wait(2);
+            string row = TouchScreen.Show().Split('\n').First(l => l.EndsWith("/name \"Defence\"")).Replace("/name \"Defence\"", "/val \"");
+            string val = TouchScreen.Show().Split('\n').First(l => l.StartsWith(row)).Substring(row.Length).TrimEnd('"');
+            Start.Tap("Ui_PlayerProps(Clone)/BtnClose");
+            TouchScreen.Wait(2);
+            return val;
+        }
+        string worn = Defence();
+        Assert.Equal($"{Prop(eRolePropType.defP):0}", worn);
+        Drag(Slots + "2", PackSlot);
+        string off = Defence();
+        Assert.Equal($"{Prop(eRolePropType.defP):0}", off);
+        Assert.NotEqual(worn, off);
+    }
+
     // With the forge unlocked, the top bar's forge tab over the backpack: the bow as the base and the armour as its material; without gold the upgrade is refused by
     // the code's message and nothing is taken, with gold its cost and the armour are taken and the bow gains exp.
     // The base and its material dragged into the forge: without gold the smelt is refused by the code's message and
@@ -357,5 +382,54 @@ public class GearTests
         Assert.True(Start.Until(() => Season.SeasonDataOp.getItemNum("potion_buff_atk") == 1));
         Assert.Equal("formula_potion_buff_atk", Season.SeasonDataOp.getS1Data("pot1_Formula", ""));
         Assert.NotNull(TouchScreen.Find(Book + "Page2L/Page/Formula/Item(Clone)"));
+    }
+
+    // The book's pharmacy spread: turned to, the pharmacy opens (its put tip shown once the page has settled); turned
+    // back from, it closes (its tip hidden).
+    [Fact]
+    public void ThePharmacyOpensWithItsPageAndClosesWhenThePageIsTurnedBack()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.isSkipGuide = true;
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockAgentiaOnClear - 1;
+        MenuTile(eMenuFunctionType.magicBook);
+        Assert.True(Start.Until(() => TouchScreen.Find("Ui_MagicBook(Clone)/BtnNext") != null));
+        NextPage();
+        NextPage();
+        var tip = TouchScreen.Find(Book + "Page3R/Page/PutTip").GetComponent<UnityEngine.CanvasGroup>();
+        Assert.True(Start.Until(() => tip.alpha == 1));
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_MagicBook(Clone)/BtnPre") && Season1.MagicBookUI.Instance.isPageFliping()));
+        Assert.True(Start.Until(() => tip.alpha == 0));
+    }
+
+    // A rune (as drops give it) dragged from the backpack's rune group into the worn bow's first rune slot on the bow's
+    // description: the bow's attack skill takes it, and the bow keeps it in the save.
+    [Fact]
+    public void ARuneDraggedIntoTheBowsRuneSlotIsKeptInTheSave()
+    {
+        using var servers = Start.Game();
+        OpenBackpack(0, "_guide_rune");
+        Game_SaveLoad.addItem(Game_ItemRune.genNewRune("rune_power", 1));
+        string rune = Game_SaveLoad.getGroupItems(ItemGroup.Rune).Single();
+        Start.Tap(Slots + "1");
+        Start.Tap("Ui_Backpack(Clone)/Groups/Tabs/Rune");
+        TouchScreen.Wait(5);
+        Drag(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Backpack_Slot>().First(s => s._userData as string == rune).transform), "Ui_Desc_ItemEquip(Clone)/Main/View/Content/Runes/Slot0");
+        Assert.Empty(Game_SaveLoad.getGroupItems(ItemGroup.Rune));
+        Assert.StartsWith("rune_power", Game_ItemEquip_Save.loadStr((Game_SaveLoad.rEquips[1] as string).toItemData()[1])._rune[0]);
+    }
+
+    // The armour taken off into the backpack, tapped: its description shows it, and its lock button locks it in the save.
+    [Fact]
+    public void TheArmoursDescriptionFromTheBackpackLocksIt()
+    {
+        using var servers = Start.Game();
+        OpenBackpack();
+        Drag(Slots + "2", PackSlot);
+        Start.Tap(PackSlot);
+        Assert.Contains("Ui_Desc_ItemEquip(Clone)/Top/Name \"parry\"", TouchScreen.Show());
+        Start.Tap("Ui_Desc_ItemEquip(Clone)/Top/BtnLock");
+        Assert.True(Game_ItemEquip_Save.loadStr(Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single().toItemData()[1])._isLocked);
     }
 }

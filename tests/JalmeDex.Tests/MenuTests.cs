@@ -162,7 +162,7 @@ public class MenuTests
     public void AGiftCodeRewardsOnceAndIsRefusedTheSecondTime()
     {
         using var servers = Start.Game();
-        Assert.True(Start.Until(Start.InBattle));
+        Assert.True(Start.Until(() => Start.InBattle() && Game_Level.rwInst != null && !Game_Level.isInLoading()));
         int gold = Game_SaveLoad.rwGold;
         void Redeem(string code)
         {
@@ -177,6 +177,7 @@ public class MenuTests
         Assert.Contains("Ui_GiftBox(Clone)/Frame/Res/Slot(Clone)/Name \"100\"", TouchScreen.Show());
         Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
         Start.Tap("Ui_GiftBox(Clone)/Frame/BtnOk");
+        Assert.NotNull(GameObject.Find("fx_lightGiftItem(Clone)")); // the gift's light over the player
         Assert.True(Start.Until(() => !Start.Shown<Ui_Menu>()));
 
         Redeem("WELCOME100");

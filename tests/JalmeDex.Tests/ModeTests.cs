@@ -317,3 +317,35 @@ public class ShimmerTests
         Assert.Equal(stopped, forever);
     }
 }
+
+public class LevelInfoTests
+{
+    const string Info = "Ui_LevelInfo(Clone)/";
+
+    static bool At(string id) => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == id && !Game_Level.isInLoading();
+
+    // On level 2 (level 1 cleared by the player's own AI) the HUD's level bar opens the level info at level 2; its strip
+    // dragged one level to the right picks level 1, whose monster rows it fills anew, and its OK takes the player there.
+    [Fact]
+    public void TheLevelInfosStripDraggedToTheLevelBeforePicksItListsItsMonstersAndItsOkGoesThere()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        Assert.True(BattleTests.PlayUntil(() => At("2")));
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/LevelInfo/levelInfo_base") && Start.Shown<Ui_LevelInfo>()));
+        var row = TouchScreen.Find(Info + "Rect/Frame/CellLevel(Clone)[0]");
+        Assert.NotNull(row);
+        Assert.True(Start.Until(() => TouchScreen.Find(Info + "BtnOk") == null));
+
+        // Let go past half a level's width, the strip settles on level 1.
+        Assert.True(TouchScreen.Drag(Info + "Levels", 130, 0, 10));
+        var strip = TouchScreen.Find(Info + "Levels/Contents").GetComponent<RectTransform>();
+        Assert.True(Start.Until(() => strip.anchoredPosition == Vector2.zero && TouchScreen.Find(Info + "BtnOk") != null));
+        Assert.True(row == null);
+        Assert.NotNull(TouchScreen.Find(Info + "Rect/Frame/CellLevel(Clone)[0]"));
+        Start.Tap(Info + "BtnOk");
+        Assert.True(Start.Until(() => At("1") && !Start.Shown<Ui_LevelInfo>()));
+        Assert.Equal(0, Game_SaveLoad.rwPlayLevel);
+    }
+}

@@ -1,6 +1,7 @@
 // The season modes from the start as the player takes them: the season competition (SCompet), entered from the season
-// view's race tab, its rogue-like floor played in battle and its progress saved; the trial (SCTrial) from the same tab;
-// season 6's mine from the game-mode screen; season 3's bosses from the game-mode screen, one fought and its ticket saved.
+// view's race tab, its rogue-like floor played in battle and its progress saved; the trial (SCTrial) from the same tab,
+// its first floor played and saved, a try ended by a death with its result saved; season 6's mine from the game-mode
+// screen; season 3's bosses from the game-mode screen, one fought and its ticket saved.
 using System.Linq;
 using JalmeDex;
 using SCompet;
@@ -78,10 +79,9 @@ public class SeasonModeTests
         Assert.Equal(granted, saved.cpNum2);
     }
 
-    [Fact]
-    public void TheTrialIsEnteredFromTheRaceTabAndItsPaidFirstFloorIsSaved()
+    // The trial's first try, paid from the race tab while the competition runs in Trial, entered and its monsters come.
+    static void IntoTheTrial(StartServers servers)
     {
-        using var servers = Start.Game();
         servers.Game.CompetMode = "Trial";
         OpenSeasonViewUnlocked();
         foreach (var guide in new[] { SCTrial.SCTrialEnterGuide.GUIDE_KEY, "scTrial_pass", "scTrial_shield" }) SCData.Data.setGuideComplete(guide);
@@ -91,10 +91,56 @@ public class SeasonModeTests
         Assert.Contains("SCTrialEnterCanvas(Clone)/BtnBattle/Gold \"500\"", TouchScreen.Show());
         Start.Tap("SCTrialEnterCanvas(Clone)/BtnBattle");
         Assert.True(Start.Until(() => Game_Level.rwInst is SCTrial.Game_Level_SC_Trial && !Game_Level.isInLoading() && GameRolesManager.rTeam_1_Count > 0));
+    }
+
+    [Fact]
+    public void TheTrialIsEnteredFromTheRaceTabAndItsPaidFirstFloorIsPlayedAndSaved()
+    {
+        using var servers = Start.Game();
+        IntoTheTrial(servers);
         Assert.Contains("SCTrialBattleUI(Clone)/Bar/Floor \"1\"", TouchScreen.Show());
+
+        // The floor's monsters felled by the player's hits: the floor is finished and saved, and the next one entered.
+        Assert.True(Start.Until(() =>
+        {
+            foreach (var m in GameRolesManager.rTeam_1.Where(m => m != null && m.rIsAlive).ToList())
+                Game_Event.onHit(Player, m, Player.rBaseSkill, 100000f, Vector3.zero, null);
+            return SCTrial.SCTrialBHandler.nowFloor == 2;
+        }));
+        Assert.Contains("SCTrialBattleUI(Clone)/Bar/Floor \"2\"", TouchScreen.Show());
         Game_SaveLoad.loadLocal();
         Assert.Equal(1, Game_SaveLoad.rwDayTrialTimes);
-        Assert.Equal(1, (int)SCData.Data.trialData.floor);
+        Assert.Equal(2, (int)SCData.Data.trialData.floor);
+        Assert.Equal(2, SCData.Data.trialData.maxFloorRecord);
+    }
+
+    // A player felled by a monster's hits in the trial gives up the revive: the result's chest is opened, its floor's
+    // rewards listed, and its button takes the player back to the main line with the race tab open; the try is cleared and
+    // the rewards kept in the save.
+    [Fact]
+    public void APlayerFelledInTheTrialSeesItsResultWhoseRewardsAreSavedAndWhoseButtonGoesBack()
+    {
+        using var servers = Start.Game();
+        IntoTheTrial(servers);
+        var player = Player;
+        var monster = GameRolesManager.rTeam_1.First(m => m != null && m.rIsAlive && m.rBaseSkill != null);
+        Assert.True(Start.Until(() =>
+        {
+            if (player.rIsAlive) Game_Event.onHit(monster, player, monster.rBaseSkill, 100f, Vector3.zero, null);
+            return !player.rIsAlive;
+        }));
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Revive(Clone)/View/BtnGiveUp")));
+        Assert.True(Start.Until(() => TouchScreen.Tap("SCTrialResultCanvas(Clone)/BtnOk")));
+        Assert.True(Start.Until(() => TouchScreen.Find("SCTrialResultCanvas(Clone)/List/BtnOk") != null));
+        Assert.Contains("SCTrialResultCanvas(Clone)/List/Content/Item(Clone)[1]/Other/Count \"Lv.1\"", TouchScreen.Show());
+        Start.Tap("SCTrialResultCanvas(Clone)/List/BtnOk");
+        Assert.True(Start.Until(() => TouchScreen.Find("SCTrialEnterCanvas(Clone)/BtnBattle") != null && !(Game_Level.rwInst is SCTrial.Game_Level_SC_Trial)));
+        Assert.Null(TouchScreen.Find("SCTrialResultCanvas(Clone)"));
+
+        Game_SaveLoad.loadLocal();
+        Assert.Equal(0, (int)SCData.Data.trialData.floor);
+        Assert.Equal(1, Game_SaveLoad.getItemNumInAnyGroup("equip_smelt_legendEssence"));
+        Assert.Single(Game_SaveLoad.getGroupItems(ItemGroup.Rune));
     }
 
     [Fact]

@@ -98,7 +98,8 @@ public class SeasonPlayTests
     // Season 2 from the top bar's ghost tab, unlocked after level 1: its first-open guide adds two ghosts and is
     // tapped through (its messages, then its highlighted spots: the tab, the first free ghost, its info, its appoint
     // button, the group's count, its add button, the affairs department, its needs, its OK), so that ghost leads a
-    // new group with a new department, whose place the other ghost is dragged into, kept in the season's own save.
+    // new group with a new department, whose place the other ghost is dragged into, kept in the season's own save; the
+    // guide then goes on to its end and the department's info opens from its item.
     [Fact]
     public void TheGhostTabsGuideMakesAGroupWithADepartmentKeptInTheSeasonsSave()
     {
@@ -120,6 +121,18 @@ public class SeasonPlayTests
         Assert.Single(dept.members);
         Assert.Empty(saved.freeMembers);
         Assert.Equal(90, (int)saved.money);
+        // The guide's drag step on its own op area, then the department's info (its level bar), the money, the dispute.
+        Assert.True(TouchScreen.Drag("Ui_Guide(Clone)/Block/OpArea", 0, 300, 10));
+        for (int i = 12; i <= 15; i++)
+        {
+            Assert.True(Start.Until(() => !Game_GlbFunc.isScreenLocked() && TouchScreen.Show().Contains("\"ui_guide_msg_ghost_" + i + "\"")), "ghost_" + i);
+            TouchScreen.Tap(TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null ? "Ui_Guide(Clone)/Block/Light" : "Ui_Guide(Clone)");
+        }
+        Assert.True(Start.Until(() => Game_SaveLoad.isGuideComplete("_hint_unlockGhost", false)));
+        Start.Tap("CommonDeptInfoCanvas(Clone)/BtnClose");
+        Assert.Null(TouchScreen.Find("CommonDeptInfoCanvas(Clone)/Active"));
+        Start.Tap(Group + "Depts/Dept(Clone)");
+        Assert.Contains("CommonDeptInfoCanvas(Clone)/Active/ExpBar/Lv \"LV1\"", TouchScreen.Show());
     }
 
     // The season view's hunting tab with the season open: its first guide leads to the open hunting ground's entry, whose
@@ -242,6 +255,57 @@ public class SeasonPlayTests
         finally
         {
             Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
+
+    // A player with a floor record of 200 picks the space room mode on the endless challenge screen (from the last
+    // main-line level's endless button), paid for in gold, with the screen's auto entry on, and goes on its floor, whose
+    // room holds season 3's door: auto path leads the player along its footprints through the door into the void's rooms,
+    // which the player's AI crosses and clears; its tickets are kept in the season's save and the player is back on the floor.
+    [Fact]
+    public void ASpaceRoomDoorOnAnEndlessFloorLeadsIntoSeason3sVoidAndBackWithItsTicketsSaved()
+    {
+        // Season 3's map listener is made once a process; a test's fresh engine destroys it, so its first-use switch goes
+        // back to a new process's (else the start makes none).
+        typeof(S3MapGenListener).GetField("_inited", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        using var servers = Start.Game();
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        Game_SaveLoad.isSkipGuide = true;
+        bool At(string id) => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == id && !Game_Level.isInLoading();
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")));
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnQuitEndless") && TouchScreen.Find("Ui_MsgBox(Clone)/BtnOk") != null));
+        Start.Tap("Ui_MsgBox(Clone)/BtnOk");
+        Assert.True(BattleTests.PlayUntil(() => At("2") && TouchScreen.Find("Ui_Battle(Clone)/BtnNextEndless") != null));
+        // The season open (from the first level here), as its floor record is kept only then.
+        int unlockOn = Vals.Inst._exVals._unlockSeasonOnClear;
+        Vals_Season.Inst._isSeasonLock = false;
+        Vals.Inst._exVals._unlockSeasonOnClear = 0;
+        try
+        {
+            Game_SaveLoad.rwEndlessRecordLevel = 200;
+            Start.Tap("Ui_Battle(Clone)/BtnNextEndless");
+            const string Screen = "Ui_EndlessChallenge(Clone)/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(Screen + "Events/BtnAdd")));
+            Start.Tap(Screen + "EventPanel/List/Item(Clone)[2]/BtnAdd");
+            Start.Tap(Screen + "EventPanel/BtnClose");
+            Start.Tap(Screen + "AutoEnterSpaceRoom");
+            Assert.Equal(new[] { EndlessEventMod.SpaceRoom }, Game_SaveLoad.rwEndlessEventModes);
+            Start.Tap(Screen + "BtnFreeGo");
+            Start.Tap(Screen + "MsgBox/BtnOk");
+            Assert.True(Start.Until(() => Check.isInEndlessLevel && !Game_Level.isInLoading()));
+            string floor = Game_Level.rwInst.rData._id;
+            int tickets = (int)Season3Data.Data.ticket;
+
+            // The door's footprints walked by auto entry (which skips the entry prompt) into the void, and back.
+            Assert.True(BattleTests.PlayUntil(() => S3SpaceManager.IsInRunning));
+            Assert.True(BattleTests.PlayUntil(() => !S3SpaceManager.IsInRunning && At(floor)));
+            Assert.True((int)Season3Dao.LoadData().ticket > tickets);
+        }
+        finally
+        {
+            Vals_Season.Inst._isSeasonLock = true;
+            Vals.Inst._exVals._unlockSeasonOnClear = unlockOn;
         }
     }
 }

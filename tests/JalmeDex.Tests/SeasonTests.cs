@@ -195,6 +195,39 @@ public class SeasonTwoTests
         Assert.Equal(0, count);
         Assert.Equal(60f, left);
     }
+
+    // The perk points (as leaving the equipment view counts them) with a group of the company holding a department:
+    // the talent department's listener looks for its own design among the season's departments.
+    [Fact]
+    public void PerkPointsAreCountedWithADepartmentInTheCompany()
+    {
+        SeasonRun.Start();
+        Season2.Season2Data.instance.ReLoad();
+        Season2.Season2Dao.OnLogin();
+        Season2.TalentDeptEffectListener.Init();
+        Season2.FreeListDao.AddNewMember(new Season2.CavalierEntity());
+        Season2.GroupDao.CreateByFreeMember(0);
+        Season2.GroupDao.AddDept(0, "dept_system_affairs");
+        Assert.Equal(Game_SaveLoad.rwRoleLv + Game_SaveLoad.rwExPerkPoint, (int)Game_SaveLoad.rTotolNormalPerkPoint);
+    }
+
+    // The level merchant's stock and a potion's strength (as the battle's skill bar computes it) with a group of the
+    // company holding a department: the transaction and potion departments' listeners look for their own designs.
+    [Fact]
+    public void ShopStockAndPotionStrengthAreComputedWithADepartmentInTheCompany()
+    {
+        SeasonRun.Start();
+        Season2.Season2Data.instance.ReLoad();
+        Season2.Season2Dao.OnLogin();
+        Season2.TransactionDeptEffectListener.Init();
+        Season2.PotionEffectListener.Init();
+        Season2.FreeListDao.AddNewMember(new Season2.CavalierEntity());
+        Season2.GroupDao.CreateByFreeMember(0);
+        Season2.GroupDao.AddDept(0, "dept_system_affairs");
+        Vals.Inst.randShopSales(0);
+        Assert.NotEmpty(Game_SaveLoad.rShopSales);
+        Assert.Equal(1f, Season1.ItemProto.CalBuffEffectMul("potion"));
+    }
 }
 
 public class SeasonThreeTests

@@ -42,6 +42,15 @@ public class ShopTests
     }
 
     [Fact]
+    public void TheSeasonCardTabIsHiddenWithoutAnOldSeasonsPass()
+    {
+        using var servers = Start.Game();
+        OpenShop();
+        Assert.Null(TouchScreen.Find(Shop + "Tabs/Card"));
+        Assert.NotNull(TouchScreen.Find(Shop + "Tabs/Skin"));
+    }
+
+    [Fact]
     public void ASkinOnSaleIsRefusedWithoutGoldAndBoughtWithItIntoTheSave()
     {
         using var servers = Start.Game();
@@ -96,6 +105,7 @@ public class ShopTests
         const string Get = "Ui_Task(Clone)/Tasks/TaskItem(Clone)[0]/BtnGet";
         Start.Tap(Get);
         Assert.Equal(1, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
+        Assert.Null(TouchScreen.Find("Ui_Task(Clone)/Tasks/TaskItem(Clone)[1]/BtnGet")); // the claimed task, listed last, takes no claim
         TouchScreen.Wait(60);
         Start.Tap(Get);
         Assert.Equal(1, Game_SaveLoad.getItemNumInAnyGroup("mat_iron"));
