@@ -16,7 +16,7 @@ public static class Launcher
     // values the scene gives their fields: the root component, and the objects the code finds and never makes.
     // main: the state players start in (GameState_Title is a test screen that no path reaches), and the camera's chase states (normal, a boss's entrance and fight).
     const string MainFields = "{\"_startGameState\":{\"asset\":\"Assets/Game/AssetsBundle/GameResource/GameState_Battle.prefab\"}}";
-    const string CamMgrFields = "{\"_defCamState\":[{\"_tag\":\"normal\",\"_chaseDis\":20},{\"_tag\":\"boss\",\"_chaseDis\":20},{\"_tag\":\"high\",\"_chaseDis\":20}]}";
+    const string CamMgrFields = "{\"_defCamState\":[{\"_tag\":\"normal\",\"_chaseDis\":20},{\"_tag\":\"boss\",\"_chaseDis\":20},{\"_tag\":\"high\",\"_chaseDis\":20},{\"_tag\":\"s4_uiMap\",\"_chaseDis\":20,\"_chaseEuler\":{\"x\":50,\"y\":45}}]}";
     // The world-space canvas that floating texts (damage, misses, hints) are laid on: its image and text layers are itself.
     const string Ui3dWorldFields = "{\"_rect_imgs\":{\"ref\":\"\"},\"_rect_texts\":{\"ref\":\"\"}}";
     // The points that drops fly to (gold, items, shards, loot time, activities): all at itself.

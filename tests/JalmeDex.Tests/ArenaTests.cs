@@ -215,6 +215,56 @@ public class ArenaTests
     }
 
 
+    // The leader on the club's territory map, a neighbour of an event point taken (as a won battle's progress does):
+    // the event point tapped through the map's event layer opens its info, its choice shows its reward, and OK keeps
+    // it: the season money paid, the point done for this player, both in the season's save.
+    [Fact]
+    public void AnEventPointOnTheTerritoryMapIsTappedItsChoiceMadeAndItsRewardKept()
+    {
+        typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        using var servers = Start.Game();
+        Start.PastGuide();
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0;
+        try
+        {
+            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
+            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
+            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
+            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
+            Start.Tap(Create + "Create/BtnSure");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
+            var data = Season4.Season4Data.Data;
+            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
+                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+
+            var point = data.global.mapData.areas[0].points.First(p => p.eventIndex >= 0);
+            int gp = Season4.MapData.GetGlobalPosIndex(point.index, 0), money = data.self.money;
+            data.self.points[Season4.MapData.GetGlobalPosIndex(point.neighbors[0], 0).ToString()] = 100;
+            data.RefreshPointsStatus();
+            Season4.MapRenderer.instance.Refresh();
+            var node = Season4.MapRenderer.instance.GetNode(gp);
+            Season4.MapCanvas.instance.scrollController.MoveToPos(node.transform.position); // the map over it, as after a battle nearby
+            TouchScreen.Wait(60);
+            Assert.True(TouchScreen.Run("tap Season4Canvas(Clone)/MapCanvas(Clone)/UI/Events at " + TouchScreen.PathOf(node.transform)));
+            Assert.Equal("Help him push it out", TouchScreen.Find("EventPointInfoCanvas(Clone)/Btts/A/Active/Text")?.GetComponent<UnityEngine.UI.Text>().text);
+            Start.Tap("EventPointInfoCanvas(Clone)/Btts/A");
+            Assert.True(Start.Until(() => TouchScreen.Find("EventRewardCanvas(Clone)/Rewards/Item(Clone)/Count")?.GetComponent<UnityEngine.UI.Text>().text == "10"));
+            Start.Tap("EventRewardCanvas(Clone)/BtnOk");
+            Assert.True(Start.Until(() => TouchScreen.Find("EventRewardCanvas(Clone)") == null));
+            Assert.Equal(money + 10, (int)data.self.money);
+            var kept = Season4.Season4Dao.LoadSelfData();
+            Assert.Equal(money + 10, (int)kept.money);
+            Assert.True(kept.HasTriggerEventPoint(gp));
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
+
     static void TapMsgBoxOk()
     {
         Assert.True(Start.Until(() => Start.Shown<Ui_MsgBox>()));

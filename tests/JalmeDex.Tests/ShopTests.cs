@@ -484,4 +484,54 @@ public class ShopTests
         Assert.True(new RewardedAdSaveData { _lastTime = now - System.TimeSpan.TicksPerSecond * 60 }.isCooledDown(60));
         Assert.True(new RewardedAdSaveData { _lastTime = now }.isCooledDown(0));
     }
+
+    // Season 4's shop, from its button on a club leader's territory map (season 4 open from the first level here): the
+    // common item bought for the season's money, the random item refused while the money falls short.
+    [Fact]
+    public void TheTerritoryMapsShopSellsItsGoodsForSeason4MoneyAndRefusesWhatItCannotPay()
+    {
+        typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        using var servers = Start.Game();
+        Start.PastGuide();
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0;
+        try
+        {
+            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
+            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
+            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/", S4Shop = "Season4Canvas(Clone)/S4ShopCanvas(Clone)/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
+            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
+            Start.Tap(Create + "Create/BtnSure");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
+            var data = Season4.Season4Data.Data;
+            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
+                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+
+            data.self.money = 15;
+            int gold = Game_SaveLoad.rwGold, gem = Game_SaveLoad.rwGem;
+            Start.Tap("Season4Canvas(Clone)/MapCanvas(Clone)/UI/BtnShop");
+            UnityStandIn.Player.RunFrames(2); // the player's taps are frames apart: the listed items wake
+            Assert.Contains(S4Shop + "ComPanel/Content/Item(Clone)/CanBuy/Cost \"10\"", TouchScreen.Show());
+            Start.Tap(S4Shop + "ComPanel/Content/Item(Clone)");
+            Start.Tap(S4Shop + "Buy/Enough");
+            Assert.Equal(5, (int)data.self.money);
+            Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
+            Assert.NotNull(TouchScreen.Find(S4Shop + "ComPanel/Content/Item(Clone)/NoBuy"));
+
+            Start.Tap(S4Shop + "Tabs/Rand");
+            UnityStandIn.Player.RunFrames(2);
+            Assert.Contains(S4Shop + "RandPanel/Content/Item(Clone)/CanBuy/Cost \"20\"", TouchScreen.Show());
+            Start.Tap(S4Shop + "RandPanel/Content/Item(Clone)");
+            Assert.Null(TouchScreen.Find(S4Shop + "Buy/Enough"));
+            Start.Tap(S4Shop + "Buy/NotEnough");
+            Assert.Equal(5, (int)data.self.money);
+            Assert.Equal(gem, Game_SaveLoad.rwGem);
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
 }

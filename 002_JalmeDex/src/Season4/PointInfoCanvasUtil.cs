@@ -38,11 +38,11 @@ namespace Season4
         public static void Show(MapAreaRenderer areaRender, int posIndex)
         {
             MapPointData pData = areaRender.areaData.points[posIndex];
-            // Only event points that are not finished open the event canvas; every other point
-            // uses the common canvas.
+            // Only event points that this player has not finished open the event canvas; every
+            // other point uses the common canvas.
             if(pData.eventIndex >= 0)
             {
-                if (pData.status != MapPointStatus.Occupied)
+                if (!Season4Data.Data.self.HasTriggerEventPoint(MapData.GetGlobalPosIndex(posIndex, areaRender.index)))
                 {
                     ComPointInfoCanvas.HideIfNotNull();
                     EventPointInfoCanvas.instance.Show(areaRender, posIndex);

@@ -31,9 +31,9 @@ namespace Season4
             countTxt.text = domain.amount.ToString();
             switch (domain.type)
             {
-                // The Item case shows the gold icon and the money name, not an item sprite. Every
-                // type without its own case falls to default and reads an item prefab.
-                case S4EventRewardType.Item:
+                // The season money shows the gold icon and the money name. Every type without its
+                // own case (an item) falls to default and reads an item prefab.
+                case S4EventRewardType.Point:
                     {
                         itemIcon.gameObject.SetActive(value: false);
                         goldIcon.SetActive(value: true);
