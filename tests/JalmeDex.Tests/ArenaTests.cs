@@ -221,24 +221,13 @@ public class ArenaTests
     [Fact]
     public void AnEventPointOnTheTerritoryMapIsTappedItsChoiceMadeAndItsRewardKept()
     {
-        typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         using var servers = Start.Game();
         Start.PastGuide();
         int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
         Vals.Inst._exVals._unlockS4OnClear = 0;
         try
         {
-            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
-            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
-            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
-            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/";
-            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
-            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
-            Start.Tap(Create + "Create/BtnSure");
-            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
-            var data = Season4.Season4Data.Data;
-            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
-                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+            var data = SeasonPlayTests.OntoTheTerritoryMapAsLeader();
 
             var point = data.global.mapData.areas[0].points.First(p => p.eventIndex >= 0);
             int gp = Season4.MapData.GetGlobalPosIndex(point.index, 0), money = data.self.money;

@@ -107,7 +107,7 @@ public class DungeonTests
         Start.PastGuide();
         BattleTests.AutoPathOn();
         Game_SaveLoad.isSkipGuide = true;
-        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")));
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")), TouchScreen.Show());
         Assert.True(Check.isInEndlessLevel);
     }
 

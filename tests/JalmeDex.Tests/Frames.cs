@@ -23,6 +23,9 @@ public static class Frames
         JalmeDex.Game_Level.onFinishEndlessBattleBossProxy = JalmeDex.Game_Level_FightBoss.onBossClearProxy = JalmeDex.Game_Level_FightBoss.bossBattleProxy = null;
         JalmeDex.Game_Level.afterBossLevelChangeProxy = null;
         JalmeDex.Game_Level_FightBoss.mapRoomPreProxy = null;
+        // Season 4's data holder lives as long as the process; its first-use switch back to a new process's (else the
+        // next holder loses what the start filled in).
+        typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
     // Runs a coroutine to its end; false when it has not ended within maxFrames.

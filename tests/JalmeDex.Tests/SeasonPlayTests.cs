@@ -211,30 +211,36 @@ public class SeasonPlayTests
         Assert.Contains(Row + "Score \"1\"", TouchScreen.Show());
     }
 
+    // From the HUD's game-mode screen (season 4 open), a club made and its territory map begun by its leader: the game
+    // builds it, the server keeps it, the map opens with its guides, tapped through its time-and-stamina guide (or only
+    // shown).
+    public static Season4.Season4Entity OntoTheTerritoryMapAsLeader(bool pastItsFirstGuides = true)
+    {
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
+        const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
+        Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
+        Start.Tap(Create + "Create/BtnSure");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
+        var data = Season4.Season4Data.Data;
+        Assert.True(Start.Until(() => !pastItsFirstGuides ? TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null : data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
+            TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+        return data;
+    }
+
     [Fact]
     public void AClubsTerritoryMapIsEnteredFromItsCanvasAndAPointOnItMarkedOnTheServer()
     {
-        // Season 4's data holder lives as long as the game's process; a test's fresh engine destroys it, so its
-        // first-use switch goes back to a new process's (else the next holder loses what the start filled in).
-        typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         using var servers = Start.Game();
         Start.PastGuide();
         int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
         Vals.Inst._exVals._unlockS4OnClear = 0; // season 4 opens from the first level here (200 by default)
         try
         {
-            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
-            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
-            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
-            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/", Map = "Season4Canvas(Clone)/MapCanvas(Clone)/";
-            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
-            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
-            Start.Tap(Create + "Create/BtnSure");
-            // The leader begins the club's map: the game builds it, the server keeps it, the map opens with its guides.
-            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
-            var data = Season4.Season4Data.Data;
-            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
-                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+            const string Map = "Season4Canvas(Clone)/MapCanvas(Clone)/";
+            var data = SeasonPlayTests.OntoTheTerritoryMapAsLeader();
 
             // In mark mode, a finger on the map's event layer over the start point, as the host takes `tap <layer> at <point>`:
             // the layer hands it to the point that the camera's physics raycaster finds under the finger; the mark is sent and

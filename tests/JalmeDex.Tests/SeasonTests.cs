@@ -422,6 +422,61 @@ public class SeasonFourTests
         }
         Assert.Null(cfg.GetBossDataLevel(3, Season4.MapPointType.Village));
     }
+
+    // A leader on the club's territory map after a fight on it (battles on the map are not written: the save is set
+    // as after one while the map's first guide shows) is led by the task, affix and mark guides by taps: the task guide opens the area task view
+    // from the map's task button, listing the area's tasks with their progress and gold rewards, and ends when the view
+    // is closed; the mark guide turns mark mode on and ends once a point is picked through the map's event layer.
+    [Fact]
+    public void BackOnTheTerritoryMapAfterAFightTheTaskAffixAndMarkGuidesAreTappedToTheirEnd()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0;
+        try
+        {
+            const string Map = "Season4Canvas(Clone)/MapCanvas(Clone)/", Tasks = "AreaTaskCanvas(Clone)/";
+            bool Light() => TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light");
+            // The map is up with its first guide; the save is set as after a fight on its start point.
+            var data = SeasonPlayTests.OntoTheTerritoryMapAsLeader(false);
+            var area = data.global.mapData.areas[0];
+            int start = Season4.MapData.GetGlobalPosIndex(area.startP, 0);
+            data.self.SetProgress(start, 10f);
+            data.self.setGuideComplete(Season4.MapBattleGuide.GUIDE_KEY);
+            bool Says(string word) => TouchScreen.Show().Contains(word);
+            void Past(string word) => Assert.True(Start.Until(() => Says(word) && Light()), word);
+            string Text(string path) => TouchScreen.Find(path)?.GetComponent<UnityEngine.UI.Text>().text;
+            Assert.True(Start.Until(() => Says(Season4.MapAreaTaskGuide.word1) || Light() && false));
+            Past(Season4.MapAreaTaskGuide.word1);
+            // The guide opens the task view from the map's button: area 0's tasks, their progress and gold rewards.
+            Assert.True(Start.Until(() => Says(Season4.MapAreaTaskGuide.word2)));
+            Assert.Equal("0/10", Text(Tasks + "Content/Item(Clone)[0]/Count"));
+            Assert.Equal("5", Text(Tasks + "Content/Item(Clone)[0]/Rewards/Reward(Clone)/Count"));
+            Assert.Equal("0/1", Text(Tasks + "Content/Item(Clone)[1]/Count"));
+            Past(Season4.MapAreaTaskGuide.word2);
+            Start.Tap(Tasks + "Tabs/Area1");
+            Assert.True(Start.Until(() => TouchScreen.Find(Tasks + "Content/Item(Clone)[1]") == null && Text(Tasks + "Content/Item(Clone)/Count") == "0/1"));
+            Start.Tap(Tasks + "BtnClose");
+            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapAreaTaskGuide.GUIDE_KEY)));
+            Past(Season4.MapAffixGuide.word1);
+            Past(Season4.MapAffixGuide.word2);
+            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapAffixGuide.GUIDE_KEY)));
+            foreach (var word in new[] { Season4.MapMarkGuid.word1, Season4.MapMarkGuid.word2, Season4.MapMarkGuid.word3, Season4.MapMarkGuid.word4 }) Past(word);
+            // The mark guide has turned mark mode on; a point picked through the map's event layer ends it.
+            var node = Season4.MapRenderer.instance.GetNode(start);
+            Assert.True(TouchScreen.Run("tap " + Map + "UI/Events at " + TouchScreen.PathOf(node.transform)));
+            Past(Season4.MapMarkGuid.word5);
+            Assert.True(Start.Until(() => TouchScreen.Find("Ui_Guide(Clone)/Block/Light") == null));
+            // The map's task button opens the view again.
+            Start.Tap(Map + "UI/BtnTask");
+            Assert.True(Start.Until(() => Text(Tasks + "Content/Item(Clone)[0]/Count") == "0/10"));
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
 }
 
 public class SeasonSixTests

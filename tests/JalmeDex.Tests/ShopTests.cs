@@ -490,24 +490,14 @@ public class ShopTests
     [Fact]
     public void TheTerritoryMapsShopSellsItsGoodsForSeason4MoneyAndRefusesWhatItCannotPay()
     {
-        typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         using var servers = Start.Game();
         Start.PastGuide();
         int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
         Vals.Inst._exVals._unlockS4OnClear = 0;
         try
         {
-            Start.Tap("Ui_Battle(Clone)/BtnGameMode");
-            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
-            Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
-            const string Create = "Season4Canvas(Clone)/ClubCreateCanvas(Clone)/", S4Shop = "Season4Canvas(Clone)/S4ShopCanvas(Clone)/";
-            Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
-            Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
-            Start.Tap(Create + "Create/BtnSure");
-            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
-            var data = Season4.Season4Data.Data;
-            Assert.True(Start.Until(() => data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
-                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+            const string S4Shop = "Season4Canvas(Clone)/S4ShopCanvas(Clone)/";
+            var data = SeasonPlayTests.OntoTheTerritoryMapAsLeader();
 
             data.self.money = 15;
             int gold = Game_SaveLoad.rwGold, gem = Game_SaveLoad.rwGem;
