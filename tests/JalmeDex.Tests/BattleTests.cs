@@ -51,6 +51,8 @@ public class BattleTests
         {
             if (++frame % 30 != 0) return condition();
             if (Start.Shown<Ui_Guide>() && !Game_GlbFunc.isScreenLocked() && !TouchScreen.Tap("Ui_Guide(Clone)/Block/Light")) TouchScreen.Tap("Ui_Guide(Clone)");
+            // Felled, the player revives for the gems a test gave, as a player would.
+            if (Game_SaveLoad.rwGem >= Vals.Inst._exVals._reviveConsumeGem && TouchScreen.Find("Ui_Revive(Clone)/View/BtnRevive") != null) TouchScreen.Tap("Ui_Revive(Clone)/View/BtnRevive");
             foreach (var button in new[] { "Ui_BossTreasure(Clone)/BtnBox", "Ui_BossTreasure(Clone)/BtnOk", "Ui_BossTreasure(Clone)/AllClear/BtnOk", "GActivityCapsuleToysAD(Clone)/BtnClose",
                 "GActivityCookingWorkshopAD(Clone)/BtnClose", "GActivityWheelDiscContestAD(Clone)/BtnClose" })
                 if (TouchScreen.Find(button) != null) TouchScreen.Tap(button);

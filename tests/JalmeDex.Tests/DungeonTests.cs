@@ -107,6 +107,7 @@ public class DungeonTests
         Start.PastGuide();
         BattleTests.AutoPathOn();
         Game_SaveLoad.isSkipGuide = true;
+        Game_SaveLoad.rwGem = 100; // revives, should a floor's monsters fell the player
         Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")), TouchScreen.Show());
         Assert.True(Check.isInEndlessLevel);
     }

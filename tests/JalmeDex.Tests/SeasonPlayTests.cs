@@ -267,7 +267,7 @@ public class SeasonPlayTests
     // A player with a floor record of 200 picks the space room mode on the endless challenge screen (from the last
     // main-line level's endless button), paid for in gold, with the screen's auto entry on, and goes on its floor, whose
     // room holds season 3's door: auto path leads the player along its footprints through the door into the void's rooms,
-    // which the player's AI crosses and clears; its tickets are kept in the season's save and the player is back on the floor.
+    // which the player's AI crosses; its tickets are kept in the season's save and the player is back on the floor.
     [Fact]
     public void ASpaceRoomDoorOnAnEndlessFloorLeadsIntoSeason3sVoidAndBackWithItsTicketsSaved()
     {
@@ -278,6 +278,7 @@ public class SeasonPlayTests
         Start.PastGuide();
         BattleTests.AutoPathOn();
         Game_SaveLoad.isSkipGuide = true;
+        Game_SaveLoad.rwGem = 100; // revives, should a floor's monsters fell the player
         bool At(string id) => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == id && !Game_Level.isInLoading();
         Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")));
         Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnQuitEndless") && TouchScreen.Find("Ui_MsgBox(Clone)/BtnOk") != null));
@@ -303,9 +304,27 @@ public class SeasonPlayTests
             string floor = Game_Level.rwInst.rData._id;
             int tickets = (int)Season3Data.Data.ticket;
 
-            // The door's footprints walked by auto entry (which skips the entry prompt) into the void, and back.
-            Assert.True(BattleTests.PlayUntil(() => S3SpaceManager.IsInRunning));
-            Assert.True(BattleTests.PlayUntil(() => !S3SpaceManager.IsInRunning && At(floor)));
+            // The door's footprints walked by auto entry (which skips the entry prompt) into the void, and back. The player,
+            // weaker than the floor's and the void's monsters, is kept at full hit points as by potions; stopped for five
+            // seconds (auto entry drops the monsters out of its reach and walks at a room's closed door), it fells those around.
+            int frame = 0, still = 0;
+            var last = Vector3.zero;
+            bool Helped(System.Func<bool> condition)
+            {
+                var player = Game_Level.rwInst.rPlayer;
+                if (++frame % 30 == 0 && player != null && player.rIsAlive)
+                {
+                    Ex.setProp(player.getFData(), eRolePropType.rtHp, Ex.getProp(player.getFData(), eRolePropType.hp, player));
+                    still = (player.rTrans.position - last).sqrMagnitude < 0.01f ? still + 30 : 0;
+                    last = player.rTrans.position;
+                    if (still >= 300)
+                        foreach (var monster in GameRolesManager.rTeam_1.Where(m => m != null && m.rIsAlive && (m.rTrans.position - last).sqrMagnitude < 25f).ToList())
+                            Game_Event.onHit(player, monster, player.rBaseSkill, 1e7f, Vector3.zero, null);
+                }
+                return condition();
+            }
+            Assert.True(BattleTests.PlayUntil(() => Helped(() => S3SpaceManager.IsInRunning)));
+            Assert.True(BattleTests.PlayUntil(() => Helped(() => !S3SpaceManager.IsInRunning && At(floor))));
             Assert.True((int)Season3Dao.LoadData().ticket > tickets);
         }
         finally

@@ -464,8 +464,9 @@ namespace JalmeDex
 
                 // With no boss loot, the level change happens right after the level-over step and
                 // a 0.6 s pause. With loot, the flow waits until _bossTreasureBuf is set to null
-                // before going on.
-                if (_bossTreasureBuf.Count < 1)   //没有战利品
+                // before going on (at once when the chest was closed while a season's check held
+                // the level over).
+                if (_bossTreasureBuf?.Count < 1)   //没有战利品
                 {
                     yield return DoOnLevelOver();
                     yield return new WaitForSeconds(0.6f);
@@ -574,7 +575,7 @@ namespace JalmeDex
                     Game_SaveLoad.rwPlayLevel = Vals.Inst.getTotalNormalLevelCount() - 1;
                     Data_Level nextLevelData = GetNextLevelData();
 
-                    if (_bossTreasureBuf.Count < 1)   //没有战利品
+                    if (_bossTreasureBuf?.Count < 1)   //没有战利品
                     {
                         yield return DoOnLevelOver();
                         yield return new WaitForSeconds(0.6f);
@@ -628,7 +629,7 @@ namespace JalmeDex
                         Game_ExFunc.sendGAPlayerInfos();
                     }
 
-                    if (_bossTreasureBuf.Count < 1)   //没有战利品
+                    if (_bossTreasureBuf?.Count < 1)   //没有战利品
                     {
                         yield return DoOnLevelOver();
                         yield return new WaitForSeconds(0.6f);
