@@ -153,6 +153,8 @@ namespace StandInServers
         {
             public int Id, TotalScore;
             public string UserGId, UserName, ServerName, JoinTime;
+            // Its battles on the club's map (the points' progress) as its game sends them.
+            public string BattleData;
         }
 
         // The game's editions (versionType names) and those of them that must sign in: /ip/gameDataStatus lists the
@@ -599,7 +601,7 @@ namespace StandInServers
                 (m.UserName, m.ServerName, m.TotalScore) = (Field(f, "userName"), Field(f, "serverName"), int.Parse(Field(f, "totalScore")));
                 return Answer(Success, "");
             }));
-            // A club's territory map: the one the leader's game made (a new one clears the marks), its marks and looks; members' battles on it are not kept.
+            // A club's territory map: the one the leader's game made (a new one clears the marks), its marks and looks, and members' battles on it.
             Route("PUT", "/game/club/createMapData", r => WithAccount(r, (a, f) =>
             {
                 var (club, m) = ClubOf(Field(f, "userGId"));
@@ -615,8 +617,15 @@ namespace StandInServers
             }));
             foreach (var path in new[] { "/game/club/loadMapData", "/game/club/loadMapAndBattleData", "/game/club/loadAllBattleData" })
                 Route("PUT", path, r => WithAccount(r, (a, f) => ClubOf(Field(f, "userGId")).Club is Club club
-                    ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":false,\"mapData\":" + Str(club.MapData) + ",\"userDatas\":[],\"markData\":" + Str(club.MarkData) + "}")
+                    ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":false,\"mapData\":" + Str(club.MapData) + ",\"userDatas\":[" + string.Join(",", club.Members
+                        .Where(m => m.BattleData != null).Select(m => "{\"memberId\":" + m.Id + ",\"data\":" + Str(m.BattleData) + "}")) + "],\"markData\":" + Str(club.MarkData) + "}")
                     : Answer(Failed, "")));
+            Route("PUT", "/game/club/saveMemberBattleNew", r => WithAccount(r, (a, f) =>
+            {
+                if (ClubOf(Field(f, "userGId")).Member is not Member m) return Answer(Failed, "");
+                m.BattleData = Field(f, "data");
+                return Answer(Success, "");
+            }));
             // Help asked between members on the map (proxies): none is asked in the run.
             Route("PUT", "/game/clubProxy/getAllProxies", r => WithAccount(r, (a, f) => Answer(Success, "{\"list\":[]}")));
 

@@ -1,12 +1,10 @@
 // Stand-in for Unity's Time and Debug: a frame clock stepped by the driver, and logging to the console.
 using System;
-using System.Diagnostics;
 
 namespace UnityEngine
 {
     public static class Time
     {
-        static readonly Stopwatch s_real = Stopwatch.StartNew();
         static float s_timeScale = 1f;
 
         public static float time { get; private set; }
@@ -18,7 +16,10 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)s_real.Elapsed.TotalSeconds;
+        // The device's real time is its frame clock's (the host's frames keep to the wall clock; a test's run unthrottled),
+        // never taken back by a reset, as the game's static stamps of it outlive one.
+        public static float realtimeSinceStartup => (float)s_realtime;
+        static double s_realtime;
         public static float timeScale
         {
             get => s_timeScale;
@@ -32,6 +33,7 @@ namespace UnityEngine
             frameCount++;
             unscaledDeltaTime = dt;
             unscaledTime += dt;
+            s_realtime += dt;
             deltaTime = dt * s_timeScale;
             time += deltaTime;
         }

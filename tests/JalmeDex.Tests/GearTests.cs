@@ -118,7 +118,7 @@ public class GearTests
         Assert.Contains("ui_msgBox_msg_lackGold", TouchScreen.Show());
         Assert.Equal(2, Game_SaveLoad.getGroupItems(group).Length);
         Game_SaveLoad.rwGold = 25;
-        System.Threading.Thread.Sleep(1100); // the smelt button takes one tap a second, in real time
+        TouchScreen.Wait(66); // the smelt button takes one tap a second, in real time
         Start.Tap("Ui_Forge(Clone)/SmeltPanel/BtnSmelt");
         Assert.Equal(15, Game_SaveLoad.rwGold);
     }
@@ -156,7 +156,7 @@ public class GearTests
         Drag(PackSlot, "Ui_WareHouse(Clone)");
         Assert.Empty(Game_SaveLoad.getGroupItems(ItemGroup.Equip));
         Start.Tap("Ui_WareHouse(Clone)/BtnQuickAccess");
-        System.Threading.Thread.Sleep(150); // a slot takes no click within 0.1 s of a drag, in real time
+        TouchScreen.Wait(10); // a slot takes no click within 0.1 s of a drag, in real time
         Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_WareHouse_Slot>().First(s => s.rUserData == bow).transform));
         Assert.Equal(bow, Game_SaveLoad.getGroupItems(ItemGroup.Equip).Single());
         Assert.Empty(WarehouseSave.instance.GetItems(ItemGroup.Equip, 0));

@@ -264,6 +264,41 @@ public class SeasonPlayTests
         }
     }
 
+    // The club's leader on its territory map taps the start point and attacks it from the point's panel (its battle
+    // guide's tap); the player's own AI fights the point's battle, its result is shown and kept (the point's progress and
+    // the season money on the server), and its button leads back to the map.
+    [Fact]
+    public void APointOnTheTerritoryMapIsAttackedFromItsPanelFoughtAndItsResultKept()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0;
+        try
+        {
+            var data = OntoTheTerritoryMapAsLeader();
+            int start = Season4.MapData.GetGlobalPosIndex(data.global.mapData.areas[0].startP, 0);
+            long money = data.self.money;
+            Assert.True(TouchScreen.Run("tap Season4Canvas(Clone)/MapCanvas(Clone)/UI/Events at " + TouchScreen.PathOf(Season4.MapRenderer.instance.GetNode(start).transform)));
+            // The battle guide points at the panel's attack button; the player's tap there starts the battle.
+            Assert.True(Start.Until(() => Season4.S4BattleManager.IsInRunning ||
+                TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+            Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find("BattleResultCanvas(Clone)/Btts/BtnOk") != null));
+            Assert.True(data.global.GetFinishProgress(start) > 0 && data.self.money > money);
+            Start.Tap("BattleResultCanvas(Clone)/Btts/BtnOk");
+            Assert.True(Start.Until(() => TouchScreen.Find("Season4Canvas(Clone)/MapCanvas(Clone)/UI/Events") != null && !Season4.S4BattleManager.IsInRunning));
+            DataNet.S4AllBattlesEntity kept = null;
+            DataNet.ClubNetDao.LoadAllBattleData(data.userGId, (r, e) => kept = e);
+            Assert.True(Start.Until(() => kept != null));
+            Assert.Equal(data.global.mapData.id, JsonUtility.FromJson<Season4.S4MemberBattlePEnttiy>(Assert.Single(kept.userDatas).data).mapId);
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
+
     // A player with a floor record of 200 picks the space room mode on the endless challenge screen (from the last
     // main-line level's endless button), paid for in gold, with the screen's auto entry on, and goes on its floor, whose
     // room holds season 3's door: auto path leads the player along its footprints through the door into the void's rooms,
