@@ -1,7 +1,8 @@
 // The season modes from the start as the player takes them: the season competition (SCompet), entered from the season
 // view's race tab, its rogue-like floor played in battle and its progress saved; the trial (SCTrial) from the same tab,
 // its first floor played and saved, a try ended by a death with its result saved; season 6's mine from the game-mode
-// screen; season 3's bosses from the game-mode screen, one fought and its ticket saved.
+// screen; season 3's bosses from the game-mode screen, one fought and its ticket saved; the floor chest (SBox) from the
+// endless challenge screen's floor chest mode.
 using System.Linq;
 using JalmeDex;
 using SCompet;
@@ -176,5 +177,46 @@ public class SeasonModeTests
         Assert.True(Start.Until(() => Time.timeScale == 1f));
         TouchScreen.Wait(60);
         Assert.True(Start.Until(() => (TouchScreen.Tap("Ui_BossTreasure(Clone)/BtnOk") || TouchScreen.Tap("Ui_BossTreasure(Clone)/BtnBox")) && false || Season3.Season3Dao.LoadData()?.GetBossTicketCount("s3_boss_ogre") == 1));
+    }
+
+    // A player past the main line adds the floor chest mode on the endless challenge screen (from the last main-line level's
+    // endless button) for its gold, and goes: on the endless floor a chest is met, fought for, and opened at the
+    // floor's clear, its reward kept in the save.
+    [Fact]
+    public void TheEndlessChallengesFloorChestModeBringsAChestThatIsMetFoughtForAndOpenedWithItsRewardSaved()
+    {
+        using var servers = Start.Game();
+        _ = SBox.SBoxMapGenLisenter.instance; // a new process's listener (the last test's went with its engine)
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        Game_SaveLoad.isSkipGuide = true;
+        Game_SaveLoad.rwGem = 100; // revives, should a floor's monsters fell the player
+        bool At(string id) => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == id && !Game_Level.isInLoading();
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("SCEEnterPopCanvas(Clone)/BtnClose") && false || At("3")));
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnQuitEndless") && TouchScreen.Find("Ui_MsgBox(Clone)/BtnOk") != null));
+        Start.Tap("Ui_MsgBox(Clone)/BtnOk");
+        Assert.True(BattleTests.PlayUntil(() => At("2") && TouchScreen.Find("Ui_Battle(Clone)/BtnNextEndless") != null));
+        Start.Tap("Ui_Battle(Clone)/BtnNextEndless");
+        const string Screen = "Ui_EndlessChallenge(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Tap(Screen + "Events/BtnAdd")));
+        Start.Tap(Screen + "EventPanel/List/Item(Clone)[5]/BtnAdd");
+        Start.Tap(Screen + "EventPanel/BtnClose");
+        Assert.Equal(new[] { EndlessEventMod.FloorChest }, Game_SaveLoad.rwEndlessEventModes);
+        Start.Tap(Screen + "BtnFreeGo");
+        Start.Tap(Screen + "MsgBox/BtnOk");
+        Assert.True(Start.Until(() => Check.isInEndlessLevel && !Game_Level.isInLoading()));
+
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find("SBoxOpenSureCanvas(Clone)/BtnOk") != null), TouchScreen.Show());
+        Start.Tap("SBoxOpenSureCanvas(Clone)/BtnOk");
+        Assert.IsType<SBox.SBoxTower>(Game_Level.SpecialEventProxy);
+        Assert.True(BattleTests.PlayUntil(() => SBox.SBoxData.Data.GetBoxTotalCount() == 1 && Game_Level.SpecialEventProxy == null));
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find("SBoxRewardCanvas(Clone)/BtnOk") != null), TouchScreen.Show());
+        int gold = Game_SaveLoad.rwGold;
+        Start.Tap("SBoxRewardCanvas(Clone)/BtnOk");
+        Assert.True(Start.Until(() => TouchScreen.Find("SBoxRewardCanvas(Clone)/List/BtnOk") != null));
+        Start.Tap("SBoxRewardCanvas(Clone)/List/BtnOk");
+        Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
+        Assert.True(Game_SaveLoad.rwGold >= gold + 30, $"gold {gold} -> {Game_SaveLoad.rwGold}");
+        Assert.Equal(0, SBox.SBoxData.Data.GetBoxTotalCount());
     }
 }
