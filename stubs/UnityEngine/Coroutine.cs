@@ -34,8 +34,8 @@ namespace UnityEngine
         {
             get
             {
-                if (m_WaitUntilTime < 0f) m_WaitUntilTime = Time.unscaledTime + waitTime;
-                bool wait = Time.unscaledTime < m_WaitUntilTime;
+                if (m_WaitUntilTime < 0f) m_WaitUntilTime = Time.realtimeSinceStartup + waitTime;
+                bool wait = Time.realtimeSinceStartup < m_WaitUntilTime;
                 if (!wait) m_WaitUntilTime = -1f;
                 return wait;
             }

@@ -392,10 +392,10 @@ public class ShopTests
         Assert.Contains(Info + "Rule/Msg \"saSumo_challengeRuleMsg\"", TouchScreen.Show());
         Start.Tap(Info + "BtnClose");
         Assert.Equal(1f, Time.timeScale);
-        const string Result = "SAAwardCanvas(Clone)/", Wave = "Ui_Battle(Clone)/SASumoBattleUI(Clone)/Wave", Revive = "Ui_Revive(Clone)/View/BtnRevive";
+        const string Result = "SAAwardCanvas(Clone)/", Wave = "Ui_Battle(Clone)/SASumoBattleUI(Clone)/Wave";
         Game_SaveLoad.rwGem = 10; // a revive's gems, should a monster fell the player
         Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Wave)?.GetComponent<UnityEngine.UI.Text>().text == "5"), TouchScreen.Show());
-        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Result + "BtnGiveUp") != null || TouchScreen.Find(Revive) != null && TouchScreen.Tap(Revive) && false),
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Result + "BtnGiveUp") != null),
             TouchScreen.Show()); // the waves fought by the player's own AI until the time is up
         int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
         Start.Tap(Result + "BtnGiveUp");
@@ -414,9 +414,9 @@ public class ShopTests
         using var servers = Start.Game();
         using var files = new ActivityFiles();
         EnterSeasonActivity(mode.ToString());
-        const string Result = "SAAwardCanvas(Clone)/", Revive = "Ui_Revive(Clone)/View/BtnRevive";
-        Game_SaveLoad.rwGem = 10;
-        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Result + "BtnGiveUp") != null || TouchScreen.Find(Revive) != null && TouchScreen.Tap(Revive) && false),
+        const string Result = "SAAwardCanvas(Clone)/";
+        Game_SaveLoad.rwGem = 10; // a revive's gems, should a monster fell the player
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Result + "BtnGiveUp") != null),
             TouchScreen.Show());
         Assert.Contains($"Ui_Battle(Clone)/SA{mode}BattleUI(Clone)/Wave \"1/1\"", TouchScreen.Show());
         int iron = Game_SaveLoad.getItemNumInAnyGroup("mat_iron");
@@ -448,7 +448,7 @@ public class ShopTests
         Start.Tap(Activity + "Panels/NewYear/BossPanel/BtnBattle");
         const string Result = "UI_NewYearBResultCanvas(Clone)/";
         Game_SaveLoad.rwGem = 10; // a revive's gems, should the boss fell the player
-        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Tap("Ui_Revive(Clone)/View/BtnRevive") && false || TouchScreen.Find(Result + "BtnOk") != null),
+        Assert.True(BattleTests.PlayUntil(() => TouchScreen.Find(Result + "BtnOk") != null),
             TouchScreen.Show()); // the boss hit by the player's own AI until its time is up
         var newYear = Vals_GameActivity.Inst.newYearCfg;
         Assert.True(newYear.GetData().GetBossBestScore(0) > 0);
