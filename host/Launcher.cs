@@ -81,7 +81,10 @@ public static class Launcher
         foreach (var port in (net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
                      .SelectMany(z => z.hotUpdateUrls ?? new System.Collections.Generic.List<string>()).Select(u => new Uri(u).Port).Distinct())
             servers.Add(new StandInServers.FileServer(port: port));
-        foreach (var server in servers) server.Start();
+        // A port already taken is the servers of another run on this machine: they answer this one too, as a second device reaches them.
+        foreach (var server in servers)
+            try { server.Start(); }
+            catch (System.Net.HttpListenerException) { Debug.Log($"[host] port {server.Port} is taken: its server answers this run"); }
         return servers.ToArray();
     }
 }

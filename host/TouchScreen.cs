@@ -142,6 +142,7 @@ public static class TouchScreen
                 d = d[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 Drag(words[1], float.Parse(d[0]), float.Parse(d[1]), d.Length > 2 ? int.Parse(d[2]) : 30, to);
                 break;
+            case "pause" or "resume": Player.Pause(words[0] == "pause"); break;
             case "wait": Wait(words.Length > 1 && int.TryParse(words[1], out var n) ? n : 1); break;
             case "screen": Console.Write(Show()); break;
             default: Console.WriteLine($"[screen] unknown: {line}"); return false;

@@ -18,9 +18,12 @@ public class OfflineRewardTests
         int gold = Game_SaveLoad.rwGold;
         servers.Game.Away = TimeSpan.FromHours(2);
 
-        // The game started again, as the app's return after time away does it (Game_Level.OnApplicationPause).
+        // The app sent to the background, there for 4 minutes, and brought back: the game starts again.
         var level = Game_Level.rwInst;
-        Game_GlbFunc.reloadGame(Game_SaveLoad.rwNetSaveSlot);
+        Assert.True(TouchScreen.Run("pause"));
+        typeof(Game_Level).GetField("_pauseTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+            .SetValue(null, DateTime.Now.AddMinutes(-4).Ticks);
+        Assert.True(TouchScreen.Run("resume"));
         // The rewards are laid out a frame after the view shows: its button collects them from then on.
         Assert.True(Start.Until(() => TouchScreen.Show().Contains("Ui_OfflineRes(Clone)/Bl/gold")));
         Assert.NotSame(level, Game_Level.rwInst);
