@@ -10,6 +10,8 @@ public static class Program
     {
         int frames = args.Length > 0 && int.TryParse(args[0], out var n) ? n : 600;
         Player.RealTime = true;
+        // The build's edition: VersionConfigs' own, or the environment variable EDITION's (e.g. app_google).
+        if (System.Environment.GetEnvironmentVariable("EDITION") is string edition) VersionConfigs.Instance.curVersion = System.Enum.Parse<versionType>(edition);
         var servers = Launcher.StartServers();
         Launcher.Boot();
         bool loaded = Player.RunUntil(() => SceneManager.GetActiveScene().name == "loadingScene" || Application.HasQuit, 20000);
