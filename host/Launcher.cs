@@ -59,7 +59,7 @@ public static class Launcher
     // SDK's server (FENNERA_Settings), the game's own servers (DataNetConfig's zones: gate, real-name, log) with the gang
     // chat server that the gate hands out (on a free port), the other players' arena roles (ArenaRoles.json) and gangs (Gangs.json) and the
     // season competition's mode (environment variable SEASON_COMPET_MODE: RogueLike, the default, or Trial), and its hot-update file server
-    // (the zones' hotUpdateUrls).
+    // (the zones' hotUpdateUrls). The game server keeps what players send in GameServer<port>.json beside the program.
     public static StandInServers.StandInServer[] StartServers()
     {
         var servers = new System.Collections.Generic.List<StandInServers.StandInServer>();
@@ -77,7 +77,8 @@ public static class Launcher
         chat.Start();
         foreach (var port in gamePorts) servers.Add(new StandInServers.GameServer(port) { Editions = Enum.GetNames(typeof(versionType)), Chat = chat,
             ArenaRoles = StandInServers.GameServer.LoadArenaRoles(), OtherGangs = StandInServers.GameServer.LoadOtherGangs(),
-            CompetMode = Environment.GetEnvironmentVariable("SEASON_COMPET_MODE") ?? "RogueLike" });
+            CompetMode = Environment.GetEnvironmentVariable("SEASON_COMPET_MODE") ?? "RogueLike",
+            StateFile = System.IO.Path.Combine(AppContext.BaseDirectory, $"GameServer{port}.json") }); // last: what an earlier run kept takes the seeds' place
         foreach (var port in (net?.serverZoneInfo ?? new System.Collections.Generic.List<DataNet.ServerZoneInfo>())
                      .SelectMany(z => z.hotUpdateUrls ?? new System.Collections.Generic.List<string>()).Select(u => new Uri(u).Port).Distinct())
             servers.Add(new StandInServers.FileServer(port: port));

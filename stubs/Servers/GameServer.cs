@@ -4,8 +4,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
 
 namespace StandInServers
 {
@@ -243,6 +246,72 @@ namespace StandInServers
         public List<Dictionary<string, string>> Logs
         {
             get { lock (m_lock) return m_logs.ToList(); }
+        }
+
+        // The file that keeps the server's state across runs, as plain JSON: its m_* fields, but the lock, sign-in sessions, one-use
+        // tokens and logs. Read when set (a missing file is a new server; what it holds takes the place of what was set before), written
+        // when an answered request has changed the state. None unless set (the host sets one beside its program).
+        public string StateFile
+        {
+            set
+            {
+                lock (m_lock)
+                {
+                    m_stateFile = value;
+                    if (File.Exists(value)) JsonSerializer.Deserialize<GameServer>(m_keptState = File.ReadAllText(value), StateOptions());
+                }
+            }
+        }
+        string m_stateFile, m_keptState;
+        JsonSerializerOptions m_stateOptions;
+        static readonly string[] NotKept = { nameof(m_lock), nameof(m_sessions), nameof(m_tokens), nameof(m_logs), nameof(m_stateFile), nameof(m_keptState), nameof(m_stateOptions) };
+
+        protected override void Served()
+        {
+            if (m_stateFile == null) return;
+            lock (m_lock)
+            {
+                var json = JsonSerializer.Serialize(this, StateOptions());
+                if (json != m_keptState) File.WriteAllText(m_stateFile, m_keptState = json);
+            }
+        }
+
+        // The state as JSON: this server's kept fields, and the fields of what they hold (read-only ones set by reflection); an object held
+        // twice is written once and referred to; a dictionary whose keys JSON cannot name (tuples) is a list of its pairs.
+        JsonSerializerOptions StateOptions() => m_stateOptions ??= new JsonSerializerOptions
+        {
+            IncludeFields = true, ReferenceHandler = ReferenceHandler.Preserve, Converters = { new PairsConverter() }, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { info =>
+            {
+                if (info.Type != typeof(GameServer))
+                {
+                    foreach (var p in info.Properties)
+                        if (p.Set == null && p.AttributeProvider is FieldInfo f) p.Set = f.SetValue;
+                    return;
+                }
+                info.CreateObject = () => this;
+                info.Properties.Clear();
+                foreach (var f in typeof(GameServer).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.Name.StartsWith("m_") && !NotKept.Contains(f.Name)))
+                {
+                    var p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
+                    (p.Get, p.Set) = (f.GetValue, f.SetValue);
+                    info.Properties.Add(p);
+                }
+            } } },
+        };
+
+        sealed class PairsConverter : JsonConverterFactory
+        {
+            public override bool CanConvert(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>) &&
+                                                       t.GetGenericArguments()[0] is var k && !(k == typeof(string) || k.IsPrimitive || k.IsEnum);
+            public override JsonConverter CreateConverter(Type t, JsonSerializerOptions o) => (JsonConverter)Activator.CreateInstance(typeof(Pairs<,>).MakeGenericType(t.GetGenericArguments()));
+
+            sealed class Pairs<K, V> : JsonConverter<Dictionary<K, V>>
+            {
+                public override Dictionary<K, V> Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o) =>
+                    JsonSerializer.Deserialize<List<KeyValuePair<K, V>>>(ref r, o).ToDictionary(x => x.Key, x => x.Value);
+                public override void Write(Utf8JsonWriter w, Dictionary<K, V> d, JsonSerializerOptions o) => JsonSerializer.Serialize(w, d.ToList(), o);
+            }
         }
 
         public GameServer(int port = 0) : base(port)

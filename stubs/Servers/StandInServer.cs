@@ -94,6 +94,7 @@ namespace StandInServers
                 resp = m_routes.TryGetValue(req.Method + " " + req.Path, out var handler)
                     ? handler(req)
                     : new Response { Status = 404, Body = Encoding.UTF8.GetBytes("not found") };
+                Served();
             }
             catch (Exception e)
             {
@@ -106,6 +107,9 @@ namespace StandInServers
             ctx.Response.OutputStream.Write(resp.Body, 0, resp.Body.Length);
             ctx.Response.Close();
         }
+
+        // After each request, before its answer goes: a stand-in that keeps what it is sent writes it here.
+        protected virtual void Served() { }
 
         public void Dispose()
         {

@@ -68,6 +68,30 @@ public class FlowTests
         Assert.Contains(servers.Game.Logs, l => l.Values.Contains("进入游戏"));
     }
 
+    // A returning player: a game server started again on the file the first one kept signs the device's guest account in again
+    // and answers its save, which the load takes: the role comes back past its first-play guide.
+    [Fact]
+    public void AGameServerStartedAgainOnItsFileGivesAReturningPlayerItsAccountAndSave()
+    {
+        var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".json");
+        string account, role;
+        using (var servers = Start.Game())
+        {
+            servers.Game.StateFile = file;
+            Start.PastGuide();
+            (account, role) = (Game_SaveLoad.rLocalAccountId, Game_SaveLoad.rwRoleId);
+        }
+        using (var servers = Start.Game())
+        {
+            servers.Game.StateFile = file;
+            Game_SaveLoad.rLocalAccountId = account; // the device's prefs, which a new test's start clears
+            Assert.True(Start.Until(() => Start.InBattle() && Game_Level.rwInst != null));
+            Assert.IsNotType<Game_Level_Guide>(Game_Level.rwInst);
+            Assert.Equal(role, Game_SaveLoad.rwRoleId);
+        }
+        System.IO.File.Delete(file);
+    }
+
     [Fact]
     public void AnEditionThatMustSignInSignsInWithAnEmailAccountAndAWrongPasswordIsRefused()
     {
