@@ -99,7 +99,7 @@ public class SeasonPlayTests
     // tapped through (its messages, then its highlighted spots: the tab, the first free ghost, its info, its appoint
     // button, the group's count, its add button, the affairs department, its needs, its OK), so that ghost leads a
     // new group with a new department, whose place the other ghost is dragged into, kept in the season's own save; the
-    // guide then goes on to its end and the department's info opens from its item.
+    // guide then goes on to its end and the department's info opens from its item, which glows.
     [Fact]
     public void TheGhostTabsGuideMakesAGroupWithADepartmentKeptInTheSeasonsSave()
     {
@@ -133,6 +133,7 @@ public class SeasonPlayTests
         Assert.Null(TouchScreen.Find("CommonDeptInfoCanvas(Clone)/Active"));
         Start.Tap(Group + "Depts/Dept(Clone)");
         Assert.Contains("CommonDeptInfoCanvas(Clone)/Active/ExpBar/Lv \"LV1\"", TouchScreen.Show());
+        Assert.NotNull(TouchScreen.Find(Group + "Depts/Dept(Clone)/DragRoot/TreeDeptBgEffect(Clone)")); // the tapped department's glow
     }
 
     // The season view's hunting tab with the season open: its first guide leads to the open hunting ground's entry, whose
