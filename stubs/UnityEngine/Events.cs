@@ -32,7 +32,7 @@ namespace UnityEngine.Events
             object arg = ps.Length == 0 ? null : objectArgument != null ? ObjectOf(objectArgument, ps[0].ParameterType)
                 : argument == null ? eventArg : Convert(argument, ps[0].ParameterType);
             try { m.Invoke(obj, ps.Length == 0 ? null : new[] { arg }); }
-            catch (TargetInvocationException e) { throw e.InnerException ?? e; }
+            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw(); }
         }
 
         // An object argument of the parameter's type: the object itself, or its component of that type.
