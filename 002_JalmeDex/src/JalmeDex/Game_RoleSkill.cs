@@ -148,7 +148,7 @@ namespace JalmeDex
         {
             get;
             set;
-        }
+        } = 1;
         #endregion
 
         #region skillProp Display
