@@ -2,6 +2,7 @@
 // played to its clear by the player's own AI with auto path turned on in the menu's controls.
 using System.Linq;
 using JalmeDex;
+using Shimmer;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +30,24 @@ public class BattleTests
         // The second room's monsters come.
         Assert.True(Start.Until(() => GameRolesManager.rTeam_1_Count > 0));
         Assert.All(GameRolesManager.rTeam_1, m => Assert.Contains(m.name, level.rData._monPreload));
+    }
+
+    // The HUD's hit points, as the player's status sends them: full at the start, lowered once a monster's hit lands.
+    [Fact]
+    public void ThePlayerStruckInTheFirstLevelShowsItsLoweredHitPointsOnTheHud()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        float Hp(eRolePropType t) => player.getFData().getProp(t);
+        string Shown() => TouchScreen.Show().Split('\n').FirstOrDefault(l => l.StartsWith("Ui_Battle(Clone)/PlayerState/txt_prop/hp/txt_hp "));
+        string Computed() => $"Ui_Battle(Clone)/PlayerState/txt_prop/hp/txt_hp \"{Helper.ConvertNumberToSuffix(Hp(eRolePropType.rtHp))}/{Helper.ConvertNumberToSuffix(Hp(eRolePropType.hp))}\"";
+        float full = Hp(eRolePropType.hp);
+        Assert.True(Start.Until(() => Shown() == Computed()), Shown());
+
+        AutoPathOn();
+        Assert.True(PlayUntil(() => Hp(eRolePropType.rtHp) < full - 1));
+        Assert.True(Start.Until(() => Shown() == Computed() && Hp(eRolePropType.rtHp) < full - 1), Shown());
     }
 
     // The menu's controls page: auto path on, so the player's AI walks on from room to room.

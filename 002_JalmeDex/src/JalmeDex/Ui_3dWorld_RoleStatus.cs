@@ -95,6 +95,16 @@ namespace JalmeDex
             }
         }
 
+        public override object onMsg(params object[] rawData)
+        {
+            // The role sends its transform at init; the panel follows it from then on.
+            if (rawData.getVal<string>(0, "").Equals("msg_initRoleStatus"))
+            {
+                rwBaseTrans = rawData.getVal<Transform>(1, null);
+            }
+            return null;
+        }
+
         /// <summary>
         /// A value below -1 hides a bar; otherwise its fill moves 4% (slow) or 20% (fast) of the
         /// gap per call, so the result depends on call rate.
