@@ -9,21 +9,23 @@ namespace UnityEngine
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
     public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
 
+    // Serialized as Unity serializes a clip's events (the string parameter as `data`).
     public sealed class AnimationEvent
     {
-        public string functionName { get; set; } = "";
-        public float time { get; set; }
-        public string stringParameter { get; set; } = "";
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
+        public float time;
+        public string functionName = "";
+        string data = "";
+        public Object objectReferenceParameter;
+        public float floatParameter;
+        public int intParameter;
+        public string stringParameter { get => data; set => data = value; }
     }
 
     public sealed class AnimationClip : Object
     {
         [SerializeField] float m_Length = 1f;
         [SerializeField] WrapMode m_WrapMode;
-        readonly List<AnimationEvent> m_events = new List<AnimationEvent>();
+        [SerializeField] List<AnimationEvent> m_Events = new List<AnimationEvent>();
 
         public AnimationClip() { }
 
@@ -32,10 +34,35 @@ namespace UnityEngine
         public bool isLooping => m_WrapMode == WrapMode.Loop || m_WrapMode == WrapMode.PingPong;
         public AnimationEvent[] events
         {
-            get => m_events.ToArray();
-            set { m_events.Clear(); if (value != null) m_events.AddRange(value); }
+            get => m_Events.ToArray();
+            set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); }
         }
-        public void AddEvent(AnimationEvent evt) { if (evt != null) m_events.Add(evt); }
+        public void AddEvent(AnimationEvent evt) { if (evt != null) m_Events.Add(evt); }
+
+        // Sends the events whose time is passed in (from, to], on each loop of a looping play, to the object by name.
+        internal void SendEvents(GameObject go, float from, float to, bool loops)
+        {
+            int firstLoop = loops ? Mathf.FloorToInt(Math.Max(from, 0) / length) : 0;
+            int lastLoop = loops ? Mathf.FloorToInt(to / length) : 0;
+            for (int loop = firstLoop; loop <= lastLoop; loop++)
+                foreach (var e in events)
+                {
+                    float t = e.time + loop * length;
+                    if (t > from && t <= to)
+                        SendEvent(go, e);
+                }
+        }
+
+        static void SendEvent(GameObject go, AnimationEvent e)
+        {
+            if (string.IsNullOrEmpty(e.functionName) || go == null) return;
+            object arg = e.objectReferenceParameter != null ? e.objectReferenceParameter
+                : !string.IsNullOrEmpty(e.stringParameter) ? e.stringParameter
+                : e.floatParameter != 0 ? e.floatParameter
+                : e.intParameter != 0 ? (object)e.intParameter : null;
+            if (arg == null) go.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+            else go.SendMessage(e.functionName, arg, SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     public sealed class AnimationState
@@ -174,32 +201,10 @@ namespace UnityEngine
         void FireEvents(AnimationState s)
         {
             if (s.clip == null || s.length <= 0) return;
-            var events = s.clip.events;
-            if (events.Length == 0) { s.m_lastEventTime = s.time; return; }
             float from = s.m_lastEventTime, to = s.time;
             s.m_lastEventTime = to;
             if (to < from) from = float.NegativeInfinity;
-            // Clip-local times of each loop passed since the last evaluation.
-            int firstLoop = s.Loops ? Mathf.FloorToInt(Math.Max(from, 0) / s.length) : 0;
-            int lastLoop = s.Loops ? Mathf.FloorToInt(to / s.length) : 0;
-            for (int loop = firstLoop; loop <= lastLoop; loop++)
-                foreach (var e in events)
-                {
-                    float t = e.time + loop * s.length;
-                    if (t > from && t <= to)
-                        SendEvent(e);
-                }
-        }
-
-        void SendEvent(AnimationEvent e)
-        {
-            if (string.IsNullOrEmpty(e.functionName) || gameObject == null) return;
-            object arg = e.objectReferenceParameter != null ? e.objectReferenceParameter
-                : !string.IsNullOrEmpty(e.stringParameter) ? e.stringParameter
-                : e.floatParameter != 0 ? e.floatParameter
-                : e.intParameter != 0 ? (object)e.intParameter : null;
-            if (arg == null) gameObject.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
-            else gameObject.SendMessage(e.functionName, arg, SendMessageOptions.DontRequireReceiver);
+            s.clip.SendEvents(gameObject, from, to, s.Loops);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator: no state machine runs; the state last played advances on the frame clock for its clip's length (1 s without a clip), and parameters keep what is set.
+// Stand-in for Unity's Animator: no state machine runs; enabled, it enters its controller's first clip (its default state); the state last played advances on the frame clock for its clip's length (1 s without a clip), sending the clip's events to the object by name as their time is passed, and parameters keep what is set.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -41,9 +41,12 @@ namespace UnityEngine
         Run m_run;
         Run R => m_run != null && ReferenceEquals(m_run.owner, this) ? m_run : m_run = new Run { owner = this };
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        [SerializeField] RuntimeAnimatorController m_Controller;
+        [SerializeField] AnimatorUpdateMode m_UpdateMode;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get => m_Controller; set => m_Controller = value; }
         public float speed { get; set; } = 1f;
-        public AnimatorUpdateMode updateMode { get; set; }
+        public AnimatorUpdateMode updateMode { get => m_UpdateMode; set => m_UpdateMode = value; }
         public bool keepAnimatorStateOnDisable { get; set; }
 
         // Unity's name hash: here the CRC-32 of the UTF-8 name, the same for the same name in every run.
@@ -105,6 +108,11 @@ namespace UnityEngine
         public void StopPlayback() { }
         public void Update(float deltaTime) => R.time += deltaTime * speed;
 
+        void OnEnable()
+        {
+            if (R.state == "" && runtimeAnimatorController?.animationClips.FirstOrDefault() is AnimationClip c) Play(c.name);
+        }
+
         void OnDisable()
         {
             if (!keepAnimatorStateOnDisable) Rebind();
@@ -113,7 +121,10 @@ namespace UnityEngine
         void Update()
         {
             float dt = updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
-            R.time += dt * speed;
+            var r = R;
+            float from = r.time > 0 ? r.time : float.NegativeInfinity;
+            r.time += dt * speed;
+            if (CurrentClip is AnimationClip clip && clip.length > 0) clip.SendEvents(gameObject, from, r.time, clip.isLooping);
         }
     }
 }
