@@ -98,22 +98,24 @@ namespace StandInServers
         readonly Dictionary<(string Activity, string Tag), FirstKill> m_firstKills = new Dictionary<(string, string), FirstKill>();
         const int FirstKillTaken = 2102;
         const int GangNameExists = 10001, GangEntered = 10002, GangNotExist = 10003, GangNotFound = 10014, GangNoBattle = 10020, GangHasMembers = 10028,
-            GangFull = 10032, GangReviewEnter = 1, GangFreeEnter = 2, GangMaxMembers = 30, GangActivity = 1, GangPoints = 3, GangPointSlots = 3,
-            GangFightSeconds = 86400;
+            GangFull = 10032, GangReviewEnter = 1, GangFreeEnter = 2, GangMaxMembers = 30, GangPoints = 3, GangPointSlots = 3,
+            GangFightSeconds = 86400, GangActivityDays = 8, GangMaster = 0, GangPlainMember = 2, GangApply = 1, GangInvite = 2, GangOptDone = 10008;
+        // The first gang fight activity's start (yesterday); each runs GangActivityDays, the next one from the last one's end.
+        readonly DateTime m_gangActivityStart = DateTime.Today.AddDays(-1);
 
         // A gang (season 7) and its members by their global role id, the first its master; Match: the gang fight's match status.
         sealed class Gang
         {
             public int Id, Cond, Match;
             public string Name, Notice, Introduce, CreateTime;
-            public readonly List<GangMember> Members = new List<GangMember>(), Applies = new List<GangMember>();
+            public readonly List<GangMember> Members = new List<GangMember>(), Applies = new List<GangMember>(), Invites = new List<GangMember>();
         }
 
         // A gang fight between two matched gangs (by id, with their names then), on its battle day from the match for a day;
         // each gang's strongholds (GangPoints, each with GangPointSlots places) defended by its members' saved BDs, and the records saved.
         sealed class GangBattle
         {
-            public int Id, One, Two;
+            public int Id, One, Two, Activity;
             public string OneName, TwoName;
             public long CreateTime;
         }
@@ -135,7 +137,9 @@ namespace StandInServers
         sealed class GangMember
         {
             public int Id, Lv, Spent; // Spent: the gang fight score spent on gang buffs
+            public int Identity = GangPlainMember; // as set by the master (its master is the gang's first member)
             public string GlobalId, UserName, ServerName, Head, JoinTime;
+            public string Inviter; // an invitation's: the inviting member's name
         }
 
         // A club (season 4 team) and its members by their global role id.
@@ -630,7 +634,7 @@ namespace StandInServers
             Route("PUT", "/game/clubProxy/getAllProxies", r => WithAccount(r, (a, f) => Answer(Success, "{\"list\":[]}")));
 
             // Gang server (season 7): gangs made, searched, joined and left in the run, by their members' global role ids; a free
-            // gang takes an applicant at once, one that reviews keeps the application; each member's saved BD; the gang fight's
+            // gang takes an applicant at once, one that reviews keeps the application; invitations; each member's saved BD; the gang fight's
             // match (1 while matching, 2 once it meets another gang signed up: a battle, see MatchGangs).
             Route("PUT", "/game/gang/getMyGangInfo", r => WithAccount(r, (a, f) => GangOf(Field(f, "myGloblId")).Gang is Gang g
                 ? Answer(Success, GangJson(g, Field(f, "myGloblId"))) : Answer(GangNotEntered, "")));
@@ -658,7 +662,38 @@ namespace StandInServers
                 else return Answer(Failed, "");
                 return Answer(Success, "");
             }));
-            Route("PUT", "/game/gang/getApplyList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
+            // Applications to a gang that reviews them, and invitations (to a role, or sent by a gang), until agreed or refused.
+            Route("PUT", "/game/gang/getApplyList", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
+                ? Answer(Success, OptMsgList(g.Applies.Select(m => OptMsgJson(g, m, GangApply)))) : Answer(GangNotExist, "")));
+            Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, OptMsgList(m_gangs.Values.SelectMany(g => g.Invites
+                .Where(m => Field(f, "gangId") == "0" ? m.GlobalId == Field(f, "myGloblId") : g.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "gangId"))
+                .Select(m => OptMsgJson(g, m, GangInvite)))))));
+            Route("PUT", "/game/gang/invitEnterGang", r => WithAccount(r, (a, f) =>
+            {
+                if (GangOfMember(Field(f, "myMemberId")) is not (Gang g, GangMember inviter)) return Answer(GangMemberNotExist, "");
+                if (GangOf(Field(f, "invitGloblId")).Gang != null) return Answer(GangEntered, "");
+                if (g.Members.Count >= GangMaxMembers) return Answer(GangFull, "");
+                g.Invites.Add(new GangMember { Id = m_nextGangMember++, GlobalId = Field(f, "invitGloblId"), UserName = Field(f, "invitUserName"),
+                    ServerName = Field(f, "invitServerName"), Lv = int.Parse(Field(f, "invitPlayerLv")), Head = Field(f, "invitPlayerHead"), JoinTime = Now(), Inviter = inviter.UserName });
+                return Answer(Success, "");
+            }));
+            // An application (by its gang's master or assistant) or an invitation (by the invited role) agreed (optType 1) or refused:
+            // taken off its list; agreed, its role joins the gang, unless it is in a gang already or the gang is full.
+            Route("PUT", "/game/gang/agreeEnterGang", r => WithAccount(r, (a, f) =>
+            {
+                if (m_gangs.Values.SelectMany(x => x.Applies.Concat(x.Invites).Select(m => (x, m))).FirstOrDefault(x => x.m.Id == int.Parse(Field(f, "optMsgId"))) is not (Gang g, GangMember m))
+                    return Answer(GangOptDone, "");
+                if (Field(f, "optType") == "1")
+                {
+                    if (GangOf(m.GlobalId).Gang != null) return Answer(GangEntered, "");
+                    if (g.Members.Count >= GangMaxMembers) return Answer(GangFull, "");
+                    m.JoinTime = Now();
+                    g.Members.Add(m);
+                }
+                g.Applies.Remove(m);
+                g.Invites.Remove(m);
+                return Answer(Success, "");
+            }));
             Route("PUT", "/game/gang/getGangNewUpLog", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
             Route("PUT", "/game/gang/getGangMemberList", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
                 ? Answer(Success, "{\"total\":" + g.Members.Count + ",\"rows\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) + "]}") : Answer(GangNotExist, "")));
@@ -673,6 +708,30 @@ namespace StandInServers
                 if (m_gangs.Values.SelectMany(g => g.Members).FirstOrDefault(m => m.Id.ToString(CultureInfo.InvariantCulture) == Field(f, "memberId")) is not GangMember m)
                     return Answer(GangMemberNotExist, "");
                 (m.Lv, m.UserName, m.Head) = (int.Parse(Field(f, "playerLv")), Field(f, "gameUserName"), Field(f, "playerHead"));
+                return Answer(Success, "");
+            }));
+            // The gang's join condition, introduction and notice as its master or assistant sets them.
+            foreach (var (path, member, set) in new (string, string, Action<Gang, Dictionary<string, string>>)[] {
+                ("/game/gang/updateEnterGangCond", "myMemberId", (g, f) => g.Cond = int.Parse(Field(f, "upEnterGangCond"))),
+                ("/game/gang/setGangIntroduce", "myGangMemberId", (g, f) => g.Introduce = Field(f, "introduce")),
+                ("/game/gang/setGangNotice", "myGangMemberId", (g, f) => g.Notice = Field(f, "gangNotice")) })
+                Route("PUT", path, r => WithAccount(r, (a, f) =>
+                {
+                    if (GangOfMember(Field(f, member)).Gang is not Gang g) return Answer(GangMemberNotExist, "");
+                    set(g, f);
+                    return Answer(Success, "");
+                }));
+            // A member made master (the master becoming a plain member), assistant, or a plain member again.
+            Route("PUT", "/game/gang/setMemberIdentity", r => WithAccount(r, (a, f) =>
+            {
+                if (GangOfMember(Field(f, "setMemberId")) is not (Gang g, GangMember m)) return Answer(GangMemberNotExist, "");
+                m.Identity = int.Parse(Field(f, "identity"));
+                if (m.Identity == GangMaster)
+                {
+                    g.Members[0].Identity = GangPlainMember;
+                    g.Members.Remove(m);
+                    g.Members.Insert(0, m);
+                }
                 return Answer(Success, "");
             }));
             // A member's gang fight score set by the game (a gang buff bought with it): kept as what it spent of its stars.
@@ -710,7 +769,7 @@ namespace StandInServers
                 : Answer(Failed, "")));
             Route("PUT", "/game/gangfight/getMatchInfo", r => WithAccount(r, (a, f) => m_gangs.TryGetValue(int.Parse(Field(f, "gangId")), out var g)
                 ? Answer(Success, "{\"id\":" + g.Id + ",\"gangId\":" + g.Id + ",\"gangName\":" + Str(g.Name) + ",\"status\":" + g.Match +
-                    ",\"activityId\":" + GangActivity + ",\"isBan\":false}") : Answer(GangNotExist, "")));
+                    ",\"activityId\":" + GangActivity() + ",\"isBan\":false}") : Answer(GangNotExist, "")));
             foreach (var (path, status) in new[] { ("/game/gangfight/startMatchFight", 1), ("/game/gangfight/cancelMath", 0) })
                 Route("PUT", path, r => WithAccount(r, (a, f) =>
                 {
@@ -773,25 +832,21 @@ namespace StandInServers
             Route("PUT", "/game/gangfight/getGangFightRecordByBattleIdNew", r => WithAccount(r, (a, f) =>
             {
                 var rows = m_gangRecords.Where(x => x.BattleId == int.Parse(Field(f, "battleId"))).ToList();
-                return Answer(Success, "{\"total\":" + rows.Count + ",\"rows\":[" + string.Join(",", rows.Select(x => "{\"gangId\":" + x.GangId + ",\"activityId\":" + GangActivity +
-                    ",\"battleId\":" + x.BattleId + ",\"globalId\":" + Str(x.GlobalId) + ",\"attackStrongNum\":" + x.StrongNum + ",\"starNum\":" + x.Star +
+                return Answer(Success, "{\"total\":" + rows.Count + ",\"rows\":[" + string.Join(",", rows.Select(x => "{\"gangId\":" + x.GangId +
+                    ",\"activityId\":" + m_gangBattles.First(b => b.Id == x.BattleId).Activity + ",\"battleId\":" + x.BattleId + ",\"globalId\":" + Str(x.GlobalId) + ",\"attackStrongNum\":" + x.StrongNum + ",\"starNum\":" + x.Star +
                     ",\"killNum\":" + x.Kill + ",\"createTime\":" + Str(x.CreateTime) + ",\"showData\":" + Str(x.ShowData) + "}")) + "]}");
             }));
-            // The gang fight's rank: gangs that fought, by the stars of their attacks, with their battles ended won, lost or tied by stars.
+            // The gang fight's rank of an activity: gangs that fought in it, by the stars of their attacks, with their battles ended won, lost or tied by stars.
             Route("PUT", "/game/gangfight/getGangFightRank", r => WithAccount(r, (a, f) =>
             {
-                int StarsOf(int gang, GangBattle b) => m_gangRecords.Where(x => x.BattleId == b.Id && x.GangId != gang).Sum(x => x.Star);
-                var rows = m_gangBattles.SelectMany(b => new[] { (Id: b.One, Name: b.OneName), (Id: b.Two, Name: b.TwoName) }).Distinct().Select(x =>
-                {
-                    var battles = m_gangBattles.Where(b => b.One == x.Id || b.Two == x.Id).ToList();
-                    var ended = battles.Where(b => BattleStatus(b) == 2).Select(b => StarsOf(x.Id, b) - StarsOf(b.One == x.Id ? b.Two : b.One, b)).ToList();
-                    return (x.Id, x.Name, Scoring: battles.Sum(b => StarsOf(x.Id, b)), Won: ended.Count(d => d > 0), Lost: ended.Count(d => d < 0), Tied: ended.Count(d => d == 0));
-                }).OrderByDescending(x => x.Scoring).Select((x, i) => (x.Id, Json: "{\"rankNum\":" + (i + 1) + ",\"gangId\":" + x.Id + ",\"scoring\":" + x.Scoring +
-                    ",\"gangName\":" + Str(x.Name) + ",\"victorNum\":" + x.Won + ",\"failNum\":" + x.Lost + ",\"tieNum\":" + x.Tied + "}")).ToList();
+                var rows = GangFightRank(int.Parse(Field(f, "activityId")));
                 var mine = rows.FirstOrDefault(x => x.Id == int.Parse(Field(f, "myGangId"))).Json ?? "{\"rankNum\":0,\"gangId\":" + Field(f, "myGangId") + "}";
                 return Answer(Success, "{\"total\":" + rows.Count + ",\"myRank\":" + mine + ",\"rows\":[" + string.Join(",", rows.Select(x => x.Json)) + "]}");
             }));
-            Route("PUT", "/game/gang/getInvitList", r => WithAccount(r, (a, f) => Answer(Success, "{\"total\":0,\"rows\":[]}")));
+            // A gang's row of the rank: of the activity of its last battle, or of the activity asked (none where it did not fight).
+            Route("PUT", "/game/gangfight/getGangFightRankByGangId", r => WithAccount(r, (a, f) => GangRank(int.Parse(Field(f, "gangId")),
+                m_gangBattles.LastOrDefault(b => b.One == int.Parse(Field(f, "gangId")) || b.Two == int.Parse(Field(f, "gangId")))?.Activity ?? GangActivity())));
+            Route("PUT", "/game/gangfight/getGangFightRankByGangIdNew", r => WithAccount(r, (a, f) => GangRank(int.Parse(Field(f, "gangId")), int.Parse(Field(f, "activityId")))));
             Route("PUT", "/game/gang/checkMemberIdEntity", r => WithAccount(r, (a, f) => Answer(GangMemberNotExist, "")));
 
             // All-server racing: a tag's record is the role furthest ahead until one reaches its target, then it is taken (2102).
@@ -954,13 +1009,42 @@ namespace StandInServers
             ",\"clubName\":" + Str(c.Name) + ",\"info\":" + Str(c.Info) + ",\"hide\":" + (c.Hide ? "true" : "false") + ",\"memberCount\":" + c.Members.Count +
             ",\"createTime\":" + Str(c.CreateTime) + ",\"finishCount\":0,\"beginMapTime\":\"\"}";
 
-        (Gang Gang, GangMember Member) GangOf(string globalId)
+        (Gang Gang, GangMember Member) GangOf(string globalId) => GangOf(m => m.GlobalId == globalId);
+        (Gang Gang, GangMember Member) GangOfMember(string memberId) => GangOf(m => m.Id.ToString(CultureInfo.InvariantCulture) == memberId);
+        (Gang Gang, GangMember Member) GangOf(Func<GangMember, bool> which)
         {
             foreach (var g in m_gangs.Values)
                 foreach (var m in g.Members)
-                    if (m.GlobalId == globalId) return (g, m);
+                    if (which(m)) return (g, m);
             return (null, null);
         }
+
+        // The current gang fight activity (the first from m_gangActivityStart, each GangActivityDays by the server's time) and an activity's start.
+        int GangActivity() => 1 + (int)((DateTime.Now + Away - m_gangActivityStart).TotalDays / GangActivityDays);
+        DateTime ActivityStart(int activity) => m_gangActivityStart.AddDays((activity - 1) * GangActivityDays);
+
+        // Applications and invitations as the game reads them (optType: GangApply or GangInvite).
+        static string OptMsgJson(Gang g, GangMember m, int type) =>
+            "{\"id\":" + m.Id + ",\"createTime\":" + Str(m.JoinTime) + ",\"gangId\":" + g.Id + ",\"gangName\":" + Str(g.Name) + ",\"globlId\":" + Str(m.GlobalId) +
+            ",\"gameUserName\":" + Str(m.UserName) + ",\"playerLv\":" + m.Lv + ",\"invitName\":" + Str(m.Inviter) + ",\"optType\":" + type + "}";
+
+        static string OptMsgList(IEnumerable<string> rows) => "{\"total\":" + rows.Count() + ",\"rows\":[" + string.Join(",", rows) + "]}";
+
+        // The gang fight rank of an activity (see /game/gangfight/getGangFightRank), and a gang's row of it.
+        List<(int Id, string Json)> GangFightRank(int activity)
+        {
+            var battles = m_gangBattles.Where(b => b.Activity == activity).ToList();
+            int StarsOf(int gang, GangBattle b) => m_gangRecords.Where(x => x.BattleId == b.Id && x.GangId != gang).Sum(x => x.Star);
+            return battles.SelectMany(b => new[] { (Id: b.One, Name: b.OneName), (Id: b.Two, Name: b.TwoName) }).Distinct().Select(x =>
+            {
+                var its = battles.Where(b => b.One == x.Id || b.Two == x.Id).ToList();
+                var ended = its.Where(b => BattleStatus(b) == 2).Select(b => StarsOf(x.Id, b) - StarsOf(b.One == x.Id ? b.Two : b.One, b)).ToList();
+                return (x.Id, x.Name, Scoring: its.Sum(b => StarsOf(x.Id, b)), Won: ended.Count(d => d > 0), Lost: ended.Count(d => d < 0), Tied: ended.Count(d => d == 0));
+            }).OrderByDescending(x => x.Scoring).Select((x, i) => (x.Id, "{\"rankNum\":" + (i + 1) + ",\"gangId\":" + x.Id + ",\"scoring\":" + x.Scoring +
+                ",\"gangName\":" + Str(x.Name) + ",\"victorNum\":" + x.Won + ",\"failNum\":" + x.Lost + ",\"tieNum\":" + x.Tied + "}")).ToList();
+        }
+
+        Response GangRank(int gang, int activity) => GangFightRank(activity).FirstOrDefault(x => x.Id == gang).Json is string row ? Answer(Success, row) : Answer(GangNoBattle, "");
 
         GangMember NewGangMember(Dictionary<string, string> f, string globalId, string lvField) => new GangMember { Id = m_nextGangMember++, GlobalId = globalId,
             UserName = Field(f, "gameUserName"), ServerName = Field(f, "serverName"), Lv = int.Parse(Field(f, lvField)), Head = Field(f, "playerHead"), JoinTime = Now() };
@@ -968,15 +1052,15 @@ namespace StandInServers
         // A member's gang fight score (less what it spent) and title experience: the stars of its attacks.
         string GangMemberJson(Gang g, GangMember m) =>
             "{\"id\":" + m.Id + ",\"gangId\":" + g.Id + ",\"globlId\":" + Str(m.GlobalId) + ",\"gameUserName\":" + Str(m.UserName) + ",\"playerLv\":" + m.Lv +
-            ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? 0 : 2) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) +
+            ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? GangMaster : m.Identity) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) +
             ",\"gangFightScoring\":" + (StarsOf(m) - m.Spent) + ",\"titleExp\":" + StarsOf(m) + "}";
 
         int StarsOf(GangMember m) => m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star);
 
-        // A gang as the game reads it, with whether that role applied to it; its gang fight runs from yesterday for a week.
+        // A gang as the game reads it, with whether that role applied to it; the current gang fight activity and its time.
         string GangJson(Gang g, string globalId) =>
-            "{\"gangId\":" + g.Id + ",\"curActivityId\":" + GangActivity + ",\"startTime\":" + Str(Time(DateTime.Today.AddDays(-1))) + ",\"endMatchTime\":\"\"" +
-            ",\"endTime\":" + Str(Time(DateTime.Today.AddDays(7))) + ",\"gangName\":" + Str(g.Name) + ",\"masterGloblId\":" + Str(g.Members[0].GlobalId) +
+            "{\"gangId\":" + g.Id + ",\"curActivityId\":" + GangActivity() + ",\"startTime\":" + Str(Time(ActivityStart(GangActivity()))) + ",\"endMatchTime\":\"\"" +
+            ",\"endTime\":" + Str(Time(ActivityStart(GangActivity() + 1))) + ",\"gangName\":" + Str(g.Name) + ",\"masterGloblId\":" + Str(g.Members[0].GlobalId) +
             ",\"masterGUserName\":" + Str(g.Members[0].UserName) + ",\"notice\":" + Str(g.Notice) + ",\"introduce\":" + Str(g.Introduce) + ",\"gangCurNum\":" + g.Members.Count +
             ",\"isApplay\":" + (g.Applies.Any(m => m.GlobalId == globalId) ? 1 : 0) + ",\"gangMembers\":[" + string.Join(",", g.Members.Select(m => GangMemberJson(g, m))) +
             "],\"enterGangCond\":" + g.Cond + ",\"createTime\":" + Str(g.CreateTime) + ",\"maxLimit\":" + GangMaxMembers + ",\"readyTime\":0,\"intervalTime\":" + GangFightSeconds + "}";
@@ -984,7 +1068,7 @@ namespace StandInServers
         // Two gangs signed up for the gang fight meet: a battle, each gang's strongholds defended by its members' saved BDs in turn.
         void MatchGangs(Gang one, Gang two)
         {
-            var b = new GangBattle { Id = m_gangBattles.Count + 1, One = one.Id, OneName = one.Name, Two = two.Id, TwoName = two.Name,
+            var b = new GangBattle { Id = m_gangBattles.Count + 1, One = one.Id, OneName = one.Name, Two = two.Id, TwoName = two.Name, Activity = GangActivity(),
                 CreateTime = DateTimeOffset.UtcNow.Add(Away).ToUnixTimeMilliseconds() };
             m_gangBattles.Add(b);
             foreach (var g in new[] { one, two })
@@ -1002,7 +1086,7 @@ namespace StandInServers
 
         // A battle as the game reads it; each side's stars are those of its attacks on the other.
         string BattleJson(GangBattle b) =>
-            "{\"id\":" + b.Id + ",\"createTime\":" + b.CreateTime + ",\"activityId\":" + GangActivity + ",\"oneGangId\":" + b.One +
+            "{\"id\":" + b.Id + ",\"createTime\":" + b.CreateTime + ",\"activityId\":" + b.Activity + ",\"oneGangId\":" + b.One +
             ",\"oneStar\":" + m_gangRecords.Where(x => x.BattleId == b.Id && x.GangId == b.Two).Sum(x => x.Star) + ",\"oneGangName\":" + Str(b.OneName) +
             ",\"twoGangId\":" + b.Two + ",\"twoStar\":" + m_gangRecords.Where(x => x.BattleId == b.Id && x.GangId == b.One).Sum(x => x.Star) +
             ",\"twoGangName\":" + Str(b.TwoName) + ",\"battleStatus\":" + BattleStatus(b) + "}";

@@ -297,6 +297,32 @@ public class ArenaTests
         TCPClientManager.Instance.closeMSGServer();
     }
 
+    const string Entry = "S7Canvas(Clone)/S7JoinOrCreateCanvas(Clone)/", Gang = "S7Canvas(Clone)/S7GangCanvas(Clone)/";
+    static bool Shows(string path) => TouchScreen.Find(path) != null;
+    static string TextOf(string path) => TouchScreen.Find(path)?.GetComponent<UnityEngine.UI.Text>().text;
+    // The guides that lead the way, tapped as they come: from the HUD's head to the menu's gang tile, then the season's.
+    static bool Guide() => Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && (TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") | TouchScreen.Tap("Ui_Guide(Clone)"));
+
+    // The daily pop-ups closed as they come.
+    static bool PopUp() => new[] { "GActivityCapsuleToysAD", "GActivityCookingWorkshopAD", "GActivityWheelDiscContestAD" }.Any(p => TouchScreen.Tap(p + "(Clone)/BtnClose"));
+
+    // Level 1 cleared: the gangs open, reached through their guides (the daily pop-ups closed), at the screen to join or make one.
+    static void OpenGangs()
+    {
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockS7OnClear - 1;
+        Assert.True(Start.Until(() => Shows(Entry + "Normal/TabJoin") && !Ui_Guide.isInGuide() || (PopUp() || Guide()) && false), TouchScreen.Show());
+    }
+
+    // A gang made by its name from that screen, its screen open on its info (the screen's guide tapped through).
+    static void MakeGang(string name)
+    {
+        Start.Tap(Entry + "Normal/TabCreate");
+        Start.Tap(Entry + "BtnEnterCreate");
+        Assert.True(TouchScreen.Type(Entry + "Create/Name", name));
+        Start.Tap(Entry + "Create/BtnCreate");
+        Assert.True(Start.Until(() => TextOf(Gang + "Panels/Info/Name") == name && !Game_GlbFunc.isScreenLocked() && !Ui_Guide.isInGuide() || Guide() && false));
+    }
+
     [Fact]
     public void AGangIsJoinedLeftMadeAndMatchedFromTheMenu()
     {
@@ -304,15 +330,7 @@ public class ArenaTests
         servers.Game.OtherGangs = new[] { new StandInServers.GameServer.GangUpload { Name = "Wolves", Master = "Ann", MasterLv = 10, EnterCondition = 2 } };
         Start.PastGuide();
         BattleTests.AutoPathOn(); // the player's AI goes for the gang fight's opponent
-        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockS7OnClear - 1; // level 1 cleared: the gangs open
-        const string Entry = "S7Canvas(Clone)/S7JoinOrCreateCanvas(Clone)/", Gang = "S7Canvas(Clone)/S7GangCanvas(Clone)/";
-        bool Shows(string path) => TouchScreen.Find(path) != null;
-        string TextOf(string path) => TouchScreen.Find(path)?.GetComponent<UnityEngine.UI.Text>().text;
-        // The guides that lead the way, tapped as they come: from the HUD's head to the menu's gang tile, then the season's.
-        bool Guide() => Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && (TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") | TouchScreen.Tap("Ui_Guide(Clone)"));
-        // The daily pop-ups closed as they come.
-        bool PopUp() => new[] { "GActivityCapsuleToysAD", "GActivityCookingWorkshopAD", "GActivityWheelDiscContestAD" }.Any(p => TouchScreen.Tap(p + "(Clone)/BtnClose"));
-        Assert.True(Start.Until(() => Shows(Entry + "Normal/TabJoin") && !Ui_Guide.isInGuide() || (PopUp() || Guide()) && false), TouchScreen.Show());
+        OpenGangs();
         Start.Tap(Entry + "Normal/TabJoin");
         Start.Tap(Entry + "BtnEnterJoin");
         Assert.True(Start.Until(() => TextOf(Entry + "Join/List/Item(Clone)/Name") == "Wolves"));
@@ -343,11 +361,8 @@ public class ArenaTests
         Start.Tap(Gang + "Panels/Info/BtnExit");
         TapMsgBoxOk();
         Assert.True(Start.Until(() => Shows(Entry + "Normal/TabCreate")));
-        Start.Tap(Entry + "Normal/TabCreate");
-        Start.Tap(Entry + "BtnEnterCreate");
-        Assert.True(TouchScreen.Type(Entry + "Create/Name", "Bears"));
-        Start.Tap(Entry + "Create/BtnCreate");
-        Assert.True(Start.Until(() => TextOf(Gang + "Panels/Info/Name") == "Bears" && TextOf(Gang + "Panels/Info/MemberCount") == "1/30"));
+        MakeGang("Bears");
+        Assert.Equal("1/30", TextOf(Gang + "Panels/Info/MemberCount"));
         // The chat tab: a message sent, shown as the player's own and relayed back by the chat server.
         string relayed = null;
         Start.Tap(Gang + "Tabs/Tab2");
@@ -414,5 +429,146 @@ public class ArenaTests
         // The gang screen's back button returns to the menu it was opened from.
         Start.Tap("S7Canvas(Clone)/BtnBack");
         Assert.True(Start.Until(() => !Shows("S7Canvas(Clone)") && Shows("Ui_Menu(Clone)/Tiles")), TouchScreen.Show());
+        // The battle day and its activity over (the server's clock nine days on): the gang tile, once the screen's 30 s cache is past,
+        // shows the fight's result with both gangs' ranks, then the ended activity's rank reward, the first place's 50 gems, paid.
+        servers.Game.Away = TimeSpan.FromDays(9);
+        int gems = Game_SaveLoad.rwGem;
+        TouchScreen.Wait(1900);
+        Start.Tap(TouchScreen.PathOf(UnityEngine.Object.FindObjectsOfType<Ui_Menu_FunctionItem>().First(i => i.rFunctionType == eMenuFunctionType.s7).transform));
+        const string Result = "S7Canvas(Clone)/S7RoundResultCanvas(Clone)/Root/", Prize = "S7ActivityRewardCanvas(Clone)/";
+        Assert.True(Start.Until(() => TextOf(Result + "Win/Rank") == "1" && TextOf(Result + "Fail/Rank") == "2"), TouchScreen.Show());
+        Assert.Equal(("Bears", "3", "+3"), (TextOf(Result + "Win/Stars/Name"), TextOf(Result + "Win/Stars/Star"), TextOf(Result + "Win/AddScore")));
+        Start.Tap(Result + "BtnClose");
+        Assert.True(Start.Until(() => TextOf(Prize + "Rewards/Reward(Clone)/Count") == "50" && Shows(Prize + "Rewards/Reward(Clone)/Gem")), TouchScreen.Show());
+        Assert.Equal(("1", gems + 50), (TextOf(Prize + "Rank"), Game_SaveLoad.rwGem));
+        Start.Tap(Prize + "BtnClose");
+    }
+
+    // The game's gang DAO (internal to the game) called by name with these arguments.
+    static void GangDao(string method, params object[] args) =>
+        typeof(Season7.S7Dao).Assembly.GetType("DataNet.GangNetDao").GetMethod(method, args.Select(a => a.GetType()).ToArray()).Invoke(null, args);
+
+    // A call of another role's game through the gang DAO (its global id, gang and member id the DAO's parameters) that succeeds;
+    // then the player's parameters again.
+    static void AsRole(string globalId, int gangId, int memberId, string method, params object[] args)
+    {
+        GangDao("initGangParame", globalId, "s1", gangId, memberId);
+        Assert.Equal(0, Call(done => GangDao(method, args.Append(done).ToArray())));
+        Season7.S7Dao.InitGangParams();
+    }
+
+    // A gang's master edits its description and notice on the info tab and picks its join condition on the members tab: the
+    // server's gang has them.
+    [Fact]
+    public void AGangsMasterSetsItsDescriptionNoticeAndJoinCondition()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        OpenGangs();
+        MakeGang("Bears");
+        foreach (var (edit, text) in new[] { ("Des", "Fishers"), ("Notice", "Nine") })
+        {
+            Start.Tap(Gang + "Panels/Info/Edit" + edit);
+            Assert.True(TouchScreen.Type(Gang + "Panels/Info/" + edit + "Editor/Field", text));
+            Start.Tap(Gang + "Panels/Info/" + edit + "Editor/BtnOk");
+            Assert.True(Start.Until(() => TextOf(Gang + "Panels/Info/" + edit) == text && !Shows(Gang + "Panels/Info/" + edit + "Editor")), TouchScreen.Show());
+        }
+        Start.Tap(Gang + "Tabs/Tab1");
+        Assert.True(Start.Until(() => Shows(Gang + "Tool/Type2")));
+        Start.Tap(Gang + "Tool/Type2"); // closed to entry (it was made free)
+        Assert.True(Start.Until(() => Season7.S7Data.Data.gangInfo.enterGangCond == EnterGangCondtion.NOTENTER));
+        Season7.S7Data.Data.gangInfo = null;
+        Assert.Equal(0, Call(Season7.S7Dao.ReloadMyGangInfo));
+        var info = Season7.S7Data.Data.gangInfo;
+        Assert.Equal(("Fishers", "Nine", EnterGangCondtion.NOTENTER), (info.introduce, info.notice, info.enterGangCond));
+    }
+
+    // A gang's master takes in members: of two roles applying, one refused and one agreed on the member tool's request list; a member
+    // of the player's club invited from the tool's invite list, who agrees; the one agreed made assistant, a plain member again, then master.
+    [Fact]
+    public void AGangsMasterTakesInAnApplicantAndAnInvitedClubMemberAndHandsOutRoles()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        // The player's club (season 4) and another member of it, Cat.
+        int version = Vals_Season.Inst._teamVersion;
+        Assert.Equal(0, Call(done => ClubNetDao.CreateClub(version, Season4.Season4Data.Data.userGId, "Hero", "s1", 0, "Owls", "", false, done)));
+        Assert.True(Frames.Run(Season4.S4DataLoadListener.LoadClubInfo()) && Season4.Season4Data.Data.HasClub());
+        Assert.Equal(0, Call(done => ClubNetDao.JoinClub("s1_cat", "Cat", "s1", 0, Season4.Season4Data.Data.clubInfo.id, version, done)));
+        OpenGangs();
+        MakeGang("Bears");
+        Start.Tap(Gang + "Tabs/Tab1");
+        Assert.True(Start.Until(() => Shows(Gang + "Tool/Type0")), TouchScreen.Show());
+        Start.Tap(Gang + "Tool/Type0"); // its members reviewed
+        Assert.True(Start.Until(() => Season7.S7Data.Data.gangInfo.enterGangCond == EnterGangCondtion.PLAYENTER), TouchScreen.Show());
+        foreach (var name in new[] { "Ann", "Bob" })
+            AsRole("s1_" + name, 0, 0, "applyEnterGang", Season7.S7Data.Data.gangInfo.gangId, "Bears", name, "s1", 5);
+        const string Requests = "S7Canvas(Clone)/S7JoinRequestCanvas(Clone)/", Invite = "S7Canvas(Clone)/S7InviteCanvas(Clone)/", Members = Gang + "Panels/Members/List/";
+        Start.Tap(Gang + "Tabs/Tab0");
+        Start.Tap(Gang + "Tabs/Tab1"); // the list of applications loaded again
+        Assert.True(Start.Until(() => TextOf(Gang + "Tool/Requests/Count") == "2"), TouchScreen.Show());
+        Start.Tap(Gang + "Tool/BtnRequests");
+        Assert.True(Start.Until(() => TextOf(Requests + "List/Item(Clone)[1]/Normal/Name") == "Bob"), TouchScreen.Show());
+        Start.Tap(Requests + "List/Item(Clone)[1]");
+        Start.Tap(Requests + "Btts/BtnRefuse");
+        Assert.True(Start.Until(() => TextOf(Requests + "List/Item(Clone)/Normal/Name") == "Ann" && !Game_GlbFunc.isScreenLocked()), TouchScreen.Show());
+        Start.Tap(Requests + "List/Item(Clone)");
+        Start.Tap(Requests + "Btts/BtnAgree");
+        // The list closed once the gang's info is loaded again.
+        Assert.True(Start.Until(() => !Shows(Requests + "List/Item(Clone)") && Season7.S7Data.Data.gangInfo.gangMembers.Count == 2), TouchScreen.Show());
+        Start.Tap(Requests + "BtnClose");
+        Assert.True(Start.Until(() => TextOf(Members + "Member(Clone)[1]/Name") == "Ann" && !Shows(Gang + "Tool/Requests")), TouchScreen.Show());
+
+        Start.Tap(Gang + "Tool/Invite");
+        Assert.True(Start.Until(() => TextOf(Invite + "List/Member(Clone)/Name") == "Cat" && !Game_GlbFunc.isScreenLocked()), TouchScreen.Show());
+        Start.Tap(Invite + "List/Member(Clone)/BtnInvite");
+        Assert.True(Start.Until(() => Shows(Invite + "List/Member(Clone)/Invited")), TouchScreen.Show());
+        Start.Tap(Invite + "BtnClose");
+        // Cat's invitation as the gang's invited list has it, agreed by Cat's game.
+        Assert.Equal(0, Call(done => Season7.S7Dao.LoadInvitedList(true, done)));
+        var invite = Season7.S7Data.Data.invitedList.Single();
+        Assert.Equal(("Bears", "Hero", "Cat"), (invite.gangName, invite.invitName, invite.gameUserName));
+        AsRole("s1_cat", 0, 0, "agreeEnterGang", invite.id, 1);
+
+        // Each change picked on Ann's row and confirmed; the rows as the server lists them again.
+        string Career(int i) => TextOf(Members + "Member(Clone)[" + i + "]/Career");
+        foreach (var (button, row, career) in new[] { ("BtnAssistant", 1, "s7_gang_assistant"), ("BtnCancelAssistant", 1, "s7_gang_member"), ("BtnMaster", 0, "s7_gang_master") })
+        {
+            Start.Tap(Members + "Member(Clone)[1]/BtnOpt");
+            Start.Tap(Gang + "Panels/Members/Opt/Root/Content/" + button);
+            TapMsgBoxOk();
+            Assert.True(Start.Until(() => TextOf(Members + "Member(Clone)[2]/Name") == "Cat" && TextOf(Members + "Member(Clone)[" + row + "]/Name") == "Ann" &&
+                Career(row) == CommonCode.Ex.local(career)), TouchScreen.Show());
+        }
+        Assert.Equal(("Hero", CommonCode.Ex.local("s7_gang_member")), (TextOf(Members + "Member(Clone)[1]/Name"), Career(1)));
+        Assert.False(Shows(Gang + "Tool"));
+    }
+
+    // Invitations of two other gangs' masters, shown by the HUD's pop-up when the game starts again (as the app's return does it):
+    // the second one picked and accepted puts the player in its gang.
+    [Fact]
+    public void AnInvitationFromTheHudsPopUpIsAccepted()
+    {
+        using var servers = Start.Game();
+        servers.Game.OtherGangs = new[] { "Wolves", "Foxes" }.Select(n => new StandInServers.GameServer.GangUpload { Name = n, Master = "Ann", MasterLv = 10, EnterCondition = 1 });
+        Start.PastGuide();
+        OpenGangs();
+        GangInfoListEntity gangs = null;
+        Assert.Equal(0, Call(done => GangDao("getGangList", 0, 0, (Action<GangInfoListEntity>)(list => { gangs = list; done(0); }), done)));
+        foreach (var g in gangs.rows)
+            AsRole(g.masterGloblId, g.gangId, g.gangMembers[0].id, "invitEnterGang", Season7.S7Dao.myUserGID, "Hero", "s1", 1);
+        // Back in play (the gang screen and the menu closed, the game saved), the game started again as the app's return does it.
+        Start.Tap("S7Canvas(Clone)/BtnBack");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Menu(Clone)/BtnClose")));
+        Assert.True(Start.Until(() => !Shows("Ui_Menu(Clone)") && !Game_GlbFunc.isScreenLocked()));
+        bool saved = false;
+        Game_SaveLoad.save(true, () => saved = true);
+        Assert.True(Start.Until(() => saved));
+        Game_GlbFunc.reloadGame(Game_SaveLoad.rwNetSaveSlot);
+        const string Invites = "S7ReceivedInviteCanvas(Clone)/";
+        Assert.True(Start.Until(() => Shows(Invites + "List/Item(Clone)[1]") || PopUp() && false), TouchScreen.Show());
+        Start.Tap(Invites + "List/Item(Clone)[1]");
+        Start.Tap(Invites + "BtnAccept");
+        Assert.True(Start.Until(() => Season7.S7Data.Data.gangInfo?.gangName == "Foxes" && !Shows(Invites)));
     }
 }
