@@ -148,10 +148,15 @@ public class DungeonTests
         Start.Tap("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay");
         Assert.True(BattleTests.PlayUntil(() => At("2") && Shows("Ui_Battle(Clone)/BtnNextEndless")));
         Start.Tap("Ui_Battle(Clone)/BtnNextEndless");
-        Assert.True(Start.Until(() => Shows("Ui_EndlessChallenge(Clone)/BossNode/Click")));
-        Start.Tap("Ui_EndlessChallenge(Clone)/BossNode");
-        Start.Tap("Ui_EndlessChallenge(Clone)/BossPanel/BtnGo");
-        Assert.True(Start.Until(() => Game_Level.rwInst is Game_Level_FightBoss && At("5")));
+        // Its boss node tapped at once, before its unlock reveal has played: the reveal ends with the screen.
+        Assert.True(Start.Until(() => Shows("Ui_EndlessChallenge(Clone)/BossNode")));
+        var log = GameCoreTests.Logged(() =>
+        {
+            Start.Tap("Ui_EndlessChallenge(Clone)/BossNode");
+            Start.Tap("Ui_EndlessChallenge(Clone)/BossPanel/BtnGo");
+            Assert.True(Start.Until(() => Game_Level.rwInst is Game_Level_FightBoss && At("5")));
+        });
+        Assert.DoesNotContain(LogType.Exception, log);
         Assert.Equal(0, Game_SaveLoad.getEndlessBossCardNum(5));
 
         Assert.True(BattleTests.PlayUntil(() => At("2") && Start.Shown<Ui_EndlessChallenge>()), TouchScreen.Show());

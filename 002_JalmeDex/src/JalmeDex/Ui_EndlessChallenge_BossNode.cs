@@ -151,7 +151,7 @@ namespace JalmeDex {
             if(isUnlock && Game_SaveLoad.IsPlayEndlessBossUnlockState(_bossLevel)) {
                 RefreshUi(false);
                 Instantiate(_fxUnlock.loaded, transform);
-                _onUnlock = CommonCode.Ex.delayCallAbs(0.35f, () => {
+                _onUnlock = this.fixedDelayCall(0.35f, () => {
                     RefreshUi(true);
                 });
                 Game_SaveLoad.SetPlayEndlessBossUnlockState(_bossLevel);
