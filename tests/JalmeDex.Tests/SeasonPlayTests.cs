@@ -29,7 +29,7 @@ public class SeasonPlayTests
         Assert.Contains(View + "Center/Title/Time \"" + servers.Game.SeasonBegin.ToShortDateString() + "\"", TouchScreen.Show());
         Start.Tap(View + "Bottom/BtnProperty");
         Assert.Contains(View + "Center/Unopen/Msg \"Coming soon\"", TouchScreen.Show());
-        Start.Tap(View + "Bottom/BtnClose");
+        Start.Tap(View + "BtnClose");
         Assert.True(Start.Until(() => !Start.Shown<Ui_SeasonView>()));
     }
 
