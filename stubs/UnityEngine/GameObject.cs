@@ -197,10 +197,10 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (m_destroyed) return;
-            bool wasActive = activeInHierarchy;
-            foreach (var child in m_transform.m_children.ToArray()) child.m_gameObject.DestroyNow();
-            if (wasActive) Lifecycle.ActiveChanged(this, false, onlySelf: true);
+            // As Unity does: the dying hierarchy is disabled, then OnDestroy runs from the top down, a parent's while its children are still there.
+            if (activeInHierarchy) Lifecycle.ActiveChanged(this, false);
             foreach (var c in m_components.ToArray()) Lifecycle.Destroyed(c, false);
+            foreach (var child in m_transform.m_children.ToArray()) child.m_gameObject.DestroyNow();
             foreach (var c in m_components) c.m_destroyed = true;
             if (m_transform.m_parent != null) m_transform.m_parent.m_children.Remove(m_transform);
             m_scene?.roots.Remove(this);

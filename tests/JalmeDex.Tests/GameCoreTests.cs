@@ -17,7 +17,7 @@ using Xunit;
 public class GameCoreTests
 {
     // The log types that the game writes while it does act.
-    static List<LogType> Logged(Action act)
+    internal static List<LogType> Logged(Action act)
     {
         var log = new List<LogType>();
         Application.LogCallback record = (msg, stack, type) => log.Add(type);

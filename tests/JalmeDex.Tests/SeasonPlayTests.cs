@@ -133,6 +133,14 @@ public class SeasonPlayTests
         Assert.Null(TouchScreen.Find("CommonDeptInfoCanvas(Clone)/Active"));
         Start.Tap(Group + "Depts/Dept(Clone)");
         Assert.Contains("CommonDeptInfoCanvas(Clone)/Active/ExpBar/Lv \"LV1\"", TouchScreen.Show());
+        // The tab left and opened again: the tree torn down and built anew with the staffed department.
+        var log = GameCoreTests.Logged(() =>
+        {
+            Start.Tap("Ui_TopNavBar(Clone)/Tabs/EquipUnSel");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_TopNavBar(Clone)/Tabs/GhostUnSel")));
+            Assert.True(Start.Until(() => TouchScreen.Find(Group + "Depts/Dept(Clone)/DragRoot/Members/deptMember(Clone)") != null));
+        });
+        Assert.DoesNotContain(LogType.Exception, log);
     }
 
     // The season view's hunting tab with the season open: its first guide leads to the open hunting ground's entry, whose

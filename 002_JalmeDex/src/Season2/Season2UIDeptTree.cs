@@ -270,8 +270,8 @@ namespace Season2 {
 			//创建
 			for (int i = 0; i < Season2Data.Data.groups.Count; i++) {
 				UITreeGroup group = Instantiate(groupPre, groupRoot);
-				group.Init (i);
 				group.gameObject.SetActive (true);
+				group.Init (i);
 				_nowGroups.Add (group);
 			}
 			//然后设置总宽度和left
