@@ -29,7 +29,7 @@ public class SeasonPlayTests
         Assert.Contains(View + "Center/Title/Time \"" + servers.Game.SeasonBegin.ToShortDateString() + "\"", TouchScreen.Show());
         Start.Tap(View + "Bottom/BtnProperty");
         Assert.Contains(View + "Center/Unopen/Msg \"Coming soon\"", TouchScreen.Show());
-        Start.Tap(View + "Bottom/BtnClose");
+        Start.Tap(View + "BtnClose");
         Assert.True(Start.Until(() => !Start.Shown<Ui_SeasonView>()));
     }
 
@@ -134,6 +134,14 @@ public class SeasonPlayTests
         Start.Tap(Group + "Depts/Dept(Clone)");
         Assert.Contains("CommonDeptInfoCanvas(Clone)/Active/ExpBar/Lv \"LV1\"", TouchScreen.Show());
         Assert.NotNull(TouchScreen.Find(Group + "Depts/Dept(Clone)/DragRoot/TreeDeptBgEffect(Clone)")); // the tapped department's glow
+        // The tab left and opened again: the tree torn down and built anew with the staffed department.
+        var log = GameCoreTests.Logged(() =>
+        {
+            Start.Tap("Ui_TopNavBar(Clone)/Tabs/EquipUnSel");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_TopNavBar(Clone)/Tabs/GhostUnSel")));
+            Assert.True(Start.Until(() => TouchScreen.Find(Group + "Depts/Dept(Clone)/DragRoot/Members/deptMember(Clone)") != null));
+        });
+        Assert.DoesNotContain(LogType.Exception, log);
     }
 
     // The season view's hunting tab with the season open: its first guide leads to the open hunting ground's entry, whose
