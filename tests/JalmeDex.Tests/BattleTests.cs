@@ -61,6 +61,14 @@ public class BattleTests
         Start.Tap(Menu + "BtnClose");
     }
 
+    // The condition, the player kept at full hit points meanwhile, as by potions: a player weaker than the endless floors' monsters.
+    public static bool KeptUp(bool done)
+    {
+        var player = Game_Level.rwInst == null ? null : Game_Level.rwInst.rPlayer;
+        if (player != null && player.rIsAlive) Ex.setProp(player.getFData(), eRolePropType.rtHp, Ex.getProp(player.getFData(), eRolePropType.hp, player));
+        return done;
+    }
+
     // The player plays on until the condition: the boss's guide messages tapped away, the boss chest opened and its
     // screens closed, the day's pop-ups closed.
     public static bool PlayUntil(System.Func<bool> condition)

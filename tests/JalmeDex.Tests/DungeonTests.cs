@@ -142,7 +142,7 @@ public class DungeonTests
     {
         using var servers = Start.Game();
         IntoTheEndlessFloors();
-        Assert.True(BattleTests.PlayUntil(() => Shows("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay")));
+        Assert.True(BattleTests.PlayUntil(() => BattleTests.KeptUp(Shows("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay"))));
         Assert.Equal(1, Game_SaveLoad.getEndlessBossCardNum(5));
         Assert.Equal(5, Game_SaveLoad.rwEndlessRecordLevel);
         Start.Tap("Ui_OnPlayerKilled_Endless(Clone)/BtnReplay");

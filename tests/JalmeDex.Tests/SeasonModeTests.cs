@@ -206,17 +206,11 @@ public class SeasonModeTests
         Start.Tap(Screen + "MsgBox/BtnOk");
         Assert.True(Start.Until(() => Check.isInEndlessLevel && !Game_Level.isInLoading()));
         // The player, weaker than the endless floor's boss, is kept at full hit points as by potions.
-        bool Up(bool done)
-        {
-            if (Player != null && Player.rIsAlive) Ex.setProp(Player.getFData(), eRolePropType.rtHp, Ex.getProp(Player.getFData(), eRolePropType.hp, Player));
-            return done;
-        }
-
-        Assert.True(BattleTests.PlayUntil(() => Up(TouchScreen.Find("SBoxOpenSureCanvas(Clone)/BtnOk") != null)), TouchScreen.Show());
+        Assert.True(BattleTests.PlayUntil(() => BattleTests.KeptUp(TouchScreen.Find("SBoxOpenSureCanvas(Clone)/BtnOk") != null)), TouchScreen.Show());
         Start.Tap("SBoxOpenSureCanvas(Clone)/BtnOk");
         Assert.IsType<SBox.SBoxTower>(Game_Level.SpecialEventProxy);
-        Assert.True(BattleTests.PlayUntil(() => Up(SBox.SBoxData.Data.GetBoxTotalCount() == 1 && Game_Level.SpecialEventProxy == null)));
-        Assert.True(BattleTests.PlayUntil(() => Up(TouchScreen.Find("SBoxRewardCanvas(Clone)/BtnOk") != null)), TouchScreen.Show());
+        Assert.True(BattleTests.PlayUntil(() => BattleTests.KeptUp(SBox.SBoxData.Data.GetBoxTotalCount() == 1 && Game_Level.SpecialEventProxy == null)));
+        Assert.True(BattleTests.PlayUntil(() => BattleTests.KeptUp(TouchScreen.Find("SBoxRewardCanvas(Clone)/BtnOk") != null)), TouchScreen.Show());
         int gold = Game_SaveLoad.rwGold;
         Start.Tap("SBoxRewardCanvas(Clone)/BtnOk");
         Assert.True(Start.Until(() => TouchScreen.Find("SBoxRewardCanvas(Clone)/List/BtnOk") != null));
