@@ -72,11 +72,13 @@ namespace StandInServers
         readonly Dictionary<string, GlobalAccount> m_globals = new Dictionary<string, GlobalAccount>();
         readonly Dictionary<string, GlobalAccount> m_tokens = new Dictionary<string, GlobalAccount>();
         readonly List<Dictionary<string, string>> m_logs = new List<Dictionary<string, string>>();
+        readonly List<Dictionary<string, string>> m_feedback = new List<Dictionary<string, string>>();
         readonly Dictionary<string, GiftCode> m_giftCodes = LoadGiftCodes();
         readonly Dictionary<string, Account> m_accountCodes = new Dictionary<string, Account>();
         int m_nextRole = 100001;
         readonly Dictionary<int, Club> m_clubs = new Dictionary<int, Club>();
         int m_nextClub = 1, m_nextMember = 1;
+        int m_nextTalk = 1, m_nextProxy = 1;
         readonly Dictionary<int, Gang> m_gangs = new Dictionary<int, Gang>();
         readonly Dictionary<string, (int Id, int Type, string Data)> m_gangBDs = new Dictionary<string, (int, int, string)>(); // saved BDs by global role id
         int m_nextGang = 1, m_nextGangMember = 1;
@@ -147,6 +149,24 @@ namespace StandInServers
             public readonly List<Member> Members = new List<Member>();
             // Its territory map as the leader's game made it, and the points marked and looked at on it.
             public string MapData = "", MarkData = "";
+            // Whether its map's last castle was taken, and how many maps it finished so.
+            public bool MapFinish;
+            public int FinishCount;
+            public readonly List<Talk> Talks = new List<Talk>();
+            // Help asked between members for points of its map (Status None, Agree or Refuse).
+            public readonly List<Proxy> Proxies = new List<Proxy>();
+        }
+
+        sealed class Talk
+        {
+            public int Id, MemberId;
+            public string UserName, Content, CreateTime;
+        }
+
+        sealed class Proxy
+        {
+            public int Id, FromId, ToId, GpIndex;
+            public string Status = "None";
         }
 
         sealed class Member
@@ -245,6 +265,12 @@ namespace StandInServers
             get { lock (m_lock) return m_logs.ToList(); }
         }
 
+        // The players' feedback (/game/view/send), each its form fields.
+        public List<Dictionary<string, string>> Feedback
+        {
+            get { lock (m_lock) return m_feedback.ToList(); }
+        }
+
         public GameServer(int port = 0) : base(port)
         {
             // Gate: no session needed.
@@ -256,6 +282,7 @@ namespace StandInServers
             Route("PUT", "/idverify/getConfig", _ => Answer(Success, "false"));
             Route("PUT", "/game/login/getTime", _ => Answer(Success, Time(DateTime.Now + Away)));
             Route("PUT", "/log/addLognew", r => Locked(r, f => { m_logs.Add(f); return Answer(Success, ""); }));
+            Route("PUT", "/game/view/send", r => Locked(r, f => { m_feedback.Add(f); return Answer(Success, ""); }));
 
             // Sign-in: one account per account name; a new one when the name is empty or unknown.
             Route("PUT", "/game/login/loginN", Login);
@@ -491,9 +518,7 @@ namespace StandInServers
             }));
             // Season rank: the roles with data of that season, by season score.
             Route("PUT", "/game/globalRank/getSeasonRankList", r => WithAccount(r, (a, f) =>
-                Answer(Success, "{\"list\":[" + string.Join(",", SeasonRanks(f).Take(int.Parse(Field(f, "count"))).Select((x, i) =>
-                    "{\"userId\":" + x.Id + ",\"serverName\":" + Str(ServerName) + ",\"userName\":" + Str(x.UserName) + ",\"createTime\":" + Str(x.CreateTime) +
-                    ",\"score\":" + SeasonOf(x, f).Score + ",\"rank\":" + (i + 1) + ",\"tag\":" + Str(SeasonOf(x, f).Tag) + "}")) + "]}")));
+                Answer(Success, RankList(SeasonRanks(f).Take(int.Parse(Field(f, "count"))).Select(x => (x, SeasonOf(x, f).Score, SeasonOf(x, f).Tag))))));
             Route("PUT", "/game/globalRank/getMySeasonRank", r => WithAccount(r, (a, f) =>
                 Answer(Success, (SeasonRanks(f).IndexOf(RoleOf(a, f)) + 1).ToString(CultureInfo.InvariantCulture))));
             Route("PUT", "/game/globalRank/getDataByUserId", r => WithAccount(r, (a, f) =>
@@ -512,6 +537,12 @@ namespace StandInServers
             {
                 RoleOf(a, f).Compets[int.Parse(Field(f, "competId"))] = (int.Parse(Field(f, "score")), Field(f, "tag"));
                 return Answer(Success, "");
+            }));
+            Route("PUT", "/game/globalRank/getCompetRankList", r => WithAccount(r, (a, f) =>
+            {
+                int id = int.Parse(Field(f, "competId"));
+                return Answer(Success, RankList(AllRoles().Where(x => x.Compets.ContainsKey(id)).OrderByDescending(x => x.Compets[id].Score)
+                    .Take(int.Parse(Field(f, "count"))).Select(x => (x, x.Compets[id].Score, x.Compets[id].Tag))));
             }));
             Route("PUT", "/game/globalRank/getMyCompetRank", r => WithAccount(r, (a, f) =>
             {
@@ -580,6 +611,19 @@ namespace StandInServers
                 if (club.Members.Count == 0) m_clubs.Remove(club.Id);
                 return Answer(Success, "");
             }));
+            // A member removed by the leader.
+            Route("PUT", "/game/club/kick", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                return Answer(club != null && club.Members[0] != m && club.Members.Remove(m) ? Success : Failed, "");
+            }));
+            // The club's description and whether searches find it.
+            Route("PUT", "/game/club/setClubDes", r => WithAccount(r, (a, f) =>
+            {
+                if (!m_clubs.TryGetValue(int.Parse(Field(f, "clubId")), out var club)) return Answer(Failed, "");
+                (club.Info, club.Hide) = (Field(f, "info"), bool.Parse(Field(f, "hide")));
+                return Answer(Success, "");
+            }));
             Route("PUT", "/game/club/deleteClub", r => WithAccount(r, (a, f) =>
             {
                 var (club, m) = ClubOf(Field(f, "userGId"));
@@ -594,19 +638,22 @@ namespace StandInServers
                     ",\"userName\":" + Str(m.UserName) + ",\"serverName\":" + Str(m.ServerName) + ",\"teamVersion\":" + club.Version + ",\"score\":0,\"totalScore\":" +
                     m.TotalScore + ",\"lastVisitTime\":" + Str(Now()) + ",\"joinTime\":" + Str(m.JoinTime) + "}")) + "],\"nowTime\":" + Str(Now()) + "}")
                 : Answer(Failed, "")));
-            // A member's name and scores as the game sends them.
-            Route("PUT", "/game/club/setMemberAllInfo", r => WithAccount(r, (a, f) =>
-            {
-                if (ClubOf(Field(f, "userGId")).Member is not Member m) return Answer(Failed, "");
-                (m.UserName, m.ServerName, m.TotalScore) = (Field(f, "userName"), Field(f, "serverName"), int.Parse(Field(f, "totalScore")));
-                return Answer(Success, "");
-            }));
+            // A member's name (a role renamed) and scores as the game sends them.
+            foreach (var path in new[] { "/game/club/setMemberInfo", "/game/club/setMemberAllInfo" })
+                Route("PUT", path, r => WithAccount(r, (a, f) =>
+                {
+                    if (ClubOf(Field(f, "userGId")).Member is not Member m) return Answer(Failed, "");
+                    (m.UserName, m.ServerName) = (Field(f, "userName"), Field(f, "serverName"));
+                    if (f.ContainsKey("totalScore")) m.TotalScore = int.Parse(Field(f, "totalScore"));
+                    return Answer(Success, "");
+                }));
             // A club's territory map: the one the leader's game made (a new one clears the marks), its marks and looks, and members' battles on it.
             Route("PUT", "/game/club/createMapData", r => WithAccount(r, (a, f) =>
             {
                 var (club, m) = ClubOf(Field(f, "userGId"));
                 if (club == null || club.Members[0] != m) return Answer(Failed, "");
-                (club.MapData, club.MarkData) = (Field(f, "data"), "");
+                (club.MapData, club.MarkData, club.MapFinish) = (Field(f, "data"), "", false);
+                club.Proxies.Clear();
                 return Answer(Success, "");
             }));
             Route("PUT", "/game/club/setMarkData", r => WithAccount(r, (a, f) =>
@@ -617,7 +664,7 @@ namespace StandInServers
             }));
             foreach (var path in new[] { "/game/club/loadMapData", "/game/club/loadMapAndBattleData", "/game/club/loadAllBattleData" })
                 Route("PUT", path, r => WithAccount(r, (a, f) => ClubOf(Field(f, "userGId")).Club is Club club
-                    ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":false,\"mapData\":" + Str(club.MapData) + ",\"userDatas\":[" + string.Join(",", club.Members
+                    ? Answer(Success, "{\"clubId\":" + club.Id + ",\"mapFinish\":" + (club.MapFinish ? "true" : "false") + ",\"mapData\":" + Str(club.MapData) + ",\"userDatas\":[" + string.Join(",", club.Members
                         .Where(m => m.BattleData != null).Select(m => "{\"memberId\":" + m.Id + ",\"data\":" + Str(m.BattleData) + "}")) + "],\"markData\":" + Str(club.MarkData) + "}")
                     : Answer(Failed, "")));
             Route("PUT", "/game/club/saveMemberBattleNew", r => WithAccount(r, (a, f) =>
@@ -626,8 +673,45 @@ namespace StandInServers
                 m.BattleData = Field(f, "data");
                 return Answer(Success, "");
             }));
-            // Help asked between members on the map (proxies): none is asked in the run.
-            Route("PUT", "/game/clubProxy/getAllProxies", r => WithAccount(r, (a, f) => Answer(Success, "{\"list\":[]}")));
+            // Help asked between members for points of the club's map: asked of other members, agreed or refused by them.
+            Route("PUT", "/game/clubProxy/getAllProxies", r => WithAccount(r, (a, f) => Answer(Success, "{\"list\":[" + string.Join(",",
+                (ClubOf(Field(f, "userGId")).Club?.Proxies ?? new List<Proxy>()).Select(p => "{\"id\":" + p.Id + ",\"fromId\":" + p.FromId + ",\"toId\":" + p.ToId +
+                    ",\"gpIndex\":" + p.GpIndex + ",\"status\":" + Str(p.Status) + "}")) + "]}")));
+            Route("PUT", "/game/clubProxy/createProxies", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                if (club == null) return Answer(Failed, "");
+                foreach (var to in JsonDocument.Parse(Field(f, "toMemberIds")).RootElement.GetProperty("list").EnumerateArray())
+                    club.Proxies.Add(new Proxy { Id = m_nextProxy++, FromId = m.Id, ToId = to.GetInt32(), GpIndex = int.Parse(Field(f, "gpIndex")) });
+                return Answer(Success, "");
+            }));
+            Route("PUT", "/game/clubProxy/optProxy", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                if (club?.Proxies.FirstOrDefault(p => p.Id == int.Parse(Field(f, "proxyId")) && p.ToId == m.Id) is not Proxy proxy) return Answer(Failed, "");
+                proxy.Status = bool.Parse(Field(f, "agree")) ? "Agree" : "Refuse";
+                return Answer(Success, "");
+            }));
+            // The map's last castle taken: the club finished one more map.
+            Route("PUT", "/game/club/finishMap", r => WithAccount(r, (a, f) =>
+            {
+                if (ClubOf(Field(f, "userGId")).Club is not Club club) return Answer(Failed, "");
+                if (!club.MapFinish) (club.MapFinish, club.FinishCount) = (true, club.FinishCount + 1);
+                return Answer(Success, "{\"finishCount\":" + club.FinishCount + ",\"finishTime\":" + Str(Now()) + "}");
+            }));
+            // The club's chat: members' messages, the newest of them since a time.
+            Route("PUT", "/game/club/talk", r => WithAccount(r, (a, f) =>
+            {
+                var (club, m) = ClubOf(Field(f, "userGId"));
+                if (club == null) return Answer(Failed, "");
+                club.Talks.Add(new Talk { Id = m_nextTalk++, MemberId = m.Id, UserName = m.UserName, Content = Field(f, "content"), CreateTime = Now() });
+                return Answer(Success, club.Talks[^1].Id.ToString(CultureInfo.InvariantCulture));
+            }));
+            Route("PUT", "/game/club/getTalks", r => WithAccount(r, (a, f) => m_clubs.TryGetValue(int.Parse(Field(f, "clubId")), out var club)
+                ? Answer(Success, "{\"list\":[" + string.Join(",", club.Talks.Where(t => string.CompareOrdinal(t.CreateTime, Field(f, "time")) >= 0).TakeLast(int.Parse(Field(f, "size")))
+                    .Select(t => "{\"id\":" + t.Id + ",\"memberId\":" + t.MemberId + ",\"createTime\":" + Str(t.CreateTime) + ",\"userName\":" + Str(t.UserName) +
+                        ",\"content\":" + Str(t.Content) + "}")) + "]}")
+                : Answer(Failed, "")));
 
             // Gang server (season 7): gangs made, searched, joined and left in the run, by their members' global role ids; a free
             // gang takes an applicant at once, one that reviews keeps the application; each member's saved BD; the gang fight's
@@ -935,6 +1019,11 @@ namespace StandInServers
         string RookieJson(Role r, int rank) => "{\"uid\":" + Str(ServerName + "_" + r.Id) + ",\"score\":" + r.RookieScore + ",\"rank\":" + rank +
                                               ",\"attachment\":" + Str("{\"userName\":" + Str(r.UserName) + "}") + "}";
 
+        // A rank list as the game reads it, in rank order.
+        string RankList(IEnumerable<(Role Role, int Score, string Tag)> rows) => "{\"list\":[" + string.Join(",", rows.Select((x, i) =>
+            "{\"userId\":" + x.Role.Id + ",\"serverName\":" + Str(ServerName) + ",\"userName\":" + Str(x.Role.UserName) + ",\"createTime\":" + Str(x.Role.CreateTime) +
+            ",\"score\":" + x.Score + ",\"rank\":" + (i + 1) + ",\"tag\":" + Str(x.Tag) + "}")) + "]}";
+
         List<Role> SeasonRanks(Dictionary<string, string> f) =>
             AllRoles().Where(x => x.Seasons.ContainsKey(int.Parse(Field(f, "seasonNum")))).OrderByDescending(x => SeasonOf(x, f).Score).ToList();
 
@@ -952,7 +1041,7 @@ namespace StandInServers
         static string ClubJson(Club c) =>
             "{\"id\":" + c.Id + ",\"version\":" + c.Version + ",\"leaderId\":" + Str(c.Members[0].UserGId) + ",\"leaderServer\":" + Str(c.Members[0].ServerName) +
             ",\"clubName\":" + Str(c.Name) + ",\"info\":" + Str(c.Info) + ",\"hide\":" + (c.Hide ? "true" : "false") + ",\"memberCount\":" + c.Members.Count +
-            ",\"createTime\":" + Str(c.CreateTime) + ",\"finishCount\":0,\"beginMapTime\":\"\"}";
+            ",\"createTime\":" + Str(c.CreateTime) + ",\"finishCount\":" + c.FinishCount + ",\"beginMapTime\":\"\"}";
 
         (Gang Gang, GangMember Member) GangOf(string globalId)
         {

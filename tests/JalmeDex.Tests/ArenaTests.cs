@@ -214,6 +214,119 @@ public class ArenaTests
         }
     }
 
+    // The player's club with another member (Ann): its chat tab shows Ann's message and the player's own sent from it, its
+    // info tab edits the description and hides the club after the confirmation, the role's new name goes to the club, and
+    // Ann is kicked from her row; each kept on the club server, the member rows reloaded from it.
+    [Fact]
+    public void AClubsLeaderChatsEditsAndHidesTheClubRenamesItsRoleAndKicksAMember()
+    {
+        using var servers = Start.Game();
+        InSeason4(() =>
+        {
+            const string Club = "Season4Canvas(Clone)/ClubCanvas(Clone)/";
+            SeasonPlayTests.MakeClub();
+            Assert.True(Start.Until(() => TouchScreen.Find(Club + "Info/Show/Members/Member(Clone)") != null));
+            var data = Season4.Season4Data.Data;
+            int version = Vals_Season.Inst._teamVersion;
+            Assert.Equal(0, Call(done => ClubNetDao.JoinClub("s1_99", "Ann", "s1", 10, data.clubInfo.id, version, done)));
+            Assert.Equal(0, Call(done => ClubNetDao.Talk("s1_99", "hi bears", (r, id) => done(r))));
+
+            Start.Tap(Club + "TabChat");
+            Assert.True(Start.Until(() => TouchScreen.Show().Contains("/Other/Des \"hi bears\"")));
+            Assert.True(TouchScreen.Type(Club + "Chat/Input", "hello"));
+            Start.Tap(Club + "Chat/BtnSend");
+            Assert.True(Start.Until(() => TouchScreen.Show().Contains("/Self/Des \"hello\"")));
+
+            Start.Tap(Club + "TabInfo");
+            Start.Tap(Club + "Info/BtnEdit");
+            Assert.True(TouchScreen.Type(Club + "Info/Edit/Info", "anglers"));
+            Start.Tap(Club + "Info/Edit/BtnSure");
+            Assert.True(Start.Until(() => TouchScreen.Find(Club + "Info/Show/Des")?.GetComponent<UnityEngine.UI.Text>().text == "anglers"));
+            Start.Tap(Club + "Info/Hide");
+            Start.Tap("SureHideClubCanvas(Clone)/BtnOk");
+            Assert.True(Start.Until(() => data.clubInfo.hide));
+            S4ClubSearchReplyEntity found = null;
+            ClubNetDao.SearchClubById(version, data.clubInfo.id, (r, e) => found = e);
+            Assert.True(Start.Until(() => found != null));
+            Assert.True(found.rows[0].hide && found.rows[0].info == "anglers");
+
+            Game_SaveLoad.rwRoleName = "Bruin";
+            Season4.Season4Dao.OnChangeRoleName();
+            IEnumerable<string> Rows() => TouchScreen.Find(Club + "Info/Show/Members").GetComponentsInChildren<Season4.ClubMemberInfoItem>().Select(m => m.user.userName);
+            Assert.True(Start.Until(() => Rows().Contains("Ann")));
+            string ann = Club + "Info/Show/Members/Member(Clone)[" + Rows().ToList().IndexOf("Ann") + "]";
+            Start.Tap(ann);
+            Start.Tap(ann + "/Selected/BtnKick");
+            TapMsgBoxOk();
+            Assert.True(Start.Until(() => Rows().SequenceEqual(new[] { "Bruin" })));
+        });
+    }
+
+    // A player past the guide with season 4 open, from the first level here (200 by default).
+    static void InSeason4(Action play)
+    {
+        Start.PastGuide();
+        int unlockOn = Vals.Inst._exVals._unlockS4OnClear;
+        Vals.Inst._exVals._unlockS4OnClear = 0;
+        try
+        {
+            play();
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
+
+    // On the club's territory map its leader (the player) asks Ann for help on the start point from the point's panel, for
+    // its stamina; Ann agrees and asks the player's help on that point in turn, which the map shows when the player enters
+    // it again and the player agrees to. Then the map's last castle, taken, finishes the map for the club.
+    [Fact]
+    public void ClubMembersAskAndAgreeToHelpOnTheTerritoryMapAndItsLastCastleFinishesIt()
+    {
+        using var servers = Start.Game();
+        InSeason4(() =>
+        {
+            var data = SeasonPlayTests.OntoTheTerritoryMapAsLeader();
+            // A leader who has had the map's guides.
+            foreach (var guide in new[] { Season4.MapBattleGuide.GUIDE_KEY, Season4.MapAreaTaskGuide.GUIDE_KEY, Season4.MapAffixGuide.GUIDE_KEY, Season4.MapMarkGuid.GUIDE_KEY })
+                data.self.setGuideComplete(guide);
+            Assert.Equal(0, Call(done => ClubNetDao.JoinClub("s1_99", "Ann", "s1", 10, data.clubInfo.id, Vals_Season.Inst._teamVersion, done)));
+            int start = Season4.MapData.GetGlobalPosIndex(data.global.mapData.areas[0].startP, 0), phy = (int)data.self.physical;
+            Assert.True(TouchScreen.Run("tap Season4Canvas(Clone)/MapCanvas(Clone)/UI/Events at " + TouchScreen.PathOf(Season4.MapRenderer.instance.GetNode(start).transform)));
+            Start.Tap("ComPointInfoCanvas(Clone)/NotOc/Btts/BtnProxy");
+            Assert.True(Start.Until(() => TouchScreen.Tap("ProxyCanvas(Clone)/List/Item(Clone)")));
+            Start.Tap("ProxyCanvas(Clone)/BtnOk");
+            Assert.True(Start.Until(() => (int)data.self.physical == phy - (int)SingletonConfig<Season4.Season4Config>.instance.data.proxyCost));
+
+            List<S4ClubProxyEntity> Proxies()
+            {
+                List<S4ClubProxyEntity> list = null;
+                ClubNetDao.GetAllProxies("s1_99", (r, l) => list = l);
+                Assert.True(Start.Until(() => list != null));
+                return list;
+            }
+            var asked = Assert.Single(Proxies());
+            Assert.Equal((data.memberId, start, ClubProxyStatus.None), (asked.fromId, asked.gpIndex, asked.state));
+            Assert.Equal(0, Call(done => ClubNetDao.OptProxy("s1_99", asked.id, true, done)));
+            Assert.Equal(0, Call(done => ClubNetDao.CreateProxies("s1_99", start, new List<int> { data.memberId }, done)));
+            // The player leaves the map and enters it again from the game-mode screen: the map checks the club server.
+            Start.Tap("Season4Canvas(Clone)/MapCanvas(Clone)/UI/BtnClose");
+            Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo") || TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect") && false));
+            Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ToProxyCanvas(Clone)/Panel/List/Item(Clone)")));
+            Start.Tap("Season4Canvas(Clone)/ToProxyCanvas(Clone)/Panel/BtnOk");
+            Assert.True(Start.Until(() => Proxies().All(p => p.state == ClubProxyStatus.Agree) && data.self.agreeProxied.Contains(asked.id)));
+
+            var last = data.global.mapData.areas[2];
+            data.self.points[Season4.MapData.GetGlobalPosIndex(last.castleP, 2).ToString()] = 100;
+            data.RefreshPointsStatus();
+            Assert.True(Start.Until(() => data.global.mapFinish));
+            Assert.Equal(1, data.clubInfo.finishCount);
+            S4ReplyMapDataEntty map = null;
+            ClubNetDao.LoadMapData("s1_99", (r, e) => map = e);
+            Assert.True(Start.Until(() => map != null) && map.mapFinish);
+        });
+    }
 
     // The leader on the club's territory map, a neighbour of an event point taken (as a won battle's progress does):
     // the event point tapped through the map's event layer opens its info, its choice shows its reward, and OK keeps

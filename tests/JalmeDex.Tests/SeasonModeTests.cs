@@ -13,12 +13,12 @@ public class SeasonModeTests
 {
     static Game_Role Player => Game_Level.rwInst == null ? null : Game_Level.rwInst.rPlayer;
 
-    // A player past the level that unlocks the competition, who has had its guides, opens the season view from the menu.
-    static void OpenSeasonViewUnlocked()
+    // A player past the level that unlocks the competition, who has had its guides (but its rank's, if so), opens the season view from the menu.
+    static void OpenSeasonViewUnlocked(bool rankGuideLeft = false)
     {
         Start.PastGuide();
         Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockSeasonRaceOnClear - 1;
-        foreach (var guide in new[] { SCGuideEnter.GUIDE_KEY, "mainUI", "floorAffix", "bag" }) SCData.Data.setGuideComplete(guide);
+        foreach (var guide in new[] { SCGuideEnter.GUIDE_KEY, "mainUI", "floorAffix", "bag" }.Skip(rankGuideLeft ? 2 : 0)) SCData.Data.setGuideComplete(guide);
         Assert.True(Start.Until(() => TouchScreen.Tap("Ui_Battle(Clone)/BtnMenu") && Start.Shown<Ui_Menu>()));
         var tile = TouchScreen.Show().Split('\n').First(l => l.EndsWith("/Name \"Season\""));
         Start.Tap(tile.Substring(0, tile.LastIndexOf("/Name")));
@@ -46,6 +46,26 @@ public class SeasonModeTests
         Game_SaveLoad.loadLocal();
         Assert.Equal(1, (int)SCData.Data.endlessData.normal.floor);
         Assert.Equal(1, (int)SCData.Data.endlessData.normal.maxFloorRecord);
+    }
+
+    // The competition's first guide opens its rank: the roles by their best scores on the game server (another role's, and
+    // the player's own as a cleared floor sends it), the player's own row marked.
+    [Fact]
+    public void TheCompetitionsGuideOpensItsRankOfTheRolesBestScoresWithThePlayersOwnRow()
+    {
+        using var servers = Start.Game();
+        OpenSeasonViewUnlocked(rankGuideLeft: true);
+        int slot = Game_SaveLoad.rwNetSaveSlot, sent = 0;
+        DataNet.SeasonCompetDao.SetUserRankData(slot + 1, 1, 7, "Sword", _ => sent++);
+        DataNet.SeasonCompetDao.SetUserRankData(slot, 1, 3, Game_SaveLoad.rMainEquipType.ToString(), _ => sent++);
+        Assert.True(Start.Until(() => sent == 2));
+        Start.Tap("Ui_SeasonView(Clone)/Bottom/BtnRace");
+        const string Row = "SeasonRankUI(Clone)/List/Proto(Clone)";
+        Assert.True(Start.Until(() => TouchScreen.Find(Row + "[1]/Self") != null ||
+            Start.Shown<Ui_Guide>() && !Game_GlbFunc.isScreenLocked() && !TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && TouchScreen.Tap("Ui_Guide(Clone)") && false), TouchScreen.Show());
+        Assert.Contains(Row + "[0]/Score \"7\"", TouchScreen.Show());
+        Assert.Contains(Row + "[1]/Score \"3\"", TouchScreen.Show());
+        Assert.Null(TouchScreen.Find(Row + "[0]/Self"));
     }
 
     [Fact]

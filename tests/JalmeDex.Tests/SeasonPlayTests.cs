@@ -216,6 +216,17 @@ public class SeasonPlayTests
     // shown).
     public static Season4.Season4Entity OntoTheTerritoryMapAsLeader(bool pastItsFirstGuides = true)
     {
+        MakeClub();
+        Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
+        var data = Season4.Season4Data.Data;
+        Assert.True(Start.Until(() => !pastItsFirstGuides ? TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null : data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
+            TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
+        return data;
+    }
+
+    // From the HUD's game-mode screen (season 4 open), the club Bears made from the club screen.
+    public static void MakeClub()
+    {
         Start.Tap("Ui_Battle(Clone)/BtnGameMode");
         Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeS4/NotSelect")));
         Start.Tap("Ui_GameMode(Clone)/Content/ModeS4/Select/BtnGo");
@@ -223,11 +234,6 @@ public class SeasonPlayTests
         Assert.True(Start.Until(() => TouchScreen.Tap(Create + "Select/BtnCreate")));
         Assert.True(TouchScreen.Type(Create + "Create/Name", "Bears") && TouchScreen.Type(Create + "Create/Detail", "we fish"));
         Start.Tap(Create + "Create/BtnSure");
-        Assert.True(Start.Until(() => TouchScreen.Tap("Season4Canvas(Clone)/ClubCanvas(Clone)/Info/BtnEnter")));
-        var data = Season4.Season4Data.Data;
-        Assert.True(Start.Until(() => !pastItsFirstGuides ? TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null : data.self.isGuideComplete(Season4.MapTimeAndPhyGuide.GUIDE_KEY) ||
-            TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") && false));
-        return data;
     }
 
     [Fact]

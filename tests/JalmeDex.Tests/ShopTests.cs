@@ -142,6 +142,34 @@ public class ShopTests
         Assert.Equal(0, Game_SaveLoad.GetRewardedAdBuffData(eAdsRewardedIdType.addRoleBuff1)._lv);
     }
 
+    // A player past the review's level is asked for a review on the HUD: its dislike view sends the typed feedback to the
+    // game server and pays the review's gems, kept in the save with the request done.
+    [Fact]
+    public void TheReviewRequestSendsTheTypedFeedbackAndPaysItsGems()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        int gems = Game_SaveLoad.rwGem, unlockOn = Vals.Inst._exVals._reviewGuideUnlockLevel;
+        Vals.Inst._exVals._reviewGuideUnlockLevel = 0; // level 24 by default; this build has two main-line levels
+        try
+        {
+            const string View = "Ui_ReviewGuide(Clone)/";
+            Assert.True(Start.Until(() => TouchScreen.Tap(View + "Init/BtnDiss")));
+            Assert.True(Start.Until(() => TouchScreen.Find(View + "Diss/Num")?.GetComponent<UnityEngine.UI.Text>().text == "200"));
+            Assert.True(TouchScreen.Type(View + "Diss/Input", "more levels"));
+            Start.Tap(View + "Diss/BtnSend");
+            Assert.True(Start.Until(() => !Start.Shown<Ui_ReviewGuide>() && servers.Game.Feedback.Count == 1));
+        }
+        finally
+        {
+            Vals.Inst._exVals._reviewGuideUnlockLevel = unlockOn;
+        }
+        Assert.EndsWith("more levels", servers.Game.Feedback[0]["content"]);
+        Game_SaveLoad.loadLocal();
+        Assert.Equal(gems + 200, Game_SaveLoad.rwGem);
+        Assert.True(Game_SaveLoad.CheckReviewGuide());
+    }
+
     [Fact]
     public void ADailyPackPickIsShownAndItsPurchaseIsRefusedUnpaid()
     {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator: no state machine runs; the state last played advances on the frame clock for its clip's length (1 s without a clip), and parameters keep what is set.
+// Stand-in for Unity's Animator: no state machine runs; the state last played advances on the frame clock (scaled, or unscaled by its serialized update mode) for its clip's length (1 s without a clip), and parameters keep what is set.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -43,7 +43,8 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public AnimatorUpdateMode updateMode { get; set; }
+        [SerializeField] AnimatorUpdateMode m_UpdateMode;
+        public AnimatorUpdateMode updateMode { get => m_UpdateMode; set => m_UpdateMode = value; }
         public bool keepAnimatorStateOnDisable { get; set; }
 
         // Unity's name hash: here the CRC-32 of the UTF-8 name, the same for the same name in every run.
