@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator: no state machine runs; enabled, it enters its controller's first clip (its default state); the state last played advances on the frame clock for its clip's length (1 s without a clip), sending the clip's events to the object by name as their time is passed, and parameters keep what is set.
+// Stand-in for Unity's Animator: no state machine runs; enabled, it enters its controller's first clip (its default state); the state last played advances on the frame clock (scaled, or unscaled by its serialized update mode) for its clip's length (1 s without a clip), sending the clip's events to the object by name as their time is passed, and parameters keep what is set.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
