@@ -26,6 +26,7 @@ public static class Frames
         // Season 4's data holder lives as long as the process; its first-use switch back to a new process's (else the
         // next holder loses what the start filled in).
         typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+        Season2.RightFloatCanasManager._nowcanvas = null; // a new process's: no right float canvas open (the last test's is gone)
     }
 
     // Runs a coroutine to its end; false when it has not ended within maxFrames.

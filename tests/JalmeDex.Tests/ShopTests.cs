@@ -241,7 +241,8 @@ public class ShopTests
     }
 
     // The activities' configs served by the hot-update file server stand-in, as the host serves them; the game reads
-    // them on its first use of the activity settings, as in a new process. Afterwards the files downloaded are gone.
+    // them on its first use of the activity settings, as in a new process. Afterwards the files downloaded and what they
+    // overlaid on the loaded assets are gone.
     sealed class ActivityFiles : System.IDisposable
     {
         readonly FileServer m_server = new FileServer();
@@ -261,7 +262,11 @@ public class ShopTests
             foreach (var (type, field) in new[] { (typeof(Vals_GameActivity), "_buf"), (typeof(GActivity_CapsuleToysConfig), "_instance"),
                 (typeof(GActivity_RechargeDrawConfig), "_instance"), (typeof(GActivity_SeasonActivity), "_instance"),
                 (typeof(GActivity_WheelDiscContest), "_instance"), (typeof(GActivity_CookingWorkshop), "_instance") })
-                type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            {
+                var f = type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+                if (f.GetValue(null) is ScriptableObject loaded) Object.DestroyImmediate(loaded, true); // the asset overlaid with the files: read afresh
+                f.SetValue(null, null);
+            }
         }
 
         public void Dispose()
