@@ -241,8 +241,8 @@ public class ShopTests
     }
 
     // The activities' configs served by the hot-update file server stand-in, as the host serves them; the game reads
-    // them on its first use of the activity settings, as in a new process. Afterwards the files downloaded and what they
-    // overlaid on the loaded assets are gone.
+    // them on its first use of the activity settings, as in a new process. Afterwards the files downloaded are gone, and the
+    // config assets that they overlaid are read afresh.
     sealed class ActivityFiles : System.IDisposable
     {
         readonly FileServer m_server = new FileServer();
