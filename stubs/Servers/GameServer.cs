@@ -24,6 +24,7 @@ namespace StandInServers
             public readonly Dictionary<int, Season> Seasons = new Dictionary<int, Season>();
             public readonly Dictionary<int, (int Score, string Tag)> Compets = new Dictionary<int, (int, string)>(); // season competition scores by id
             public bool ArenaBan, SeasonBan;
+            public long SignInTime; // its last sign-in (its game loading its save), in milliseconds since 1970 (UTC)
         }
 
         sealed class Season
@@ -432,6 +433,7 @@ namespace StandInServers
             Route("PUT", "/game/gameUser/loadArchive", r => WithAccount(r, (a, f) =>
             {
                 var role = RoleOf(a, f);
+                role.SignInTime = DateTimeOffset.UtcNow.Add(Away).ToUnixTimeMilliseconds();
                 return Answer(Success, "{\"saveTime\":" + Str(role.SaveTime) + ",\"data\":" + Str(role.Data) + "}");
             }));
             foreach (var path in new[] { "/game/gameUser/saveArchive", "/game/gameUser/saveArchiveNew", "/game/gameUser/saveArchiveNewVerify" })
@@ -439,7 +441,7 @@ namespace StandInServers
                 {
                     var role = RoleOf(a, f);
                     role.Data = Field(f, "data");
-                    role.SaveTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                    role.SaveTime = Time(DateTime.Now + Away); // by the server's clock, as /game/login/getTime tells it
                     return Answer(Success, "");
                 }));
             Route("PUT", "/game/gameUser/delete", r => WithAccount(r, (a, f) =>
@@ -1207,11 +1209,11 @@ namespace StandInServers
         GangMember NewGangMember(Dictionary<string, string> f, string globalId, string lvField) => new GangMember { Id = m_nextGangMember++, GlobalId = globalId,
             UserName = Field(f, "gameUserName"), ServerName = Field(f, "serverName"), Lv = int.Parse(Field(f, lvField)), Head = Field(f, "playerHead"), JoinTime = Now() };
 
-        // A member's gang fight score (less what it spent) and title experience: the stars of its attacks.
+        // A member's gang fight score (less what it spent) and title experience: the stars of its attacks; its role's last sign-in.
         string GangMemberJson(Gang g, GangMember m) =>
             "{\"id\":" + m.Id + ",\"gangId\":" + g.Id + ",\"globlId\":" + Str(m.GlobalId) + ",\"gameUserName\":" + Str(m.UserName) + ",\"playerLv\":" + m.Lv +
             ",\"playerHead\":" + Str(m.Head) + ",\"identity\":" + (m == g.Members[0] ? GangMaster : m.Identity) + ",\"serverName\":" + Str(m.ServerName) + ",\"createTime\":" + Str(m.JoinTime) +
-            ",\"gangFightScoring\":" + (StarsOf(m) - m.Spent) + ",\"titleExp\":" + StarsOf(m) + "}";
+            ",\"gangFightScoring\":" + (StarsOf(m) - m.Spent) + ",\"titleExp\":" + StarsOf(m) + ",\"loginTime\":" + (RoleById(m.GlobalId)?.SignInTime ?? 0) + "}";
 
         int StarsOf(GangMember m) => m_gangRecords.Where(x => x.GlobalId == m.GlobalId).Sum(x => x.Star);
 

@@ -58,14 +58,14 @@ namespace UnityStandIn
 
         public static void Step()
         {
+            if (!s_wall.IsRunning) s_wall.Start();
             if (RealTime)
             {
-                if (!s_wall.IsRunning) s_wall.Start();
                 double ahead = Time.unscaledTime + FrameTime - s_wall.Elapsed.TotalSeconds;
                 if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
             }
             RunLoadHooks(beforeScene: false);
-            Time.Advance(FrameTime);
+            Time.Advance(FrameTime, s_wall.Elapsed.TotalSeconds);
             MainThread.Drain();
             Lifecycle.RunStarts();
             Lifecycle.Broadcast("FixedUpdate");

@@ -16,8 +16,9 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static int frameCount { get; private set; }
-        // The device's real time is its frame clock's (the host's frames keep to the wall clock; a test's run unthrottled),
-        // never taken back by a reset, as the game's static stamps of it outlive one.
+        // The device's real time: the wall clock's (it goes on while no frame runs, as a device's does while the player
+        // looks), or the frame clock's where the frames run ahead of it (a test's, unthrottled); never taken back by a
+        // reset, as the game's static stamps of it outlive one.
         public static float realtimeSinceStartup => (float)s_realtime;
         static double s_realtime;
         public static float timeScale
@@ -28,12 +29,12 @@ namespace UnityEngine
 
         static float s_levelLoadTime;
 
-        internal static void Advance(float dt)
+        internal static void Advance(float dt, double wall)
         {
             frameCount++;
             unscaledDeltaTime = dt;
             unscaledTime += dt;
-            s_realtime += dt;
+            s_realtime = Math.Max(s_realtime + dt, wall);
             deltaTime = dt * s_timeScale;
             time += deltaTime;
         }

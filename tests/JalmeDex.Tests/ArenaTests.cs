@@ -596,6 +596,19 @@ public class ArenaTests
         Assert.Equal(("Fishers", "Nine", EnterGangCondtion.NOTENTER), (info.introduce, info.notice, info.enterGangCond));
     }
 
+    // A master's member list tells when each member last signed in: its own role, whose game loaded its save minutes ago.
+    [Fact]
+    public void AGangsMemberListTellsWhenAMemberLastSignedIn()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        OpenGangs();
+        MakeGang("Bears");
+        Start.Tap(Gang + "Tabs/Tab1");
+        Assert.True(Start.Until(() => TextOf(Gang + "Panels/Members/List/Member(Clone)/LoginTime") is string t &&
+            Enumerable.Range(1, 59).Any(m => t == string.Format(CommonCode.Ex.local("ui_minuteBefore"), m))), TouchScreen.Show());
+    }
+
     // A gang's master takes in members: of two roles applying, one refused and one agreed on the member tool's request list; a member
     // of the player's club invited from the tool's invite list, who agrees; the one agreed made assistant, a plain member again, then master.
     [Fact]

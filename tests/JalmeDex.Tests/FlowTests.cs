@@ -92,6 +92,41 @@ public class FlowTests
         System.IO.File.Delete(file);
     }
 
+    // The device's own save at the next start: taken when it is newer than the cloud's (the role named after the last upload),
+    // and the cloud's taken when that is newer (an upload of a day later, as from another device).
+    [Fact]
+    public void TheDevicesSaveIsTakenWhenItIsNewerThanTheCloudsAndTheCloudsWhenItIsOlder()
+    {
+        var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".json");
+        string[] device = { "rLocalAccountId", "saveData0", "saveTime0" }, kept;
+        using (var servers = Start.Game())
+        {
+            servers.Game.StateFile = file;
+            Start.PastGuide();
+            kept = device.Select(k => PlayerPrefs.GetString(k)).ToArray();
+        }
+        StartServers StartAgain()
+        {
+            var servers = Start.Game();
+            servers.Game.StateFile = file;
+            for (int i = 0; i < device.Length; i++) PlayerPrefs.SetString(device[i], kept[i]); // the device's prefs, which a new test's start clears
+            Assert.True(Start.Until(() => Start.InBattle() && Game_Level.rwInst != null));
+            return servers;
+        }
+        using (var servers = StartAgain())
+        {
+            Assert.Equal("Hero", Game_SaveLoad.rwRoleName);
+            servers.Game.Away = System.TimeSpan.FromDays(1);
+            Game_SaveLoad.rwTaskReward = 321;
+            bool saved = false;
+            Game_SaveLoad.save(true, () => saved = true);
+            Assert.True(Start.Until(() => saved));
+        }
+        using (StartAgain())
+            Assert.Equal(321, Game_SaveLoad.rwTaskReward);
+        System.IO.File.Delete(file);
+    }
+
     [Fact]
     public void AnEditionThatMustSignInSignsInWithAnEmailAccountAndAWrongPasswordIsRefused()
     {
