@@ -233,7 +233,7 @@ namespace BRIVERA
         /// </summary>
         public static bool ChangeAccount(ChannelType banType)
         {
-            if (Ex_DataNetOp._rwSystemAccount[1] != banType.ToString())
+            if (Ex_DataNetOp._rwSystemAccount[1] != banType.ToString() && !(banType == ChannelType.Email && IsCurAccount(ChannelType.Email, Ex_DataNetOp._rwSystemAccount[0])))
             {
                 return true;
             }
