@@ -180,9 +180,10 @@ public class AccountSaveLoad : MonoBehaviour
         }
         else
         {
+            string path = getSaveDir() + "/" + rSaveKey;
             Dictionary<string, System.Object> revert =
                 JsonRW.account_loadStr<Dictionary<string, System.Object>>
-                (getSaveDir() + "/" + rSaveKey, _isEncode);
+                (System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : "", true);
             if (revert == null)
             {
                 _data = Ex.sync(new Hashtable(256));
@@ -210,13 +211,14 @@ public class AccountSaveLoad : MonoBehaviour
 		if (_useUnitySave)
 		{
 			Dictionary<string,System.Object> revert = 
-				JsonRW.account_loadStr<Dictionary<string,System.Object>>(PlayerPrefs.GetString(rSaveKey,""),_isEncode);
+				JsonRW.account_loadStr<Dictionary<string,System.Object>>(PlayerPrefs.GetString(rSaveKey,""),true);
 			return (revert != null);
 		}
 		else
 		{
+			string path = getSaveDir() + "/" + rSaveKey;
 			Dictionary<string,System.Object> revert = 
-				JsonRW.account_loadStr<Dictionary<string,System.Object>>(getSaveDir() + "/" + rSaveKey,_isEncode);
+				JsonRW.account_loadStr<Dictionary<string,System.Object>>(System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path) : "",true);
 			return (revert != null);
 		}
 	}
