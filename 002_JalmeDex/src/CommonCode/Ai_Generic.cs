@@ -58,8 +58,13 @@ namespace CommonCode {
         private static void CheckNode(RecycleLinkedList<Ai_Node> targetList, Ai_Node addVal) {
             // A node goes in just before the first entry with a strictly higher _tC, so on equal
             // cost the earlier entry stays ahead.
+            if (targetList.First == null || addVal._tC < targetList.First.Value._tC) {
+                targetList.AddFirst(addVal);
+                return;
+            }
+
             for (var sl = targetList.First; sl != null; sl = sl.Next) {
-                if (addVal._tC >= sl.Value._tC) continue;
+                if (sl.Next != null && addVal._tC >= sl.Next.Value._tC) continue;
                 targetList.AddAfter(sl, addVal);
                 return;
             }
