@@ -406,6 +406,7 @@ namespace CommonCode {
         #endregion
         #region 屏幕震动类
         private static Hashtable _shakeList = new Hashtable(128);
+        private static Hashtable _shakeOriPos = new Hashtable(128);
         /// <summary>
         /// Restarts the shake for one transform: any shake already running on the same transform,
         /// keyed by its instance id, is ended first so that two coroutines never write its
@@ -418,7 +419,11 @@ namespace CommonCode {
             var co = _shakeList[id] as System.Collections.IEnumerator;
             if (co != null) {
                 Glb.endCo(co);
+                if (_shakeOriPos[id] is Vector3) {
+                    trans.localPosition = (Vector3)_shakeOriPos[id];
+                }
             }
+            _shakeOriPos[id] = trans.localPosition;
             co = id.coShakeAbs(trans, duration, shakeVec, len, shakePerSec, curve);
             _shakeList[id] = co;
             Glb.startCo(co);
@@ -620,6 +625,7 @@ namespace CommonCode {
         public static T getVal<T>(this IDictionary dict, object key, T defVal, bool tryCast = false) {
             if (dict == null) { return defVal; }
             var val = dict[key];
+            if (val == null) { return defVal; }
             if (val is T) {
                 return (T)val;
             }
