@@ -78,7 +78,7 @@ namespace CommonCode
                     yield break;    
                 }
                 // This phase lasts 0.5 s of scaled time; nothing here destroys the object.
-                this.transform.position = this.transform.position + _camTrans.forward * speed;
+                this.transform.position = this.transform.position + _camTrans.forward * (speed * Time.deltaTime);
                 speed += Time.deltaTime * _accleration;
                 timeStamp += Time.deltaTime;
                 yield return null;
