@@ -19,8 +19,9 @@ namespace CommonCode
                 
                 // Null entries are skipped. wrapMode is set on the clip itself, so every Animation
                 // using that clip is affected.
-                ani.Play(ani.clip.name);
                 ani.clip.wrapMode = WrapMode.Loop;
+                ani[ani.clip.name].wrapMode = WrapMode.Loop;
+                ani.Play(ani.clip.name);
             }
         }
         
