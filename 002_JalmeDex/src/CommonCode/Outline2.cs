@@ -88,7 +88,7 @@ public class Outline2 : BaseMeshEffect {
     public override void ModifyMesh(VertexHelper vh)
     {
         // A width of 0 leaves the mesh untouched and keeps the normal geometry.
-        if (m_nOutlineWidth == 0)
+        if (!IsActive() || m_nOutlineWidth == 0)
             return;
 
         vh.GetUIVertexStream(VetexList);
