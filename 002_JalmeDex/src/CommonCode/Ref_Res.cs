@@ -78,6 +78,13 @@ namespace CommonCode {
 
         private AssetHandle _handle;
 
+        private static T asT(UnityEngine.Object obj) {
+            if (obj is GameObject go && typeof(Component).IsAssignableFrom(typeof(T))) {
+                return go.GetComponent(typeof(T)) as T;
+            }
+            return obj as T;
+        }
+
         /// <summary>
         /// Leaves the object able to load again: clearing _runRes makes the next loaded read
         /// request a fresh handle.
@@ -125,8 +132,11 @@ namespace CommonCode {
                     // 直接使用Handle模式同步加载，以便随时Release
                     AssetHandle handle = ResLoader.LoadWithHandle<T>(_curPath);
                     if (handle != null) {
+                        if (_handle != null && _handle != handle && _handle.IsValid) {
+                            _handle.Release();
+                        }
                         _handle = handle;
-                        _runRes = handle.AssetObject as T;
+                        _runRes = asT(handle.AssetObject);
                         _activeInstances.Add(this);
                     } else {
                         // 降级：非初始化时使用Resources
@@ -158,12 +168,15 @@ namespace CommonCode {
                 AssetHandle handle = ResLoader.LoadAsyncHandle<T>(_curPath);
                 if (handle != null) {
                     // The callback runs when the load ends, even if it failed, in which case value
-                    // receives null. Each call keeps only the latest handle, so an earlier one is
-                    // no longer tracked here.
+                    // receives null. Each call keeps only the latest handle and releases an
+                    // earlier one.
                     handle.Completed += (h) => {
+                        if (_handle != null && _handle != h && _handle.IsValid) {
+                            _handle.Release();
+                        }
                         _handle = h;
                         _activeInstances.Add(this);
-                        value?.Invoke(h.AssetObject as T);
+                        value?.Invoke(asT(h.AssetObject));
                     };
                 } else {
                     // 降级：非初始化时使用Resources
