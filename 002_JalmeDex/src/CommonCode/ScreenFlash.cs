@@ -7,6 +7,8 @@ namespace CommonCode {
         [SerializeField]
         private Image _img;
 
+        private System.Collections.IEnumerator _coFadeOut;
+
         /// <summary>
         /// Registers the global instance and starts hidden until a fade is requested.
         /// </summary>
@@ -17,6 +19,8 @@ namespace CommonCode {
 
 
         public void fadeIn(Color color, float duration, System.Action endFunc = null) {
+            _img.DOKill(false);
+            if (_coFadeOut != null) Glb.endCo(_coFadeOut);
             this.gameObject.to(true);
             // Starts fully transparent in the requested colour and tweens the alpha to 1.
             color.a = 0f;
@@ -38,7 +42,7 @@ namespace CommonCode {
             }
             else {
                 // Lerps from the current colour each step, so the fade speeds up toward the end.
-                Ex.fromTo(0f, 1f, rate => {
+                _coFadeOut = Ex.fromTo(0f, 1f, rate => {
                     _img.color = Color.Lerp(_img.color, col, rate);
                 }, duration, null, () => {
                     this.gameObject.to(false);
