@@ -39,17 +39,22 @@ namespace CommonCode
         }
 
         /// <summary>
-        /// For example, with mul 3 and offset 100, 2 encodes to 106, and (106 - 100) / 3 decodes
-        /// back to 2.
+        /// The bits of the value are XORed with the session key, so decode restores them exactly.
         /// </summary>
         public static float encode(this float val, int customOpKey = 0)
         {
-            return (float)(val * _mulKey + _offsetKey);
+            return xorBits(val);
         }
 
         public static float decode(this float val, int customOpKey = 0)
         {
-            return (float)((val - _offsetKey) * _divKey);
+            return xorBits(val);
+        }
+
+        private static float xorBits(float val)
+        {
+            int bits = System.BitConverter.ToInt32(System.BitConverter.GetBytes(val), 0) ^ _secKey;
+            return System.BitConverter.ToSingle(System.BitConverter.GetBytes(bits), 0);
         }
     }
 }

@@ -450,11 +450,7 @@ namespace JalmeDex {
 			}
 			else
 			{
-				// The masked float comes back only to float precision (e.g. 19.9998 for 20): a value that close
-				// to a whole number is that number.
-				float v = Sec_Bit.decode(props[index]._val);
-				float r = Mathf.Round(v);
-				return (int)(Mathf.Abs(v - r) <= Mathf.Max(1e-3f, Mathf.Abs(v) * 1e-6f) ? r : v);
+				return (int)Sec_Bit.decode(props[index]._val);
 			}
 		}
 
