@@ -129,7 +129,7 @@ namespace CommonCode {
                     return;
                 }
 
-                if ( _loop ) {
+                if ( _loop && _bgm.loop ) {
                     playBgm( _bgm.clip );
                 }
                 else {
