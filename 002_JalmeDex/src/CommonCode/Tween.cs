@@ -39,6 +39,8 @@ public abstract class Tween : MonoBehaviour
 	float _timeStamp;
 	//avoid devide
 	float _mulFactor;
+	//set once Update has run, so subclass Start has already run
+	bool _hasUpdated;
 
 	protected abstract void onAwake(); 
 	protected abstract void onUpdate();
@@ -65,6 +67,7 @@ public abstract class Tween : MonoBehaviour
 
 	void Update()
 	{
+		_hasUpdated = true;
 		if(_delayStamp < _delay)
 		{
 			//延迟没结束,计算延迟
@@ -174,7 +177,10 @@ public abstract class Tween : MonoBehaviour
 		_delayStamp = 0f;
 		// Also drops any random start offset.
 		_timeStamp = 0f;
-		onUpdate();
+		if(_hasUpdated)
+		{
+			onUpdate();
+		}
 	}
 
 	public void setDuration( float newDuration )
