@@ -79,7 +79,7 @@ namespace Core
  
         void UpdateClipParent()
         {
-            var newParent = MaskUtilities.GetRectMaskForClippable(this);
+            var newParent = IsActive() ? MaskUtilities.GetRectMaskForClippable(this) : null;
  
             // Leave the old mask when the mask has changed or been deactivated, so it stops
             // pushing rectangles to this object.
