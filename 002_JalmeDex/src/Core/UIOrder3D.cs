@@ -52,6 +52,7 @@ namespace Core
         [Conditional("UNITY_EDITOR")]
         void OnEnable()
         {
+            base.OnEnable();
             if (Application.isPlaying)
             {
                 return;
