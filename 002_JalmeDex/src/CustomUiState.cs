@@ -229,7 +229,6 @@ public class CustomUiStateInfo
                     if (outline != null)
                     {
                         outline.OutlineColor = item.color;
-                        return;
                     }
                     else
                     {
