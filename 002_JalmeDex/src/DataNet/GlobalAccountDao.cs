@@ -27,9 +27,9 @@ namespace DataNet
         private const string LS_THIRD_PART_LOGIN = "/account/thirdLogin";//第三方账号登录获取玩家列表
         private const string LS_THIRD_LOGIN_OR_CREATE = "/account/thirdLoginOrCreate";//第三方账号登录获取玩家列表，若账号不存在直接创建
         /// <summary>
-        /// The path string ends with a trailing space, and it is sent exactly as written.
+        /// The path string is sent exactly as written.
         /// </summary>
-        private const string LS_THIRD_LOGIN_OR_CREATE_TOKEN = "/account/thirdLoginOrCreateByToken ";//第三方账号登录获取玩家列表，若账号不存在直接创建
+        private const string LS_THIRD_LOGIN_OR_CREATE_TOKEN = "/account/thirdLoginOrCreateByToken";//第三方账号登录获取玩家列表，若账号不存在直接创建
 
         private const string LS_GET_BIND_LIST = "/account/getBindList";///获取字符账号和第三方账号信息列表
 
