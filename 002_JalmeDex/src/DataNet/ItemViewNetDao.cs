@@ -118,7 +118,7 @@ namespace DataNet
                     if (result == 0)
                     {
                         
-                        itemViews = JsonUtility.FromJson<JsonListHelpEntity<ItemViewEntity>>(msg).list;
+                        itemViews = JsonUtility.FromJson<JsonListHelpEntity<ItemViewEntity>>("{\"list\":" + msg + "}").list;
                     }
                     onFinish.Invoke(result, itemViews);
                 }
