@@ -305,7 +305,7 @@ namespace DataNet
 
             Debug.Log(SERVER_URLS);
 
-            AskNetGate(SERVER_URLS, wf, (result, msg) =>
+            AskNetGateParame(SERVER_URLS, wf, (result, msg) =>
             {
                 if (result == (int)DataNetManager.MsgRecvResult.SUCCESS)
                 {
