@@ -189,6 +189,10 @@ namespace DataNet
 						// The server list is wrapped in a list object because JsonUtility cannot
 						// parse a bare JSON array at the top level.
 						var info = JsonUtility.FromJson<JsonListHelpEntity<SeasonInfoEntity>>(msg);
+						foreach (var season in info.list)
+						{
+							season.Init();
+						}
 						onFinish(result, info.list);
 					}
 					else
