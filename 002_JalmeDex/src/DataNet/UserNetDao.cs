@@ -138,9 +138,9 @@ namespace DataNet
 			form.AddField("roleId", roleId);
 			form.AddField("token", DataNetManager.rToken);
 
-			// This posts to the path held in SAVE_ARCHIVE_NEW along with the account id and stored
+			// This posts to the path held in SAVE_ARCHIVE_VERIFY along with the account id and stored
 			// token.
-			DataNetManager.SendMsg(SAVE_ARCHIVE_NEW, form, (result, msg) =>
+			DataNetManager.SendMsg(SAVE_ARCHIVE_VERIFY, form, (result, msg) =>
 			{
 				if (onFinish != null)
 				{
