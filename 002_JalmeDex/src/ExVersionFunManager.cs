@@ -35,8 +35,8 @@ public class ExVersionFunManager : SingletonUnity<ExVersionFunManager>
             versionFun = Assembly.GetExecutingAssembly().CreateInstance("VersionFun_Default") as IVersionFun;
         }
 
-        // _type is never assigned in this class, so calls that pass it forward send its default
-        // value.
+        // _type holds the current build's version, which calls pass forward.
+        _type = Vals.Inst._versionType._curVersion;
         versionFun_mul = new ExVersionFun_Mul();
     }
 
