@@ -222,21 +222,20 @@ public class FENNERA_AD : SingletonUnity<FENNERA_AD>, AdListener, AdObjCycle
 
         List<FireBaseEventData> list = new List<FireBaseEventData>();
         // With the 0.01 threshold, a payment of 0.004 on top of 0.007 held gives 0.011, so the
-        // event is sent and the held amount is cleared; the event value is this payment's price
-        // only.
+        // event is sent and the held amount is cleared; the event value is the whole total.
         if (newTotal >= 0.01f)
         {
             Game_SaveLoad.rwRewardedAdAccumulatedPrice = 0;
             list = new List<FireBaseEventData>();
             list.Add(new FireBaseEventData{ name = "currency" , value = value.currency});
-            list.Add(new FireBaseEventData{ name = "value", value = (double)price});
+            list.Add(new FireBaseEventData{ name = "value", value = (double)newTotal});
             
             ExVersionFunManager.Instance.SendFireBaseEvent(FireBaseKey.Total_Ads_Revenue_001, list.ToArray());
         }
         
-        // Runs after the reset too, so after sending the held amount equals this payment's price,
-        // not zero.
-        Game_SaveLoad.rwRewardedAdAccumulatedPrice += price;
+        // Below the threshold the total is held for later; after sending the held amount is zero.
+        if (newTotal < 0.01f)
+            Game_SaveLoad.rwRewardedAdAccumulatedPrice = newTotal;
         Game_SaveLoad.rwRewardedAdTotalPrice += price;
         #endregion
 
