@@ -214,7 +214,7 @@ namespace GMHelp
             }
             
             //解析得到字典
-            var dic = JsonRW.loadStr<Dictionary<string,object>>(newSaveData,true);
+            var dic = JsonRW.loadStr<Dictionary<string,object>>(oldSaveData,true);
             oldSaveData = dic.ToString();
         }
         
