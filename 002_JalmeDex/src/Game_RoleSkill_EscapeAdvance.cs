@@ -104,6 +104,11 @@ public class Game_RoleSkill_EscapeAdvance : Game_RoleSkill {
 						}
 						yield return null;
 					}
+					if (fitTime) {
+						timeStamp -= Glb.rGameDTime;
+						if (timeStamp < 0.0001f) fitTime = false;
+						yield return null;
+					}
 				} else {
 					var targetPos = randPosition();
 					var startGrid = Game_TileMap.getStandGrid(_role.rTrans.position);
