@@ -358,6 +358,11 @@ namespace JalmeDex
                                     yield return null;
                                     continue;
                                 }
+                                else
+                                {
+                                    yield return null;
+                                    continue;
+                                }
                             }
                             newPos = newPos.fitOnTerrain();
                         }
