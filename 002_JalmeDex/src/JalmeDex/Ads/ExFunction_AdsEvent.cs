@@ -52,12 +52,13 @@ namespace JalmeDex.Ads
             //上报累计广告价值
             if ((price + Game_SaveLoad.rwRewardedAdAccumulatedPrice) >= 0.01f)
             {
-                // The accumulator is cleared before the add below, so this call's price is carried
-                // into the next window.
-                Game_SaveLoad.rwRewardedAdAccumulatedPrice = 0;
+                // The accumulator is offset by this call's price, so the add below leaves it empty
+                // once the sum has been reported.
+                double totalPrice = price + Game_SaveLoad.rwRewardedAdAccumulatedPrice;
+                Game_SaveLoad.rwRewardedAdAccumulatedPrice = -price;
                 datas = new List<FireBaseEventData>();
                 datas.Add(new FireBaseEventData() { name = "currency", value = currency });
-                datas.Add(new FireBaseEventData() { name = "value", value = (double)price });
+                datas.Add(new FireBaseEventData() { name = "value", value = totalPrice });
                 SingletonUnity<ExVersionFunManager>.Instance.SendFireBaseEvent(FireBaseKey.Total_Ads_Revenue_001, datas.ToArray());
             }
             Game_SaveLoad.rwRewardedAdAccumulatedPrice += price;
