@@ -253,8 +253,8 @@ namespace JalmeDex
                                 if (items.Length > 1)
                                 {
                                     CommonCode.Ex.log($"旧版熔炼石{itemKey}");
-                                    Game_SaveLoad.addItem(itemKey, -1, true, false);
-                                    Game_SaveLoad.addItem(items[0], 1, true, false);
+                                    Game_SaveLoad.addOldItem(itemKey, num * -1, true, false);
+                                    Game_SaveLoad.addItem(items[0], num, true, false);
                                     count++;
                                     continue;
                                 }
