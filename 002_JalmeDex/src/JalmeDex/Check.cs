@@ -811,6 +811,7 @@ namespace JalmeDex
             for (int i = 0; i < Game_SaveLoad.rwEquipGroupUnlockCount; ++i)
             {
                 object[] equips = Game_SaveLoad.rwEquipsGroup(i);
+                ite.Clear();
                 foreach (string item in equips)
                 {
                     if (item.isNotNull())
@@ -1169,9 +1170,9 @@ namespace JalmeDex
                 data.Check(equipStr, banItemList,
                     item => { wOldPari = item; },
                     item => { wNewPari = item; });
-                if (wOldPari != wNewPari)
+                if (wOldPari.isNotNull() && equipStr != wNewPari)
                 {
-                    Game_SaveLoad.addItem(wOldPari, -1);
+                    Game_SaveLoad.addItem(equipStr, -1);
                     Game_SaveLoad.addItem(wNewPari, 1, false);
                 }
             }
@@ -1198,7 +1199,7 @@ namespace JalmeDex
                     data.Check(pageItem._item, banItemList,
                         item => { wOldPari = item; },
                         item => { wNewPari = item; });
-                    if (wOldPari != wNewPari)
+                    if (wOldPari.isNotNull() && pageItem._item != wNewPari)
                     {
                         pageItem._item = wNewPari;
                     }
@@ -1592,8 +1593,7 @@ namespace JalmeDex
             /// <summary>
             /// Repairs one equipment string. onRemoveItem gets the old string and onAddItem gets
             /// the new one. When both are the same, callers treat the item as unchanged. Bag counts
-            /// change inside Check only for the variant rename; callers apply the final swap
-            /// themselves.
+            /// do not change inside Check; callers apply the swap themselves.
             /// </summary>
             public void Check(string itemStr0, string[] banItemList, Action<string> onRemoveItem,
                 Action<string> onAddItem)
@@ -1604,8 +1604,6 @@ namespace JalmeDex
                 {
                     onRemoveItem?.Invoke(itemStr0);
                     onAddItem?.Invoke(itemStr);
-                    Game_SaveLoad.addItem(itemStr0, -1);
-                    Game_SaveLoad.addItem(itemStr, 1);
                 }
 
                 var idataA = itemStr.toItemData();
