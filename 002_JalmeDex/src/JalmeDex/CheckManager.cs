@@ -77,8 +77,8 @@ namespace JalmeDex
             {
                 // 根据枚举，轮回初始化
                 var eCheckTypeArray = Enum.GetValues(typeof(eCheckType));
-                // Every enum member must be handled in InitType, or Check and AddCount will throw
-                // KeyNotFoundException for that type.
+                // Every enum member must be handled in InitType, or Check will throw
+                // KeyNotFoundException for that type and AddCount will not track it.
                 foreach (var type in eCheckTypeArray)
                 {
                     InitType((eCheckType)type);
@@ -184,8 +184,8 @@ namespace JalmeDex
             }
             else
             {
-                // Throws for a type that was never cached; Update swallows the exception.
-                cache = _cache[type];
+                // Leaves cache null for a type that was never cached.
+                _cache.TryGetValue(type, out cache);
             }
 
             if (cache == null)
