@@ -304,6 +304,8 @@ namespace JalmeDex
         public void SetIcon(Image image, float maxWh = 128f)
         {
             var info = GetItemInfo();
+            if (info == null)
+                return;
             image.sprite = info._icon;
             image.SetNativeSize();
             var trans = image.transform as RectTransform;
