@@ -76,9 +76,9 @@ namespace JalmeDex
         check_0 = 1 << (int)eLayer.check_0,
         check_1 = 1 << (int)eLayer.check_1,
         check_all = 1 << (int)eLayer.check_all,
-        scene_air = (int)eLayer.scene_air,
-        dark = (int)eLayer.dark,
-        voidness = (int)eLayer.voidness,
+        scene_air = 1 << (int)eLayer.scene_air,
+        dark = 1 << (int)eLayer.dark,
+        voidness = 1 << (int)eLayer.voidness,
     }
 
     public enum eEquipWpStatus
