@@ -44,12 +44,12 @@ namespace JalmeDex
                 if (_role == null || !this._role.rIsAlive || !this._role.canAction() || timeStamp > 0.0001f)
                 {
                     if (timeStamp > 0.0001f)
-                        timeStamp -= CommonCode.Glb.rGameDTime;
+                        BlackBoard.inst().rwfreshTime -= CommonCode.Glb.rGameDTime;
                     yield return null;
                     continue;
                 }
                 this._root.exce(this._agent);
-                yield return 0.2f;
+                yield return new WaitForSeconds(0.2f);
             }
         }
     }
