@@ -490,7 +490,7 @@ namespace JalmeDex
     {
       get
       {
-        if (_bossItemCfgs == null || _bossItemCfgs.Length < 1)
+        if (_bossItemCfgs == null || _bossItemCfgs.Length < (_rCurrentStarLevel + 1))
         {
           return _nullDrop;
         }
@@ -507,7 +507,7 @@ namespace JalmeDex
     {
       get
       {
-        if (_bossItemCfgs_bless == null || _bossItemCfgs_bless.Length < 1)
+        if (_bossItemCfgs_bless == null || _bossItemCfgs_bless.Length < (_rCurrentStarLevel + 1))
         {
           return _nullDrop;
         }
