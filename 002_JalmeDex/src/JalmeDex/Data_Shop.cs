@@ -101,7 +101,7 @@ namespace JalmeDex
                     data._quality = itemQuality.toEnum<eItemQuality>(_id);
                 }
 
-                string dropItemPowerCfg = subStr.getVal(4, "");
+                string dropItemPowerCfg = subStr.getVal(5, "");
 
                 data._dropItemPowerCfg = Game_ExFunc.phaseEquipPowerCfg(dropItemPowerCfg);
 
@@ -144,7 +144,7 @@ namespace JalmeDex
                     data._quality = itemQuality.toEnum<eItemQuality>(_id);
                 }
 
-                string dropItemPowerCfg = subStr.getVal(6, "");
+                string dropItemPowerCfg = subStr.getVal(7, "");
                 data._dropItemPowerCfg = Game_ExFunc.phaseEquipPowerCfg(dropItemPowerCfg);
 
                 _salesList[i] = data;
