@@ -25,6 +25,8 @@ namespace JalmeDex
             var lowMaxRate = 0f;
             foreach (var cfg in _genSuitCfgs)
             {
+                if (cfg == null)
+                    continue;
                 if (cfg._quality == eQua)
                     return cfg._genRate;
                 if (cfg._quality < eQua && cfg._genRate > lowMaxRate)
