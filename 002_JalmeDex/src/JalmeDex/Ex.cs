@@ -280,7 +280,7 @@ namespace JalmeDex {
 		
 		
 		#region 属性
-		private static Game_Role_Property[] _defRoleProps = new Game_Role_Property[0];
+		private static Game_Role_Property[] _defRoleProps = rolePropsBuild();
 		// 装备属性
 		public static Game_Role_Property[] rolePropsBuild(bool useDef=false) {
 			if (useDef) {
@@ -652,8 +652,8 @@ namespace JalmeDex {
 
 		#region Action
 		/// <summary>
-		/// A direct audio path wins over the base key lookup; reaching it with a null role throws
-		/// before the null check below.
+		/// A direct audio path wins over the base key lookup; with a null role it plays without
+		/// replacement.
 		/// </summary>
 		public static void fmod_play(this Game_RoleAudio res, Game_Role role, Vector3 pos = default(Vector3), Action onEnd = null) {
 			if (res == null) {
@@ -663,7 +663,9 @@ namespace JalmeDex {
 
 			string audio = res._audio;
 			if (CommonCode.Ex.isNotNull(audio)) {
-				audio = role.rAniComp.GetAudioReplace(audio);
+				if (role != null) {
+					audio = role.rAniComp.GetAudioReplace(audio);
+				}
 				"".fmod_play(audio, pos, onEnd);
 				return;
 			}
@@ -686,7 +688,7 @@ namespace JalmeDex {
 			
 			audio = cfg._audio;
 			audio = role.rAniComp.GetAudioReplace(audio);
-			"".fmod_play(audio);
+			"".fmod_play(audio, pos, onEnd);
 		}
 		#endregion
 		
@@ -710,7 +712,7 @@ namespace JalmeDex {
 			
 			string audio = cfg._audio;
 			audio = role.rAniComp.GetAudioReplace(audio);
-			"".fmod_play(audio);
+			"".fmod_play(audio, pos, onEnd);
 		}
 		
 		public static void fmod_play_loop(this Game_Role role, string key, Vector3 pos = default(Vector3), Action onEnd = null) {
