@@ -24,6 +24,8 @@ namespace JalmeDex
         string _baseSkin;
         Skin _customSkin;
         Skin _repackSkin;
+        Texture2D _repackTexture;
+        Material _repackMaterial;
 
         List<Slot> _hideSlots = new List<Slot>();
         [SerializeField]
@@ -398,6 +400,16 @@ namespace JalmeDex
 
             skeleton.SetSkin(repackedSkin);
             _repackSkin = repackedSkin;
+            if (_repackTexture != null)
+            {
+                Destroy(_repackTexture);
+            }
+            if (_repackMaterial != null)
+            {
+                Destroy(_repackMaterial);
+            }
+            _repackTexture = newAtlasTexture;
+            _repackMaterial = newMaterial;
 
             //---变了动画重置动画
             if (changedAni == true) {
@@ -789,6 +801,10 @@ namespace JalmeDex
                 CreateSkinSuit();
                 // CreateSkinSuit can return without creating an avatar when the suit config is
                 // missing, and in that case mSuitAvatar stays null here.
+                if (mSuitAvatar == null)
+                {
+                    return;
+                }
                 mSuitAvatar.transform.localPosition = this.transform.localPosition;
                 mSuitAvatar.transform.rotation = this.transform.rotation;
                 mSuitAvatar.transform.localScale = this.transform.localScale;
