@@ -377,6 +377,7 @@ namespace JalmeDex
 
         IEnumerator checkTime_1()
         {
+            isOver = false;
             float during = checkFpsDuration;
             int frame = 0;
             while (during > 0)
@@ -389,8 +390,8 @@ namespace JalmeDex
             // 60 seconds gives 20.
             fps = frame / checkFpsDuration;
             // A frame rate above either threshold ends the check; only slow samples go on to the
-            // server timing, and isOver is never cleared here, so once set later runs skip the
-            // server step.
+            // server timing, and isOver is cleared at the start of each sample, so each run
+            // decides afresh.
             if (fps > fpsLine)
             {
                 isOver = true;
