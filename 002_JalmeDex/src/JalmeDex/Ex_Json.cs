@@ -297,7 +297,7 @@ namespace JalmeDex
                     result += (float)events[i].DynamicInvoke(id);
                 }
             }
-            return 0;
+            return result;
         }
 
         public Data_Arena_Node getRandNode(Data_Arena_PathLayer pathLayer)
@@ -1233,8 +1233,8 @@ namespace JalmeDex
 
         /// <summary>
         /// Builds cumulative weights, counting every weight as at least 1. For weights 0 and 3 the
-        /// _rateVal values are 1 and 4, with a total of 4. A banned entry is skipped but keeps its
-        /// old _rateVal.
+        /// _rateVal values are 1 and 4, with a total of 4. A banned entry is skipped and its
+        /// _rateVal set to -1.
         /// </summary>
         void init(Data_Level_MonCfg banCfg)
         {
@@ -1242,7 +1242,10 @@ namespace JalmeDex
             foreach (var mon in _refList)
             {
                 if (banCfg != null && mon._monRef.rwAssetPath == banCfg._monRef.rwAssetPath)
+                {
+                    mon._rateVal = -1;
                     continue;
+                }
                 _totalRandVal += Mathf.Max(mon._weight, 1);
                 mon._rateVal = _totalRandVal;
             }
@@ -1261,8 +1264,8 @@ namespace JalmeDex
                 init(banCfg);
             }
             // The int overload of Random.Range excludes the upper bound, so v lies in 0..total-1
-            // and always lands under some _rateVal. A banned entry can still match through its
-            // stale _rateVal.
+            // and always lands under some _rateVal. A banned entry never matches, as its
+            // _rateVal is -1.
             var v = UnityEngine.Random.Range(0, _totalRandVal);
             if (banCfg != null) // 外部可能会 重复使用ban 对象 ，所以这里需要强制重算
                 _totalRandVal = -1;
