@@ -58,6 +58,7 @@ namespace JalmeDex
             // their number is not picked up.
             if (_oldPosNum != _posList.Count && _posList.Count > 0)
             {
+                _line.positionCount = _posList.Count;
                 _line.SetPositions(_posList.ToArray());
                 _oldPosNum = _posList.Count;
             }
