@@ -57,9 +57,11 @@ namespace JalmeDex
             AnimationEvent ae = new AnimationEvent();
             ae.functionName = "EndFunc";
             ae.time = ac.length;
-            // Each call adds another end event to the same clip, so EndFunc may run more than once
-            // per play.
-            ac.AddEvent(ae);
+            // The end event is added to the clip only once, so EndFunc runs once per play.
+            if (!Array.Exists(ac.events, e => e.functionName == "EndFunc"))
+            {
+                ac.AddEvent(ae);
+            }
             _ani.Play(_name);
         }
 
