@@ -86,11 +86,11 @@ namespace JalmeDex
                 saveData = _info.LoadData();
                 if (saveData == null)
                 {
-                    // With no save yet, a new one is built and assigned. Save() returns early
-                    // while _saveData is null, so this first save is written only when the cache
-                    // is set.
+                    // With no save yet, a new one is built and written to storage directly,
+                    // whether or not the cache is set.
                     saveData = InitSave();
-                    Save();
+                    _info.SaveData(saveData);
+                    Game_SaveLoad.save(false);
                 }
 
                 if (cacheSave)
