@@ -28,7 +28,7 @@ namespace JalmeDex {
 
             if(root == null) { return null; }
 
-            return root.AddComponent<Game_RoleAi_MonAdv>();
+            return root.AddComponent<Game_RoleAi_MonAdv_Mole>();
         }
 
         public bool getUnderGround() {
