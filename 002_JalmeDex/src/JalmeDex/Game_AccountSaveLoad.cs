@@ -327,6 +327,7 @@ namespace JalmeDex {
       // A set claim flag from the server is copied onto the local record.
       if (_netData._isTake > 0) {
         _localData._isTake = _netData._isTake;
+        SetSeasonBadgeLevel(_season, _localData);
       }
 
       bool _isSysData = false;
