@@ -84,8 +84,12 @@ namespace JalmeDex {
                     return _activitySwitch;
                 }
 
-                // Unlike rIsStartingActivity there is no null check here, so an empty _endTime
-                // makes Parse throw; showing also covers the time before the start.
+                // As in rIsStartingActivity an empty _endTime counts as always shown; showing
+                // also covers the time before the start.
+                if (CommonCode.Ex.isNull(_endTime)) {
+                    return true;
+                }
+
                 var endTime     = DateTime.Parse(_endTime);
                 var time        = new DateTime(Game_SaveLoad.rTimeOnServer);
                 var isShow      = time < endTime;
