@@ -145,7 +145,10 @@ namespace JalmeDex
             var curCfg = rCurCfg;
             // Once all rounds are done the board is not rebuilt and the saved one is returned.
             if (rwCurIndex >= curCfg.Length)
-                return rwCurGiftBox;
+            {
+                var savedData = Game_SaveLoad.GetActivitiesData(_saveKey, _keyGiftBox, string.Empty);
+                return Ex.isNull(savedData) ? new GiftBoxData[0] : JsonRW.loadStr<GiftBoxData[]>(savedData, false);
+            }
 
             List<GiftData> giftDatas = new List<GiftData>();
             int goalIconIndex = 0;
@@ -166,7 +169,7 @@ namespace JalmeDex
                 if (i < GActivity_CookingWorkshop.instance._uiGoalNum)
                     giftData._id = (goalIconIndex + i) % GActivity_CookingWorkshop.instance._goalIcons.Count;
                 else
-                    giftData._id = UnityEngine.Random.Range(0, GActivity_CookingWorkshop.instance._uiGoalNum) % GActivity_CookingWorkshop.instance._goalIcons.Count;
+                    giftData._id = (goalIconIndex + UnityEngine.Random.Range(0, GActivity_CookingWorkshop.instance._uiGoalNum)) % GActivity_CookingWorkshop.instance._goalIcons.Count;
                 giftDatas.Add(giftData);
             }
 
