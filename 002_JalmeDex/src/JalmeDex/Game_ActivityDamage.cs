@@ -88,6 +88,7 @@ namespace JalmeDex
         }
         public void OnBeforeLoadLevelInActivityEvent(Data_Level lvData)
         {
+            Game_TileMap.onCreateCallback -= OnRoomLoadEndActiviyEvent;
             if (!rIsStartingActivity) return;
             if (!Check.isEndlessLevel(lvData._id)) return;
             // The event is offered only in endless levels, only while rewards remain and only when
@@ -131,7 +132,7 @@ namespace JalmeDex
 
             if (isPlayEvent)
             {
-                // This subscribes the room handler for every map created from here on.
+                // This subscribes the room handler for every map created until the next level load.
                 Game_TileMap.onCreateCallback += OnRoomLoadEndActiviyEvent;
                 Glb.startCo(coAddEventUi("event_damageActivities"));
             }
