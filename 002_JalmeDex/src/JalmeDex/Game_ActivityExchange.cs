@@ -229,7 +229,7 @@ namespace JalmeDex
 	                var completeCount = GetExchangeActivityTaskCompleteCount(taskCfg._taskID);
 	                if (completeCount >= taskCfg._completeCount)
 	                {
-	                    return;
+	                    continue;
 	                }
 
 	                // Progress is reloaded for each task. The matching save below writes only
