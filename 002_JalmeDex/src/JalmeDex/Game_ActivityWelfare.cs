@@ -63,9 +63,9 @@ namespace JalmeDex
 			TimeSpan activityStartDay =
 				TimeSpan.FromTicks(System.DateTime.Parse(Vals_GameActivity.Inst.rWelfareActivityCfg._startTime).Ticks);
 
-			// If the last refresh predates or equals the start day, this is a new activity run, so
+			// If the last refresh predates the start day, this is a new activity run, so
 			// everything is cleared.
-			if (activityStartDay.Days >= lastday.Days)
+			if (activityStartDay.Days > lastday.Days)
 			{
 				funcClear.Invoke();
 				return;
