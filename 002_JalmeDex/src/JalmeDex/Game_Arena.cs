@@ -18,12 +18,12 @@ namespace JalmeDex
         public string _nodeData = "";
 
         /// <summary>
-        /// The type is the text before the first space; data with no space gives IndexOf -1 and
-        /// Substring throws.
+        /// The type is the text before the first space; data with no space is the type as a whole.
         /// </summary>
         public string getNodeType()
         {
             var index = _nodeData.IndexOf(' ');
+            if (index < 0) return _nodeData;
             return _nodeData.Substring(0, index);
         }
     }
