@@ -281,6 +281,7 @@ namespace JalmeDex
 	        if (_exTween != null) {
 	        	_exTween.Kill(false);
 	        	_exTween = null;
+	        	_exTweenLv = -1;
 	        }
 	    }
 	    
@@ -743,6 +744,7 @@ namespace JalmeDex
 			if (_exTween != null) {
 				_exTween.Kill(false);
 				_exTween = null;
+				_exTweenLv = -1;
 			}
 
 			if (_mixTween != null) {
