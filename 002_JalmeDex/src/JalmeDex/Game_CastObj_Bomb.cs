@@ -108,12 +108,13 @@ namespace JalmeDex
             dir = disVec.normalized;
             //re: raycast hit occlusion detection Fixed through walls
             RaycastHit hit;
-            // Only the scene layer is tested; a wall hit anywhere within 1000 units moves the
-            // landing point onto the wall. disVec is not recomputed, so the arc still uses the
-            // landing point from before the raycast.
-            if (Physics.Raycast(startPos, dir, out hit, 1000, eLayer.scene.toFlag()))
+            // Only the scene layer is tested; a wall between the start and the landing point
+            // moves the landing point onto the wall. disVec is recomputed, so the arc ends at the
+            // clipped landing point.
+            if (Physics.Raycast(startPos, dir, out hit, disVec.magnitude, eLayer.scene.toFlag()))
             {
                 endPos = hit.point;
+                disVec = endPos - startPos;
             }
             //re: confirm the flight time
             float time = flyDis / (_flySpeed * (1 + speed_x));
