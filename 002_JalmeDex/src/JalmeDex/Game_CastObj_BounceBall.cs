@@ -157,8 +157,8 @@ namespace JalmeDex
                         --rwCurPierce;
                         lastHitFrame = Time.frameCount;
                     }
-                    // At a pierce of 0 the first counted hit makes it -1 and ends the ball. The
-                    // loop still runs over any roles left in this call.
+                    // At a pierce of 0 the first counted hit makes it -1 and ends the ball. Any
+                    // roles left in this call are skipped.
                     if (rwCurPierce < 0)
                     {// end the attack
                         if (tempBounceMove != null)
@@ -168,6 +168,7 @@ namespace JalmeDex
 
                         onEnd(this, _trans.position);
                         gameObject.safeDestory();
+                        return;
                     }
                     #endregion
 
@@ -208,11 +209,13 @@ namespace JalmeDex
             endPos.y += _checkSize;
             while (moveDis < flyDis)
             {
-                // This does not leave the loop, so the ball keeps moving after onEnd.
+                // This leaves the motion, so the ball stops after onEnd.
                 if (_caster == null || !_caster.rIsAlive)
                 {//re: if there is no caster availablity,
                  //re:end the skill or delete the automatic object
                     onEnd(this, rTrans.position);
+                    gameObject.safeDestory();
+                    yield break;
                 }
 
                 float fDistance = speedFactor * Glb.rGameDTime;
