@@ -25,8 +25,8 @@ namespace JalmeDex
         {
             if (_caster == null) { return; }
 
-            // _target is not null-checked here, so warping needs a target set.
-            if (_warpToTarget) 
+            // Warping only happens when a target is set; otherwise the zone stays where it is.
+            if (_warpToTarget && _target != null) 
             { 
                 _trans.position = _target.rTrans.position; 
             }
