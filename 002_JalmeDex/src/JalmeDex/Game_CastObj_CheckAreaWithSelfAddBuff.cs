@@ -56,7 +56,7 @@ namespace JalmeDex
 
             _thisList.AddLast(this);
 
-            if (_warpToTarget)
+            if (_warpToTarget && _target != null)
             {
                 _trans.position = _target.rTrans.position;
             }
@@ -203,7 +203,8 @@ namespace JalmeDex
 
         public void SetRoleState(Game_Role role, bool isInArea)
         {
-            // Both entering and leaving use _changeCasterStateKey, for targets as well.
+            // The caster uses _changeCasterStateKey; every other role uses _changeTargetStateKey.
+            string stateKey = role == _caster ? _changeCasterStateKey : _changeTargetStateKey;
             if (_dicRoleList.ContainsKey(role))
             {
                 if (!isInArea)
@@ -213,7 +214,7 @@ namespace JalmeDex
                     // Contains branch.
                     if (_dicRoleList[role].Count <= 0)
                     {
-                        role.SetRoleState(_changeCasterStateKey, isInArea);
+                        role.SetRoleState(stateKey, isInArea);
                     }
                 }
                 else
@@ -223,14 +224,14 @@ namespace JalmeDex
                     if (!_dicRoleList[role].Contains(this))
                     {
                         _dicRoleList[role].Add(this);
-                        role.SetRoleState(_changeCasterStateKey, isInArea);
+                        role.SetRoleState(stateKey, isInArea);
                     }
                 }
             }
             else if (isInArea)
             {
                 _dicRoleList[role] = new List<Game_CastObj_CheckAreaWithSelfAddBuff>() { this };
-                role.SetRoleState(_changeCasterStateKey, isInArea);
+                role.SetRoleState(stateKey, isInArea);
             }
         }
 
