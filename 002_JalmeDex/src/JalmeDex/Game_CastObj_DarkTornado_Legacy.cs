@@ -277,9 +277,9 @@ namespace JalmeDex
                 lastPosition = hitOne.transform.position;
                 hitPos = new Vector3(x, newY, z);
                 Vector3 dir = hitPos - lastPosition;
-                // Each step is run through wall sliding from its own target point, so a role is
-                // not placed inside geometry.
-                Tuple<Vector3, Vector3> res = Game_ExFunc.moveWithWall(hitPos, dir.normalized, dir.magnitude);
+                // Each step is run through wall sliding from the role's current position, so a
+                // role is not placed inside geometry.
+                Tuple<Vector3, Vector3> res = Game_ExFunc.moveWithWall(lastPosition, dir.normalized, dir.magnitude);
                 if (res != null) hitPos = res.Item1;
                 hitOne.transform.position = hitPos;
                 
@@ -305,8 +305,12 @@ namespace JalmeDex
                     {
                         // A role landing off a standable spot snaps to the nearest stand grid of
                         // the closest map.
-                        Vector3 targetPos = Game_TileMap.getCloseMap(hitOne.rTrans.position).getClosetStandGrid(hitOne.rTrans.position).rCenterPos;
-                        hitOne.rTrans.position = targetPos;
+                        Game_TileMap closeMap = Game_TileMap.getCloseMap(hitOne.rTrans.position);
+                        if (closeMap != null)
+                        {
+                            Vector3 targetPos = closeMap.getClosetStandGrid(hitOne.rTrans.position).rCenterPos;
+                            hitOne.rTrans.position = targetPos;
+                        }
                     }
                     // Unity's overloaded == turns this false once the tornado is destroyed, so a
                     // role landing after that takes no damage and stays in _hitList.
