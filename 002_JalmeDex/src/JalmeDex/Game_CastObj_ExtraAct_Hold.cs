@@ -84,10 +84,10 @@ namespace JalmeDex
             _currentTargetSet.Clear();
             foreach (Game_Role role in hitList)
             {
-                // Roles that already carry the buff are left out of the current set, so a buffed
-                // role counts as having left and is buffed again on the next scan.
-                if(role == null || !role.rIsAlive || role.hasBuff(_buff.loaded.name)) continue;
+                // Roles in range are kept in the current set and get the buff only if they lack it.
+                if(role == null || !role.rIsAlive) continue;
                 _currentTargetSet.Add(role);
+                if(!role.hasBuff(_buff.loaded.name)) role.addBuff(_buff.loaded, caster, skill, 0, _holdTime, true);
             }
 
             foreach (Game_Role lastTarget in _lastScanTargetSet)
