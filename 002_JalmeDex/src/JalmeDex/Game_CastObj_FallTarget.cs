@@ -44,7 +44,7 @@ namespace JalmeDex
 
 				CommonCode.Ex.delayCall(this, _delayTime, () =>
 				{
-					transform.DOMove(fallPosition, _fallTime).OnComplete(() =>
+					transform.DOMove(fitPosition, _fallTime).OnComplete(() =>
 					{
 						if (hintFx)
 						{
@@ -55,10 +55,9 @@ namespace JalmeDex
 						{
 							_hitGroundFxPfb.loaded.instFx(fitPosition, checkSize);
 						}
+						// Damage is applied when the fall lands, together with the ground effect.
+						hitCheck();
 					});
-					// Damage is applied at the start of the fall, not when it lands, so hits come
-					// _fallTime before the ground effect.
-					hitCheck();
 				});
 			});
 		}
@@ -67,8 +66,7 @@ namespace JalmeDex
 		{
 			if (_caster == null) return;
 			float radius = Ex.getProp(_skill.rRunData, eRoleSkillPropType.radius, true);
-			// Uses the current transform position, which is still the hover height, so the area
-			// query position is high above the ground marker.
+			// Uses the current transform position, which is the landing spot at the ground marker.
 			var targetList = _skill.getTargetListByArea(_caster.getOppositeLayerE(), radius, _trans.position);
 			if (targetList.Length != 0)
 			{
