@@ -56,6 +56,7 @@ namespace JalmeDex
 			var flyTimeHalf = _flyTime * (1 - speedF) * 0.5f;
 			var checkLayer = _caster.getOppositeLayerE();
 			float moveTime = 0f;
+			_hitList.Clear();
 
 			Tweener lifeTween = null;
 			lifeTween = DOTween.To(() => 0, val =>
@@ -131,6 +132,7 @@ namespace JalmeDex
 				{
 					selfEnd();
 				});
+				rLifeTweenList.Add(lifeTween);
 			});
 			rLifeTweenList.Add(lifeTween);
 		}
