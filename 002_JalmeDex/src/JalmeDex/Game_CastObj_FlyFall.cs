@@ -84,9 +84,10 @@ public class Game_CastObj_FlyFall : Game_CastObj
         RaycastHit hit;
         // Scene geometry between the start and the landing point shortens the flight to the first
         // point the ray meets.
-        if (Physics.Raycast(startPos, dir, out hit, 1000, Ex.toFlag(eLayer.scene)))
+        if (Physics.Raycast(startPos, dir, out hit, disVec.magnitude, Ex.toFlag(eLayer.scene)))
         {
             endPos = hit.point;
+            disVec = endPos - startPos;
         }
 
         float checkSize = _checkSize * (1f + size); //乘上技能buff skill.buff ...
