@@ -101,7 +101,7 @@ namespace JalmeDex
 		{
 			// Destroyed entries are cleared first, so the count reflects only live blades.
 			Game_ExFunc.removeNull(_thisList);
-			if (_thisList.Count >= _maxNum)
+			if (_thisList.Count > 0 && _thisList.Count >= _maxNum)
 			{
 				var one = _thisList[0];
 
