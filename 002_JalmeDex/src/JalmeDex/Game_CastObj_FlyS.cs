@@ -230,8 +230,7 @@ namespace JalmeDex
 						lastHitFrame = Time.frameCount;
 					}
 
-					// Every further role in the same loop after pierce runs out repeats selfEnd
-					// and the event.
+					// Once pierce runs out, selfEnd and the event fire once and the loop stops.
 					if (rwCurPierce < 0)
 					{
 						this.selfEnd();
@@ -242,6 +241,7 @@ namespace JalmeDex
 							_skill.fireEvts(_endEvent, _caster, null, _skill, base.transform.position);
 						}
 
+						break;
 					}
 				}
 			}
