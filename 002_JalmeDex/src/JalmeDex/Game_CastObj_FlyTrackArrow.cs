@@ -167,6 +167,7 @@ namespace JalmeDex
                 {
                     onEnd(this, rTrans.position, null, null, 0);
                     Ex_GameObject.safeDestory(gameObject);
+                    return;
                 }
                 else
                 {
@@ -178,7 +179,7 @@ namespace JalmeDex
                     }
                 }
 
-                // If the branch above destroyed the arrow, _target may be null here.
+                // Only reached while pierce is left and the target still exists.
                 _targetPos = _target.rHitPos;
             };
 
