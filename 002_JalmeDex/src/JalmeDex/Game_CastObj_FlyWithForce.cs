@@ -55,7 +55,7 @@ namespace JalmeDex
             float flyTimec = flyLen / (_flySpeed * (1 + speedFac));
             Tweener lifeTween = null;
             eLayer checkLayer = Game_ExFunc.getOppositeLayerE(_caster);
-            Vector3 lastPos = _trans.position;
+            Vector3 lastPos = _trans.position + Vector3.up * _flyHeight;
             float moveTime = 0;
             // The tween value is not used; the tween only drives a per-frame callback for its
             // duration.
