@@ -106,6 +106,7 @@ namespace JalmeDex
 
                     trailFx?.end();
                     endFxAndDestroy();
+                    return;
                 }
 
                 if (trailFx)
