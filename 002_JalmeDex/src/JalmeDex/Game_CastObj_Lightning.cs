@@ -87,11 +87,14 @@ namespace JalmeDex
                         }
                         else
                         {
-                            // Every beam has already expired, so there is no point left to jump
-                            // from.
-                            if (lightningList.Last == null) break;
-                            var pair = lightningList.Last.Value;
-                            nextFlyPos = pair.Key.rPosList[1];
+                            // Before any beam exists, the jump starts from the picked target; once
+                            // every beam has expired, there is no point left to jump from.
+                            if (lightningList.Last == null)
+                            {
+                                if (_startFrom != eChooseTarget.pick_target || skipList.Count > 1) break;
+                            }
+                            else
+                                nextFlyPos = lightningList.Last.Value.Key.rPosList[1];
                             var targets = _skill.getTargetListByArea(checkLayer, jumpDis, nextFlyPos);
                             if (targets.Length > 0)
                             {
