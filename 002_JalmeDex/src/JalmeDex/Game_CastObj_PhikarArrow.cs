@@ -213,7 +213,7 @@ namespace JalmeDex
                 endFxAndDestroy();
                 return;
             }
-            Game_Role target = getTargetInNewRange(rTrans.position);
+            Game_Role target = getTargetInNewRange(rTrans.position, skipRole);
             // A pick equal to skipRole is dropped and the old target kept.
             if (skipRole == null || skipRole != target)
             {
