@@ -126,6 +126,7 @@ namespace JalmeDex
                             StopCoroutine(tempRandomMove);
                         }
                         onEnd(this, _trans.position);
+                        return;
                     }
                 }
             });
