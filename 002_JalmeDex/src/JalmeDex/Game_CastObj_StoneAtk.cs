@@ -87,7 +87,7 @@ namespace JalmeDex
                     var checkPos = hitPos;
                     checkPos.y += checkSize * 4;//避免改变空间的过程中逃离
                     //判定攻击碰撞
-                    Game_Role[] arr = _skill.getTargetListByArea(Game_ExFunc.getOppositeLayerE(_caster), checkSize, hitPos);
+                    Game_Role[] arr = _skill.getTargetListByArea(Game_ExFunc.getOppositeLayerE(_caster), checkSize, checkPos);
                     if (arr.Length == 0)
                     {
                         return;
@@ -106,7 +106,7 @@ namespace JalmeDex
             hitPos.y = _backPos;
             transform.DOMove(hitPos, _moveBackPosTime).SetEase(Ease.Linear).OnComplete(() =>
             {
-                if (_grid != null && _grid.rwObj != null)
+                if (_grid != null && _grid.rwObj != null && _grid.rwObj == Const._objTemp)
                 {
                     _grid.rwObj = null;
                 }
