@@ -72,8 +72,8 @@ namespace JalmeDex
                 Game_ExFunc.instFx(_trigFxPfb.loaded, transform.position);
             }
             Spine.TrackEntry e = _ani.state.SetAnimation(0, _triggerAni, false);
-            // Destruction is tied to the animation end event instead of a timed wait.
-            e.End += entry => { Ex_GameObject.safeDestory(gameObject); };
+            // Destruction is tied to the animation complete event instead of a timed wait.
+            e.Complete += entry => { Ex_GameObject.safeDestory(gameObject); };
         }
     }
     /// <summary>
