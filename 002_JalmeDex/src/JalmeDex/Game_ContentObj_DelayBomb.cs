@@ -14,8 +14,8 @@ namespace JalmeDex
         [SerializeField, Spine.Unity.SpineAnimation] string[] _activeAni;
         [SerializeField] float _activeDelay;
         [SerializeField] float _dmgRadius = 3;
-        [FMODUnity.EventRef] string _sndActive;
-        [FMODUnity.EventRef] string _sndbomb;
+        [SerializeField, FMODUnity.EventRef] string _sndActive;
+        [SerializeField, FMODUnity.EventRef] string _sndbomb;
         [SerializeField] string _checkExTrigSkill;
         bool isActived;
         protected override IEnumerator coRun()
