@@ -75,7 +75,7 @@ namespace JalmeDex
 
         void OnDisable()
         {
-            if (Game_Level.rwInst && Game_Level.rwInst.rPlayer)
+            if (_player != null)
             {
                 _player.rEvtManager._byAtk -= byAtk;
                 _player = null;
