@@ -70,9 +70,9 @@ namespace JalmeDex{
             while (timeStamp < _triggerAniTime){
                 timeStamp += Glb.rGameDTime;
                 curRadius = _maxRadius * _radiuEnterCurve.Evaluate(timeStamp / _triggerAniTime);
-                // _coverFx is only created when _coverFxPfb is loaded, so this loop depends on
-                // that prefab being present.
-                _coverFx.rTrans.localScale = Vector3.one * curRadius;
+                // _coverFx is only created when _coverFxPfb is loaded, so scaling is skipped
+                // without that prefab.
+                if(_coverFx)_coverFx.rTrans.localScale = Vector3.one * curRadius;
                 checkGhost(curRadius);
                 yield return null;
             }
@@ -86,14 +86,14 @@ namespace JalmeDex{
             // _maxRadius it is skipped.
             while (curRadius > _minRadius){
                 curRadius -= _zoomSpeed * Glb.rGameDTime;
-                _coverFx.rTrans.localScale = Vector3.one * curRadius;
+                if(_coverFx)_coverFx.rTrans.localScale = Vector3.one * curRadius;
                 checkGhost(curRadius);
                 yield return null;
             }
             // Snaps to _minRadius because the last step can overshoot below it.
-            _coverFx.rTrans.localScale = Vector3.one * _minRadius;
+            if(_coverFx)_coverFx.rTrans.localScale = Vector3.one * _minRadius;
             //八卦阵结束
-            _coverFx.selfEnd();
+            if(_coverFx)_coverFx.selfEnd();
             _ani.Play(_endClip);
 
             // One frame passes between the end clip and clearing the flag.
