@@ -40,11 +40,11 @@ namespace JalmeDex {
                     _slasherTrans.position=moveTarget;
                 }
 
-                // Waits frame by frame without moving, so the blade advances only one step per
-                // _affectInv interval.
-                while(tWait>0){
-                    tWait-=Time.smoothDeltaTime;
-                    yield return null;
+                // Advances one step per frame and only checks for hits once per _affectInv interval.
+                yield return null;
+                tWait-=Time.smoothDeltaTime;
+                if(tWait>0){
+                    continue;
                 }
                 tWait = _affectInv;
                 //搜索目标
