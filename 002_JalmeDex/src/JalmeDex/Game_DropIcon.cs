@@ -107,12 +107,12 @@ namespace JalmeDex
 		{
 			get
 			{
-				// _sharedMat is never assigned, so this branch runs on every get, and each time it
-				// builds fresh materials.
+				// The materials are built on the first get and reused afterwards.
 				if (_sharedMat == null)
 				{
 					_sharedMats[0] = new Material(ResLoader.Load<Material>("dropIcon"));
 					_sharedMats[1] = new Material(ResLoader.Load<Material>("dropIcon2"));
+					_sharedMat = _sharedMats[0];
 
 					_sharedMats[0].hideFlags = HideFlags.DontSave;
 					_sharedMats[1].hideFlags = HideFlags.DontSave;
