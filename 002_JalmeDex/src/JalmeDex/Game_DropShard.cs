@@ -50,6 +50,11 @@ namespace JalmeDex
 				Destroy(_filter.mesh);
 			}
 
+			if (_sharedMat != null)
+			{
+				Destroy(_sharedMat);
+			}
+
 			if ( _tween != null)
 			{
 				_tween.Kill();
