@@ -1383,7 +1383,7 @@ namespace JalmeDex
                     // Split evenly between the target and the links. With no skill link the factor
                     // is 1. For example, 90 damage with 2 links gives each 30. With a link value
                     // of 0.5 each gets 45.
-                    float _shareDamage = damage * (isZDamageSoulLink > 0 ? isZDamageSoulLink : 1f) / (_linkList.Count + 1);
+                    float _shareDamage = damage * (isZDamageSoulLink > 0 ? 1f + isZDamageSoulLink : 1f) / (_linkList.Count + 1);
                     // Only the summoner's own summon keeps the shared amount. Any other target
                     // keeps the full damage.
                     if (target.rwSummoner != null && target.rwSummoner.mySummon(target, eRoleType.summon))
@@ -2380,11 +2380,11 @@ namespace JalmeDex
                 if (levelData._bossGold._max > 0)
                 {
                     int oldGoldVal = Game_SaveLoad.rwGold;
-                    // The global gold addition is applied to the whole new balance, including the
+                    // The global gold addition is applied to the dropped amount only, not to the
                     // old gold.
-                    int newGoldVal = oldGoldVal + levelData._bossGold.RandValI + (int)Game_GlbRtData.rGlbRtData("baseDropGold");
+                    int newGoldVal = levelData._bossGold.RandValI + (int)Game_GlbRtData.rGlbRtData("baseDropGold");
                     //先增后减
-                    newGoldVal = (int)(newGoldVal * (1 + Game_GlbRtData.rGlbRtData("addDropGold")));
+                    newGoldVal = oldGoldVal + (int)(newGoldVal * (1 + Game_GlbRtData.rGlbRtData("addDropGold")));
 
                     Game_SaveLoad.rwGold = newGoldVal;
                     // 20 to 30 coin visuals, inclusive, spaced up to 0.3 s apart.
