@@ -1114,7 +1114,7 @@ namespace JalmeDex
                 var cost = cfg._buyShardGoldCost[Game_SaveLoad.rwBuyShardGoldTimes];
 
                 WelfareActivity_Data buffData = CommonCode.Ex.find(Vals_GameActivity.Inst.rWelfareActivityCfg._data, (WelfareActivity_Data val) => val.rType == eWelfareActivityType.buyS6HoleGoldDerate);
-                if (Vals_GameActivity.Inst.rWelfareActivityCfg.rIsStartingActivity && cfg != null)
+                if (Vals_GameActivity.Inst.rWelfareActivityCfg.rIsStartingActivity && buffData != null)
                 {
                     // The welfare discount is a percentage; a _count of 20 makes a price of 100
                     // cost 80.
@@ -1803,9 +1803,13 @@ namespace JalmeDex
             int index = 0;
             for (int i = 0; i < num; i++)
             {
-                // The range shrinks by one each round because the chosen slot is passed and never
-                // reached again in this walk.
+                // The range shrinks by one each round because the chosen slot is added to banId and
+                // skipped in later walks.
                 int random = UnityEngine.Random.Range(0, total - i - ban);
+                while (banId.Contains(index %= total))
+                {
+                    index++;
+                }
                 while (random > 0)
                 {
                     while (banId.Contains((++index) % total))
@@ -1815,10 +1819,11 @@ namespace JalmeDex
                 }
                 index = index % total;
                 resultArray[i] = array[index];
+                banId.Add(index);
                 do
                 {
                     index++;
-                } while (banId.Contains(index %= total));
+                } while (banId.Count < total && banId.Contains(index %= total));
                 index %= total;
             }
             return resultArray;
@@ -1835,8 +1840,8 @@ namespace JalmeDex
         {
             List<T> lis = new List<T>();
             lis.AddRange(array);
-            // arrayBan is walked without a null check, so this overload needs a ban array.
-            foreach (T item in arrayBan)
+            // A null arrayBan is treated as an empty ban list.
+            foreach (T item in arrayBan ?? new T[0])
             {
                 lis.Remove(item);
             }
