@@ -218,6 +218,11 @@ public class Game_Fx : MonoBehaviour
         // Pooled effects go back to the pool whole; children are neither detached nor destroyed.
         if(_isPoolFx)
         {
+            if(_tweenLife != null)
+            {
+                _tweenLife.Kill();
+                _tweenLife = null;
+            }
             SingletonUnity<fx_tool_pool>.Instance.addFx(_fxPoolHelper);
         }
         else
