@@ -63,7 +63,7 @@ namespace JalmeDex
 					_screenAni = null;
                     // onAniEnd runs when the exit animation ends, not at call time; with no
                     // spinner active it is never invoked on unlock.
-                    delAni.state.SetAnimation(0, "tc", false).End += ((e) =>
+                    delAni.state.SetAnimation(0, "tc", false).Complete += ((e) =>
 				    {
 					    if (onAniEnd != null)
 					    {
@@ -145,7 +145,7 @@ namespace JalmeDex
 					{
 						var delAni = _screenAni;
 						_screenAni = null;
-						delAni.state.SetAnimation(0, "tc", false).End += (e) =>
+						delAni.state.SetAnimation(0, "tc", false).Complete += (e) =>
 						{
 							if (delAni == null)
 							{
