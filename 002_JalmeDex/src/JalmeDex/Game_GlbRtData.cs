@@ -248,14 +248,13 @@ namespace JalmeDex
 		}
 
 		/// <summary>
-		/// Prefix match on the instance id. Id 12 also matches keys of role 123 or -12..., so other
-		/// roles' entries can be removed too.
+		/// Prefix match on the instance id followed by "_", so only this role's keys are removed.
 		/// </summary>
 		public static void clearRoleConditionData(this Game_Role role)
 		{
 			foreach (var keyValuePair in _roleConditionData.ToList())
 			{
-				if (keyValuePair.Key.StartsWith(role.GetInstanceID().ToString()))
+				if (keyValuePair.Key.StartsWith(role.GetInstanceID().ToString() + "_"))
 				{
 					_roleConditionData.Remove(keyValuePair.Key);
 				}
