@@ -128,7 +128,7 @@ namespace JalmeDex
 
         /// <summary>
         /// Ascending by sort order. Entries with no prefab sort first, and when both are missing
-        /// the result is -1 in either order, so the comparison is not symmetric for them.
+        /// they compare as equal.
         /// </summary>
         public static int sortCmp(string l, string r)
         {
@@ -138,7 +138,7 @@ namespace JalmeDex
             var it2 = getPfb(rd[0]);
             if (it1 == null)
             {
-                return -1;
+                return it2 == null ? 0 : -1;
             }
 
             if (it2 == null)
@@ -160,7 +160,7 @@ namespace JalmeDex
             var it2 = getPfb(rd[0]);
             if (it1 == null)
             {
-                return -1;
+                return it2 == null ? 0 : -1;
             }
 
             if (it2 == null)
