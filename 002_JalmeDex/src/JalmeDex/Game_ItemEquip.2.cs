@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -361,10 +362,11 @@ namespace JalmeDex
                             var temp2 = _rebuildPropVal[0];
                             _rebuildPropVal[0] = _rebuildPropVal[i];
                             _rebuildPropVal[i] = temp2;
-                            // Only the first matching entry found after slot 0 is moved; if slot 0
-                            // already matches, the loop keeps scanning.
-                            break;
                         }
+
+                        // Only the first matching entry is moved; if slot 0 already matches,
+                        // nothing is moved.
+                        break;
                     }
                 }
 
@@ -578,15 +580,15 @@ namespace JalmeDex
             if (equip.rRoleDataMod.Length < 2 || (equip.rRoleDataMod[1]._prop._type != eRolePropType.atkSpd &&
                 equip.rRoleDataMod[1]._prop._type != eRolePropType.castSpd) || equip.rRoleDataMod[1]._prop._val > 1.1f)
             {
-                _rebuildPropVal[0] = float.Parse(mainVal[0]);
+                _rebuildPropVal[0] = float.Parse(mainVal[0], CultureInfo.InvariantCulture);
             }
             else if (equip.rRoleDataMod[1]._prop._val > 0.9f)
             {
-                _rebuildPropVal[0] = float.Parse(mainVal[1]);
+                _rebuildPropVal[0] = float.Parse(mainVal[1], CultureInfo.InvariantCulture);
             }
             else
             {
-                _rebuildPropVal[0] = float.Parse(mainVal[2]);
+                _rebuildPropVal[0] = float.Parse(mainVal[2], CultureInfo.InvariantCulture);
             }
         }
 
@@ -608,15 +610,15 @@ namespace JalmeDex
             if (equip.rRoleDataMod.Length < 2 || (equip.rRoleDataMod[1]._prop._type != eRolePropType.atkSpd &&
                 equip.rRoleDataMod[1]._prop._type != eRolePropType.castSpd) || equip.rRoleDataMod[1]._prop._val > 1.1f)
             {
-                _rebuildPropVal[0] = float.Parse(mainVal[0]);
+                _rebuildPropVal[0] = float.Parse(mainVal[0], CultureInfo.InvariantCulture);
             }
             else if (equip.rRoleDataMod[1]._prop._val > 0.9f)
             {
-                _rebuildPropVal[0] = float.Parse(mainVal[1]);
+                _rebuildPropVal[0] = float.Parse(mainVal[1], CultureInfo.InvariantCulture);
             }
             else
             {
-                _rebuildPropVal[0] = float.Parse(mainVal[2]);
+                _rebuildPropVal[0] = float.Parse(mainVal[2], CultureInfo.InvariantCulture);
             }
         }
 
