@@ -431,7 +431,14 @@ namespace JalmeDex
 
             // The season buff adds a bonus on top of the totals already summed.
             totalGoldGet += S7BuffDao.GetOffLineGold(totalGoldGet);
-            totalShardGet += S7BuffDao.GetOffLineDungeonShard(totalShardGet);
+            var bonusShard = S7BuffDao.GetOffLineDungeonShard(totalShardGet);
+            totalShardGet += bonusShard;
+            for (int i = 0; i < bonusShard; i++)
+            {
+                if (Game_SaveLoad.isShardFull())
+                    break;
+                Game_ExFunc.addDungeonShard(1f);
+            }
 
             if (totalGoldGet > 0)
             {
