@@ -379,10 +379,16 @@ namespace JalmeDex
 			if (_stayMovePos != Vector3.zero)
 			{
 				// Keep re-rolling until the target is at least 9 units from the player, so the
-				// hero never gets a move order that barely moves it. If findRandomPos gives up, it
-				// sets the target to zero, and zero still counts as a distance from myPos here.
-				while ((_stayMovePos - myPos).magnitude < 9)
+				// hero never gets a move order that barely moves it. If findRandomPos gives up, or
+				// 20 re-rolls fail, the target is left at zero.
+				int rerollTimes = 0;
+				while (_stayMovePos != Vector3.zero && (_stayMovePos - myPos).magnitude < 9)
 				{
+					if (++rerollTimes > 20)
+					{
+						_stayMovePos = Vector3.zero;
+						break;
+					}
 					findRandomPos();
 				}
 				rGogogoPos = _stayMovePos;
@@ -411,7 +417,7 @@ namespace JalmeDex
 			int times = 0;
 			// Try up to 20 times to pick a map other than the one the player stands on. After
 			// that, the same map is accepted.
-			while (map == tmpGrid.rMap)
+			while (tmpGrid != null && map == tmpGrid.rMap)
 			{
 				times++;
 				if (times > 20)
