@@ -177,12 +177,12 @@ namespace JalmeDex
 
                 // Tweens a factor from 0 to 1 over 1.5 s after a 1.5 s delay, 3 s in total. Lerp
                 // gives the ground path, and the curve value times 18 adds the jump height.
-                DOTween.To(() => 0, val =>
+                DOTween.To(() => 0f, val =>
                 {
                     var lerpPos = Vector3.Lerp(bossStartPos, enterPos, val);
                     lerpPos.y += vals._curves._bossJumpCurve.Evaluate(val) * 18;
                     boss.rTrans.position = lerpPos;
-                }, 1, 1.5f).SetDelay(1.5f).SetEase(Ease.Linear).OnStart(() =>
+                }, 1f, 1.5f).SetDelay(1.5f).SetEase(Ease.Linear).OnStart(() =>
                 {
                     // The landing effect is also spawned at the take-off point, 3 units up, when
                     // the jump starts after the delay.
