@@ -191,7 +191,7 @@ namespace JalmeDex
                 CommonCode.Ex.textSet(uiLvInfo._playerName, Game_SaveLoad.rwRoleName);
             }
 
-            if (uiLvInfo._vsRoleName != null)
+            if (uiLvInfo._vsRoleName != null && _vsRoleInfo != null)
             {
                 CommonCode.Ex.textSet(uiLvInfo._vsRoleName, _vsRoleInfo._roleName);
             }
