@@ -416,6 +416,7 @@ namespace JalmeDex {
 
     public void SkipGuide() {
       StopAllCoroutines();
+      Game_ExFunc.timeScaleSet(1f);
       Ui_Guide.hideGuide();
       Game_SaveLoad.setGuideComplete("_guide_firstPlay");
       checkGemAndGold();
