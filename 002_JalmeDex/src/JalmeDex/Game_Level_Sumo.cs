@@ -476,6 +476,11 @@ namespace JalmeDex
           // Restarts the countdown with a fixed 5 second delay.
           base.StartCoroutine(this.WaitWaveTime(5f));
         }
+        else
+        {
+          // No waves remain, so only the victory check is restarted.
+          base.StartCoroutine(this.WaitWaveTime(0f));
+        }
       }
     }
 
