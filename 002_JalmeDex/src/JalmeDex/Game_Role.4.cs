@@ -425,6 +425,10 @@ namespace JalmeDex
                 {
                     string[] array2 = text.toItemData();
                     Game_ItemEquip game_ItemEquip = (Game_Item.getPfb(array2[0]) as Game_ItemEquip);
+                    if (null == game_ItemEquip)
+                    {
+                        continue;
+                    }
                     Game_ItemEquip_Save itemSave = Game_ItemEquip_Save.loadStr(array2[1]);
                     // Uses the same slot-1 two-handed skip as processEquipsData.
                     if (game_ItemEquip.rEquipType != eItemEquipType.hand_two || 1 != i)
@@ -1043,7 +1047,7 @@ namespace JalmeDex
                 Game_RoleSkill rs = valuePair.Value;
                 if (rs != null && valuePair.Key.Equals(skillName))
                 {
-                    return null;
+                    return rs;
                 }
             }
 
