@@ -83,7 +83,7 @@ namespace JalmeDex
                 // player's layer and the victim is on a different layer.
                 if (_taskEventKillCount > 10)
                 {
-                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.killMon, 0, -1, _taskEventKillCount);
+                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.killMon, 0, -1, _taskEventKillCount + 1);
                     _taskEventKillCount = 0;
                 }
                 else
@@ -487,13 +487,14 @@ namespace JalmeDex
                         {
                             go = SingletonUnity<fx_tool_pool>.Instance.getFxWithDefaultGo(dieEffect, rHitPos);
                             if (go == null)
-                                Game_ExFunc.instFx(dieEffect.loaded, rHitPos, 1);
+                                go = Game_ExFunc.instFx(dieEffect, rHitPos, 1);
                         }
                         else
                         {
                             go = GameObject.Instantiate(proxyDieEffect, rHitPos, Quaternion.identity);
                         }
-                        go.transform.parent = transform;
+                        if (go != null)
+                            go.transform.parent = transform;
                         DOTween.To(() => 0f, (float val) =>
                         {
                             // Each tween step moves the body by the current velocity times the
@@ -833,6 +834,11 @@ namespace JalmeDex
             if (_actionSkill != null)
             {
                 _actionSkill.stopAction(true);
+                if (_actionSkill.rAllTheInvincible)
+                {
+                    rwIgnoreDamage = rInitIgnoreDamage;
+                    rwStealth = rInitStealth;
+                }
                 _actionSkill = null;
             }
             if (_coAction != null)
@@ -845,7 +851,7 @@ namespace JalmeDex
         {
 
             // An all-invincible skill makes the role untouchable for its duration. The initial
-            // values are restored only if the coroutine runs to its end.
+            // values are restored when the coroutine runs to its end or the action is stopped.
             if (skill.rAllTheInvincible)
             {
                 rwIgnoreDamage = true;
