@@ -549,9 +549,8 @@ namespace JalmeDex
                 // duration. For example, 1 extra unit over 0.5s at curve 1 adds 2 speed.
                 hitForceLen += pushDis / evalVal / pushTime;
 
-                // The force magnitude is truncated to an integer here, so the fractional part of
-                // the speed is dropped.
-                hitForce = hitForce.normalized * ((int)hitForceLen);
+                // The force magnitude is set to the combined speed, fractional part included.
+                hitForce = hitForce.normalized * hitForceLen;
             }
             _tweenFly = DOTween.To(() =>
             {
@@ -713,9 +712,9 @@ namespace JalmeDex
             {
                 onFinishHitFly(skill);
             }
-            // The slide only happens for grounded roles with a positive length and autoRise set;
-            // roles that do not rise simply stay down.
-            if (_misc._flyHeight.x < 0.1f && slipLen > 0.01f && autoRise)
+            // The slide only happens for grounded roles with a positive length, a horizontal force
+            // and autoRise set; roles that do not rise simply stay down.
+            if (_misc._flyHeight.x < 0.1f && slipLen > 0.01f && autoRise && hitForce.sqrMagnitude > 0.0f)
             {
                 slipLen *= factorHitBlock;
 
@@ -744,7 +743,7 @@ namespace JalmeDex
 
                 var forceDir = hitForce.normalized;
                 // Slide time is length over horizontal force, stretched 2.5x. Zero horizontal
-                // force makes it infinite and the slide would only end on a blocked cell.
+                // force never reaches this point.
                 var slipTime = slipLen / forceLen;
                 // 总共的滑移时间提升
                 slipTime *= 2.5f;
