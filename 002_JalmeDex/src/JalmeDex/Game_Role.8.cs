@@ -94,7 +94,7 @@ namespace JalmeDex
 			        if (i >= msgGos.Count) continue;
 			        var msgGo = msgGos[i];
 			        //del fail things
-			        if (msgGo == null || !gro.isActiveAndEnabled)
+			        if (msgGo == null || !msgGo.isActiveAndEnabled)
 			        {
 				        msgGos.Remove(msgGo);
 				        continue;
