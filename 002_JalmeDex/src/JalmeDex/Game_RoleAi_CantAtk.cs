@@ -28,6 +28,7 @@ namespace JalmeDex
 		public override void to(bool bActive)
 		{
 			enabled = bActive;
+			StopCoroutine("stateAction");
 			if (bActive)
 			{
 				StartCoroutine("stateAction");
