@@ -38,7 +38,7 @@ namespace JalmeDex
 		{
 			GameObject go = Ex.getVal(msg, 0, (GameObject)null);
 			if (go == null) return null;
-			Game_RoleAi_Ally ai = go.AddComponent<Game_RoleAi_Ally>();
+			Game_RoleAi_Ally ai = go.AddComponent<Game_RoleAi_GuideMan>();
 			return ai;
 		}
 
@@ -249,7 +249,7 @@ namespace JalmeDex
 
 					//平滑跳转由一个点到另外一个点												
 					Vector3 posDis = jumpOutPos - jumpStartPos;
-					DOTween.To(() => 0,
+					DOTween.To(() => 0f,
 							val =>
 							{
 								if (_role == null) return;
