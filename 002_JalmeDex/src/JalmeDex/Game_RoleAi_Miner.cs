@@ -152,8 +152,18 @@ namespace JalmeDex
             }
             else
             {
-                // Takes the first entry in the list, and adds nothing to its pick count.
-                _curFindInfo = _targetList[0];
+                // Takes the entry closest to this unit, and adds nothing to its pick count.
+                var myPos = _role.rTrans.position;
+                float bestDist = float.MaxValue;
+                foreach (var info in _targetList)
+                {
+                    float dist = (info._target.rTrans.position - myPos).sqrMagnitude;
+                    if (dist < bestDist)
+                    {
+                        bestDist = dist;
+                        _curFindInfo = info;
+                    }
+                }
                 _target = _curFindInfo._target;
             }
         }
