@@ -25,7 +25,7 @@ namespace JalmeDex
 				return null;
 			}
 
-			return go.AddComponent<Game_RoleAi_MonAdv>();
+			return go.AddComponent<Game_RoleAi_MonAdv_Spider>();
 		}
 
 		protected override void onInit()
