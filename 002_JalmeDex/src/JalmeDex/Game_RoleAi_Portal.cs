@@ -29,7 +29,7 @@ namespace JalmeDex
 				return null;
 			}
 
-			return go.AddComponent<Game_RoleAi_Trap>();
+			return go.AddComponent<Game_RoleAi_Portal>();
 		}
 
 		protected override void onInit()
