@@ -316,8 +316,8 @@ namespace JalmeDex
             {
                 map = Game_TileMap.getCloseMap(_role.rTrans.position);
                 // 还没有判断出来, 则强制要求玩家地图
-                if (Game_Level.rwInst && Game_Level.rwInst.rPlayer)
-                    map = Game_TileMap.getStandGrid(Game_Level.rwInst.rPlayer.rTrans.position).rMap;
+                if (map == null && Game_Level.rwInst && Game_Level.rwInst.rPlayer)
+                    map = Game_TileMap.getStandGrid(Game_Level.rwInst.rPlayer.rTrans.position)?.rMap;
             }
             // 有格子, 但是格子被阻挡了
             else if (Ex.isBlocked(curGrid) && curGrid.rwObj != Const._objTemp)
