@@ -102,7 +102,7 @@ namespace JalmeDex
             {
                 return null;
             }
-            var com = go.AddComponent<Game_RoleAi_Player>();
+            var com = go.AddComponent<Game_RoleAi_SimulatePlayer>();
             return com;
         }
 
