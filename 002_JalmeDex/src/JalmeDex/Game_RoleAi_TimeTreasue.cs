@@ -36,6 +36,7 @@ namespace JalmeDex
         int _lastDirI = -1;
         bool _startDisapper = false;
         static IEnumerator _coTimeCount;
+        IEnumerator _myTimeCount;
         static IProduct create(object[] msg)
         {
             var gameObject = Ex.getVal<GameObject>(msg, 0);
@@ -58,6 +59,12 @@ namespace JalmeDex
         protected override void onDel()
         {
             _aliveList.Remove(this);
+            // The countdown runs on the treasure that started it and stops with it, so its guard
+            // is freed here or no later treasure could start one.
+            if (_myTimeCount != null && _coTimeCount == _myTimeCount)
+            {
+                _coTimeCount = null;
+            }
         }
         public override void to(bool bActive)
         {
@@ -121,7 +128,7 @@ namespace JalmeDex
             // is running starts none.
             if (_coTimeCount == null)
             {
-                StartCoroutine(coTimeCount(_timeDisappear, () => {
+                StartCoroutine(_coTimeCount = _myTimeCount = coTimeCount(_timeDisappear, () => {
                     // Guards against the treasure being destroyed before the countdown ends.
                     if(this == null)
                     {
@@ -297,7 +304,7 @@ namespace JalmeDex
                 _role.changeAni(_jumpFallAni, true, true);
                 var posDis = jumpOutPos - jumpStartPos;
                 var floatTween = DOTween.To(
-                    () => { return 0; }, 
+                    () => { return 0f; }, 
                     val => 
                     { 
                         if(_role == null)
