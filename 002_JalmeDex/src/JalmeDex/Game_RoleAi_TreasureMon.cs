@@ -92,10 +92,11 @@ namespace JalmeDex
                 targetGridPos.x += Random.Range( -2, +3 );
                 targetGridPos.y += Random.Range( -2, +3 );
                 var targetGrid = Game_TileMap.getStandGrid( targetGridPos.x, targetGridPos.y );
-                // Retries until a free grid is found; if every nearby grid is blocked this never
-                // exits.
+                // Retries until a free grid is found; if every nearby grid is blocked it keeps
+                // retrying once per frame.
                 while( targetGrid == null || Ex.isBlocked( targetGrid ) )
                 {
+                    yield return null;
                     targetGridPos = myGrid.getGlbPos();
                     targetGridPos.x += Random.Range( -2, +3 );
                     targetGridPos.y += Random.Range( -2, +3 );
@@ -200,8 +201,8 @@ namespace JalmeDex
                 // -- find another map
                 var maps = Game_Level.rwInst.rLoadedMap;
                 // maxNum becomes the index of the last unloaded map, and Range's exclusive upper
-                // bound excludes that map; with none unloaded only map 0 can be picked.
-                var maxNum = 1;
+                // bound excludes that map; with none unloaded every map can be picked.
+                var maxNum = maps.Count;
                 for( var k = 0; k < maps.Count; k++ )
                 {
                     if( !maps[k].rIsLoaded )
@@ -210,7 +211,12 @@ namespace JalmeDex
                 int randMapIndex = Random.Range( 0, maxNum );
                 var targetMap = maps[randMapIndex];
                 // Loops until the chosen map differs from the player's; if the only candidate is
-                // the player's map this never exits.
+                // the player's map it waits and tries again later.
+                if( maxNum <= 1 && targetMap == playerGrid.rMap )
+                {
+                    yield return new WaitForSeconds( 0.5f );
+                    continue;
+                }
                 while( targetMap == playerGrid.rMap )
                 {
                     randMapIndex = Random.Range( 0, maxNum );
