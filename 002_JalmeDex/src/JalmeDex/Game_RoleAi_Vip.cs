@@ -24,6 +24,8 @@ namespace JalmeDex
         override protected void onInit()
         {
             base.onInit();
+            if( role == null )
+                role = _role;
             role.addCell( this );
 
             _role.changeAni( "", true, true );
