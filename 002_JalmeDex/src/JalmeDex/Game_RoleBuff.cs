@@ -374,7 +374,8 @@ namespace JalmeDex
         {
             set
             {
-                // Setting the level to 0 only stores it. Any other value goes through start() with
+                // Setting the level to 0 stores it, taking the stat mods off before and putting
+                // them back after. Any other value goes through start() with
                 // the difference, so the stat mods are re-applied and the level is clamped to the
                 // cap.
                 if (_overlapLv == value)
@@ -382,7 +383,9 @@ namespace JalmeDex
 
                 if (value == 0)
                 {
+                    affect(false);
                     SetOverlapLv(value);
+                    affect(true);
                     _role.updateBuffUIStatus(this);
                     return;
                 }
@@ -1184,11 +1187,18 @@ namespace JalmeDex
                         Game_ExFunc.removeNull(_casterList);
                         if (_casterList.Count > 0)
                         {
-                            _overlapLv = _casterList.Count;
-                            return;
+                            if (_overlapLv != _casterList.Count)
+                            {
+                                affect(false);
+                                _overlapLv = _casterList.Count;
+                                affect(true);
+                            }
                         }
+                        else
+                            _role.delBuff(gameObject.name);
                     }
-                    _role.delBuff(gameObject.name);
+                    else
+                        _role.delBuff(gameObject.name);
                 }
             }
 
