@@ -222,13 +222,14 @@ namespace JalmeDex
 						}
 					}
 					float currentValue = rateOfReduce * fromVal * change._fromRate;
+					float prevDealValue = dealValue;
 					dealValue += currentValue * change._toRate;
 					// The cap applies to the running total across targets. The current target's
 					// share is scaled down so that its source deduction matches the part that was
 					// actually kept.
 					if (change._maxRate > 0 &&  dealValue > change._maxRate)
 					{
-						currentValue *= change._maxRate / dealValue;
+						currentValue *= (change._maxRate - prevDealValue) / (dealValue - prevDealValue);
 						dealValue = change._maxRate;
 					}
 					// Unless _keepFromVal is set, the amount is also applied to the source role,
