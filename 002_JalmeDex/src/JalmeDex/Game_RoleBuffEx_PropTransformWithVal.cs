@@ -11,10 +11,12 @@ namespace JalmeDex
 		Game_Role _role;
 		Game_Role _caster;
 		/// <summary>
-		/// Comes from exData[0] and defaults to 0. The same field is used for the apply and for the
-		/// reverse.
+		/// Comes from exData[0] and defaults to 0. Each apply starts from this field; the reverse
+		/// uses the values recorded by that apply.
 		/// </summary>
 		float _changeValue;
+		float[] _appliedValues;
+		bool _applied;
 
 		public override void init(Game_RoleBuff baseBuff, params object[] exData)
 		{
@@ -41,11 +43,16 @@ namespace JalmeDex
 		}
 
 		/// <summary>
-		/// Removes _changeValue from each target. The value is the one left over after enableAffect
-		/// scaled it, so the remove matches the apply.
+		/// Removes from each target the value that enableAffect applied to it, so the remove
+		/// matches the apply.
 		/// </summary>
 		void unableAffect()
 		{
+			if (!_applied)
+			{
+				return;
+			}
+			_applied = false;
 			for (int i = 0; i < _changes.Length; ++i)
 			{
 				Game_Role toRole = _changes[i]._toRole == eChooseTarget.pick_caster ? _caster : _role;
@@ -55,12 +62,15 @@ namespace JalmeDex
 				}
 				Ex.mod(toRole.rRunData, toRole.rBaseData, 
 					_changes[i]._isMul ? eOp.mul : eOp.add,
-					_changes[i]._to, _changeValue, false, toRole);
+					_changes[i]._to, _appliedValues[i], false, toRole);
 			}
 		}
 
 		void enableAffect()
 		{
+			float val = _changeValue;
+			_appliedValues = new float[_changes.Length];
+			_applied = true;
 			for (int i = 0; i < _changes.Length; ++i)
 			{
 				Game_Role toRole = _changes[i]._toRole == eChooseTarget.pick_caster ? _caster : _role;
@@ -68,16 +78,17 @@ namespace JalmeDex
 				{
 					continue;
 				}
-				// This multiplies the shared field in place, so each later change in the array
+				// This multiplies a running value in place, so each later change in the array
 				// starts from the value the earlier changes already scaled and capped.
-				_changeValue *= _changes[i]._fromRate * _changes[i]._toRate;
+				val *= _changes[i]._fromRate * _changes[i]._toRate;
 				if (_changes[i]._maxRate>0)
 				{
-					_changeValue = Ex.min(_changeValue, _changes[i]._maxRate);
+					val = Ex.min(val, _changes[i]._maxRate);
 				}
+				_appliedValues[i] = val;
 				Ex.mod(toRole.rRunData, toRole.rBaseData, 
 					_changes[i]._isMul ? eOp.mul : eOp.add,
-					_changes[i]._to, _changeValue, true, toRole);
+					_changes[i]._to, val, true, toRole);
 			}
 		}
 	}
