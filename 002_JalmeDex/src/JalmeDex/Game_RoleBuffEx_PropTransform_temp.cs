@@ -219,11 +219,11 @@ namespace JalmeDex
                 _changeValueOnTo[i] *= 1 + _baseBuff.rExPower + _baseBuff.rBuffMod._power_x;
                 if (!change._keepFromVal)
                 {
-                    Ex.mod(_caster.rRunData, _caster.rBaseData,
-                        change._isMul ? eOp.mul : eOp.add, change._from, _changeValueOnFrom[i], false, _caster);
+                    Ex.mod(fromRole.rRunData, fromRole.rBaseData,
+                        change._isMul ? eOp.mul : eOp.add, change._from, _changeValueOnFrom[i], false, fromRole);
                 }
-                Ex.mod(_caster.rRunData, _caster.rBaseData,
-                    change._isMul ? eOp.mul : eOp.add, change._to, _changeValueOnTo[i], true, _caster);
+                Ex.mod(toRole.rRunData, toRole.rBaseData,
+                    change._isMul ? eOp.mul : eOp.add, change._to, _changeValueOnTo[i], true, toRole);
             }
 
         }
