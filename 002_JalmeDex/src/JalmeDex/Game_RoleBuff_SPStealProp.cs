@@ -127,7 +127,7 @@ namespace JalmeDex
                 else if(_stealRoleList[i].targetBuff == null)
                 {
                     //失能时
-                    unAffect(_stealRoleList[i], false);
+                    unAffect(_stealRoleList[i], !_keepFromVal);
                     _stealRoleList.RemoveAt(i);
                 }
             }
