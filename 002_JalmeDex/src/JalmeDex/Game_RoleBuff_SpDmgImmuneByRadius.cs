@@ -18,6 +18,7 @@ namespace JalmeDex
         Game_RoleSkill _casterSkill;
         Game_Fx _loopFx;
         Dictionary<Game_Role,Game_Fx> _targetGoinFxDict = new Dictionary<Game_Role, Game_Fx>();
+        HashSet<Game_Role> _immuneRoles = new HashSet<Game_Role>();
         
         public override void onAffect(Game_RoleBuff baseBuff, bool bActive)
         {
@@ -53,13 +54,13 @@ namespace JalmeDex
             {
                 if (item == null || !item.rIsAlive)
                 {
-                    // This return, not continue, ends the whole pass at the first dead or null
-                    // enemy.
-                    return;
+                    // Dead or null enemies are skipped and the pass goes on with the rest.
+                    continue;
                 }
                 if (Vector3.Distance(item.rTrans.position,_role.rTrans.position) > _radius + item.rMisc._colSize)
                 {
                     _role.addImmuneRole(item);
+                    _immuneRoles.Add(item);
                 }
                 else
                 {
@@ -108,10 +109,15 @@ namespace JalmeDex
         {
             foreach (var VARIABLE in _targetGoinFxDict)
             {
-                // Only enemies that got an entry effect have immunity removed here.
+                // Enemies that got an entry effect have immunity removed here.
                 _role.removeImmuneRole(VARIABLE.Key);
             }
             _targetGoinFxDict.Clear();
+            foreach (var immuneRole in _immuneRoles)
+            {
+                _role.removeImmuneRole(immuneRole);
+            }
+            _immuneRoles.Clear();
 
             if (_loopFx)
             {
