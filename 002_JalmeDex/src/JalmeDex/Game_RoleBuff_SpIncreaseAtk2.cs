@@ -6,7 +6,7 @@ namespace JalmeDex
 {
 	/// <summary>
 	/// Variant that only draws from live targets still carrying the buff named _buffName, and also
-	/// tracks a per-change amount for the source prop.
+	/// records what it takes from each target's source prop so it can give it back.
 	/// </summary>
 	public class Game_RoleBuff_SpIncreaseAtk2 : Game_RoleBuff_Sp
 	{
@@ -19,11 +19,15 @@ namespace JalmeDex
 		Game_RoleBuff _baseBuff;
 		Game_Role _role;
 		/// <summary>
-		/// Indexed like _changes; unableAffect reverses _changeValueOnTo on _to and
-		/// _changeValueOnFrom on _from.
+		/// Indexed like _changes; unableAffect reverses _changeValueOnTo on _to.
 		/// </summary>
 		float[] _changeValueOnTo;
 		float[] _changeValueOnFrom;
+		/// <summary>
+		/// Each source cut made by enableAffect: the target, its _from prop and the amount taken;
+		/// unableAffect gives each back to its target.
+		/// </summary>
+		List<(Game_Role target, eRolePropType from, float val)> _fromTaken = new List<(Game_Role, eRolePropType, float)>();
 		bool _getMsg;
 		List<Game_Role> targetList;
 
@@ -71,14 +75,18 @@ namespace JalmeDex
 				if (_role != null)
 				{
 					Ex.mod(_role.rRunData, _role.rBaseData, _c._isMul ? eOp.mul : eOp.add, _c._to, _changeValueOnTo[i], false, _role);
-					// The source prop is only reversed when it was altered, which mirrors the
-					// _keepFromVal check in enableAffect.
-					if (!_c._keepFromVal)
-					{
-						Ex.mod(_role.rRunData, _role.rBaseData, _c._isMul ? eOp.mul : eOp.add, _c._from, _changeValueOnFrom[i], false, _role);
-					}
 				}
 			}
+			// The source props were cut on the targets, so each cut goes back to its target.
+			foreach (var taken in _fromTaken)
+			{
+				if (taken.target != null)
+				{
+					var _f = taken.target.getFData();
+					Ex.setProp(_f, taken.from, Ex.getProp(_f, taken.from, taken.target) + taken.val);
+				}
+			}
+			_fromTaken.Clear();
 		}
 
 		void enableAffect()
@@ -199,6 +207,7 @@ namespace JalmeDex
 					//--
 					if (!_c._keepFromVal)
 					{
+						_fromTaken.Add((_target, _c._from, Ex.getProp(_f, _c._from, _target) - (_v1 - _v2)));
 						Ex.setProp(_f, _c._from, _v1 - _v2);
 					}
 
