@@ -69,10 +69,14 @@ namespace JalmeDex
 
         public override object onMsg(params object[] rawData)
         {
-            // A recalculation message applies the change again on top of the current one, without
-            // an unaffect first.
+            // A recalculation message reverts the current change, if any, and then applies it
+            // again.
             if (Ex.getVal<string>(rawData, 0, "").Equals("msg_recalBuff"))
             {
+                if (id > 0)
+                {
+                    unaffect();
+                }
                 affect();
             }
             return null;
