@@ -33,7 +33,7 @@ namespace JalmeDex
 					// original skin.
 					if (_skinInit.isNull())
 					{
-						_skinInit = skeletonSkeleton.Skin.Name;
+						_skinInit = (skeletonSkeleton.Skin ?? skeletonSkeleton.Data.DefaultSkin).Name;
 					}
 					skeletonSkeleton.SetSkin(_skinActive);
 				}
@@ -50,6 +50,10 @@ namespace JalmeDex
                     // Initialize with overwrite rebuilds the skeleton from the new asset;
                     // assigning the asset alone does not.
                     _role.rAni.Initialize(true);
+                    if (_skinActive.isNotNull())
+                    {
+                        _role.rAni.Skeleton.SetSkin(_skinActive);
+                    }
                 }
 			}
 		}
@@ -59,15 +63,17 @@ namespace JalmeDex
 		{
 			if(_role)
 			{
-				if (_skinActive.isNotNull() && _skinInit.isNotNull())
-				{
-                    _role.rAni.Skeleton.SetSkin(_skinInit);
-				}
+                // The asset goes back first: rebuilding the skeleton afterwards would drop the
+                // restored skin for the asset's default.
                 if(_newSDA && _oldSDA)
                 {
                     _role.rAni.skeletonDataAsset = _oldSDA;
                     _role.rAni.Initialize(true);
                 }
+				if (_skinActive.isNotNull() && _skinInit.isNotNull())
+				{
+                    _role.rAni.Skeleton.SetSkin(_skinInit);
+				}
 			}
 		}
 	}
