@@ -27,9 +27,8 @@ namespace JalmeDex
         }
         private void evt(Game_Role role, Game_RoleSkill skill)
         {
-            // The killer argument's summoner is used, not this role's; a killer with no summoner
-            // makes this throw.
-            role.rwSummoner.addBuff(_buffPfb.loaded, _role,
+            // The summoner of this dying role receives the buff.
+            _role.rwSummoner.addBuff(_buffPfb.loaded, _role,
                 _skill, 0, 0, true, false, 0, false, null);
         }
     }
