@@ -76,15 +76,16 @@ namespace JalmeDex
                 _mergeSkillDicts[skill]--;
                 if (_mergeSkillDicts[skill] == 0)
                 {
-                    // Only one merge runs at a time; if one is already running the count entry is
-                    // kept at zero and this summon stays unmerged.
+                    // Only one merge runs at a time; if one is already running this summon stays
+                    // unmerged, and the count entry is dropped so the next cast starts afresh.
                     if (_coGenerateBigSummon == null)
                     {
                         // Scale factor is capped by the skill's summon limit: with cap 4 and 6
                         // arrivals, mergaCount is 4.
-                        StartCoroutine(coGenerateBigSummon(summon, skill,CommonCode.Ex.min(amountMax, runesRepcount * summonPerTotal)));
-                        _mergeSkillDicts.Remove(skill);
+                        _coGenerateBigSummon = coGenerateBigSummon(summon, skill,CommonCode.Ex.min(amountMax, runesRepcount * summonPerTotal));
+                        StartCoroutine(_coGenerateBigSummon);
                     }
+                    _mergeSkillDicts.Remove(skill);
                 }
                 else
                 {
@@ -105,10 +106,12 @@ namespace JalmeDex
 
             // The summon's AI may be set up after spawning; waiting one frame at a time makes the
             // AI calls below valid.
+            Vector3 landPos = _mergePos;
             while (bigSummon.rAi == null)
             {
                 yield return null;
             }
+            _mergePos = landPos;
             if (_disappearFxPfb.loaded != null)
             {
                 Game_ExFunc.instFx(_disappearFxPfb.loaded, bigSummon.rTrans.position);
