@@ -2552,10 +2552,14 @@ namespace JalmeDex
 
             //需求检查 是否在伐木累中有拥有 Radius到AtkDmage的转化
             float raduistoAtkdamage = Game_GlbRtData.rGlbRoleConditionData(caster, "skillRadiusToDmgX");
-            // This adds radius times the rate to damage_x on run data, and nothing in this method
-            // takes it off again. Example: radius 4 and rate 0.05 adds 0.2.
+            // This adds radius times the rate to damage_x on run data for this hit only, and the
+            // old value is put back after the hit. Example: radius 4 and rate 0.05 adds 0.2.
+            bool radiusDmgAdded = false;
+            float radiusDmgOrig = 0f;
             if (raduistoAtkdamage > 0.0001f)
             {
+                radiusDmgAdded = true;
+                radiusDmgOrig = skill.rRunData.getProp(eRoleSkillPropType.damage_x, false);
                 var rt = skill.rRunData.getPropInt(eRoleSkillPropType.radius);
                 skill.rRunData.mod(skill.rBaseData, eOp.add, eRoleSkillPropType.damage_x, rt * raduistoAtkdamage);
             }
@@ -2575,6 +2579,8 @@ namespace JalmeDex
                             Game_ExFunc.instFxHit(actHitFx.loaded, target, caster);
                     }
                 }
+                if (radiusDmgAdded)
+                    skill.rRunData.setProp(eRoleSkillPropType.damage_x, radiusDmgOrig, false);
                 return ret;
             }
             #region backup skill data to cache
@@ -2605,6 +2611,8 @@ namespace JalmeDex
             // Puts back the values saved before the hit. Without this, every hit would stack the
             // runtime mods again.
             skill._backupData.CopyTo(data, 0);
+            if (radiusDmgAdded)
+                data.setProp(eRoleSkillPropType.damage_x, radiusDmgOrig, false);
             #endregion
             return res;
         }
