@@ -44,7 +44,7 @@ namespace JalmeDex
             }
 
             _lastUpdateFrame = Time.frameCount;
-            int power = 0;
+            int power = 1;
             if (_usePower)
             {
                 // Power minus one, so power 1 adds nothing. Example: power 3 and value 5 give 10.
