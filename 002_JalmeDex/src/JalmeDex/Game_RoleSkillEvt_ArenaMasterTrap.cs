@@ -18,8 +18,9 @@ namespace JalmeDex
 
         public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
         {
-            // The used-position set persists across fires, so positions are never reused during
-            // this object's life.
+            // The used-position set is reset on each fire, so positions are not reused within
+            // one fire.
+            _trapUsedPos.Clear();
             for (int i = 0; i < _trapNum; i++)
             {
                 Game_TileMap_Grid grid = Game_Level.rwInst.rLastMap.randGetGroundGrid();
