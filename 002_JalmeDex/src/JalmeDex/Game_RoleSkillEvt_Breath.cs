@@ -68,7 +68,7 @@ namespace JalmeDex
                 // to 0, so the sweep is reversed.
                 _tarPos = Vector3.Lerp(_stPos, _edPos, Mathf.Abs(_dir - _timeStamp / _breathTime));
                 _tarDir = (_tarPos - _breathPos).normalized;
-                _breathFx.setDir(_tarDir);
+                if (_breathFx) _breathFx.setDir(_tarDir);
 
                 Game_TileMap_Grid _curGrid = Game_TileMap.getStandGrid(_tarPos);
                 // Each grid under the beam triggers once; the list is reset for every breath.
@@ -115,7 +115,8 @@ namespace JalmeDex
                 _timeStamp += Glb.rGameDTime;
                 yield return null;
             }
-            _breathFx.selfEnd();
+            if (_breathFx) _breathFx.selfEnd();
+            _breathFx = null;
             _coBreath = null;
         }
 
