@@ -184,14 +184,14 @@ namespace JalmeDex
 
             castPos.y += _castPosOffsetY;
 
-            if (target != null && !_dirBaseRole) {
+            if (_role != null && target != null && !_dirBaseRole) {
                 disVec = target.rHitPos - castPos;
                 // A target more than 90 degrees behind the role's facing is replaced by the facing
                 // direction unless _allowNegDir is set.
                 if (Vector3.Angle(disVec, _role.rwDir) > 90 && !_allowNegDir)
                     disVec = _role.rwDir;
             }
-            else
+            else if (_role != null)
                 disVec = _role.rwDir;
 
             if (_role == null) {
