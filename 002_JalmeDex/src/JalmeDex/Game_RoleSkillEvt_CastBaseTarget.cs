@@ -115,14 +115,15 @@ namespace JalmeDex
                     calDir = calDir.rotateY(-oneAngle);
                 }
 
+                var newOrigPos = castPos;
                 if (_addColSize) {
-                    var newOrigPos = castPos + calDir * (target.rMisc._colSize + _exColSize);
+                    newOrigPos = castPos + calDir * (target.rMisc._colSize + _exColSize);
                 }
 
 
-                // Every ring projectile spawns at castPos, each aimed 90 degrees off its ring
+                // Every ring projectile spawns at newOrigPos, each aimed 90 degrees off its ring
                 // direction.
-                var cast = fx_tool_pool.Instance.getFxWithDefaultGo(_castObjReplace, castPos).GetComponent<Game_CastObj>();
+                var cast = fx_tool_pool.Instance.getFxWithDefaultGo(_castObjReplace, newOrigPos).GetComponent<Game_CastObj>();
 
                 cast._evtHit += hitFunc;
                 castObjInit(cast, target, calDir.rotateY(-90));
