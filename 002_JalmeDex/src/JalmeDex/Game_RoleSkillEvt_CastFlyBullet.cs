@@ -17,6 +17,8 @@ namespace JalmeDex {
         private Dictionary<Game_Role, int> _targetDict = new Dictionary<Game_Role, int>(3);
         private List<Game_Role> _sortList = new List<Game_Role>(3);
         private Vector3 _checkPos = Vector3.zero;
+        private Game_Role _skipRole = null;
+        private Game_Role _firstTarget = null;
 
         [SerializeField]
         private bool _noShowHint = false;
@@ -68,6 +70,8 @@ namespace JalmeDex {
             }
             // A divide restarts from the position in exData slot 0 and skips the fighter just hit,
             // searching a new area when the list has no one else.
+            _skipRole = null;
+            _firstTarget = null;
             if (key.Equals("divide")) {
                 castPos = exData.getVal(0, Vector3.one);
                 var old = target;
@@ -75,6 +79,8 @@ namespace JalmeDex {
                 if (target == null) {
                     target = getTargetInNewRange(castPos, old);
                 }
+                _skipRole = old;
+                _firstTarget = target;
             }
             System.Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> gameMakeHit =
                 (fly, hitPos, hitOne, stackPfb, exDamage_x) => {
@@ -105,6 +111,8 @@ namespace JalmeDex {
         IEnumerator coCast(int num, Vector3 castPos, Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> hitFunc,
             Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> hitEnd, params object[] exData) {
             var castObjReplace = _skill.getRepFx(_pfbCastObj);
+            var skip = _skipRole;
+            var first = _firstTarget;
             for (int i = 0; i < num; i++) {
                 var cast = GameObject.Instantiate(castObjReplace.loaded, castPos, Quaternion.identity)
                     .GetComponent<Game_CastObj_FlyBullet>();
@@ -113,7 +121,7 @@ namespace JalmeDex {
                 cast.wTargetDict = _targetDict;
                 cast.wSortList = _sortList;
                 cast.wCastEvt = this;
-                var tar = lockTarget();
+                var tar = (i == 0 && first != null) ? first : lockTarget(skip);
                 cast.init(_role, tar, _skill, exData.getVal(1, Vector3.right));
                 _role.notify("msg_on_castObj", _role, tar, _skill, cast);
                 yield return null;
@@ -132,9 +140,7 @@ namespace JalmeDex {
             _sortList.Sort(compareDis);
         }
         /// <summary>
-        /// Nulls sort last. The 5.0 slack treats target1 as closer unless it is more than 5 units
-        /// nearer than target2; e.g. distances 8 and 10 return -1, 3 and 10 return 1. Never returns
-        /// 0.
+        /// Nulls sort last; otherwise the target nearer to the check position sorts first.
         /// </summary>
         int compareDis(Game_Role target1, Game_Role target2) {
             if (target1 == null) return 1;
@@ -144,9 +150,7 @@ namespace JalmeDex {
 
             var disVal1 = dh.magnitude;
             var disVal2 = tull.magnitude;
-            if (!(disVal2 - 5.0f < disVal1))
-                return -1;
-            return 1;
+            return disVal1.CompareTo(disVal2);
         }
         void clearTargetList() {
             _targetDict.Clear();
