@@ -59,7 +59,7 @@ namespace JalmeDex {
                 // terrain fit or chase handling.
                 if (!SingletonUnity<fx_tool_pool>.Instance.CanLoadedFx(_fxPfb))
                     return;
-                SingletonUnity<fx_tool_pool>.Instance.getFxWithDefaultGo(skill.getRepFx(_fxPfb), role.rHitPos);
+                SingletonUnity<fx_tool_pool>.Instance.getFxWithDefaultGo(skill.getRepFx(_fxPfb), role != null ? role.rHitPos : rolePos);
                 return;
             }
             if (_fitOnTerrain)
@@ -67,7 +67,7 @@ namespace JalmeDex {
             rolePos += _posOffset;
             System.Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> endFunc =
                        (fly, hitPos, hitOne, stackPfb, exDamageX) => {
-                           skill.fireEvts(_endFireEvt, caster, target, skill, _fxObj.transform.position);
+                           skill.fireEvts(_endFireEvt, caster, target, skill, fly.transform.position);
                        };
             System.Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> hitFunc =
                 (fly, hitPos, hitOne, stackPfb, exDamageX) => {
@@ -86,7 +86,7 @@ namespace JalmeDex {
                     return;
                 }
                 _curFx = _fxObj.GetComponent<Game_Fx>();
-                _curFx.setDir(role.rwDir);
+                _curFx.setDir(role != null ? role.rwDir : caster.rwDir);
                 _curFx.setScale(caster, role, Ex.getProp(skill.rRunData, eRoleSkillPropType.radius, true));
             };
             // 持续时间为0的效果必定立即创建，
