@@ -104,7 +104,7 @@ namespace JalmeDex {
             if (num_lock != 0) {
                 // Lock shots need a target; the direction is flattened to the ground plane before
                 // the random spread.
-                var disVec_self = target != null ? target.rCenterPos - castPos : role.rwDir;
+                var disVec_self = target != null ? target.rCenterPos - castPos : from.rwDir;
                 disVec_self.y = 0;
                 var normal = disVec_self.normalized;
                 if (target == null)
