@@ -56,9 +56,8 @@ namespace JalmeDex
                 }
                 newFlyObj._evtHit += hitFunc;
                 newFlyObj.init(_role, target, _skill, castDir);
-                // The hit callback is also attached as the end callback; the given end callback is
-                // never used.
-                newFlyObj._evtEnd += hitFunc;
+                // The given end callback is attached as the end callback.
+                newFlyObj._evtEnd += endFunc;
                 _role.notify(new object[] { "msg_on_castObj", _role, target, _skill, newFlyObj });
             }
         }
