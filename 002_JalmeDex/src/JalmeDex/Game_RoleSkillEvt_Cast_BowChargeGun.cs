@@ -180,7 +180,7 @@ namespace JalmeDex
                 _flowLightFx.gameObject.to(false);
             }
             // The first charge image stays shown; the others are hidden as the empty state.
-            for (int i = 1; i < _chargeImages.Length; i++)
+            for (int i = 1; _chargeImages != null && i < _chargeImages.Length; i++)
             {
                 _chargeImages[i].gameObject.to(false);
             }
@@ -339,8 +339,11 @@ namespace JalmeDex
             while (_curDurationFrame > 0)
             {
                 yield return null;
-                // Assumes the circle exists, so it must be loaded before the loop starts.
-                _castRootFx.rTrans.Rotate(new Vector3(0, 360f * Glb.rGameDTime * _rotDuration, 0));
+                // Spins the circle only when it exists.
+                if (_castRootFx)
+                {
+                    _castRootFx.rTrans.Rotate(new Vector3(0, 360f * Glb.rGameDTime * _rotDuration, 0));
+                }
                 if (_role == null || !_role.rIsAlive || _role.rwFakeKill)
                 {
                     break;
