@@ -26,7 +26,7 @@ namespace JalmeDex
             // The skin is recorded once, on the first fire, and is the skin the end key restores.
             if (_skinLast.isNull())
             {
-                _skinLast = role.rAni.Skeleton.Skin.Name;
+                _skinLast = (role.rAni.Skeleton.Skin ?? role.rAni.Skeleton.Data.DefaultSkin).Name;
             }
 
             if(_startKey != "" && key == _startKey)
