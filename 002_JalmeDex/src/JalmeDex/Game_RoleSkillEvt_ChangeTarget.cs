@@ -14,6 +14,7 @@ namespace JalmeDex {
 
         private Game_Role _role;
         private Game_Role _target;
+        private Game_Role _changedTarget;
         private Game_RoleSkill _skill;
         private Game_Role _bodyPig;
         private Game_Fx _selfPortalFx;
@@ -28,6 +29,25 @@ namespace JalmeDex {
         }
 
         private void OnDestroy() {
+            if (null != _coChangeTarget && _changedTarget)
+            {
+                _changedTarget.rEvtManager._onAtk -= onAtk;
+                _changedTarget.rEvtManager._byAtk -= byAtk;
+                _changedTarget.rAniComp.SetSpineAlpha(1);
+                _changedTarget.rTrans.localScale = Vector3.one;
+                _changedTarget.delBuff(_targetBuffPfb.rResName);
+                _changedTarget.setTempBaseSkill(_changedTarget.rRtSkills[0].gameObject, false);
+                if (_role)
+                {
+                    _changedTarget.removeImmuneRole(_role.rwSummoner);
+                }
+
+                if (_changedTarget.rIsAlive)
+                {
+                    _changedTarget.reCalRoleData(false);
+                }
+            }
+
             if (_selfPortalFx)
             {
                 _selfPortalFx.selfEnd();
@@ -106,6 +126,7 @@ namespace JalmeDex {
         }
 
         private IEnumerator coChangeTarget(Game_Role target) {
+            _changedTarget = target;
             if (_changeFxPfb.loaded)
             {
                 _changeFxPfb.loaded.instFx(target.rTrans.position);
@@ -169,13 +190,20 @@ namespace JalmeDex {
             _bodyPig.getFData().setProp(eRolePropType.rtHp, _bodyPig.getFData().getProp(eRolePropType.hp, _bodyPig) * target._HpRate);
             while (_role && _role.rIsAlive && _bodyPig && _bodyPig.rIsAlive && target && target.rIsAlive)
             {
-                _selfPortalFx.rTrans.position = _role.rTrans.position;
+                if (_selfPortalFx)
+                {
+                    _selfPortalFx.rTrans.position = _role.rTrans.position;
+                }
                 target.getFData().setProp(eRolePropType.rtHp, target.getFData().getProp(eRolePropType.hp, target) * _bodyPig._HpRate);
                 _bodyPig.rTrans.position = target.rTrans.position;
                 _bodyPig.rwDir = target.rwDir;
-                _targetPortalFx.rTrans.position = target.rTrans.position;
-                if ((target.rCurAniName != null && _currentAni != target.rCurAniName.Split('_')[0]) ||
-                    _bodyPig.rCurAniName != _currentAni)
+                if (_targetPortalFx)
+                {
+                    _targetPortalFx.rTrans.position = target.rTrans.position;
+                }
+
+                if (target.rCurAniName != null && (_currentAni != target.rCurAniName.Split('_')[0] ||
+                    _bodyPig.rCurAniName != _currentAni))
                 {
                     _currentAni = target.rCurAniName.Split('_')[0];
                     if (_bodyPig.hasAni(_currentAni))
@@ -229,6 +257,7 @@ namespace JalmeDex {
             }
 
             // The summon always removes itself once the takeover ends.
+            _changedTarget = null;
             _role.del();
             _coChangeTarget = null;
         }
