@@ -233,13 +233,12 @@ namespace JalmeDex
                 _lastUpdateFrame = Time.frameCount;
                 if (_isRt)
                 {
-                    // A second trigger while the window is open cancels the coroutine without
-                    // removing the mod, so the mod stays applied.
+                    // A second trigger while the window is open restarts it, so the mod is
+                    // removed two frames after the last trigger.
                     if (_coNededReciveMsg != null)
                     {
                         StopCoroutine(_coNededReciveMsg);
                         _coNededReciveMsg = null;
-                        return;
                     }
                     StartCoroutine(_coNededReciveMsg = coNededReciveMsg());
                 }
