@@ -152,10 +152,11 @@ namespace JalmeDex
             {
                 return;
             }
-            // Pays out the whole stored total at once. The entry is not cleared here, so a later
-            // Hit on the same target pays the same amount again.
+            // Pays out the whole stored total at once. The stored damage is then cleared, so a later
+            // Hit on the same target does not pay the same amount again.
             Game_Event.calHPAffect(targetInfo._damage, target.getFData(), target);
             Game_Event.showDamage(eDamageType.phy, targetInfo._damage, target, Vector3.up, false, false, skill.rwDamageMul);
+            targetInfo._damage = 0;
             if (_pfbHitObj.loaded != null)
             {
                 Vector3 pos = target.transform.position;
