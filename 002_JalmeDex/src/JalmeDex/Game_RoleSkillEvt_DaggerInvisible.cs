@@ -48,9 +48,13 @@ namespace JalmeDex
         {
             if(key == _keyOnStart)
             {
-                // The timer restarts on every start key. A second start without an end key leaves
-                // the earlier coroutine running as well.
+                // The timer restarts on every start key. A second start without an end key stops
+                // the earlier coroutine first.
                 _readyLift = 0;
+                if(_coTime != null)
+                {
+                    StopCoroutine(_coTime);
+                }
                 StartCoroutine(_coTime = coTime());
             }
             else if(key == _keyOnEnd || key == _key_end)
