@@ -60,6 +60,16 @@ namespace JalmeDex
         private void OnDestroy()
         {
             _targetGoinFxDict.Clear();
+            if (_role != null)
+            {
+                foreach (var enemy in Game_ExFunc.getOppositeTeam(_role))
+                {
+                    if (enemy != null)
+                    {
+                        _role.removeImmuneRole(enemy);
+                    }
+                }
+            }
             if (_loopFx)
             {
                 _loopFx.GetComponent<Game_Fx>().selfEnd();
@@ -89,9 +99,9 @@ namespace JalmeDex
             {
                 if (target2 == null || !target2.rIsAlive)
                 {
-                    // A null or dead enemy ends the pass for all enemies that come after it in the
+                    // A null or dead enemy is skipped; the pass continues with the rest of the
                     // list.
-                    return;
+                    continue;
                 }
                 if((target2.rTrans.position - _role.rTrans.position).magnitude > _radius + target2.rMisc._colSize)
                 {
