@@ -57,7 +57,7 @@ namespace JalmeDex
                     if (!matched)
                         return;
                 }
-                StartCoroutine(coDetonateWithPos(0, role, target, skill));
+                StartCoroutine(coDetonateWithPos(0, role, caster, skill));
                 return;
             }
 
