@@ -80,6 +80,8 @@ namespace JalmeDex
                 // waits _waveInv seconds of game time or until all summons are activated.
                 while (_activeNum < maxNum)
                 {
+                    if (_order >= maxNum)
+                        _order = 0;
                     if (_activeNum < maxNum)
                         _summonList[_order].action(_summonList[_order].rRtSkills[1]);
                     timeLeft = 0f;
@@ -252,6 +254,8 @@ namespace JalmeDex
                 _summonList.Add(item);
             }
             recovery();
+            if(_coAction != null)
+                StopCoroutine(_coAction);
             StartCoroutine(_coAction);
 
         }
