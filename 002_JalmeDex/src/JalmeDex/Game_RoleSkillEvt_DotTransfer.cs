@@ -39,8 +39,8 @@ namespace JalmeDex
 
             if (!_withDotBuff) return;
             // Each dot buff is copied onto the target at the same overlap level, loaded from its
-            // prefab by key.
-            foreach (System.Collections.DictionaryEntry item in _role.getBuffs())
+            // prefab by key. A copy of the table is walked, since the buff is removed from this role.
+            foreach (System.Collections.DictionaryEntry item in new System.Collections.Hashtable(_role.getBuffs()))
             {
                 var field = item.Key as string;
                 var buff = item.Value as Game_RoleBuff;
@@ -62,9 +62,8 @@ namespace JalmeDex
 
                         }
                     }
-                    // The buff is removed from the target, not from this role, right after being
-                    // added there.
-                    target.delBuff(field);
+                    // The buff is removed from this role right after being added to the target.
+                    _role.delBuff(field);
                 }
             }
         }
