@@ -120,14 +120,16 @@ namespace JalmeDex
         {
             // Kept between 0 and _maxLayer. With 4 of 5 held, adding 3 gives 5.
             this._curLayer = CommonCode.Ex.max(CommonCode.Ex.min(this._curLayer + addLayer, this._maxLayer), 0);
-            // _ui must exist by now, otherwise this throws for roles that never got a button.
-            this._ui.SetNum(this._curLayer, this._maxLayer);
+            // _ui does not exist for roles that never got a button.
+            if (this._ui)
+                this._ui.SetNum(this._curLayer, this._maxLayer);
         }
 
         protected void ResetLayer()
         {
             // Only the display is reset here. _curLayer is cleared on the next start key.
-            this._ui.SetNum(0, this._maxLayer);
+            if (this._ui)
+                this._ui.SetNum(0, this._maxLayer);
         }
 
         private bool isPlayer()
