@@ -120,6 +120,7 @@ namespace JalmeDex
                 {
                     bugInst.wTimeLeft = timeLeft;
                 }
+                has1Buff = bugInst;
                 isAdd = true;
             }
             else
@@ -141,6 +142,7 @@ namespace JalmeDex
                         buff.wTimeLeft = timeLeft;
                     }
 
+                    has1Buff = buff;
                     isAdd = true;
                 }
             }
@@ -159,8 +161,8 @@ namespace JalmeDex
                 _cacheRoleBuff.Add(role, "");
             }
 
-            // When only a swap happened, has1Buff still refers to the removed buff, so the cached
-            // name is the old one.
+            // After a swap or a random add, has1Buff refers to the newly applied buff, so the cached
+            // name is the new one.
             if (has1Buff != null)
             {
                 _cacheRoleBuff[role] = has1Buff.name;
