@@ -121,9 +121,8 @@ public class Game_RoleSkillEvt_FinalDot : Game_RoleSkillEvt
 
                 if (originalCount != target.getBuffs().Count)
                 {
-                    // This early return skips the deletion below; only buffs still present would
-                    // need it.
-                    return _dotBuffRemoveList.Count > 0;
+                    // Leaving the loop here still runs the deletion below for the collected keys.
+                    break;
                 }
             }
 
