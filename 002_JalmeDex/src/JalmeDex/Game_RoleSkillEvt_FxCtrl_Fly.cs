@@ -166,11 +166,11 @@ namespace JalmeDex
                 DOGetter<float> getter = () => 0f;
 
                 var teener = DOTween.To(getter, (val) => {
-                                         // The end point is re-read from the start role every
+                                         // The end point is re-read from the target every
                                          // step, so it follows a moving bone.
-                                         if (!_endPosIsExPos && resRole != null)
+                                         if (!_endPosIsExPos && target != null)
                                          {
-                                             endPos = resRole.getBonePos(_targetBone);
+                                             endPos = target.getBonePos(_targetBone);
                                          }
                                           // Progress is linear from start to end, plus curve(val)
                                           // times _flyHeight added to the height. For example, val
