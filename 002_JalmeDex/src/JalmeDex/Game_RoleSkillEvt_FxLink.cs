@@ -46,19 +46,22 @@ namespace JalmeDex
         }
         private void OnDestroy()
         {
-            // Cached beams are destroyed only when at least one link is still live at teardown.
+            // Live links are ended first so their beams join the cache, then all cached beams are destroyed.
             if (_linkRoles.Count > 0)
             {
                 // EndLink removes the node being visited, so its Next must be read before removal
                 // for this walk to reach later links.
-                for (var one = _linkRoles.First; one != null; one = one.Next)
+                var one = _linkRoles.First;
+                while (one != null)
                 {
+                    var next = one.Next;
                     EndLink(one.Value);
+                    one = next;
                 }
-                while (_fxBeamCache.Count > 0)
-                {
-                    CommonCode.Ex_GameObject.safeDestory(_fxBeamCache.Pop().gameObject);
-                }
+            }
+            while (_fxBeamCache.Count > 0)
+            {
+                CommonCode.Ex_GameObject.safeDestory(_fxBeamCache.Pop().gameObject);
             }
         }
 
