@@ -74,6 +74,10 @@ namespace JalmeDex
                     roleUseForDistance = _role;
                     break;
             }
+            if (roleUseForDistance == null)
+            {
+                return;
+            }
             // Without atk distance or radius, no distance filter runs, and _customeRadius is never
             // used.
             float radius = _customeRadius;
@@ -107,8 +111,6 @@ namespace JalmeDex
                     continue;
                 }
 
-                // roleUseForDistance is null when the target source is chosen and no target is
-                // passed.
                 Vector3 disdif = roleUseForDistance.transform.position - one.transform.position;
                 float disLenSqr = disdif.sqrMagnitude;
                 if (_useRadius || _useAtkDis)
