@@ -99,6 +99,7 @@ namespace JalmeDex
                         var fx = Game_ExFunc.instFx(_flyFxPfb[rwSelectIndex].loaded, _role.getBonePos("atk"));
                         var startPos = _role.getBonePos("atk");
                         var endPos = _summoner.rCenterPos;
+                        var stateHeight = _summoner.rMisc._stateHeight;
                         DOTween.To(() =>
                         {
                             return 0f;
@@ -109,11 +110,12 @@ namespace JalmeDex
                             if (_summoner != null)
                             {
                                 endPos = _summoner.rCenterPos;
+                                stateHeight = _summoner.rMisc._stateHeight;
                             }
                             var pos = startPos + (endPos - startPos) * _flySpeedCurve.Evaluate(val);
                             // Height is absolute: the summoner's state height plus the curve
                             // offset, not an interpolation between bone and target.
-                            pos.y = _summoner.rMisc._stateHeight + _flyHeight * _flyHeightCurve.Evaluate(val);
+                            pos.y = stateHeight + _flyHeight * _flyHeightCurve.Evaluate(val);
                             fx.transform.position = pos;
                         }, 1, _flyDuration).SetEase(Ease.Linear).OnComplete(() =>
                         {
@@ -121,7 +123,10 @@ namespace JalmeDex
                             {
                                 Ex_GameObject.safeDestory(fx.gameObject);
                             }
-                            addBuff();
+                            if (_summoner != null)
+                            {
+                                addBuff();
+                            }
                         });
                     }
                     else
