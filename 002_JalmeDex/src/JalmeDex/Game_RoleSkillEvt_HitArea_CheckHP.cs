@@ -81,6 +81,11 @@ namespace JalmeDex
             {
                 #region 自身距离
 
+                if (target == null)
+                {
+                    return;
+                }
+
                 var dis = target.rTrans.position - role.rTrans.position;
                 dis.y = 0;
                 var sqrMag = dis.sqrMagnitude;
