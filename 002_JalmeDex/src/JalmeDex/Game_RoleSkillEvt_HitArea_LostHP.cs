@@ -41,9 +41,9 @@ namespace JalmeDex
             var lostHp = Ex.getProp(prop, eRolePropType.rtHp, role) - Ex.getProp(prop, eRolePropType.hp, role) * _HPRate;
 
 
-            // Current health is set to this value with a floor of 1, so the cost never kills the
-            // caster; at −50 health becomes 1.
-            Ex.setProp(prop, eRolePropType.rtHp, lostHp.max(1));
+            // Current health is reduced by this value with a floor of 1, so the cost never kills the
+            // caster; at −50 nothing is spent.
+            Ex.setProp(prop, eRolePropType.rtHp, (Ex.getProp(prop, eRolePropType.rtHp, role) - lostHp.max(0)).max(1));
 
             // Written to the skill's attack before any hit so onHit reads it; a negative value
             // becomes 0.
@@ -62,6 +62,11 @@ namespace JalmeDex
             if (radius < 0.01f)
             {
                 #region 自身距离
+
+                if (target == null)
+                {
+                    return;
+                }
 
                 var dis = target.rTrans.position - role.rTrans.position;
                 dis.y = 0;
