@@ -38,8 +38,8 @@ namespace JalmeDex
             // All health values come from the summoner, not from the trap role.
             var prop = role.rwSummoner.getFData();
 
-            // Example: summoner health 500 of 1000, rate 0.2 gives 500 − 200 = 300, which becomes
-            // both its new health and the skill attack.
+            // Example: summoner health 500 of 1000, rate 0.2 gives 500 − 200 = 300, which is spent
+            // as the skill attack while health drops to the remaining share of 200.
             var lostHp = Ex.getProp(prop, eRolePropType.rtHp, role.rwSummoner) -
                          Ex.getProp(prop, eRolePropType.hp, role.rwSummoner) * _HPRate;
 
@@ -50,9 +50,10 @@ namespace JalmeDex
                 return;
             }
 
-            // Health floor of 1 keeps the summoner alive; at exactly the share the value is 0 and
-            // health is set to 1.
-            Ex.setProp(prop, eRolePropType.rtHp, lostHp.max(1));
+            // Health floor of 1 keeps the summoner alive; at exactly the share nothing is spent and
+            // health stays at the share.
+            Ex.setProp(prop, eRolePropType.rtHp,
+                (Ex.getProp(prop, eRolePropType.hp, role.rwSummoner) * _HPRate).max(1));
 
             // Set before the hits so onHit reads the spent amount as attack.
             Ex.setProp(skill.rRunData, eRoleSkillPropType.atkP, lostHp.max(0));
@@ -69,6 +70,11 @@ namespace JalmeDex
             if (radius < 0.01f)
             {
                 #region 自身距离
+
+                if (target == null)
+                {
+                    return;
+                }
 
                 var dis = target.rTrans.position - role.rTrans.position;
                 dis.y = 0;
