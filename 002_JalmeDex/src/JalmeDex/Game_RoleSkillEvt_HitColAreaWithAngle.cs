@@ -20,8 +20,7 @@ namespace JalmeDex
         private Game_Role _role;
         private Game_RoleSkill _skill;
         /// <summary>
-        /// _hitList is never cleared here, so each collider is hit at most once for the life of
-        /// this component.
+        /// _hitList is cleared on each start, so each collider is hit at most once per cast.
         /// </summary>
         private HashSet<int> _hitList = new HashSet<int>();
 
@@ -43,6 +42,7 @@ namespace JalmeDex
             if (key.Equals(_key_start))
             {
                 _role = role;
+                _hitList.Clear();
                 // Starting the counter at _checkDuration lets the first contact hit at once.
                 _startCheckTime = _checkDuration;
                 _col.enabled = true;
@@ -68,19 +68,18 @@ namespace JalmeDex
 
         private void OnTriggerStay(Collider other)
         {
-            // Hits are rate-limited by one shared timer: after any contact, the next one must wait
-            // _checkDuration of game time, whatever the collider.
+            // Hits are rate-limited by one shared timer: after any new contact, the next one must
+            // wait _checkDuration of game time, whatever the collider.
             if (_startCheckTime < _checkDuration)
                 return;
 
-            // The timer resets before the duplicate check, so a contact from an already-hit
-            // collider still uses up the interval.
-            _startCheckTime = 0;
-
+            // The timer resets after the duplicate check, so a contact from an already-hit
+            // collider does not use up the interval.
             var iid = other.GetInstanceID();
             if (_hitList.Contains(iid))
                 return;
             _hitList.Add(iid);
+            _startCheckTime = 0;
 
             var target = other.GetComponent<Game_Role>();
             if (target == null || !target.rIsAlive)
