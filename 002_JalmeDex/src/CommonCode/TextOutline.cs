@@ -164,7 +164,7 @@ namespace CommonCode
 		public override void ModifyMesh(VertexHelper vh)
 		{
 			// Width 0 leaves the mesh as it is.
-			if( m_nOutlineWidth == 0 )
+			if( !IsActive() || m_nOutlineWidth == 0 )
 			{
 				return;
 			}
