@@ -313,7 +313,7 @@ namespace JalmeDex
             {
                 Ui_Arena_MapNodeSave nodeSave = JsonRW.loadStr<Ui_Arena_MapNodeSave>(nodeStr);
                 int cutIndex = nodeSave._nodeData.IndexOf(' ');
-                string nodeType = nodeSave._nodeData.Substring(0, cutIndex);
+                string nodeType = cutIndex < 0 ? nodeSave._nodeData : nodeSave._nodeData.Substring(0, cutIndex);
                 GameObject cloneNode = Instantiate(Ex.find(_nodesPfb, val => val._key == nodeType).
                     _val.loaded, _scrollRect.content);
                 Ui_Arena_MapNode node = cloneNode.GetComponent<Ui_Arena_MapNode>();
@@ -551,7 +551,7 @@ namespace JalmeDex
             {
                 Ui_Arena_MapNodeSave nodeSave = JsonRW.loadStr<Ui_Arena_MapNodeSave>(nodeStr);
                 int cutIndex = nodeSave._nodeData.IndexOf(' ');
-                string nodeType = nodeSave._nodeData.Substring(0, cutIndex);
+                string nodeType = cutIndex < 0 ? nodeSave._nodeData : nodeSave._nodeData.Substring(0, cutIndex);
                 GameObject cloneNode = Instantiate(Ex.find(_nodesPfb, val => val._key == nodeType).
                     _val.loaded, _scrollRect.content);
                 Ui_Arena_MapNode node = cloneNode.GetComponent<Ui_Arena_MapNode>();
