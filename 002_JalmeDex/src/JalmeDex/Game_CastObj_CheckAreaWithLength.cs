@@ -39,7 +39,7 @@ namespace JalmeDex
         {            
             if (_caster == null) { return; }
 
-            if (_warpToTarget) 
+            if (_warpToTarget && _target != null) 
             { 
                 _trans.position = _target.rTrans.position; 
             }
