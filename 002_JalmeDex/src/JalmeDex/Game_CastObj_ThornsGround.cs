@@ -35,7 +35,7 @@ namespace JalmeDex
                 return;
             }
             
-            if (_warpToTarget)
+            if (_warpToTarget && _target != null)
             {
                 _trans.position = _target.rTrans.position;
             }
