@@ -38,7 +38,7 @@ namespace JalmeDex
         public override void onInit()
         {
             if (_caster == null) { return; }
-            if (_warpToTarget) { _trans.position = _target.rTrans.position; }
+            if (_warpToTarget && _target != null) { _trans.position = _target.rTrans.position; }
             if (_fitTerrain) { _trans.position = Game_ExFunc.fitOnTerrain(_trans.position, _trans.position.y); }
 
 
