@@ -263,9 +263,12 @@ namespace JalmeDex
                     if (!Game_ExFunc.checkStandPosValid(Game_ExFunc.fitOnTerrain(hitOne.rTrans.position, float.MinValue)))
                     {
                         var standInfo = Game_TileMap.getCloseMap(hitOne.rTrans.position);
-                        var grid = standInfo.getClosetStandGrid(hitOne.rTrans.position);
-                        Vector3 posTo = grid.rCenterPos;
-                        hitOne.rTrans.position = posTo;
+                        if (standInfo != null)
+                        {
+                            var grid = standInfo.getClosetStandGrid(hitOne.rTrans.position);
+                            Vector3 posTo = grid.rCenterPos;
+                            hitOne.rTrans.position = posTo;
+                        }
                     }
                     if (_skill != null)
                     {
