@@ -20,7 +20,7 @@ namespace JalmeDex
         [SerializeField, SpineAnimation] protected string _triggerAni;   // 触发攻击的动画名
         [SerializeField, SpineAnimation] private string[] _activeAni;   // 准备动画名（可选）
         [SerializeField] private float _activeDelay;    // 准备时间（动画播放完后经过指定时间才会生效）
-        [FMODUnity.EventRef] private string _sndActive;
+        [SerializeField, FMODUnity.EventRef] private string _sndActive;
         [FMODUnity.EventRef] private string _sndbomb;  // 音效（非必填）
         [SerializeField] private RefGameObject _fxPfb;  // 特效预制体（动画播放完成后的后续特效）
 
