@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using CommonCode;
 using System.Collections.Generic;
+using DG.Tweening;
 
 namespace JalmeDex {
 /// <summary>
@@ -64,6 +65,10 @@ public class Game_Fx_Par : Game_Fx {
 
     public override void  end() {
         if(_isPoolFx) {
+            if(_tweenLife != null) {
+                _tweenLife.Kill();
+                _tweenLife = null;
+            }
             fx_tool_pool.Instance.addFx(_fxPoolHelper);
             return;
         }
@@ -88,6 +93,10 @@ public class Game_Fx_Par : Game_Fx {
         }
         
         if(_isPoolFx) {
+            if(_tweenLife != null) {
+                _tweenLife.Kill();
+                _tweenLife = null;
+            }
             fx_tool_pool.Instance.addFx(_fxPoolHelper);
             return;
         }
