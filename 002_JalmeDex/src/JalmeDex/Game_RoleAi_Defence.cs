@@ -27,6 +27,7 @@ namespace JalmeDex
 		protected override void onInit()
 		{
 			base.onInit();
+			if (role == null) role = _role;
 			role.addCell(this);
 
 			if (_fxEnter.loaded != null)
