@@ -91,7 +91,7 @@ namespace JalmeDex
             Skeleton sk = role.rAni.Skeleton;
             // The current skin name is used to find the next state, so the order depends on the
             // skin names matching the entries' info.
-            string oldSkinName = sk.Skin.Name;
+            string oldSkinName = (sk.Skin ?? sk.Data.DefaultSkin).Name;
             string targetSkinName = oldSkinName;
             int targetSkinIndex = 0;
 
