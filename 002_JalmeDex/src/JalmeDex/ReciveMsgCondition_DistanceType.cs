@@ -81,6 +81,8 @@ namespace JalmeDex
                     vCalcRole = _role;
                     break;
             }
+            if (vCalcRole == null)
+                return false;
             var vRadius = _customeRadius;
             if (_useAtkDis)
                 vRadius = Ex.getProp(_skill.rRunData, eRoleSkillPropType.atkDis);
@@ -97,8 +99,7 @@ namespace JalmeDex
                     continue;
                 if (_roleType.Length > 0 && !CommonCode.Ex.contains(_roleType, itemRole.rMisc._roleType))
                     continue;
-                // Distance is measured from the role picked by _useRoleType, and that role is
-                // never null-checked, so it must be set for the chosen option.
+                // Distance is measured from the role picked by _useRoleType.
                 var vPos = vCalcRole.transform.position - itemRole.transform.position;
                 // Squared length avoids a square root, so every radius compared against it is
                 // squared too.
