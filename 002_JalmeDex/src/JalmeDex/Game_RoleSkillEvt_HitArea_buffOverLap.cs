@@ -71,6 +71,10 @@ namespace JalmeDex
             // A radius below 0.01 means a single target hit checked by reach from the caster.
             if (radius < 0.01f)
             {
+                if (target == null)
+                {
+                    return;
+                }
                 var dis = target.rTrans.position - role.rTrans.position;
                 dis.y = 0;
                 var sqrMag = dis.sqrMagnitude;
