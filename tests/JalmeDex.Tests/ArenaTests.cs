@@ -136,6 +136,11 @@ public class ArenaTests
         Assert.Equal(20, score);
     }
 
+    // A map node's data is its type, then its parameters if it takes any: a node with none reads as its type.
+    [Fact]
+    public void AnArenaMapNodeWithoutParametersReadsAsItsType()
+        => Assert.Equal("boss", new Data_Arena_Node { _id = "boss", _nodeData = "boss" }.getNodeType());
+
     [Fact]
     public void TheNewcomerRankOpenedFromTheHudListsThePlayerInItsPlace()
     {

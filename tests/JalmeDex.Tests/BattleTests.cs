@@ -50,6 +50,52 @@ public class BattleTests
         Assert.True(Start.Until(() => Shown() == Computed() && Hp(eRolePropType.rtHp) < full - 1), Shown());
     }
 
+    // The player's idle wander (from the third play level on), asked from its start spot in the middle of the first
+    // room with every room loaded: each ground spot of the first room lies within the 9 units the wander asks for, and
+    // past its two bridges' turns the wander gives up with no spot, rather than rolling for ever (on a thread of its
+    // own, so that a hang fails the test).
+    [Fact]
+    public void ThePlayersWanderFromTheMiddleOfTheFirstRoomGivesUpWhenNoGroundIsFarEnough()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var level = Game_Level.rwInst;
+        Game_SaveLoad.rwPlayLevel = 3;
+        level.rLoadedMap[2].delayLoadOrGen();
+        var wander = new System.Threading.Thread(() => { for (int i = 0; i < 5; i++) level.findStayMovePos(); }) { IsBackground = true };
+        wander.Start();
+        Assert.True(wander.Join(10000), "the wander never returned");
+        Assert.Equal(Vector3.zero, level._stayMovePos);
+    }
+
+    // A hit of a skill of radius 4 (the first level's attack has none: set here) whose caster has the radius-to-damage
+    // bonus (as a rune's passive gives it): the bonus counts for that hit alone, so hit after hit the skill's damage
+    // stays where it was.
+    [Fact]
+    public void TheRadiusToDamageBonusCountsForEachHitAloneAndLeavesTheSkillsDamageAsItWas()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        Game_Role monster = null;
+        Assert.True(Start.Until(() => (monster = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        System.Func<float> bonus = () => 0.05f;
+        player.addGlbRoleConditionData(bonus, "skillRadiusToDmgX");
+        try
+        {
+            var skill = player.rBaseSkill;
+            skill.rRunData.setProp(eRoleSkillPropType.radius, 4);
+            float damage = skill.rRunData.getProp(eRoleSkillPropType.damage_x, false);
+            for (int i = 0; i < 3; i++)
+            {
+                Ex.setProp(monster.getFData(), eRolePropType.rtHp, Ex.getProp(monster.getFData(), eRolePropType.hp, monster)); // kept up for the next hit
+                Game_RoleSkill.onHit(player, monster, skill);
+            }
+            Assert.Equal(damage, skill.rRunData.getProp(eRoleSkillPropType.damage_x, false));
+        }
+        finally { player.removeGlbRoleConditionData(bonus, "skillRadiusToDmgX"); }
+    }
+
     // The menu's controls page: auto path on, so the player's AI walks on from room to room.
     public static void AutoPathOn()
     {
@@ -87,18 +133,29 @@ public class BattleTests
         });
     }
 
+    // The first level played to its clear goes on to the next; its drops are saved, a gold bonus running (as a level's
+    // feature adds it) added to the dropped gold only, never to the gold already held.
     [Fact]
     public void TheFirstLevelClearedByThePlayerSavesItsDropsAndGoesOnToTheNextLevel()
     {
         using var servers = Start.Game();
         Start.PastGuide();
         AutoPathOn();
-        Assert.True(PlayUntil(() => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == "2" && !Game_Level.isInLoading()));
+        Game_SaveLoad.rwGold = 1000;
+        Game_GlbRtData._addDropGold.addGlbRtData(1); // drops doubled
+        try
+        {
+            Assert.True(PlayUntil(() => Game_Level.rwInst != null && Game_Level.rwInst.rData._id == "2" && !Game_Level.isInLoading()));
+        }
+        finally
+        {
+            Game_GlbRtData._addDropGold.addGlbRtData(-1);
+        }
 
-        // The save holds the next level, the gold picked up and the boss chest's gear.
+        // The save holds the next level, the gold picked up (the boss's 50 to 80 doubled, the monsters' few) and the boss chest's gear.
         Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));
         Assert.Equal(1, Game_SaveLoad.rwPlayLevel);
-        Assert.True(Game_SaveLoad.rwGold >= 50, $"gold {Game_SaveLoad.rwGold}");
+        Assert.InRange(Game_SaveLoad.rwGold, 1100, 1999); // the gold held doubled too would be 2100 at least
         Assert.NotEmpty(Game_SaveLoad.getGroupItems(ItemGroup.Equip).Concat(Game_SaveLoad.getGroupItems(ItemGroup.Rune)));
     }
 

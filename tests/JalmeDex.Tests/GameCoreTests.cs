@@ -508,6 +508,20 @@ public class GameCoreTests
         Assert.Null(JsonRW.loadStr<Dictionary<string, object>>(stored, true));
     }
 
+    // The account's own save, as its prefab sets it up, is found once written and loads back.
+    [Fact]
+    public void TheAccountSaveIsFoundOnceWrittenAndLoadsBack()
+    {
+        Frames.Fresh();
+        GameAssets.Open();
+        Game_AccountSaveLoad.Inst.setData("headId", 7);
+        Game_AccountSaveLoad.save();
+        Assert.True(Game_AccountSaveLoad.hasLocalSave());
+        Game_AccountSaveLoad.Inst.setData("headId", 1);
+        Game_AccountSaveLoad.loadLocal();
+        Assert.Equal(7, Game_AccountSaveLoad.Inst.getData("headId", 0));
+    }
+
     // ---- Tables ----
 
     [Fact]
@@ -550,6 +564,22 @@ public class GameCoreTests
         Assert.Equal(1, allZero.randLv());
         var empty = JsonUtility.FromJson<Vals_GhostPack.GhostPackCfg>("{\"_ghostRate\":[]}");
         Assert.Equal(1, empty.randLv());
+    }
+
+    // Picking several random items from an array gives that many distinct items, none of them banned.
+    [Fact]
+    public void RandomPicksFromAnArrayAreDistinctAndNeverBanned()
+    {
+        var items = new[] { "a", "b", "c", "d", "e", "f" };
+        UnityEngine.Random.InitState(1234);
+        for (int i = 0; i < 200; i++)
+        {
+            var picked = items.getRandItems(4, new[] { "a" });
+            Assert.Equal(4, picked.Distinct().Count());
+            Assert.DoesNotContain("a", picked);
+            Assert.Equal(5, items.getRandItems(5).Distinct().Count());
+            Assert.Equal(3, items.getRandItemsSingle(3).Distinct().Count());
+        }
     }
 
     // ---- Element charges ----
@@ -718,8 +748,9 @@ public class GamePlayerPropertyAndStateTests
         }
     }
 
+    // The player's masked properties read back exactly as set: whole numbers and ratios alike.
     [Fact]
-    public void ThePlayersWholeNumberPropertiesReadBackExactly()
+    public void ThePlayersPropertiesReadBackExactly()
     {
         Frames.Fresh();
         var saved = Game_Role._playerRunData;
@@ -731,6 +762,8 @@ public class GamePlayerPropertyAndStateTests
             {
                 data.setProp(eRolePropType.atk, (float)v);
                 Assert.Equal(v, data.getPropInt(eRolePropType.atk));
+                data.setProp(eRolePropType.fatalRate, v / 1000f);
+                Assert.Equal(v / 1000f, data.getProp(eRolePropType.fatalRate, GetPropType.noLimit));
             }
         }
         finally

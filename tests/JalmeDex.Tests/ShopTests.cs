@@ -383,6 +383,28 @@ public class ShopTests
         Assert.NotNull(TouchScreen.Find(Activity + "Panels/ActivityAllServerRacing/Boss/Item(Clone)/Tap/Kill"));
     }
 
+    // The welfare activity's HUD gift is taken once a refresh period: taken on the activity's first day, it stays taken
+    // when the refresh check (each daily reset's) runs again that day.
+    [Fact]
+    public void AWelfareGiftTakenOnTheActivitysFirstDayStaysTakenWhenTheRefreshRunsAgainThatDay()
+    {
+        using var servers = Start.Game();
+        using var files = new ActivityFiles(); // the activity settings set here are read afresh afterwards
+        Assert.True(Start.Until(Start.InBattle));
+        var welfare = Vals_GameActivity.Inst.rWelfareActivityCfg;
+        var today = new System.DateTime(Game_SaveLoad.rTimeOnServer).Date;
+        (welfare._activitySwitch, welfare._startTime, welfare._endTime) = (true, $"{today:yyyy-MM-dd} 00:00:00", $"{today.AddDays(7):yyyy-MM-dd} 00:00:00");
+        welfare._data = new[] { new WelfareActivity_Data { _welfareID = 1, _type = "gold", _count = 100 } };
+        var hud = Object.FindObjectOfType<Ui_Battle>();
+        Vals_GameActivity.Inst.CheckRefreshData(); // the run's first check: its gifts cleared
+        int gold = Game_SaveLoad.rwGold;
+        hud.ui_btnWelfareGift(new GameObject());
+        Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
+        Vals_GameActivity.Inst.CheckRefreshData();
+        hud.ui_btnWelfareGift(new GameObject());
+        Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
+    }
+
     [Fact]
     public void TheSeasonActivityOpensWithItsAwardsAndItsGoLeadsToTheRolePickOwnRoleFirst()
     {
