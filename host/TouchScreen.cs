@@ -24,9 +24,10 @@ public static class TouchScreen
         return t.parent == null ? name : PathOf(t.parent) + "/" + name;
     }
 
-    // The active object at the path; of several, the one made last (drawn on top).
+    // The active object at the path; of several, the one made last (drawn on top). Only objects whose name the path
+    // holds have their path worked out: a map's thousands of siblings would take long.
     public static GameObject Find(string path)
-        => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => PathOf(t) == path).Select(t => t.gameObject).LastOrDefault();
+        => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => path.Contains(t.name) && PathOf(t) == path).Select(t => t.gameObject).LastOrDefault();
 
     static GameObject HandlerOf<T>(GameObject go) where T : IEventSystemHandler
     {

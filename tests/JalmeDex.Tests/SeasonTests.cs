@@ -437,14 +437,16 @@ public class SeasonFourTests
         try
         {
             const string Map = "Season4Canvas(Clone)/MapCanvas(Clone)/", Tasks = "AreaTaskCanvas(Clone)/";
-            bool Light() => TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light");
+            // What the screen says, read from its texts (the map's thousands of objects make a whole Show slow); a guide's
+            // light is tapped once the guide speaks, as a player reads it first.
+            bool Says(string word) => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Any(t => t.enabled && t.text.Contains(word));
+            bool Light() => Says("s4_guide_") && TouchScreen.Find("Ui_Guide(Clone)/Block/Light") != null && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)/Block/Light");
             // The map is up with its first guide; the save is set as after a fight on its start point.
             var data = SeasonPlayTests.OntoTheTerritoryMapAsLeader(false);
             var area = data.global.mapData.areas[0];
             int start = Season4.MapData.GetGlobalPosIndex(area.startP, 0);
             data.self.SetProgress(start, 10f);
             data.self.setGuideComplete(Season4.MapBattleGuide.GUIDE_KEY);
-            bool Says(string word) => TouchScreen.Show().Contains(word);
             void Past(string word) => Assert.True(Start.Until(() => Says(word) && Light()), word);
             string Text(string path) => TouchScreen.Find(path)?.GetComponent<UnityEngine.UI.Text>().text;
             Assert.True(Start.Until(() => Says(Season4.MapAreaTaskGuide.word1) || Light() && false));
