@@ -57,6 +57,9 @@ namespace JalmeDex
             // With no radius this is a single-target hit, which must pass the range check.
             if (radius < 0.01f)
             {
+                if (target == null)
+                    return;
+
                 var disVect = target.rTrans.position - role.rTrans.position;
                 disVect.y = 0;
 
