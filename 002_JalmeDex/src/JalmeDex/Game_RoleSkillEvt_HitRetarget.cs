@@ -31,6 +31,8 @@ namespace JalmeDex
                     role.rAi.reTarget();
                     target = role.rAi.rwTarget;
                 }
+                else
+                    return;
             }
 
             //判断施放者和目标是否在范围内
