@@ -72,6 +72,7 @@ namespace JalmeDex
         private IEnumerator coWave(Game_Role caster)
         {
             Game_Fx waveFx = null;
+            var center = _exPos;
             if (_waveFxPfb.loaded)
             {
                 var repFx = _skill.getRepFx(_waveFxPfb);
@@ -90,6 +91,7 @@ namespace JalmeDex
             while (waveStep < _waveTime)
             {
                 curRadius = _radiusCurve.Evaluate(waveStep / _waveTime) * radiusProp;
+                _exPos = center;
                 makeHit(caster, hitList, curRadius);
                 if (waveFx)
                 {
@@ -115,6 +117,7 @@ namespace JalmeDex
 
         void makeHit(Game_Role caster, List<Game_Role> hitList, float curRadius)
         {
+            var center = _exPos;
             // The scene layer is the starting value, so "both" ORs ally and enemy layers on top of
             // it.
             eLayer rLayer = eLayer.scene;
@@ -141,7 +144,7 @@ namespace JalmeDex
                 if (t == null || !t.rIsAlive) continue;
                 // Despite the name this is a plain distance, not squared, measured from the
                 // terrain-fitted target position.
-                float disSqr = (Game_ExFunc.fitOnTerrain(t.rTrans.position) - _exPos).magnitude;
+                float disSqr = (Game_ExFunc.fitOnTerrain(t.rTrans.position) - center).magnitude;
                 // Only targets inside a band one unit thick just inside the current radius are
                 // hit. The hitList check stops a target being hit again on later frames as the
                 // ring sweeps outward.
