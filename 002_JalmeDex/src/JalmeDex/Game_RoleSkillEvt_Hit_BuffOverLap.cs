@@ -55,9 +55,9 @@ namespace JalmeDex
 
                 if (_makeHitWithBuff && listBuff.Count <= 0)
                 {
-                    // This returns from the whole method, not just this target, so the remaining
-                    // targets in the list are skipped too.
-                    return;
+                    // This skips only this target; the remaining targets in the list are still
+                    // checked.
+                    continue;
                 }
 
                 Ex.fmod_play(_sndShout, role);
