@@ -62,6 +62,7 @@ namespace JalmeDex
                     oneTarget.delBuff(_buff.loaded.name);
                 }
             }
+            _lastScanTargetSet.Clear();
         }
 
         void OnDestroy()
