@@ -80,9 +80,9 @@ namespace JalmeDex
                 }
                 endPos = Game_ExFunc.findNextJumpPos( role, startPos, endPos, pos2, disVal ).fitOnTerrain();
             }
-            // This peak height already includes startPos.y, and line 114 adds startPos.y again, so
-            // the ground height counts twice at the top of the arc.
-            float jumpHeight = _heightOffset.RandVal + startPos.y;
+            // This peak height is relative to the start, and the loop below adds startPos.y to it,
+            // so the ground height counts once at the top of the arc.
+            float jumpHeight = _heightOffset.RandVal;
             Vector3 disVec = endPos - startPos;
             AnimationCurve jumpCurve = Vals.Inst._curves._defCurve;
             var timeStamp = 0f;
