@@ -68,7 +68,7 @@ namespace JalmeDex
                 Vector3 tempPos = startPos + disVec * rateVal;
                 // The rise uses the first half of the curve and the fall uses the second half, so
                 // the two phases join at the curve's midpoint.
-                tempPos.y = jumpHeight * jumpCurve.Evaluate( rateVal / 2 ); ;
+                tempPos.y += jumpHeight * jumpCurve.Evaluate( rateVal / 2 ); ;
                 role.rTrans.position = tempPos;
                 role.updateGrid();
                 timeStamp += Time.smoothDeltaTime;
@@ -95,12 +95,13 @@ namespace JalmeDex
             AnimationCurve jumpCurve = Vals.Inst._curves._defCurve;
             var timeStamp = 0f;
             var divVal = 1 / fallTime;
+            float groundStartY = startPos.fitOnTerrain().y;
             while ( timeStamp < fallTime ) {
                 if ( role == null || role.rFreezeStatus != eRoleFreezeType.none || !role.rIsAlive )
                     yield break;
                 float rateVal = timeStamp * divVal;
                 Vector3 tempPos = startPos + disVec * rateVal;
-                tempPos.y = jumpHeight * jumpCurve.Evaluate( 0.5f + rateVal / 2 ); ;
+                tempPos.y = Mathf.Lerp( groundStartY, endPos.y, rateVal ) + jumpHeight * jumpCurve.Evaluate( 0.5f + rateVal / 2 ); ;
                 role.rTrans.position = tempPos;
                 role.updateGrid();
                 timeStamp += Time.smoothDeltaTime;
