@@ -143,6 +143,12 @@ namespace JalmeDex {
 						// and the cycle reopens 8 s after it.
 						_timeTween = CommonCode.Ex.delayCall(_time_start, () => {
 							_magicState = eMagicState.inFace_fill;
+							if(_targetRuneFx)
+								_targetRuneFx.selfEnd();
+							if(_casterRuneFx)
+								_casterRuneFx.selfEnd();
+							if(_glowArrowFx)
+								_glowArrowFx.selfEnd();
 							_targetRuneFx = Game_ExFunc.instFx(_targetRuneFxPfb.loaded, _role.getBonePos("atk2"), 1).
 								GetComponent<Game_Fx>();
 							_casterRuneFx = Game_ExFunc.instFx(_casterRuneFxPfb.loaded, _target.rTrans.position, 1).
@@ -199,6 +205,8 @@ namespace JalmeDex {
 				Ex_GameObject.safeDestory(_targetRuneFx.gameObject);
 			if(_targetSealFx) 
 				Ex_GameObject.safeDestory(_targetSealFx.gameObject);
+			if(_glowArrowFx) 
+				Ex_GameObject.safeDestory(_glowArrowFx.gameObject);
 			if(_timeTween != null)
 				_timeTween.Kill();
 			if(_ui)
