@@ -34,12 +34,15 @@ namespace JalmeDex
             int ascendLv = Ex.getPropInt(skill.rRunData, eRoleSkillPropType.ascend);
             
             // With _onlyModSelf the mods are counted from role's buffs but applied to the caster;
-            // the plain role version below still runs too.
+            // otherwise the plain role version below runs.
             if (_onlyModSelf)
             {
                 calculateMods(role, caster, power, ascendLv);
             }
-            calculateMods(role, power, ascendLv);
+            else
+            {
+                calculateMods(role, power, ascendLv);
+            }
             
             calculateChanges(role, target, power);
         }
