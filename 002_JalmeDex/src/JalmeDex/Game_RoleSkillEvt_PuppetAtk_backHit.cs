@@ -60,6 +60,7 @@ namespace JalmeDex
             // Repeat property counts extra hits, so a value of 0 still gives one attack pass.
             var repeat = 1 + _skill.rRunData.getPropInt(eRoleSkillPropType.repeat);
             var repeatLeft = repeat;
+            _targetSetDic[puppet].Add(target.GetInstanceID());
 
 
             while (repeatLeft > 0)
