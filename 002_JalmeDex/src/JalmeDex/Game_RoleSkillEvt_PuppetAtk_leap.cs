@@ -44,6 +44,7 @@ namespace JalmeDex
             var repeatTime = Ex.getProp(_skill.rRunData, eRoleSkillPropType.repeat) + 1; 
             while (repeatTime > 0)
             {
+                _endPupet = false;
                 var aniTime = playAtkAni(puppet, ani, _clipAtk, target).Animation.Duration;
                 // Exits only on "da" or when wall sliding fails; if the clip never fires "da" the
                 // loop keeps running.
