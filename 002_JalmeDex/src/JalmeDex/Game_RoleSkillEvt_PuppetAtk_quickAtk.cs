@@ -69,6 +69,7 @@ namespace JalmeDex
             }
             var puppetPos = setPos(target);
             puppet.transform.position = puppetPos;
+            _targetSetDic[puppet].Add(target.GetInstanceID());
             var ani = puppet.GetComponent<SkeletonAnimation>();
             SingletonUnity<fx_tool_pool>.Instance.getFxWithDefaultGo(_pfbFxSmoke, puppetPos);
             yield return new WaitForSeconds(playNormalAni(ani,_clipStart));
@@ -77,7 +78,7 @@ namespace JalmeDex
             while (hitNumStamp>0 && target != null)
             {
                 //更新目标攻击方向
-                reCalDir(puppetPos,target.rTrans.position);
+                reCalDir(puppet.transform.position,target.rTrans.position);
 
                 //预移动终点，根据攻击方向预移动终点
                 var startPos = puppet.transform.position;
@@ -201,12 +202,11 @@ namespace JalmeDex
             }
             if (hitNum == 1)//最后一次
             {
-                // newAnimeStartTime already includes totalTime, so TrackTime here is scaled by
-                // totalTime twice.
-                atkEntry.TrackTime = newAnimeStartTime*totalTime;
+                // TrackTime is in animation time, so the start fraction is taken of the clip's duration.
+                atkEntry.TrackTime = clip._repeatFromTime * atkEntry.Animation.Duration;
                 return totalTime - newAnimeStartTime;
             }
-            atkEntry.TrackTime = newAnimeStartTime * totalTime;
+            atkEntry.TrackTime = clip._repeatFromTime * atkEntry.Animation.Duration;
             return animeLength;
         }
         
