@@ -124,11 +124,12 @@ namespace JalmeDex
             
             // With genTime set, the wave size becomes genNum times genTime/genOneInv, capped at
             // existMax, e.g. 2 × (3/0.5) = 12; genOneInv must be above 0 here, and an existMax of
-            // 0 caps it to 0.
+            // 0 leaves it uncapped.
             if (_genTime > 0)
             {
                 _genNum *= (int)(_genTime / _genOneInv);
-                _genNum = _genNum.min(_existMax);
+                if (_existMax > 0)
+                    _genNum = _genNum.min(_existMax);
             }
         }
 
