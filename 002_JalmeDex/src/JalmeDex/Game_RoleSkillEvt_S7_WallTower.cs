@@ -88,7 +88,7 @@ namespace JalmeDex
             {
                 _towerAni = Instantiate(_towerSpine.loaded, birthPos, Quaternion.identity).GetComponentInChildren<SkeletonAnimation>();
                 // The start clip runs once, then the loop clip repeats.
-                _towerAni.AnimationState.SetAnimation(0, _towerStartClip, false).End += e =>
+                _towerAni.AnimationState.SetAnimation(0, _towerStartClip, false).Complete += e =>
                 {
                     _towerAni.AnimationState.SetAnimation(0, _towerLoopClip, true);
                 };
@@ -128,7 +128,7 @@ namespace JalmeDex
                 // with the tower.
                 _attachAni = Instantiate(_attachSpine.loaded, _towerAni.transform.parent).GetComponent<SkeletonAnimation>();
                 _attachAni.transform.localPosition = _attachAniOffset;
-                _attachAni.AnimationState.SetAnimation(0, "rc", false).End += e =>
+                _attachAni.AnimationState.SetAnimation(0, "rc", false).Complete += e =>
                 {
                     _attachAni.AnimationState.SetAnimation(0, "xh", false);
                 };
