@@ -106,7 +106,7 @@ namespace JalmeDex
                     {
                         _soulTotems.removeNull();
                         if (_soulTotems.Count >= _forceNum)
-                            return;
+                            break;
                         _role.rMainAttckSkill.forceSummon(default, (totem) =>
                         {
                             _soulTotems.Add(totem);
