@@ -103,10 +103,10 @@ namespace JalmeDex
                         }
                     }
                     _beamDic.Clear();
-                    if (_isSpellDustCount2Power && curPower != totems.Length + 1)
+                    if (_isSpellDustCount2Power && curPower != 1)
                     {
                         _skill.clearDynamicVal();
-                        curPower = totems.Length + 1;
+                        curPower = 1;
                         _skill.setRuneData(_skill.getRuneData(), curPower);
                     }
                     continue;
@@ -139,6 +139,8 @@ namespace JalmeDex
                     _skill.setRuneData(_skill.getRuneData(), curPower);
                 }
             }
+            _coFireBeam = null;
+            EndBeam();
         }
 
         protected Game_Role[] GetSpellDust()
