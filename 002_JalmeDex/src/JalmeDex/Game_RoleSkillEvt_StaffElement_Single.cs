@@ -439,7 +439,10 @@ namespace JalmeDex
             }
             _lightFxPool.Clear();
             if(_coLight!=null)
+            {
                 StopCoroutine(_coLight);
+                _coLight = null;
+            }
             if (_role && _role.rRoleElemChargesMgr)
                 _role.rRoleElemChargesMgr.onCantAddRtElemCharges -= onCantAddRtElemCharges;
         }
