@@ -110,7 +110,8 @@ namespace JalmeDex
             	return null;
             // The passed position is ignored, and the copy spawns on top of the summon it copies.
             position = summonree.rTrans.position;
-            GameObject goModel = ResLoader.Load<Game_Role>(resPath).gameObject;
+            var loadedRole = ResLoader.Load<Game_Role>(resPath);
+            GameObject goModel = loadedRole != null ? loadedRole.gameObject : null;
             if (goModel == null)
                 return null;
 
