@@ -98,7 +98,7 @@ namespace JalmeDex
                     }
                         
                     //清理过多弹幕 departed_soul
-                    if (_summonList.Count >= summonMax)
+                    if (_summonList.Count > 0 && _summonList.Count >= summonMax)
                     {
                         var del_role = _summonList.First.Value;
                         _summonList.RemoveFirst();
