@@ -154,7 +154,10 @@ namespace JalmeDex
             role.rEvtManager.onSummonTogether(summon, skill, _summonPerTotal);
             if (summon)
             {
-                _summonList.AddLast(summon);
+                if (!_summonList.Contains(summon))
+                {
+                    _summonList.AddLast(summon);
+                }
             }
             else
             {
