@@ -100,7 +100,7 @@ namespace JalmeDex
                     // not exist on the map, the computed position is kept.
                     int x = (int)_gridList[(i + randStartIndex) % _gridList.Count].x;
                     int z = (int)_gridList[(i + randStartIndex) % _gridList.Count].y;
-                    var g = grid.rMap.getGrid(x, z);
+                    var g = grid != null ? grid.rMap.getGrid(x, z) : null;
                     if (g != null)
                     {
                         summonPos = g.rCenterPos;
