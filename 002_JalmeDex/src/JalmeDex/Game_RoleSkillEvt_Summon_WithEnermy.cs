@@ -105,7 +105,7 @@ namespace JalmeDex
                     Game_TileMap_Grid destGrid = null;
                     Vector3 normalPos = Game_ExFunc.fitOnTerrain(targets[i % targets.Length].transform.position, float.MinValue);
                     //清除最老的召唤物
-                    if (_summonList.Count >= summonMax)
+                    if (_summonList.Count >= summonMax && _summonList.Count > 0)
                     {
                         Game_Role role_clearOld = _summonList.First.Value;
                         _summonList.RemoveFirst();
@@ -145,7 +145,7 @@ namespace JalmeDex
                 for (int i = 0; i < summonPerCast; i++)
                 {
                     //清除最老的召唤物
-                    if (_summonList.Count >= summonMax)
+                    if (_summonList.Count >= summonMax && _summonList.Count > 0)
                     {
                         Game_Role role_clearOld = _summonList.First.Value;
                         _summonList.RemoveFirst();
