@@ -92,15 +92,9 @@ namespace JalmeDex {
 						radius, fxPos );
 					if ( checkList.Length > 0 ) {
 						foreach ( var hitOne in checkList ) {
-							// Set as a trigger before the alive check, so it can be reached for a
-							// dead role too.
-							if ( hitOne.rMisc._col ) {
-								hitOne.rMisc._col.isTrigger = true;
-							}
-							if ( hitOne == null || !hitOne.rIsAlive ) {
+							if ( hitOne == null || !hitOne.rIsAlive || targetList.Contains( hitOne ) ) {
 								continue;
 							}
-							targetList.Add( hitOne );
 							Vector3 origPos = hitOne.transform.position;
 							var distance = (fxPos-origPos).magnitude;
 							// Speed comes from the curve at the elapsed fraction, so later scans
@@ -115,6 +109,11 @@ namespace JalmeDex {
 								}
 								hitOne.changeAni( hitOne.getBaseAni( eAniTypeBase.hitFly ), true, true );
 							}
+							// Only a role this field pulls is made a trigger; onEnd restores it.
+							if ( hitOne.rMisc._col ) {
+								hitOne.rMisc._col.isTrigger = true;
+							}
+							targetList.Add( hitOne );
 							Tweener lifeTween = null;
 							lifeTween = DOTween.To( () => 0.0f, ( float val ) => {
 								if ( hitOne == null || !hitOne.rIsAlive ) {
