@@ -6,7 +6,7 @@ namespace JalmeDex
 {
 /// <summary>
 /// Spawns decoy roles that copy the caster's data and run a separate trap skill instance; decoys
-/// are pooled in _fakeRoleList and reused by index.
+/// are pooled in _fakeRoleList and reused once their routine has ended.
 /// </summary>
 public class Game_RoleSkillEvt_Trap: Game_RoleSkillEvt
 {
@@ -19,6 +19,7 @@ public class Game_RoleSkillEvt_Trap: Game_RoleSkillEvt
     Dictionary<Game_Role,bool> _skillStateList = new Dictionary<Game_Role,bool>(3);//true为cd  false为eff
     Dictionary<Game_Role,Game_RoleSkill> _roleSkillList = new Dictionary<Game_Role, Game_RoleSkill>(3);
     int _fakePlayerNum = 0;//假人数量
+    HashSet<Game_Role> _busyRoleList = new HashSet<Game_Role>();
     static readonly Vector3 _outScreenPos = new Vector3(0, 1000, 0);
     void Awake()
     {
@@ -59,17 +60,18 @@ public class Game_RoleSkillEvt_Trap: Game_RoleSkillEvt
         _roleSkillList.Clear();
     }
     /// <summary>
-    /// Each call takes the next pooled slot: _fakePlayerNum rises here and falls when the coroutine
-    /// ends, so three overlapping fires use slots 1, 2 and 3.
+    /// Each call takes a pooled decoy that is not busy, or a new one: _fakePlayerNum rises here and
+    /// falls when the coroutine ends, so three overlapping fires use three decoys.
     /// </summary>
     public override void fire(
         string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
     {
-        // Destroyed decoys compare equal to null under Unity, so they are pruned before the slot
-        // number is compared with the list count.
+        // Destroyed decoys compare equal to null under Unity, so they are pruned before a pooled
+        // decoy is picked.
         checkListState();
         _fakePlayerNum += 1;
         Game_Role fakeRole = getFakeRole(exData.getVal(0, Vector3.zero), role, skill, _fakePlayerNum);
+        _busyRoleList.Add(fakeRole);
         role.rwSummoner.notify(new object[]{"msg_on_trapTrigger", role.rwSummoner, role, skill});
         // Runs on this component, so destroying it stops every decoy routine mid-way.
         base.StartCoroutine(fakePlayerCoAction(fakeRole, role, target));
@@ -99,12 +101,15 @@ public class Game_RoleSkillEvt_Trap: Game_RoleSkillEvt
     /// <returns></returns>
     Game_Role getFakeRole(Vector3 position, Game_Role role,Game_RoleSkill parentSkill, int playerNum)
     {
-        // playerNum is 1-based: slot 1 maps to index 0. A slot within the list reuses that decoy,
-        // only moving it to the new position.
-        if (playerNum <= _fakeRoleList.Count )
+        // A pooled decoy that is not running a routine is reused, only moving it to the new
+        // position.
+        for (int i = 0; i < _fakeRoleList.Count; i++)
         {
-            _fakeRoleList[playerNum - 1].rTrans.position = position;
-            return _fakeRoleList[playerNum - 1];
+            if (!_busyRoleList.Contains(_fakeRoleList[i]))
+            {
+                _fakeRoleList[i].rTrans.position = position;
+                return _fakeRoleList[i];
+            }
         }
 
         GameObject fakeRoleObj = GameObject.Instantiate(
@@ -164,7 +169,7 @@ public class Game_RoleSkillEvt_Trap: Game_RoleSkillEvt
                     _skillStateList[fakeRole] = true;
                     // Waits until the decoy can act again, meaning the normal skill's action has
                     // ended.
-                    while(!fakeRole.canAction(false)) 
+                    while(fakeRole != null && !fakeRole.canAction(false)) 
                         yield return null;
                     _skillStateList[fakeRole] = false;
                     
@@ -241,6 +246,7 @@ public class Game_RoleSkillEvt_Trap: Game_RoleSkillEvt
         // Frees the slot and parks the decoy off screen at y 1000 so it can be reused rather than
         // destroyed.
         _fakePlayerNum = _fakePlayerNum - 1;
+        _busyRoleList.Remove(fakeRole);
         if(fakeRole != null)
             fakeRole.rTrans.position = _outScreenPos;
     }
