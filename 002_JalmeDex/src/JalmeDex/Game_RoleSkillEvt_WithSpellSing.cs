@@ -95,7 +95,7 @@ namespace JalmeDex
                 // The coroutine waits for the slowest flight, e.g. times 0.3 and 0.8 give a 0.8
                 // second wait.
                 maxFlyTime = maxFlyTime.max(flyTime);
-                DOTween.To(() => { return 0; }, (val) =>
+                DOTween.To(() => { return 0f; }, (val) =>
                     {
                         // Either object may be destroyed mid-flight; the lerp target follows the
                         // caster's current position each frame.
@@ -104,7 +104,7 @@ namespace JalmeDex
                             var pos = Vector3.Lerp(startPos, _role.rTrans.position, val);
                             spellDustFx.rTrans.position = pos;
                         }
-                    }, 1, flyTime)
+                    }, 1f, flyTime)
                     .SetEase(Ease.OutSine)
                     .OnComplete(() =>
                     {
