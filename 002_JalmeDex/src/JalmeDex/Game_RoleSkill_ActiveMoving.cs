@@ -117,7 +117,12 @@ namespace JalmeDex
 
             while (true)
             {
-                if (!_role.rIsAlive) yield break;
+                if (!_role.rIsAlive)
+                {
+                    fireEvts("end", _role, null, this);
+                    _coProcess = null;
+                    yield break;
+                }
                 if (isManaOk(Glb.rGameDTime))
                 {
                     costMana(Glb.rGameDTime);
