@@ -79,8 +79,8 @@ namespace JalmeDex
 
             var target = _role.rAi != null ? _role.rAi.rwTarget : null;
 
-            // Unlike the other skills, a null target is passed on; coAction reads target.rHitPos,
-            // so it depends on a target existing.
+            // Unlike the other skills, a null target is passed on; coAction turns the role toward
+            // target.rHitPos only when a target exists.
             return _role.action(this, target, false);
         }
 
@@ -100,11 +100,14 @@ namespace JalmeDex
             _role.notify("msg_on_skillEvt", _role, target, this,"run");
             
             var startPos = _role.rCenterPos;
-            var dir = target.rHitPos - startPos;
-            // Flattened so the role turns only horizontally toward the target.
-            dir.y = 0;
-            dir.Normalize();
-            _role.rwDir = dir;
+            if (target != null)
+            {
+                var dir = target.rHitPos - startPos;
+                // Flattened so the role turns only horizontally toward the target.
+                dir.y = 0;
+                dir.Normalize();
+                _role.rwDir = dir;
+            }
 
             yield return null;
 
