@@ -254,6 +254,12 @@ namespace JalmeDex
                 };
                 yield return new WaitForSeconds(track.Animation.Duration);
             }
+            else if (_role)
+            {
+                _role.rTrans.localScale = _originalScale;
+                _role.rTrans.position = fallPosition;
+                _role.disappear(false);
+            }
             stopAction(false);
         }
 
