@@ -366,12 +366,12 @@ namespace JalmeDex {
             if(fan == 0 && spread == 0) {
                 // Parallel beams are centred on the aim line. With 3 beams at spacing 10 the first
                 // starts 10 to the left, giving offsets -10, 0, 10. With an even count the start
-                // shifts by count/2 * spacing - 0.5.
+                // shifts by (count/2 - 0.5) * spacing.
                 if((mulPower & 1) != 0) {//odd
                     shootPosInit += (-shootDirRight * _beamDisInv) * (mulPower >> 1);
                 }
                 else {
-                    shootPosInit += (-shootDirRight * (_beamDisInv * (mulPower >> 1) - 0.5f));//旋转半个光束
+                    shootPosInit += (-shootDirRight * (_beamDisInv * ((mulPower >> 1) - 0.5f)));//旋转半个光束
                 }
             }
 
@@ -399,7 +399,7 @@ namespace JalmeDex {
                             shootPosInit += (-shootDirRight * _beamDisInv) * (mulPower >> 1);
                         }
                         else {
-                            shootPosInit += (-shootDirRight * (_beamDisInv * (mulPower >> 1) - 0.5f));//旋转半个光束
+                            shootPosInit += (-shootDirRight * (_beamDisInv * ((mulPower >> 1) - 0.5f)));//旋转半个光束
                         }
                     }
                 }
@@ -427,7 +427,7 @@ namespace JalmeDex {
                             shootPosInit += (-shootDirRight * _beamDisInv) * (mulPower >> 1);
                         }
                         else {
-                            shootPosInit += (-shootDirRight * (_beamDisInv * (mulPower >> 1) - 0.5f));//旋转半个光束
+                            shootPosInit += (-shootDirRight * (_beamDisInv * ((mulPower >> 1) - 0.5f)));//旋转半个光束
                         }
                     }
                 }
@@ -631,6 +631,8 @@ namespace JalmeDex {
 
                         rtBeam.rPosList.Add(hitPos1);
                         beamEnd.position = hitPos1;
+                        rtBeam.beamPos();
+                        rtBeam.wBeamWidth = 1;
                         return;
                     }
                 }
