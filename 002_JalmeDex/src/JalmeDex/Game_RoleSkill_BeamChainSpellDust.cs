@@ -199,6 +199,7 @@ namespace JalmeDex
                 Vector3 shootPos = shootRole.rCenterPos;
 
                 List<Game_Role> targetList = getRoles_closest(shootPos, checkLayer, beamDis);
+                rtBeamHitList.Clear();
 
                 for (int i = 0; i < beamNum; ++i)
                 {
@@ -370,9 +371,8 @@ namespace JalmeDex
                     continue;
                 }
                 // pierce counts down once for each new role. After it goes below zero, the visible
-                // end is pulled back to that role's distance. With pierce 1, the end snaps to the
-                // second new role, and each further new role moves it again. Roles past the end
-                // are still recorded as hit.
+                // end is pulled back to that role's distance and the beam stops there. With
+                // pierce 1, the end snaps to the second new role.
                 if (!rtBeamHitList.ContainsKey(target))
                 {
                     rtBeamHitList.Add(target, dir);
@@ -381,6 +381,7 @@ namespace JalmeDex
                     {
                         float distance = (target.rHitPos - shootPos).magnitude;
                         beamEndPos = shootPos + dir * distance;
+                        break;
                     }
                 }
             }
