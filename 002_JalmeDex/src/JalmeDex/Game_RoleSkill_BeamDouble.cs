@@ -252,7 +252,7 @@ namespace JalmeDex
             {
                 if (_target == null || !_target.rIsAlive)
                 {
-                    yield break;
+                    break;
                 }
                 // Both collections are reset every frame, so each role can be hit at most once per
                 // tick.
