@@ -119,9 +119,13 @@ namespace JalmeDex
             while (true)
             {
                 // The main attack skill can change while running; the hook is attached to the new
-                // one, but the previous one is not unhooked here.
+                // one, and the previous one is unhooked first.
                 if (_curMainBeamSkill != _role.rMainAttckSkill)
                 {
+                    if (_curMainBeamSkill && _curMainBeamSkill.rRuneTypeAllowed.containWords(_glbAffectType, ' '))
+                    {
+                        _curMainBeamSkill._exGetTargetList -= exGetTargetList;
+                    }
                     _curMainBeamSkill = _role.rMainAttckSkill;
                     if (_curMainBeamSkill.rRuneTypeAllowed.containWords(_glbAffectType, ' '))
                     {
@@ -381,8 +385,8 @@ namespace JalmeDex
                 int beamIndex = 0;
                 foreach (var cur in _curLinkDict)
                 {
-                    // A link whose source totem is banned is skipped this frame and does not take
-                    // a beam slot.
+                    // A link whose source totem is banned is skipped this frame but keeps its
+                    // beam slot.
                     if (!_banLinkRole.Contains(cur.Key))
                     {
                         var shootPos = cur.Key.rCenterPos;
@@ -404,8 +408,8 @@ namespace JalmeDex
                                 _banLinkRole.Remove(cur.Value);
                             }
                         }
-                        beamIndex++;
                     }
+                    beamIndex++;
                 }
 
                 if (checkStamp > 0)
@@ -549,6 +553,7 @@ namespace JalmeDex
 
                     nowEndPos = nowShootPos + nowDir * curShootDis;
                     nowShootDis = curShootDis;
+                    break;
                 }
             }
 
