@@ -336,10 +336,9 @@ namespace JalmeDex {
 
 
 						var clip3 = _role.changeAni(_clipEatLoop, true);
-						// min(_hitNum, 1) caps the divisor at 1, so the interval is at most the
-						// full loop length, and when _hitNum is below 1 the divisor is that
-						// fraction; with a 0.5 fraction a 2 s loop gives a 4 s gap.
-						var hitInv = clip3.Animation.Duration / CommonCode.Ex.min(_hitNum, 1f);
+						// max(_hitNum, 1) keeps the divisor at least 1, so the interval is at most the
+						// full loop length and the hits are spread over one loop.
+						var hitInv = clip3.Animation.Duration / CommonCode.Ex.max(_hitNum, 1f);
 						// The count truncates _hitNum, so 3.7 gives three hits and values below 1
 						// give none.
 						for(int i = (int)_hitNum;i-- > 0;) {
