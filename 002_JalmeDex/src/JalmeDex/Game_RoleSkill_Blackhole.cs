@@ -88,7 +88,7 @@ namespace JalmeDex {
 					Tweener tween = null;
 					// The tween runs from 0 to 1 and moves the target along the straight line from
 					// its start to the cast bone.
-					tween = DOTween.To(() => 0, (val) => {
+					tween = DOTween.To(() => 0f, (val) => {
 						// A target that dies mid-pull is dropped from both lists and its tween is
 						// stopped, so it adds no healing.
 						if (hitOne == null || !hitOne.rIsAlive) {
