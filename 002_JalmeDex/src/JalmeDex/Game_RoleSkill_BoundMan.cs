@@ -51,6 +51,7 @@ namespace JalmeDex
             return true;
         }
         private bool _hitSomething;
+        private bool _aiDisabled;
         Game_Role _target;
         /// <summary>
         /// Keeps the chain's start on the "atk" bone and its end on the target every frame, so the
@@ -140,10 +141,15 @@ namespace JalmeDex
             });
 
             //额外的时间, 方便逻辑的控制
-            while (aniTimeStamp > 0f || _hitSomething == false)
+            while (aniTimeStamp > 0f || (_hitSomething == false && target != null && target.rIsAlive))
             {
                 aniTimeStamp -= Glb.rGameDTime;
                 yield return null;
+            }
+            if (!_hitSomething && _flyTweener != null)
+            {
+                _flyTweener.Kill();
+                _flyTweener = null;
             }
 
             // The link runs as its own coroutine, so coAction returns as soon as the chain lands.
@@ -192,6 +198,7 @@ namespace JalmeDex
                 // AI is switched off during the dash and switched back on only after the end clip,
                 // so it cannot redirect the role mid-flight.
                 _role.rAi.to(false);
+                _aiDisabled = true;
                 _role.actionStop();
                 _role.changeAni(_clipFly, true);
 
@@ -203,6 +210,7 @@ namespace JalmeDex
                 fireEvts("chongEnd", _role, _target, this);
                 yield return new WaitForSeconds(playAniWithEvts(_role, _clipEnd));
                 _role.rAi.to(true);
+                _aiDisabled = false;
             }
         }
         private void shootChain(Game_Role target)
@@ -256,7 +264,11 @@ namespace JalmeDex
                     _flyTweener.Kill();
                     _flyTweener = null;
                 }
-                _role.rAi.to(true);
+                if (_aiDisabled && _role.rAi != null)
+                {
+                    _role.rAi.to(true);
+                    _aiDisabled = false;
+                }
             }
             fireEvts("end", _role, null, this, isCancel);
             _role.notify("msg_on_skillEvt", _role, null, this, "end");
