@@ -255,7 +255,7 @@ namespace JalmeDex
 
         protected IEnumerator coRunFire(Game_Role[] hitList)
         {
-            if (_fxFireStart.loaded)
+            if (_atkPot != null && _fxFireStart.loaded)
             {
                 var refGo = getRepFx(_fxFireStart);
                 var fx = fx_tool_pool.Instance.getFx(refGo, _atkPot.transform.position);
