@@ -100,9 +100,9 @@ namespace JalmeDex
                         break;
                     }
 
-                    for (int i = 1; i <= _arrowPerAdd; i++)
+                    for (int i = 0; i < _arrowPerAdd; i++)
                     {
-                        // Starts at arrowNum + 1, so marks rotate through the sorted list rather
+                        // Starts at arrowNum, so marks rotate through the sorted list rather
                         // than always hitting the closest enemy.
                         var target0 = _targets[(arrowNum + i) % targetCount];
                         if (target0 == null || !target0.rIsAlive) continue;
