@@ -258,9 +258,12 @@ namespace JalmeDex
             while (_keepAction)
             {
                 _role.rwDir = _shootDir;
-                _fx.setDir(_shootDir);
                 refreshShootPos();
-                _fx.rTrans.position = _shootPos;
+                if (_fx != null)
+                {
+                    _fx.setDir(_shootDir);
+                    _fx.rTrans.position = _shootPos;
+                }
                 if (_chaseTarget && target != null && target.rIsAlive)
                 {
                     Vector3 shootPos2Target = target.rTrans.position - _role.rTrans.position;
@@ -281,7 +284,10 @@ namespace JalmeDex
                         {
                             _shootDir = Quaternion.Euler(new Vector3(0, -_chaseSpd, 0)) * _shootDir;
                         }
-                        _fx.setDir(_shootDir);
+                        if (_fx != null)
+                        {
+                            _fx.setDir(_shootDir);
+                        }
                         _role.rwDir = _shootDir;
                     }
                 }
