@@ -129,9 +129,9 @@ namespace JalmeDex
 				}
 				else
 				{
-					// Running out of mana leaves through yield break, so stopAction is not called
-					// from here and the tags stay set until it runs elsewhere.
-					yield break;
+					// Running out of mana ends the hold loop, which then calls stopAction.
+					this._keepAction = false;
+					break;
 				}
 
 				this.fireEvts("press", this._role, null, this);
