@@ -331,16 +331,18 @@ namespace JalmeDex
 		{
 			var targetList = getTargetListByForward(this._role.getOppositeLayerE(), this._castFx.transform.position,
 				radius, dir, len);
+			var hit = false;
 			if (targetList.Length != 0)
 			{
 				for (int i = 0; i < targetList.Length; i++)
 				{
 					if (targetList[i] == null || targetList[i] != this._target) continue;
 					onHit(this._role, targetList[i], this, 0f, this._castFx.transform.position, this._fxHit);
+					hit = true;
 				}
 			}
 
-			return targetList.Length != 0;
+			return hit;
 		}
 
 		public override void stopAction(bool isCancel)
