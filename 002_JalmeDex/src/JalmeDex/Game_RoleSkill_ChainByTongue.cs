@@ -321,6 +321,7 @@ namespace JalmeDex
         {
             if (target == null || !target.rIsAlive)
             {
+                _finishFly = true;
                 return;
             }
             var rolePos = _role.getBonePos(_boneName);
