@@ -128,8 +128,8 @@ namespace JalmeDex
                 // down, three per wave in total.
                 if (_fanAngle > 0.01f)
                 {
-                    castObj(target, _pos, CommonCode.Ex.rotateY(-Vector3.up,_fanAngle), _dontSkipTarget);
-                    castObj(target, _pos, CommonCode.Ex.rotateY(-Vector3.up,-_fanAngle), _dontSkipTarget);
+                    castObj(target, _pos, Quaternion.AngleAxis(_fanAngle, _role.rwDir) * -Vector3.up, _dontSkipTarget);
+                    castObj(target, _pos, Quaternion.AngleAxis(-_fanAngle, _role.rwDir) * -Vector3.up, _dontSkipTarget);
                 }
                 yield return new WaitForSeconds(_atkInv);
             }
@@ -271,6 +271,11 @@ namespace JalmeDex
                 Vector3 firstDir = preDir;
                 Vector3 rotateDir = firstDir;
                 rotateDir.y = 0;
+                if (rotateDir.sqrMagnitude < 0.0001f)
+                {
+                    rotateDir = _role.rwDir;
+                    rotateDir.y = 0;
+                }
                 rotateDir.Normalize();
                 rotateDir = Ex.rotateY(rotateDir, 90);
                 // Lanes are 1.5 units apart and step sideways from an offset of (n>>1 - 0.5)
