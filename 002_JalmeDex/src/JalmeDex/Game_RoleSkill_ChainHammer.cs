@@ -253,9 +253,18 @@ namespace JalmeDex
                 Vector3 lastPos = hookTrans.position + dir * dis;
                 float dis2 = (lastPos - startPos).sqrMagnitude;
                 Game_Role[] targetList = getTargetListByForward(Game_ExFunc.getOppositeLayerE(_role), hookTrans.position, _checkSize, dir, dis, true);
-                makeHit(targetList);
+                bool hit = makeHit(targetList);
                 _chainFx.SetPosition(1, lastPos);
                 hookTrans.position = lastPos;
+                if (hit)
+                {
+                    _hitSomething = true;
+                    if (_flyTweener != null)
+                    {
+                        _flyTweener.Kill();
+                    }
+                    _flyTweener = null;
+                }
             }, 1f, time)
             .SetEase(Ease.Linear)
             .OnComplete(delegate ()
@@ -347,12 +356,14 @@ namespace JalmeDex
             {
                 _flyTweener = null;
                 _role.rTrans.position = endPos;
-                // The landing bonus is added to the stored prop on every landing, so repeated uses
-                // keep adding to it.
-                float atkP_roleRate = Ex.getProp(rRunData, eRoleSkillPropType.atkP_roleRate) + _exAtkPRoleRate;
+                // The landing bonus is added to the stored prop for the landing hit only, then
+                // restored.
+                float baseRate = Ex.getProp(rRunData, eRoleSkillPropType.atkP_roleRate);
+                float atkP_roleRate = baseRate + _exAtkPRoleRate;
                 Ex.setProp(rRunData, eRoleSkillPropType.atkP_roleRate, atkP_roleRate);
                 fireEvts("ground", _role, null, this);
                 hitArea(endPos);
+                Ex.setProp(rRunData, eRoleSkillPropType.atkP_roleRate, baseRate);
             });
         }
 
