@@ -171,6 +171,10 @@ public class Game_RoleSkill_Charge : Game_RoleSkill
             // costs nothing.
             if (target == null || _role == null)
             {
+                if (_role != null)
+                {
+                    stopAction(true);
+                }
                 yield break;
             }
 
