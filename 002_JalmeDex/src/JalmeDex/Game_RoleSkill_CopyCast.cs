@@ -24,11 +24,15 @@ namespace JalmeDex
             if (_parentSkill == null)
                 return;
             
-            // Adds the summoner's totemDamage_x to the parent's damage_x every frame, so the bonus
-            // keeps adding up and is never set once.
+            // Adds the summoner's totemDamage_x to the parent's damage_x every frame, on run data
+            // rebuilt from base data that frame, so the bonus is held once and never adds up.
             float val = _role.rwSummoner ? Game_GlbRtData.rGlbRoleConditionData(_role.rwSummoner, "totemDamage_x") : 0;
             if (val > 0)
             {
+                // Reading rRunData starts this frame's rebuild; resetRunData copies the base data
+                // in when nothing else did this frame.
+                if (_parentSkill.rRunData != null)
+                    _parentSkill.resetRunData();
                 float damage_x = _parentSkill.rRunData.getProp(eRoleSkillPropType.damage_x);
                 _parentSkill.rRunData.setProp(eRoleSkillPropType.damage_x, damage_x + val);
             }
