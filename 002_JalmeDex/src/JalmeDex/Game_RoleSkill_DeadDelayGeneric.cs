@@ -183,6 +183,10 @@ namespace JalmeDex
             }
             else
             {
+                if (needDropItem())
+                {
+                    dropItem();
+                }
                 _role.del();
             }
         }
