@@ -98,7 +98,7 @@ namespace JalmeDex
             if (_mainSkillType == eRoleSkill_FormType.totem)
             {
                 // Clones and the countdown exist only for the totem form; any other form starts no
-                // waitEnd, so OnActionEnd is never reached from here.
+                // waitEnd and is resolved in the else branch below.
                 _role.rMainAttckSkill.forceSummonMax((List<Game_Role> list) =>
                 {
                     _splitList = list;
@@ -124,6 +124,12 @@ namespace JalmeDex
 
                     StartCoroutine(_waitEnd = waitEnd());
                 }, true);
+            }
+            else
+            {
+                // Other forms summon no clones, so the pending death resolves as a failed revive.
+                stopAction(false);
+                kill();
             }
             yield return null;
         }
