@@ -23,6 +23,9 @@ namespace JalmeDex
         [SerializeField] protected float _hintTime;
         [SerializeField] protected string _clipName;
         Game_Fx _hintFx;
+        DG.Tweening.Tween _sinkTween;
+        bool _isSunk;
+        Vector3 _sinkStartPos;
 
         #region --------life--------
         protected void Update()
@@ -103,7 +106,7 @@ namespace JalmeDex
             // 消耗法力
             costMana();
             // 获得朝向
-            var dir = target.rTrans.position - _role.rTrans.position;
+            var dir = target != null ? target.rTrans.position - _role.rTrans.position : Vector3.zero;
             dir.y = 0;
             if (dir != Vector3.zero)
                 _role.rwDir = dir.normalized;
@@ -124,11 +127,13 @@ namespace JalmeDex
             var currentGrid = Game_TileMap.getStandGrid(_role.rTrans.position);
             if (currentGrid != null && currentGrid.rwObj == _role)
                 currentGrid.rwObj = null;
+            _isSunk = true;
+            _sinkStartPos = _role.rTrans.position;
 
             // The rest of the dive clip after that first second is spent sinking 6 units; a clip
             // shorter than 1 s gives a negative time.
             var slideTime = track.Animation.Duration - 1;
-            _role.rTrans.DOMoveY(_role.rTrans.position.y - 6, slideTime).SetEase(Ease.InQuad);
+            _sinkTween = _role.rTrans.DOMoveY(_role.rTrans.position.y - 6, slideTime).SetEase(Ease.InQuad);
             yield return new WaitForSeconds(slideTime);
 
             // 等待下潜持续时间
@@ -147,6 +152,7 @@ namespace JalmeDex
             if (_hintFx) _hintFx.end();
 
             _role.rTrans.position = targetPos;
+            _isSunk = false;
 
             // 播放动作
             track = _role.changeAni(_clipName, false);
@@ -173,6 +179,16 @@ namespace JalmeDex
             _role.notify("msg_on_skillEvt", _role, null, this, "end");
             _role.rwIgnoreDamage = false;
             _role.rwStealth = false;
+            if (_sinkTween != null) _sinkTween.Kill();
+            _sinkTween = null;
+            if (_isSunk)
+            {
+                _isSunk = false;
+                _role.rTrans.position = _sinkStartPos;
+                var grid = Game_TileMap.getStandGrid(_role.rTrans.position);
+                if (grid != null && grid.rwObj == null)
+                    grid.rwObj = _role;
+            }
         }
         #endregion
     }
