@@ -175,7 +175,9 @@ namespace JalmeDex
 
             if (_role == null || !_role.rIsAlive)
             {
-                _role.actionStop();
+                if (_role != null)
+                    _role.actionStop();
+                yield break;
             }
 
             // If the target died during the wind-up, the AI picks a new one before the beam is
@@ -278,7 +280,7 @@ namespace JalmeDex
 
                     // Maps val 0..1 to -_fanAngle/2..+_fanAngle/2 about the up axis; with 60
                     // degrees, val 0 gives -30, 0.5 gives 0 and 1 gives +30.
-                    var disDir = Quaternion.Euler(0, _fanAngle * (val - 0.5f) / (1f - 0.5f), 0) * dir;
+                    var disDir = Quaternion.Euler(0, _fanAngle * (val - 0.5f), 0) * dir;
                     disDir.Normalize();
                     _rtBeamEnd.position = shootPos + (disDir * totalLen);
                     lineRenderer.SetPosition(1, _rtBeamEnd.position);
