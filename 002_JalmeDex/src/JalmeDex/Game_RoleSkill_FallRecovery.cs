@@ -94,7 +94,7 @@ namespace JalmeDex
             setSkillSpeed();
 
             //移动到目标位置
-            if (!Game_ExFunc.checkStandPosValid(targetPos))
+            if (target != null && !Game_ExFunc.checkStandPosValid(targetPos))
             {
                 var flyHeight = _role.rMisc._flyHeight.x.rand(_role.rMisc._flyHeight.y);
 
