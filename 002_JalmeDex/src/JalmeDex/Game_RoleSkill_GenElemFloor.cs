@@ -75,9 +75,9 @@ public class Game_RoleSkill_GenElemFloor: Game_RoleSkill {
 				foreach (var hitRole in hitList) {
 					List<eDamageType> curDmgTypeList;
 					if (hitDict.TryGetValue(hitRole, out curDmgTypeList)) {
-						// Find returns the matching element value, not a count, and the result is
-						// cast to int and compared with 3.
-						var curCount = (int)curDmgTypeList.Find(val => val == areaItem.Value._type);
+						// Counts how many times this element was already applied to the role, and
+						// the count is compared with 3.
+						var curCount = curDmgTypeList.Count(val => val == areaItem.Value._type);
 						if (curCount >= 3) continue; 
 					}
 					if (curDmgTypeList == null) {
