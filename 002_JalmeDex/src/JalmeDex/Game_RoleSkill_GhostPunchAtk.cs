@@ -162,6 +162,7 @@ namespace JalmeDex
             // The starting offset from the player fixes the orbit radius; _radius is not used
             // here.
             Vector3 startDir = _role.rTrans.position-target.rTrans.position;
+            _angle = 0f;
            
             // checkStamp is counted down but never read here.
             while (target)
