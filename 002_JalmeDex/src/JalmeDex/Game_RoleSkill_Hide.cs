@@ -104,9 +104,11 @@ namespace JalmeDex
 			}
 
 			_role.disappear(true);
+			_isHidden = true;
 			// The hidden time is drawn again here, separately from the countdown draw.
 			yield return new WaitForSeconds(_hideInv.RandVal);
 			_role.disappear(false);
+			_isHidden = false;
 
 			if (_clipEnd.isNotNull())
 			{
@@ -124,6 +126,13 @@ namespace JalmeDex
 
 		public override void stopAction(bool isCancel)
 		{
+			if (_isHidden && _role)
+			{
+				_role.disappear(false);
+			}
+
+			_isHidden = false;
+
 			// A dead or missing role gets no new countdown, so a dead role's skill is not rearmed.
 			if (_role && _role.rIsAlive)
 			{
@@ -171,5 +180,7 @@ namespace JalmeDex
 
 		//runtime
 		private System.Collections.IEnumerator _coCountDown;
+
+		private bool _isHidden;
 	}
 }
