@@ -229,6 +229,12 @@ namespace JalmeDex
 				_fx = Game_ExFunc.instFxAOE(getRepFx(_fxPfb).loaded, radius, Game_ExFunc.fitOnTerrain(startPos, float.MinValue));
 			}
 
+			if (_fx == null)
+			{
+				stopAction(false);
+				yield break;
+			}
+
 			calculateSkillSpd();
 
 			var checkStamp = 0f;
