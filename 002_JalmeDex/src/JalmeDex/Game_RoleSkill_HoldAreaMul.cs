@@ -179,6 +179,9 @@ namespace JalmeDex{
 				flyTime -= Time.smoothDeltaTime;
 				for (int i = 0; i < _num; i++)
 				{
+					if (!_fxList[i]){
+						continue;
+					}
 					var fxPos = _fxList[i].rTrans.position + _dirList[i] * _flySpd * (1 + speed_x) * Glb.rGameDTime;
 					fxPos = fxPos.fitOnTerrain(float.MinValue);
 					_fxList[i].rTrans.position = fxPos;
@@ -201,6 +204,9 @@ namespace JalmeDex{
 				
 				foreach (var fx in _fxList)
 				{
+					if (!fx){
+						continue;
+					}
 					var checkPos = fx.rTrans.position;
 					checkPos.y += radius * 4;
 					float innerSize = radius * _ringInner;
