@@ -21,6 +21,7 @@ namespace JalmeDex{
 
         [SerializeField] float _aiTime;
         bool _keepAction;
+        bool _keyReleased;
 
 
         public override bool isActionSkill(){
@@ -76,6 +77,7 @@ namespace JalmeDex{
             else{
                 if (_aiTime < 0.001f){
                     _keepAction = false;
+                    _keyReleased = true;
                 }
             }
 
@@ -95,6 +97,7 @@ namespace JalmeDex{
             setSkillSpd();
 
             _keepAction = false;
+            _keyReleased = false;
             var checkTimeStamp = -1f;
             var aiTimeStamp = _aiTime;
             yield return null;
@@ -110,7 +113,7 @@ namespace JalmeDex{
                 track.Event += (trackEntry, e) => {
                     var args = e.Data.Name.Split('#');
                     this.fireEvts(args[0], _role, target, this, args);
-                    if (args[0] == _checkKey){
+                    if (args[0] == _checkKey && !_keyReleased){
                         _keepAction = true;
                     }
 
@@ -124,7 +127,7 @@ namespace JalmeDex{
                 };
             }
 
-            while (!_keepAction){
+            while (!_keepAction && !_keyReleased){
                 aiTimeStamp -= Glb.rGameDTime;
                 yield return null;
             }
