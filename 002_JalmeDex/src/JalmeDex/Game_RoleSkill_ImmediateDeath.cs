@@ -80,6 +80,7 @@ namespace JalmeDex
                     Ex.setProp(target.getFData(), eRolePropType.rtHp, 0);
                     target.kill(Vector3.up, eKillType.normal);
                     Game_Event.onRoleKilled(role, target, 0, eDamageType.anyType);
+                    break;
                 }
             }
             // The skill is removed after one pass, so each skill in the list can add the buff only
