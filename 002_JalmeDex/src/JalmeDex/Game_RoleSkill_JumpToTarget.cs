@@ -226,7 +226,7 @@ namespace JalmeDex
             var refTarget = target;
             // If the target is not the wanted role type and the wanted type is player, the level's
             // player is used as the reference point.
-            if (refTarget.rMisc._roleType != _targetRoleType)
+            if (refTarget == null || refTarget.rMisc._roleType != _targetRoleType)
             {
                 switch (_targetRoleType)
                 {
@@ -241,6 +241,10 @@ namespace JalmeDex
                 }
             }
 
+            if (refTarget == null)
+            {
+                yield break;
+            }
             var resDis = _role.rTrans.position - refTarget.rTrans.position;
             float dis = resDis.sqrMagnitude;
             // Squared distances are compared to avoid square roots; with _minDis at 6 the skill
@@ -269,7 +273,7 @@ namespace JalmeDex
                             target = role;
                         }
                     }
-                    if (target.rMisc._roleType != eRoleType.summon)
+                    if (target == null || target.rMisc._roleType != eRoleType.summon)
                     {
                         yield break;
                     }
