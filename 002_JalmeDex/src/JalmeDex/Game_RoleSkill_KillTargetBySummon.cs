@@ -118,6 +118,7 @@ namespace JalmeDex
                     // TimeScale, so every event, not only the trigger, is forwarded to listeners.
                     Spine.TrackEntry aniEntry = _role.changeAni(_clipName, false);
                     aniEntry.TimeScale = getAniScale();
+                    aniEntry.TrackTime = aniEntry.Animation.Duration * _repeatFromTime;
                     // The handler captures target by reference, so an event that fires late
                     // resolves against the target the loop has moved on to.
                     aniEntry.Event += (TrackEntry trackEntry, Spine.Event e) =>
