@@ -141,11 +141,14 @@ public class Game_RoleSkill_LightBullet : Game_RoleSkill
             yield return new WaitForSeconds(_readyTime);
         }
 
-        // _lightBullet is only created in the ready phase; if _clipReady is empty this line runs
-        // with _lightBullet still null.
-        _lightBullet.transform.DOKill();
-        _lightBullet.gameObject.safeDestory();
-        _lightBullet = null;
+        // _lightBullet is only created in the ready phase; if _clipReady is empty it is
+        // still null here and there is nothing to clear.
+        if (_lightBullet != null)
+        {
+            _lightBullet.transform.DOKill();
+            _lightBullet.gameObject.safeDestory();
+            _lightBullet = null;
+        }
 
         /// 技能半径 增加
         Ex.setProp(rBaseData, eRoleSkillPropType.size, Ex.max(_maxScale - 1, 0));
