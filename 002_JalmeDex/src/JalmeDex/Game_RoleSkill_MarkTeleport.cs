@@ -216,6 +216,11 @@ public class Game_RoleSkill_MarkTeleport : Game_RoleSkill
                 {
                     return;
                 }
+                _markPos = _role.rTrans.position + _role.rwDir * Ex.getProp(rRunData, eRoleSkillPropType.actionMove, true);
+                if (!Game_ExFunc.checkStandPosValid(_markPos))
+                {
+                    _markPos = Game_ExFunc.findLineBlockedPos(_role.rTrans.position, _markPos);
+                }
                 ///----Fx-----
                 ///离开_离开出现特效---
                 if (_fxFrom.loaded != null)
