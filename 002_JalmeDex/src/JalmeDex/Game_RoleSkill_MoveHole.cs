@@ -93,11 +93,12 @@ namespace JalmeDex
 
             yield return new WaitForSeconds(_moveTime);
             // The role is repositioned while hidden; _moveTime is the time spent underground.
-            _role.rTrans.position = newHold.gameObject.transform.position.fitOnTerrain();
+            if (newHold != null)
+                _role.rTrans.position = newHold.gameObject.transform.position.fitOnTerrain();
 
+            _role.disappear(false);
             if (_clipEnd.isNotNull())
             {
-                _role.disappear(false);
                 if (_endPfb.loaded != null)
                     Instantiate(getRepFx(_endPfb).loaded, _role.transform.position, Quaternion.identity);
                 var ted = _role.changeAni(_clipEnd);
