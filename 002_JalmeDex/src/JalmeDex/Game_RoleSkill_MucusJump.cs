@@ -86,7 +86,7 @@ namespace JalmeDex
 
         public override IEnumerator coAction(Game_Role target)
         {
-            _role.faceTo(target);
+            if (target != null) _role.faceTo(target);
             cdReset();
             costMana();
             Ex.fmod_play(_sndShout, _role);
@@ -99,7 +99,7 @@ namespace JalmeDex
             // half the radius from the target: repeat 4 and radius 6 give four points 90° apart, 3
             // units out.
             var repeatTimes = Ex.getPropInt(rRunData, eRoleSkillPropType.repeat).max(1);
-            var initDir = target.rwDir;
+            var initDir = target != null ? target.rwDir : Vector3.zero;
             var rotAngle = 360f / repeatTimes;
             if (repeatTimes > 0)
             {
