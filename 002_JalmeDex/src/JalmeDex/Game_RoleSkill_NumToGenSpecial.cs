@@ -394,6 +394,7 @@ namespace JalmeDex
             if (addAni == null)
             {
                 stopAction(false);
+                yield break;
             }
 
             var trackScale = getAniScale();
@@ -608,6 +609,7 @@ namespace JalmeDex
             if (addAni == null)
             {
                 stopAction(false);
+                yield break;
             }
 
             var trackScale = getAniScale();
