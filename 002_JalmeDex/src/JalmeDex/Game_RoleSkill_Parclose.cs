@@ -162,13 +162,15 @@ namespace JalmeDex
                     if (key == "ji_cf")
                     {
                         GameObject hitGround = Game_ExFunc.instFx(getRepFx(_hitGroudFxPfb).loaded, Game_ExFunc.fitOnTerrain(getParclosePos(_role.rTrans.position, _role.rwDir)),  1f, null);
-                        // Release happens on the end clip's event key, so a missing key or end
-                        // clip leaves targets held past this point.
+                        // Release happens on the end clip's event key; a missing key or end
+                        // clip leaves targets held until the release below.
                         releaseTarget(false);
                     }
                 });
                 yield return new WaitForSeconds(clip_dur);
             }
+
+            releaseTarget(false);
 
             // Passing false skips the cancel release here; release without damage only happens
             // when stopAction is called with true.
@@ -283,6 +285,10 @@ namespace JalmeDex
         /// </summary>
         private void checkTarget()
         {
+            if (_parcloseFxTrans == null)
+            {
+                return;
+            }
             // 根据旋转角度计算外围角
             Vector3 pos = _parcloseFxTrans.position;
             Vector3 rightDir = CommonCode.Ex.rotateY(_role.rwDir, 90);
@@ -439,12 +445,11 @@ namespace JalmeDex
                 if (!isCancel)
                 {
                     float forceDamage_x = calculateForceDamage_x(target, _timeDic[target]);
-                    // extarDmage is not reset inside the loop, so each target's crush bonus also
-                    // adds to the bonus of every target after it.
-                    extarDmage += forceDamage_x;
+                    // Each target's crush bonus is added only to its own damage.
+                    float targetDmage = extarDmage + forceDamage_x;
                     // 释放技能
                     clearDynamicVal();
-                    addDynamicVal(eRoleSkillPropType.damage_x, extarDmage);
+                    addDynamicVal(eRoleSkillPropType.damage_x, targetDmage);
                     Game_RoleSkill.onHit(_role, target, this, damage_x);
                 }
             }
@@ -456,8 +461,8 @@ namespace JalmeDex
             }
         }
         /// <summary>
-        /// Only a cancel releases the targets here, with no damage; on a normal end the end-clip
-        /// event has already released them.
+        /// Only a cancel releases the targets here, with no damage; on a normal end the coroutine
+        /// has already released them.
         /// </summary>
         public override void stopAction(bool isCancel)
         {
