@@ -245,7 +245,7 @@ namespace JalmeDex
                 yield return new WaitForSeconds(clip_dur);
             }
 
-            _isMove = false;
+            _isMove = true;
             // 播放待机动作
             playIdleAni();
 
@@ -254,9 +254,9 @@ namespace JalmeDex
 
             // 执行法术
             float timeLeft = _aiTime;
-            // The hold ends on key release, when _aiTime runs out, or when mana runs out. With
-            // _aiTime at 0 or less the loop body never runs.
-            while (_keepAction && timeLeft > 0f) // 执行动作保持下去
+            // The hold ends on key release, when _aiTime runs out (AI mode only), or when mana
+            // runs out. In AI mode with _aiTime at 0 or less the loop body never runs.
+            while (_keepAction && (_coAIChangeDir == null || timeLeft > 0f)) // 执行动作保持下去
             {
                 if (checkStamp < 0f)
                 {
