@@ -17,6 +17,7 @@ namespace JalmeDex
         /// </summary>
         [SerializeField]
         private float _damageReduceAdd = 0.5f;
+        private bool _damageReduceApplied;
 
         protected void Update()
         {
@@ -71,6 +72,12 @@ namespace JalmeDex
             cdReset(true);
             costMana();
 
+            if (!_damageReduceApplied)
+            {
+                Ex.mod(_role.rRunData, _role.rBaseData, eOp.add, eRolePropType.damageReduce, _damageReduceAdd, true, _role);
+                _damageReduceApplied = true;
+            }
+
             if (target != null)
             {
                 _role.faceTo(target);
@@ -95,9 +102,13 @@ namespace JalmeDex
 
         public override void stopAction(bool isCancel)
         {
-            // Each stop adds _damageReduceAdd to damageReduce again and nothing here takes it
-            // away, so repeated parries stack it.
-            Ex.mod(_role.rRunData, _role.rBaseData, eOp.add, eRolePropType.damageReduce, _damageReduceAdd, false, _role);
+            // Removes the _damageReduceAdd that was applied when the parry started (isActive false
+            // subtracts the value).
+            if (_damageReduceApplied)
+            {
+                Ex.mod(_role.rRunData, _role.rBaseData, eOp.add, eRolePropType.damageReduce, _damageReduceAdd, false, _role);
+                _damageReduceApplied = false;
+            }
 
             fireEvts("end", _role, null, this, isCancel);
             _role.notify("msg_on_skillEvt", _role, null, this, "end");
