@@ -266,14 +266,14 @@ namespace JalmeDex
 		}
 
 		/// <summary>
-		/// This byMiss handler passes its parameter as the target with _role as the caster, the
-		/// same way the onMiss handler does.
+		/// This byMiss handler passes its parameter as the caster with _role as the target, the
+		/// same way the byAtk handler does.
 		/// </summary>
 		private void evtByMiss(Game_Role target, Game_RoleSkill skill)
 		{
-			if (checkAllConditions(_role, target, skill))
+			if (checkAllConditions(target, _role, skill))
 			{
-				actFireEvts(_role, target, this);
+				actFireEvts(target, _role, this);
 			}
 		}
 
