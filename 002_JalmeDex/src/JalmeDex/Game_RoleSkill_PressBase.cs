@@ -284,7 +284,7 @@ namespace JalmeDex
         protected void playMoveAni()
         {
             //already play
-            if (_role.rCurAniTrack == _track)
+            if (_role.rCurAniTrack == _track && _track != null && _track.Animation.Name == _clipXh_Move)
             {
                 return;
             }
@@ -300,7 +300,7 @@ namespace JalmeDex
 
         protected void playIdleAni()
         {
-            if (_role.rCurAniTrack == _track)
+            if (_role.rCurAniTrack == _track && _track != null && _track.Animation.Name == _clipXh_Idle)
             {
                 return;
             }
