@@ -102,6 +102,10 @@ namespace JalmeDex
                 // cache pressSkill
                 _curPressSkill = _role.rMainAttckSkill;
             }
+            else
+            {
+                _keepAction = false;
+            }
             // Both press and release are forwarded to the main attack, so this skill moves the
             // role only while that attack is held.
             return _role.rMainAttckSkill.use(isKeyDown);
