@@ -172,6 +172,10 @@ public class Game_RoleSkill_PunishBow:Game_RoleSkill
                     
                     yield return new WaitForSeconds(dur2);
                 }
+                else
+                {
+                    yield return null;
+                }
             }
             else
             {// keep on loop
