@@ -229,12 +229,16 @@ public class Game_RoleSkill_QuickPushHold : Game_RoleSkill
     void pushTarget(Vector3 moveDir)
     {
         List<Game_Role> removeKeys = new List<Game_Role>();
-        foreach (var kv in _inPushRole)
+        foreach (var kv in new List<KeyValuePair<Game_Role, float>>(_inPushRole))
         { 
             var leftTime = kv.Value - Time.deltaTime;
             if (leftTime < 0)
             {
                 removeKeys.Add(kv.Key);
+            }
+            else
+            {
+                _inPushRole[kv.Key] = leftTime;
             }
         }
 
