@@ -144,9 +144,6 @@ namespace JalmeDex
         
         yield return new WaitForSeconds(te.Animation.Duration);
         
-        fireEvts("end", _role, null, this);
-        _role.notify("msg_on_skillEvt", _role, null, this, "end");
-        
         // recover hp
         float mHp = Ex.getProp(_role.getFData(false), eRolePropType.hp, _role);
         // Current hp is set to max hp times _riseHpRate, for example 200 * 0.5 = 100, shown as
