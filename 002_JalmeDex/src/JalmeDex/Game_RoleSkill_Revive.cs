@@ -211,9 +211,6 @@ namespace JalmeDex
 			
             yield return new WaitForSeconds(te.Animation.Duration);
             
-            fireEvts("end", _role, null, this);
-            _role.notify("msg_on_skillEvt", _role, null, this, "end");
-            
             // recover hp
             float mHp = Ex.getProp(_role.getFData(false), eRolePropType.hp, _role);
             // Current hp is set to max hp times _riseHpRate, for example 300 * 1.0 = 300, shown as
