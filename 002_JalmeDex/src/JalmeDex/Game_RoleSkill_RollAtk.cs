@@ -168,9 +168,10 @@ namespace JalmeDex
 					{
 						animaSpeed = _rollAnimaMaxScale;
 					}
-					// rolltrack stays null when _clipMove is empty, so this line needs a move
-					// clip.
-					rolltrack.TimeScale = animaSpeed;
+					// rolltrack stays null when _clipMove is empty, so the speed is only set when
+					// there is a move clip.
+					if(rolltrack != null)
+						rolltrack.TimeScale = animaSpeed;
 
 				float moveSpeed = _rollInitSpeed + (_rollTime - actionTime) * _rollAcceleration;
 				if(moveSpeed > _rollMaxSpeed)
@@ -221,7 +222,7 @@ namespace JalmeDex
 
 					if(grid != null && !Ex.isBlocked(grid))
 					{
-						_role.rwDir = new Vector3(dirXY.x, 0f, -_role.rwDir.z);
+						_role.rwDir = new Vector3(_role.rwDir.x, 0f, -_role.rwDir.z);
 					}
 					else
 					{
@@ -233,7 +234,7 @@ namespace JalmeDex
 
 						if(grid != null && !Ex.isBlocked(grid))
 						{
-							_role.rwDir = new Vector3(-_role.rwDir.x, 0f, dirXY.z);
+							_role.rwDir = new Vector3(-_role.rwDir.x, 0f, _role.rwDir.z);
 						}
 						else
 						{
