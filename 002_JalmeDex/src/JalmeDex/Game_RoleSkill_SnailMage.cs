@@ -98,9 +98,8 @@ namespace JalmeDex
                 if (target == null)
                     return false;
 
-                // This returns false when action succeeds, so a started cast still reports false
-                // from use.
-                if (_role.action(this, target))
+                // A refused action reports false; a started cast goes on to report true.
+                if (!_role.action(this, target))
                 {
                     return false;
                 }
@@ -167,11 +166,12 @@ namespace JalmeDex
             // The wait after the soul spawns reuses _waitBodyTime; _waitSoulTime is not read here.
             yield return new WaitForSeconds(_waitBodyTime);
 
-            // _summonBody is read inside this delayed call, so it may be null if the body prefab
-            // was not loaded.
+            // _summonBody is read inside this delayed call and is skipped when the body was not
+            // made or is already gone.
             CommonCode.Ex.delayCallLite(5, () =>
             {
-                _summonBody.notify("msg_on_hit", _role, _summonBody,this, Vector3.up);
+                if (_summonBody)
+                    _summonBody.notify("msg_on_hit", _role, _summonBody,this, Vector3.up);
             });
 
             //等待最大时间或者时间结束
@@ -198,7 +198,7 @@ namespace JalmeDex
 
             // The soul flies back only when the full duration ran out; an early release or body
             // kill skips straight to the ending.
-            if (_keepAction)
+            if (_keepAction && _summonBody && _summonSoul)
             {
                 //召回在外的部分
                 _summonBody.checkDeadSkillTrigger(true, Vector3.up);
@@ -227,16 +227,20 @@ namespace JalmeDex
             fireEvts("done", _role, target);
             _role.notify("msg_on_skillEvt", _role, target, this, "done");
 
-            waitTime = playAniWithEvts(_summonSoul, _summonClipEnd, null);
-            yield return new WaitForSeconds(waitTime);
+            if (_summonSoul)
+            {
+                waitTime = playAniWithEvts(_summonSoul, _summonClipEnd, null);
+                yield return new WaitForSeconds(waitTime);
+            }
             
             //销毁魂魄
-            if (_soulEndFxPfb.loaded)
+            if (_soulEndFxPfb.loaded && _summonSoul)
             {
                 var fx = Game_ExFunc.instFx(_soulEndFxPfb.loaded, _summonSoul.rHitPos).GetComponent<Game_Fx>();
             }
            
-            _summonSoul.del();
+            if (_summonSoul)
+                _summonSoul.del();
 
             _role.rTrans.localScale = preScale;
             if (_role.rUiStatus)
