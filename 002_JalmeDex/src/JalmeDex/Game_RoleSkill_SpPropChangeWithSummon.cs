@@ -88,7 +88,7 @@ namespace JalmeDex
                                     // Current-rate mode: current value over max, e.g. 30 of 100 hp
                                     // gives 0.3. The divisor comes from getPropNoZero.
                                     fromVal = Ex.getProp(fromProps, eRolePropType.rtHp, fromRoleRt) / Ex.getPropNoZero(fromProps, eRolePropType.hp);
-                                    fromRawValue = Ex.getProp(fromProps, eRolePropType.rtHp, fromRoleRt);
+                                    fromRawValue = Ex.getProp(fromProps, eRolePropType.hp, fromRoleRt);
                                 }
                                 break;
                             case eRolePropType.rtMana:
@@ -231,7 +231,9 @@ namespace JalmeDex
             if (!changeCfg._keepFromVal)
             {
                 // The source keeps what was not handed over, scaled back by the raw value.
-                float changeVal2 = fromRawValue * (fromVal - fromChangeVal);
+                float changeVal2 = changeCfg._fromType == eGame_RolePropChange_FromType.changeVal
+                    ? Ex.getProp(fromProps, changeCfg._from, fromRoleRt) - fromChangeVal
+                    : fromRawValue * (fromVal - fromChangeVal);
                 if (changeCfg._from == eRolePropType.hp || changeCfg._from == eRolePropType.rtHp)
                 {
                     // Health written back is kept at least 1 so the source is not left at zero.
