@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace JalmeDex
@@ -86,8 +87,8 @@ namespace JalmeDex
                 {
                     // Each value is parsed as a float and scaled by 1 + per-ascend change × rune
                     // ascend, e.g. 0.1 and 3 give ×1.3; a non-numeric value throws.
-                    float tv = float.Parse(result[i]._val) * (1 + _ascendPerChange * runeAscend);
-                    result[i]._val = tv.ToString();
+                    float tv = float.Parse(result[i]._val, CultureInfo.InvariantCulture) * (1 + _ascendPerChange * runeAscend);
+                    result[i]._val = tv.ToString(CultureInfo.InvariantCulture);
 
                 }
 
