@@ -138,6 +138,7 @@ namespace JalmeDex
             costMana();
             _onSummon = true;
             _summonRole = target;
+            _originalScale = _role.rTrans.localScale;
             if (Ex.isNotNull(_clipStart))
             {
                 var tr = _role.changeAni(_clipStart, false, true);
@@ -289,6 +290,12 @@ namespace JalmeDex
             if (isCancel)
             {
                 moveOut();
+                if (_summonRole != null)
+                {
+                    _summonRole.rwStealth = false;
+                    _summonRole.rwIgnoreDamage = false;
+                    _summonRole.freeze(this, eRoleFreezeType.none, false);
+                }
             }
             _onSummon = false;
             _summonRole = null;
