@@ -45,6 +45,7 @@ namespace JalmeDex
 
         private Game_Fx _aoeFx = null;
         IEnumerator _coProcess = null;
+        private Dictionary<Game_RoleBuff, object> _scaledPoison = new Dictionary<Game_RoleBuff, object>();
 
         public override bool isActionSkill() { return false; }
 
@@ -260,10 +261,16 @@ namespace JalmeDex
                 if (rb2)
                 {
                     var rbCell = rb2.GetComponent<Game_RoleBuff_SpPoisonDamage>();
-                    float orglDamage = rbCell.rDamageList.Last.Value;
+                    var lastNode = rbCell.rDamageList.Last;
+                    object scaledNode;
                     // Only the most recently added poison entry is scaled. A stack of 3 turns 10
-                    // into 30. Repeated ticks rescale whatever entry is last at that moment.
-                    rbCell.rDamageList.Last.Value = orglDamage * CurOverLap;    // 加进去的是原值 保护起来 不受影响
+                    // into 30. Each entry is scaled at most once.
+                    if (!_scaledPoison.TryGetValue(rb2, out scaledNode) || !ReferenceEquals(scaledNode, lastNode))
+                    {
+                        float orglDamage = lastNode.Value;
+                        lastNode.Value = orglDamage * CurOverLap;    // 加进去的是原值 保护起来 不受影响
+                        _scaledPoison[rb2] = lastNode;
+                    }
                 }
 
                 hasHit = true;
