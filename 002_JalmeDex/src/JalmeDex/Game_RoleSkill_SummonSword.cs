@@ -256,6 +256,9 @@ namespace JalmeDex
 
         public override void stopAction(bool isCancel)
         {
+            if (_coProcess != null)
+                StopCoroutine(_coProcess);
+
             finish();
             fireEvts("end", _role, null, this);
         }
