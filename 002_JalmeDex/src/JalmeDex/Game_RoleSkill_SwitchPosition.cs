@@ -56,8 +56,8 @@ namespace JalmeDex
                 return true;
             }
 
-            // Key-up does nothing. The teleport runs through _role.action, yet use still returns
-            // false after starting it.
+            // Key-up does nothing. The teleport runs through _role.action, and use returns whether
+            // it started.
             if (isKeyDown)
             {
                 Game_Role target = _role.rAi != null ? _role.rAi.rwTarget : null;
@@ -72,8 +72,7 @@ namespace JalmeDex
                     return false;
                 }
 
-                _role.action(this, target);
-                return false;
+                return _role.action(this, target);
             }
 
             return false;
