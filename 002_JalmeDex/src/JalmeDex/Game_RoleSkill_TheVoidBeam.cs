@@ -174,10 +174,12 @@ namespace JalmeDex
             if (_loopFx)
             {
                 _loopFx.selfEnd();
+                _loopFx = null;
             }
             if (_hintFx)
             {
                 _hintFx.selfEnd();
+                _hintFx = null;
             }
 
             fireEvts("run", _role, target, this);
@@ -219,6 +221,16 @@ namespace JalmeDex
             // Stops the body height tween so a cancel does not leave it still moving. The body is
             // not moved back here.
             _role.rTrans.GetChild(0).DOKill();
+            if (_loopFx)
+            {
+                _loopFx.selfEnd();
+                _loopFx = null;
+            }
+            if (_hintFx)
+            {
+                _hintFx.selfEnd();
+                _hintFx = null;
+            }
             fireEvts("end", _role, null, this, isCancel);
             _role.notify("msg_on_skillEvt", _role, null, this, "end");
         }
