@@ -45,6 +45,8 @@ namespace JalmeDex
         private bool _keepAction;
         private Game_Fx _readyHandFx;
         private Game_Role _shenti;
+        private bool _isFloating;
+        private float _floatStartPosY;
 
         public override bool isActionSkill()
         {
@@ -135,9 +137,11 @@ namespace JalmeDex
             {
                 float readyTime = playAniWithEvts(_role, _clipStart);
                 // The role is hidden from targeting and role checks while airborne; both are
-                // restored only after the fire clip plays.
+                // restored after the fire clip plays or when the action is cancelled.
                 _role.rwStealth = true;
                 _role.rMisc._isCheckRole = false;
+                _floatStartPosY = startPosY;
+                _isFloating = true;
                 _role.rTrans.DOLocalMoveY(startPosY + _addPosY, readyTime).SetEase(Ease.InBounce);
                 yield return new WaitForSeconds(readyTime);
                 // Stops the rise tween so it cannot fight the landing tween started later.
@@ -194,6 +198,7 @@ namespace JalmeDex
                 // the role stealthed and unchecked.
                 _role.rwStealth = false;
                 _role.rMisc._isCheckRole = true;
+                _isFloating = false;
             }
 
             if (CommonCode.Ex.isNotNull(_clipEnd))
@@ -212,6 +217,16 @@ namespace JalmeDex
                 // Only a cancel needs to end the hand effect here; a normal run already ended it
                 // before firing.
                 endFx();
+                if (_isFloating)
+                {
+                    _role.rTrans.DOKill();
+                    var p = _role.rTrans.localPosition;
+                    p.y = _floatStartPosY;
+                    _role.rTrans.localPosition = p;
+                    _role.rwStealth = false;
+                    _role.rMisc._isCheckRole = true;
+                    _isFloating = false;
+                }
             }
 
             if (_shenti)
