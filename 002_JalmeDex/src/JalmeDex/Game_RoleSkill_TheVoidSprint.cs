@@ -166,7 +166,7 @@ namespace JalmeDex
                 float distance = Vector3.Distance(startPos, _role.rTrans.position);
                 // Each frame sweeps forward from the start point by the distance travelled so far,
                 // covering the whole path so fast frames skip no one.
-                Game_Role[] hits = getTargetListByForward(_role.getOppositeLayerE(), _role.rTrans.position + curDir * _chargeRadius, checkSize,
+                Game_Role[] hits = getTargetListByForward(_role.getOppositeLayerE(), startPos + curDir * _chargeRadius, checkSize,
                       curDir, distance);
                 if (hits.Length != 0)
                 {
@@ -193,8 +193,8 @@ namespace JalmeDex
             _role.rTrans.DOKill(); 
             
             fireEvts("done", _role, target, this);
-            // "done" is fired to events but notified as "run".
-            _role.notify("msg_on_skillEvt", _role, target, this, "run");
+            // "done" is fired to events and notified as "done".
+            _role.notify("msg_on_skillEvt", _role, target, this, "done");
             
             
             if (!_clipEnd.Equals(""))
