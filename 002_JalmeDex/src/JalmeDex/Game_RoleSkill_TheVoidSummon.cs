@@ -72,8 +72,8 @@ namespace JalmeDex
                 if (target == null)
                     return false;
 
-                // Returns the negation of the action result, so a successful start reports false.
-                return !_role.action(this, target);
+                // Returns the action result, so a successful start reports true.
+                return _role.action(this, target);
             }
             else
             {
