@@ -198,7 +198,12 @@ namespace JalmeDex
             {
                 // The step size is clamped to zero or more, so a negative move speed cannot drive
                 // the role backwards.
-                float moveLen = Ex.max(_chargeSpd * _role.getMoveSpd(), 0) * Glb.rGameDTime;
+                float moveSpd = Ex.max(_chargeSpd * _role.getMoveSpd(), 0);
+                if (moveSpd <= 0)
+                {
+                    break;
+                }
+                float moveLen = moveSpd * Glb.rGameDTime;
                 var dir1 = _role.rwDir;
                 Vector3 move = dir1 * moveLen;
                 Vector3 nextPos = _role.rTrans.position + move;
