@@ -62,7 +62,7 @@ namespace JalmeDex
         Game_RoleAudio _sndHit;
 
         /// <summary>
-        /// Maps each grabbed role to a flag. Roles are added with false. freeTarget only replays
+        /// Maps each grabbed role to a flag. Roles are added with true. freeTarget only replays
         /// the fall for entries whose flag is true.
         /// </summary>
         Dictionary<Game_Role, bool> _targetDic = new Dictionary<Game_Role, bool>(3);
@@ -272,7 +272,7 @@ namespace JalmeDex
                 hitOne.changeAni(hitOne.getBaseAni(eAniTypeBase.hitFly), true, true);
                 // Dictionary.Add throws on a duplicate key. This relies on _targetDic being
                 // cleared between uses and on checkArea reporting each role once.
-                _targetDic.Add(hitOne, false);
+                _targetDic.Add(hitOne, true);
             };
 
             checkArea(_role, rRunData.getProp(eRoleSkillPropType.radius), _role.rTrans.position, conditionCheck, action);
@@ -446,8 +446,8 @@ namespace JalmeDex
                     continue;
                 }
 
-                // Entries are added with false and not changed in the code shown, so the fall and
-                // rise branch runs only for entries whose flag is true.
+                // Entries are added with true and not changed in the code shown, so the fall and
+                // rise branch runs for every held entry whose flag is true.
                 if (_targetDic[target])
                 {
                     // With no caster, the fall that reads caster bones cannot run, so the target
