@@ -213,7 +213,12 @@ namespace JalmeDex
             }
 
             //获得掉入的目标
-            var hitHole = _holeCatchPlayer ?? getRandomHole();
+            var hitHole = _holeCatchPlayer ?? (_holeList.Count > 0 ? getRandomHole() : null);
+            if (hitHole == null)
+            {
+                stopAction();
+                yield break;
+            }
 
             //跳出坑坑
             if (_pfbFxFallHole.loaded != null)
@@ -352,7 +357,7 @@ namespace JalmeDex
                 foreach (var target in holeInfo.targetList)
                 {
                     // 强行益处target
-                    if (_buff.loaded != null && target.hasBuff(_buff.loaded.name))
+                    if (target != null && _buff.loaded != null && target.hasBuff(_buff.loaded.name))
                     {
                         target.delBuff(_buff.loaded.name);
                     }
