@@ -823,8 +823,9 @@ namespace JalmeDex
             if (num > 0)
             {
                 // The item is removed from the backpack first and then added to the hidden store.
+                // The old backpack's add is used, which is where the count was read from;
                 // skipEnchant keeps the removal from being sent to the hidden store itself.
-                addItem(itemName, -num, true, true);
+                addOldItem(itemName, -num, true, true);
                 addHideItem(itemName, num);
             }
         }
