@@ -135,7 +135,7 @@ namespace JalmeDex
                 {
                     return null;
                 }
-                string[] sp = data.Split(',');
+                string[] sp = data.Split(new char[] { ',' }, 2);
                 // float.Parse uses the current culture, and the setter writes with ToString(), so
                 // both sides use the same culture format.
                 return new KeyValF() { _key = sp[0], _val = float.Parse(sp[1]) };
