@@ -865,7 +865,7 @@ namespace JalmeDex
         }
         public static void setEquipPackLevel(int id, int count)
         {
-            Inst.setData(_equipPackLevelKey, id.ToString(), Sec_Bit.decode(count,_secKey));
+            Inst.setData(_equipPackLevelKey, id.ToString(), Sec_Bit.encode(count,_secKey));
         }
 
         #endregion
