@@ -36,7 +36,7 @@ namespace JalmeDex {
         System.Action<GameObject> notifyFunc = delegate (GameObject obj) {
           // Progress is scaled by the span to - from; with from 0, to 1 and four prefabs, each
           // load adds 0.25.
-          _loadedRate = (from + ((float)++curLoaded / _preload.Length)) * dis;
+          _loadedRate = from + ((float)++curLoaded / _preload.Length) * dis;
         };
 
         // 加载当前状态需要资源
@@ -82,9 +82,9 @@ namespace JalmeDex {
       const float speed = 2f;
       float curShowRate = from;
 
-      // The bar eases toward _loadedRate at speed 2 per second and stops just short of 1; if
-      // _loadedRate never reaches 0.999 this loop does not end.
-      while(curShowRate < 0.999f) {
+      // The bar eases toward _loadedRate at speed 2 per second and stops just short of to; if
+      // _loadedRate never gets that close this loop does not end.
+      while(curShowRate < to - 0.001f) {
         if(curShowRate > _loadedRate) {
           yield return null;
         } else {
