@@ -95,10 +95,17 @@ namespace JalmeDex
             // time or SetUpdate(true) so they keep running while play is frozen.
             Game_ExFunc.timeScaleSet(0.0001f);
             this._content.to(true);
+            _onEnd = (System.Action) Delegate.Combine(_onEnd, (System.Action) (() =>
+            {
+                Game_ExFunc.timeScaleSet(1f);
+            }));
             _inst.init(guideId);
+            if (this.guideCfg == null)
+            {
+                yield break;
+            }
             // Added after init, so on a missing config init runs _onEnd and destroys before this
-            // completion step is attached; such a guide is not marked done and time is not
-            // restored by it.
+            // completion step is attached; such a guide is not marked done.
             _onEnd = (System.Action) Delegate.Combine(_onEnd, (System.Action) (() =>
             {
                 Game_SaveLoad.setGuideTalkComplete(guideId);
@@ -593,7 +600,10 @@ namespace JalmeDex
         public void talkEnd()
         {
             this._rect.DOAnchorPos3D((Vector3) this._standPos, 0.5f, false).SetUpdate<Tweener>(true);
-            this._anim.transform.DOScale(this._standScale, 0.3f).SetUpdate<Tweener>(true);
+            if (this._anim != null)
+            {
+                this._anim.transform.DOScale(this._standScale, 0.3f).SetUpdate<Tweener>(true);
+            }
         }
 
         public void playAni(string aniName = "", bool isLoop = true, RefGameObject fx = null)
@@ -608,7 +618,7 @@ namespace JalmeDex
                 this.playAni(aniName, isLoop);
                 // A one-shot animation is followed by the default idle loop so the role does not
                 // freeze on its last frame.
-                if (!isLoop)
+                if (!isLoop && this._anim != null)
                 {
                     this._anim.state.AddAnimation(0, this._defaultAnim, true, 0f);
                     if (this._skinChange != null)
@@ -621,6 +631,10 @@ namespace JalmeDex
 
         public void playAni(string aniName, bool isLoop = true)
         {
+            if (this._anim == null)
+            {
+                return;
+            }
             this._anim.state.SetAnimation(0, aniName, isLoop);
             if (this._skinChange != null)
             {
@@ -630,6 +644,10 @@ namespace JalmeDex
 
         public void setAniDark(bool isDark)
         {
+            if (this._anim == null)
+            {
+                return;
+            }
             this._anim.skeleton.SetColor(isDark ? Color.grey : Color.white);
         }
 
