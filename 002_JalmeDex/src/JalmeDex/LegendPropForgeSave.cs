@@ -42,9 +42,8 @@ namespace JalmeDex
 
         public static bool rHasInstance
         {
-            // This reads the instance property, so checking it also creates the store when none
-            // exists.
-            get { return instance != null; }
+            // This reads the backing field, so checking it never creates the store.
+            get { return _instance != null; }
         }
 
         private void Awake()
