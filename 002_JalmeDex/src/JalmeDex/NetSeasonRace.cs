@@ -131,13 +131,14 @@ namespace JalmeDex
                                 i--;
                                 continue;
                         }
+                        if(_curCompet!=null)
+                            continue;
                         DateTime beginTime= DateTime.Parse(entity.beginTime);
                         DateTime endTime= DateTime.Parse(entity.endTime);
                         // The first entry strictly inside its time window with a mode set becomes
                         // current.
                         if(beginTime<nowTime&&endTime>nowTime&&entity.mode.isNotNull()){
                             _curCompet=entity;
-                            break;
                         }
                     }
                     onOK?.Invoke();
