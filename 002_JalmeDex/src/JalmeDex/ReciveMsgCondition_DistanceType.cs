@@ -105,14 +105,14 @@ namespace JalmeDex
                 // squared too.
                 var disLenSqr = vPos.sqrMagnitude;
 
-                if (_useRadius || _useAtkDis)
+                if (_useRadius || _useAtkDis || _customeRadius >= 0f)
                 {
                     var vRaduis_ = vRadius;
                     if (_isAddColSize)
                         vRaduis_ += vCalcRole.rMisc._colSize + itemRole.rMisc._colSize;
 
-                    // The radius filter runs only when a skill radius or attack distance is used.
-                    // _customeRadius alone never filters anyone.
+                    // The radius filter runs when a skill radius or attack distance is used, or
+                    // when _customeRadius is set to zero or more.
                     if (!CheckCondition(_checkOp, disLenSqr, vRaduis_ * vRaduis_))
                     {
                         continue;
