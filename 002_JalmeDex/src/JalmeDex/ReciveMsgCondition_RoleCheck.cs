@@ -13,8 +13,8 @@ namespace JalmeDex {
 		eRoleType _casterType;
 
 		protected override bool OnCheck(Game_Role caster, Game_Role target, Game_RoleSkill skill, params object[] exData) {
-			// When the type check is on, the caster must not be null.
-			if (_isCheckCasterType && caster.rMisc._roleType != _casterType)
+			// When the type check is on, a null caster fails the condition.
+			if (_isCheckCasterType && (caster == null || caster.rMisc._roleType != _casterType))
 				return false;
 
             return true;
