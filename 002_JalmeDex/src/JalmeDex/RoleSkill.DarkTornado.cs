@@ -115,7 +115,7 @@ namespace JalmeDex {
             }
 
             if (getRepFx(_effectPfb1).loaded != null) {
-                _fx = GameObject.Instantiate(_effectPfb1.loaded, _role.transform.position, Quaternion.identity).GetComponent<Game_Fx>();
+                _fx = GameObject.Instantiate(getRepFx(_effectPfb1).loaded, _role.transform.position, Quaternion.identity).GetComponent<Game_Fx>();
 
                 float baseScale = 1.0f;
 
@@ -129,15 +129,14 @@ namespace JalmeDex {
 
             float skillTime = 0;
             float checkStamp = 0;
-            // This reads _fx without checking it, but _fx is set only when a replacement effect is
-            // loaded.
-            Vector3 initScale = _fx.transform.localScale;
+            // _fx stays null when no effect is loaded, so the scale falls back to one.
+            Vector3 initScale = _fx != null ? _fx.transform.localScale : Vector3.one;
 
             while (_keepAction && _monNum < _maxMonNum) {
                 // Growth is linear, for example skillTime 5 with _timeUnit 1 and 0.01 per unit
                 // gives a scale of 1.05 times.
                 float scaleRate = skillTime / _timeUnit;
-                _fx.transform.localScale = initScale * (1 + scaleRate * _rangeAddFxPerTime);
+                if (_fx != null) _fx.transform.localScale = initScale * (1 + scaleRate * _rangeAddFxPerTime);
 
                 if (checkStamp > _checkInv) {
                     checkStamp = 0;
@@ -154,8 +153,6 @@ namespace JalmeDex {
                             var freezeStatus = hitOne.rFreezeStatus;
                         }
                     }
-                } else {
-                    checkStamp = 0;
                 }
 
                 if (!isManaOk()) {
