@@ -22,10 +22,9 @@ namespace JalmeDex
             var fxGo = Instantiate(fxObj, transform);
 
             //5秒后删除粒子
-            if (delay < 0)
+            if (delay <= 0)
             {
-                // Only a negative delay becomes 5 seconds. A delay of 0 removes the effect on the
-                // next delayed call.
+                // A delay of zero or less becomes 5 seconds.
                 delay = 5;
             }
             CommonCode.Ex.delayCallLite(delay, () =>
