@@ -354,9 +354,9 @@ namespace JalmeDex
             foreach (var taskSave in Data._taskData._taskList)
             {
                 var taskCfg = taskData._dayTask.find(val => val._taskId == taskSave._taskId);
-                // Every saved task is expected to exist in the daily or weekly config; if it is in
-                // neither, taskCfg is null here.
+                // A saved task found in neither the daily nor the weekly config is skipped.
                 taskCfg ??= taskData._weekTask.find(val => val._taskId == taskSave._taskId);
+                if (taskCfg == null) continue;
                 if (taskSave._awardIndex + 1 >= taskCfg._taskInfo.Length) continue;
                 var nextIndex = taskSave._awardIndex + 1;
                 if (taskSave._taskProgress >= taskCfg._taskInfo[nextIndex]._taskAmount) return true;
