@@ -18,8 +18,7 @@ namespace JalmeDex {
 		/// </summary>
 		public float _fadeSpd;						// 淡出速度 1/s
 		/// <summary>
-		/// Starts at full volume whatever the instance was really playing at, so a quieter sound
-		/// jumps to 1 on the first fade step.
+		/// Starts at the volume the instance was playing at when the fade began.
 		/// </summary>
 		public float _curVol = 1;
 	
@@ -27,7 +26,7 @@ namespace JalmeDex {
 		{
 			_sndInst = sndInst;
 			_fadeSpd = fadeSpd;
-			_curVol = 1f;
+			_sndInst.getVolume(out _curVol);
 		}
 	}
 
@@ -93,6 +92,7 @@ namespace JalmeDex {
 			// they are stopped or replaced.
 			if (_actionOnEnd.Count > 0)
 			{
+				List<Action> endCalls = null;
 				// playback state：2 已经停止
 				foreach (DictionaryEntry kv in _actionOnEnd)
 				{
@@ -115,7 +115,11 @@ namespace JalmeDex {
 						{
 							ei.release();
 							ei.clearHandle();
-							(kv.Value as Action).Invoke();
+							if (endCalls == null)
+							{
+								endCalls = new List<Action>();
+							}
+							endCalls.Add(kv.Value as Action);
 							_delList.Add(kv.Key as string);
 						}
 					}
@@ -128,6 +132,14 @@ namespace JalmeDex {
 						_actionOnEnd.Remove(key);
 					}
 					_delList.Clear();
+				}
+
+				if (endCalls != null)
+				{
+					foreach (Action a in endCalls)
+					{
+						a.Invoke();
+					}
 				}
 			}
 
@@ -237,8 +249,12 @@ namespace JalmeDex {
 			if (!_sndList.TryGetValue(key, out sndInst)) {
 				return false;
 			}
-			
-			return true;
+			if (!sndInst.isValid()) {
+				return false;
+			}
+			FMOD.Studio.PLAYBACK_STATE ps;
+			sndInst.getPlaybackState(out ps);
+			return ps != FMOD.Studio.PLAYBACK_STATE.STOPPED;
 		}
 		
 		/// <summary>
