@@ -32,7 +32,7 @@ namespace JalmeDex
             if (bossIconImg.sprite != null)
             {
                 bossIconImg.SetNativeSize();
-                var size = (Vector3)bossIconImg.sprite.bounds.size;
+                var size = (Vector3)bossIconImg.sprite.rect.size;
                 var nPivot = bossIconImg.sprite.pivot / (Vector2)size;
                 bossIconImg.rectTransform.pivot = nPivot;
             }
