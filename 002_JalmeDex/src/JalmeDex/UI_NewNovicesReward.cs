@@ -250,8 +250,7 @@ namespace JalmeDex
 
         /// <summary>
         /// Reuses pooled item views and clones the template only when the set has more items than
-        /// the pool. Views beyond the current set's count stay active and keep showing their old
-        /// data.
+        /// the pool. Views beyond the current set's count are hidden.
         /// </summary>
         public void RefreshView(Vals_NovicesReward.NovicesRewardDataCfg cfg, int selIndex, bool isLeft, Text title, UI_NovicesRewardItem item, List<UI_NovicesRewardItem> itemList, bool isPay = false)
         {
@@ -267,6 +266,10 @@ namespace JalmeDex
                 UI_NovicesRewardItem rewardItem = itemList[i];
                 rewardItem.gameObject.SetActive(value: true);
                 rewardItem.Refresh(cfg._items[i], selIndex, isPay, isLeft);
+            }
+            for (int j = cfg._items.Length; j < itemList.Count; j++)
+            {
+                itemList[j].gameObject.SetActive(value: false);
             }
         }
 
