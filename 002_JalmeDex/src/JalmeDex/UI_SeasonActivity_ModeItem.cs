@@ -25,6 +25,7 @@ namespace JalmeDex
         private GameObject _textLock = null;
         [SerializeField]
         private CustomUiState _btnState = null;
+        [SerializeField]
         private GameObject _ruleView = null;
         [SerializeField]
         private Text _ruleDesc = null;
