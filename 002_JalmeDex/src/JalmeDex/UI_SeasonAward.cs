@@ -123,6 +123,8 @@ namespace JalmeDex
             // tier matches, so a rank already judged rewardless is not shown again.
             if (selfRank == -3 || selfRank == -1)
             {
+                if (Game_SaveLoad.IsLastUI(gameObject) == true)
+                    Game_ExFunc.timeScaleSet(1f);
                 _isShowed = false;
                 yield break;
             }
