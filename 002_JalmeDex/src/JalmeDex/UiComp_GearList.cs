@@ -131,7 +131,7 @@ namespace JalmeDex
     public void setContentPos(int id = 0)
     {
       _scrollRect.StopMovement();
-      _scrollRect.content.anchoredPosition = new Vector2(_cellProto.anchoredPosition.x - _cellRectList[id].anchoredPosition.x, 0f);
+      _scrollRect.content.anchoredPosition = new Vector2(_cellProto.anchoredPosition.x - _cellPosList[id].x, 0f);
     }
 
     /// <summary>
@@ -219,8 +219,8 @@ namespace JalmeDex
       // nearest cell. With width 200, spacing 20 and content x of -330, (330 + 110) / 220 gives
       // index 2.
       int tmpIndex = (int)((-curContentPos.x + tmpSize * 0.5f) / tmpSize);
-      // The clamp is against the cells created so far, not against the visible count.
-      tmpIndex = Mathf.Clamp(tmpIndex, 0, _cellRectList.Count - 1);
+      // The clamp is against the active cell count, not against the cells created so far.
+      tmpIndex = Mathf.Clamp(tmpIndex, 0, Mathf.Max(_activeCellNum - 1, 0));
       if (_selectIndex != tmpIndex)
       {
         _selectIndex = tmpIndex;
