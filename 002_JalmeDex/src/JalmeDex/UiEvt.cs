@@ -747,11 +747,12 @@ namespace JalmeDex
                     // 被[符文]汇入的道具精华 : 当道具是符文时，不需要检测 ： 现阶段有正确的道具类型 和 空的符文书UI显示
                     else
                     {
-                        // For non-rune, non-essence items outside rune mode, a locked item only
-                        // shows a tip and is still placed.
+                        // For non-rune, non-essence items outside rune mode, a locked item
+                        // shows a tip and is not placed.
                         if (Game_SaveLoad.IsItemLocked(itemAttr[0]))
                         {
                             Ex.showTip(Ex.local("ui_hint_lockItemSmelt"), Color.yellow, true);
+                            return;
                         }
                     }
 
