@@ -12,6 +12,8 @@ namespace JalmeDex
 		[UnityEngine.SerializeField]
 		private UnityEngine.UI.Text _ratio;
 		private int _origFontSize;
+		private bool _hasOrigTo;
+		private UnityEngine.Vector3 _origTo;
 		private System.Action _onEnd;
 		public void setMsg(string msg, UnityEngine.Color c, bool isPlayerTeam = true, float scale = 1f, System.Action onEnd = null)
 		{
@@ -33,9 +35,14 @@ namespace JalmeDex
 			CommonCode.TweenPos tweenPos = transform.GetComponentInChildren<CommonCode.TweenPos>();
 			if (tweenPos != null)
 			{
-				// Adds the jitter to _to each call, so reuse from the pool keeps adding to the
-				// earlier offsets.
-				tweenPos._to += new UnityEngine.Vector3(UnityEngine.Random.Range(-_offsetMaxX, _offsetMaxX), UnityEngine.Random.Range(0f, _offsetMaxY));
+				// Adds the jitter to the prefab _to, cached once so reuse from the pool does not
+				// keep adding to the earlier offsets.
+				if (!_hasOrigTo)
+				{
+					_origTo = tweenPos._to;
+					_hasOrigTo = true;
+				}
+				tweenPos._to = _origTo + new UnityEngine.Vector3(UnityEngine.Random.Range(-_offsetMaxX, _offsetMaxX), UnityEngine.Random.Range(0f, _offsetMaxY));
 			}
 			transform.localScale = UnityEngine.Vector3.one * scale;
 			_onEnd = onEnd;
