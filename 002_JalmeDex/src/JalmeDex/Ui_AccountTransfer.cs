@@ -242,6 +242,8 @@ namespace JalmeDex
                 Game_GlbFunc.screenLock("", true, eScreenLock.msgBlink);
                 Game_SaveLoad.save(true, delegate ()
                 {
+                    if (Ex.isNull(DataNetManager.globalAccount))
+                        Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink);
                     AccountTransfer();
                     _isSave = true;
                 }, delegate ()
