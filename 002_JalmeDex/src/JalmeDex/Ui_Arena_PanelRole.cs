@@ -327,6 +327,8 @@ namespace JalmeDex
           equipSlot._addPower.to(false);
           equipSlot._slotImg.to(true);
           equipSlot._slotName.to(true);
+          if ((Object) equipSlot._fxLegendQualiayEx != (Object) null)
+            equipSlot._fxLegendQualiayEx.SetActive(false);
           if (!((Object) equipSlot._fxLegendQualiay != (Object) null))
             return;
           equipSlot._fxLegendQualiay.gameObject.SetActive(false);
