@@ -76,7 +76,7 @@ namespace JalmeDex {
                 GameObject.Destroy( one );
             }
             _weekEndCellList.Clear();
-            if ( _weekEndBuffs.Count > 0 ) {
+            if ( data != null && _weekEndBuffs.Count > 0 ) {
                 // Works on a copy so that padding or trimming never changes the shared weekly
                 // list.
                 List<int> weekEndBuffs = new List<int>();
@@ -184,10 +184,9 @@ namespace JalmeDex {
         public void onDragEnd() {
             CommonCode.Ex.log("onDragEnd");
             _scrollRect.StopMovement();
-            // Snaps to the nearest clamped level on release, using a step of 190 rather than the
-            // 200 used elsewhere.
+            // Snaps to the nearest clamped level on release, using the same step as elsewhere.
             var toStandId = CommonCode.Ex.max( CommonCode.Ex.min(Mathf.RoundToInt( _standId), _lastStandId), 0);
-            CommonCode.Ex.fromTo( _contents.anchoredPosition.x, -toStandId * 190, (float val) => {
+            CommonCode.Ex.fromTo( _contents.anchoredPosition.x, -toStandId * _distance, (float val) => {
                 if ( _scrollRect == null || _scrollRect.content == null ) { return; }
                 _scrollRect.content.anchoredPosition = new Vector2( val, 0 );
             }, 0.2f, Vals.Inst._curves._scrollStopCurve);
