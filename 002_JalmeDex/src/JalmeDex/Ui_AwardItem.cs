@@ -96,9 +96,9 @@ namespace JalmeDex {
                     isItem = true;
                     _otherIcon.rectTransform.localScale = Vector3.one * 2.5f;
                     var ss = Game_Item.getPfb( showData.itemID );
-                    // An unknown item id returns early: no root is shown and onFinish is never
-                    // called.
-                    if (ss == null) { return; }
+                    // An unknown item id returns early: no root is shown and onFinish is called
+                    // at once.
+                    if (ss == null) { onFinish?.Invoke(); return; }
                     switch ( ss.rType ) {
                         case eItemType.goods: break;
                         case eItemType.medicine: break;
