@@ -588,6 +588,11 @@ namespace JalmeDex
                         {
                             // The displayed level never goes below 1, even if the offset is larger
                             // than all the EXP held.
+                            if (roleLv <= 1)
+                            {
+                                exp = 0;
+                                break;
+                            }
                             roleLv--; roleLv = Ex.max(roleLv, 1);
                             to -= exp;
                             exp = Vals.Inst.getPlayerUpgradeExp(roleLv - 1) - to;
@@ -640,6 +645,11 @@ namespace JalmeDex
                         }
                         else
                         {
+                            if (roleLv <= 1)
+                            {
+                                exp = 0;
+                                break;
+                            }
                             roleLv--; roleLv = Ex.max(roleLv, 1);
                             to -= exp;
                             exp = Vals.Inst.getWeaponUpgradeExp(roleLv) - to;
@@ -3169,7 +3179,12 @@ namespace JalmeDex
                         }
                         else if (data[i].rType == eWelfareActivityType.dungeonShard)
                         {
+                            bool shardFull = Game_SaveLoad.getTotalShardNums() + Vals.Inst._exVals._freeDailyShardNum > Game_SaveLoad._maxShardNum;
                             WelfareAddShard(welfareActivit);
+                            if (shardFull)
+                            {
+                                continue;
+                            }
                         }
                         Vals_GameActivity.Inst.rWelfareActivityCfg.SetWelfareActivityStatus(data[i]._welfareID, 0);
                         Game_SaveLoad.save();
