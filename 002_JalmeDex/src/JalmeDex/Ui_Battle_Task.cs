@@ -29,6 +29,7 @@ namespace JalmeDex
         private VerticalLayoutGroup _msgLayout;
         public bool rIsShowView { get { return _isShowView; } }
         private int _curUnLockLevel;
+        private bool _isListExpanded;
         private void Awake()
         {
             _taskItem.gameObject.SetActive(false);
@@ -96,7 +97,7 @@ namespace JalmeDex
                         {
                             _topTaskTitle.textSet(string.Format("ui_endless_floorStart".local(), areaTask._areaTask[i]._unLockLevel));
                         }
-                        unLockLevel = (int)areaTask._dayTask._unLockLevel;
+                        unLockLevel = (int)areaTask._areaTask[i]._unLockLevel;
                     }
                 }
             }
@@ -106,13 +107,13 @@ namespace JalmeDex
             // dropped; otherwise the saved bans are restored into rwItemBanList.
             if (_curUnLockLevel > 0 && _curUnLockLevel < unLockLevel)
             {
-                _curUnLockLevel = unLockLevel;
                 Game_SaveLoad.rwCurTaskBanList = null;
             }
             else if (Game_SaveLoad.rwCurTaskBanList != null)
             {
                 rwItemBanList.AddRange(Game_SaveLoad.rwCurTaskBanList);
             }
+            _curUnLockLevel = unLockLevel;
             Refresh();
         }
         public void ShowTaskTop(Ui_Battle_MsgRect msgRect)
@@ -184,7 +185,7 @@ namespace JalmeDex
                 });
                 return;
             }
-            if (finishCont > 0)
+            if (finishCont > 0 && _isListExpanded)
             {
                 // A claimable task collapses the expanded list so the finished task shows in the
                 // top slot.
@@ -215,12 +216,14 @@ namespace JalmeDex
         public void ShowTaskList()
         {
             _uiState.Change("showItem");
+            _isListExpanded = true;
             // ShowTaskList and HideTaskList each toggle the layout flag, so calls must alternate
             // to keep it in step.
             _msgLayout.childForceExpandHeight = !_msgLayout.childForceExpandHeight;
         }
         public void HideTaskList()
         {
+            _isListExpanded = false;
             _uiState.Change("showTop");
             if (Vals.Inst._versionType._curVersion == versionType.Steam)
             {
