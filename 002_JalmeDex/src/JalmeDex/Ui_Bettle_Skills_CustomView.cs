@@ -45,6 +45,7 @@ namespace JalmeDex
 
         RectTransform rRectTrans;
         bool _isDrag;
+        bool _isAnimating;
         int[] _equipCustomIndex;
 
         
@@ -85,6 +86,7 @@ namespace JalmeDex
             rRectDrag.gameObject.SetActive(false);
             this.gameObject.SetActive(true);
             _isDrag = false;
+            _isAnimating = false;
             InitData(Game_SaveLoad.GetEquipCustomIndex(Game_SaveLoad.rwCurEquipGroupIndex));
             RefreshItem();
         }
@@ -262,8 +264,9 @@ namespace JalmeDex
 
         public void OnBeginDrag(Ui_Battle_Skills_CustomView_Item item, PointerEventData eventData)
         {
-            // Only one drag runs at a time; a second pointer's drag is ignored.
-            if (_isDrag)
+            // Only one drag runs at a time; a second pointer's drag is ignored, and no drag starts
+            // until the previous reorder has been rebound.
+            if (_isDrag || _isAnimating)
             {
                 return;
             }
@@ -287,7 +290,7 @@ namespace JalmeDex
             item._icon.gameObject.SetActive(true);
             item._quality.gameObject.SetActive(true);
 
-            if (eventData.pointerEnter != null && eventData.pointerEnter.GetComponent<Ui_Battle_Skills_CustomView_Item>())
+            if (!_isAnimating && eventData.pointerEnter != null && eventData.pointerEnter.GetComponent<Ui_Battle_Skills_CustomView_Item>())
             {
                 if (item.gameObject != eventData.pointerEnter)
                 {
@@ -354,8 +357,10 @@ namespace JalmeDex
 
                     // After the tweens finish, everything is rebuilt on an unscaled delay, since
                     // game time is nearly frozen.
+                    _isAnimating = true;
                     Ex.delayCallAbs(time, delegate ()
                     {
+                        _isAnimating = false;
                         RefreshItem();
                     });
                 }
