@@ -713,6 +713,11 @@ namespace JalmeDex
                             _allLevelClearHintGrp.gameObject.to(true);
                             _ani.AnimationState.SetAnimation(0, "rc2", false);
                             _ani.AnimationState.AddAnimation(0, "xh2", true, 0);
+                            var btnTrans = _btnOkTitle.transform.parent;
+                            btnTrans.gameObject.to(true);
+                            btnTrans.DOKill();
+                            btnTrans.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+                            btnTrans.DOScale(Vector3.one, 0.2f).SetEase(Ease.OutBack);
                         });
                     }
                     else
