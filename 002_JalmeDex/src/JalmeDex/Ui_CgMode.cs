@@ -68,6 +68,7 @@ namespace JalmeDex
             }
 
             // Fade-in always starts from fully transparent, even if the mask is already visible.
+            _uiGrp.DOKill();
             _uiGrp.alpha = 0;
             _uiGrp.DOFade(1, duration).SetEase(Ease.InSine).OnComplete(() =>
             {
