@@ -129,6 +129,7 @@ public class Ui_Desc_ItemBook : Ui_Generic_ex {
 				Ex_GameObject.to(slot._line.gameObject,true);
 				Ex_GameObject.to(slot._lineBlank,false);
 				slot._itemStrInSlot=matData[0][1];
+				skipItemIdList.Add(matData[0][1]);
 				slot._icon.color=Color.white;
 				Ex.textSet(slot._lv,Ex.rich("lv", 20)+lv.ToString(),LangPack.rFontL);
 				Material glowMat=ResLoader.Load<Material>("uiItemGlow_3");
