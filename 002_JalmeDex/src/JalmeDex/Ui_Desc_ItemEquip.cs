@@ -245,8 +245,8 @@ namespace JalmeDex
 
         private void OnDestroy()
         {
-            // Any live global reference is cleared on destroy.
-            if (Glb<Ui_Desc_ItemEquip>.hasInst)
+            // The global reference is cleared on destroy when it points to this panel.
+            if (Glb<Ui_Desc_ItemEquip>.hasInst && Glb<Ui_Desc_ItemEquip>.Inst == this)
             {
                 Glb<Ui_Desc_ItemEquip>.Inst = null;
             }
@@ -255,7 +255,7 @@ namespace JalmeDex
         {
             // The rune filters were installed by this panel, so they are removed and the backpack
             // redrawn when it closes on the rune tab.
-            if (Glb<Ui_Backpack>.Inst.rCurGroup == ItemGroup.Rune)
+            if (Glb<Ui_Backpack>.hasInst && Glb<Ui_Backpack>.Inst.rCurGroup == ItemGroup.Rune)
             {
                 Glb<Ui_Backpack>.Inst._filterFunc = null;
                 Glb<Ui_Backpack>.Inst._isInSmeltFunc = null;
@@ -413,6 +413,7 @@ namespace JalmeDex
             {
                 Ex.textSetLocal(titleText, "error", LangPack.rFontS);
                 Ex.textSetLocal(valueText, "error", LangPack.rFontS);
+                nameSplit = new string[] { "error", "error" };
             }
             Ex.textSetLocal(titleText, nameSplit[0], LangPack.rFontS);
             float epVal = 0;
@@ -649,7 +650,8 @@ namespace JalmeDex
             }
             if (_saveData.hasRandProps())
             {
-                var props = _saveData.getRandProps();
+                // A copy, since a property missing from the config is removed from the save below.
+                var props = new List<object[]>(_saveData.getRandProps());
 
                 int propCount = 0;
                 foreach (var prop in props)
@@ -676,6 +678,8 @@ namespace JalmeDex
                         if (data == null)
                         {
                             _saveData.removeRandProp(propKey, false);
+                            rt.gameObject.SetActive(false);
+                            continue;
                         }
                         propValTemp = data.getRateVal(ratio, Ex.getVal(prop, 4, 0));
                         float propValMax = data.getRateVal(1, Ex.getVal(prop, 4, 0));
@@ -889,7 +893,7 @@ namespace JalmeDex
             }
 
             Game_RoleSkill rs = null;
-            if (GameRolesManager.rwPlayer != null)
+            if (GameRolesManager.rwPlayer != null && defaultSkillIcon != null)
             {
                 // A skill the player already owns takes precedence, so its current values are
                 // shown.
