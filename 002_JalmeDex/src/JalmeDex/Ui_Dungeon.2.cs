@@ -475,6 +475,7 @@ namespace JalmeDex
                 while (true)
                 {
                     int bWait = 0;
+                    matchFailed = false;
                     // One callback sets bWait to 1 on success and the other to -1 on failure; the
                     // loop below yields frames until one of them fires.
                     Ex_DataNetOp.getMatchPlayers(Game_SaveLoad.rwNetSaveSlot, conditions, (List<ArenaMatchEntity> resList) =>
@@ -929,6 +930,7 @@ namespace JalmeDex
             }
 
             // A dungeon counts as advanced when unlocking it needs stars.
+            bool wasAdv = _isAdv;
             _isAdv = dungeonData._unlockOnGetStar > 0;
 
             // initDungeonLevel blanks the name of locked cells, so an empty name means locked. The
@@ -939,11 +941,12 @@ namespace JalmeDex
                 if(_isAdv)
                 {
                     Ex.showTip(string.Format(Ex.local("tip_dungeon_unlock_hint_star"), dungeonData._unlockOnGetStar - Vals.Inst.getTotalDunegonStars()), Color.yellow);
-                    _isAdv = false;
+                    _isAdv = wasAdv;
                 }
                 else
                 {
                     Ex.showTip(string.Format(Ex.local("tip_dungeon_unlock_hint"), dungeonData._unlockOnClearLv), Color.yellow);
+                    _isAdv = wasAdv;
                 }
                 return;
             }
