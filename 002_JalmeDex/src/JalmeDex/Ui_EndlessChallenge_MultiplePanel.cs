@@ -47,8 +47,8 @@ namespace JalmeDex
                 Helper.SetActive(_btnAddAdsHandle, false);
             }
 
-            // Every opening starts again at the minimum count of one.
-            _curNum = _minNum;
+            // Every opening starts again at the minimum count of one, or at the runs owned if fewer.
+            _curNum = Game_SaveLoad.rwEndlessMultipCount.min(_minNum);
             gameObject.SetActive(true);
             _btnGo.gameObject.SetActive(true);
 
