@@ -38,6 +38,12 @@ namespace JalmeDex
         
         private GameObject _fxLegendQualiay;
         private GameObject _fxLegendQualiayEx;
+        private Material _iconMat;
+
+        private void OnDestroy()
+        {
+            if (_iconMat != null) Destroy(_iconMat);
+        }
         
         /// <summary>
         /// 这个物体上面按钮的点击事件
@@ -64,11 +70,12 @@ namespace JalmeDex
 
             //物体显示处理
             eItemQuality q = itemSave._quality;
-            _icon.material = _materials[isSuper ? 1 : 0];
+            if (_iconMat != null) Destroy(_iconMat);
+            _iconMat = new Material(_materials[isSuper ? 1 : 0]);
+            _icon.material = _iconMat;
             _icon.sprite = itemPfb.rIcon;
             var color = Ex.getVal(Vals.Inst._itemQuaColorBright, (int)q);
-            // The material is shared, so setting the tint here changes every icon that uses the
-            // same material asset.
+            // Each slot uses its own copy of the material, so the tint here changes only this icon.
             _icon.material.SetColor("_TintColor", color);
             _name.textSetLocal(itemPfb.rGameName, LangPack.rFontS);
             _name.color = color;
