@@ -192,6 +192,7 @@ namespace JalmeDex
 			root.localPosition = Vector3.zero;
 			page2.gameObject.SetActive(false);
 			_hasPage2 = false;
+			rebuildVariantName = string.Empty;
 			_btnNext.gameObject.to(false);
 			page2.onOkClick = OnPage2Select;
 			// The whole flow runs as a coroutine. When it ends it calls onEnd and destroys this
@@ -1770,6 +1771,10 @@ namespace JalmeDex
 					equipSave = equipSave.RefreshRebuildEquip(equip, index, page2Data[0], page2Data.Length >= 2 ? page2Data[1] : null);
 
 					equipSave._rebuildNewCount = 0;
+					if (onRebuild != null)
+					{
+						onRebuild.Invoke(equipSave);
+					}
 				}
 			}
 			else
@@ -2520,6 +2525,11 @@ namespace JalmeDex
 				item._userdata = randProp[i];
 			}
 
+			if (randProp.Count == 0)
+			{
+				yield break;
+			}
+
 			// Reset here so a stale OK press cannot end the wait at once.
 			_itemOkIndex = -1;
 			while (_itemOkIndex == -1)
@@ -2539,7 +2549,6 @@ namespace JalmeDex
 			{
 
 				//刷新重铸装备列表
-				rebuildVariantName = string.Empty;
 				// RebuildEquip reports a template change through the callback, which sets the
 				// variant name used by coProc.
 				equipSave = equipSave.RebuildEquip(equip, isDouble, (string newName) => { rebuildVariantName = newName; });
