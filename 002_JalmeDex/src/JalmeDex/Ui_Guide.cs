@@ -379,10 +379,16 @@ namespace JalmeDex{
 		{
 			_nowInput = EInputAction.None;
 			_msgGroup?.Destroy();
+			if(_isLocked)
+			{
+				_isLocked = false;
+				Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "");
+			}
 		}
 
 		GameObject _curFrame;
 		int _curAnimID;
+		Coroutine _dragHintCo;
 		/// <summary>
 		/// Runs again each time the guide is reused, so every flag and block is reset before the
 		/// new step is applied.
@@ -527,6 +533,12 @@ namespace JalmeDex{
 			}
 
 			_spineHand.gameObject.to(false);
+			isHinting = false;
+			if(_dragHintCo != null)
+			{
+				StopCoroutine(_dragHintCo);
+				_dragHintCo = null;
+			}
 			if(_fxDrag.gameObject.activeInHierarchy)
 			{
 				_fxDrag.gameObject.to(false);
@@ -562,7 +574,7 @@ namespace JalmeDex{
 
 					_toolRect.position = info.hintPos[1];
 					Vector2 endPos = _toolRect.anchoredPosition;
-					StartCoroutine(coDragHint(startPos, endPos, 1));
+					_dragHintCo = StartCoroutine(coDragHint(startPos, endPos, 1));
 				}
 			}
 			else
@@ -586,6 +598,10 @@ namespace JalmeDex{
 			if(_onOpSucc == null || _isDrag)
 			{
 				_mask.to(false);
+			}
+			else
+			{
+				_mask.to(true);
 			}
 
 			// Input is locked for a moment so the tap that ended the last step cannot finish this
@@ -837,6 +853,7 @@ namespace JalmeDex{
 		}
 
 		int lockKey;
+		bool _isLocked;
 		IEnumerator guideLocks()
 		{
 			//伪提示加锁
@@ -844,10 +861,12 @@ namespace JalmeDex{
 			lockKey++;
 			int key = lockKey;
 			
+			_isLocked = true;
 			Game_GlbFunc.screenLock("", true, eScreenLock.none, "");
 			yield return new WaitForSecondsRealtime(time);
 			if(key == lockKey)
 			{
+				_isLocked = false;
 				Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "");
 			}
 		}
