@@ -293,6 +293,7 @@ namespace JalmeDex
 
                     break;
                 case HandbookType.Dungeon:
+                    _curGroupId = 0;
                     for (int i = 0; i < _curCfgs._handbookGroups.Length; i++)
                     {
                         HandbookGroup group = _curCfgs.getHandbookGroup(i);
