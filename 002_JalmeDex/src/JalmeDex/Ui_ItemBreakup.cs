@@ -615,7 +615,7 @@ namespace JalmeDex
 			// last stone lands first.
 			yield return new WaitForSecondsRealtime(delay);
 
-			var key = _curKey;
+			var key = fullKeys.Contains(_curKey) ? _curKey : fullKeys[0];
 			// One pass per completed stone set. Each pass removes the current key from fullKeys
 			// and moves to fullKeys[0], so the loop ends when the list is empty.
 			while (true)
