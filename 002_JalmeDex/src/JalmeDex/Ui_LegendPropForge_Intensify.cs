@@ -587,8 +587,8 @@ namespace JalmeDex
             // Once the normal stat's value has reached its cap, intensifying switches to the Ex
             // stat, its Ex costs and its Ex material. An equipment piece whose Ex stat is also
             // capped is refused.
-            _isLegendPropEx = Vals_LegendProp.Inst.rIsPropMax(legendCfg,oldPropMax,newPropMax);
-            if (_isLegendPropEx)
+            bool isLegendPropEx = Vals_LegendProp.Inst.rIsPropMax(legendCfg,oldPropMax,newPropMax);
+            if (isLegendPropEx)
             {
                 oldPropMax = Vals_LegendProp.Inst.GetPropExValFloat(save.rRandPropLegend, save.rRandPropLegendExVal); 
                 newPropMax = Vals_LegendProp.Inst.GetPropExValFloat(save.rRandPropLegend, 1); 
@@ -599,6 +599,7 @@ namespace JalmeDex
                     return false;
                 }
             }
+            _isLegendPropEx = isLegendPropEx;
             
             return true;
         }
