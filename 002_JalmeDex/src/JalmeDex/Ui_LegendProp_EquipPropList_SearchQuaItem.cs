@@ -66,7 +66,7 @@ namespace JalmeDex
         /// </summary>
         public void ChangeSelectState(bool isSelect)
         {
-            _uiState.Change(isSelect ? "select" : "unselected ");
+            _uiState.Change(isSelect ? "select" : "unselected");
         }
     }
 }
