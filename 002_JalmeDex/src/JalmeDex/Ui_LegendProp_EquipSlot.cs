@@ -271,6 +271,7 @@ namespace JalmeDex
                     if (_fxLegendQualiay == null)
                     {
                         _fxLegendQualiay = Instantiate(pfb.loaded, _icon.transform.parent);
+                        _fxLegendQualiay.name = pfb.rResName;
                     }
                     _fxLegendQualiay.SetActive(true);
                     // The rotation is copied from the quality frame so the effect lines up with
@@ -313,6 +314,7 @@ namespace JalmeDex
                         if (_fxLegendExQualiay == null)
                         {
                             _fxLegendExQualiay = Instantiate(pfb.loaded, _icon.transform.parent);
+                            _fxLegendExQualiay.name = pfb.rResName;
                         }
                         _fxLegendExQualiay.SetActive(true);
                         _fxLegendExQualiay.transform.localEulerAngles = _bgQua.transform.localEulerAngles;
