@@ -589,9 +589,9 @@ namespace JalmeDex
                 return;
             }
 
-            // The travel button shows only when the centred stage is not the one being played;
-            // UpdateInfos may then hide it for flow stages.
-            if (_showLevels[_curLevelId] != Game_SaveLoad.rwPlayLevel)
+            // The travel button shows only when the centred stage is not the one being played
+            // and is not a flow stage.
+            if (_showLevels[_curLevelId] != Game_SaveLoad.rwPlayLevel && !Vals.Inst.getLevelByIndex(_showLevels[_curLevelId])._isFlowLevel)
             {
                 _btnOk.SetActive(true);
             }
