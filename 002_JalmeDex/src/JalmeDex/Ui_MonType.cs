@@ -171,6 +171,10 @@ namespace JalmeDex
             {
                 this._boss = role;
             }
+            else
+            {
+                this._boss = null;
+            }
             showIcon(role.rMisc._roleType);
         }
 
