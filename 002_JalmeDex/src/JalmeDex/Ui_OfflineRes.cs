@@ -248,7 +248,7 @@ namespace JalmeDex
             // under one minute.
             if ((int)offlineTime.TotalDays > 0)
             {
-                Ex.textSet(_btRec, $"{string.Format(Ex.local("ui_offlineRes_timeDHM"), levelData._id, offlineTime.TotalDays, offlineTime.Hours, offlineTime.Minutes)}", LangPack.rFontS);
+                Ex.textSet(_btRec, $"{string.Format(Ex.local("ui_offlineRes_timeDHM"), levelData._id, (int)offlineTime.TotalDays, offlineTime.Hours, offlineTime.Minutes)}", LangPack.rFontS);
             }
             else if ((int)offlineTime.TotalHours > 0)
             {
