@@ -226,6 +226,7 @@ namespace JalmeDex {
 				backLevel		= (reach_ori >= rated_ori ? rated_ori : rated_ori - 1); 
 				backLevel		= backLevel.max(0);
 				backLevelData	= Vals.Inst.getCheckPointLevel(backLevel);
+				if (backLevelData == null) { backLevelData = Vals.Inst.getLevelByIndex(0); }
 				backLevel       = int.Parse(backLevelData._id) - 1;
 			}
 			backLevel = backLevel.max(0);
