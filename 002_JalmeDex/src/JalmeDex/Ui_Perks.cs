@@ -833,13 +833,13 @@ namespace JalmeDex
 						String equipPerks = perkTable[_curCategory.rCategory] as String;
 						String[] perks = equipPerks.isNotNull()?equipPerks.Split(','):new String[0];
 						String strNewPerks = "";
-						// If the removed id is first in the list, the next id is appended after a
-						// leading comma; the emptied list is stored as an empty string.
+						// The remaining ids are joined with commas; the emptied list is stored as
+						// an empty string.
 						for (int i = 0; i < perks.Length; ++ i)
 						{
 							if (_selectPerk._id == perks[i])
 								continue;
-							if (i == 0)
+							if (strNewPerks.Length == 0)
 								strNewPerks = perks[i];
 							else
 								strNewPerks = strNewPerks + "," + perks[i];
@@ -937,17 +937,20 @@ namespace JalmeDex
 				}
 				else
 				{
-					// Resetting a weapon tree clears every live non-atk/def perk, not just this
-					// tree's, then deletes its saved list.
-					String[] pNames = new String[perks.Count];
-					perks.Keys.CopyTo(pNames, 0);
-					foreach (String p in pNames)
+					// Resetting the weapon tree in use clears every live non-atk/def perk, not
+					// just this tree's; any weapon tree then deletes its saved list.
+					if (perks != null && _curCategory.rCategory == Game_SaveLoad.rwUseWeaponPerk.ToString())
 					{
-						Data_Perk info = Vals.Inst.getPerk(p);
-						if (info._category.Equals(category_atk) ||
-						    info._category.Equals(category_def))
-							continue;
-						Game_SaveLoad.setPerk(info._id, 0);
+						String[] pNames = new String[perks.Count];
+						perks.Keys.CopyTo(pNames, 0);
+						foreach (String p in pNames)
+						{
+							Data_Perk info = Vals.Inst.getPerk(p);
+							if (info._category.Equals(category_atk) ||
+							    info._category.Equals(category_def))
+								continue;
+							Game_SaveLoad.setPerk(info._id, 0);
+						}
 					}
 
 					perkTable.Remove(_curCategory.rCategory);
