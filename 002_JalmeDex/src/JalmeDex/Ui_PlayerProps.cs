@@ -56,6 +56,7 @@ namespace JalmeDex
 		private List<GameObject> _roleItemList = new List<GameObject>();
 		private List<Ui_PlayerPropsTagItem> _roleListBtns = new List<Ui_PlayerPropsTagItem>();
 		private List<GameObject> _cellList = new List<GameObject>(32);
+		private Dictionary<GameObject, string[]> _cellDescs = new Dictionary<GameObject, string[]>();
 
 		private Ui_PlayerPropsTagItem _curSelBtn;
 
@@ -152,6 +153,8 @@ namespace JalmeDex
 			}
 
 			//初始化属性标题名称
+			if (_curSelBtn != null && _curSelBtn != _tagItems[0])
+				return;
 			for (int i = 0; i < _PlayerProps.Length; i++)
 			{
 				_propTitleText[i].textSetLocal(_PlayerProps[i].propTitleName, LangPack.rFontS);
@@ -267,6 +270,8 @@ namespace JalmeDex
 			setElemCharges.Invoke(eElemType.ice);
 			setElemCharges.Invoke(eElemType.thunder);
 			setElemCharges.Invoke(eElemType.poison);
+			for (int k = cellI; k < _cellList.Count; k++)
+				_cellList[k].SetActive(false);
 
 			var fSize = _propFrame.sizeDelta;
 			fSize.y = totalHeight;
@@ -318,12 +323,17 @@ namespace JalmeDex
 				// The help button shows only when a "_desc" localisation exists; Ex.local returns
 				// the key unchanged when there is no translation.
 				Ex_GameObject.to(Ex.uiButton(cell, "Button").gameObject, propDesc != propDescName);
-				// A listener is added on every refresh without removing the old ones, so each cell
-				// builds up one handler per pass.
-				Ex_GameObject.AddListener(Ex.uiButton(cell, "Button"), EventTriggerType.PointerDown,
-					() => ui_onDescBtnDown(propName[0], propDescName, Ex.uiButton(cell, "Button").transform.position));
-				Ex_GameObject.AddListener(Ex.uiButton(cell, "Button"), EventTriggerType.PointerUp,
-					ui_onDescBtnUp);
+				// Listeners are added once per pooled cell; each press reads the cell's current
+				// name and description.
+				var hasDescListener = _cellDescs.ContainsKey(cell);
+				_cellDescs[cell] = new string[] { propName[0], propDescName };
+				if (!hasDescListener)
+				{
+					Ex_GameObject.AddListener(Ex.uiButton(cell, "Button"), EventTriggerType.PointerDown,
+						() => ui_onDescBtnDown(_cellDescs[cell][0], _cellDescs[cell][1], Ex.uiButton(cell, "Button").transform.position));
+					Ex_GameObject.AddListener(Ex.uiButton(cell, "Button"), EventTriggerType.PointerUp,
+						ui_onDescBtnUp);
+				}
 
 				(cell.transform as RectTransform).SetAsLastSibling();
 				totalHeight += 60;
@@ -693,7 +703,7 @@ namespace JalmeDex
 					}
 				}
 				// Allied stats reuse the same title frames and cell pool from index 0, which
-				// replaces the hero's rows until refresh runs again.
+				// replaces the hero's rows until the hero's tab is chosen again.
 				for (var i = 0; i < _friendlyProps.Length; i++)
 				{
 					SetProps(_propTitleFrames[i], _friendlyProps[i].propType, ref height, frinendlyRole, ref f_cellI);
