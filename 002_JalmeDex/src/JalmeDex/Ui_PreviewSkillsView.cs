@@ -97,9 +97,12 @@ namespace JalmeDex
                 }
                 _items[itemIndex].Init(skill);
                 _items[itemIndex].gameObject.SetActive(true);
-                // Rows past itemIndex are not deactivated here, so a boss with fewer shown skills
-                // than an earlier one keeps the extra old rows visible.
+                // Rows past itemIndex are deactivated after this loop.
                 itemIndex++;
+            }
+            for (int i = itemIndex; i < _items.Count; i++)
+            {
+                _items[i].gameObject.SetActive(false);
             }
         }
     }
