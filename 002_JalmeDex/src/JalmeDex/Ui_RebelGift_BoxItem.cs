@@ -19,12 +19,19 @@ namespace JalmeDex
         [SerializeField] Material _mat;
         [SerializeField] private Text _textRare;
         private string _data;
+        private Material _matInst;
         private bool _isRare;
         public bool rRare => _isRare;
 
         private void OnDisable()
         {
             transform.GetComponent<RectTransform>().DOKill(false);
+        }
+
+        private void OnDestroy()
+        {
+            if (_matInst != null)
+                Destroy(_matInst);
         }
 
         public void Init(Sprite icon, Sprite bookIcon, string title, string data,  bool isRare, int qality, int count = -1, float scale = 2, bool isMaterial = true)
@@ -56,7 +63,9 @@ namespace JalmeDex
             }
             else
             {
-                _icon.material = _mat;
+                if (_matInst == null)
+                    _matInst = new Material(_mat);
+                _icon.material = _matInst;
                 _icon.material.SetColor("_TintColor", Vals.Inst._itemQuaColorBright[qality]);
             }
 
