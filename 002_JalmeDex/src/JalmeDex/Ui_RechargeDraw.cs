@@ -344,6 +344,7 @@ namespace JalmeDex
                         {
                             curStockItem.RefreshStock();
                             stockItemList.Remove(curStockItem);
+                            if (curIndex >= stockItemList.Count) curIndex = 0;
                         }
                         else
                         {
