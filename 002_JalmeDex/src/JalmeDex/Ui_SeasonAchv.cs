@@ -291,7 +291,7 @@ namespace JalmeDex {
             }
 
             if (_curAchvGroup <= 0) {
-                Game_SaveLoad.SetAchvNewPlayerGroupAwardState(true);
+                Game_SaveLoad.SetAchvNewPlayerGroupAwardState(false);
             }
             else {
                 Game_SaveLoad.SetAchvGroupAwardState(_curAchvGroup - 1);
