@@ -67,7 +67,7 @@ namespace JalmeDex
         public void ShowBuyExpView(bool isShow)
         {
             //升级经验满级后，id不显示，进入之前已经打开的则关闭
-            if (SeasonCardSave.Data._awardData._lv >= SingletonConfig<SeasonCardConfig>.instance.rData._awardData._maxLv) return;
+            if (SeasonCardSave.Data._awardData._lv >= SingletonConfig<SeasonCardConfig>.instance.rData._awardData._maxLv) isShow = false;
             Game_ExFunc.closeAllDesc();
             _buyExpView.SetActive(isShow);
         }
