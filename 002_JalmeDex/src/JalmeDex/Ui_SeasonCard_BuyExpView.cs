@@ -149,9 +149,9 @@ namespace JalmeDex
 
         public void BtnOk()
         {
-            // Zero levels to buy only closes the view; this happens at the maximum level, where
-            // the clamp above gives 0.
-            if (_addLv <= 0)
+            // Zero levels to buy, or more than reach the maximum level (the view opens with 1
+            // even at the maximum), only closes the view.
+            if (_addLv <= 0 || SeasonCardSave.Data._awardData._lv + _addLv > SingletonConfig<SeasonCardConfig>.instance.rData._awardData._maxLv)
             {
                 this.gameObject.SetActive(false);
                 return;
