@@ -73,6 +73,7 @@ namespace JalmeDex
         private void OnDisable()
         {
             this.onShowGetAllBtn?.Invoke(false);
+            _coGetAllAward = null;
             _buyExpView.onAddLv -= RefreshItem;
             Game_ExFunc.closeAllDesc();
         }
@@ -160,6 +161,7 @@ namespace JalmeDex
         private List<int> _highReceiveList = new List<int>();
         private IEnumerator coGetAllAward()
         {
+            yield return null;
             _itemDatas.Clear();
             _normalReceiveList.Clear();
             _highReceiveList.Clear();
