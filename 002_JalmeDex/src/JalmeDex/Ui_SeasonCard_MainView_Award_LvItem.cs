@@ -98,6 +98,7 @@ namespace JalmeDex
         private Coroutine _ccoReceive;
         private IEnumerator coReceive(bool isHigh)
         {
+            yield return null;
             var itemInfos = isHigh ? _info._highData : _info._normalData;
             List<CompositeItemData> items = new List<CompositeItemData>();
             List<SeasonCardAwardItem> optionals = new List<SeasonCardAwardItem>();
@@ -174,11 +175,10 @@ namespace JalmeDex
                         Game_CompositeItem.AddItem(item);
                     Game_SaveLoad.save(false);
                     _onReceiveAward?.Invoke();
+                    Ui_SeasonCard.Inst.ShowAwardView(items, unlockItems, unlockGifts);
                 }
             });
-            // The award view opens right after the claim request, before the callback has
-            // necessarily run.
-            Ui_SeasonCard.Inst.ShowAwardView(items, unlockItems, unlockGifts);
+            // The award view opens only once the save reports the claim as awarded.
             _ccoReceive = null;
         }
 
