@@ -951,7 +951,7 @@ namespace JalmeDex
                             // the property rate is used.
                             try
                             {
-                                float rtStateVal = float.Parse(target.rFinalSpStatus[31]._val);
+                                float rtStateVal = float.Parse(target.rFinalSpStatus[31]._val, System.Globalization.CultureInfo.InvariantCulture);
                                 if (rtStateVal > damageReturn)
                                 {
                                     returnType = eDamageType.phy;
@@ -972,7 +972,7 @@ namespace JalmeDex
                         {
                             try
                             {
-                                float rtStateVal = float.Parse(target.rFinalSpStatus[32]._val);
+                                float rtStateVal = float.Parse(target.rFinalSpStatus[32]._val, System.Globalization.CultureInfo.InvariantCulture);
                                 if (rtStateVal > damageReturn)
                                 {
                                     returnType = eDamageType.mana;
