@@ -2086,7 +2086,7 @@ namespace JalmeDex
                     break;
                 case eGame_RolePropChange_FromType.curRate:
                     fromVal = change._from.getCurRate(fromFData, fromOriData, fromRole);
-                    oriFromVal = fromFData.getProp(change._from, fromRole);
+                    oriFromVal = fromFData.getProp(change._from == eRolePropType.rtHp ? eRolePropType.hp : change._from, fromRole);
                     break;
                 case eGame_RolePropChange_FromType.changeVal:
                     fromVal = change._from.getChangeVal(fromFData, fromOriData, fromRole);
@@ -2138,8 +2138,10 @@ namespace JalmeDex
                 return;
             }
             // Without _keepFromVal, the source keeps what was not transferred, scaled by
-            // oriFromVal.
-            float fResultVal = oriFromVal * (fromVal - fComputeVal);
+            // oriFromVal (in change-value mode, its current value minus the amount taken).
+            float fResultVal = change._fromType == eGame_RolePropChange_FromType.changeVal
+                ? fromFData.getProp(change._from, fromRole) - fComputeVal
+                : oriFromVal * (fromVal - fComputeVal);
             // HP below 0.1 after a transfer becomes 1 so a drain can never bring it to zero.
             if (change._from == eRolePropType.hp || change._from == eRolePropType.rtHp)
             {
