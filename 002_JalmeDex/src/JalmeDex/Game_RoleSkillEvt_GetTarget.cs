@@ -78,8 +78,7 @@ namespace JalmeDex
             {
                 return;
             }
-            // Without atk distance or radius, no distance filter runs, and _customeRadius is never
-            // used.
+            // Without atk distance or radius, _customeRadius is used when it is zero or more.
             float radius = _customeRadius;
             if (_useAtkDis)
             {
@@ -113,7 +112,7 @@ namespace JalmeDex
 
                 Vector3 disdif = roleUseForDistance.transform.position - one.transform.position;
                 float disLenSqr = disdif.sqrMagnitude;
-                if (_useRadius || _useAtkDis)
+                if (_useRadius || _useAtkDis || _customeRadius >= 0f)
                 {
                     float distance = radius;
                     if (_isAddColSize)
