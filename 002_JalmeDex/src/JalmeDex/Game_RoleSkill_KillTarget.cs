@@ -131,12 +131,13 @@ namespace JalmeDex
                     }
 
                     _role.faceTo(target);
-                    playAniWithEvts(_role, _clipName, target,
+                    if (playAniWithEvts(_role, _clipName, target,
                         (key) =>
                         {
                             if (key != _triggerEvt) return;
                             if (!killTarget(target)) repeatTimes = 0;
-                        });
+                        }) > 0f)
+                        _role.rCurAniTrack.TrackTime = _role.rCurAniTrack.Animation.Duration * _repeatFromTime;
                     if (i < repeatTimes - 1) yield return new WaitForSeconds(replayMidTime);
                     else yield return new WaitForSeconds(replayTime);
                 }
