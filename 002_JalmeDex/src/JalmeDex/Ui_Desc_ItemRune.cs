@@ -435,7 +435,7 @@ namespace JalmeDex
 
         void OnDestroy()
         {
-            if (Glb<Ui_Desc_ItemRune>.hasInst)
+            if (Glb<Ui_Desc_ItemRune>.hasInst && Glb<Ui_Desc_ItemRune>.Inst == this)
                 Glb<Ui_Desc_ItemRune>.Inst = null;
         }
 
