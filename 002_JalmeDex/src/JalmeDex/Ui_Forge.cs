@@ -4427,11 +4427,12 @@ namespace JalmeDex
 					}
 					else
 					{
-						// For non-rune, non-smelt items a lock only shows a tip, and placement
-						// continues.
+						// For non-rune, non-smelt items a lock shows a tip, and the item is not
+						// placed.
 						if (Game_SaveLoad.IsItemLocked(des[0]))
 						{
 							Ex.showTip(ex.local("ui_hint_lockItemSmelt"), Color.yellow, true);
+							return;
 						}
 					}
 				}
