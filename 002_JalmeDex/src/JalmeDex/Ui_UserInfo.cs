@@ -114,6 +114,11 @@ namespace JalmeDex
 						}
 						else
 						{
+							if (num <= 1)
+							{
+								num2 = 0;
+								break;
+							}
 							num--;
 							num = Ex.max(num, 1);
 							i -= num2;
@@ -177,6 +182,11 @@ namespace JalmeDex
 							}
 							else
 							{
+								if (num4 <= 1)
+								{
+									num5 = 0;
+									break;
+								}
 								num4--;
 								num4 = Ex.max(num4, 1);
 								j -= num5;
