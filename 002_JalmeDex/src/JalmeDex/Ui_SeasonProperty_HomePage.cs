@@ -106,6 +106,7 @@ namespace JalmeDex
             Ex_GameObject.safeDestory(_itemList[index]._item.gameObject);
 
             _itemList[index]._item = go;
+            _itemList[index].tag = config._tag;
         }
 
         /// <summary>
