@@ -71,7 +71,7 @@ namespace JalmeDex
             DateTime now = Game_SaveLoad.rDateNow;
             bool bOpen = now >= sTime;
             bool bEnd = now >= eTime;
-            _isOpen = bOpen;
+            _isOpen = bOpen && !bEnd;
             if (bOpen)
             {
                 // Once now reaches the end time the state is "end" and the countdown text stops
