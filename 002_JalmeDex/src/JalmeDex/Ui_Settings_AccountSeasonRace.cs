@@ -82,8 +82,8 @@ namespace JalmeDex
         private void Refresh()
         {
             InitItem();
-            StartCoroutine(coUpdateTime());
             _scrollView.gameObject.SetActive(true);
+            StartCoroutine(coUpdateTime());
             // Reactivates the panel in case OnEnable hid it; OnEnable does not hide it again while
             // it is already active.
             gameObject.SetActive(true);
@@ -119,10 +119,11 @@ namespace JalmeDex
 
         IEnumerator coUpdateTime()
         {
+            bool shown = false;
             while (true)
             {
                 // A missing season or empty end time ends the loop, which clears the season data
-                // and reruns the enable checks.
+                // and reruns the enable checks only if a countdown was shown before.
                 if (NetSeasonRace.rInst.rCurCompet == null || NetSeasonRace.rInst.rCurCompet.endTime.isNull())
                     break;
                 System.DateTime localTime = new System.DateTime(Game_SaveLoad.rTimeOnServer);
@@ -146,11 +147,15 @@ namespace JalmeDex
                     timeStr = string.Format("{0}{1} {2}{3}", totalTime.Hours, Ex.local("ui_hour"), totalTime.Minutes, Ex.local("ui_minute"));
                 }
                 Ex.textSetLocal(_text_endTime, string.Format(Ex.local("ui_seasonRace_endTime"), timeStr), LangPack.rFontL);
+                shown = true;
                 // Realtime wait keeps the countdown running while the game time scale is zero.
                 yield return new WaitForSecondsRealtime(5f);
             }
             NetSeasonRace.rInst.ClearData();
-            OnEnable();
+            if (shown)
+                OnEnable();
+            else
+                _scrollView.gameObject.SetActive(false);
         }
 
         public void ui_btnShowRule()
