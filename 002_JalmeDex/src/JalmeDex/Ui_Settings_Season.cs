@@ -181,7 +181,7 @@ namespace JalmeDex
 		public void SwitchRank()
 		{
 			this.SwitchSubUI("Rank", this.m_swhRank.On);
-			bool flag = this.m_uiSeasonRank == null;
+			bool flag = this.m_uiSeasonRank == null && this.m_swhRank.On;
 			if (flag)
 			{
 				try
@@ -227,6 +227,10 @@ namespace JalmeDex
 			bool on = this.m_swhAchv.On;
 			if (on)
 			{
+				if (this.m_uiSeasonAchv == null)
+				{
+					this.m_uiSeasonAchv = UnityEngine.Object.FindObjectOfType<SeasonAchievementUI>();
+				}
 				bool flag2 = this.m_uiSeasonAchv != null;
 				if (flag2)
 				{
