@@ -159,6 +159,7 @@ namespace JalmeDex {
                 eqType--;
             }
             Ex.textSetLocal(_textItemType, _eqTypeNmae[eqType], LangPack.rFontS);
+            _packItems = GetPackItems();
             RefreshRandomPool();
         }
         public void ui_btn_EqTypeRight() {
@@ -172,6 +173,7 @@ namespace JalmeDex {
                 eqType++;
             }
             Ex.textSetLocal(_textItemType, _eqTypeNmae[eqType], LangPack.rFontS);
+            _packItems = GetPackItems();
             RefreshRandomPool();
         }
 
