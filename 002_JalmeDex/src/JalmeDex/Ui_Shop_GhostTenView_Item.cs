@@ -85,7 +85,7 @@ namespace JalmeDex
 
                 Ex.delayCallAbsLite(time*0.5f, () =>
                 {
-                    Camera.main.DOShakePosition(50,3,10).SetUpdate(true);
+                    Camera.main.DOShakePosition(time*0.5f,3,10).SetUpdate(true);
                 });
 
                 
