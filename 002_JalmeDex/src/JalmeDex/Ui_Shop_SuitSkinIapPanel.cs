@@ -238,7 +238,7 @@ namespace JalmeDex
             if (_suitSkinIapData._normalGift == null || _suitSkinIapData._highGift == null)
             {
                 _selectBtnRoot.gameObject.SetActive(false);
-                _isHighGift = _suitSkinIapData._highGift == null;
+                _isHighGift = _suitSkinIapData._highGift != null;
                 return;
             }
 
