@@ -488,7 +488,7 @@ namespace JalmeDex
                 // Each slot starts at the centre and tweens out to its grid position, so a reused
                 // slot never starts from where the previous opening left it.
                 rect.anchoredPosition = Vector2.zero;
-                transform.DOLocalRotate(new Vector3(0, 0, -Ex.rand(20f)), time).SetEase(Ease.OutQuad).OnComplete(() => { }).SetUpdate(true);
+                rect.DOLocalRotate(new Vector3(0, 0, -Ex.rand(20f)), time).SetEase(Ease.OutQuad).OnComplete(() => { }).SetUpdate(true);
                 if (superItem)
                 {
                     //金装逻辑
