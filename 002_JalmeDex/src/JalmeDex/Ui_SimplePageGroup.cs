@@ -90,7 +90,10 @@ namespace JalmeDex
                 return;
             }
 
-            RefreshItemState(_itemList[(int)_curGroupID], false);
+            if ((int)_curGroupID >= 0 && (int)_curGroupID < _itemList.Count)
+            {
+                RefreshItemState(_itemList[(int)_curGroupID], false);
+            }
             _curGroupID = (DInt)index;
             RefreshItemState(_itemList[(int)_curGroupID], true);
             _onSelect?.Invoke((int)_curGroupID);
