@@ -500,9 +500,9 @@ namespace JalmeDex
                     if (str.isNull())
                         continue;
                     // In suit mode the worn skins count as owned, so a suit that is partly or
-                    // fully equipped can still be listed. Add throws if a worn string equals a
-                    // pack key.
-                    items1.Add(str, 1);
+                    // fully equipped can still be listed. A worn string that equals a pack key
+                    // is kept once.
+                    items1[str] = 1;
                 }
             }
 
@@ -1345,7 +1345,7 @@ namespace JalmeDex
                 {
                     var _slotIt = mPackSlots[i];
                     string itemStr = _slotIt._userData as string;
-                    if (mSkinBreakUp.sellList.Contains(itemStr))
+                    if (_slotIt.gameObject.activeSelf && mSkinBreakUp.sellList.Contains(itemStr))
                     {
                         selectedSlots.Add(_slotIt);
                     }
