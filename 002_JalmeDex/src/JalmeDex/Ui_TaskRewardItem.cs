@@ -179,7 +179,7 @@ namespace JalmeDex
                     }
                     else if (_data._rewardType == Vals_Task.eRewardType.offline)
                     {
-                        Game_SaveLoad.rwDoubleOffline += (int)_data._rewardAmount;
+                        Game_SaveLoad.rwDoubleOffline += (int)_data._rewardAmount / 60;
                         Game_ExFunc.sendGa("game", "TaskReward", _data._rewardType.ToString(),
                             $"{Game_SaveLoad.rwRoleId}_{_data._rewardAmount}_{Ex_DataNetOp.getServerName()}");
                     }
