@@ -31,13 +31,17 @@ namespace JalmeDex
                             areaData = item;
                             _root.rwCurAreaTaskData = item;
                         }
+                        else if (areaData == null)
+                        {
+                            areaData = item;
+                        }
                     }
                     break;
                 case 1:
                     areaData = data._dayTask;
                     break;
             }
-            // If no area is unlocked, areaData stays unset and this read fails.
+            // If no area is unlocked, areaData holds the first area and the tab shows as locked.
             if (Game_SaveLoad.rwReachLevel + 1 >= (int)areaData._unLockLevel)
             {
                 RefreshHint();
