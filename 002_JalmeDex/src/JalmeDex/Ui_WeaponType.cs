@@ -92,9 +92,9 @@ namespace JalmeDex
             var left = 0f;
             foreach (var item in _items)
             {
-                // Refresh falls back straight to the sword when no perk weapon is set, skipping
-                // the main equip type used in Start.
-                var useType = Game_SaveLoad.rwUseWeaponPerk == eWeaponType.empty ? eWeaponType.prop_sword : Game_SaveLoad.rwUseWeaponPerk;
+                // Refresh uses the same in-use fallback as Start: the perk weapon, else the main
+                // equip type, else the sword.
+                var useType = Game_SaveLoad.rwUseWeaponPerk != eWeaponType.empty ? Game_SaveLoad.rwUseWeaponPerk : (Game_SaveLoad.rMainEquipType != eWeaponType.empty ? Game_SaveLoad.rMainEquipType : eWeaponType.prop_sword);
                 var isSelect = item == _curSelectItem;
                 item.Refresh(isSelect, useType == item._type);
                 var tsf = item.transform as RectTransform;
