@@ -177,17 +177,16 @@ namespace JalmeDex
                             break;
                         }
 
+                        // The current build at the front keeps first place, so it is not compared
+                        // by order.
+                        if (j == 0 && newList[0]._id == Game_SaveLoad.rwCurBDRecommendation)
+                        {
+                            continue;
+                        }
+
                         if (newList[j]._order > curData._order)
                         {
                             target2Add = j;
-                            // Moves the insert point one step later so a build placed after an
-                            // earlier one does not push the current build out of first place. This
-                            // check is only valid while newList[0] is the current build.
-                            if (newList[0]._id == Game_SaveLoad.rwCurBDRecommendation)
-                            {
-                                target2Add++;
-                            }
-
                             break;
                         }
                     }
