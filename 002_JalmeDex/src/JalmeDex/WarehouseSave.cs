@@ -125,6 +125,17 @@ namespace JalmeDex
         }
 
         /// <summary>
+        /// A group the save has no info for, such as Enchant in the default save, gets it on first
+        /// store, with one unlocked page.
+        /// </summary>
+        private WarehouseSaveInfo AddSaveInfo(ItemGroup itemGroup)
+        {
+            var info = new WarehouseSaveInfo() { group = itemGroup, _unlockPage = 1 };
+            _data._info = new List<WarehouseSaveInfo>(_data._info) { info }.ToArray();
+            return info;
+        }
+
+        /// <summary>
         /// 获取解锁页数
         /// </summary>
         /// <param name="itemGroup"></param>
@@ -147,7 +158,7 @@ namespace JalmeDex
         /// <param name="addNum"></param>
         public void AddPageNum(ItemGroup itemGroup, int addNum = 1)
         {
-            WarehouseSaveInfo info = GetSaveInfo(itemGroup);
+            WarehouseSaveInfo info = GetSaveInfo(itemGroup) ?? AddSaveInfo(itemGroup);
             // Page numbers are one-based and the new page gets the new unlock count, e.g. 1
             // becomes 2.
             info._unlockPage += addNum;
@@ -278,6 +289,10 @@ namespace JalmeDex
             }
 
             WarehouseSaveInfo info = GetSaveInfo(itemGroup);
+            if (info == null)
+            {
+                return;
+            }
             
             // With page -1, the first match on every page is removed, so one call may remove
             // several entries.
@@ -336,6 +351,14 @@ namespace JalmeDex
             }
 
             WarehouseSaveInfo info = GetSaveInfo(itemGroup);
+            if (info == null)
+            {
+                if (num < 0)
+                {
+                    return;
+                }
+                info = AddSaveInfo(itemGroup);
+            }
             WarehousePageInfo page_ = info._items.Find(val => val._page == page);
             if (page_ == null)
             {
@@ -428,8 +451,8 @@ namespace JalmeDex
     public class WarehouseSaveEntity
     {
         /// <summary>
-        /// Default save has Equip, Rune, Smelt and Other groups; Enchant has none, so adding or
-        /// removing in Enchant finds no save info.
+        /// Default save has Equip, Rune, Smelt and Other groups; Enchant has none until AddItem or
+        /// AddPageNum adds it.
         /// </summary>
         public WarehouseSaveInfo[] _info = new[]
         {
