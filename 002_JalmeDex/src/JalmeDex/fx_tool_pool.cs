@@ -97,7 +97,11 @@ namespace JalmeDex
                 // Destroying every pooled object and then removing the key lets the next addFx
                 // start a new stack for this name.
                 while (helpers.Count > 0)
-                    UnityEngine.Object.Destroy(helpers.Pop().gameObject);
+                {
+                    fx_pool_helper helper = helpers.Pop();
+                    if (helper != null)
+                        UnityEngine.Object.Destroy(helper.gameObject);
+                }
                 fx_polls.Remove(fxRef.rResName);
             }
         }
@@ -264,9 +268,9 @@ namespace JalmeDex
             {
                 fx_pool_helper[] helpers = this.GetComponentsInChildren<fx_pool_helper>();
 
-                // The loop stops before index 0, so the first helper found is never destroyed.
+                // The loop visits every helper found, down to index 0.
                 // Helpers flagged _notClearActivePolls survive.
-                for (int i = helpers.Length - 1; i > 0; i--)
+                for (int i = helpers.Length - 1; i >= 0; i--)
                 {
                     if (helpers[i] != null&&!helpers[i]._notClearActivePolls)
                         GameObject.Destroy(helpers[i].gameObject);
