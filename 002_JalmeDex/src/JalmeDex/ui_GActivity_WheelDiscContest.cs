@@ -114,6 +114,10 @@ namespace JalmeDex
         int _gridAtkDamage; //普攻造成的数值
         bool _gridAtkIsCritical;    //普攻是否是暴击
         float _gridAtkPower;    //普攻暴击倍率
+        List<int> _gridAtkDamages = new List<int>();    //每次普攻造成的数值
+        List<bool> _gridAtkCriticals = new List<bool>();    //每次普攻是否是暴击
+        List<float> _gridAtkPowers = new List<float>();     //每次普攻暴击倍率
+        List<List<WheelDiscContestPropDataConfig>> _gridAtkSubBuffLists = new List<List<WheelDiscContestPropDataConfig>>();    //每次普攻减少次数的buff
         //攻击道具数据
         int _propAtkDamage; //攻击道具造成的数值
         bool _propAtkIsCritical;    //攻击道具是否是暴击
@@ -613,7 +617,8 @@ namespace JalmeDex
             }
             // It can only be claimed once the lowest HP reached is at or below the stage HP.
             // Otherwise, tapping the marker shows its items.
-            if (_saveData._bossMinHp > cfg._bossHp)
+            var stageHp = cfg._bossHp < 0 ? GActivity_WheelDiscContest.rInfo.rBattleCfg._bossHp : cfg._bossHp;
+            if (_saveData._bossMinHp > stageHp)
             {
                 //显示物品tips
                 Ui_ItemsBox.instance.Show(cfg._items, "ui_wheelDiscContest_bossAwardDescTitle");
@@ -982,6 +987,10 @@ namespace JalmeDex
             _atk = _saveData._atk;
             _fatalRate = _saveData._fatalRate;
             _nowAtkSubBuffList.Clear();
+            _gridAtkDamages.Clear();
+            _gridAtkCriticals.Clear();
+            _gridAtkPowers.Clear();
+            _gridAtkSubBuffLists.Clear();
             _propAtkSubBuffList.Clear();
             _moveEndSubBuffList.Clear();
             _resetRemoveBuffList.Clear();
@@ -1251,6 +1260,7 @@ namespace JalmeDex
         IEnumerator coBattle(int startPoint)
         {
             var curPlayerPoint = startPoint;
+            var atkIndex = 0;
             for (var i = 0; i < _moveNum; i++)
             {
                 var preIndex = curPlayerPoint;
@@ -1287,8 +1297,8 @@ namespace JalmeDex
                 // here would show the wrong cells.
                 if (_mapData[_mapIndex][curPlayerPoint]._type == eWheelDiscContestPropType.Atk)  //玩家普攻
                 {
-                    yield return coPlayerAtk(_gridAtkDamage, _gridAtkIsCritical, _gridAtkPower);
-                    foreach (var buff in _nowAtkSubBuffList)    //以攻击形式减少次数
+                    yield return coPlayerAtk(_gridAtkDamages[atkIndex], _gridAtkCriticals[atkIndex], _gridAtkPowers[atkIndex]);
+                    foreach (var buff in _gridAtkSubBuffLists[atkIndex])    //以攻击形式减少次数
                     {
                         var item1 = _buffItems.Find(val => val.rCfg._id == buff._id);
                         if (item1 != null)
@@ -1311,7 +1321,8 @@ namespace JalmeDex
                     }
                     // Playback stops at the same attack where LoadRunData stopped, so the player
                     // never walks past the cell that ended the stage.
-                    if (_gridAtkReset)  //boss进入下一关
+                    atkIndex++;
+                    if (_gridAtkReset && atkIndex >= _gridAtkDamages.Count)  //boss进入下一关
                     {
                         //如果boss死亡，会有boss死亡表现
                         break;
@@ -1450,7 +1461,7 @@ namespace JalmeDex
                 {
                     // _propRemoveBuff is only set when a beneficial buff was actually taken. The
                     // icon is only removed if one is shown for it.
-                    var curBuffItem = _buffItems.Find(val => val.rCfg._id == _propRemoveBuff._id);
+                    var curBuffItem = _propRemoveBuff == null ? null : _buffItems.Find(val => val.rCfg._id == _propRemoveBuff._id);
                     if (curBuffItem != null)
                     {
                         var curBuffCfg = curBuffItem.rCfg;
@@ -1769,11 +1780,17 @@ namespace JalmeDex
                 var curGridData = _saveData._map[oldIndex];
                 if (curGridData._type == eWheelDiscContestPropType.Atk)    //玩家普攻
                 {
-                    // PlayAtk has already lowered the saved boss HP at this point, so the four
-                    // grid attack fields just store what coBattle will replay later. Movement
+                    // PlayAtk has already lowered the saved boss HP at this point, so the grid
+                    // attack lists just store, for each attack, what coBattle will replay later. Movement
                     // stops on the attack that changes the boss stage, and the player does not go
                     // on to the cells beyond it.
-                    _gridAtkReset = PlayAtk(out _gridAtkDamage, out _gridAtkIsCritical, out _gridAtkPower, ref _nowAtkSubBuffList);
+                    var atkSubBuffList = new List<WheelDiscContestPropDataConfig>();
+                    _gridAtkReset = PlayAtk(out _gridAtkDamage, out _gridAtkIsCritical, out _gridAtkPower, ref atkSubBuffList);
+                    _nowAtkSubBuffList.AddRange(atkSubBuffList);
+                    _gridAtkDamages.Add(_gridAtkDamage);
+                    _gridAtkCriticals.Add(_gridAtkIsCritical);
+                    _gridAtkPowers.Add(_gridAtkPower);
+                    _gridAtkSubBuffLists.Add(atkSubBuffList);
                     if (_gridAtkReset)  //boss进入下一关
                     {
                         break;
@@ -1976,7 +1993,15 @@ namespace JalmeDex
             {
                 // The snapshot gets a copy of the saved entry after its rounds were added, so it
                 // shows the combined count.
-                _curBuff.Add(curSaveData.deepClone());
+                var curIndex = _curBuff.FindIndex(val => val._id == cfg._id);
+                if (curIndex >= 0)
+                {
+                    _curBuff[curIndex] = curSaveData.deepClone();
+                }
+                else
+                {
+                    _curBuff.Add(curSaveData.deepClone());
+                }
             }
         }
 
