@@ -37,6 +37,7 @@ namespace JalmeDex
         private Transform[] _checkObjTrans;
         private Transform[] _btnTrans;
         private float curCheckTime;
+        private bool _guideRunning;
 
         void Start()
         {
@@ -55,10 +56,16 @@ namespace JalmeDex
                 _btnTrans = _btns.GetComponentsInChildren<Transform>();
             }
         }
+        // A disable stops the guide coroutine, so the flag is cleared and the guide can start
+        // again once the buttons show.
+        void OnDisable()
+        {
+            _guideRunning = false;
+        }
         #region 引导
         private void CheckGuide()
         {
-            if (Ui_Guide.isInGuide() || Game_SaveLoad.isGuideComplete("_guide_summonAiBtn"))
+            if (_guideRunning || Ui_Guide.isInGuide() || Game_SaveLoad.isGuideComplete("_guide_summonAiBtn"))
             {
                 return;
             }
@@ -89,6 +96,7 @@ namespace JalmeDex
             //先暂停游戏
             Game_ExFunc.cancelTimeCtrl();
             Game_ExFunc.timeScaleSet(0.00001f);
+            _guideRunning = true;
             StartCoroutine(coGuideSummonAIBtn());
         }
         private IEnumerator coGuideSummonAIBtn()
@@ -97,9 +105,11 @@ namespace JalmeDex
             yield return new WaitForSecondsRealtime(1f);
 
             // If the buttons were hidden during the wait, the coroutine ends with the guide not
-            // marked complete and the time scale left near zero.
+            // marked complete and the time scale restored.
             if (!_btns.activeInHierarchy)
             {
+                Game_ExFunc.timeScaleSet(1);
+                _guideRunning = false;
                 yield break;
             }
             bool wait = true;
@@ -120,6 +130,7 @@ namespace JalmeDex
             Game_SaveLoad.setGuideComplete("_guide_summonAiBtn");
             Game_SaveLoad.save();
             Game_ExFunc.timeScaleSet(1);
+            _guideRunning = false;
         }
         #endregion
         void Update()
