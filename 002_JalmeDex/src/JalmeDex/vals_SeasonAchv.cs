@@ -127,6 +127,7 @@ namespace JalmeDex
 
 		public void CheckCompletion(Season.SeasonAchvGroupData groupData, Season.eActiveAchvType type, int addCount)
 		{
+			int baseCount = addCount;
 			for (int i = 0; i < groupData._data.Length; i++)
 			{
 				Season.SeasonAchvData data = groupData._data[i];
@@ -140,7 +141,7 @@ namespace JalmeDex
 					continue;
 				}
 				//addCount属于上下文的赋值，由刷新进度处获取，获取不到为默认0
-				addCount += Game_SaveLoad.GetAchvProgress(data._id, data._eActiveType);
+				addCount = baseCount + Game_SaveLoad.GetAchvProgress(data._id, data._eActiveType);
 				switch (type)
 				{
 					case Season.eActiveAchvType.Level:
