@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using CommonCode;
 using UnityEngine;
 
@@ -39,9 +40,9 @@ namespace JalmeDex
                     return true;
                 }
 
-                var startTime = DateTime.Parse(_showStartTime);
-                var endTime = DateTime.Parse(_showEndTime);
-                // rTimeOnServer is taken as ticks; the parsed strings use the current culture and
+                var startTime = DateTime.Parse(_showStartTime, CultureInfo.InvariantCulture);
+                var endTime = DateTime.Parse(_showEndTime, CultureInfo.InvariantCulture);
+                // rTimeOnServer is taken as ticks; the parsed strings use the invariant culture and
                 // no time zone conversion.
                 var nowTime = new DateTime(Game_SaveLoad.rTimeOnServer);
 
