@@ -104,11 +104,10 @@ public class LockElement : MonoBehaviour
         {
             for (int i = 0; i < _lsParticle.Length; i++)
             {
-                // Particles are pinned to the origin every frame; the anchored positions captured
-                // in Awake are not used when restoring.
+                // Particles are reset every frame to the anchored positions captured in Awake.
                 _lsParticle[i].transform.position = Vector3.zero;
                 _lsParticle[i].transform.localPosition = Vector3.zero;
-                _lsParticle[i].transform.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
+                _lsParticle[i].transform.GetComponent<RectTransform>().anchoredPosition = _lsAnchoredPosition[i];
             }
         }
 
