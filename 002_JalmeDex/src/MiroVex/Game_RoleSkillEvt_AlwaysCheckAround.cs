@@ -87,6 +87,10 @@ namespace MiroVex
         {
             // The first scan waits a full interval; the timer uses game delta time so it follows
             // game speed and pauses.
+            while (_skill == null)
+            {
+                yield return null;
+            }
             float time = _checkInvTime;
             while (true)
             {
