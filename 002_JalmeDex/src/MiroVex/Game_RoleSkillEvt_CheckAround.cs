@@ -24,13 +24,13 @@ namespace MiroVex {
             List<JalmeDex.Game_Role> reals_targets =
                 new List<JalmeDex.Game_Role>();
             foreach (var i_target in targets) {
-                // A target is added once for each condition it passes, so with two conditions it
-                // can appear twice and count twice.
+                // A target is added once when it passes any of the conditions.
                 foreach (var i_msgCondition in this._reciveMsgCondition) {
                     bool pass = i_msgCondition.Check(
                         this._role, i_target, this._skill);
                     if (pass) {
                         reals_targets.Add(i_target);
+                        break;
                     }
                 }
             }
