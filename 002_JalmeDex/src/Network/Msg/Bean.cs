@@ -43,9 +43,8 @@ namespace Network.Msg
                 buf.WriteInt(0);
                 return;
             }
-            // Encoding.Default depends on the platform, but readString decodes UTF-8, so non-ASCII
-            // text may not round-trip where the two differ.
-            byte[] data = Encoding.Default.GetBytes(value);
+            // Encoded as UTF-8 so that readString, which decodes UTF-8, reads the same text back.
+            byte[] data = Encoding.UTF8.GetBytes(value);
             // The byte count is written, not the character count. A null string is written as
             // length 0, the same as an empty one.
             buf.WriteInt(data.Count());
