@@ -384,6 +384,10 @@ public class ArenaTests
         using var servers = Start.Game();
         Assert.True(Start.Until(Start.InBattle));
         int registered = -1;
+        TCPClientManager.Instance.Init("s1_1", 6, code => registered = code);
+        Assert.True(Start.Until(() => registered == 0));
+        // The player moves to gang 7 while connected: the chat is registered again in the new gang.
+        registered = -1;
         TCPClientManager.Instance.Init("s1_1", 7, code => registered = code);
         Assert.True(Start.Until(() => registered == 0));
 

@@ -99,7 +99,7 @@ namespace Network
         /// </summary>
         public void Init(string userId, int gangId, Action<int> regist)
         {
-            if (this.userId != null && !this.userId.Equals("") && !this.userId.Equals(userId))
+            if (this.userId != null && !this.userId.Equals("") && (!this.userId.Equals(userId) || (this.gangId != gangId && IsConnect())))
             {
                 if (IsConnect())
                 {
