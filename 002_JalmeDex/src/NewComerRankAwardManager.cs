@@ -72,9 +72,17 @@ public static class NewComerRankAwardManager
         // 本地没有缓存排名，通过接口查询
         NewComerRankDao.GetMyNewComerRank((rankResult, selfEntity) =>
         {
+            if (rankResult != 0)
+            {
+                // 查询失败 → 不标记已领取，下次再查
+                Debug.Log($"[NewcomerRankAward] 查询排名失败: result={rankResult}");
+                onFinish?.Invoke(false, 0, null);
+                return;
+            }
+
             if (rankResult != 0 || selfEntity == null || selfEntity.rank <= 0)
             {
-                // 未上榜或查询失败 → 视为未知排名，不发奖，标记已领取
+                // 未上榜 → 视为未知排名，不发奖，标记已领取
                 Debug.Log($"[NewcomerRankAward] 未上榜或查询失败: result={rankResult}");
                 Game_SaveLoad.SetNewcomerRankFinalRank(0);
                 Game_SaveLoad.SetNewcomerRankAwardClaimed(true);
