@@ -22,6 +22,12 @@ public class RenderSortingOrderRoot : RenderSortingOrderBase
         get => _baseRenderOrder;
     }
 
+    // Nodes read the root through a base-class reference, so the base order is served there too.
+    protected override int GetCurSortingOrder()
+    {
+        return _baseRenderOrder;
+    }
+
     /// <summary>
     /// Lazily fetches the Canvas, adding one (plus a GraphicRaycaster when enabled) if it is
     /// missing.
