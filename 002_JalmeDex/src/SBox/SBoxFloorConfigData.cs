@@ -189,7 +189,7 @@ namespace SBox
             ret.boxWeights = new float[wlist.Length];
             for (int i = 0; i < wlist.Length; i++)
             {
-                ret.boxWeights[i] = float.Parse(wlist[i]);
+                ret.boxWeights[i] = float.Parse(wlist[i], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             foreach (var r in box1Rewards)
@@ -274,7 +274,7 @@ namespace SBox
             ret.fineRateUps = new float[wlist.Length];
             for (int i = 0; i < wlist.Length; i++)
             {
-                ret.fineRateUps[i] = float.Parse(wlist[i]);
+                ret.fineRateUps[i] = float.Parse(wlist[i], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             for (int i = 0; i < floors.Count; i++)
