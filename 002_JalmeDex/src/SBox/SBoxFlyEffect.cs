@@ -108,10 +108,10 @@ namespace SBox
             var dirV = toPos - startPos;
             var oriScale = this.transform.localScale;
             float totalLen = dirV.magnitude;
-            // val tweens from flyTime down to 0 over 0.6 s, yet (1 - val) assumes it runs from 1
-            // to 0; with flyTime 1, val 0.5 puts the object halfway to flyToPos.
+            // val tweens from 1 down to 0 over flyTime seconds; val 0.5 puts the object halfway
+            // to flyToPos.
             DOTween
-                .To(() => flyTime, val =>
+                .To(() => 1f, val =>
                 {
                     var pos = dirV * (1 - val);
                     float len = pos.magnitude;
@@ -124,7 +124,7 @@ namespace SBox
                     var fScale = flyScaleCurve.Evaluate(lenPec);
                     var scale = oriScale * fScale;
                     this.transform.localScale = scale;
-                }, 0f, 0.6f)
+                }, 0f, flyTime)
                 .SetEase(Ease.InOutSine)
                 .OnComplete(() =>
                 {
