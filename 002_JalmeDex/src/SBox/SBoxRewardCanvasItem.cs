@@ -138,7 +138,7 @@ namespace SBox
                         // Equipment items skip the icon and rotate tween; their finish comes
                         // through the equip slot.
                         ShowEquip(showData.extraStr, false);
-                        break;
+                        return;
                     }
                     else if (item is Game_ItemRune)
                     {
