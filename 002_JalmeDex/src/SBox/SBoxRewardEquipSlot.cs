@@ -48,6 +48,7 @@ namespace SBox
 
         private GameObject _fxLegendQualiay;
         private GameObject _fxLegendQualiayEx;
+        private Material _iconMat;
         public void OnClick()
         {
             _onClick?.Invoke(_itemStr);
@@ -67,13 +68,17 @@ namespace SBox
             var quality = save._quality;
 
             // 刷新图标
-            _icon.material = _materials[isSuper ? 0 : 1];
+            if (_iconMat != null)
+            {
+                Destroy(_iconMat);
+            }
+            _iconMat = new Material(_materials[isSuper ? 0 : 1]);
+            _icon.material = _iconMat;
             _icon.sprite = data.rIcon;
 
             // 刷新品质
             Color qualityColor = Vals.Inst._itemQuaColorBright.getVal<UnityEngine.Color>((int)quality);
-            // This tints the shared material asset itself, so every icon using it takes the colour
-            // of the last slot initialised.
+            // This tints this slot's own copy of the material, so other icons keep their colour.
             _icon.material.SetColor("_TintColor", qualityColor);
 
             // 刷新名字
@@ -208,7 +213,7 @@ namespace SBox
                 // The camera shake starts halfway through the super reveal, at 0.5 seconds.
                 CommonCode.Ex.delayCallAbsLite(timeScale * 0.5f, () => {
 
-                    Camera.main.DOShakePosition(50, 3, 10, 90, true).SetUpdate(true);
+                    Camera.main.DOShakePosition(timeScale * 0.5f, 3, 10, 90, true).SetUpdate(true);
 
                 });
                 // 更新音效
@@ -229,6 +234,14 @@ namespace SBox
         private void OnDisable()
         {
             this.transform.DOKill();
+        }
+
+        private void OnDestroy()
+        {
+            if (_iconMat != null)
+            {
+                Destroy(_iconMat);
+            }
         }
 
     }
