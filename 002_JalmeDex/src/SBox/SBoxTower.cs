@@ -387,6 +387,7 @@ namespace SBox
         public void OnFinishBattle(bool success)
         {
             BlockChangeLevel(false);
+            Game_Level.SpecialEventProxy = null;
             if (success)
             {
                 this.OnSuccess();
