@@ -877,7 +877,7 @@ namespace SCTrial
             int ind = UnityEngine.Random.Range(0,4);
             // A roll that lands on the current tower moves to the next index, wrapping 3 to 0, so
             // the active tower always changes; this makes the next index twice as likely.
-            if (this.nowActiveTower != null && ind == this.nowActiveTower.index)
+            if (this.nowActiveTower != null && ind == this._towers.IndexOf(this.nowActiveTower))
             {
                 ind ++;
                 ind %= 4;
