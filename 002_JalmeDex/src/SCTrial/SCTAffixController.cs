@@ -129,6 +129,10 @@ namespace SCTrial
                     GameObject inst = domain.GetAffixRef(mul).loaded;
                     if (inst != null)
                     {
+                        if (mul > 1 && domain.affixes.Count <= 1)
+                        {
+                            RemoveBattleBuff(inst, buffType);
+                        }
                         AddBattleBuff(inst, buffType, mul);
                         Game_Role player = Game_Level.rwInst.rPlayer;
                         if (buffType.HasFlag(SCompet.SCAffixBuffType.Player) && player != null)
