@@ -232,16 +232,16 @@ namespace SCTrial
             {
                 isSuper = true;
                 //随机高级原矿类型
-                var index = UnityEngine.Random.Range(0,SingletonConfig<SCTrialConfig>.instance.rewardSet.lowStonePool.Count);
-                var go = SingletonConfig<SCTrialConfig>.instance.rewardSet.lowStonePool[index].loaded.GetComponent<Game_Item>();
+                var index = UnityEngine.Random.Range(0,SingletonConfig<SCTrialConfig>.instance.rewardSet.highStonePool.Count);
+                var go = SingletonConfig<SCTrialConfig>.instance.rewardSet.highStonePool[index].loaded.GetComponent<Game_Item>();
                 linkItem = go;
             }
             else
             {
                 isSuper = false;
                 //随机普通原矿类型
-                var index = UnityEngine.Random.Range(0,SingletonConfig<SCTrialConfig>.instance.rewardSet.highStonePool.Count);
-                var go = SingletonConfig<SCTrialConfig>.instance.rewardSet.highStonePool[index].loaded;
+                var index = UnityEngine.Random.Range(0,SingletonConfig<SCTrialConfig>.instance.rewardSet.lowStonePool.Count);
+                var go = SingletonConfig<SCTrialConfig>.instance.rewardSet.lowStonePool[index].loaded;
                 if (go != null)
                 {
                     linkItem = go.GetComponent<Game_Item>();
