@@ -520,9 +520,14 @@ namespace SCompet
                                 }
                                 return;
                             case SCEliteRateAddAffix eliteRateAddAffix:
-                                    // Elite rate is zeroed whatever the count is, which also
-                                    // removes contributions from other elite affixes.
-                                    eliteRateAdd = 0;
+                                    if (count < 0)
+                                    {
+                                        eliteRateAdd = 0;
+                                    }
+                                    else
+                                    {
+                                        eliteRateAdd -= eliteRateAddAffix.rateAdd*count;
+                                    }
                                     break;
                             case SCMoneyAddRate moneyAddRate:
                                 if (count < 0)
@@ -565,9 +570,9 @@ namespace SCompet
                                 _buffCountMap.Remove(buff);
                                 if (buffType.HasFlag(SCAffixBuffType.Mon))
                                 {
-                                    // List.Remove drops one occurrence, while AddBattleBuff adds
-                                    // one per call, so other occurrences can stay in the list.
-                                    _monBuffs.Remove(buff);
+                                    // AddBattleBuff adds one occurrence per call, so every
+                                    // occurrence is removed here.
+                                    _monBuffs.RemoveAll(b => b == buff);
                                     // rTeam_1 includes bosses, so a Mon buff is also taken off
                                     // bosses here.
                                     foreach (var mon in Game_Role.rTeam_1)
@@ -581,7 +586,7 @@ namespace SCompet
 
                                 if (buffType.HasFlag(SCAffixBuffType.Friend))
                                 {
-                                    _friendBuffs.Remove(buff);
+                                    _friendBuffs.RemoveAll(b => b == buff);
                                     // This also covers the player if the player is in team 0.
                                     foreach (var friend in Game_Role.rTeam_0)
                                     {
@@ -594,7 +599,7 @@ namespace SCompet
 
                                 if (buffType.HasFlag(SCAffixBuffType.Player))
                                 {
-                                    _playerBuffs.Remove(buff);
+                                    _playerBuffs.RemoveAll(b => b == buff);
                                     var player = Game_Level.rwInst.rPlayer;
                                     if (player != null)
                                     {
@@ -604,7 +609,7 @@ namespace SCompet
 
                                 if (buffType.HasFlag(SCAffixBuffType.Boss))
                                 {
-                                    _bossBuffs.Remove(buff);
+                                    _bossBuffs.RemoveAll(b => b == buff);
                                     foreach (var boss in Game_Role.rTeam_1)
                                     {
                                         if (boss != null && boss.rIsAlive && boss.rMisc._roleType == eRoleType.boss)
