@@ -167,13 +167,15 @@ namespace SCompet
 
         /// <summary>
         /// The extra frame gives the battle UI time to appear. When it is absent, the coroutine
-        /// ends without marking completion or destroying its object.
+        /// restores the time scale and destroys its object without marking completion.
         /// </summary>
         private IEnumerator DoGuide(Action onFinish)
         {
             yield return null;
             if (!Ui_Battle.hasInst || !Ui_Battle.Inst.gameObject.activeSelf)
             {
+                Game_ExFunc.timeScaleSet(1f);
+                onFinish?.Invoke();
                 yield break;
             }
             yield return Talk(word1, Ui_Battle.Inst.rHeadIconTransform, new Vector2(100, 100), GuidePos.LeftDown);
