@@ -145,7 +145,6 @@ namespace SCompet {
                 return null;
             }
             MonType monType = MonType.Normal;
-            monCfg = enpack.randChoose();
             if (UnityEngine.Random.Range(0f, 1f) < eliteRate) {
                 monType = MonType.Elite;
             } else if (UnityEngine.Random.Range(0f, 1f) < strengthenRate) {
