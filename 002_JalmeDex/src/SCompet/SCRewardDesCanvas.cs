@@ -46,6 +46,7 @@ namespace SCompet
             boxIcon.SetActive(false);
             cupIcon.gameObject.SetActive(false);
             itemIcon.gameObject.SetActive(false);
+            desTxt.gameObject.SetActive(true);
         }
 
 
@@ -149,8 +150,8 @@ namespace SCompet
                         if (item is Game_ItemEquip)
                         {
                             nameTxt.text = Ex.local(item.rGameName);
-                            // The description text is hidden here, and nothing in this class
-                            // switches it back on for later rewards.
+                            // The description text is hidden here, and HideAllIcons switches it
+                            // back on for later rewards.
                             desTxt.gameObject.SetActive(false);
                         }
                         else
@@ -160,6 +161,7 @@ namespace SCompet
                             if (item.rType == eItemType.rune)
                             {
                                 var ritem = item as Game_ItemRune;
+                                nameTxt.text = Ex.local(item.rGameName);
                                 desTxt.text = Ex.local(Ex.getVal(ritem.rLvDesc, 0, ritem.rDesc));
                             }
                             else
