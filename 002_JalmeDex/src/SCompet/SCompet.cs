@@ -192,8 +192,8 @@ namespace SCompet
                     int index = (num4 + num2) % SCEndlessBHandler.nowFloor;
                     int num6 = difData.floorAffixes[index];
                     SCAffixUtil.ParseGlobalIndex(num6, out SCEndlessAffixType type, out int num8);
-                    // A cleared slot (-1) also passes this test, because only the Low type is
-                    // excluded.
+                    // A cleared slot (-1) parses as Low, so this test skips it along with the
+                    // Low type.
                     if (type != SCEndlessAffixType.Low)
                     {
                         num3 = num6;
@@ -436,9 +436,12 @@ namespace SCompet
                         ASingleton<SCAffixController>.instance.nowItemBuffs[base.name] = buff;
                         ASingleton<SCAffixController>.instance.nowUseItems.Add(this);
                     }
-                    // The use text is replaced with the buff's own description, and the tip shows
-                    // that text.
-                    setUseDesc(Ex.local((buff as Game_RoleBuff).rDesc));
+                    // When a buff was applied, the use text is replaced with the buff's own
+                    // description, and the tip shows that text.
+                    if (buff is Game_RoleBuff roleBuff)
+                    {
+                        setUseDesc(Ex.local(roleBuff.rDesc));
+                    }
                     this.ShowUseTip(Ex.local(this.rUseDesc), 3f);
                     if (onFinish != null)
                     {
