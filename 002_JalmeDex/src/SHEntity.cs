@@ -181,9 +181,13 @@ public class SHEntity : PoolObj,ISHEntity,IDestroy
 
                 Shimmer.Singleton<ClassPoolManager>.I.Recycle(this);
             }
-            else
+            else if (child.Parent != null)
             {
-                RemoveComponentByID(child.GuidSH());
+                child.Parent.RemoveComponentByID(child.GuidSH());
+            }
+            else if (child != this)
+            {
+                Shimmer.Singleton<ClassPoolManager>.I.Recycle(child);
             }
         }
     }
