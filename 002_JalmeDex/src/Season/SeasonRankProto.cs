@@ -62,13 +62,15 @@ namespace Season
                 m_imgTop3.sprite = CommonCode.Ex.getVal(Vals_Season.Inst._seasonRankTop3Icon, _info.rank - 1, (Sprite)null);
                 m_imgTop3.SetNativeSize();
                 m_imgTop3.gameObject.to(true);
+                m_txtRank.gameObject.to(false);
             }
             else
             {
                 // Below the top three, the rank text is the only rank indicator; the top-three
-                // icon is not hidden here, so a reused row keeps whatever icon state it had.
+                // icon is hidden.
                 CommonCode.Ex.textSet(m_txtRank, _info.rank.ToString(), null);
                 m_txtRank.gameObject.to(true);
+                m_imgTop3.gameObject.to(false);
                 if (bSelf)
                 {
                     m_txtName.color = CommonCode.Ex.getVal(Vals_Season.Inst._seasonRankColor, 5, default(Color));
@@ -150,9 +152,9 @@ namespace Season
                 CommonCode.Ex.log($"关闭玩家，昵称:{m_txtName.text},UserID:{_info.userId},服务器:{_info.serverName}", Color.red);
                 if (Glb<SeasonRankUI>.hasInst)
                 {
-                    // The key here uses the raw user id even for the viewer's own row, while
-                    // ShowRoleInfo stored it as 0, so the keys differ for that row.
-                    Glb<SeasonRankUI>.Inst.HideRoleInfo($"{_info.userId}_{_info.serverName}");
+                    // The key here uses 0 for the viewer's own row, matching the id that
+                    // ShowRoleInfo stored.
+                    Glb<SeasonRankUI>.Inst.HideRoleInfo($"{(isSelf ? 0 : _info.userId)}_{_info.serverName}");
                 }
             }
         }
