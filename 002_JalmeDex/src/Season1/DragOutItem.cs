@@ -86,10 +86,14 @@ namespace Season1
 
         public void OnPointerUp(PointerEventData evtData)
         {
-            // A release before the hold time ends does nothing here. OnBeginDrag or a later event
-            // clears the timer.
+            // A release before the hold time ends stops the pending timer.
             if (!m_bCanDrag || !m_bDraging)
             {
+                if (!m_bDraging && m_crtDragItem != null)
+                {
+                    StopCoroutine(m_crtDragItem);
+                    m_crtDragItem = null;
+                }
                 return;
             }
             if (m_bCanDrag && m_crtDragItem != null)
@@ -125,7 +129,7 @@ namespace Season1
 
         public void OnDrag(PointerEventData evtData)
         {
-            if (!m_bCanDrag)
+            if (!m_bCanDrag || !m_bDraging)
             {
                 return;
             }
@@ -137,11 +141,12 @@ namespace Season1
 
         public void OnEndDrag(PointerEventData evtData)
         {
-            if (!m_bCanDrag)
+            if (!m_bCanDrag || !m_bDraging)
             {
                 return;
             }
             m_bCanDrag = false;
+            m_bDraging = false;
 
             if(m_onEndDragItem != null)
             {
