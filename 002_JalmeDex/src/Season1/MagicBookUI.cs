@@ -479,19 +479,21 @@ namespace Season1 {
         /// </summary>
         /// <param name="pot">目标药锅</param>
         public void StartUpdateRefineTime( Pot pot ) {
-            // Both overloads stop by the same name, so only one pot or pharmacy countdown runs at
+            // Both overloads share one coroutine handle, so only one pot or pharmacy countdown runs at
             // a time. Starting either one cancels the other.
-            StopCoroutine( "UpdateRefineTime" );
-            StartCoroutine( "UpdateRefineTime", pot );
+            if ( m_coRefineTime != null ) StopCoroutine( m_coRefineTime );
+            m_coRefineTime = StartCoroutine( UpdateRefineTime( pot ) );
         }
+
+        private Coroutine m_coRefineTime = null;
 
         /// <summary>
         /// 监听精炼计时
         /// </summary>
         /// <param name="pharmacy">目标精炼台</param>
         public void StartUpdateRefineTime( Pharmacy pharmacy ) {
-            StopCoroutine( "UpdateRefineTime" );
-            StartCoroutine( "UpdateRefineTime", pharmacy );
+            if ( m_coRefineTime != null ) StopCoroutine( m_coRefineTime );
+            m_coRefineTime = StartCoroutine( UpdateRefineTime( pharmacy ) );
         }
 
         private IEnumerator UpdateRefineTime( Pot pot ) {
@@ -602,6 +604,7 @@ namespace Season1 {
 
         public void RefreshPages() {
             Transform trfBooks = transform.Find( "Books" );
+            PageList.Clear();
             for ( int i = 0 ; i < ( trfBooks.childCount / 2 ) ; i++ ) {
                 string strPageName = string.Format( "Page{0}", i + 1 );
                 Page pageL = trfBooks.Find( strPageName + "L" ).GetComponent<Page>();
@@ -609,8 +612,8 @@ namespace Season1 {
                 PageList.Add( pageL );
                 PageList.Add( pageR );
 
-                // This runs inside the loop, so it redraws once per spread added. The pages are
-                // appended to PageList without clearing it first.
+                // This runs inside the loop, so it redraws once per spread added. PageList is
+                // cleared before the loop, so each page is held once.
                 DisplayCurPage();
             }
         }
