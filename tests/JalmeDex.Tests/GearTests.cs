@@ -350,6 +350,30 @@ public class GearTests
         Assert.Equal(1, Season.SeasonDataOp.getItemNum("plant_moonGrass"));
     }
 
+    // A brew of two moon grass finished in the pharmacy and not yet reaped, kept in the season's save as its finish
+    // writes it (the status, the result and the count, the material already cleared): the book opened again, the
+    // pharmacy shows the brewed count and its reap gives both potions.
+    [Fact]
+    public void AFinishedBrewKeptInTheSaveIsReapedWithItsCount()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_SaveLoad.isSkipGuide = true;
+        Game_SaveLoad.rwReachLevel = (int)Vals.Inst._exVals._unlockAgentiaOnClear - 1;
+        Season.SeasonDataOp.saveS1Data("pot10_statu", (int)Season1.ePotStatus.Finish);
+        Season.SeasonDataOp.saveS1Data("pot10_result", "potion_reality");
+        Season.SeasonDataOp.saveS1Data("Pha_matCount", "2");
+        MenuTile(eMenuFunctionType.magicBook);
+        Assert.True(Start.Until(() => TouchScreen.Find("Ui_MagicBook(Clone)/BtnNext") != null));
+        NextPage();
+        NextPage();
+        const string Ph = Book + "Page3R/Page/";
+        Assert.True(Start.Until(() => TouchScreen.Find(Ph + "ReapBtn") != null && TouchScreen.Tap(Ph + "ReapBtn")));
+        Assert.True(Start.Until(() => Season.SeasonDataOp.getItemNum("potion_reality") > 0));
+        TouchScreen.Wait(30);
+        Assert.Equal(2, Season.SeasonDataOp.getItemNum("potion_reality"));
+    }
+
     // With the magic book unlocked (the save's reach level given, as level 1's clear gives it), a monster felled in play
     // drops its season material, moon grass. Its first pot unlocked (kept in the season's save, as the reality potion's
     // pour leaves it), the menu's magic book tile, a page on: the grass dragged from the book's item bar into the pot, the

@@ -938,13 +938,13 @@ namespace Season1
                 case ePotStatus.Finish:
                     int num;
                     // Reverses the glued format written by saveStatu: "herb3" with m_strMatID
-                    // "herb" becomes "3". With no saved ID the count falls back to 1. If TryParse
-                    // fails, num is 0.
+                    // "herb" becomes "3". With no saved ID the stored text is read as the count.
+                    // With no saved count it falls back to 1. If TryParse fails, num is 0.
                     string str = SeasonDataOp.getS1Data(keyMatCount, "1");
-                    if(Ex.isNull(str)||Ex.isNull(m_strMatID))
+                    if(Ex.isNull(str))
                         num = 1;
                     else
-                        int.TryParse(str.Replace(m_strMatID,""),out num);
+                        int.TryParse(Ex.isNull(m_strMatID) ? str : str.Replace(m_strMatID,""),out num);
                     matCount = num;
                     Ex.log($"加载药材={matCount} in {str} 状态：{m_eCountType}");
                 break;
