@@ -170,14 +170,14 @@ namespace Season1
         {
             m_realityDrug.saveKey = plantSaveKey;
             
-            Drug[] drugs = GetComponentsInChildren<YouthenDrug>();
+            Drug[] drugs = GetComponentsInChildren<YouthenDrug>(true);
             
             foreach (var drug in drugs)
             {
                 drug.saveKey = plantSaveKey;
             }
 
-            drugs = GetComponentsInChildren<GrowDrug>();
+            drugs = GetComponentsInChildren<GrowDrug>(true);
             foreach (var drug in drugs)
             {
                 drug.saveKey = plantSaveKey;
@@ -292,9 +292,11 @@ namespace Season1
                 // The timer is stored under the id of the new status, since m_strID has already
                 // changed with the status. Each stage therefore keeps its own cooldown.
                 m_strID.setTimeLeft(m_reapCD);
+                m_bReap = false;
             
                 startTimeDown();
                 saveStatu();
+                refreshReapBtn();
             }
         }
 
@@ -306,9 +308,11 @@ namespace Season1
                 m_eStatus += 1;
                 IconDic[m_eStatus].to(true);
                 m_strID.setTimeLeft(m_reapCD);
+                m_bReap = false;
             
                 startTimeDown();
                 saveStatu();
+                refreshReapBtn();
             }
         }
 
@@ -448,9 +452,9 @@ namespace Season1
 
         public void ChangeAngle(float fAngle)
         {
-            transform.Find("Icon/Young").localEulerAngles = new Vector3(fAngle, 0, 0);
-            transform.Find("Icon/Adult").localEulerAngles = new Vector3(fAngle, 0, 0);
-            transform.Find("Icon/Old").localEulerAngles = new Vector3(fAngle, 0, 0);
+            (m_goYoung != null ? m_goYoung.transform : transform.Find("Icon/Young")).localEulerAngles = new Vector3(fAngle, 0, 0);
+            (m_goAdult != null ? m_goAdult.transform : transform.Find("Icon/Adult")).localEulerAngles = new Vector3(fAngle, 0, 0);
+            (m_goOld != null ? m_goOld.transform : transform.Find("Icon/Old")).localEulerAngles = new Vector3(fAngle, 0, 0);
         }
         
 
