@@ -411,8 +411,8 @@ namespace Season1
                         m_skgPot.AnimationState.SetAnimation(0, "xh2", true);
                         // Restores m_matOldCount for the saved materials. For repeats, the batch
                         // size times the number of slots plus the current stock is divided evenly
-                        // among the repeated slots, and the integer remainder is dropped. For
-                        // example, 2 slots with batch 3 and stock 5 gives (3+3+5)/2 = 5 each.
+                        // among the repeated slots, and the first of them also takes the integer
+                        // remainder. For example, 2 slots with batch 3 and stock 5 gives 6 and 5.
                         bool bHasSame = false;
                         int nSameCnt = 1;
                         int nSameMatCount = m_refineCount;
@@ -454,6 +454,10 @@ namespace Season1
                                     if (m_listMatID[i] == strSameMat)
                                     {
                                         m_matOldCount[i] = nSameMatCount / nSameCnt;
+                                        if (i == m_listMatID.IndexOf(strSameMat))
+                                        {
+                                            m_matOldCount[i] += nSameMatCount % nSameCnt;
+                                        }
                                     }
                                     else
                                     {
@@ -641,9 +645,14 @@ namespace Season1
                         matCountDic[m_szMatID[i]] += 1;
                     }
                 }
+                HashSet<string> remDone = new HashSet<string>();
                 for (int i = 0; i < m_nCurMatCnt; i++)
                 {
                     m_matOldCount[i] = matNumDic[m_szMatID[i]] / matCountDic[m_szMatID[i]];
+                    if (remDone.Add(m_szMatID[i]))
+                    {
+                        m_matOldCount[i] += matNumDic[m_szMatID[i]] % matCountDic[m_szMatID[i]];
+                    }
                 }
             }
 
