@@ -103,7 +103,8 @@ namespace Season2
       SmoothAffixPos(true);
 
       var contentSize = (transform as RectTransform).sizeDelta;
-      var offset = Mathf.Abs((_nowAffixs[_nowIndex].transform as RectTransform).sizeDelta.y);
+      var rowRT = _nowAffixs[_nowIndex].transform as RectTransform;
+      var offset = Mathf.Abs(rowRT.anchoredPosition.y) - Mathf.Abs(rowRT.sizeDelta.y) * 0.5f;
       var pos = content.anchoredPosition;
       pos.y = offset;
       content.anchoredPosition = pos;
