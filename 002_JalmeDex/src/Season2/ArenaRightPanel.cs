@@ -40,7 +40,7 @@ namespace Season2
                 // Throws if there are no reward nodes at all.
                 id = giftPanel.idList[0];
                 giftPanel.Select(0, true);
-                DeptDao.SetSuitName(groupIndex, deptIndex, id);
+                DeptDao.SetArenaNodeId(groupIndex, deptIndex, id);
                 Season2Dao.Save();
             }
         }
