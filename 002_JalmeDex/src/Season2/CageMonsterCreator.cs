@@ -33,6 +33,7 @@ namespace Season2
         public void Stop()
         {
             StopAllCoroutines();
+            JalmeDex.Ex.fmod_stop("s2_battleLight");
             try
             {
                 // Entries may already be destroyed or dead, so each is checked before kill.
