@@ -67,11 +67,13 @@ namespace Season2{
             root.localPosition=localPos;
 
 
+            root.DOKill();
             root.DOLocalMoveY(0,0.3f).UseCustomTimeScale();
             Season2UIDeptTree.instance.MoveContentToTop();
 
             UIFreeList.instance.MoveToHide();
 
+            mask.DOKill();
             mask.alpha=0;
             mask.DOFade(1f,0.3f).UseCustomTimeScale();
         }
