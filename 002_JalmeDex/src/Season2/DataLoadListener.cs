@@ -163,9 +163,8 @@ namespace Season2
                     catch (Exception exc)
                     {
                         Debug.LogException(exc);
-                        // This only changes the lambda parameter, not tempCode, which was already
-                        // set to 0 above.
-                        code = 1;
+                        // Overrides the 0 set above so the failed apply goes through the retry path.
+                        tempCode = 1;
                     }
                 }
             });
