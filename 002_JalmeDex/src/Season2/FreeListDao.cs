@@ -65,6 +65,7 @@ namespace Season2
                 // name once in specialTypes.
                 if (entity.special)
                 {
+                    var isNewType = !Season2Data.Data.specialTypes.Contains(entity.name);
                     foreach (var group in Season2Data.Data.groups)
                     {
                         if (group.leader.special && !Season2Data.Data.specialTypes.Contains(group.leader.name))
@@ -96,7 +97,10 @@ namespace Season2
                         }
                     }
 
-                    JalmeDex.Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.S2SpecialGhostTypeCount, 1);
+                    if (isNewType)
+                    {
+                        JalmeDex.Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.S2SpecialGhostTypeCount, 1);
+                    }
                     JalmeDex.Ex_DataNetOp.SendGameLog(DataNet.LogTag.Resource, "获得传奇幽灵", entity.id.ToString(), DataNet.LogScene.None, DataNet.LogSourceType.None);
                 }
             }
