@@ -129,6 +129,7 @@ namespace Season2
             {
                 Game_Level.SpecialEventProxy = null;
             }
+            Game_Level.onLevelOverCheckEvent -= BlockOver;
             foreach (GhostTotem totem in totems)
             {
                 if (totem != null)
