@@ -67,7 +67,7 @@ namespace Season2
         }
 
         /// <summary>
-        /// Unlike Revoke, the index is not checked against the group count when the confirmation
+        /// Like Revoke, the index is checked against the group count when the confirmation
         /// runs.
         /// </summary>
         public void Disband()
@@ -75,6 +75,7 @@ namespace Season2
             if (_groupIndex < 0) return;
             AComCanvas<SureRevokeGroupLeaderCanvas>.instance.ShowDisband(_groupIndex, (() =>
             {
+                if (_groupIndex >= Season2Data.Data.groups.Count) return;
                 var group = Season2Data.Data.groups[_groupIndex];
                 JalmeDex.Ex.fmod_play("", "event:/ghost/ghost_leave");
                 GroupDao.DisbandLeader(_groupIndex);
