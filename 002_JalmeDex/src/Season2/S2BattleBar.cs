@@ -65,17 +65,24 @@ namespace Season2
         Action _onFinishTiming;
         public float maxWarningSpeed = 10;
         /// <summary>
-        /// Each call starts a new coroutine; any earlier run keeps going.
+        /// Each call starts a new coroutine; any earlier run is stopped first.
         /// </summary>
         public void Timing(float totalTime,Action onFinish)
         {
+            if (_timingRoutine != null)
+            {
+                StopCoroutine(_timingRoutine);
+                JalmeDex.Ex.fmod_stop("s2_timeWarning");
+            }
             Show();
             _onFinishTiming = onFinish;
             // Uses Time.time, so the countdown slows down with timeScale.
             _overTime = Time.time + totalTime;
             _totalTime = totalTime;
-            StartCoroutine(DoTiming());
+            _timingRoutine = StartCoroutine(DoTiming());
         }
+
+        Coroutine _timingRoutine;
 
         IEnumerator DoTiming()
         {
