@@ -99,6 +99,10 @@ namespace Season2 {
 
         private void OnFindSpy(SpyFindData data)
         {
+			if (gameObject.activeInHierarchy == false)
+			{
+				return;
+			}
             if (data.leader)
             {
 				nowGroups[data.groupIndex].leader.SpyLeakAni();
@@ -409,8 +413,8 @@ namespace Season2 {
 				float offsetMagnitude = touchOffset.sqrMagnitude;
 				float offsetMagnitudeOld = touchOffsetOld.sqrMagnitude;
 
-				// Positive when the fingers move together, so pinching in makes curScale larger.
-				float changeMagnitude = touchOffsetOld.magnitude - touchOffset.magnitude;
+				// Positive when the fingers move apart, so spreading them makes curScale larger.
+				float changeMagnitude = touchOffset.magnitude - touchOffsetOld.magnitude;
 				//改变
 				float curScale = groupRoot.localScale.x;
 				if (changeMagnitude != 0) {
