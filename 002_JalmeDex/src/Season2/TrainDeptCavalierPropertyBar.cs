@@ -40,7 +40,7 @@ namespace Season2
 
         public static TrainDeptCavalierPropertyBar nowCompleteSelecProperty
         {
-            get { return _nowSelecProperty; }
+            get { return _nowCompleteSelecProperty; }
             set { _nowCompleteSelecProperty = value; }
         }
 
