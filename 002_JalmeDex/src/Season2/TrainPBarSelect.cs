@@ -60,11 +60,14 @@ namespace Season2 {
             leftTrainP = Mathf.Max(0, leftTrainP);
             leftTrainPTxt.text = "+" + leftTrainP.ToString();
             if (_setting) {
+                bool opened = setRoot.activeSelf;
                 setRoot.SetActive(true);
                 trainingRoot.SetActive(false);
                 finishedRoot.SetActive(false);
-                pSetBarRoot.trainPBar = trainPBar;
-                pSetBarRoot.Show();
+                if (!opened) {
+                    pSetBarRoot.trainPBar = trainPBar;
+                    pSetBarRoot.Show();
+                }
             } else {
                 // No room left means training is finished, and the canvas is told the state is
                 // true.
