@@ -542,7 +542,7 @@ namespace Season2
             // under the running flights.
             S2UIPageBar.enableClick = false;
 
-            int nowCount = _nowItems.Count;
+            int nowCount = _entityList.Count;
             Refresh();
             scrollRt.horizontalNormalizedPosition = 0;
 
@@ -613,7 +613,7 @@ namespace Season2
         
         private IEnumerator DoRemoveDept(UITreeDept dept)
         {
-            int nowCount = _nowItems.Count;
+            int nowCount = _entityList.Count;
             Refresh();
             scrollRt.horizontalNormalizedPosition = 0;
 
