@@ -336,12 +336,13 @@ namespace Season2
             if (index != -1)
             {
                 // 处理数据 交换
+                var targetCavalierIndex = index;
                 DeptDao.MoveFreeMemberToTraining(index, sourceData.groupIndex, sourceData.deptIndex);
                 Season2Dao.Save(false);
                 // 刷新显示
                 UITreeDragTool.instance.restoreLocation = false;
                 sourceData.RefreshShow();
-                RefreshShow();
+                Init(Season2Data.Data.freeMembers[targetCavalierIndex]);
                 // 还原原有相关显示 交换
                 var dropOld = sourceData.root.transform.position;
                 UITreeDragTool.instance.RestoreDragRootLocation();
