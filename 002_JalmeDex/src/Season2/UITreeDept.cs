@@ -310,12 +310,17 @@ namespace Season2
                     // Dropping a member on its own department does nothing.
                     if (dragCavalier.deptIndex != deptIndex || dragCavalier.groupIndex != groupIndex)
                     {
-                        // Only the department limit is checked here; a moved member is already
-                        // counted in the group and total counts.
+                        // A moved member is already counted in the total count; the group limit
+                        // matters only when it comes from another group.
                         if (Season2Data.Data.groups[groupIndex].depts[deptIndex].members.Count >=
                             SingletonConfig<Season2Config>.instance.data.maxDeptPersonCount)
                         {
                             JalmeDex.Ex.showTip(Ex.local("s2_dept_member_full"));
+                        }
+                        else if (dragCavalier.groupIndex != groupIndex &&
+                                 Season2Dao.GetGroupMemberCount(groupIndex) >= Season2Data.Data.groups[groupIndex].leader.property.lead)
+                        {
+                            JalmeDex.Ex.showTip(Ex.local("s2_group_ghost_full"));
                         }
                         else
                         {
