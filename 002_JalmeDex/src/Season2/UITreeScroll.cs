@@ -60,7 +60,7 @@ namespace Season2
 
             var pos = trans.anchoredPosition;
              
-            pos.x = 0;
+            pos.x = x;
 
             trans.anchoredPosition = pos;
         }
