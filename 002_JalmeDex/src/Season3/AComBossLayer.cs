@@ -114,8 +114,8 @@ namespace Season3
             // 下来的box是按顺序的
             _nowBoxList.AddRange(boxes);
             int boxSize = boxes.Length;
-            // Normal bosses are indexed by box position i, so interleaved hidden boxes leave gaps:
-            // a hidden box at index 1 means the normal box at index 2 gets lightBosses[2].
+            // Normal bosses are indexed by the count of normal boxes seen so far, so interleaved
+            // hidden boxes leave no gaps in the normal boss order.
             List<S3BossDataLevel> lightBosses = new List<S3BossDataLevel>();
             foreach (var i in SingletonConfig<Season3BattleConfig>.instance.bosses)
             {
@@ -124,6 +124,7 @@ namespace Season3
                     lightBosses.Add(i);
                 }
             }
+            int lightIndex = 0;
             for (int i = 0; i < boxSize; i++)
             {
                 var box = _nowBoxList[i];
@@ -135,9 +136,10 @@ namespace Season3
                 }
                 else
                 {
-                    if (i < lightBosses.Count)
+                    if (lightIndex < lightBosses.Count)
                     {
-                        box.Init(this, lightBosses[i]._bossName);
+                        box.Init(this, lightBosses[lightIndex]._bossName);
+                        lightIndex++;
                     }
                     else
                     {
