@@ -57,10 +57,9 @@ namespace Season3
                     {
                         if (openList.Contains(node))
                         {
-                            // An open neighbour is re-queued only when its stored g is below the
-                            // new step count, so this decides re-queuing by comparing a full
-                            // estimate against a bare step count.
-                            if (node.g < (tempStart.f + 1))
+                            // An open neighbour is re-queued only when the new step count is
+                            // below its stored step count.
+                            if ((tempStart.f + 1) < node.f)
                             {
                                 nRoadChanged = true;
                                 openList.Remove(node);
