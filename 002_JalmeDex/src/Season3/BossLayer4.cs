@@ -59,8 +59,6 @@ namespace Season3
                 {
                     box.gameObject.SetActive(false);
                 }
-                // This adds each box a second time to the list already filled by AddRange above.
-                _nowBoxList.Add(box);
             }
         }
     }
