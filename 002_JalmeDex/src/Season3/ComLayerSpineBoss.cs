@@ -111,7 +111,7 @@ namespace Season3
 
         public void PlayClickAni()
         {
-            StopAllCoroutines();
+            ShowAs(_locked);
             if (_locked)
             {
                 lockAni.PlayAnimation("dianji_xh", true);
