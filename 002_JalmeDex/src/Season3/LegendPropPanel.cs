@@ -215,7 +215,7 @@ namespace Season3
                     foreach (var legendPropid in legendProps)
                     {
                         var propData = Vals_LegendProp.Inst.GetLegendPropCfg(legendPropid);
-                        if (bossData._levelData._rBossItemCfg._dropItemQuality >= propData._allowQuality)
+                        if (bossData._levelData != null && bossData._levelData._rBossItemCfg._dropItemQuality >= propData._allowQuality)
                         {
                             //最大品质可获得这个传说属性
                             if (!legends.Contains(propData))
