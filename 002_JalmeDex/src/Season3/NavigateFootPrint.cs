@@ -217,10 +217,10 @@ namespace Season3
                         navMan.PlayAnimation("zou",true);
                     }
                     yield return DoMove();
-                    if (isEndMap)
-                    {
-                        break;
-                    }
+                }
+                if (isEndMap && Game_TileMap.getStandGrid(this.transform.position) == targetNode)
+                {
+                    break;
                 }
                 yield return null;
             }
