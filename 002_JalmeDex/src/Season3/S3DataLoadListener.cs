@@ -164,9 +164,8 @@ namespace Season3
                     catch (Exception e)
                     {
                         Debug.LogException(e);
-                        // This sets only the lambda parameter, after tempCode has already been
-                        // assigned.
-                        code = 1;
+                        // Marks the load as failed so the retry dialog is shown.
+                        tempCode = 1;
                     }
                 }
             });
