@@ -269,14 +269,17 @@ namespace Season3
             _navigateFoot.Begin(OnFootArriveEnd);
 
             // If the chain has a single room, StopGameLevel already loaded the event room as the
-            // last entry. The end map and ticket grid are set here because CreateNewRoom will not
-            // run for it.
+            // last entry. The end map, ticket grid and end tree are set here because CreateNewRoom
+            // will not run for it.
             if (_leftRoomCount <= 0)
             {
                 var map = _roomList[_roomList.Count - 1];
                 _navigateFoot.endMap = map;
                 _ticketNode = GetTickeGridPos(map);
                 _navigateFoot.ticketNode = _ticketNode;
+                _endTree = GameObject.Instantiate(SingletonConfig<Season3Config>.instance.endTree,map.transform);
+                _endTree.transform.position = (_ticketNode.rCenterPos).fitOnTerrain();
+                _endTree.PlayAnimation("huxi",true);
             }
             
             Glb<Ui_Battle>.Inst.showLevelInfo("endless_gray");
@@ -1081,7 +1084,7 @@ namespace Season3
             {
                 var eg = GameObject.Instantiate(pfg, map.transform);
                 
-                // _endTree is set only when CreateNewRoom creates the event room.
+                // _endTree is set when the event room is created.
                 eg.transform.position = _endTree.transform.position;
                 
             }
