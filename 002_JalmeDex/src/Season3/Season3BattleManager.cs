@@ -447,7 +447,7 @@ namespace Season3
             }
 
             _isEnterDoor = true;
-            _nowFootIndex = 0;
+            _nowFootIndex = _footPosList.Count - 1;
         }
 
         // 找脚印
