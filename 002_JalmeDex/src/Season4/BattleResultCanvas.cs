@@ -346,13 +346,13 @@ namespace Season4
             var nowCount = 0;
             var timeF = 1f / flyCount;
             var nowAddM = 0;
-            while (beginTime + totalTime > Time.time)
+            while (beginTime + totalTime > Time.time || nowCount < flyCount)
             {
                 var nowTotalP = (Time.time - beginTime) / totalTime;
                 // Number of icons that should have launched by now; one icon launches per frame
                 // while behind.
                 var thisP = (int)(flyFire.Evaluate(nowTotalP) / timeF);
-                if (thisP >= nowCount)
+                if (thisP >= nowCount || nowTotalP >= 1f)
                 {
                     nowCount++;
                     if (nowCount < flyCount)
