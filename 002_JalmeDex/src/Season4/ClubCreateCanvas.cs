@@ -95,13 +95,13 @@ namespace Season4
         /// </summary>
         public void OnCloseBttClick()
         {
-            if (selectPanel.activeSelf)
-            {
-                Season4Canvas.instance.ExitMenu();
-            }
-            else if (createPanel.gameObject.activeSelf)
+            if (createPanel.gameObject.activeSelf)
             {
                 createPanel.SetActive(false);
+            }
+            else if (selectPanel.activeSelf)
+            {
+                Season4Canvas.instance.ExitMenu();
             }
             else
             {
