@@ -154,7 +154,7 @@ namespace Season4
                     this.leaveBtt.SetActive(false);
                     return;
                 }
-                else if (!Season4Data.Data.IsSameToLastMap())
+                else if (isInBattle && Season4Data.Data.IsSameToLastMap())
                 {
                     this.enterBtt.SetActive(true);
                     this.enterGrayBtt.SetActive(false);
