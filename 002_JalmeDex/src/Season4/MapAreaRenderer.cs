@@ -201,7 +201,7 @@ namespace Season4
 
         /// <summary>
         /// In edit mode, Destroy is not allowed, so DestroyImmediate is used there. This call
-        /// destroys the stored MapEdge component, not its GameObject.
+        /// destroys the GameObject of each stored MapEdge.
         /// </summary>
         void CreateEdges()
         {
@@ -211,11 +211,11 @@ namespace Season4
                 {
                     if (Application.isPlaying)
                     {
-                        Destroy(nodePair.Value);
+                        Destroy(nodePair.Value.gameObject);
                     }
                     else
                     {
-                        DestroyImmediate(nodePair.Value);
+                        DestroyImmediate(nodePair.Value.gameObject);
                     }
                 }
             }
