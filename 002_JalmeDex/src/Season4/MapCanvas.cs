@@ -624,10 +624,11 @@ namespace Season4
             if (_nextCheckRpsTime < Time.realtimeSinceStartup)
             {
                 var now = Game_SaveLoad.rDateNow;
-                // If the stored time cannot be parsed, it is reset to now. oldTime keeps whatever
-                // the failed parse left in it for this pass.
+                // If the stored time cannot be parsed, it is reset to now. oldTime is also set to
+                // now for this pass.
                 if (!DateUtil.TryParseDateTime(Season4Data.Data.self.lastRpTime, out var oldTime))
                 {
+                    oldTime = now;
                     var oldTimeStr = DateUtil.FormateDateTime(now);
                     Season4Data.Data.self.lastRpTime = oldTimeStr;
                 }
@@ -888,6 +889,7 @@ namespace Season4
                 {
                     markCostTxt.text = "0";
                 }
+                RefreshBtts();
             }
         }
 
