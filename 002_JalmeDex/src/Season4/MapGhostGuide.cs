@@ -16,6 +16,17 @@ namespace Season4
         public const string word3 = "s4_guide_ghost3";
         public const string word4 = "s4_guide_ghost4";
 
+        bool timeFrozen;
+
+        void OnDestroy()
+        {
+            if (timeFrozen)
+            {
+                timeFrozen = false;
+                UnityEngine.Time.timeScale = 1f;
+            }
+        }
+
         public bool IsFinish()
         {
             return Season4Data.Data.self.isGuideComplete(GUIDE_KEY);
@@ -45,6 +56,7 @@ namespace Season4
             // Sets the time scale directly, unlike MapBattleSceneGuide. It stays near zero until
             // all four taps are made.
             UnityEngine.Time.timeScale = 0.0001f;
+            timeFrozen = true;
 
             Season4Data.Data.self.setGuideComplete(GUIDE_KEY);
             Season4Dao.SaveSelf();
@@ -55,6 +67,7 @@ namespace Season4
             yield return ComTalk(word4);
 
             UnityEngine.Time.timeScale = 1f;
+            timeFrozen = false;
             onFinish?.Invoke();
         }
 
