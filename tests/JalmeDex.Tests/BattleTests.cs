@@ -151,6 +151,7 @@ public class BattleTests
         {
             Game_GlbRtData._addDropGold.addGlbRtData(-1);
         }
+        Assert.True(Season2.ASingleton<Season4.S4BattleManager>.InstanceIsNull()); // the boss's drop made no season 4 battle manager
 
         // The save holds the next level, the gold picked up (the boss's 50 to 80 doubled, the monsters' few) and the boss chest's gear.
         Assert.True(Game_SaveLoad.loadFromStr(Game_SaveLoad.getLocalSaveStr()));

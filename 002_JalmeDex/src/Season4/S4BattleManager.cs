@@ -160,9 +160,9 @@ namespace Season4
 
         public static bool IsInMulBattle()
         {
-            // The non-short-circuit & still evaluates instance when IsInRunning is false, which
-            // needs an existing instance.
-            if (S4BattleManager.IsInRunning & S4BattleManager.instance.battleCount > 1)
+            // The short-circuit && reads instance only when IsInRunning is true, so an instance
+            // already exists at that point.
+            if (S4BattleManager.IsInRunning && S4BattleManager.instance.battleCount > 1)
                 return true;
             return false;
         }
