@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 namespace Season4
@@ -56,9 +57,9 @@ namespace Season4
             data.battleProgress = new float[realBattleProgress.Length];
             for (int i = 0; i < realBattleProgress.Length; i++)
             {
-                // float.Parse uses the current culture, so a locale with comma decimals reads
-                // these values differently.
-                data.battleProgress[i] = float.Parse(realBattleProgress[i]);
+                // Parsed with the invariant culture, so the dot-decimal config values read the
+                // same in every locale.
+                data.battleProgress[i] = float.Parse(realBattleProgress[i], CultureInfo.InvariantCulture);
             }
 
             data.maxPhysical = maxPhysical;
