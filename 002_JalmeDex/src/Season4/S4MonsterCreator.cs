@@ -158,7 +158,6 @@ namespace Season4 {
 			JalmeDex.Game_TileMap_Grid grid = RandGetPos(map);
 			JalmeDex.MonType monType = JalmeDex.MonType.Normal;
 			//再次随机？
-			monCfg = monPack.randChoose(null);
 			if (_hasElit) {
 				// The strengthen roll runs only when the elite roll fails, and neither runs once
 				// the no-elite shop buff is active.
