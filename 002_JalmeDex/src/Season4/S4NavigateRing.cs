@@ -50,9 +50,10 @@ namespace Season4 {
 			float trueOffset = (pivot - 0.5f) * radius * scaleX * 2f;
 			var p0 = transform.position - transform.forward * trueOffset;
 			float realRadius = scaleX * radius;
-			// Casting to Vector2 keeps only x and y, so the range test ignores z, and the centre
+			// Only x and z are kept, so the range test ignores height, and the centre
 			// is offset by the pivot and the current scale.
-			Vector2 offset = (p0 - pos);
+			Vector3 delta = p0 - pos;
+			Vector2 offset = new Vector2(delta.x, delta.z);
 			return offset.sqrMagnitude <= realRadius * realRadius;
 		}
 		public void Init(Game_Role player) {
