@@ -133,10 +133,6 @@ namespace Season4
                                 Ui_Desc_ItemRune.Inst.ui_destroy();
                             }
 
-                            if (Ui_Desc_ItemEquip.hasInst)
-                            {
-                                Ui_Desc_ItemEquip.Inst.ui_destroy();
-                            }
                             break;
 
                         case eItemType.book:
