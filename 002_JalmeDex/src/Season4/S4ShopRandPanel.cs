@@ -154,6 +154,7 @@ namespace Season4
 
             //刷新bg
             RectTransform rt = Instantiate(lockSpacePre, lockSpacePre.parent);
+            rt.gameObject.SetActive(true);
             float w = rt.sizeDelta.x;
             _nowWidth += w;
             _nowBgObjs.Add(rt.gameObject);
@@ -175,6 +176,7 @@ namespace Season4
         {
             //add space bg
             RectTransform rt = Instantiate(lockSpacePre, lockSpacePre.parent);
+            rt.gameObject.SetActive(true);
             _nowBgObjs.Add(rt.gameObject);
 
             float w = rt.sizeDelta.x;
