@@ -19,7 +19,7 @@ namespace Season4
         private bool _hasSet;
 
         /// <summary>
-        /// Saves the camera state only on the first call, so repeated enables cannot overwrite the
+        /// Saves the camera state only on the first call since the last disable, so repeated enables cannot overwrite the
         /// saved state with the menu pose.
         /// </summary>
         public void SetCamPos()
@@ -68,10 +68,11 @@ namespace Season4
         }
 
         /// <summary>
-        /// Puts back the camera pose, far clip and look position saved by the first SetCamPos.
+        /// Puts back the camera pose, far clip and look position saved by SetCamPos.
         /// </summary>
         void OnDisable()
         {
+            _hasSet = false;
             var cam = Camera.main;
             if (cam == null)
             {
