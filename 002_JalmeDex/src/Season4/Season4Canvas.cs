@@ -253,7 +253,7 @@ namespace Season4
                 JalmeDex.Ex.fmod_volume("bgm", 0.5f);
 
                 //timeScale会被设置成0，导致界面动效播放不出来，因此需要再次设置一下
-                DG.Tweening.DOTween.timeScale = 0f;
+                DG.Tweening.DOTween.timeScale = 1f;
             }
             else
             {
