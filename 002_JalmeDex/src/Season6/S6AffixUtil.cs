@@ -66,13 +66,8 @@ namespace Season6
                         var realPoolIndex = S6NodeCode.GetRealAffixIndex(affixList[i]);
                         if (realPoolIndex >= SingletonConfig<S6ResConfig>.instance.spaceAffixPool.list.Count)
                             return false;
-                        if (area.affixPool.list.Count == 0)
-                            return false;
-
-                        // A common code is mapped into the pit area pool by modulo; with 5
-                        // entries, index 7 reads entry 2.
-                        realPoolIndex = realPoolIndex % area.affixPool.list.Count;
-                        var affix = area.affixPool.list[realPoolIndex].affix;
+                        // A common code is read from the common pool at its real index.
+                        var affix = SingletonConfig<S6ResConfig>.instance.spaceAffixPool.list[realPoolIndex].affix;
                         if (affix == null || affix.requiredDepth > pos.y + 1)
                             return false;
                         if (affix is S6TowerAffix)
