@@ -29,6 +29,7 @@ namespace Season6
 
         private static string _nowAccountId;
         private static int _nowSlot;
+        private static bool _loadFailed;
 
         /// <summary>
         /// Records which account and slot were active at login. Save refuses to write once either
@@ -93,12 +94,13 @@ namespace Season6
         }
 
         /// <summary>
-        /// Any decrypt or parse failure is swallowed here and returns null, the same as having no
-        /// stored data.
+        /// Any decrypt or parse failure is logged and returns null, and Save then leaves the stored
+        /// data in place until a load succeeds.
         /// </summary>
         public static S6Entity LoadData()
         {
             S6Entity data = null;
+            _loadFailed = false;
             try
             {
                 {
@@ -114,6 +116,8 @@ namespace Season6
             }
             catch (Exception e)
             {
+                _loadFailed = true;
+                Debug.LogException(e);
             }
 
             return data;
@@ -159,7 +163,7 @@ namespace Season6
             {
                 return null;
             }
-            else if (!IsRightAccount())
+            else if (!IsRightAccount() || _loadFailed)
             {
                 return null;
             }
