@@ -222,7 +222,7 @@ namespace Season6
                         catch (Exception e)
                         {
                             Debug.LogException(e);
-                            code = 1;
+                            tempCode = 1;
                         }
                     }
                 });
