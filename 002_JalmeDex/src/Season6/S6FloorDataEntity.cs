@@ -329,8 +329,8 @@ namespace Season6
             if (roleNodePos.x < 0)
             {
                 // Floor division for negative coordinates. For example, with size 10, x -3 goes to
-                // room -1. This is off by one on exact multiples: x -10 goes to room -2, not -1.
-                targetRoomX = -(-roleNodePos.x / newSize + 1);
+                // room -1, and exact multiples such as x -10 also go to room -1.
+                targetRoomX = -((-roleNodePos.x - 1) / newSize + 1);
             }
             else
             {
@@ -339,7 +339,7 @@ namespace Season6
 
             if (roleNodePos.y < 0)
             {
-                targetRoomY = -(-roleNodePos.y / newSize + 1);
+                targetRoomY = -((-roleNodePos.y - 1) / newSize + 1);
             }
             else
             {
