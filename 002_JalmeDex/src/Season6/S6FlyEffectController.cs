@@ -188,7 +188,7 @@ namespace Season6
                 effect.onComplete = (obj) =>
                  {
                      // The hit effect is shown only on the first icon's arrival.
-                     if (obj.index == 0)
+                     if (obj.index == 0 && oneHitEffect != null)
                      {
                          var p = toP.position;
                          p = oneHitEffect.transform.parent.InverseTransformPoint(p);
