@@ -27,9 +27,9 @@ namespace Season6
             {
                 if (_openList.Contains(neighbor))
                 {
-                    var curGValue = _gvMap[neighbor];
-                    var newGValue = _fvMap[neighbor];
-                    if (curGValue < newGValue + 1)
+                    var curGValue = _fvMap[neighbor];
+                    var newGValue = _fvMap[nowPos];
+                    if (newGValue + 1 < curGValue)
                     {
                         isUpdate = true;
                         _openList.Remove(neighbor);
