@@ -21,7 +21,7 @@ namespace Season7
             {
                 var entity = S7Data.Data.self.gangBuffs[i];
                 var domain = S7Config.instance.GetGangBuff(entity.index);
-                if (domain.buff != null && domain.buff is T)
+                if (domain != null && domain.buff != null && domain.buff is T)
                 {
                     var now = DateUtil.GetTimeStamp(Game_SaveLoad.rDateNow);
                     if (entity.expiredTime <= now)
