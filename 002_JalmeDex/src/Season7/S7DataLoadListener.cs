@@ -193,7 +193,7 @@ namespace Season7
                     catch (Exception e)
                     {
                         Debug.LogException(e);
-                        code = 1;
+                        tempCode = 1;
                     }
                 }
             });
