@@ -509,7 +509,7 @@ namespace Season7
         }
 
         /// <summary>
-        /// Every path returns true, including when no member matches.
+        /// Returns true when a member matches, and false when no member matches.
         /// </summary>
         public bool GangContainsMember(string userGID)
         {
@@ -521,7 +521,7 @@ namespace Season7
                 }
             }
 
-            return true;
+            return false;
         }
 
         public int GetFriendGangId()
