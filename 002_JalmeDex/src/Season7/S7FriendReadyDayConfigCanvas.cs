@@ -401,8 +401,7 @@ namespace Season7
                 //访问http
                 int gangFriendBD = S7Data.Data.friendBPData.id;
                 int pointIndex = _pointIndex + 1;
-                // Stays -1 when the player is not on this point; then every position is greater
-                // and would be shifted down by one.
+                // Stays -1 when the player is not on this point; then no position is shifted.
                 int removeGangMemberBD = -1;
 
                 List<GangFightDefenseData> currentDefenseData = new List<GangFightDefenseData>();
@@ -421,7 +420,7 @@ namespace Season7
                 // becomes 1, keeping positions packed from 0.
                 foreach(var item in currentDefenseData)
                 {
-                    if (item.position > removeGangMemberBD)
+                    if (removeGangMemberBD >= 0 && item.position > removeGangMemberBD)
                     {
                         item.position -= 1;
                     }
@@ -461,6 +460,13 @@ namespace Season7
                     }
                     else
                     {
+                        foreach (var item in currentDefenseData)
+                        {
+                            if (removeGangMemberBD >= 0 && item.position >= removeGangMemberBD)
+                            {
+                                item.position += 1;
+                            }
+                        }
                         Ex.showTip("s7_optFailed".local());
                     }
                 });
