@@ -100,6 +100,7 @@ namespace Season7
             catch(Exception exception)
             {
                 nowEndTime = JalmeDex.Game_SaveLoad.rDateNow; //时间显示没了 也还可以匹配
+                _waitOver = false;
                 Debug.LogException(exception);
             }
             
