@@ -564,6 +564,11 @@ public class ArenaTests
         Assert.True(Start.Until(() => TextOf(Prize + "Rewards/Reward(Clone)/Count") == "50" && Shows(Prize + "Rewards/Reward(Clone)/Gem")), TouchScreen.Show());
         Assert.Equal(("1", gems + 50), (TextOf(Prize + "Rank"), Game_SaveLoad.rwGem));
         Start.Tap(Prize + "BtnClose");
+        // A tab switch checks again: the result already shown does not pop up a second time.
+        Assert.True(Start.Until(() => !Shows(Prize) && Shows(Gang + "Tabs/Tab0")), TouchScreen.Show());
+        Start.Tap(Gang + "Tabs/Tab0");
+        TouchScreen.Wait(120);
+        Assert.False(Shows(Result + "BtnClose"), TouchScreen.Show());
     }
 
     // The game's gang DAO (internal to the game) called by name with these arguments.

@@ -255,7 +255,7 @@ namespace Season7
                 nowBattleId = S7Data.Data.battleInfo.id;
                 // battleStatus 2 is a finished battle. It is marked as shown and saved before the
                 // dialog opens, so it will not pop again even if the dialog is dismissed.
-                if (S7Data.Data.battleInfo.battleStatus == 2)
+                if (S7Data.Data.battleInfo.battleStatus == 2 && !S7Data.Data.self.showResultBattles.Contains(S7Data.Data.battleInfo.id))
                 {
                     S7Data.Data.self.AddShowResultBattle(S7Data.Data.battleInfo.id);
                     S7Dao.Save();
@@ -381,6 +381,8 @@ namespace Season7
             // No reward unless the player took part in an attack for this gang and activity.
             if (!S7Data.Data.self.HasJoinAttackByActivityId(gangId, activityId))
             {
+                S7Data.Data.self.joinedActivities.Remove(activityId);
+                this.CheckActivityReward();
                 return;
             }
 
