@@ -88,11 +88,14 @@ namespace Season7
                 lvBar.fillAmount = fill;
                 expTxt.text = useExp.ToString() + "/" + exp;
             }
-            // This overwrites the master name set above.
+            // This overwrites the master name set above when a master record exists.
             var masterEntity = S7Data.Data.GetMaster();
             memberCountTxt.text = S7Data.Data.gangInfo.gangCurNum + "/" + S7Data.Data.gangInfo.maxLimit;
 
-            gangMasterTxt.text = masterEntity.gameUserName;
+            if (masterEntity != null)
+            {
+                gangMasterTxt.text = masterEntity.gameUserName;
+            }
             battleRecordTxt.text = string.Format(CommonCode.Ex.local("s7_gang_battleRecord"),
                 S7Data.Data.gangInfo.victorNum,
                 S7Data.Data.gangInfo.failNum,
