@@ -114,7 +114,7 @@ namespace Season7
             _memberList.Clear();
             // Members are fetched only when the entity carries none; an entity that already holds
             // members is rendered directly.
-            if (_gangInfo.gangMembers.Count == 0)
+            if (_gangInfo.gangMembers == null || _gangInfo.gangMembers.Count == 0)
             {
                 LoadMembers();
             }
