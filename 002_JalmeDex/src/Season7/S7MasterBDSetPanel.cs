@@ -59,6 +59,7 @@ namespace Season7
 
             //一定是全部加载
             S7Dao.LoadAllFreindBDs(null);
+            _nowSelects.Clear();
             Refresh();
         }
 
@@ -70,8 +71,12 @@ namespace Season7
                 GameObject.Destroy(item.gameObject);
             }
             _nowList.Clear();
-            // Rebuilding the rows also drops the current selection, so a refresh while picking
-            // loses the picks.
+            // Rebuilding the rows keeps the current picks, in order, on the new rows.
+            List<string> selectedIds = new List<string>();
+            foreach (var sel in _nowSelects)
+            {
+                selectedIds.Add(sel.userGId);
+            }
             _nowSelects.Clear();
             string userGId = S7Dao.myUserGID;
             for (int i = 0; i < S7Data.Data.gangInfo.gangMembers.Count; ++i)
@@ -113,6 +118,20 @@ namespace Season7
                     newItem.onClickEvent += OnClickItem;
                     _nowList.Add(newItem);
                 }
+            }
+
+            foreach (var selId in selectedIds)
+            {
+                var found = _nowList.Find(x => x.userGId == selId);
+                if (found != null)
+                {
+                    _nowSelects.Add(found);
+                    found.Select(true);
+                }
+            }
+            for (int i = 0; i < _nowSelects.Count; ++i)
+            {
+                _nowSelects[i].SetIndex(i);
             }
         }
 
@@ -158,7 +177,11 @@ namespace Season7
                     {
                         if (result)
                         {
-                            OnSureSelItem(item);
+                            var current = _nowList.Find(x => x.userGId == item.userGId);
+                            if (current != null)
+                            {
+                                OnSureSelItem(current);
+                            }
                         }
                     });
                 }
