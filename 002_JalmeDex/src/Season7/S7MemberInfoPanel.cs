@@ -155,6 +155,7 @@ namespace Season7
             // Clearing the raw build means a later share sends a null build string alongside the
             // id.
             _bdData = null;
+            showCloseBtt = hasCloseBtt;
             closeBtt.SetActive(hasCloseBtt);
             if (gameObject.activeSelf == false)
             {
@@ -386,7 +387,8 @@ namespace Season7
                 return;
             }
 
-            // Two lock requests are made but only one unlock at line 351.
+            // Two lock requests are made; the lock is not counted, so the one unlock in the
+            // callback releases it.
             Game_GlbFunc.screenLock("", true, eScreenLock.msgBlink);
             Game_GlbFunc.screenLock("", true, eScreenLock.msgBlink);
             string bdData = null;
