@@ -239,7 +239,7 @@ namespace SeasonActivity
                 StartCoroutine(coCheckMonReachInitPos());
                 yield return coCheckBattle();
                 // The wave number advances even after the last wave, so once the loop ends _waves
-                // is _totalWave + 1. The award code treats _waves >= _totalWave as a cleared run.
+                // is _totalWave + 1. The award code treats _waves > _totalWave as a cleared run.
                 NextWave();
                 yield return new WaitForSeconds(1);
             }
@@ -965,7 +965,7 @@ namespace SeasonActivity
                     Game_CompositeItem.AddItem(itemData);
                 }
 
-                if (_waves >= _totalWave)
+                if (_waves > _totalWave)
                 {
                     if (GActivity_SeasonActivity.rInfo.GetUnlockDifficultyMode(eSAGameMode.Marksman) <= SingletonUnity<SABattleManager>.Instance.rDifficultyMode)
                     {
