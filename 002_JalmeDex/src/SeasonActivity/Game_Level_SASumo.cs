@@ -705,6 +705,7 @@ namespace SeasonActivity
                 if (_player == null || !_player.rIsAlive)
                 {
                     yield return null;
+                    continue;
                 }
 
                 _usedTime += Glb.rGameDTime;
