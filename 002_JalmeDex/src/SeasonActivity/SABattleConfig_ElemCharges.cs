@@ -37,8 +37,8 @@ namespace SeasonActivity
         public float skillCd = 3f;
 
         /// <summary>
-        /// monPool and bossPool are not copied here, so they keep whatever the serialized asset
-        /// already holds.
+        /// monPool and bossPool are replaced only when the JSON supplies a usable pool; otherwise
+        /// they keep whatever the serialized asset already holds.
         /// </summary>
         public void LoadCfg(SABattleConfigJson_ElemCharges cfg)
         {
@@ -46,6 +46,8 @@ namespace SeasonActivity
             bossPropInfo = cfg.bossPropInfo;
             waveInfo = cfg.waveInfo;
             mireTrapInfo = cfg.mireTrapInfo;
+            if (cfg.monPool != null) monPool = LoadRandPool(cfg.monPool) ?? monPool;
+            if (cfg.bossPool != null) bossPool = LoadRandPool(cfg.bossPool) ?? bossPool;
             battleTotalTime = cfg.battleTotalTime;
             maxEnergyVal = cfg.maxEnergyVal;
             energyInvTime = cfg.energyInvTime;
