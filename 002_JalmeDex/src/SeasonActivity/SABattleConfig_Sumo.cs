@@ -74,6 +74,10 @@ public class SABattleConfigInfo_Sumo
             _timeInfo = cfg._timeInfo;
             _enterSpecialWave = cfg._enterSpecialWave;
             _monTypeNum = cfg._monTypeNum;
+            if (cfg._monPool != null)
+                _monPool = LoadRandPool(cfg._monPool);
+            if (cfg._bossPool != null)
+                _bossPool = LoadRandPool(cfg._bossPool);
             // Wave entries are rebuilt rather than copied because the JSON form holds a path
             // string, not a RefGameObject.
             _waveInfo = new WaveInfo_Sumo[cfg._waveInfo.Length];
