@@ -51,9 +51,10 @@ namespace SeasonActivity
         [SerializeField] private Text _textName;
         [SerializeField] private Text _textDesc;
         [SerializeField] private SkeletonGraphic _ani;
+        private UnityEngine.Object _shieldFxObj;
 
         /// <summary>
-        /// Each call adds another shield effect under _ani, so repeated Show calls pile them up.
+        /// Each call replaces the shield effect under _ani with a new one.
         /// </summary>
         public void Show(SABattleConfig_ElemCharges.SpecialMonDescInfo info)
         {
@@ -64,7 +65,9 @@ namespace SeasonActivity
 
             // Both _shieldFx and _role must already be loaded. The role prefab must carry a
             // Game_Role with a Spine animation.
-            GameObject.Instantiate(info._shieldFx.loaded, _ani.transform);
+            if (_shieldFxObj != null)
+                Destroy(_shieldFxObj is Component c ? c.gameObject : _shieldFxObj);
+            _shieldFxObj = GameObject.Instantiate(info._shieldFx.loaded, _ani.transform);
             var role = info._role.loaded.GetComponent<Game_Role>();
             _ani.skeletonDataAsset = role.rAni.skeletonDataAsset;
             _ani.initialSkinName = role.rAni.initialSkinName;
