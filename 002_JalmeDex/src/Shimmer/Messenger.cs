@@ -41,14 +41,17 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                // Count is read again on every pass while the node pointer only moves forward.
-                for (var i = 0; i < messageEvents.Count; i++)
+                // The node pointer only moves forward, to the node after the current one, or after
+                // it as it stood before the call when the current node was removed meanwhile.
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
+                    var node = next;
+                    var following = node.Next;
                     // An entry of another delegate type casts to null and throws here. That throw,
                     // like any listener's exception, ends the whole call, so later listeners are
                     // skipped.
-                    if (next.Value != null) (next.Value as Action).Invoke();
+                    if (node.Value != null) (node.Value as Action).Invoke();
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -66,10 +69,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T>).Invoke(t1);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T>).Invoke(t1);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -86,10 +91,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2>).Invoke(t1, t2);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2>).Invoke(t1, t2);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -103,10 +110,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3>).Invoke(t1, t2, t3);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3>).Invoke(t1, t2, t3);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -120,10 +129,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3, T4>).Invoke(t1, t2, t3, t4);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3, T4>).Invoke(t1, t2, t3, t4);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -137,10 +148,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3, T4, T5>).Invoke(t1, t2, t3, t4, t5);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3, T4, T5>).Invoke(t1, t2, t3, t4, t5);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -154,10 +167,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3, T4, T5, T6>).Invoke(t1, t2, t3, t4, t5, t6);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3, T4, T5, T6>).Invoke(t1, t2, t3, t4, t5, t6);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -171,10 +186,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3, T4, T5, T6, T7>).Invoke(t1, t2, t3, t4, t5, t6, t7);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3, T4, T5, T6, T7>).Invoke(t1, t2, t3, t4, t5, t6, t7);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -188,10 +205,12 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3, T4, T5, T6, T7, T8>).Invoke(t1, t2, t3, t4, t5, t6, t7, t8);
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3, T4, T5, T6, T7, T8>).Invoke(t1, t2, t3, t4, t5, t6, t7, t8);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -206,11 +225,13 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3, T4, T5, T6, T7, T8, T9>).Invoke(t1, t2, t3, t4, t5, t6, t7, t8,
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3, T4, T5, T6, T7, T8, T9>).Invoke(t1, t2, t3, t4, t5, t6, t7, t8,
                         t9);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
@@ -225,11 +246,13 @@ namespace Shimmer
             var next = messageEvents.First;
             try
             {
-                for (var i = 0; i < messageEvents.Count; i++)
+                while (next != null)
                 {
-                    if (i > 0) next = next.Next;
-                    if (next.Value != null) (next.Value as Action<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10>).Invoke(t1, t2, t3, t4, t5, t6, t7,
+                    var node = next;
+                    var following = node.Next;
+                    if (node.Value != null) (node.Value as Action<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10>).Invoke(t1, t2, t3, t4, t5, t6, t7,
                         t8, t9, t10);
+                    next = node.List != null ? node.Next : following;
                 }
             }
             catch (Exception e)
