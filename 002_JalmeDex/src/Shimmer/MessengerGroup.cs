@@ -100,8 +100,8 @@ namespace Shimmer
         }
 
         /// <summary>
-        /// Touches only the local record and never calls NotifyManager. The reverse loop removes
-        /// only the most recently added equal entry.
+        /// Removes the most recently added equal entry from the local record and from NotifyManager.
+        /// The reverse loop removes only that one entry.
         /// </summary>
         public void RemoveListener(ENotify eNotify, Action handle)
         {
@@ -113,6 +113,7 @@ namespace Shimmer
                 if (list[i] == handle)
                 {
                     list.RemoveAt(i);
+                    Singleton<NotifyManager>.I.RemoveGroup(eNotify, new List<Delegate> { handle });
                     break;
                 }
             }
