@@ -34,14 +34,19 @@ namespace Shimmer
         }
 
         /// <summary>
-        /// If a second instance wakes, the first stays as Instance, but the second still survives
-        /// scene loads and runs Init.
+        /// If a second instance wakes, the first stays as Instance and the second is destroyed
+        /// without running Init.
         /// </summary>
         void Awake()
         {
             if (MonoSingleton<T>._instance == null)
             {
                 MonoSingleton<T>._instance = this as T;
+            }
+            else if (MonoSingleton<T>._instance != this)
+            {
+                Destroy(this.gameObject);
+                return;
             }
             DontDestroyOnLoad(this.gameObject);
             Init();
