@@ -173,7 +173,7 @@ namespace Shimmer.UI
             Click = null;
             Up = null;
             Down = null;
-            // LongPressUpdate is not cleared here, so it stays set.
+            LongPressUpdate = null;
             LongPress = null;
         }
 
@@ -208,10 +208,11 @@ namespace Shimmer.UI
             {
                 StopCoroutine(_longPressCor);
             }
+            float startTime = Time.unscaledTime;
 
-            // WaitForSeconds uses scaled time, unlike Grow, so with timeScale at 0 this waits for
-            // good.
-            yield return new WaitForSeconds(_longPressTime);
+            // Unscaled time is used, as in Grow, so that this still works while Time.timeScale is
+            // 0.
+            yield return new WaitForSecondsRealtime(_longPressTime);
 
             while (true)
             {
@@ -219,10 +220,9 @@ namespace Shimmer.UI
                 {
                     yield break;
                 }
-                // _pressTotalTime is not added to here, so it passes whatever value Grow last
-                // left.
-                LongPressUpdate(gameObject, _pressTotalTime);
-                yield return new WaitForSeconds(longPressUpdateTime);
+                // Passes the unscaled time elapsed since the press began.
+                LongPressUpdate(gameObject, Time.unscaledTime - startTime);
+                yield return new WaitForSecondsRealtime(longPressUpdateTime);
 
             }
         }
