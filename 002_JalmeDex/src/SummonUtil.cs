@@ -48,6 +48,7 @@ public static class SummonUtil
             {
                 MonoBehaviour.Destroy(obj);
             }
+            ret_role = null;
         }
 
         return ret_role;
