@@ -34,13 +34,17 @@ public class Text_Fitter : MonoBehaviour
         }
 
         //1行的宽度=text的所有宽度/字符串长度
-        float perWidth = text.preferredWidth / text.text.Length;
-        //算出行数。父对象宽/1行的宽度=一行几个字，总长除以每行可放的数量 = 多少行字
-        float rowCount = rect.sizeDelta.x / perWidth;
-        rowCount = text.text.Length / rowCount; //行数
-        if(text.text.Length % rowCount > 0)
+        float rowCount = 0;
+        if(text.text.Length > 0)
         {
-            rowCount++;
+            float perWidth = text.preferredWidth / text.text.Length;
+            //算出行数。父对象宽/1行的宽度=一行几个字，总长除以每行可放的数量 = 多少行字
+            float charsPerLine = Mathf.Max(1f, Mathf.Floor(rect.sizeDelta.x / perWidth));
+            rowCount = Mathf.Floor(text.text.Length / charsPerLine); //行数
+            if(text.text.Length % charsPerLine > 0)
+            {
+                rowCount++;
+            }
         }
 
         TextGenerator tg = text.cachedTextGeneratorForLayout;
