@@ -186,6 +186,14 @@ public static class UIOpenHelper
             }
         }
 
+        if ((funcType == eMenuFunctionType.packBack || funcType == eMenuFunctionType.perks || funcType == eMenuFunctionType.forge
+            || funcType == eMenuFunctionType.magicBook || funcType == eMenuFunctionType.ghost || funcType == eMenuFunctionType.wareHouse)
+            && Check.isCantOpenBackpack())
+        {
+            Ex.showTip(Ex.local("hint_saCantBackpack"), Color.red);
+            return false;
+        }
+
         // Time scale is set near zero to freeze gameplay behind the menu. It is not restored here,
         // which leaves that to the menu being closed or to a callback such as the handbook's.
         Game_ExFunc.timeScaleSet(0.000001f);
