@@ -67,7 +67,7 @@ public class UI_GuideUI : MonoBehaviour
         {
             GuideCfg cfg = cfgs[a];
             var rt = Ui_Guide_PosList.getRect(cfg._guidePosKey);
-            var tarPos = rt.position;
+            var tarPos = rt != null ? rt.position : Vector3.zero;
             // A zero size falls back to half the rect's size; for example, a 200x100 rect gives
             // 100x50.
             if (cfg._guideSize == Vector3.zero && rt != null)
