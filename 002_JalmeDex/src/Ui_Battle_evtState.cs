@@ -96,8 +96,8 @@ public class Ui_Battle_evtState : MonoBehaviour {
                 _evtImages[i].gameObject.to(false);
             }
         }
-        // Indexes _evtImages by key position, so this throws if there are more keys than images.
-        for (int i = 0; i < _evtKeys.Count; ++i) {
+        // Indexes _evtImages by key position; keys beyond the image count are skipped.
+        for (int i = 0; i < _evtKeys.Count && i < _evtImages.Length; ++i) {
             string str = _evtKeys[i];
             if (_evtStatusMap.ContainsKey(str)) {
                 if (_evtStatusMap[str]) {
@@ -119,6 +119,7 @@ public class Ui_Battle_evtState : MonoBehaviour {
         for (int i = 0; i < _evtKeys.Count; ++i) {
             string str = _evtKeys[i];
             if (_evtStatusMap.ContainsKey(str)) {
+                if (i >= _evtImages.Length) continue;
                 if (_evtStatusMap[str]) {
                     _evtImages[i].color = new Color(0.3f, 0.3f, 0.3f);
                 } else {
@@ -126,7 +127,8 @@ public class Ui_Battle_evtState : MonoBehaviour {
                 }
             } else {
                 _evtStatusMap[str] = true;
-                _evtImages[i].color = new Color(0.3f, 0.3f, 0.3f);
+                if (i < _evtImages.Length)
+                    _evtImages[i].color = new Color(0.3f, 0.3f, 0.3f);
             }
         }
 
