@@ -172,6 +172,7 @@ public class Ui_Role_Cups : MonoBehaviour
                                 var shouldShowAward = ShouldShowAward(selfRank, cfg._allRank);
                                 if(shouldShowAward){
                                     var item = Object.Instantiate(_seasonCupItem, _seasonCupItem.transform.parent);
+                                    item.gameObject.SetActive(true);
                                     item.seasonNum = cfg._seasonNum;
                                     item.isAllRank = true;
                                     _seasonCupList.Add(item);
@@ -193,6 +194,7 @@ public class Ui_Role_Cups : MonoBehaviour
                                 var shouldShowAward = ShouldShowAward(selfRank, cfg._seasonRank);
                                 if(shouldShowAward){
                                     var item = Object.Instantiate(_seasonCupItem, _seasonCupItem.transform.parent);
+                                    item.gameObject.SetActive(true);
                                     item.seasonNum = cfg._seasonNum;
                                     item.isAllRank = false;
                                     _seasonCupList.Add(item);
@@ -265,6 +267,7 @@ public class Ui_Role_Cups : MonoBehaviour
                     var shouldShowAward = ShouldShowAward(selfRank, cfg._allRank);
                     if(shouldShowAward){
                         var item = Object.Instantiate(_seasonCupItem, _seasonCupItem.transform.parent);
+                        item.gameObject.SetActive(true);
                         item.seasonNum = cfg._seasonNum;
                         item.isAllRank = true;
                         _seasonCupList.Add(item);
@@ -285,6 +288,7 @@ public class Ui_Role_Cups : MonoBehaviour
                     var shouldShowAward = ShouldShowAward(selfRank, cfg._seasonRank);
                     if(shouldShowAward){
                         var item = Object.Instantiate(_seasonCupItem, _seasonCupItem.transform.parent);
+                        item.gameObject.SetActive(true);
                         item.seasonNum = cfg._seasonNum;
                         item.isAllRank = false;
                         _seasonCupList.Add(item);
