@@ -108,7 +108,7 @@ public class Ui_Settings_CodeGift : MonoBehaviour
     IEnumerator coGiftCodeSend(string finalCode, System.Action<List<string[]>> onEnd)
     {
         // Auto-save stays off from the check until the manual save finishes, and is turned back on
-        // only on the success path.
+        // when the redeem fails or after the save.
         SaveLoad._allowAutoSave = false;
         Game_GlbFunc.screenLock(CommonCode.Ex.local("ui_screenMsg_connectingDontStop"));
         // -1 means waiting; each callback sets 0 for success or the server's error code.
@@ -130,6 +130,7 @@ public class Ui_Settings_CodeGift : MonoBehaviour
             Game_GlbFunc.errorCodeTip(waitCode);
             Game_GlbFunc.screenLock("", false);
             CommonCode.Ex.shakeAbs(_codeFrame, 0.6f, Vector2.one, 8, 30, _shakeFadeCurve);
+            SaveLoad._allowAutoSave = true;
             yield break;
         }
         //正式兑换
@@ -153,6 +154,7 @@ public class Ui_Settings_CodeGift : MonoBehaviour
             Game_GlbFunc.errorCodeTip(waitCode);
             Game_GlbFunc.screenLock("", false);
             CommonCode.Ex.shakeAbs(_codeFrame, 0.6f, Vector2.one, 8, 30, _shakeFadeCurve);
+            SaveLoad._allowAutoSave = true;
             yield break;
         }
         List<string[]> resList = Game_GlbFunc.unpackGift(giftStr,',', false, GA_itemType.redeemCode, finalCode);

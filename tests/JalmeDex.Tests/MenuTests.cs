@@ -183,6 +183,7 @@ public class MenuTests
         Redeem("WELCOME100");
         Assert.False(Start.Shown<Ui_GiftBox>());
         Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
+        Assert.True(SaveLoad._allowAutoSave); // the refused code leaves auto-save on, as the reward did
     }
 }
 
