@@ -102,13 +102,21 @@ namespace UnityEngine.UI
             }
             if (this.m_FirstOn)
             {
-                // Find returns null when no switch is interactable, and that null is passed to
-                // NotifySwitchOn as it is.
-                this.NotifySwitchOn(this.SwitchesList.Find((Switch x) => x.interactable));
+                // Find returns null when no switch is interactable, and then the on states are
+                // left as they are.
+                Switch first = this.SwitchesList.Find((Switch x) => x.interactable);
+                if (first != null)
+                {
+                    this.NotifySwitchOn(first);
+                }
             }
             else
             {
-                this.NotifySwitchOn(this.SwitchesList.FindLast((Switch x) => x.interactable));
+                Switch last = this.SwitchesList.FindLast((Switch x) => x.interactable);
+                if (last != null)
+                {
+                    this.NotifySwitchOn(last);
+                }
             }
         }
         /// <summary>
