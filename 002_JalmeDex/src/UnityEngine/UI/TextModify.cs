@@ -32,6 +32,9 @@ namespace UnityEngine.UI
 
         public override void ModifyMesh(VertexHelper toFill)
         {
+            if (!IsActive())
+                return;
+
             Vector2 extents = rectTransform.rect.size;
             var settings = text.GetGenerationSettings(extents);
             
