@@ -945,7 +945,7 @@ public class Vals : MonoBehaviour
     {
         get
         {
-            // The id cache is static, so it is shared across instances and built only once.
+            // The id cache is static, so it is shared across instances and built on first use.
             if (_itemRandPropBuf == null)
             {
                 _itemRandPropBuf = new Hashtable(128);
@@ -1341,6 +1341,8 @@ public class Vals : MonoBehaviour
                     _itemRandPropCfg = buf;
                 }
             }
+
+            _itemRandPropBuf = null;
         }
     }
 
@@ -1635,6 +1637,7 @@ public class Vals : MonoBehaviour
         foreach (eItemEquipType equipType in Enum.GetValues(typeof(eItemEquipType)))
         {
             Game_Item[] temp = GetLootItems(bands, lootTyp, equipType, onlyEquip);
+            if (temp == null) continue;
             foreach (Game_Item item in temp)
             {
                 if (!itemList.Contains(item))
@@ -1681,13 +1684,14 @@ public class Vals : MonoBehaviour
                 if (bandsRes != null && bandsRes.Contains(itemRef._objType.rResName)) continue;
                 Game_Item item = itemRef._objType.loaded.GetComponent<Game_Item>();
                 Game_ItemEquip buf = item as Game_ItemEquip; 
+                eItemEquipType bufEqType = buf != null ? buf.rEquipType : eItemEquipType.null_dontHave;
                 // A specific equip type must match exactly. For null_dontHave, only two-handed
                 // items or items without an equip type are kept.
                 if (curEqType != eItemEquipType.null_dontHave)
                 {
-                    if (buf.rEquipType != curEqType) continue;
+                    if (bufEqType != curEqType) continue;
                 }
-                else if (buf.rEquipType != eItemEquipType.hand_two && eItemEquipType.null_dontHave != buf.rEquipType)
+                else if (bufEqType != eItemEquipType.hand_two && eItemEquipType.null_dontHave != bufEqType)
                 {
                     continue;
                 }
@@ -1738,11 +1742,12 @@ public class Vals : MonoBehaviour
                     if (bandsRes != null && bandsRes.Contains(itemRef._objType.rResName)) continue;
                     Game_Item item = itemRef._objType.loaded.GetComponent<Game_Item>();
                     Game_ItemEquip buf = item as Game_ItemEquip;
+                    eItemEquipType bufEqType = buf != null ? buf.rEquipType : eItemEquipType.null_dontHave;
                     if (curEqType != eItemEquipType.null_dontHave)
                     {
-                        if (buf.rEquipType != curEqType) continue;
+                        if (bufEqType != curEqType) continue;
                     }
-                    else if (buf.rEquipType != eItemEquipType.hand_two && eItemEquipType.null_dontHave != buf.rEquipType)
+                    else if (bufEqType != eItemEquipType.hand_two && eItemEquipType.null_dontHave != bufEqType)
                     {
                         continue;
                     }
