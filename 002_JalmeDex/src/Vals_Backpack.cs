@@ -44,9 +44,11 @@ public class Vals_Backpack : MonoBehaviour
         string readText = SingletonUnity<SG_HotFix>.Instance.SynRead( "backpack.txt" );
         if ( readText.isNotNull( ) )
         {
-            // Replaces the whole array without a null check, so a file that fails to parse leaves
-            // no group configs.
-            _groupCfgs = JsonRW.loadStr<BackPackData[]>( readText ,false);
+            // Replaces the whole array only when the file parses; otherwise the built-in group
+            // configs stay.
+            BackPackData[] parsed = JsonRW.loadStr<BackPackData[]>( readText ,false);
+            if ( parsed != null )
+                _groupCfgs = parsed;
         }
     }
 
