@@ -168,9 +168,8 @@ public class HandbookItems
                     return !Vals.Inst.isDungeonUnlocked( dungeonLv );
                 }
 
-                // Otherwise the item is reported locked when the previous stage is clear, as the
-                // call stands.
-                return Vals.Inst.isDungeonClear( dungeonId , _keyLevelId-1 );
+                // Otherwise the item is reported locked until the previous stage is clear.
+                return !Vals.Inst.isDungeonClear( dungeonId , _keyLevelId-1 );
 
             case HandbookType.Season:
                 return Game_SaveLoad.rwEndlessRecordLevel + 1 < _keyLevelId;
