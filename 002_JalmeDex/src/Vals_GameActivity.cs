@@ -308,7 +308,10 @@ public class Vals_GameActivity : MonoBehaviour
         if (jsonText.isNotNull())
         {
             var cfgRes = JsonRW.loadStr<Game_ActivityDamage>(jsonText, false);
-            _damageActivitiesCfg = cfgRes;
+            if (cfgRes != null)
+            {
+                _damageActivitiesCfg = cfgRes;
+            }
         }
     }
 
@@ -360,7 +363,10 @@ public class Vals_GameActivity : MonoBehaviour
         if (jsonText.isNotNull())
         {
             var cfgRes = JsonRW.loadStr<Game_ActivityTask2>(jsonText, false);
-            _task2ActivitiesCfg = cfgRes;
+            if (cfgRes != null)
+            {
+                _task2ActivitiesCfg = cfgRes;
+            }
         }
     }
 
@@ -427,7 +433,10 @@ public class Vals_GameActivity : MonoBehaviour
             var cfgRes = JsonRW.loadStr<Json_Game_ActivityNewYearCfg>(jsonText, false);
             // New Year data is merged into the existing config rather than replacing it, so fields
             // missing from the file keep their current values.
-            cfgRes.HotFix(_newYearCfg);
+            if (cfgRes != null)
+            {
+                cfgRes.HotFix(_newYearCfg);
+            }
         }
     }
 
