@@ -637,6 +637,7 @@ public class Vals_GuideMan : MonoBehaviour
                         if (Game_Level.rwInst == null || Game_Level.rwInst.rGuideMan == null)
                         {
                             yield return null;
+                            continue;
                         }
 
                         Game_SaveLoad.rwGuideManTime--;
@@ -726,7 +727,7 @@ public class Vals_GuideMan : MonoBehaviour
             }
             else
             {
-                SetGuideManAniSkill(Vals_GuideTalk.Inst.GuideManData._guideSkill[curSkillIndex - 1]);
+                SetGuideManAniSkill(Vals_GuideTalk.Inst.GuideManData._guideSkill[Mathf.Max(curSkillIndex - 1, 0)]);
             }
         }
         else
