@@ -70,7 +70,7 @@ public class Vals_HonorAward : MonoBehaviour
         }
 
         var temp = iconData._data.find(val => val._level == level);
-        return temp._icon;
+        return temp?._icon;
     }
 
 
