@@ -170,9 +170,8 @@ public class Vals_LegendProp : MonoBehaviour {
                         Debug.Log("rebel boos Lv:" + bossLv);
                     }
                     // bossLv indexes the table directly with no +1, and stays 0 outside a boss
-                    // battle; the table must hold at least bossLv+1 entries or this throws, unlike
-                    // getRebelBossRate, which range-checks.
-                    exRateLegen -= _exRate_RebelBoss[bossLv];
+                    // battle; getRebelBossRate range-checks, so levels outside the table add nothing.
+                    exRateLegen -= getRebelBossRate(bossLv, equipSave._quality);
                     goto case GenEquipType.Normal;
                 }
             case GenEquipType.EquipPack:                                                            // ExRay_RandEquipPack.c 装备宝箱怪
