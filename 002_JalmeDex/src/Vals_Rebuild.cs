@@ -55,9 +55,9 @@ public class Vals_Rebuild : MonoBehaviour
                 if (_valRangeInt.Length < 2)
                     return _valRangeInt[0];
                 // The integer range is inclusive of both ends. For [3,7] the span is 7-3+1=5, so
-                // rate 0.5 gives floor(3+2.5)=5. Capping rate at 1 makes the result at most 8,
-                // which is one past the upper bound.
-                return Mathf.FloorToInt(_valRangeInt[0] + (_valRangeInt[1] - _valRangeInt[0] + 1f) * rate);
+                // rate 0.5 gives floor(3+2.5)=5. Rate 1 would give 8, so the result is capped at
+                // the upper bound.
+                return Mathf.Min(Mathf.FloorToInt(_valRangeInt[0] + (_valRangeInt[1] - _valRangeInt[0] + 1f) * rate), _valRangeInt[1]);
             }
             // With no range configured, the clamped rate itself becomes the value.
             if (_valRange == null || _valRange.Length < 1)
@@ -164,13 +164,13 @@ public class Vals_Rebuild : MonoBehaviour
     public KeyValuePair<string, float> randRebuildProp(string tags, Game_ItemEquip equip, Game_ItemEquip_Save equipSave)
     {
         // Keys hold running weight totals, mapped to the pool index. A pool entry with rate 0
-        // repeats the previous total, and Add then throws on the duplicate key.
+        // would repeat the previous total, so it is skipped.
         var factorPool = new Dictionary<int, int>();
         var factorTotal = 0;
         for (var i = 0; i < _propPool.Length; i++)
         {
             var pool = _propPool[i];
-            if (Ex.hasMatchWords(pool._tags, tags) && !CheckMutex(equip, equipSave, pool))
+            if (pool._rate != 0 && Ex.hasMatchWords(pool._tags, tags) && !CheckMutex(equip, equipSave, pool))
             {
                 factorTotal += pool._rate;
                 factorPool.Add(factorTotal, i);
@@ -324,7 +324,7 @@ public class Vals_Rebuild : MonoBehaviour
         for (var i = 0; i < _propPool.Length; i++)
         {
             var pool = _propPool[i];
-            if (Ex.hasMatchWords(pool._tags, tags) && !banIds.hasMatchWords(pool._rbID))
+            if (pool._rate != 0 && Ex.hasMatchWords(pool._tags, tags) && !banIds.hasMatchWords(pool._rbID))
             {
                 factorTotal += pool._rate;
                 factorPool.Add(factorTotal, i);
