@@ -399,9 +399,12 @@ public class Vals_Task : MonoBehaviour
                 {
                     foreach (var taskID in Game_SaveLoad.rwDayTaskRandomList)
                     {
-                        // An id that no longer exists in the settings adds null here. Later loops
-                        // read that entry without a null check.
-                        Inst.rwDayTaskRandomList.Add(cfgT._taskList.find(task => task._taskId.ToString()==taskID));
+                        // An id that no longer exists in the settings is skipped here.
+                        var savedTask = cfgT._taskList.find(task => task._taskId.ToString()==taskID);
+                        if (savedTask != null)
+                        {
+                            Inst.rwDayTaskRandomList.Add(savedTask);
+                        }
                     }
                     Inst.rwDayTaskRandomList.Add(cfgT._taskList.find(task => task._taskType == eTaskType.totalTask));
                 }
@@ -590,7 +593,7 @@ public class Vals_Task : MonoBehaviour
                 else
                 {
                     // A threshold task that is below its requirement still saves the best value so
-                    // far, and it bumps the finished count even though it is not complete. It is
+                    // far, and it bumps the finished count only once it is complete. It is
                     // removed only once require reaches _taskRequire.
                     if (require > 0 && taskList[i]._taskAmount == 1)
                     {
@@ -602,7 +605,7 @@ public class Vals_Task : MonoBehaviour
                         {
 							Inst.onTaskEvent(task._taskId);
                         }
-                        if (_curFinishedTaskIdList.IndexOf(task._taskId) == -1)
+                        if (require >= task._taskRequire && _curFinishedTaskIdList.IndexOf(task._taskId) == -1)
                         {
                             ++wCurFinishedTaskCount;
                         }
