@@ -8,11 +8,12 @@ using UnityEngine;
 public class VersionFun_Steam : MonoBehaviour, IVersionFun
 {
     private bool _isInitSuccess;
+    private bool _isInitDone;
 
     public IEnumerator coGetServerZone()
     {
         // 等待 SDK 初始化完成
-        while (!_isInitSuccess)
+        while (!_isInitDone)
             yield return null;
 
         eServerZoneType zone = Game_SaveLoad.GetLastSeverZone();
@@ -87,6 +88,7 @@ public class VersionFun_Steam : MonoBehaviour, IVersionFun
     public void InitSDK()
     {
         _isInitSuccess = false;
+        _isInitDone = false;
         FENNERA.FENNERA.InitSdk(new Callback
         {
             success = () =>
@@ -94,10 +96,12 @@ public class VersionFun_Steam : MonoBehaviour, IVersionFun
                 Debug.Log("============ SUCCESS ===========");
                 Game_ExFunc.SendBI("Game_Process", new Dictionary<string, object> { { "Process_ID", 1 } });
                 _isInitSuccess = true;
+                _isInitDone = true;
             },
             fail = err =>
             {
                 Debug.Log("============ Fail =========== errMsg:" + err?.ToString());
+                _isInitDone = true;
             }
         });
     }
