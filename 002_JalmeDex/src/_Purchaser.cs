@@ -593,8 +593,9 @@ public class Purchaser : MonoBehaviour
             if (isSucceed && Ui_Shop_weekPack.hasInst)
             {
                 Ui_Shop_weekPack.Inst.refresh();
-                // Closes the daily-pack panel while checking only that the weekly-pack UI exists.
-                Ui_Shop_dailyPack.Inst._uiPanel.ui_btnClose();
+                // Closes the daily-pack panel when it is also open.
+                if (Ui_Shop_dailyPack.hasInst)
+                { Ui_Shop_dailyPack.Inst._uiPanel.ui_btnClose(); }
             }
         }
         if (!isSucceed)
