@@ -56,11 +56,11 @@ public class BackgroundImage : MonoBehaviour
     {
         RectTransform parent = m_currentImage.rectTransform.parent as RectTransform;
 
-        // 创建新背景图层，置于底层
+        // 创建新背景图层，置于当前图层之上
         Image newImage = CreateImageObject(parent, "BgNew");
-        // The new layer is placed first among its siblings, which puts it at the bottom of the
-        // draw order. It fades in from alpha 0.
-        newImage.rectTransform.SetAsFirstSibling();
+        // The new layer is placed right after the current layer among its siblings, which draws
+        // it above the current layer. It fades in from alpha 0.
+        newImage.rectTransform.SetSiblingIndex(m_currentImage.rectTransform.GetSiblingIndex() + 1);
         newImage.sprite = newSprite;
         newImage.color = new Color(1f, 1f, 1f, 0f);
 
