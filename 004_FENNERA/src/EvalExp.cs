@@ -141,7 +141,7 @@ namespace FENNERA
 
                         // Anything Double.Parse accepts is a literal. Everything else falls
                         // through to the operator or variable lookup.
-                        double tempDouble = Double.Parse(item);
+                        double tempDouble = Double.Parse(item, System.Globalization.CultureInfo.InvariantCulture);
                         list.Add(tempDouble);
                         continue;
                     }
