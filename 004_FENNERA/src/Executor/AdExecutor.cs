@@ -224,7 +224,7 @@ namespace FENNERA.Executor
                 adLocation = adLocation,
                 onShow = (adData) =>
                 {
-                    item?.onShow(adData);
+                    item?.onShow?.Invoke(adData);
                     // Listeners run through the concurrent path with EndType.All, so one throwing
                     // listener does not stop the others; its error only rejects the returned
                     // promise, which is ignored here.
@@ -234,28 +234,28 @@ namespace FENNERA.Executor
                     });
                 },
                 onClick = (adData)=> {
-                    item?.onClick(adData);
+                    item?.onClick?.Invoke(adData);
                     Instance.ListenerExecutor.ExecuteConcurrencyAll((listener) =>
                     {
                         listener.OnAdClick(adData);
                     });
                 },
                 onReward = (adData) => {
-                    item?.onReward(adData);
+                    item?.onReward?.Invoke(adData);
                     Instance.ListenerExecutor.ExecuteConcurrencyAll((listener) =>
                     {
                         listener.OnAdReward(adData);
                     });
                 },
                 onClose = (adData) => {
-                    item?.onClose(adData);
+                    item?.onClose?.Invoke(adData);
                     Instance.ListenerExecutor.ExecuteConcurrencyAll((listener) =>
                     {
                         listener.OnAdClose(adData);
                     });
                 },
                 onError = (adData, err) => {
-                    item?.onError(adData,err);
+                    item?.onError?.Invoke(adData,err);
                     Instance.ListenerExecutor.ExecuteConcurrencyAll((listener) =>
                     {
                         listener.OnAdError(adData,err);
