@@ -77,11 +77,11 @@ namespace FENNERA.Executor
                         continue;
                     }
                     // Reservoir sampling: the k-th enabled item replaces the pick with probability
-                    // 1/k when GetRandomInt's upper bound is exclusive. E.g. three items give each
+                    // 1/k, as GetRandomInt's upper bound is inclusive. E.g. three items give each
                     // 1/3.
-                    if (SGTools.GetRandomInt(1, num + 1) <= num)
+                    num++;
+                    if (SGTools.GetRandomInt(1, num) == 1)
                     {
-                        num++;
                         r = item;
                     }
                 }
@@ -260,10 +260,12 @@ namespace FENNERA.Executor
                             //执行成功并返回它的结果
                             case EndType.SuccessAnyOne:
                                 if (ex == null) promise.resolve(result);
+                                else if (items.Count == 0) promise.reject(new SGException(errStack.Stack()));
                                 break;
                             //任意执行一个失败并返回它
                             case EndType.FailAnyOne:
                                 if (ex != null) promise.reject(ex);
+                                else if (items.Count == 0) promise.reject(new SGException("全部执行成功"));
                                 break;
                             //全部成功则返回,抛出第一个异常
                             case EndType.AllSuccess:
