@@ -370,8 +370,8 @@ namespace FENNERA.Executor
         }
 
         /// <summary>
-        /// A body that fails to unzip or parse resolves to null instead of rejecting; SetContent
-        /// then ignores it and the old content stays.
+        /// A body that fails to unzip or parse rejects, so the sync fails and local data is not
+        /// overwritten.
         /// </summary>
         private SGPromise<Dictionary<string, string>> DownloadCloudStorage(string url)
         {
@@ -390,6 +390,7 @@ namespace FENNERA.Executor
                              catch (Exception e)
                              {
                                  SGLog.Error(TAG, "DownloadCloudStorage.err\n" + e.StackTrace);
+                                 throw new SGException("DownloadCloudStorage failed: " + e.Message);
                              }
                              return result;
                          }, false);
