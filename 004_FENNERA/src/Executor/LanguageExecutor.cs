@@ -25,9 +25,9 @@ namespace FENNERA.Executor
                     return item.SystemLangage;
                 }
                 // TryParse sets language to default on failure, so an unmatched system language
-                // gives the enum's zero value, not English.
+                // is set back to English afterwards.
                 Language language = Language.English;
-                Enum.TryParse(Application.systemLanguage.ToString(), out language);
+                if (!Enum.TryParse(Application.systemLanguage.ToString(), out language)) language = Language.English;
                 return language;
             }
         }
