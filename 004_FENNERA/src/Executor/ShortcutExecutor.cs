@@ -89,6 +89,7 @@ namespace FENNERA.Executor {
         public static SGPromise<bool> Install() {
             return Instance.GetItemAsync(new GetItemParam(ExecuteType.ChainFlashback))
                 .Then(item => item.InstallShortcut()).WhenSuccess(res => {
+                    if (!res) return;
                     Instance.ListenerExecutor.ExecuteConcurrencyAll(listener => {
                         listener.OnInstallShortcut();
                     });
