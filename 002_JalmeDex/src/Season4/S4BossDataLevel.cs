@@ -30,7 +30,7 @@ namespace Season4
                 var strs = jsonLevel._weights.Split(',');
                 for (int i = 0; i < strs.Length && i < _weights.Length; i++)
                 {
-                    _weights[i] = float.Parse(strs[i]);
+                    _weights[i] = float.Parse(strs[i], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             if (!string.IsNullOrEmpty(jsonLevel._monCounts))
