@@ -104,7 +104,7 @@ public class SCEAffixPop : MonoBehaviour
             // 上抛路径
             var mid = (startPos + toPos) * 0.5f;
             // 围绕X轴的偏移量
-            var aroundX = (startPos - toPos).magnitude * UnityEngine.Random.Range(offXRange.x, offXRange.y);
+            var aroundX = UnityEngine.Random.Range(offXRange.x, offXRange.y);
             // 随机左右
             if (UnityEngine.Random.Range(0, 2) == 1)
             {
