@@ -48,11 +48,13 @@ namespace Season
                 m_imgTop3.sprite = Vals_Season.Inst._seasonRankTop3Icon.getVal(_info.rank - 1, null);
                 m_imgTop3.SetNativeSize();
                 m_imgTop3.gameObject.to( true);
+                m_txtRank.gameObject.to(false);
             }
             else
             {
                 m_txtRank.textSet(_info.rank.ToString(), null);
                 m_txtRank.gameObject.to( true);
+                m_imgTop3.gameObject.to(false);
                 if (bSelf)
                 {
                     SetTextColor(5);
@@ -123,7 +125,7 @@ namespace Season
                 Ex.log(string.Format("关闭玩家，昵称:{0},UserID:{1},服务器:{2}", m_txtName.text, _info.userId, _info.serverName), Color.red);
                 if (RankUI_NewComer.hasInst)
                 {                 
-                    RankUI_NewComer.Inst.HideRoleInfo(_info.userId.ToString()+"_"+_info.serverName);
+                    RankUI_NewComer.Inst.HideRoleInfo((isSelf ? 0 : _info.userId).ToString()+"_"+_info.serverName);
                 }
             }
         }
