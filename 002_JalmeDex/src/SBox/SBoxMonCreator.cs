@@ -86,12 +86,11 @@ namespace SBox
             {
                 return null;
             }
-            // Picks a random pack and config from the current level's monster list. The second
-            // randChoose result is the one used for the level stats.
+            // Picks a random pack and config from the current level's monster list; the config
+            // gives both the prefab and the level stats.
             Data_Level_MonPack _data_level_monpack = Game_Level.rwInst.rData._monList.randGet(null);
             Data_Level_MonCfg _data_level_monCfg = _data_level_monpack.randChoose(null);
             GameObject prefab = _data_level_monCfg._monRef.loaded;
-            _data_level_monCfg = _data_level_monpack.randChoose(null);
 
             GameObject clone = UnityEngine.Object.Instantiate(prefab, Const._objInitPos, Quaternion.identity);
             clone.name = prefab.name;

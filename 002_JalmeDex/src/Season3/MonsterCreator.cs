@@ -232,9 +232,6 @@ namespace Season3
                 return null;
 
             MonType monType = MonType.Normal;
-            // Config is drawn again after the prefab check; level and quality come from this
-            // second draw, not the one that gave the prefab.
-            cfg = pack.randChoose();
             if (UnityEngine.Random.Range(0.0f, 1.0f) < _rEliteMonRate)
             {
                 monType = MonType.Elite;

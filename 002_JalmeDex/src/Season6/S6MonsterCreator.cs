@@ -679,8 +679,6 @@ namespace Season6
             }
 
             MonType monType = MonType.Normal;
-            // A second draw, so the stats config may differ from the prefab picked above.
-            cfg = monPack.randChoose();
             if (Random.Range(0f, 1f) < eliteRate) {
                 monType = MonType.Elite;
             } else if (Random.Range(0f, 1f) < strenthRate) {
