@@ -1781,9 +1781,9 @@ namespace JalmeDex
                 if (curGridData._type == eWheelDiscContestPropType.Atk)    //玩家普攻
                 {
                     // PlayAtk has already lowered the saved boss HP at this point, so the grid
-                    // attack lists just store, for each attack, what coBattle will replay later. Movement
-                    // stops on the attack that changes the boss stage, and the player does not go
-                    // on to the cells beyond it.
+                    // attack lists just store, for each attack, what coBattle will replay later.
+                    // Movement stops on the attack that changes the boss stage, and the player does
+                    // not go on to the cells beyond it.
                     var atkSubBuffList = new List<WheelDiscContestPropDataConfig>();
                     _gridAtkReset = PlayAtk(out _gridAtkDamage, out _gridAtkIsCritical, out _gridAtkPower, ref atkSubBuffList);
                     _nowAtkSubBuffList.AddRange(atkSubBuffList);

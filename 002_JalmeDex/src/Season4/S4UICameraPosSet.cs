@@ -19,8 +19,8 @@ namespace Season4
         private bool _hasSet;
 
         /// <summary>
-        /// Saves the camera state only on the first call since the last disable, so repeated enables cannot overwrite the
-        /// saved state with the menu pose.
+        /// Saves the camera state only on the first call since the last disable, so repeated
+        /// enables cannot overwrite the saved state with the menu pose.
         /// </summary>
         public void SetCamPos()
         {
