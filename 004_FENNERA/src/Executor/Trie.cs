@@ -110,6 +110,10 @@ namespace FENNERA.Executor
                     Node node = item.x;
 
                     Node failNode = item.y.failNode;
+                    while (failNode != rootNode && (failNode.childNodeMap == null || !failNode.childNodeMap.ContainsKey(node.nodeChar)))
+                    {
+                        failNode = failNode.failNode;
+                    }
                     Dictionary<char, Node> failChildMap = failNode.childNodeMap;
 
                     // The check node != child stops a first-level node from failing to itself.
