@@ -225,13 +225,13 @@ namespace FENNERA.Kit.Cassowary
         /// Returns a Boolean value that indicates whether two expressions are equal.
         public static bool operator ==(Expression left, Expression right)
         {
-            // Equals is called on left, so left must not be null.
-            return left.Equals(right);
+            // A null on either side is handled before Equals is called on left.
+            return object.Equals(left, right);
         }
 
         public static bool operator !=(Expression left, Expression right)
         {
-            return !left.Equals(right);
+            return !object.Equals(left, right);
         }
         public override string ToString()
         {
