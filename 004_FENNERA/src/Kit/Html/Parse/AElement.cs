@@ -84,7 +84,7 @@ namespace FENNERA.Kit.Html.Parse
                 case SGTextAligment.Right:
                     element.OnClick += (bounds, point) =>
                     {
-                        var x = bounds.Width - rect.Width + rect.Y;
+                        var x = bounds.Width - rect.Width + rect.X;
                         var r = new SGRect(x, 0, rect.Width, bounds.Height);
                         OnClickHandle(element, bounds, point, r);
                     };
