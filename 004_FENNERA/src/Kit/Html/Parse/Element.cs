@@ -230,7 +230,7 @@ namespace FENNERA.Kit.Html.Parse
 
             if (aligment == SGTextAligment.Right)
             {
-                float x = bounds.Width - rect.Width + rect.Y;
+                float x = bounds.Width - rect.Width + rect.X;
                 action.FillText(color, font, text, x, y, rect.Width, rect.Height);
                 return;
             }
