@@ -255,6 +255,16 @@ public class SdkTests
         p.OnClick(bounds, new SGPoint(p.frame.Width - 1, 1));
         Assert.Equal("https://example.invalid/terms", clicked);
 
+        // A line break is a tag that is never closed; the text and link after it go on a line of
+        // their own.
+        var broken = new List<DrwaElement>();
+        new HtmlElement("<p>Read<br>the <a href=\"https://example.invalid/terms\">terms</a></p>").DrawHtml(broken, 2000);
+        var link = broken.Where(l => l.frame.Width > 0).ToList()[1];
+        clicked = null;
+        link.listener = new DrwaElement.ListenerItem { clickUrl = url => clicked = url };
+        link.OnClick(new SGRect(0, 0, link.frame.Width, link.frame.Height), new SGPoint(link.frame.Width - 1, 1));
+        Assert.Equal("https://example.invalid/terms", clicked);
+
         var narrow = new List<DrwaElement>();
         new HtmlElement("<p>one two three four five six seven eight nine ten</p>").DrawHtml(narrow, 200);
         var wrapped = narrow.Where(l => l.frame.Width > 0).ToList();

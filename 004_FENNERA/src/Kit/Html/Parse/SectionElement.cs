@@ -17,6 +17,7 @@ namespace FENNERA.Kit.Html.Parse
 
         private List<Element> subElements;
         public readonly SGTextAligment aligment;
+        private static readonly HashSet<string> voidTags = new HashSet<string> { "area", "base", "br", "col", "embed", "hr", "img", "input", "link", "meta", "param", "source", "track", "wbr" };
         protected virtual Dictionary<string, Type> GetSubElementTypes()
         {
             var dict = new Dictionary<string, Type>();
@@ -83,6 +84,30 @@ namespace FENNERA.Kit.Html.Parse
 
                 if (!item.isEnd)
                 {
+                    // A void or self-closing tag is never closed, so it is not pushed onto the
+                    // stack.
+                    var closedNext = i + 1 < items.Length && items[i + 1].isEnd && items[i + 1].name == item.name;
+                    if (!closedNext && (voidTags.Contains(item.name) || html[item.end - 2] == '/'))
+                    {
+                        if (stack.Count == 0)
+                        {
+                            if (item.start > startIndex)
+                            {
+                                var textElement = CreateElement(null, null, html[startIndex..item.start]);
+                                if (textElement != null)
+                                {
+                                    subElements.Add(textElement);
+                                }
+                            }
+                            var voidElement = CreateElement(item.name, html[item.start..item.end].ToString(), "");
+                            if (voidElement != null)
+                            {
+                                subElements.Add(voidElement);
+                            }
+                            startIndex = item.end;
+                        }
+                        continue;
+                    }
                     stack.Add(item);
                     // Only an outermost opening tag flushes the text before it and records its own
                     // full tag text as the style. Nested opening tags are just pushed onto the
