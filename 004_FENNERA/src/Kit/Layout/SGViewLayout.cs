@@ -679,6 +679,7 @@ namespace FENNERA.Kit.Layout
             {
                 SGViewLayout leftView = item.LeftView;
                 SGViewLayout rightView = item.RightView;
+                if (item.InstallView != null && IsSupViewLayout(item.InstallView)) return false;
                 return (leftView != null && IsSupViewLayout(leftView)) || (rightView != null && IsSupViewLayout(rightView));
             }).ToArray());
             SolverWillChange(solver);
