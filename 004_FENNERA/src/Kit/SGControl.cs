@@ -57,10 +57,9 @@ namespace FENNERA.Kit {
 					State = SGControlState.Selected;
 				} else{
 					if (state == SGControlState.Selected) {
-						// Clearing selection writes the field and not State, so a subclass
-						// override of State is not told of this change; it also leaves Highlighted
-						// alone.
-						state = SGControlState.Normal;
+						// Clearing selection goes through State, so a subclass override of State
+						// is told of this change; it also leaves Highlighted alone.
+						State = SGControlState.Normal;
 					}
 				}
 			}
