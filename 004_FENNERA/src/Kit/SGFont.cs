@@ -193,6 +193,7 @@ namespace FENNERA.Kit
                     };
                     lines.Add(lineItem);
                     lastIndex = fill;
+                    lastCharcterIndex = isAnChar ? lastCharcterIndex : i;
                     width = isAnChar ? 0 : charWidth;
                     lastAnCharWidth = isAnChar ? (lastAnCharWidth + charWidth) : 0;
                     height = charHeight;
@@ -216,6 +217,7 @@ namespace FENNERA.Kit
                 }
                 else
                 {
+                    height = Math.Max(height, charHeight);
                     width += lastAnCharWidth + charWidth;
                     lastCharcterIndex = i;
                     lastAnCharWidth = 0;
