@@ -50,7 +50,7 @@ namespace FENNERA.Kit
         {
             // Resetting the cached width forces DrawHtml to run for the new markup on the next
             // draw or measure.
-            this.htmlWidth = 0;
+            this.htmlWidth = float.NaN;
             this.element = new HtmlElement(html);
 
             this.IsNeedsRefresh = true;
@@ -126,9 +126,9 @@ namespace FENNERA.Kit
         }
 
         /// <summary>
-        /// Content width the element list was last built for; 0 means nothing has been built yet.
+        /// Content width the element list was last built for; NaN means nothing has been built yet.
         /// </summary>
-        private float htmlWidth;
+        private float htmlWidth = float.NaN;
 
         private List<DrwaElement> dataSource;
 
