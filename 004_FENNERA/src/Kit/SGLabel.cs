@@ -119,10 +119,10 @@ namespace FENNERA.Kit {
 
 				var a_text = new string(text.Reverse().ToArray());
 				var charSizes = GetCharSizes.Reverse().ToArray();
-                // The text is laid out a second time from the end, with mid_index + 1 lines, to
-                // get the lines that close the text; after reversing, b_lines[0] is the one that
-                // meets the middle.
-                var (b_lines, _) = font.JudgeCharContent(a_text, charSizes, width, height / 2, lineSpacing, (uint)(mid_index + 1));
+                // The text is laid out a second time from the end, with line_count - mid_index
+                // lines, to get the lines that close the text; after reversing, b_lines[0] is the
+                // one that meets the middle.
+                var (b_lines, _) = font.JudgeCharContent(a_text, charSizes, width, height, lineSpacing, (uint)(line_count - mid_index));
                 b_lines.Reverse();
 
                 for (var i = mid_index + 1; i < line_count; i++)
