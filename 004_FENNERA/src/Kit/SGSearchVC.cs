@@ -265,9 +265,9 @@ namespace FENNERA.Kit
             searchDataItem.isSelected = isAllowSelect && dataSource.Count == SelecteIndex;
             dataSource.Add(searchDataItem);
 
-            // The filtered list is extended only when selection is on; otherwise a new section is
-            // inserted at the end of dataSource even while a filter is active.
-            if (isAllowSelect && searchText != null)
+            // While a filter is active, the message is added to the filtered list only when it
+            // matches; otherwise a new section is inserted at the end of dataSource.
+            if (searchText != null)
             {
                 if (message.IndexOf(searchText) < 0)
                 {
@@ -317,23 +317,26 @@ namespace FENNERA.Kit
                     item.isSelected = true;
                     var index = trimDataSource.IndexOf(item);
 
-                    // The previous index is assumed to be within dataSource, so the previous
-                    // selection must point at a message that has already been added.
-                    var beforeItem = dataSource[selecteIndex];
-                    beforeItem.isSelected = false;
-                    var beforeIndex = trimDataSource.IndexOf(beforeItem);
+                    // The previous selection may point past the messages added so far, and then
+                    // there is no previous item to clear.
+                    var beforeItem = selecteIndex >= 0 && selecteIndex < dataSource.Count ? dataSource[selecteIndex] : null;
+                    if (beforeItem != null) beforeItem.isSelected = false;
+                    var beforeIndex = beforeItem == null ? -1 : trimDataSource.IndexOf(beforeItem);
 
                     // Only visible cells are recoloured here; cells built later take their colour
                     // from isSelected in CellForRowAtIndexPath.
-                    foreach (var indexPath in tableView.VisibleIndexPaths())
+                    if (tableView != null)
                     {
-                        if (indexPath.Section == index)
+                        foreach (var indexPath in tableView.VisibleIndexPaths())
                         {
-                            tableView.CellForIndexPath(indexPath).BackgroundColor = SGColor.Gray;
-                        }
-                        else if (indexPath.Section == beforeIndex)
-                        {
-                            tableView.CellForIndexPath(indexPath).BackgroundColor = SGColor.White;
+                            if (indexPath.Section == index)
+                            {
+                                tableView.CellForIndexPath(indexPath).BackgroundColor = SGColor.Gray;
+                            }
+                            else if (indexPath.Section == beforeIndex)
+                            {
+                                tableView.CellForIndexPath(indexPath).BackgroundColor = SGColor.White;
+                            }
                         }
                     }
                 }
