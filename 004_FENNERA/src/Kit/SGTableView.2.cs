@@ -772,7 +772,7 @@ namespace FENNERA.Kit
                 }
                 foreach (var indexPath in list)
                 {
-                    if (indexPath.Row > sectionNum)
+                    if (indexPath.Row >= rowCount)
                     {
                         throw new Exception($"DeleteRows indexPath section:{indexPath.Section} row:${indexPath.Row} >= numberOfRowsInSection");
                     }
