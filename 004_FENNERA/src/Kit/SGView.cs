@@ -366,8 +366,8 @@ namespace FENNERA.Kit
         public void RemoveAllSubView()
         {
             // RemoveFromSuperView calls RemoveSubView, which shrinks subViews during this loop, so
-            // only about every other child is detached; Clear then drops the rest from the list.
-            for (int i = 0; i < subViews.Count; i++)
+            // it walks from the end; Clear then drops anything left in the list.
+            for (int i = subViews.Count - 1; i >= 0; i--)
             {
                 subViews[i].RemoveFromSuperView();
             }
