@@ -9,8 +9,8 @@ namespace FENNERA.Kit
     class SGViewControllerView : SGView
     {
         /// <summary>
-        /// Set on every update and cleared at the start of the next frame; if it is still true when
-        /// that frame ends, the view is treated as having disappeared.
+        /// Set on every update and cleared at the start of the next frame; if it is still false
+        /// when that frame ends, the view is treated as having disappeared.
         /// </summary>
         bool isUpdate;
         bool isAppear;
@@ -32,7 +32,7 @@ namespace FENNERA.Kit
 
         void EndNextFrameAction()
         {
-            if (!isUpdate)
+            if (isUpdate)
             {
                 return;
             }
