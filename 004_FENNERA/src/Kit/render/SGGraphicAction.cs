@@ -219,6 +219,10 @@ namespace FENNERA.Kit.render
                 graphic = obj.GetComponent<Image>();
             }
             
+            if (graphic.sprite != null)
+            {
+                UnityEngine.Object.Destroy(graphic.sprite);
+            }
             // Source y is measured from the top, but texture rects start at the bottom: with
             // height 256, sy 0 and sh 64 the rect starts at y 192.
             graphic.sprite = Sprite.Create(texture, new Rect(sx, texture.height - sy - sh, sw, sh), new Vector2(0.5f, 0.5f));
