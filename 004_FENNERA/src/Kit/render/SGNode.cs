@@ -82,7 +82,7 @@ namespace FENNERA.Kit.render
         {
             get
             {
-                return gameObject.activeSelf && !isDestroy;
+                return !isDestroy && gameObject.activeSelf;
             }
             set
             {
@@ -104,7 +104,7 @@ namespace FENNERA.Kit.render
                 // pivot 0.5 and width 100, x 10 gives 60.
                 float x = rect.X + transform.pivot.x * rect.Width;
                 // Unity y grows upward, so both the position and the pivot offset are negated.
-                float y = -rect.Y - transform.pivot.y * rect.Height;
+                float y = -rect.Y - (1f - transform.pivot.y) * rect.Height;
                 transform.anchoredPosition = new Vector3(x, y);
             }
         }
