@@ -263,10 +263,10 @@ namespace FENNERA
             }
             else if (_body is WWWForm wWWForm)
             {
-                // The form is sent as raw data with a fixed urlencoded content type, replacing any
-                // Content-Type set by the caller.
+                // The form is sent as raw data with the content type the form reports, replacing
+                // any Content-Type set by the caller.
                 webRequest.uploadHandler = new UploadHandlerRaw(wWWForm.data);
-                webRequest.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
+                webRequest.SetRequestHeader("Content-Type", wWWForm.headers["Content-Type"]);
             }
         }
         
