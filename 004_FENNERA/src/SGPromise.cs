@@ -374,9 +374,13 @@ namespace FENNERA
                         SGPromise<TResult> promise = null;
                         try
                         {
-                            // A handler that returns null gives performDone a null promise, which
-                            // then throws on the lock.
+                            // A null promise from a rejection handler becomes a rejection instead
+                            // of a broken chain.
                             promise = onRejected.Invoke(exception);
+                            if (promise == null)
+                            {
+                                throw new SGException("promise == null");
+                            }
                         }
                         catch (Exception t)
                         {
