@@ -17,6 +17,11 @@ namespace FENNERA {
         /// singleton thread lock
         /// </summary>
         private static readonly object syslock = new object();
+
+        /// <summary>
+        /// set once Init has finished
+        /// </summary>
+        private static volatile bool _ready;
                 
         /// <summary>
         /// singleton instance
@@ -25,14 +30,15 @@ namespace FENNERA {
             get {
                 // Double-checked lock: the outer check avoids locking after creation, the inner
                 // one prevents two instances.
-                if (_instance == null) {
+                if (!_ready) {
                     lock (syslock) {
                         if (_instance == null) {
                             _instance = new T();
                            // Init is found by reflection because it is protected; Preserve keeps
-                           // it from being stripped. Instance is visible to other threads before
-                           // Init finishes.
+                           // it from being stripped. Init may read Instance on this thread and get
+                           // this instance; other threads wait on the lock until Init finishes.
                            typeof(T).GetMethod("Init",BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.IgnoreCase).Invoke(_instance,BindingFlags.NonPublic|BindingFlags.Instance,Type.DefaultBinder,null,null);
+                           _ready = true;
                         }
                     }
                 }
