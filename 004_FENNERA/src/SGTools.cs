@@ -214,10 +214,13 @@ namespace FENNERA {
 			return result;
 		}
 
+		private static readonly System.Random _random = new System.Random();
+
 		/**生成min，max间的随机整数 */
 		public static int GetRandomInt(int min, int max) {
-			System.Random ran = new System.Random();
-			return ran.Next(min, max + 1);
+			lock (_random) {
+				return _random.Next(min, max + 1);
+			}
 		}
 
 		public static long TryParseLong(string value, long defalueValue) {
