@@ -36,23 +36,23 @@ namespace JalmeDex
 			_levelData = levelData;
 			_icon.sprite = item.rIcon;
 			_nameText.textSetLocal(item.rGameName, LangPack.rFontS);
-			int num = 0;
+			int qualityIndex = 0;
 			if (item.rType == eItemType.equip)
 			{
 				// Only equipment uses the boss drop quality frame; other types use frame 0.
-				num = (int)levelData._rBossItemCfg._dropItemQuality;
+				qualityIndex = (int)levelData._rBossItemCfg._dropItemQuality;
 			}
-			_quality.sprite = Vals.Inst._equipFrameSquare[num];
+			_quality.sprite = Vals.Inst._equipFrameSquare[qualityIndex];
 			_nameText.MyBestFit();
 			_icon.SetNativeSize();
 			// Integer Range excludes the top value, so the tilt is 0 to 3 degrees, mirrored for
 			// right-hand rows.
-			float num2 = UnityEngine.Random.Range(0, 4);
+			float tiltAngle = UnityEngine.Random.Range(0, 4);
 			if (!isLeft)
 			{
-				num2 *= -1f;
+				tiltAngle *= -1f;
 			}
-			base.transform.localEulerAngles = new Vector3(0f, 0f, num2);
+			base.transform.localEulerAngles = new Vector3(0f, 0f, tiltAngle);
 		}
 
 		public void ui_btnClick()
@@ -60,8 +60,8 @@ namespace JalmeDex
 			// Only runes open a detail popup; other item types ignore taps.
 			if (_item.rType == eItemType.rune)
 			{
-				string text = Game_ItemRune.genNewRune(_item.name, 1);
-				_descView = Game_ExFunc.popItemDesc(text, "shop");
+				string runeStr = Game_ItemRune.genNewRune(_item.name, 1);
+				_descView = Game_ExFunc.popItemDesc(runeStr, "shop");
 			}
 		}
 	}

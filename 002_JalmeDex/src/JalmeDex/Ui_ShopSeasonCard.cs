@@ -28,17 +28,17 @@ namespace JalmeDex
 			// follow newest first, and only if their premium pass save value is set.
 			this._seasonCard = Vals.Inst.SeasonCard;
 			Data_SeasonCard[] seasonCardList = Vals.Inst.SeasonCardList;
-			List<Data_SeasonCard> list = new List<Data_SeasonCard>();
-			list.Add(this._seasonCard);
+			List<Data_SeasonCard> unlockedList = new List<Data_SeasonCard>();
+			unlockedList.Add(this._seasonCard);
 			for (int i = seasonCardList.Length - 1; i >= 0; i--)
 			{
 				Data_SeasonCard data_SeasonCard = seasonCardList[i];
 				if (data_SeasonCard.seasonCardNum != this._seasonCard.seasonCardNum && Game_SaveLoad.getSeasonCardVal<string>("high", data_SeasonCard.seasonCardNum, string.Empty).isNotNull())
 				{
-					list.Add(data_SeasonCard);
+					unlockedList.Add(data_SeasonCard);
 				}
 			}
-			this._unLockSeasonCard = list.ToArray();
+			this._unLockSeasonCard = unlockedList.ToArray();
 			// Opening this screen clears the pass hint levels and removes both pass gift markers.
 			Game_SaveLoad.setSeasonCardHintLevel("comm", 13, -1);
 			Game_SaveLoad.setSeasonCardHintLevel("high", 13, -1);
@@ -66,32 +66,31 @@ namespace JalmeDex
 			this._item.to(true);
 			// Row count is the shorter of the premium and common tier arrays, so Init never
 			// indexes past either one.
-			int num = (this._seasonCard.highCard.Length > this._seasonCard.commonCard.Length) ? this._seasonCard.commonCard.Length : this._seasonCard.highCard.Length;
+			int rowCount = (this._seasonCard.highCard.Length > this._seasonCard.commonCard.Length) ? this._seasonCard.commonCard.Length : this._seasonCard.highCard.Length;
 			Game_SaveLoad.getSeasonCardVal<string>("high", this.rSeasonId, string.Empty).isNull();
 			this._highBtn.to(false);
 			// Rows are only ever added, never removed, so the pool grows to the largest season
 			// shown.
-			if (this._items.Count < num)
+			if (this._items.Count < rowCount)
 			{
-				int num2 = num - this._items.Count;
-				for (int i = 0; i < num2; i++)
+				int addCount = rowCount - this._items.Count;
+				for (int i = 0; i < addCount; i++)
 				{
-					Ui_Shop_CardItem component = UnityEngine.Object.Instantiate<GameObject>(this._item, this._item.transform.parent).GetComponent<Ui_Shop_CardItem>();
-					this._items.Add(component);
+					Ui_Shop_CardItem newItem = UnityEngine.Object.Instantiate<GameObject>(this._item, this._item.transform.parent).GetComponent<Ui_Shop_CardItem>();
+					this._items.Add(newItem);
 				}
 			}
-			bool flag = this._seasonCard.seasonCardNum == (int)Vals.Inst._exVals._seasonNumber;
+			bool isLiveSeason = this._seasonCard.seasonCardNum == (int)Vals.Inst._exVals._seasonNumber;
 			for (int j = 0; j < this._items.Count; j++)
 			{
 				// Each row gets the next premium tier's level as its upper bound; the last row
 				// uses the endless record level plus one.
-				this._items[j].Init(this._seasonCard.highCard[j], this._seasonCard.commonCard[j], j, this._item.GetComponent<RectTransform>().anchoredPosition, (j + 1 < this._seasonCard.highCard.Length) ? this._seasonCard.highCard[j + 1]._level : (DInt)(Game_SaveLoad.rwEndlessRecordLevel + 1), flag);
+				this._items[j].Init(this._seasonCard.highCard[j], this._seasonCard.commonCard[j], j, this._item.GetComponent<RectTransform>().anchoredPosition, (j + 1 < this._seasonCard.highCard.Length) ? this._seasonCard.highCard[j + 1]._level : (DInt)(Game_SaveLoad.rwEndlessRecordLevel + 1), isLiveSeason);
 			}
-			Ui_Shop_CardItem component2 = this._item.GetComponent<Ui_Shop_CardItem>();
-			this.hight = component2.Height;
+			this.hight = this._item.GetComponent<Ui_Shop_CardItem>().Height;
 			Vector2 sizeDelta = this._form.sizeDelta;
 			// The scroll form height is row height times row count, e.g. 120 × 10 rows gives 1200.
-			sizeDelta.y = this.hight * (float)num;
+			sizeDelta.y = this.hight * (float)rowCount;
 			this._form.sizeDelta = sizeDelta;
 			this._item.to(false);
 			this.RefreshGroup();
@@ -113,41 +112,41 @@ namespace JalmeDex
 				if (this._cardGroupItemList.Count < this._unLockSeasonCard.Length)
 				{
 					this._cardGroupItem.SetActive(true);
-					int num = this._unLockSeasonCard.Length - this._cardGroupItemList.Count;
-					for (int i = 0; i < num; i++)
+					int addCount = this._unLockSeasonCard.Length - this._cardGroupItemList.Count;
+					for (int i = 0; i < addCount; i++)
 					{
-						GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this._cardGroupItem, this._cardGroupItem.transform.parent);
-						this._cardGroupItemList.Add(gameObject);
+						GameObject newItem = UnityEngine.Object.Instantiate<GameObject>(this._cardGroupItem, this._cardGroupItem.transform.parent);
+						this._cardGroupItemList.Add(newItem);
 					}
 					this._cardGroupItem.SetActive(false);
 				}
 				for (int j = 0; j < this._unLockSeasonCard.Length; j++)
 				{
 					Data_SeasonCard data_SeasonCard = this._unLockSeasonCard[j];
-					GameObject gameObject2 = this._cardGroupItemList[j];
-					Image image = gameObject2.uiImage("bg");
-					Text text = gameObject2.uiText("name");
-					Transform transform = gameObject2.transform.Find("gou");
-					Transform transform2 = gameObject2.transform.Find("tag");
-					text.textSet("S" + data_SeasonCard.seasonCardNum.ToString(), null);
+					GameObject groupItem = this._cardGroupItemList[j];
+					Image bgImage = groupItem.uiImage("bg");
+					Text nameText = groupItem.uiText("name");
+					Transform checkMark = groupItem.transform.Find("gou");
+					Transform tagMark = groupItem.transform.Find("tag");
+					nameText.textSet("S" + data_SeasonCard.seasonCardNum.ToString(), null);
 					if (this._seasonCard.seasonCardNum == data_SeasonCard.seasonCardNum)
 					{
-						image.color = "#0E0709".strColor();
-						text.color = "#D9D9D8".strColor();
-						transform.gameObject.SetActive(true);
-						transform2.gameObject.SetActive(false);
-						int num2 = 0;
+						bgImage.color = "#0E0709".strColor();
+						nameText.color = "#D9D9D8".strColor();
+						checkMark.gameObject.SetActive(true);
+						tagMark.gameObject.SetActive(false);
+						int waitingCount = 0;
 						string val = Game_SaveLoad.getSeasonCardVal<string>("high", data_SeasonCard.seasonCardNum, string.Empty);
 						if (val.isNotNull())
 						{
-							string[] strs = val.Split(',', StringSplitOptions.None);
+							string[] highClaimed = val.Split(',', StringSplitOptions.None);
 							// Counts reached tiers whose level is not yet in the comma-separated
 							// claimed list, i.e. rewards waiting to be collected.
 							foreach (SeasonCardCfg seasonCardCfg in data_SeasonCard.highCard)
 							{
-								if (strs.findIndex((string val2) => val2 == seasonCardCfg._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg._level)
+								if (highClaimed.findIndex((string claimedLevel) => claimedLevel == seasonCardCfg._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg._level)
 								{
-									num2++;
+									waitingCount++;
 								}
 							}
 						}
@@ -156,62 +155,62 @@ namespace JalmeDex
 						if (data_SeasonCard.seasonCardNum == (int)Vals.Inst._exVals._seasonNumber)
 						{
 							val = Game_SaveLoad.getSeasonCardVal<string>("comm", data_SeasonCard.seasonCardNum, string.Empty);
-							string[] strs2 = val.Split(',', StringSplitOptions.None);
-							foreach (SeasonCardCfg seasonCardCfg2 in data_SeasonCard.highCard)
+							string[] commClaimed = val.Split(',', StringSplitOptions.None);
+							foreach (SeasonCardCfg seasonCardCfg in data_SeasonCard.highCard)
 							{
-								if (strs2.findIndex((string val2) => val2 == seasonCardCfg2._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg2._level)
+								if (commClaimed.findIndex((string claimedLevel) => claimedLevel == seasonCardCfg._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg._level)
 								{
-									num2++;
+									waitingCount++;
 								}
 							}
 						}
-						if (num2 >= 0)
+						if (waitingCount >= 0)
 						{
 							// The current season's waiting count feeds the shop tab badge.
-							this._curTagCount = num2;
+							this._curTagCount = waitingCount;
 						}
-						this._cardGroupTag.SetActive(num2 > 0);
+						this._cardGroupTag.SetActive(waitingCount > 0);
 					}
 					else
 					{
-						int num3 = 0;
+						int waitingCount = 0;
 						string val = Game_SaveLoad.getSeasonCardVal<string>("high", data_SeasonCard.seasonCardNum, string.Empty);
 						if (val.isNotNull())
 						{
-							string[] strs = val.Split(',', StringSplitOptions.None);
-							foreach (SeasonCardCfg seasonCardCfg3 in data_SeasonCard.highCard)
+							string[] highClaimed = val.Split(',', StringSplitOptions.None);
+							foreach (SeasonCardCfg seasonCardCfg in data_SeasonCard.highCard)
 							{
-								if (strs.findIndex((string val2) => val2 == seasonCardCfg3._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg3._level)
+								if (highClaimed.findIndex((string claimedLevel) => claimedLevel == seasonCardCfg._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg._level)
 								{
-									num3++;
+									waitingCount++;
 								}
 							}
 						}
 						if (data_SeasonCard.seasonCardNum == (int)Vals.Inst._exVals._seasonNumber)
 						{
 							val = Game_SaveLoad.getSeasonCardVal<string>("comm", data_SeasonCard.seasonCardNum, string.Empty);
-							string[] strs3 = val.Split(',', StringSplitOptions.None);
-							foreach (SeasonCardCfg seasonCardCfg4 in data_SeasonCard.highCard)
+							string[] commClaimed = val.Split(',', StringSplitOptions.None);
+							foreach (SeasonCardCfg seasonCardCfg in data_SeasonCard.highCard)
 							{
-								if (strs3.findIndex((string val2) => val2 == seasonCardCfg4._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg4._level)
+								if (commClaimed.findIndex((string claimedLevel) => claimedLevel == seasonCardCfg._level.ToString()) == -1 && Game_SaveLoad.rwEndlessRecordLevel >= seasonCardCfg._level)
 								{
-									num3++;
+									waitingCount++;
 								}
 							}
 						}
-						if (num3 > 0)
+						if (waitingCount > 0)
 						{
-							Text com = transform2.uiText("Text");
-							transform2.gameObject.SetActive(true);
-							com.textSet(num3.ToString(), null);
+							Text tagText = tagMark.uiText("Text");
+							tagMark.gameObject.SetActive(true);
+							tagText.textSet(waitingCount.ToString(), null);
 						}
 						else
 						{
-							transform2.gameObject.SetActive(false);
+							tagMark.gameObject.SetActive(false);
 						}
-						image.color = "#322564".strColor();
-						text.color = "#6148c0".strColor();
-						transform.gameObject.SetActive(false);
+						bgImage.color = "#322564".strColor();
+						nameText.color = "#6148c0".strColor();
+						checkMark.gameObject.SetActive(false);
 					}
 				}
 				return;
@@ -246,14 +245,14 @@ namespace JalmeDex
 		{
 			// Scroll position in rows, offset by one; the row animation is skipped once outside
 			// the range of rows.
-			float num = this._form.anchoredPosition.y / this.hight + 1f;
-			if (num >= (float)(this._items.Count - 1) || num < 0f)
+			float scrollRow = this._form.anchoredPosition.y / this.hight + 1f;
+			if (scrollRow >= (float)(this._items.Count - 1) || scrollRow < 0f)
 			{
 				return;
 			}
 			for (int i = 0; i < this._items.Count; i++)
 			{
-				this._items[i].UpdateTrans(num);
+				this._items[i].UpdateTrans(scrollRow);
 			}
 		}
 
@@ -368,17 +367,17 @@ namespace JalmeDex
 
 		public void ui_btnGroupItem(GameObject go)
 		{
-			int num = this._cardGroupItemList.IndexOf(go);
-			if (num == -1)
+			int index = this._cardGroupItemList.IndexOf(go);
+			if (index == -1)
 			{
 				return;
 			}
 			// Tapping the season already shown does nothing.
-			if (this._seasonCard.seasonCardNum == this._unLockSeasonCard[num].seasonCardNum)
+			if (this._seasonCard.seasonCardNum == this._unLockSeasonCard[index].seasonCardNum)
 			{
 				return;
 			}
-			this._seasonCard = this._unLockSeasonCard[num];
+			this._seasonCard = this._unLockSeasonCard[index];
 			this._cardGroupSelViewAlpha.alpha = 0f;
 			this._panel_award.ui_btn_Close();
 			this._panel_optional.ui_btn_Close();

@@ -108,16 +108,16 @@ namespace SCompet
         public override bool IsAtiveNow(out float leftTimeP)
         {
             leftTimeP = 0f;
-            ASingleton<SCAffixController>.instance.nowItemBuffs.TryGetValue(base.name, out MonoBehaviour obj2);
-            if (obj2 != null)
+            ASingleton<SCAffixController>.instance.nowItemBuffs.TryGetValue(base.name, out MonoBehaviour itemBuff);
+            if (itemBuff != null)
             {
-                if (obj2 is Game_RoleBuff)
+                if (itemBuff is Game_RoleBuff)
                 {
-                    Game_RoleBuff buff = (Game_RoleBuff) obj2;
+                    Game_RoleBuff buff = (Game_RoleBuff) itemBuff;
                     leftTimeP = buff.rTimeLeft / buff.rTime;
                     return true;
                 }
-                else if (obj2 is Game_RoleSkill)
+                else if (itemBuff is Game_RoleSkill)
                 {
                     leftTimeP = 0f;
                     return true;
@@ -184,47 +184,47 @@ namespace SCompet
                 // A random start offset plus a wrapping scan picks the first matching floor from a
                 // random point. With nowFloor 5 and offset 3, floors are scanned in the order
                 // 3,4,0,1,2. When nowFloor is 0, Range returns 0 and the loop does not run.
-                int num2 = UnityEngine.Random.Range(0, SCEndlessBHandler.nowFloor);
+                int startOffset = UnityEngine.Random.Range(0, SCEndlessBHandler.nowFloor);
                 SCEndlessDifModeEntity difData = SCData.Data.endlessData.GetDifModeData(SCBattleManager.difficultyMode);
-                int num3 = -1;
-                for (int num4 = 0; num4 < SCEndlessBHandler.nowFloor; num4++)
+                int chosenIndex = -1;
+                for (int step = 0; step < SCEndlessBHandler.nowFloor; step++)
                 {
-                    int index = (num4 + num2) % SCEndlessBHandler.nowFloor;
-                    int num6 = difData.floorAffixes[index];
-                    SCAffixUtil.ParseGlobalIndex(num6, out SCEndlessAffixType type, out int num8);
+                    int index = (step + startOffset) % SCEndlessBHandler.nowFloor;
+                    int globalIndex = difData.floorAffixes[index];
+                    SCAffixUtil.ParseGlobalIndex(globalIndex, out SCEndlessAffixType type, out int localIndex);
                     // A cleared slot (-1) parses as Low, so this test skips it along with the
                     // Low type.
                     if (type != SCEndlessAffixType.Low)
                     {
-                        num3 = num6;
+                        chosenIndex = globalIndex;
                         break;
                     }
                 }
-                if (num3 >= 0)
+                if (chosenIndex >= 0)
                 {
                     // Every floor holding the chosen global index is set to -1, so one removal can
                     // empty several floors.
-                    for (int num9 = 0; num9 < SCEndlessBHandler.nowFloor; num9++)
+                    for (int floor = 0; floor < SCEndlessBHandler.nowFloor; floor++)
                     {
-                        if (difData.floorAffixes[num9] == num3)
+                        if (difData.floorAffixes[floor] == chosenIndex)
                         {
-                            difData.floorAffixes[num9] = -1;
+                            difData.floorAffixes[floor] = -1;
                         }
                     }
-                    ASingleton<SCAffixController>.instance.RemoveAffix(num3, -1);
-                    SCEAffixDomain domain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(num3);
+                    ASingleton<SCAffixController>.instance.RemoveAffix(chosenIndex, -1);
+                    SCEAffixDomain domain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(chosenIndex);
                     if ((domain != null) && (domain.affix.loaded != null))
                     {
-                        string str2 = Ex.local(this.rUseDesc);
-                        string str3 = Ex.local(domain.GetDes());
-                        str2 = string.Format(str2, str3);
+                        string tipStr = Ex.local(this.rUseDesc);
+                        string affixDes = Ex.local(domain.GetDes());
+                        tipStr = string.Format(tipStr, affixDes);
                         // Descriptions of several removals are joined with commas into a single
                         // tip.
                         if (Ex.isNotNull(desStr))
                         {
                             desStr = desStr + ",";
                         }
-                        desStr = desStr + str2;
+                        desStr = desStr + tipStr;
                     }
                 }
             }
@@ -261,19 +261,19 @@ namespace SCompet
         public override void Use(Action<bool> onFinish)
         {
             SCEndlessDifModeEntity difData = SCData.Data.endlessData.GetDifModeData(SCBattleManager.difficultyMode);
-            int num = UnityEngine.Random.Range(0, SCEndlessBHandler.nowFloor);
+            int startOffset = UnityEngine.Random.Range(0, SCEndlessBHandler.nowFloor);
             int index = -1;
             for (int i = 0; i < SCEndlessBHandler.nowFloor; i++)
             {
-                int num3 = (i + num) % SCEndlessBHandler.nowFloor;
-                int num4 = difData.floorAffixes[num3];
+                int floor = (i + startOffset) % SCEndlessBHandler.nowFloor;
+                int globalIndex = difData.floorAffixes[floor];
                 // Negative entries mark cleared floors and are skipped.
-                if (num4 >= 0)
+                if (globalIndex >= 0)
                 {
-                    SCAffixUtil.ParseGlobalIndex(num4, out SCEndlessAffixType type, out int num6);
+                    SCAffixUtil.ParseGlobalIndex(globalIndex, out SCEndlessAffixType type, out int localIndex);
                     if (type != SCEndlessAffixType.High)
                     {
-                        index = num4;
+                        index = globalIndex;
                         break;
                     }
                 }
@@ -290,21 +290,21 @@ namespace SCompet
                     
                 }
                 ASingleton<SCAffixController>.instance.RemoveAffix(index, 1);
-                SCAffixUtil.ParseGlobalIndex(index, out var type, out var num8);
-                // type + 1 moves one tier up. The new global index comes back in num9 and is then
+                SCAffixUtil.ParseGlobalIndex(index, out var type, out var localIndex);
+                // type + 1 moves one tier up. The new global index comes back in newGlobalIndex and is then
                 // registered with the controller.
-                SCEndlessDao.CreateAffixesToFloor(SCBattleManager.difficultyMode, floorIndex, type + 1, out var num9, 1);
-                ASingleton<SCAffixController>.instance.AddAffix(num9);
+                SCEndlessDao.CreateAffixesToFloor(SCBattleManager.difficultyMode, floorIndex, type + 1, out var newGlobalIndex, 1);
+                ASingleton<SCAffixController>.instance.AddAffix(newGlobalIndex);
                 int moneyNum = this._randVal.RandValI;
                 SCEndlessDao.AddMoney(SCBattleManager.difficultyMode, moneyNum);
                 AComCanvas<SCEndlessBattleUI>.instance.RefreshMoney();
                 
               
-                var domain2 = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(index);
-                var domain1 = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(num9);
+                var oldDomain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(index);
+                var newDomain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(newGlobalIndex);
                 // When either affix description is missing, only the money tip is shown. The swap
                 // itself has already been applied.
-                if (domain1 == null || domain2 == null)
+                if (newDomain == null || oldDomain == null)
                 {
                     var str = string.Format(Ex.local("scItem_randAddMoney_afterUse3"), moneyNum);
                     ShowUseTip(str, 3f);
@@ -314,12 +314,12 @@ namespace SCompet
                     return;
                 }
 
-                string str1 = Ex.local(this.rUseDesc);
-                string d1 = Ex.local(domain1.GetDes());
-                string d2 = Ex.local(domain2.GetDes());
+                string tipStr = Ex.local(this.rUseDesc);
+                string newDes = Ex.local(newDomain.GetDes());
+                string oldDes = Ex.local(oldDomain.GetDes());
                 // The use text expects format slots in this order: money, old affix, new affix.
-                str1 = string.Format(str1, moneyNum, d2, d1);
-                this.ShowUseTip(str1, 3f);
+                tipStr = string.Format(tipStr, moneyNum, oldDes, newDes);
+                this.ShowUseTip(tipStr, 3f);
                 if (onFinish != null)
                 {
                     onFinish(true);
@@ -368,16 +368,16 @@ namespace SCompet
         public override bool IsAtiveNow(out float leftTimeP)
         {
             leftTimeP = 0f;
-            ASingleton<SCAffixController>.instance.nowItemBuffs.TryGetValue(base.name, out MonoBehaviour obj2);
-            if (obj2 != null)
+            ASingleton<SCAffixController>.instance.nowItemBuffs.TryGetValue(base.name, out MonoBehaviour itemBuff);
+            if (itemBuff != null)
             {
-                if (obj2 is Game_RoleBuff)
+                if (itemBuff is Game_RoleBuff)
                 {
-                    Game_RoleBuff buff = (Game_RoleBuff) obj2;
+                    Game_RoleBuff buff = (Game_RoleBuff) itemBuff;
                     leftTimeP = buff.rTimeLeft / buff.rTime;
                     return true;
                 }
-                else if (obj2 is Game_RoleSkill)
+                else if (itemBuff is Game_RoleSkill)
                 {
                     leftTimeP = 0f;
                     return true;
@@ -414,13 +414,13 @@ namespace SCompet
                 }
                 // .loaded is read before the null check below, so the null branch is reached only
                 // when loaded is a destroyed Unity object rather than a true null.
-                RefGameObject obj2 = this._randomList.randGet<RefGameObject>(null);
-                ASCShopItem component = obj2.loaded.GetComponent<ASCShopItem>();
-                if (component)
+                RefGameObject randomRef = this._randomList.randGet<RefGameObject>(null);
+                ASCShopItem shopItem = randomRef.loaded.GetComponent<ASCShopItem>();
+                if (shopItem)
                 {
-                    component.Use(onFinish);
+                    shopItem.Use(onFinish);
                 }
-                else if (obj2.loaded == null)
+                else if (randomRef.loaded == null)
                 {
                     Debug.LogError("未关联buff:" + base.name);
                     if (onFinish != null)
@@ -430,7 +430,7 @@ namespace SCompet
                 }
                 else
                 {
-                    MonoBehaviour buff = this.AddSkillOrBuff(rPlayer, obj2.loaded);
+                    MonoBehaviour buff = this.AddSkillOrBuff(rPlayer, randomRef.loaded);
                     if (buff != null)
                     {
                         ASingleton<SCAffixController>.instance.nowItemBuffs[base.name] = buff;
@@ -465,56 +465,56 @@ namespace SCompet
             // The result comes through the selection callback. A negative selIndex means cancel
             // and reports failure.
             AComCanvas<SCEFloorAffixCanvas>.instance.ShowSelectOne(desStr, delegate (int selIndex) {
-                int num = selIndex;
+                int globalIndex = selIndex;
                 int index = -1;
                 // The near-zero time scale is set again after the selection closes, so the game
                 // stays paused.
                 Game_ExFunc.timeScaleSet(0.0001f);
-                if (num >= 0)
+                if (globalIndex >= 0)
                 {
                     // When the affix appears on several floors, all of them are cleared, and index
                     // ends up as the last one, which receives the replacement.
                     for (int i = 0; i < SCEndlessBHandler.nowFloor; i++)
                     {
-                        if (difData.floorAffixes[i] == num)
+                        if (difData.floorAffixes[i] == globalIndex)
                         {
                             difData.floorAffixes[i] = -1;
                             index = i;
                         }
                     }
-                    ASingleton<SCAffixController>.instance.RemoveAffix(num, 1);
-                    SCAffixUtil.ParseGlobalIndex(num, out SCEndlessAffixType type, out int num4);
-                    SCEndlessDao.CreateAffixesToFloor(SCBattleManager.difficultyMode, index, type - 1, out int num5,-1);
-                    ASingleton<SCAffixController>.instance.AddAffix(num5);
-                    SCEAffixDomain domain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(num);
-                    SCEAffixDomain domain2 = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(num5);
-                    string str2 = Ex.local(this.rUseDesc);
-                    string str3 = "";
-                    string str4 = "";
-                    if ((domain != null) && (domain.affix.loaded != null))
+                    ASingleton<SCAffixController>.instance.RemoveAffix(globalIndex, 1);
+                    SCAffixUtil.ParseGlobalIndex(globalIndex, out SCEndlessAffixType type, out int localIndex);
+                    SCEndlessDao.CreateAffixesToFloor(SCBattleManager.difficultyMode, index, type - 1, out int newGlobalIndex,-1);
+                    ASingleton<SCAffixController>.instance.AddAffix(newGlobalIndex);
+                    SCEAffixDomain oldDomain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(globalIndex);
+                    SCEAffixDomain newDomain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(newGlobalIndex);
+                    string tipStr = Ex.local(this.rUseDesc);
+                    string oldDes = "";
+                    string newDes = "";
+                    if ((oldDomain != null) && (oldDomain.affix.loaded != null))
                     {
-                        str3 = Ex.local(domain.GetDes());
+                        oldDes = Ex.local(oldDomain.GetDes());
                     }
-                    if ((domain2 != null) && (domain2.affix.loaded != null))
+                    if ((newDomain != null) && (newDomain.affix.loaded != null))
                     {
-                        str4 = Ex.local(domain2.GetDes());
+                        newDes = Ex.local(newDomain.GetDes());
                     }
                     // When the lower-tier affix has no description, a fallback text naming only
                     // the removed affix is used.
-                    if (Ex.isNotNull(str4))
+                    if (Ex.isNotNull(newDes))
                     {
-                        str2 = string.Format(str2, str3, str4);
+                        tipStr = string.Format(tipStr, oldDes, newDes);
                     }
                     else
                     {
-                        str2 = string.Format(Ex.local("scItem_reduceAffixQua_afterUse2"), str3);
+                        tipStr = string.Format(Ex.local("scItem_reduceAffixQua_afterUse2"), oldDes);
                     }
-                    this.ShowUseTip(str2, 2f);
+                    this.ShowUseTip(tipStr, 2f);
                     if (onFinish != null)
                     {
                         onFinish(true);
                     }
-                    Game_ExFunc.sendGa("SeasonRace", new string[] { "seasonEndless", ((int)SCBattleManager.difficultyMode).ToString(), base.name, domain.affix.rResName });
+                    Game_ExFunc.sendGa("SeasonRace", new string[] { "seasonEndless", ((int)SCBattleManager.difficultyMode).ToString(), base.name, oldDomain.affix.rResName });
                 }
                 else if (onFinish != null)
                 {
@@ -533,32 +533,32 @@ namespace SCompet
     {
         public override void Use(Action<bool> onFinish)
         {
-            // num2 is computed but never read.
-            int num2 = UnityEngine.Random.Range(0, SCEndlessBHandler.nowFloor);
+            // startOffset is computed but never read.
+            int startOffset = UnityEngine.Random.Range(0, SCEndlessBHandler.nowFloor);
             SCEndlessDifModeEntity difData = SCData.Data.endlessData.GetDifModeData(SCBattleManager.difficultyMode);
             string desStr = Ex.local("sc_floorAffix_selOneDel");
             AComCanvas<SCEFloorAffixCanvas>.instance.ShowSelectOne(desStr, delegate (int selIndex) {
-                int num = selIndex;
+                int globalIndex = selIndex;
                 Game_ExFunc.timeScaleSet(0.0001f);
-                if (num >= 0)
+                if (globalIndex >= 0)
                 {
                     for (int i = 0; i < SCEndlessBHandler.nowFloor; i++)
                     {
-                        if (difData.floorAffixes[i] == num)
+                        if (difData.floorAffixes[i] == globalIndex)
                         {
                             difData.floorAffixes[i] = -1;
                         }
                     }
-                    ASingleton<SCAffixController>.instance.RemoveAffix(num, -1);
-                    SCEAffixDomain domain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(num);
+                    ASingleton<SCAffixController>.instance.RemoveAffix(globalIndex, -1);
+                    SCEAffixDomain domain = SingletonConfig<SCEndlessConfig>.instance.affixSet.GetAffixSet(SCBattleManager.difficultyMode).FindAffixByGlobalIndex(globalIndex);
                     if ((domain != null) && (domain.affix.loaded != null))
                     {
-                        string str2 = Ex.local(this.rUseDesc);
-                        string str3 = Ex.local(domain.GetDes());
-                        str2 = string.Format(str2, str3);
+                        string tipStr = Ex.local(this.rUseDesc);
+                        string affixDes = Ex.local(domain.GetDes());
+                        tipStr = string.Format(tipStr, affixDes);
                         // No tip appears when the affix domain cannot be found, though the use
                         // still reports success.
-                        this.ShowUseTip(str2, 2f);
+                        this.ShowUseTip(tipStr, 2f);
                     }
                     
                     if (onFinish != null)

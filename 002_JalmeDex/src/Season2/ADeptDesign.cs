@@ -73,13 +73,13 @@ namespace Season2
             // storage.
             requireProperties.Clear();
             requireProperties.AddRange(data.requireProperties);
-            var list = new List<float>();
-            list.AddRange(data.lvValues);
-            lvValues = list.ToArray();
+            var lvValueList = new List<float>();
+            lvValueList.AddRange(data.lvValues);
+            lvValues = lvValueList.ToArray();
             newCost = data.newCost;
-            var list2 = new List<float>();
-            list2.AddRange(data.lvRequirePValues);
-            lvRequirePValues = list2.ToArray();
+            var requirePValueList = new List<float>();
+            requirePValueList.AddRange(data.lvRequirePValues);
+            lvRequirePValues = requirePValueList.ToArray();
         }
 
         public virtual void ReadDeptData(DeptDataDomain data)
@@ -87,13 +87,13 @@ namespace Season2
             data.name = name;
             data.requireProperties.Clear();
             data.requireProperties.AddRange(requireProperties);
-            var list = new List<float>();
-            list.AddRange(lvValues);
-            data.lvValues = list.ToArray();
+            var lvValueList = new List<float>();
+            lvValueList.AddRange(lvValues);
+            data.lvValues = lvValueList.ToArray();
             data.newCost = newCost;
-            var list2 = new List<float>();
-            list2.AddRange(lvRequirePValues);
-            data.lvRequirePValues = list2.ToArray();
+            var requirePValueList = new List<float>();
+            requirePValueList.AddRange(lvRequirePValues);
+            data.lvRequirePValues = requirePValueList.ToArray();
         }
 
         public virtual bool IsSingle
@@ -165,8 +165,7 @@ namespace Season2
             float value = 0;
             foreach (var member in deptEntity.members)
             {
-                var temp = CalMemberValue(member);
-                value += temp;
+                value += CalMemberValue(member);
             }
 
             var i = lvRequirePValues.Length - 1;

@@ -112,33 +112,33 @@ namespace Season4
             int needCount = SingletonConfig<Season4Config>.instance.mapBuildSet.initPathCount / 2;
             if (index == 0)
             {
-                MapAreaData a0 = global.mapData.areas[0];
-                return IsFinishCount(a0, needCount);
+                MapAreaData area = global.mapData.areas[0];
+                return IsFinishCount(area, needCount);
             }
             else if (index == 1)
             {
-                MapAreaData a0 = global.mapData.areas[0];
-                return a0.points[a0.endP].status == MapPointStatus.Occupied;
+                MapAreaData area = global.mapData.areas[0];
+                return area.points[area.endP].status == MapPointStatus.Occupied;
             }
             else if (index == 2)
             {
-                MapAreaData a1 = global.mapData.areas[1];
-                return IsFinishCount(a1, needCount);
+                MapAreaData area = global.mapData.areas[1];
+                return IsFinishCount(area, needCount);
             }
             else if (index == 3)
             {
-                MapAreaData a1 = global.mapData.areas[1];
-                return a1.points[a1.endP].status == MapPointStatus.Occupied;
+                MapAreaData area = global.mapData.areas[1];
+                return area.points[area.endP].status == MapPointStatus.Occupied;
             }
             else if (index == 4)
             {
-                MapAreaData a2 = global.mapData.areas[2];
-                return IsFinishCount(a2, needCount);
+                MapAreaData area = global.mapData.areas[2];
+                return IsFinishCount(area, needCount);
             }
             else
             {
-                MapAreaData a2 = global.mapData.areas[2];
-                return a2.points[a2.endP].status == MapPointStatus.Occupied;
+                MapAreaData area = global.mapData.areas[2];
+                return area.points[area.endP].status == MapPointStatus.Occupied;
             }
         }
 

@@ -81,9 +81,9 @@ namespace Season7
             }
             // The sort only orders the list; sibling indexes must then be set so the layout shows
             // the same order.
-            _memberList.Sort((S7UIFloatMemberItem obj1, S7UIFloatMemberItem obj2) =>
+            _memberList.Sort((S7UIFloatMemberItem left, S7UIFloatMemberItem right) =>
             {
-                return obj2.starCount - obj1.starCount;
+                return right.starCount - left.starCount;
             });
             for (int i = 0; i < _memberList.Count; i++)
             {

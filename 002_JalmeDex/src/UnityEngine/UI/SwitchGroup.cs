@@ -302,14 +302,14 @@ namespace UnityEngine.UI
         /// </summary>
         public static string CommonSubString(string strA, string strB, bool bNoInteger = false)
         {
-            string text = "";
+            string commonSub = "";
             for (int i = Mathf.Min(strA.Length, strB.Length) - 1; i >= 0; i--)
             {
                 if (strA[i] == strB[i])
                 {
                     if (!bNoInteger || Convert.ToInt32(strA[i]) < 48 || Convert.ToInt32(strA[i]) > 57)
                     {
-                        text = strA[i] + text;
+                        commonSub = strA[i] + commonSub;
                         if (bNoInteger && (Convert.ToInt32(strA[i]) < 48 || Convert.ToInt32(strA[i]) > 57))
                         {
                             bNoInteger = false;
@@ -317,9 +317,9 @@ namespace UnityEngine.UI
                         continue;
                     }
                 }
-                text = "";
+                commonSub = "";
             }
-            return text;
+            return commonSub;
         }
         /// <summary>
         /// Compares only the numbers that follow the shared text. Example: "Item2" vs "Item10" has
@@ -327,12 +327,12 @@ namespace UnityEngine.UI
         /// </summary>
         public static int NaturalCompare(string strA, string strB, bool bParentheses = false)
         {
-            string text = SwitchGroup.CommonSubString(strA, strB, true);
-            if (string.IsNullOrEmpty(text) && (text.Equals(strA) || text.Equals(strB)))
+            string commonSub = SwitchGroup.CommonSubString(strA, strB, true);
+            if (string.IsNullOrEmpty(commonSub) && (commonSub.Equals(strA) || commonSub.Equals(strB)))
             {
                 return string.Compare(strA, strB);
             }
-            int length = text.Length;
+            int length = commonSub.Length;
             // With bParentheses, names like "Slot(3)" and "Slot(12)" lose the closing ")" so that
             // the end can be read as a number.
             if (bParentheses && strA.Length - length > 1 && strB.Length - length > 1 && strA.Substring(strA.Length - 1).Equals(")") && strB.Substring(strB.Length - 1).Equals(")"))
@@ -340,14 +340,14 @@ namespace UnityEngine.UI
                 strA = strA.Substring(0, strA.Length - 1);
                 strB = strB.Substring(0, strB.Length - 1);
             }
-            int num = SwitchGroup.ConvertToInt(strA.Substring(length));
-            int num2 = SwitchGroup.ConvertToInt(strB.Substring(length));
+            int numA = SwitchGroup.ConvertToInt(strA.Substring(length));
+            int numB = SwitchGroup.ConvertToInt(strB.Substring(length));
             // If either end is not a whole number, the names are compared as plain strings.
-            if (num == -1 || num2 == -1)
+            if (numA == -1 || numB == -1)
             {
                 return string.Compare(strA, strB);
             }
-            if (num > num2)
+            if (numA > numB)
             {
                 return 1;
             }
