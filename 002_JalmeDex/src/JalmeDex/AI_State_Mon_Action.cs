@@ -247,19 +247,19 @@ namespace JalmeDex
                             if (diff.sqrMagnitude > moveSpd * moveSpd)
                             {
                                 tempP = _role.rTrans.position + _role.rwDir * moveSpd;
-                                var grid22 = Game_TileMap.getStandGrid(tempP);
-                                var obj2 = (grid22 != null) ? grid22.rwObj as Game_Role : null;
+                                var stepGrid = Game_TileMap.getStandGrid(tempP);
+                                var stepRole = (stepGrid != null) ? stepGrid.rwObj as Game_Role : null;
                                 // Same-layer roles do not block here, unlike the guide; any other
                                 // role but self or the target does, unless the monster can pass
                                 // objects.
-                                if (grid22 == null || grid22.rwObj == Const._objEmpty || grid22.rwObj == Const._objTemp ||
+                                if (stepGrid == null || stepGrid.rwObj == Const._objEmpty || stepGrid.rwObj == Const._objTemp ||
                                     (!Ex.getPropBool(_role.getFData(), eRolePropType.passObjBlock) &&
-                                     obj2 != null && obj2 != _role && obj2 != _target))
+                                     stepRole != null && stepRole != _role && stepRole != _target))
                                 {
                                     // Replans around occupants only when the waypoint itself is
                                     // blocked or held by a non-target; otherwise the step goes
                                     // through.
-                                    if (nextGrid == grid22 || (nextGrid.rwObj != null && nextGrid.rwObj != _target))
+                                    if (nextGrid == stepGrid || (nextGrid.rwObj != null && nextGrid.rwObj != _target))
                                     {
                                         myGrid = Game_TileMap.getStandGrid(_role.rTrans.position);
                                         targetGrid = Game_TileMap.getStandGrid(_target.rTrans.position);

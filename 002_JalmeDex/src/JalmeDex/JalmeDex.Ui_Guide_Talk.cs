@@ -463,11 +463,11 @@ namespace JalmeDex
                     this._anim = anim;
                     // Scale is read before reparenting, then reapplied, so the copy keeps its own
                     // scale times _aniScale, e.g. 0.01 times 100 gives 1.
-                    Vector3 vector = this._anim.transform.localScale * _aniScale;
+                    Vector3 localScale = this._anim.transform.localScale * _aniScale;
                     this._anim.transform.SetParent(base.transform);
                     this._anim.transform.localPosition = Vector3.zero;
                     this._anim.transform.localEulerAngles = Vector3.zero;
-                    this._anim.transform.localScale = vector;
+                    this._anim.transform.localScale = localScale;
                     this._anim.gameObject.AddComponent<Ex_SpinePlayAbs>();
                     if (type == talkRole.player)
                     {
@@ -498,11 +498,11 @@ namespace JalmeDex
                 case talkRole.guideMan:
                 {
                     this._anim = anim;
-                    Vector3 vector2 = this._anim.transform.localScale * _aniScale;
+                    Vector3 localScale = this._anim.transform.localScale * _aniScale;
                     this._anim.transform.SetParent(base.transform);
                     this._anim.transform.localPosition = Vector3.zero;
                     this._anim.transform.localEulerAngles = Vector3.zero;
-                    this._anim.transform.localScale = vector2;
+                    this._anim.transform.localScale = localScale;
                     this._anim.gameObject.AddComponent<Ex_SpinePlayAbs>();
                     this._anim.skeletonDataAsset.atlasAssets[0].materials[0].shader = Shader.Find("Spine/Skeleton");
                     break;
@@ -513,13 +513,12 @@ namespace JalmeDex
             this._anim.state.Event += delegate (Spine.TrackEntry t, Spine.Event e) {
                 if ((this._fx != null) && !(this._fx.loaded == null))
                 {
-                    Spine.Event event2 = e;
-                    if (event2.ToString() == "showFx")
+                    if (e.ToString() == "showFx")
                     {
-                        GameObject obj3 = UnityEngine.Object.Instantiate<GameObject>(this._fx.loaded, this._anim.transform);
+                        GameObject fxObj = UnityEngine.Object.Instantiate<GameObject>(this._fx.loaded, this._anim.transform);
                         float x = (this._rect.anchoredPosition.x > 0f) ? 1f : -1f;
-                        obj3.transform.localScale = new Vector3(x, 1f, 1f);
-                        obj3.transform.localPosition = this._anim.skeleton.FindBone("zui").GetLocalPosition();
+                        fxObj.transform.localScale = new Vector3(x, 1f, 1f);
+                        fxObj.transform.localPosition = this._anim.skeleton.FindBone("zui").GetLocalPosition();
                     }
                 }
             };

@@ -1218,15 +1218,13 @@ namespace JalmeDex
                                         for (int i = 1; i < valStrs.Length; i++)
                                         {
                                             var tStg = valStrs[i].Split(' ');
-                                            float num1, num2;
-                                            num1 = CommonCode.Ex.getVal<float>(tStg, 0, 0f);
-                                            num2 = CommonCode.Ex.getVal<float>(tStg, 1, 0f);
-                                            // Each "(num1 num2)" pair yields num1 + num2 * rate.
+                                            float baseVal, scale;
+                                            baseVal = CommonCode.Ex.getVal<float>(tStg, 0, 0f);
+                                            scale = CommonCode.Ex.getVal<float>(tStg, 1, 0f);
+                                            // Each "(baseVal scale)" pair yields baseVal + scale * rate.
                                             // For example, "(5 10)" with a rate of 0.5 gives 10.
-                                            var ss = num1 + num2 * val;
-                                            valStr[i - 1] = ss;
-                                            var ss2 = num1 + num2 * max;
-                                            maxStr[i - 1] = ss2;
+                                            valStr[i - 1] = baseVal + scale * val;
+                                            maxStr[i - 1] = baseVal + scale * max;
                                         }
                                         var valSR = CommonCode.Ex.formatWithArray(CommonCode.Ex.local(valS).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), valStr);
                                         var maxSR = CommonCode.Ex.formatWithArray(CommonCode.Ex.local(valS).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), maxStr);
@@ -1365,12 +1363,12 @@ namespace JalmeDex
                         var item = Game_Item.getPfb(reward._rewardID);
                         if (item != null)
                         {
-                            int num = reward._count;
+                            int restCount = reward._count;
                             // Each reward unit is added separately, so equipment and runes get
                             // freshly generated data one at a time.
-                            while (num > 0)
+                            while (restCount > 0)
                             {
-                                num--;
+                                restCount--;
                                 if (item.rType == eItemType.equip)
                                 {
                                     Game_SaveLoad.addItem(Game_ItemEquip.genNewEquip(item.name, 1));
@@ -1441,8 +1439,8 @@ namespace JalmeDex
             if (_selItems.Count > 0)
                 foreach (var itemStr in _selItems)
                 {
-                    var num = Game_SaveLoad.getItemNum(itemStr, _itemGroupMg._rCurGroupUI.rGroup);
-                    if (num != 0)
+                    var ownedCount = Game_SaveLoad.getItemNum(itemStr, _itemGroupMg._rCurGroupUI.rGroup);
+                    if (ownedCount != 0)
                     {
                         var itemData = itemStr.toItemData();
                         // The lock check here uses the prefab id rather than the full item string.
@@ -1477,8 +1475,8 @@ namespace JalmeDex
                 _removeItems.Clear();
                 foreach (var itemStr in _selItems)
                 {
-                    var num = Game_SaveLoad.getItemNum(itemStr, _itemGroupMg._rCurGroupUI.rGroup);
-                    if (num == 0)
+                    var ownedCount = Game_SaveLoad.getItemNum(itemStr, _itemGroupMg._rCurGroupUI.rGroup);
+                    if (ownedCount == 0)
                     {
                         _removeItems.Add(itemStr);
                         continue;
@@ -1499,7 +1497,7 @@ namespace JalmeDex
                         }
                         else
                         {
-                            coin += (int)Vals_Breakup.Inst.getItemBreakCoin(itemPfb.rType, itemData[0]) * num;
+                            coin += (int)Vals_Breakup.Inst.getItemBreakCoin(itemPfb.rType, itemData[0]) * ownedCount;
                         }
                     }
                 }

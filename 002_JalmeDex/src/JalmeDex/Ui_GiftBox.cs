@@ -412,13 +412,13 @@ namespace JalmeDex
                         mSlot._itemIcon.sprite = itemData.Icon;
                         mSlot._itemShadow.sprite = itemData.Icon;
                         Ex_GameObject.to(mSlot._itemIconCover.gameObject, false);
-                        int num = Ex.getVal(gift, 2, 0);
+                        int potionCount = Ex.getVal(gift, 2, 0);
                         // A potion count is shown only above 1. A single potion, or a missing
                         // count (which reads as 0), shows no number.
-                        if(num > 1)//显示数量
+                        if(potionCount > 1)//显示数量
                         {
                             Ex_GameObject.to(mSlot._goodsNumebr, true);
-                            Ex.textSet(mSlot._goodsNumebr, "x"+ num.ToString());
+                            Ex.textSet(mSlot._goodsNumebr, "x"+ potionCount.ToString());
                         }
                         break;
                     case "offline":
@@ -436,14 +436,14 @@ namespace JalmeDex
                         // A missing id defaults to the normal ticket. Any other id is treated as a
                         // boss level key.
                         string s3ticketStr = Ex.getVal(gift, 1, "s3_ticket");
-                        int num1 = Ex.getVal(gift, 2, 0);
+                        int ticketCount = Ex.getVal(gift, 2, 0);
                         bool isHideBOSS = Ex.getVal(gift, 3, false);
                         Sprite spr = null;
-                        string str = "";
+                        string ticketKey = "";
                         if (s3ticketStr == "s3_ticket")
                         {
                             spr = SingletonConfig<Season3.Season3Config>.instance.ticketSet.normal;
-                            str = "ticket_s3_normal";
+                            ticketKey = "ticket_s3_normal";
                         }
                         else
                         {
@@ -456,16 +456,16 @@ namespace JalmeDex
                                 if (isHideBOSS && s3BossDataLevel._isHideBoss && s3BossDataLevel._layer < 3)
                                 {
                                     spr = SingletonConfig<Season3.Season3Config>.instance.ticketSet.hideBossNeed;
-                                    str = "ticket_s3_hide";
+                                    ticketKey = "ticket_s3_hide";
                                 }
                                 else
                                 {
-                                    str = s3BossDataLevel._ticketItem;
+                                    ticketKey = s3BossDataLevel._ticketItem;
                                     spr = s3BossDataLevel.GetIcon();
                                 }
                             }
                         }
-                        Ex.textSetLocal(mSlot._itemName, str, null);
+                        Ex.textSetLocal(mSlot._itemName, ticketKey, null);
                         mSlot._frame.color = Ex.getVal(Vals.Inst._itemQuaColorDark, 0, default(Color));
                         mSlot._itemIcon.sprite = spr;
                         mSlot._itemShadow.sprite = mSlot._itemIcon.sprite;
@@ -473,7 +473,7 @@ namespace JalmeDex
                         // A season-3 ticket always shows its count, even when the count is 0 or
                         // the id did not resolve.
                         Ex_GameObject.to(mSlot._goodsNumebr, true);
-                        Ex.textSet(mSlot._goodsNumebr, "x" + num1.ToString());
+                        Ex.textSet(mSlot._goodsNumebr, "x" + ticketCount.ToString());
                         break;
                 }
             }

@@ -154,8 +154,8 @@ namespace JalmeDex
 
 		public void ui_btnDungeon()
 		{
-			foreach (GameObject obj2 in this._btnList) {
-				Ex_GameObject.to(obj2, false);
+			foreach (GameObject btn in this._btnList) {
+				Ex_GameObject.to(btn, false);
 			}
 			this._tabIndex = 0;
 			this.RefreshDungeon();
@@ -178,8 +178,8 @@ namespace JalmeDex
 
 		public void ui_btnArena()
 		{
-			foreach (GameObject obj2 in this._btnList) {
-				Ex_GameObject.to(obj2, false);
+			foreach (GameObject btn in this._btnList) {
+				Ex_GameObject.to(btn, false);
 			}
 			this._tabIndex = 1;
 			this.RefreshDungeon();
@@ -219,8 +219,8 @@ namespace JalmeDex
 		public void ui_btnS3()
 		{
 			if (Check.isS3Unlocked()) {
-				foreach (GameObject obj2 in this._btnList) {
-					Ex_GameObject.to(obj2, false);
+				foreach (GameObject btn in this._btnList) {
+					Ex_GameObject.to(btn, false);
 				}
 				this._tabIndex = 2;
 				this.RefreshDungeon();
@@ -237,8 +237,8 @@ namespace JalmeDex
 		public void ui_btnS6()
 		{
 			if (Check.isS6Unlocked()) {
-				foreach (GameObject obj2 in this._btnList) {
-					Ex_GameObject.to(obj2, false);
+				foreach (GameObject btn in this._btnList) {
+					Ex_GameObject.to(btn, false);
 				}
 				this._tabIndex = 6;
 				this.RefreshDungeon();
@@ -255,8 +255,8 @@ namespace JalmeDex
 		public void ui_btnS4()
 		{
 			if (Check.isS4Unlocked()) {
-				foreach (GameObject obj2 in this._btnList) {
-					Ex_GameObject.to(obj2, false);
+				foreach (GameObject btn in this._btnList) {
+					Ex_GameObject.to(btn, false);
 				}
 				this._tabIndex = 3;
 				this.RefreshDungeon();
@@ -390,8 +390,8 @@ namespace JalmeDex
 		/// </summary>
 		public void DirectOpenUIS4()
 		{
-			foreach (GameObject obj2 in this._btnList) {
-				Ex_GameObject.to(obj2, false);
+			foreach (GameObject btn in this._btnList) {
+				Ex_GameObject.to(btn, false);
 			}
 			this._tabIndex = 3;
 			this.RefreshDungeon();
@@ -440,8 +440,8 @@ namespace JalmeDex
 
 		public void DirectOpenUIS6()
 		{
-			foreach (GameObject obj2 in this._btnList) {
-				Ex_GameObject.to(obj2, false);
+			foreach (GameObject btn in this._btnList) {
+				Ex_GameObject.to(btn, false);
 			}
 			this._tabIndex = 6;
 			this.RefreshDungeon();

@@ -69,10 +69,10 @@ namespace JalmeDex
 
 		public void RefreshUserID()
 		{
-			string text = Ex_DataNetOp.getServerName();
+			string serverName = Ex_DataNetOp.getServerName();
 			// Subtracting 32 maps a lowercase ASCII first letter to uppercase; a 'y' or 'Y' result
 			// is shown as 'S'. An empty server name throws here.
-			char c = (char)(text[0] - ' ');
+			char c = (char)(serverName[0] - ' ');
 			if (c == 'y' || c == 'Y')
 			{
 				c = 'S';
@@ -81,7 +81,7 @@ namespace JalmeDex
 			{
 				// The ID reads as that letter, the server name's last character, then the real
 				// role ID.
-				Ex.textSet(this._textUserId, string.Format("ID:{0}{1}{2}", c, text[text.Length - 1], Game_SaveLoad.rwRoleId_real), null);
+				Ex.textSet(this._textUserId, string.Format("ID:{0}{1}{2}", c, serverName[serverName.Length - 1], Game_SaveLoad.rwRoleId_real), null);
 			}
 		}
 
@@ -97,8 +97,8 @@ namespace JalmeDex
 		{
 			if (!Game_SaveLoad.rIsRoleLvFull)
 			{
-				int num = Game_SaveLoad.rwRoleLv;
-				int num2 = Game_SaveLoad.rwExp;
+				int shownLv = Game_SaveLoad.rwRoleLv;
+				int shownExp = Game_SaveLoad.rwExp;
 				// A pending exp offset is taken off the shown values: if it exceeds the current
 				// exp, one level is dropped, not below 1, and the rest is taken from that level's
 				// cost. Example: exp 5, offset 8, level 3 cost 20 shows level 3 with 17.
@@ -107,44 +107,44 @@ namespace JalmeDex
 					int i = Game_SaveLoad.rwRoleExpOffset;
 					while (i > 0)
 					{
-						if (num2 - i >= 0)
+						if (shownExp - i >= 0)
 						{
-							num2 -= i;
+							shownExp -= i;
 							i = 0;
 						}
 						else
 						{
-							if (num <= 1)
+							if (shownLv <= 1)
 							{
-								num2 = 0;
+								shownExp = 0;
 								break;
 							}
-							num--;
-							num = Ex.max(num, 1);
-							i -= num2;
-							num2 = Vals.Inst.getPlayerUpgradeExp(num - 1) - i;
+							shownLv--;
+							shownLv = Ex.max(shownLv, 1);
+							i -= shownExp;
+							shownExp = Vals.Inst.getPlayerUpgradeExp(shownLv - 1) - i;
 						}
 					}
 				}
 				// Any exp still at or above the stored level's cost triggers the level up check
 				// until it is below the cost.
-				while (Vals.Inst.getPlayerUpgradeExp(Game_SaveLoad.rwRoleLv - 1) <= num2)
+				while (Vals.Inst.getPlayerUpgradeExp(Game_SaveLoad.rwRoleLv - 1) <= shownExp)
 				{
-					num2 -= Vals.Inst.getPlayerUpgradeExp(Game_SaveLoad.rwRoleLv - 1);
+					shownExp -= Vals.Inst.getPlayerUpgradeExp(Game_SaveLoad.rwRoleLv - 1);
 					Game_ExFunc.checkPlayerUpgrade(true);
 				}
 				this._weaponType.gameObject.SetActive(false);
 				this._uiState.Change("roleExpColor");
-				string text = string.Format("Lv {0}", num);
-				if (this._textLv.text != text)
+				string lvText = string.Format("Lv {0}", shownLv);
+				if (this._textLv.text != lvText)
 				{
-					Ex.textSet(this._textLv, text, null);
+					Ex.textSet(this._textLv, lvText, null);
 				}
 				// Fill is exp over the cost of the shown level; e.g. 17 of 20 gives 0.85.
-				float num3 = (float)num2 / (float)Vals.Inst.getPlayerUpgradeExp(num - 1);
-				if (this._exp.fillAmount != num3)
+				float fill = (float)shownExp / (float)Vals.Inst.getPlayerUpgradeExp(shownLv - 1);
+				if (this._exp.fillAmount != fill)
 				{
-					this._exp.fillAmount = num3;
+					this._exp.fillAmount = fill;
 					return;
 				}
 			}
@@ -168,48 +168,48 @@ namespace JalmeDex
 				}
 				else
 				{
-					int num4 = Game_SaveLoad.rwCurWeaponLv;
-					int num5 = Game_SaveLoad.rwCurWeaponExp;
+					int shownWeaponLv = Game_SaveLoad.rwCurWeaponLv;
+					int shownWeaponExp = Game_SaveLoad.rwCurWeaponExp;
 					if (Game_SaveLoad.rwRoleExpOffset != 0)
 					{
 						int j = Game_SaveLoad.rwRoleExpOffset;
 						while (j > 0)
 						{
-							if (num5 - j >= 0)
+							if (shownWeaponExp - j >= 0)
 							{
-								num5 -= j;
+								shownWeaponExp -= j;
 								j = 0;
 							}
 							else
 							{
-								if (num4 <= 1)
+								if (shownWeaponLv <= 1)
 								{
-									num5 = 0;
+									shownWeaponExp = 0;
 									break;
 								}
-								num4--;
-								num4 = Ex.max(num4, 1);
-								j -= num5;
+								shownWeaponLv--;
+								shownWeaponLv = Ex.max(shownWeaponLv, 1);
+								j -= shownWeaponExp;
 								// Weapon cost is indexed by level itself, while role cost above
 								// uses level minus 1.
-								num5 = Vals.Inst.getWeaponUpgradeExp(num4) - j;
+								shownWeaponExp = Vals.Inst.getWeaponUpgradeExp(shownWeaponLv) - j;
 							}
 						}
 					}
-					while (Vals.Inst.getWeaponUpgradeExp(Game_SaveLoad.rwCurWeaponLv) <= num5)
+					while (Vals.Inst.getWeaponUpgradeExp(Game_SaveLoad.rwCurWeaponLv) <= shownWeaponExp)
 					{
-						num5 -= Vals.Inst.getWeaponUpgradeExp(Game_SaveLoad.rwCurWeaponLv);
+						shownWeaponExp -= Vals.Inst.getWeaponUpgradeExp(Game_SaveLoad.rwCurWeaponLv);
 						Game_ExFunc.checkPlayerUpgrade(true);
 					}
 					this._weaponType.sprite = Vals.Inst.rWeaponTypeIcons[(int)Game_SaveLoad.rMainEquipType];
 					this._weaponType.gameObject.SetActive(true);
 					this._uiState.Change("weaponExpColor");
-					string text2 = string.Format("Lv {0}", num4);
-					if (this._textLv.text != text2)
+					string weaponLvText = string.Format("Lv {0}", shownWeaponLv);
+					if (this._textLv.text != weaponLvText)
 					{
-						Ex.textSet(this._textLv, text2, null);
+						Ex.textSet(this._textLv, weaponLvText, null);
 					}
-					float num6 = (float)num5 / (float)Vals.Inst.getWeaponUpgradeExp(num4);
+					float weaponFill = (float)shownWeaponExp / (float)Vals.Inst.getWeaponUpgradeExp(shownWeaponLv);
 					// At full weapon level the text and fill are forced to max, whatever the
 					// computed values.
 					if (Game_SaveLoad.rIsWeaponLvFull(Game_SaveLoad.rMainEquipType))
@@ -218,11 +218,11 @@ namespace JalmeDex
 						{
 							Ex.textSet(this._textLv, "Lv Max", null);
 						}
-						num6 = 1f;
+						weaponFill = 1f;
 					}
-					if (this._exp.fillAmount != num6)
+					if (this._exp.fillAmount != weaponFill)
 					{
-						this._exp.fillAmount = num6;
+						this._exp.fillAmount = weaponFill;
 						return;
 					}
 				}

@@ -261,21 +261,21 @@ namespace JalmeDex
             WarehouseSaveItemInfo[] itemsInfo = WarehouseSave.instance.GetItemsInfo(this._itemGroup, this._curPage);
             // Analytics label in buckets of 60 stored items, for example 59 items gives
             // "Equip_0-60" and 130 items gives "Equip_61-120".
-            int num = itemsInfo.Length / 60;
-            if (num > 0 && itemsInfo.Length % 60 > 0)
+            int bucket = itemsInfo.Length / 60;
+            if (bucket > 0 && itemsInfo.Length % 60 > 0)
             {
-                num--;
+                bucket--;
             }
-            int num2 = num * 60;
-            if (num2 != 0)
+            int bucketStart = bucket * 60;
+            if (bucketStart != 0)
             {
-                num2++;
+                bucketStart++;
             }
-            int num3 = (num + 1) * 60;
+            int bucketEnd = (bucket + 1) * 60;
             Game_ExFunc.sendGa("Warehouse", new string[]
             {
                 "putNum",
-                string.Format("{0}_{1}-{2}", this._itemGroup.ToString(), num2, num3)
+                string.Format("{0}_{1}-{2}", this._itemGroup.ToString(), bucketStart, bucketEnd)
             });
         }
 

@@ -83,14 +83,14 @@ namespace Season4
                 return;
             }
             JalmeDex.Game_GlbFunc.screenLock("", true, JalmeDex.eScreenLock.none, "");
-            DataNet.ClubNetDao.SearchClubById(Vals_Season.Inst._teamVersion, clubId, delegate(int result, DataNet.S4ClubSearchReplyEntity obj)
+            DataNet.ClubNetDao.SearchClubById(Vals_Season.Inst._teamVersion, clubId, delegate(int result, DataNet.S4ClubSearchReplyEntity reply)
             {
                 JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                 if (result != 0)
                 {
                     JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_searchClubFailed"));
                 }
-                else if (obj.rows.Count == 0)
+                else if (reply.rows.Count == 0)
                 {
                     JalmeDex.Ex.showTip(CommonCode.Ex.local("s4_not_find_club"));
                 }
@@ -98,7 +98,7 @@ namespace Season4
                 {
                     var instance = Season2.AComCanvas<ClubViewCanvas>.instance;
                     // Only the first matching row is shown.
-                    instance.Show(obj.rows[0], OnJoinCB, OnViewCanvasClose);
+                    instance.Show(reply.rows[0], OnJoinCB, OnViewCanvasClose);
                 }
             });
         }
@@ -109,14 +109,14 @@ namespace Season4
             var isAITest = JalmeDex.Game_SaveLoad.rwNetSaveSlot;
             // With the filter off the limit is raised by one, presumably so full teams (count
             // equal to max) are included; exact server meaning of the limit is not shown here.
-            var num = (int)SingletonConfig<Season4Config>.instance.clubMaxMember;
+            var memberLimit = (int)SingletonConfig<Season4Config>.instance.clubMaxMember;
             if (fullFilter.isOn == false)
             {
-                num++;
+                memberLimit++;
             }
             // Asks for 10 random teams.
-            DataNet.ClubNetDao.RandSearchClubs(Vals_Season.Inst._teamVersion, 10, num,
-                delegate(int result, DataNet.S4ClubSearchReplyEntity obj)
+            DataNet.ClubNetDao.RandSearchClubs(Vals_Season.Inst._teamVersion, 10, memberLimit,
+                delegate(int result, DataNet.S4ClubSearchReplyEntity reply)
                 {
                     JalmeDex.Game_GlbFunc.screenLock("", false, JalmeDex.eScreenLock.msgBlink, "");
                     if (result != 0)
@@ -125,7 +125,7 @@ namespace Season4
                     }
                     else
                     {
-                        Render(obj.rows);
+                        Render(reply.rows);
                     }
                 });
         }
@@ -167,22 +167,22 @@ namespace Season4
                 _nowItems.Add(item);
                 // Two columns: row = i / 2, even i go left and odd i go right. With height 100 and
                 // top 0, item 3 sits at y = -100 in colum2X.
-                float num = ((float)(i / 2) * height) + top;
+                float rowY = ((float)(i / 2) * height) + top;
                 float x = column1X;
                 if (i % 2 == 1)
                 {
                     x = colum2X;
                 }
-                Vector2 anchoredPosition = new Vector2(x, -num);
+                Vector2 anchoredPosition = new Vector2(x, -rowY);
                 (item.transform as RectTransform).anchoredPosition = anchoredPosition;
             }
             // Content height covers ceil(count/2) rows plus margins and the extra space of one
             // selected row, e.g. 5 items give 3 rows.
-            float num2 = top + bottom + (float)Mathf.CeilToInt((float)_nowItems.Count / 2f) * height +
+            float contentHeight = top + bottom + (float)Mathf.CeilToInt((float)_nowItems.Count / 2f) * height +
                          (selectHeight - height);
-            var vector2 = contentRoot.sizeDelta;
-            vector2.y = num2;
-            contentRoot.sizeDelta = vector2;
+            var contentSize = contentRoot.sizeDelta;
+            contentSize.y = contentHeight;
+            contentRoot.sizeDelta = contentSize;
         }
 
         /// <summary>
@@ -226,22 +226,22 @@ namespace Season4
             for (int i = 0; i < _nowItems.Count; i++)
             {
                 ClubItem clubItem = _nowItems[i];
-                float num = ((float)(i / 2) * height) + top;
+                float rowY = ((float)(i / 2) * height) + top;
                 float x = column1X;
                 if (i % 2 == 1)
                 {
                     x = colum2X;
                 }
-                Vector2 anchoredPosition = new Vector2(x, -num);
+                Vector2 anchoredPosition = new Vector2(x, -rowY);
                 RectTransform rectTransform = clubItem.transform as RectTransform;
                 rectTransform.DOKill();
                 Season2.TweenExtend.UseCustomTimeScale(rectTransform.DOAnchorPos(anchoredPosition, 0.2f));
             }
-            float num2 = top + bottom + (float)Mathf.CeilToInt((float)_nowItems.Count / 2f) * height +
+            float contentHeight = top + bottom + (float)Mathf.CeilToInt((float)_nowItems.Count / 2f) * height +
                          (selectHeight - height);
-            var vector2 = contentRoot.sizeDelta;
-            vector2.y = num2;
-            contentRoot.sizeDelta = vector2;
+            var contentSize = contentRoot.sizeDelta;
+            contentSize.y = contentHeight;
+            contentRoot.sizeDelta = contentSize;
         }
 
         private void OnJoinClick(ClubItem item)
