@@ -69,15 +69,15 @@ namespace JalmeDex
 
 		public override void fire(string key, Game_Role role, Game_Role target, Game_RoleSkill skill, params object[] exData)
 		{
-			float prop = Ex.getProp(skill.rRunData, eRoleSkillPropType.radius);
+			float radius = Ex.getProp(skill.rRunData, eRoleSkillPropType.radius);
 			// A radius below 0.001 means the caster splits itself instead of searching an area.
-			if (prop < 0.001f)
+			if (radius < 0.001f)
 			{
 				splitRole(role, role, skill);
 			}
 			else
 			{
-				skill.checkArea(role, prop, role.rTrans.position, (Game_Role hitOne) => (!(hitOne == null) && hitOne.rIsAlive && !hitOne.rwStealth && hitOne.rMisc._roleType == eRoleType.mon) ? true : false, delegate(Game_Role hitOne, Game_Role[] hitList)
+				skill.checkArea(role, radius, role.rTrans.position, (Game_Role hitOne) => (!(hitOne == null) && hitOne.rIsAlive && !hitOne.rwStealth && hitOne.rMisc._roleType == eRoleType.mon) ? true : false, delegate(Game_Role hitOne, Game_Role[] hitList)
 				{
 					splitRole(role, hitOne, skill);
 				});
@@ -103,11 +103,11 @@ namespace JalmeDex
 			{
 				while (enumerator.MoveNext())
 				{
-					string text = enumerator.Current as string;
-					GameObject gameObject = ResLoader.Load<GameObject>(_BuffPfbPtah + text);
-					if (gameObject != null)
+					string buffKey = enumerator.Current as string;
+					GameObject buffPrefab = ResLoader.Load<GameObject>(_BuffPfbPtah + buffKey);
+					if (buffPrefab != null)
 					{
-						buffList.Add(gameObject);
+						buffList.Add(buffPrefab);
 					}
 				}
 			}
@@ -135,13 +135,13 @@ namespace JalmeDex
 				{
 					if (_appearFx.loaded != null)
 					{
-						GameObject obj = UnityEngine.Object.Instantiate(_appearFx.loaded, hitOne.rTrans.position, Quaternion.identity);
-						float num = Game_ExFunc.getFxScale(hitOne.rMisc._mass);
+						GameObject fx = UnityEngine.Object.Instantiate(_appearFx.loaded, hitOne.rTrans.position, Quaternion.identity);
+						float fxScale = Game_ExFunc.getFxScale(hitOne.rMisc._mass);
 						// The effect size grows with how far the original is scaled relative to
 						// its prefab, e.g. 2 over 1 doubles the mass-based size.
-						float num2 = hitOne.transform.localScale.x / pfbMon.transform.localScale.x;
-						num *= num2;
-						obj.transform.localScale = new Vector3(num, num, num);
+						float scaleRatio = hitOne.transform.localScale.x / pfbMon.transform.localScale.x;
+						fxScale *= scaleRatio;
+						fx.transform.localScale = new Vector3(fxScale, fxScale, fxScale);
 					}
 					for (int i = 0; i < _num; i++)
 					{
@@ -149,48 +149,48 @@ namespace JalmeDex
 						// Pulls the spawn point back to where the line from the center is blocked,
 						// so copies do not appear behind obstacles.
 						pos = Game_ExFunc.findLineBlockedPos(originalPos, Game_ExFunc.fitOnTerrain(pos));
-						GameObject gameObject2 = UnityEngine.Object.Instantiate(pfbMon, Game_ExFunc.fitOnTerrain(pos), Quaternion.identity);
-						gameObject2.name = pfbMon.name;
-						Game_Role component = gameObject2.GetComponent<Game_Role>();
-						component.setLv(hitOne.rLv, hitOne.rQuality, hitOne.rExPower, hitOne.rEquipPower);
-						component.initSkills();
-						Vector3 a = hitOne.rAni.transform.localScale * _scale;
+						GameObject copyObj = UnityEngine.Object.Instantiate(pfbMon, Game_ExFunc.fitOnTerrain(pos), Quaternion.identity);
+						copyObj.name = pfbMon.name;
+						Game_Role copyRole = copyObj.GetComponent<Game_Role>();
+						copyRole.setLv(hitOne.rLv, hitOne.rQuality, hitOne.rExPower, hitOne.rEquipPower);
+						copyRole.initSkills();
+						Vector3 copyScale = hitOne.rAni.transform.localScale * _scale;
 						// Copies never shrink below _checkMinScale of the prefab scale, or half of
 						// it when no minimum is set.
-						Vector3 a2 = component.rAni.transform.localScale * ((_checkMinScale > 0f) ? _checkMinScale : 0.5f);
-						if (a.x < a2.x)
+						Vector3 minScale = copyRole.rAni.transform.localScale * ((_checkMinScale > 0f) ? _checkMinScale : 0.5f);
+						if (copyScale.x < minScale.x)
 						{
-							a = a2;
+							copyScale = minScale;
 						}
-						component.rAni.transform.localScale = a;
-						component.rMisc._roleType = eRoleType.summon;
+						copyRole.rAni.transform.localScale = copyScale;
+						copyRole.rMisc._roleType = eRoleType.summon;
 						if (CommonCode.Ex.isNotNull(_enterClip))
 						{
-							component.changeAni(_enterClip, endToStand: false);
+							copyRole.changeAni(_enterClip, endToStand: false);
 						}
 						else
 						{
-							component.changeAni("");
+							copyRole.changeAni("");
 						}
-						Game_Level.rwInst.addLevelBuff(component);
+						Game_Level.rwInst.addLevelBuff(copyRole);
 						if (!_isNewRole)
 						{
 							// Only buffs the original still has are copied, with the original's
 							// caster, skill and stack level.
 							foreach (GameObject item in buffList)
 							{
-								Game_RoleBuff game_RoleBuff = hitOne.hasBuff(item.name);
-								if (!(game_RoleBuff == null))
+								Game_RoleBuff buff = hitOne.hasBuff(item.name);
+								if (!(buff == null))
 								{
-									component.addBuff(item, game_RoleBuff.rCaster, game_RoleBuff.rCastSkill, 0, 0f, canPassOn: true, ignoreImmortal: false, game_RoleBuff.rOverlapLv);
+									copyRole.addBuff(item, buff.rCaster, buff.rCastSkill, 0, 0f, canPassOn: true, ignoreImmortal: false, buff.rOverlapLv);
 								}
 							}
-							Ex.setProp(component.getFData(), eRolePropType.rtHp, remainHP);
+							Ex.setProp(copyRole.getFData(), eRolePropType.rtHp, remainHP);
 						}
 						angle += offset;
 						if (_buffPfb.loaded != null)
 						{
-							component.addBuff(_buffPfb.loaded, role, skill);
+							copyRole.addBuff(_buffPfb.loaded, role, skill);
 						}
 					}
 					// Runs only after all copies exist, so their setup can still read the

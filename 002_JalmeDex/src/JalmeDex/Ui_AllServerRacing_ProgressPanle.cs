@@ -100,8 +100,7 @@ namespace JalmeDex
 
                 if(_qiziList.Count <= i)
                 {
-                    var obj = GameObject.Instantiate(_qizi, _qizi.transform.parent);
-                    _qiziList.Add(obj);
+                    _qiziList.Add(GameObject.Instantiate(_qizi, _qizi.transform.parent));
                 }
                 var image = _qiziList[i].uiImage("qizi");
                 _qiziList[i].gameObject.SetActive(true);
@@ -132,8 +131,7 @@ namespace JalmeDex
                 {
                     // The award item is parented to its flag and its anchoredPosition is zeroed,
                     // so it follows the flag's position.
-                    var obj2 = GameObject.Instantiate(_awardItem, _qiziList[i].transform);
-                    _awardItems.Add(obj2);
+                    _awardItems.Add(GameObject.Instantiate(_awardItem, _qiziList[i].transform));
                 }
                 _awardItems[i].Show(curData, cfg._data[i], model);
                 _awardItems[i].gameObject.SetActive(true);
@@ -157,9 +155,9 @@ namespace JalmeDex
                     }
                     else if (topOneData.firstValue == data[i].firstValue)
                     {
-                        var time1 = System.DateTime.Parse(topOneData.createTime);
-                        var time2 = System.DateTime.Parse(data[i].createTime);
-                        if (time1 > time2)
+                        var topTime = System.DateTime.Parse(topOneData.createTime);
+                        var entryTime = System.DateTime.Parse(data[i].createTime);
+                        if (topTime > entryTime)
                         {
                             topOneData = data[i];
                         }
@@ -172,8 +170,8 @@ namespace JalmeDex
             if (topOneData != null && topOneData.userId != Game_SaveLoad.rwRoleId_real.ToString())
             {
                 _no1Trans.gameObject.SetActive(true);
-                var val = CommonCode.JsonRW.loadStr<Game_ActivityAllServerRacing.AllServerRacingInfo>(topOneData.killInfo);
-                SetPlayerInfo(model,_no1Trans, _no1LevelText, _no1PlayerNameText, _no1UserIDText, topOneData.firstValue, val.playerName, topOneData.userId,topOneData.serverName, topOneData.firstValue);
+                var leaderInfo = CommonCode.JsonRW.loadStr<Game_ActivityAllServerRacing.AllServerRacingInfo>(topOneData.killInfo);
+                SetPlayerInfo(model,_no1Trans, _no1LevelText, _no1PlayerNameText, _no1UserIDText, topOneData.firstValue, leaderInfo.playerName, topOneData.userId,topOneData.serverName, topOneData.firstValue);
                 _bar.fillAmount = (float)topOneData.firstValue / (float)cfg._data[cfg._data.Length - 1]._target;
                 _no1PlayerNameText.color = model == Game_ActivityAllServerRacing.eAllServerRacingModel.MineDepth ? _no1PlayerNameColor[0] : _no1PlayerNameColor[1];
                 _no1UserIDText.color = model == Game_ActivityAllServerRacing.eAllServerRacingModel.MineDepth ? _no1UserIDColor[0] : _no1UserIDColor[1];
@@ -226,7 +224,7 @@ namespace JalmeDex
             Vector3 endPos = _qiziList[index].transform.position;
             Vector3 startPos = endPos;
             var nextCfg = cfg._data[index];
-            var curCfg2 = nextCfg;
+            var upperCfg = nextCfg;
             float ratio = 1f;
             Vector3 pos = endPos;
             if (value < nextCfg._target)
@@ -239,8 +237,8 @@ namespace JalmeDex
             else if (index < cfg._data.Length - 1)
             {
                 endPos = _qiziList[index + 1].transform.position;
-                curCfg2 = cfg._data[index + 1];
-                ratio = (float)(value - nextCfg._target) / (float)(curCfg2._target - nextCfg._target);
+                upperCfg = cfg._data[index + 1];
+                ratio = (float)(value - nextCfg._target) / (float)(upperCfg._target - nextCfg._target);
                 pos = GetPos(startPos, endPos, ratio);
             }
             rect.transform.position = pos;

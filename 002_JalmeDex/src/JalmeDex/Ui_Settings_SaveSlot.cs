@@ -92,8 +92,7 @@ namespace JalmeDex
 			{
 				// Deleting the slot that is currently in use needs a second confirmation. The
 				// message key has the role id appended directly to it.
-				bool flag = index == Game_SaveLoad.rwNetSaveSlot;
-				if (flag)
+				if (index == Game_SaveLoad.rwNetSaveSlot)
 				{
 					Game_ExFunc.popMsgBox("error", "error_msgBox_msg_deleteSlotError" + Game_SaveLoad.rwRoleId, "yes", false, delegate()
 					{
@@ -128,15 +127,13 @@ namespace JalmeDex
 				Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "", null);
 				// Error 10011 is produced locally when the role holds guild identity 0. Codes
 				// 10029 and 10036 are shown as the role being in battle.
-				bool flag = result == 10011;
-				if (flag)
+				if (result == 10011)
 				{
 					Ex.showTip(Ex.local("s7_tip_cantDelMasterRole"), Color.yellow, true, false, default(Color));
 				}
 				else
 				{
-					bool flag2 = result == 10029 || result == 10036;
-					if (flag2)
+					if (result == 10029 || result == 10036)
 					{
 						Ex.showTip(Ex.local("s7_tip_cantDelRole_inBattle"), Color.yellow, true, false, default(Color));
 					}
@@ -156,30 +153,25 @@ namespace JalmeDex
 		{
 			UserNetDao.GetInfoByOrder(order, delegate(int code, UserInfoEntity info)
 			{
-				bool flag = code == 0;
-				if (flag)
+				if (code == 0)
 				{
 					GangNetDao.checkMemberIdEntity(info.globalId, delegate(int code2, SimpleGangMemberInfo info2)
 					{
 						// Code 10012 from the membership check means the role is in no guild, so
 						// deletion goes straight ahead.
-						bool flag2 = code2 == 10012;
-						if (flag2)
+						if (code2 == 10012)
 						{
 							Ex_DataNetOp.deleteRoleOnServer(order, onOk, onFail);
 						}
 						else
 						{
-							bool flag3 = code2 == 0;
-							if (flag3)
+							if (code2 == 0)
 							{
 								// Identity 0 blocks deletion. Any other identity is removed from
 								// its guild first.
-								bool flag4 = info2.identity == 0;
-								if (flag4)
+								if (info2.identity == 0)
 								{
-									bool flag5 = onFail != null;
-									if (flag5)
+									if (onFail != null)
 									{
 										onFail(10011);
 									}
@@ -191,15 +183,13 @@ namespace JalmeDex
 									S7Data.Data.ClearLoadInfoCacheTime();
 									GangNetDao.myOtherRemoveMember(info2.memberId, delegate(int code3, string msg)
 									{
-										bool flag6 = code3 == 0;
-										if (flag6)
+										if (code3 == 0)
 										{
 											Ex_DataNetOp.deleteRoleOnServer(order, onOk, onFail);
 										}
 										else
 										{
-											bool flag7 = onFail != null;
-											if (flag7)
+											if (onFail != null)
 											{
 												onFail(code3);
 											}
@@ -209,8 +199,7 @@ namespace JalmeDex
 							}
 							else
 							{
-								bool flag6 = onFail != null;
-								if (flag6)
+								if (onFail != null)
 								{
 									// Any other membership-check error is reported as 1, and the
 									// server code is lost.
@@ -222,8 +211,7 @@ namespace JalmeDex
 				}
 				else
 				{
-					bool flag2 = onFail != null;
-					if (flag2)
+					if (onFail != null)
 					{
 						onFail(code);
 					}

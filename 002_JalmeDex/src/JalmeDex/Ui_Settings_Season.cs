@@ -27,13 +27,11 @@ namespace JalmeDex
 
 		private void OnDisable()
 		{
-			bool flag = this.m_uiSeasonRank != null;
-			if (flag)
+			if (this.m_uiSeasonRank != null)
 			{
 				this.m_uiSeasonRank.ui_destroy();
 			}
-			bool flag2 = this.m_uiSeasonAchv != null;
-			if (flag2)
+			if (this.m_uiSeasonAchv != null)
 			{
 				this.m_uiSeasonAchv.ui_destroy();
 			}
@@ -55,8 +53,7 @@ namespace JalmeDex
 			// Always reads season 1. With a null or empty season array, init is logged as failed
 			// and the page finishes at once.
 			int indexSeason = 1;
-			bool flag = Vals_Season.Inst._uiSeasonArray == null || Vals_Season.Inst._uiSeasonArray.Length <= indexSeason - 1;
-			if (flag)
+			if (Vals_Season.Inst._uiSeasonArray == null || Vals_Season.Inst._uiSeasonArray.Length <= indexSeason - 1)
 			{
 				bInitFinish = true;
 				Ex.log("Initialize season infomation is failed.", Color.red, "");
@@ -76,13 +73,12 @@ namespace JalmeDex
 						{
 							// The callback can arrive after this object is destroyed. Unity's
 							// overloaded null check catches that case.
-							bool flag3 = this == null;
-							if (!flag3)
+							bool isDestroyed = this == null;
+							if (!isDestroyed)
 							{
 								// Ranks above 500 are shown as not ranked. For example, 500 shows
 								// "500" and 501 shows "not ranked".
-								bool flag4 = rank <= 500;
-								if (flag4)
+								if (rank <= 500)
 								{
 									Ex.textSet(this.m_txtPlayerRank, rank.ToString(), LangPack.rFontL);
 								}
@@ -133,16 +129,14 @@ namespace JalmeDex
 		private void SwitchSubUI(string strUIName, bool bOn)
 		{
 			KeyRefGameObj rgoTarget = Ex.find<KeyRefGameObj>(this.m_arrSubUI, (KeyRefGameObj x) => x._key.Equals(strUIName));
-			bool flag = rgoTarget == null;
-			if (!flag)
+			bool isMissing = rgoTarget == null;
+			if (!isMissing)
 			{
 				// When the key is the same as the current one, the switch state decides the
 				// action: on re-instantiates the panel, off closes it.
-				bool flag2 = this.m_rgoCurUI != rgoTarget;
-				if (flag2)
+				if (this.m_rgoCurUI != rgoTarget)
 				{
-					bool flag3 = this.m_rgoCurUI != null;
-					if (flag3)
+					if (this.m_rgoCurUI != null)
 					{
 						Action onCloseSub = this.m_onCloseSub;
 						if (onCloseSub != null)
@@ -156,8 +150,7 @@ namespace JalmeDex
 				}
 				else
 				{
-					bool on = bOn;
-					if (on)
+					if (bOn)
 					{
 						Glb.glbInst(this.m_rgoCurUI._val.loaded);
 					}
@@ -181,8 +174,7 @@ namespace JalmeDex
 		public void SwitchRank()
 		{
 			this.SwitchSubUI("Rank", this.m_swhRank.On);
-			bool flag = this.m_uiSeasonRank == null && this.m_swhRank.On;
-			if (flag)
+			if (this.m_uiSeasonRank == null && this.m_swhRank.On)
 			{
 				try
 				{
@@ -199,19 +191,17 @@ namespace JalmeDex
 					Ex.log("SeasonRankUI is not instantiated.", Color.red, "");
 				}
 			}
-			bool on = this.m_swhRank.On;
-			if (on)
+			if (this.m_swhRank.On)
 			{
-				bool flag2 = this.m_uiSeasonRank != null;
-				if (flag2)
+				if (this.m_uiSeasonRank != null)
 				{
 					this.m_onCloseSub = new Action(this.m_uiSeasonRank.ui_destroy);
 					Ex_DataNetOp.getTotalRankList(delegate(List<GlobalRankUserEntity> rankEntity)
 					{
 						// The rank list arrives asynchronously. It is dropped if the page is
 						// disabled or destroyed, or if the panel is gone.
-						bool flag3 = !base.isActiveAndEnabled || this == null || this.m_uiSeasonRank == null;
-						if (!flag3)
+						bool isGone = !base.isActiveAndEnabled || this == null || this.m_uiSeasonRank == null;
+						if (!isGone)
 						{
 							this.m_uiSeasonRank.RefreshRankPair(0);
 							this.m_uiSeasonRank.InitRankList(rankEntity);
@@ -224,15 +214,13 @@ namespace JalmeDex
 		public void SwitchAchv()
 		{
 			this.SwitchSubUI("Achv", this.m_swhAchv.On);
-			bool on = this.m_swhAchv.On;
-			if (on)
+			if (this.m_swhAchv.On)
 			{
 				if (this.m_uiSeasonAchv == null)
 				{
 					this.m_uiSeasonAchv = UnityEngine.Object.FindObjectOfType<SeasonAchievementUI>();
 				}
-				bool flag2 = this.m_uiSeasonAchv != null;
-				if (flag2)
+				if (this.m_uiSeasonAchv != null)
 				{
 					this.m_onCloseSub = new Action(this.m_uiSeasonAchv.ui_destroy);
 				}

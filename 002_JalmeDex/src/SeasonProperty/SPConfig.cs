@@ -103,10 +103,10 @@ namespace SeasonProperty
             Vector3[] vector3s = new Vector3[vectors.Length];
             for (int i = 0; i < vector3s.Length; i++)
             {
-                string[] l1=vectors[i].Split(' ');
-                float x = l1.getVal(0, 0.0f);
-                float y = l1.getVal(1, 1.0f);
-                float z = l1.getVal(2, 1.0f);
+                string[] coords=vectors[i].Split(' ');
+                float x = coords.getVal(0, 0.0f);
+                float y = coords.getVal(1, 1.0f);
+                float z = coords.getVal(2, 1.0f);
                 vector3s[i] = new Vector3(x, y, z);
             }
             _valGenRange= vector3s;
@@ -208,21 +208,21 @@ namespace SeasonProperty
                 float rateVal = getRateVal(min(rate,1.0f));
                 return string.Format(local(_desc).Replace("{", str1 + "{").Replace("}", str2 + "}"), rateVal);
             }
-            int val1= getRateValI(min(rate, 1.0f)); 
-            int val2=  getRateValI(1.0f);
+            int curVal= getRateValI(min(rate, 1.0f)); 
+            int maxVal=  getRateValI(1.0f);
             // Each "(a b)" group in the description becomes a + b * value; e.g. "(10 2)" with
             // value 3 gives 16.
-            string[] vals1 = local(_desc).Replace(")","").Split('(');
-            string str = vals1[0];
-            float[] val = new float[vals1.Length - 1];
-            float[] val_max = new float[vals1.Length - 1];
-            for (int i = 1; i < vals1.Length; i++)
+            string[] segments = local(_desc).Replace(")","").Split('(');
+            string str = segments[0];
+            float[] val = new float[segments.Length - 1];
+            float[] val_max = new float[segments.Length - 1];
+            for (int i = 1; i < segments.Length; i++)
             {
-                string[] array = vals1[i].Split(' ');
-                float num = array.getVal(0, 0.0f);
-                float num2 = array.getVal(1, 0.0f);
-                val[i - 1] = num + num2 * val1;
-                val_max[i - 1] = num + num2 * val2;
+                string[] terms = segments[i].Split(' ');
+                float baseVal = terms.getVal(0, 0.0f);
+                float step = terms.getVal(1, 0.0f);
+                val[i - 1] = baseVal + step * curVal;
+                val_max[i - 1] = baseVal + step * maxVal;
             }
             return local(str).Replace("{", str1 + "{").Replace("}", str2 + "}").formatWithArray(val);
         }
