@@ -278,9 +278,9 @@ namespace DataNet
                         entity = JsonUtility.FromJson<SeasonNearbyRankEntity>(msg);
                         // Sorts by score, highest first. Subtracting the scores can overflow when
                         // the values are far apart and one is negative.
-                        entity.list.Sort((SeasonRankUserEntity obj1, SeasonRankUserEntity obj2) =>
+                        entity.list.Sort((SeasonRankUserEntity userA, SeasonRankUserEntity userB) =>
                         {
-                            return obj2.score - obj1.score;
+                            return userB.score - userA.score;
                         });
                         // If the player's own userId is not in the list, selfIndex and scoreValue
                         // stay at 0, so ranks are counted from the first entry and everyone with a
@@ -299,18 +299,18 @@ namespace DataNet
 
                         for (int i = 0; i < entity.list.Count; i++)
                         {
-                            SeasonRankUserEntity temp = entity.list[i];
+                            SeasonRankUserEntity entry = entity.list[i];
                             // Entries tied with the player's score share the player's rank. Other
                             // entries are offset by their distance from the player. For example,
                             // with rank 50 and selfIndex 2, index 0 gets 48 and index 4 gets 52,
                             // unless they are tied.
-                            if (temp.score == scoreValue)
+                            if (entry.score == scoreValue)
                             {
-                                temp.rank = entity.rank;
+                                entry.rank = entity.rank;
                             }
                             else
                             {
-                                temp.rank = entity.rank + (i - selfIndex);
+                                entry.rank = entity.rank + (i - selfIndex);
                             }
                         }
                     }

@@ -632,9 +632,9 @@ namespace DataNet
 
 						// Sorting by highest score first uses subtraction; two scores far apart in
 						// sign can overflow int and flip the order.
-						info.list.Sort((obj1, obj2) =>
+						info.list.Sort((userA, userB) =>
 						{
-							return obj2.score - obj1.score;
+							return userB.score - userA.score;
 						});
 
 						// If the player is not found, index and score stay 0, so ranks are counted
@@ -706,9 +706,9 @@ namespace DataNet
 						// above.
 						info = JsonUtility.FromJson<SeasonNearbyRankEntity>(msg);
 
-						info.list.Sort((obj1, obj2) =>
+						info.list.Sort((userA, userB) =>
 						{
-							return obj2.score - obj1.score;
+							return userB.score - userA.score;
 						});
 
 						var myIndex = 0;

@@ -182,9 +182,9 @@ namespace JalmeDex
                         else
                         {
                             reSearchCd = 0.25f;
-                            Game_Role target1 = _roleAi.glbSearchTarget(true);
-                            if (target1 != _target)
-                            { _roleAi.rwTarget = target1; break; }
+                            Game_Role newTarget = _roleAi.glbSearchTarget(true);
+                            if (newTarget != _target)
+                            { _roleAi.rwTarget = newTarget; break; }
                         }
 
                         Game_TileMap_Grid nextGrid = path.First.Value as Game_TileMap_Grid;
@@ -207,20 +207,20 @@ namespace JalmeDex
                         if (diff.sqrMagnitude > moveSpd * moveSpd)
                         {
                             tempP = _role.rTrans.position + _role.rwDir * moveSpd;
-                            var grid22 = Game_TileMap.getStandGrid(tempP);
-                            var obj2   = (grid22 != null) ? grid22.rwObj as Game_Role : null;
+                            var stepGrid = Game_TileMap.getStandGrid(tempP);
+                            var occupant = (stepGrid != null) ? stepGrid.rwObj as Game_Role : null;
                             // The step is refused on a missing grid, a grid marked empty or
                             // temporary, or a role standing there that is not self, not the target
                             // and on another layer, unless the role can pass objects.
-                            if (grid22 == null || grid22.rwObj == Const._objEmpty || grid22.rwObj == Const._objTemp ||
+                            if (stepGrid == null || stepGrid.rwObj == Const._objEmpty || stepGrid.rwObj == Const._objTemp ||
                                 (!Ex.getPropBool(_role.getFData(), eRolePropType.passObjBlock) &&
-                                 obj2 != null && obj2 != _role && obj2 != _target &&
-                                 obj2.gameObject.layer != _role.gameObject.layer))
+                                 occupant != null && occupant != _role && occupant != _target &&
+                                 occupant.gameObject.layer != _role.gameObject.layer))
                             {
                                 // Only when the blocked cell is the next waypoint, or the waypoint
                                 // is held by something other than the target, does it replan
                                 // around occupants; otherwise it steps anyway.
-                                if (nextGrid == grid22 || (nextGrid.rwObj != null && nextGrid.rwObj != _target))
+                                if (nextGrid == stepGrid || (nextGrid.rwObj != null && nextGrid.rwObj != _target))
                                 {
                                     myGrid     = Game_TileMap.getStandGrid(_role.rTrans.position);
                                     targetGrid = Game_TileMap.getStandGrid(_target.rTrans.position);

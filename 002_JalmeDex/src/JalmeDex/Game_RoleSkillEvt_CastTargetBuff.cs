@@ -46,11 +46,9 @@ namespace JalmeDex
             var rolelist = new List<Game_Role>();
             if (_allowedFriend)
             {
-                var list1 = skill.getTargetListByArea(Game_ExFunc.getSelfLayerE(castRole), radius, center);
-                rolelist.AddRange(list1);
+                rolelist.AddRange(skill.getTargetListByArea(Game_ExFunc.getSelfLayerE(castRole), radius, center));
             }
-            var list = skill.getTargetListByArea(Game_ExFunc.getOppositeLayerE(castRole), radius, center);
-            rolelist.AddRange(list);
+            rolelist.AddRange(skill.getTargetListByArea(Game_ExFunc.getOppositeLayerE(castRole), radius, center));
             if (rolelist.Count > 0)
             {
                 foreach (var one in rolelist)

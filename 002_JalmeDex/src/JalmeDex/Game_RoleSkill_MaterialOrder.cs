@@ -446,10 +446,10 @@ namespace JalmeDex
         /// <summary>
         /// Fills the slots that picked items fly to, beside the question picture. Even picks go
         /// right and odd picks go left, and each new pair is one row 4 units higher. The first row
-        /// sits 4 units below midPos. For example, with num = 3 the slots are right and left at -4,
+        /// sits 4 units below midPos. For example, with count = 3 the slots are right and left at -4,
         /// then right at 0.
         /// </summary>
-        private void setChoicePos(Vector3 midPos, int num)
+        private void setChoicePos(Vector3 midPos, int count)
         {
             _choosePosList.Clear();
             Vector3 startPos = midPos + new Vector3(0, -4, 0);
@@ -460,18 +460,16 @@ namespace JalmeDex
             roleAngle30Dir.y = 0;
 
 
-            float num2 = -1;
-            for (int i = 0; i < num; i++)
+            float row = -1;
+            for (int i = 0; i < count; i++)
             {
                 if(i % 2 == 0)
                 {
-                    num2++;
-                    Vector3 pos = startPos + roleAngle30Dir * disHalfWidth + num2 * nextLineOffset;
-                    _choosePosList.Add(pos);
+                    row++;
+                    _choosePosList.Add(startPos + roleAngle30Dir * disHalfWidth + row * nextLineOffset);
                     continue;
                 }
-                Vector3 pos2 = startPos + -roleAngle30Dir * disHalfWidth + num2 * nextLineOffset;
-                _choosePosList.Add(pos2);
+                _choosePosList.Add(startPos + -roleAngle30Dir * disHalfWidth + row * nextLineOffset);
             }
         }
 

@@ -39,16 +39,16 @@ namespace JalmeDex {
             }
             // Buffs are credited to the level's buff caster when the level has one, otherwise to
             // the role standing on the tile.
-            Game_Role rLevelBuffCaster = role;
+            Game_Role buffCaster = role;
             if (Game_Level.rwInst && Game_Level.rwInst.rLevelBuffCaster) {
-                rLevelBuffCaster = Game_Level.rwInst.rLevelBuffCaster;
+                buffCaster = Game_Level.rwInst.rLevelBuffCaster;
             }
             // _affectTarget is a layer bitmask; a role on layer 8 passes only if bit 1 << 8 (256)
             // is set. Every role staying during the activation frame gets the buffs, not just the
             // first.
             if ((this._activeFrame == Time.frameCount) && ((((int) this._affectTarget) & (1 << role.gameObject.layer)) != 0)) {
-                foreach (RefGameObject obj2 in this._addBuffs) {
-                    role.addBuff(obj2.loaded, rLevelBuffCaster, null, 0, 0f, true, false, 0, false, null, new object[0]);
+                foreach (RefGameObject buffRef in this._addBuffs) {
+                    role.addBuff(buffRef.loaded, buffCaster, null, 0, 0f, true, false, 0, false, null, new object[0]);
                 }
             }
         }

@@ -165,14 +165,14 @@ namespace JalmeDex {
         /// </summary>
         private void moveClouds(Transform[] cloudsList, float speed) {
             Vector3 translation = new Vector3(speed * Time.smoothDeltaTime, 0f, 0f);
-            foreach (Transform transform in cloudsList) {
-                Vector3 localPosition = transform.localPosition + translation;
+            foreach (Transform cloud in cloudsList) {
+                Vector3 localPosition = cloud.localPosition + translation;
                 if (localPosition.x > this._xLoopRange._max) {
                     localPosition.x -= this._xLoopRange.Dis;
                 } else if (localPosition.x < this._xLoopRange._min) {
                     localPosition.x += this._xLoopRange.Dis;
                 }
-                transform.localPosition = localPosition;
+                cloud.localPosition = localPosition;
             }
         }
 
@@ -221,23 +221,23 @@ namespace JalmeDex {
                 Vector3 rLookPos = Glb<Game_CamMgr>.Inst.rLookPos;
                 rLookPos += this._offsetOnPlayer;
                 this._rainTrans.position = rLookPos;
-                Vector3 position = Glb<Game_CamMgr>.Inst.rTrans.position;
-                Vector3 vector3 = position - this._lastCamPos;
+                Vector3 camPos = Glb<Game_CamMgr>.Inst.rTrans.position;
+                Vector3 camMove = camPos - this._lastCamPos;
                 // The camera's movement this frame is turned into camera-local space, so only
                 // sideways motion (local x) pushes the clouds, against the direction of travel.
-                Vector4 vector4 = Glb<Game_CamMgr>.Inst.rTrans.worldToLocalMatrix * vector3;
+                Vector4 localCamMove = Glb<Game_CamMgr>.Inst.rTrans.worldToLocalMatrix * camMove;
                 // For 0.618 s after the time stored under "camRot", the sideways push is cut to a
                 // tenth.
                 if ((Time.realtimeSinceStartup - Ex.getVal<float>(Vals.RtRef, "camRot", 0f, false)) < 0.618f) {
-                    vector4.x *= 0.1f;
+                    localCamMove.x *= 0.1f;
                 }
                 // With _camAddSpeed 30, a sideways step of 0.01 adds -3 to every layer's speed, on
                 // top of its own base speed.
-                float num3 = -this._camAddSpeed * vector4.x * 10f;
-                this._lastCamPos = position;
-                this.moveClouds(this._frontCloudsList, (this._baseCloudSpeed * this._frontCloudsSpeedX) + num3);
-                this.moveClouds(this._mediumCloudsList, (this._baseCloudSpeed * this._mediumCloudsSpeedX) + num3);
-                this.moveClouds(this._backCloudsList, (this._baseCloudSpeed * this._backCloudsSpeedX) + num3);
+                float camSpeedAdd = -this._camAddSpeed * localCamMove.x * 10f;
+                this._lastCamPos = camPos;
+                this.moveClouds(this._frontCloudsList, (this._baseCloudSpeed * this._frontCloudsSpeedX) + camSpeedAdd);
+                this.moveClouds(this._mediumCloudsList, (this._baseCloudSpeed * this._mediumCloudsSpeedX) + camSpeedAdd);
+                this.moveClouds(this._backCloudsList, (this._baseCloudSpeed * this._backCloudsSpeedX) + camSpeedAdd);
             }
         }
     }

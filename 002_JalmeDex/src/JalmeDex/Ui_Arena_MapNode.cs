@@ -117,10 +117,9 @@ namespace JalmeDex {
 				return;
 			}
 			UpdateHead();
-			string text = _frameLvSprites[CommonCode.Ex.min(_roleInfo._arenaLv, _frameLvSprites.Length - 1)];
-			tk2dSprite[] array = _lvFrames;
-			foreach (tk2dSprite tk2dSprite2 in array) {
-				tk2dSprite2.SetSprite(text);
+			string frameSprite = _frameLvSprites[CommonCode.Ex.min(_roleInfo._arenaLv, _frameLvSprites.Length - 1)];
+			foreach (tk2dSprite lvFrame in _lvFrames) {
+				lvFrame.SetSprite(frameSprite);
 			}
 		}
 
@@ -132,18 +131,18 @@ namespace JalmeDex {
 			if (_roleInfo == null || _roleInfo._roleData == null) {
 				return;
 			}
-			ArenaRoleInfo_SubDataV2 arenaRoleInfo_SubDataV = CommonCode.JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_roleInfo._roleData));
-			if (arenaRoleInfo_SubDataV != null && _playerIc != null) {
-				Vals_HeadPortrait.HeadPortraitData headPortraitData = Vals_HeadPortrait.Inst.GetData(arenaRoleInfo_SubDataV._headid);
+			ArenaRoleInfo_SubDataV2 roleSubData = CommonCode.JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_roleInfo._roleData));
+			if (roleSubData != null && _playerIc != null) {
+				Vals_HeadPortrait.HeadPortraitData headPortraitData = Vals_HeadPortrait.Inst.GetData(roleSubData._headid);
 				if (headPortraitData == null) {
 					headPortraitData = Vals_HeadPortrait.Inst.mBaseProtrait;
 				}
 				for (int i = 0; i < _playerIc.Length; i++) {
 					if (!(_playerIc[i] == null)) {
 						Image image = _playerIc[i];
-						RectTransform component = image.GetComponent<RectTransform>();
+						RectTransform rect = image.GetComponent<RectTransform>();
 						image.sprite = headPortraitData._spriteIcon;
-						component.sizeDelta = new Vector2(headPortraitData._icon.width, headPortraitData._icon.height);
+						rect.sizeDelta = new Vector2(headPortraitData._icon.width, headPortraitData._icon.height);
 						// Each portrait image is expected to carry its own Canvas. Override
 						// sorting draws it apart from the parent canvas order.
 						image.GetComponent<Canvas>().overrideSorting = true;
@@ -211,35 +210,27 @@ namespace JalmeDex {
 		public void setCustom(Texture2D tex, string playerName, string lvFrameName) {
 			if (_customIcon != null && _customIcon.Length != 0) {
 				if (tex != null) {
-					tk2dSpriteFromTexture[] customIcon = _customIcon;
-					foreach (tk2dSpriteFromTexture tk2dSpriteFromTexture2 in customIcon) {
-						tk2dSpriteFromTexture2.texture = tex;
-						GameObject obj = tk2dSpriteFromTexture2.gameObject;
-						obj.to(true);
+					foreach (tk2dSpriteFromTexture icon in _customIcon) {
+						icon.texture = tex;
+						icon.gameObject.to(true);
 					}
 				}
 				else {
-					tk2dSpriteFromTexture[] customIcon = _customIcon;
-					foreach (tk2dSpriteFromTexture tk2dSpriteFromTexture3 in customIcon) {
-						GameObject obj2 = tk2dSpriteFromTexture3.gameObject;
-						obj2.to(false);
+					foreach (tk2dSpriteFromTexture icon in _customIcon) {
+						icon.gameObject.to(false);
 					}
 				}
 			}
 			if (_customLvFrame != null && _customLvFrame.Length != 0) {
 				if (CommonCode.Ex.isNotNull(lvFrameName)) {
-					tk2dSprite[] customLvFrame = _customLvFrame;
-					foreach (tk2dSprite tk2dSprite2 in customLvFrame) {
-						tk2dSprite2.SetSprite(lvFrameName);
-						GameObject obj3 = tk2dSprite2.gameObject;
-						obj3.to(true);
+					foreach (tk2dSprite frame in _customLvFrame) {
+						frame.SetSprite(lvFrameName);
+						frame.gameObject.to(true);
 					}
 				}
 				else {
-					tk2dSprite[] customLvFrame = _customLvFrame;
-					foreach (tk2dSprite tk2dSprite3 in customLvFrame) {
-						GameObject obj4 = tk2dSprite3.gameObject;
-						obj4.to(false);
+					foreach (tk2dSprite frame in _customLvFrame) {
+						frame.gameObject.to(false);
 					}
 				}
 			}
@@ -247,18 +238,14 @@ namespace JalmeDex {
 				return;
 			}
 			if (CommonCode.Ex.isNotNull(playerName)) {
-				Text[] playerName2 = _playerName;
-				foreach (Text text in playerName2) {
-					text.textSet(playerName);
-					GameObject obj5 = text.gameObject;
-					obj5.to(true);
+				foreach (Text nameText in _playerName) {
+					nameText.textSet(playerName);
+					nameText.gameObject.to(true);
 				}
 				return;
 			}
-			Text[] playerName3 = _playerName;
-			foreach (Text text2 in playerName3) {
-				GameObject obj6 = text2.gameObject;
-				obj6.to(false);
+			foreach (Text nameText in _playerName) {
+				nameText.gameObject.to(false);
 			}
 		}
 

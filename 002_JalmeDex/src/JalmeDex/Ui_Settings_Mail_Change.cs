@@ -26,8 +26,7 @@ namespace JalmeDex
 		public void OnBtn_RetPassword()
 		{
 			string email = this._input_texts[0].text;
-			bool flag = this.CheckEMailValidly(email);
-			if (flag)
+			if (this.CheckEMailValidly(email))
 			{
 				// Asks for confirmation before any request is sent. The lambda runs only if the
 				// player confirms.
@@ -36,9 +35,7 @@ namespace JalmeDex
 					SystemLanguage systemLanguage = Ex.toEnum<SystemLanguage>(LangPack.rwLang, "");
 					// Creates the wait overlay on first use, so the Show call below never finds it
 					// missing.
-					bool flag3 = !Glb<Ui_waitEvent>.hasInst;
-					bool flag4 = flag3;
-					if (flag4)
+					if (!Glb<Ui_waitEvent>.hasInst)
 					{
 						Glb.glbInst(Vals.Inst._ui_refs._uiWaitEvent.loaded);
 					}
@@ -88,13 +85,11 @@ namespace JalmeDex
 			string eMail = this._input_texts[0].text;
 			string psw = this._input_texts[1].text;
 			Ex.log("confirm: mail =" + eMail, default(Color), "");
-			bool flag = this.CheckEMailValidly(eMail);
-			if (flag)
+			if (this.CheckEMailValidly(eMail))
 			{
 				// Passwords must be at least 4 characters. Length alone is checked, so four spaces
 				// pass.
-				bool flag2 = psw.Length < 4;
-				if (flag2)
+				if (psw.Length < 4)
 				{
 					Ex.showTip(Ex.local("tip_error_psw_short"), default(Color), false, false, default(Color));
 				}
@@ -103,8 +98,8 @@ namespace JalmeDex
 					// Compares against the account already signed in, with the email
 					// case-insensitive and the password exact. A match means binding the same
 					// account again rather than a fresh sign-in.
-					bool flag3 = Ex_DataNetOp._rIsEmailLogin && Ex_DataNetOp._rwSystemAccount[0].ToLower() == eMail.ToLower() && Ex_DataNetOp._rwSystemAccount[1] == psw;
-					if (flag3)
+					bool isSameAccount = Ex_DataNetOp._rIsEmailLogin && Ex_DataNetOp._rwSystemAccount[0].ToLower() == eMail.ToLower() && Ex_DataNetOp._rwSystemAccount[1] == psw;
+					if (isSameAccount)
 					{
 						this._OnClose(AccountBindState.MultBind, new string[]
 						{
@@ -137,17 +132,15 @@ namespace JalmeDex
 		/// </summary>
 		private bool CheckEMailValidly(string eMail)
 		{
-			bool flag = eMail == "";
 			bool result;
-			if (flag)
+			if (eMail == "")
 			{
 				result = false;
 			}
 			else
 			{
 				string pattern = "^([\\w-\\.]+)@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([\\w-]+\\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\\]?)$";
-				bool flag2 = !System.Text.RegularExpressions.Regex.IsMatch(eMail, pattern);
-				result = (!flag2);
+				result = System.Text.RegularExpressions.Regex.IsMatch(eMail, pattern);
 			}
 			return result;
 		}

@@ -48,15 +48,12 @@ namespace JalmeDex
 		public void OnBtn_RetPassword()
 		{
 			string email = this._input_texts[0].text;
-			bool flag = this.CheckEMailValidly(email);
-			if (flag)
+			if (this.CheckEMailValidly(email))
 			{
 				Game_ExFunc.popMsgBox(Ex.local("ui_btn_retrievePassWord"), string.Format(Ex.local("ui_retrievePassMsgBox_Msg"), email), new Color(0.058f, 0.329f, 0.596f), "ok", false, delegate()
 				{
 					SystemLanguage systemLanguage = Ex.toEnum<SystemLanguage>(LangPack.rwLang, "");
-					bool flag3 = !Glb<Ui_waitEvent>.hasInst;
-					bool flag4 = flag3;
-					if (flag4)
+					if (!Glb<Ui_waitEvent>.hasInst)
 					{
 						Glb.glbInst(Vals.Inst._ui_refs._uiWaitEvent.loaded);
 					}
@@ -102,20 +99,17 @@ namespace JalmeDex
 			string email = this._input_texts[0].text;
 			string psw = this._input_texts[1].text;
 			Ex.log("confirm: mail =" + email, default(Color), "");
-			bool flag = this.CheckEMailValidly(email);
-			if (flag)
+			if (this.CheckEMailValidly(email))
 			{
 				// At least 4 characters are required before either mode continues.
-				bool flag2 = psw.Length < 4;
-				if (flag2)
+				if (psw.Length < 4)
 				{
 					Ex.showTip(Ex.local("tip_error_psw_short"), default(Color), false, false, default(Color));
 				}
 				else
 				{
 					// Only register mode requires the confirmation field to match the password.
-					bool flag3 = this._curType == mailUiType.register && psw != this._input_texts[2].text;
-					if (flag3)
+					if (this._curType == mailUiType.register && psw != this._input_texts[2].text)
 					{
 						Ex.showTip(Ex.local("tip_error_psw_disaccord"), default(Color), false, false, default(Color));
 					}
@@ -123,8 +117,7 @@ namespace JalmeDex
 					{
 						// Login only hands the credentials back to the caller and hides the panel.
 						// No network call is made here.
-						bool flag4 = this._curType == mailUiType.login;
-						if (flag4)
+						if (this._curType == mailUiType.login)
 						{
 							this._OnClose(AccountBindState.TrySignIn, new string[]
 							{
@@ -141,8 +134,7 @@ namespace JalmeDex
 							Ex_DataNetOp.BindToSystemAccount(email, psw, delegate(int result)
 							{
 								Game_GlbFunc.screenLock("", false, eScreenLock.msgBlink, "", null);
-								int num = result;
-								switch (num)
+								switch (result)
 								{
 								case 0:
 									this._OnClose(AccountBindState.Success, new string[]
@@ -182,9 +174,9 @@ namespace JalmeDex
 								default:
 									// Codes 4 and 6 both mean the account already exists. Any
 									// other code shows the generic bind failure.
-									if (num != 4)
+									if (result != 4)
 									{
-										if (num != 6)
+										if (result != 6)
 										{
 											Ex.showTip(Ex.local("tip_bind_fail"), default(Color), false, false, default(Color));
 										}
@@ -212,17 +204,15 @@ namespace JalmeDex
 
 		private bool CheckEMailValidly(string eMail)
 		{
-			bool flag = eMail == "";
 			bool result;
-			if (flag)
+			if (eMail == "")
 			{
 				result = false;
 			}
 			else
 			{
 				string pattern = "^([\\w-\\.]+)@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([\\w-]+\\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\\]?)$";
-				bool flag2 = !System.Text.RegularExpressions.Regex.IsMatch(eMail, pattern);
-				result = (!flag2);
+				result = System.Text.RegularExpressions.Regex.IsMatch(eMail, pattern);
 			}
 			return result;
 		}

@@ -36,15 +36,13 @@ namespace JalmeDex
 			string psw = this._input_texts[1].text;
 			// The old password is checked locally against the cached password before any request
 			// is made.
-			bool flag = Ex_DataNetOp._rwSystemAccount[1] != oldpsw;
-			if (flag)
+			if (Ex_DataNetOp._rwSystemAccount[1] != oldpsw)
 			{
 				Ex.showTip(Ex.local("tip_error_psw"), default(Color), false, false, default(Color));
 			}
 			else
 			{
-				bool flag2 = psw.Length < 4;
-				if (flag2)
+				if (psw.Length < 4)
 				{
 					Ex.showTip(Ex.local("tip_error_psw_short"), default(Color), false, false, default(Color));
 				}

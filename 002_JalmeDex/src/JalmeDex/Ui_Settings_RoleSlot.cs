@@ -17,8 +17,7 @@ namespace JalmeDex
 			this._onClick = onClick;
 			// If the card is inactive in the hierarchy, only the slot and callback are stored.
 			// Visuals and the head icon stay stale until the next call while it is active.
-			bool flag = !base.gameObject.activeInHierarchy;
-			if (!flag)
+			if (base.gameObject.activeInHierarchy)
 			{
 				GameObject[] rolePart = this._rolePart;
 				for (int i = 0; i < rolePart.Length; i++)
@@ -34,8 +33,7 @@ namespace JalmeDex
 				// width.
 				this._rect_bg.sizeDelta = new Vector2(227.7f, (float)(isEmpty ? 232 : 271));
 				this._img_name.color = (isEmpty ? this._color_empty : this._color_role);
-				bool flag2 = isChoose;
-				if (flag2)
+				if (isChoose)
 				{
 					base.gameObject.transform.localScale = Vector3.one * 1.2f;
 					base.gameObject.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
@@ -68,12 +66,10 @@ namespace JalmeDex
 		/// </summary>
 		public void UpdateHead(string _head)
 		{
-			bool flag = this._PlayerHeadIcon != null;
-			if (flag)
+			if (this._PlayerHeadIcon != null)
 			{
 				Vals_HeadPortrait.HeadPortraitData dataBak = Vals_HeadPortrait.Inst.GetData(_head);
-				bool flag2 = dataBak == null;
-				if (flag2)
+				if (dataBak == null)
 				{
 					dataBak = Vals_HeadPortrait.Inst.mBaseProtrait;
 				}
