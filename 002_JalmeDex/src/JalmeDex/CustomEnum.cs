@@ -65,20 +65,20 @@ namespace JalmeDex
     [System.FlagsAttribute]
     public enum eLayerBit
     {
-        scene = 1 << (int)eLayer.scene,
-        fx = 1 << (int)eLayer.fx,
-        ray = 1 << (int)eLayer.ray,
-        empty = 1 << (int)eLayer.none,
-        water = 1 << (int)eLayer.water,
-        ui = 1 << (int)eLayer.ui,
-        team_0 = 1 << (int)eLayer.team_0,
-        team_1 = 1 << (int)eLayer.team_1,
-        check_0 = 1 << (int)eLayer.check_0,
-        check_1 = 1 << (int)eLayer.check_1,
-        check_all = 1 << (int)eLayer.check_all,
-        scene_air = 1 << (int)eLayer.scene_air,
-        dark = 1 << (int)eLayer.dark,
-        voidness = 1 << (int)eLayer.voidness,
+        scene = 1 << eLayer.scene,
+        fx = 1 << eLayer.fx,
+        ray = 1 << eLayer.ray,
+        empty = 1 << eLayer.none,
+        water = 1 << eLayer.water,
+        ui = 1 << eLayer.ui,
+        team_0 = 1 << eLayer.team_0,
+        team_1 = 1 << eLayer.team_1,
+        check_0 = 1 << eLayer.check_0,
+        check_1 = 1 << eLayer.check_1,
+        check_all = 1 << eLayer.check_all,
+        scene_air = 1 << eLayer.scene_air,
+        dark = 1 << eLayer.dark,
+        voidness = 1 << eLayer.voidness,
     }
 
     public enum eEquipWpStatus
@@ -97,8 +97,8 @@ namespace JalmeDex
         /// <summary>
         /// Uses the same bit values as eLayerBit, so these can be passed straight to physics masks.
         /// </summary>
-        team_0 = (int)eLayerBit.team_0,
-        team_1 = (int)eLayerBit.team_1,
+        team_0 = eLayerBit.team_0,
+        team_1 = eLayerBit.team_1,
     }
 
     public enum eCheckPosBase

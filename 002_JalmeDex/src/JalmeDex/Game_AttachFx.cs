@@ -46,7 +46,7 @@ namespace JalmeDex
 				Game_Fx[] fxes = base.GetComponentsInChildren<Game_Fx>();
 				for (int i = 0, len = fxes.Length; (i < len); ++i)
 				{
-					Game_Fx fx = (fxes[i] as Game_Fx);
+					Game_Fx fx = fxes[i];
 					fx.rTrans.parent = null;
 					fx.end();
 				}

@@ -190,7 +190,7 @@ namespace JalmeDex
 					{
 						if (rwCurPierce >= 0)
 						{
-							Game_Role role = roleList[i] as Game_Role;
+							Game_Role role = roleList[i];
 							if (role != skipRole)
 							{
 								int hitId = role.GetInstanceID();

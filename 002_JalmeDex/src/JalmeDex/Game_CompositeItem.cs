@@ -162,7 +162,7 @@ namespace JalmeDex
                             int exp = Game_SaveLoad.rwExp;
                             // Stores progress through the current level as a percent. For example,
                             // 50 exp of a 200 max gives 25.
-                            data._pexp = (int)((float)exp / (float)maxExp * 100f);
+                            data._pexp = (int)(exp / (float)maxExp * 100f);
 
                             Game_AccountSaveLoad.SetSeasonBadgeLevel(season, data);
                             Ex_DataNetOp.SendGameLog(DataNet.LogTag.Process, "赛季奖杯", season.ToString());

@@ -112,7 +112,7 @@ namespace JalmeDex
       fullDirV3 = fullDirV3.normalized * 0.1f;
       // Edge length of one wave piece; e.g. _waterSize 20 with _waveFragNum 4 gives pieces 5
       // apart.
-      var meshEdgeLen = (float)_waterSize / (float)_waveFragNum;
+      var meshEdgeLen = _waterSize / (float)_waveFragNum;
       for (int i = 0; i < _waveFragNum; i++)
       {
         for (int k = 0; k < _waveFragNum; k++)

@@ -795,7 +795,7 @@ namespace JalmeDex
             ui.init(title, msg, btnText, noCancelBtn,
                 onOk, onCancel, btnOkTime, alignment,
                 onEscKey, isShowGoldGem);
-            return ui as Game_Cell;
+            return ui;
         }
 
         public static void popMsgBox(this string title, string msg, UnityEngine.Color titleColor, string btnText = null, bool noCancelBtn = true,

@@ -44,7 +44,7 @@ namespace JalmeDex
             var save = new Game_ItemEquip_Save();
             // Level cap grows with quality. For example, a base of 50, 10 per quality and a
             // quality value of 2 allow levels 1 to 70.
-            save._lv = Mathf.Clamp((int)lv, 1, (int)Vals.Inst._exVals._itemLvMaxBase + (int)qua * (int)Vals.Inst._exVals._itemLvMaxPerQuality);
+            save._lv = Mathf.Clamp(lv, 1, (int)Vals.Inst._exVals._itemLvMaxBase + (int)qua * (int)Vals.Inst._exVals._itemLvMaxPerQuality);
             save._quality = qua;
             if (cfg != null)
             {

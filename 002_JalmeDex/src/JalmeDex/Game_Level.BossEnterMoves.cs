@@ -164,7 +164,7 @@ namespace JalmeDex
                 // Start point example: if _player.rwDir is (1,0), enterPos (0,0,0) gives a start
                 // of (48,-7.5,0).
                 var bossStartPos = enterPos;
-                bossStartPos += (Vector3) _player.rwDir * 48;
+                bossStartPos += _player.rwDir * 48;
                 bossStartPos.y -= 7.5f;
 
                 boss.rTrans.position = bossStartPos;
@@ -285,7 +285,7 @@ namespace JalmeDex
                 Glb<Game_CamMgr>.Inst.changeCamState(camTag, crossTime, false);
 
                 var bossStartPos = enterPos;
-                bossStartPos += (Vector3) _player.rwDir * 48;
+                bossStartPos += _player.rwDir * 48;
                 // Starts 48 units along the player's facing and 16 units up, then glides in over 3
                 // s.
                 bossStartPos.y += 16;
@@ -399,7 +399,7 @@ namespace JalmeDex
                 Glb<Game_CamMgr>.Inst.changeCamState(camTag, crossTime, false);
 
                 var bossStartPos = enterPos;
-                bossStartPos += (Vector3) _player.rwDir * 15;
+                bossStartPos += _player.rwDir * 15;
 
                 boss.rTrans.position = bossStartPos;
 

@@ -689,7 +689,7 @@ namespace JalmeDex
             {
                 Dictionary<string, object> data = JsonRW.loadStr<Dictionary<string, object>>(dungeonShard._data, false);
                 // 房间配置
-                string[] roomData = (data.getVal("room", (object)"") as string).Split('+');
+                string[] roomData = (data.getVal("room", "") as string).Split('+');
                 string roomLv = roomData.getVal(0, "").Trim();
                 if (Ex.isNotNull(roomLv))
                 {
@@ -790,7 +790,7 @@ namespace JalmeDex
                     }
                 }
                 // 给新角色
-                string levelBuff = data.getVal("buff", (object)"") as string;
+                string levelBuff = data.getVal("buff", "") as string;
                 if (Ex.isNotNull(levelBuff))
                 {
                     string[] roomFeatureData = levelBuff.Split(',');
@@ -803,7 +803,7 @@ namespace JalmeDex
                     };
                 }
                 // 机关
-                string trap = data.getVal("trap", (object)"") as string;
+                string trap = data.getVal("trap", "") as string;
                 if (Ex.isNotNull(trap))
                 {
                     _repPresetContent = new string[] { trap };
@@ -860,7 +860,7 @@ namespace JalmeDex
             //角色buff持有者
             if (Vals.Inst._pfbLevelBuffCaster.loaded != null && _levelBuffCaster == null)
             {
-                _levelBuffCaster = (UnityEngine.Object.Instantiate(Vals.Inst._pfbLevelBuffCaster.loaded) as GameObject).GetComponent<Game_Role>();
+                _levelBuffCaster = UnityEngine.Object.Instantiate(Vals.Inst._pfbLevelBuffCaster.loaded).GetComponent<Game_Role>();
                 // The caster is taken out of the role manager and made invisible and unhittable,
                 // so it only serves as the source of level buffs.
                 _levelBuffCaster._evtInit += () =>

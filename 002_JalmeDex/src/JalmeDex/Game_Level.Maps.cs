@@ -110,7 +110,7 @@ public abstract partial class Game_Level :Game_Cell, IProduct
 				// The room is put back at the far position on every attempt so that the casts
 				// below do not hit the room itself.
 				_g.rTrans.position = new Vector3(-10000000, 0, -10000000);
-				eGridDir fitDir = (eGridDir)UnityEngine.Random.Range(0, (int)Ex.enumCount(eGridDir.up));//choose one direction
+				eGridDir fitDir = (eGridDir)UnityEngine.Random.Range(0, Ex.enumCount(eGridDir.up));//choose one direction
 				Vector2I tGlbGridPos = Ex.toGlbGridPos(_lastGenMap.rTrans.position);
 				Vector2I reqGlbGridPos = tGlbGridPos;
 

@@ -181,7 +181,7 @@ namespace JalmeDex
 
                 var summonPosition = GenerateSummonPosition();
 
-                (summon as Component).transform.position = summonPosition;
+                summon.transform.position = summonPosition;
             }
         }
         #endregion

@@ -503,7 +503,7 @@ namespace JalmeDex
                 int monNum = wave._monNum;
                 // Scales the count by the global monNum_x bonus and truncates. For example 5 × 1.3
                 // = 6.5 becomes 6.
-                monNum = (int)((float)monNum * (1.0f + Game_GlbRtData.rGlbRtData("monNum_x")));
+                monNum = (int)(monNum * (1.0f + Game_GlbRtData.rGlbRtData("monNum_x")));
 
                 //计算随机信息
                 int totalRandVal = initChoose(wave._monList);

@@ -594,7 +594,7 @@ namespace JalmeDex
         {
             // The number of loot rolls is drawn from the configured range. A lost roll or a
             // missing prefab is skipped, so fewer items than the count can drop.
-            int count = (int)_data._bossItemNum.randChoose();
+            int count = _data._bossItemNum.randChoose();
             for (int i = 0; i < count; i++)
             {
                 RefGameObject refObj = Vals.Inst.RandLootItem(_data._bossLoot);

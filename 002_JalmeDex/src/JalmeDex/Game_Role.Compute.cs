@@ -501,7 +501,7 @@ namespace JalmeDex
             }
             // Value equals base times level/quality factor times share. For example, 10 × 2 × 0.5
             // = 10, and an extra 0.2 makes it 12.
-            float num2 = propMod._prop._val * Vals.funcFactor((int)itemSave._lv, (int)itemSave._quality, this._exPower + itemSave._rEquipPower);
+            float num2 = propMod._prop._val * Vals.funcFactor(itemSave._lv, (int)itemSave._quality, this._exPower + itemSave._rEquipPower);
             num2 *= num;
             // Replace operations are not scaled by the extra percentage.
             if (propMod._op != eOp.rep && exPPercent != 0f)

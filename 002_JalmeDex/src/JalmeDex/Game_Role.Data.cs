@@ -436,7 +436,7 @@ namespace JalmeDex
                                         // The dungeon index comes from the level object's name
                                         // with every "T" removed, so "T12" gives 12. A name that
                                         // isn't numeric after this makes int.Parse throw.
-                                        expGIdx = int.Parse(((UnityEngine.Object)Game_Level.rwInst).name.Replace("T", string.Empty));
+                                        expGIdx = int.Parse(Game_Level.rwInst.name.Replace("T", string.Empty));
                                     }
                                 }
                             }
@@ -651,7 +651,7 @@ namespace JalmeDex
             {
                 // The AI target is passed only when the AI object still exists as a Unity object;
                 // a destroyed AI gives null.
-                rs.sp_affect(new object[] {"msg_on_update", this, (rAi as UnityEngine.Object) != null ? rAi.rwTarget : null, rs});
+                rs.sp_affect(new object[] {"msg_on_update", this, rAi != null ? rAi.rwTarget : null, rs});
             }
         }
 

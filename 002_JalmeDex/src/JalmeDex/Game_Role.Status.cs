@@ -445,7 +445,7 @@ namespace JalmeDex
             }else
             {
                 //--- 外部调用刷新按钮
-                Shimmer.Singleton<NotifyManager>.I.Call(ENotify.MonsterHpState, (int)2, this);
+                Shimmer.Singleton<NotifyManager>.I.Call(ENotify.MonsterHpState, 2, this);
             }
         }
 
@@ -885,7 +885,7 @@ namespace JalmeDex
                 clearFreeze();
                 GameRolesManager.remove(this);
                 addGc(this);
-                if ((UnityEngine.Object)rAi != null)
+                if (rAi != null)
                     rAi.to(false);
 
                 if (_flashTween != null)

@@ -97,7 +97,7 @@ namespace JalmeDex
         {
             // Reads the first message argument as the host GameObject; a missing or non-object
             // argument yields null and no product.
-            var go = (GameObject)msg.getVal(0, (GameObject)null);
+            var go = msg.getVal(0, (GameObject)null);
             if (go == null)
             {
                 return null;

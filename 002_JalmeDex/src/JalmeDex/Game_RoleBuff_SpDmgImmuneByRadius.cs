@@ -70,7 +70,7 @@ namespace JalmeDex
                         Vector3 cross = item.rCenterPos - _role.rTrans.position;
                         // The effect is placed along the line from caster to target, at 90% of the
                         // edge distance.
-                        Vector3 pos = cross.normalized * (_radius + item.rMisc._colSize ) * 0.9f + (Vector3)_role.rTrans.position;
+                        Vector3 pos = cross.normalized * (_radius + item.rMisc._colSize ) * 0.9f + _role.rTrans.position;
                         if (!_targetGoinFxDict.ContainsKey(item))
                         {
                             _targetGoinFxDict.Add(item,addFx(_goinFxPfb,pos));

@@ -25,8 +25,8 @@ namespace JalmeDex
         public float affect()
         {
             // A role enum value of 0 picks the caster; any other value picks the buff target.
-            Game_Role fromNode = (int)_changes._fromRole == 0 ? _caster : _role;
-            Game_Role toNode = (int)_changes._toRole == 0 ? _caster : _role;
+            Game_Role fromNode = _changes._fromRole == 0 ? _caster : _role;
+            Game_Role toNode = _changes._toRole == 0 ? _caster : _role;
             if (fromNode == null || toNode == null)
             {
                 return 0;

@@ -93,8 +93,8 @@ namespace JalmeDex
             {
                 Game_RolePropChange change = _changes[i];
                 // A role selector of 0 means the caster; any other value means the buffed role.
-                Game_Role fromRole = ((int)_changes[i]._fromRole == 0 ? _caster : _role);
-                Game_Role toRole = ((int)_changes[i]._toRole == 0 ? _caster : _role);
+                Game_Role fromRole = (_changes[i]._fromRole == 0 ? _caster : _role);
+                Game_Role toRole = (_changes[i]._toRole == 0 ? _caster : _role);
                 // When the source value is kept, affect never modified it, so there is nothing to
                 // revert.
                 if (fromRole != null && !change._keepFromVal)
@@ -116,8 +116,8 @@ namespace JalmeDex
 			for (int i = 0; i < _changes.Length; i++)
             {
 				Game_RolePropChange change = _changes[i];
-				Game_Role fromRole = ((int)_changes[i]._fromRole == 0 ? _caster : _role);
-				Game_Role toRole = ((int)_changes[i]._toRole == 0 ? _caster : _role);
+				Game_Role fromRole = (_changes[i]._fromRole == 0 ? _caster : _role);
+				Game_Role toRole = (_changes[i]._toRole == 0 ? _caster : _role);
 
 				// A missing caster or target skips this entry, leaving both its stored amounts
 				// unchanged.

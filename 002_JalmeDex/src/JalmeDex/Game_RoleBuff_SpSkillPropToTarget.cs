@@ -44,7 +44,7 @@ namespace JalmeDex
 
                     // A role selector of 0 means the caster; any other value means the buffed
                     // target.
-                    Game_Role role = ((int)_changes[i]._toRole == 0 ? _caster : _target);
+                    Game_Role role = (_changes[i]._toRole == 0 ? _caster : _target);
                     if (role == null)
                     {
                         continue;
@@ -67,7 +67,7 @@ namespace JalmeDex
             {
 				for (int i = 0; i < _changes.Length; i++)
 				{
-					Game_Role role = ((int)_changes[i]._toRole == 0 ? _caster : _target);
+					Game_Role role = (_changes[i]._toRole == 0 ? _caster : _target);
 					if (role != null)
 					{
 						// Zeroing happens even without a role, so a later activation starts fresh.
@@ -93,7 +93,7 @@ namespace JalmeDex
             for (int i = 0; i < _changes.Length; i++)
             {
                 Game_SkillPropToRole change = _changes[i];
-                Game_Role role = ((int)_changes[i]._toRole == 0 ? _caster : _target);
+                Game_Role role = (_changes[i]._toRole == 0 ? _caster : _target);
                 if (role == null)
                 {
                     continue;

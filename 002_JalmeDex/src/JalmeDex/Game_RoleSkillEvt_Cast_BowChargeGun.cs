@@ -68,7 +68,7 @@ namespace JalmeDex
             {
                 return _castInv;
             }
-            return (int)((float)_castInv / _skill.getAniScale());
+            return (int)(_castInv / _skill.getAniScale());
         }
 
         /// <summary>

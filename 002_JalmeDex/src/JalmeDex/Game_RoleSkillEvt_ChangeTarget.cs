@@ -183,7 +183,7 @@ namespace JalmeDex {
             var lGoAi = _bodyPig.GetComponent<IGame_RoleAi>();
 
             lGoAi.clearState();
-            Object.Destroy(lGoAi as Object);
+            Object.Destroy(lGoAi);
 
             _role.addImmuneRole(target);
             _role.rwSummoner.addImmuneRole(target);

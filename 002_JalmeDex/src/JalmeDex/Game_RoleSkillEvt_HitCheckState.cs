@@ -33,7 +33,7 @@ namespace JalmeDex
 
             // isCheckCaster picks whose state is checked. Buffs are still added to both the caster
             // and the target either way.
-            var actor = isCheckCaster ? caster : target as Game_Role;
+            var actor = isCheckCaster ? caster : target;
             // The buffs are added only when the role's state under _roleStateKey equals
             // _roleState.
             if (actor.GetRoleState(_roleStateKey) != _roleState)

@@ -82,7 +82,7 @@ namespace JalmeDex
                 }
                 // Bone placement stacks every trap on the same point.
                 Vector3 pos = _boneName != "" ? v : v +(-normalDir * i * 1f);
-                GameObject trap = (GameObject)GameObject.Instantiate(_trapPfb.loaded, pos, Quaternion.identity);
+                GameObject trap = GameObject.Instantiate(_trapPfb.loaded, pos, Quaternion.identity);
                 _trapList.AddLast(trap);
             }
         }

@@ -104,7 +104,7 @@ namespace JalmeDex
 					parasitism.transform.localRotation = Quaternion.identity;
 
 					var boneFollower = parasitism.AddComponent<BoneFollower>();
-					boneFollower.SkeletonRenderer = target.rAni as SkeletonRenderer;
+					boneFollower.SkeletonRenderer = target.rAni;
 					boneFollower.followBoneRotation = false;
 					boneFollower.followSkeletonFlip = false;
 					boneFollower.SetBone(parasitismBone);

@@ -103,7 +103,7 @@ namespace JalmeDex
                 else
                 {
                     //instantiate hit fx
-                    GameObject fo = (GameObject)SingletonUnity<fx_tool_pool>.Instance.getFxWithDefaultGo(fx, hitPos);
+                    GameObject fo = SingletonUnity<fx_tool_pool>.Instance.getFxWithDefaultGo(fx, hitPos);
                     // The pool can return null, so the direction is only set when an effect
                     // exists.
                     Game_Fx cFx = fo == null ? null : fo.GetComponent<Game_Fx>();

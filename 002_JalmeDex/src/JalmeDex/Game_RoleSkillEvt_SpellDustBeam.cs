@@ -228,7 +228,7 @@ namespace JalmeDex
                 // A new beam is created only when the cache is empty.
                 if (beamFx == null)
                 {
-                    GameObject fo = (GameObject)UnityEngine.Object.Instantiate(_skill.getRepFx(_fxBeam).loaded);
+                    GameObject fo = UnityEngine.Object.Instantiate(_skill.getRepFx(_fxBeam).loaded);
                     beamFx = fo.GetComponent<Game_Fx_Beam>();
                 }
             }

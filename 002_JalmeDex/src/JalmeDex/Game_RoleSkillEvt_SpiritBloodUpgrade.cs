@@ -48,7 +48,7 @@ namespace JalmeDex
 
             if (_role.rUiStatus != null)
             {
-                GameObject go = (GameObject)UnityEngine.Object.Instantiate(
+                GameObject go = UnityEngine.Object.Instantiate(
                     _refUiExp.loaded,
                     _role.rUiStatus.transform);
                 _uiExp = go.GetComponent<Ui_3dWorld_SpiritBloodExp>();
@@ -70,7 +70,7 @@ namespace JalmeDex
             // 检测ui
             if (_role.rUiStatus != null && _uiExp == null)
             {
-                GameObject go = (GameObject)UnityEngine.Object.Instantiate(
+                GameObject go = UnityEngine.Object.Instantiate(
                     _refUiExp.loaded,
                     _role.rUiStatus.transform);
                 _uiExp = go.GetComponent<Ui_3dWorld_SpiritBloodExp>();

@@ -126,7 +126,7 @@ namespace JalmeDex
 			Vector3 originalPos = Game_ExFunc.fitOnTerrain(hitOne.rTrans.position);
 			// Copies are spaced evenly around the circle, e.g. _num 2 gives 180 degrees and _num 3
 			// gives 120 degrees.
-			float offset = 360f / (float)_num;
+			float offset = 360f / _num;
 			GameObject pfbMon = ResLoader.Load<GameObject>(_MonPfbPath + hitOne.name);
 			// Without a role prefab matching the object's name, nothing happens beyond the freeze.
 			if ((bool)pfbMon)

@@ -73,7 +73,7 @@ namespace JalmeDex
         {
             // The scale grows linearly with the souls held. For example, with init 1, perAdd 0.2
             // and 3 souls, the scale is 1.6.
-            return _chargeFxInitScale * (1 + (float)_chargeFxPerAdd * _curSoul);
+            return _chargeFxInitScale * (1 + _chargeFxPerAdd * _curSoul);
         }
 
         #endregion

@@ -175,7 +175,7 @@ namespace JalmeDex
 			// Capacity is the skill's summon prop, at least 1, then capped by
 			// Vals.checkSkillPropVal; a prop of 0 still allows one summon.
 			int summonMax = CommonCode.Ex.max(this._skill.rRunData.getPropInt(eRoleSkillPropType.summon, true), 1);
-			summonMax = CommonCode.Ex.min(summonMax, (int)Vals.Inst.checkSkillPropVal((float)summonMax, eRoleSkillPropType.summon));
+			summonMax = CommonCode.Ex.min(summonMax, (int)Vals.Inst.checkSkillPropVal(summonMax, eRoleSkillPropType.summon));
 			Vector3 targetPos = ((target != null) ? target.rTrans.position : role.rTrans.position);
 			// With _pick == self the ring centres on the caster, or on _portalPos when fired by
 			// the portal key; otherwise it centres on the target, or on the caster if there is no
@@ -196,7 +196,7 @@ namespace JalmeDex
 			float angle = 360f;
 			// Summons are spread evenly on a circle, e.g. 3 summons give 120° steps, starting
 			// along the summoner's facing and turning clockwise.
-			float angleInv = angle / (float)summonPerCast;
+			float angleInv = angle / summonPerCast;
 			Vector3 initDir = dir;
 			this.reListSummons();
 			for (int i = 0; i < summonPerCast; i++)

@@ -106,7 +106,7 @@ namespace JalmeDex
                     {
                         if (_pfbDisappearObj.loaded == null)
                             return;
-                        GameObject disFx = GameObject.Instantiate(skill.getRepFx(_pfbDisappearObj).loaded, hitPos, Quaternion.identity) as GameObject;
+                        GameObject disFx = GameObject.Instantiate(skill.getRepFx(_pfbDisappearObj).loaded, hitPos, Quaternion.identity);
                         disFx.GetComponent<Game_Fx>().setDir(disVec.normalized);
                         return;
                     }
@@ -133,7 +133,7 @@ namespace JalmeDex
                         {
                             RefGameObject pfb = skill.getRepFx(_pfbHitObj);
                             GameObject go = SingletonUnity<fx_tool_pool>.Instance.getFx(pfb, hitPos);
-                            Game_Fx hitFx = (go != null ? go : GameObject.Instantiate(pfb.loaded, hitPos, Quaternion.identity) as GameObject).GetComponent<Game_Fx>();
+                            Game_Fx hitFx = (go != null ? go : GameObject.Instantiate(pfb.loaded, hitPos, Quaternion.identity)).GetComponent<Game_Fx>();
                             hitFx.setDir(disVec.normalized);
                             hitFx.setScale(role, hitOne, 1);
                         }
@@ -244,7 +244,7 @@ namespace JalmeDex
             // 正常情况(单箭矢生成)
             if (fanCount == 0 && spreadCount == 0 && parallelCount == 0)
             {
-                var cast = (GameObject.Instantiate(tmpPfb.loaded, castPos, Quaternion.identity) as GameObject).GetComponent<Game_CastObj>();
+                var cast = GameObject.Instantiate(tmpPfb.loaded, castPos, Quaternion.identity).GetComponent<Game_CastObj>();
                 cast._evtHit += action;
                 cast.init(castRole, target, skill, castDir);
                 cast._evtEnd += action;
@@ -264,7 +264,7 @@ namespace JalmeDex
                 Vector3 dir = fanCount > 1 ? CommonCode.Ex.rotateY(castDir, _fanAngle * 0.5f) : castDir;
                 for (int i = 0; i < fanCount; i++)
                 {
-                    var cast = (GameObject.Instantiate(tmpPfb == null ? _pfbCastObj.loaded : tmpPfb.loaded, castPos, Quaternion.identity) as GameObject).GetComponent<Game_CastObj>();
+                    var cast = GameObject.Instantiate(tmpPfb == null ? _pfbCastObj.loaded : tmpPfb.loaded, castPos, Quaternion.identity).GetComponent<Game_CastObj>();
                     if (i != 0)
                     {
                         dir = CommonCode.Ex.rotateY(dir, -angle);
@@ -297,7 +297,7 @@ namespace JalmeDex
 
                 for (int i = 0; i < spreadCount; i++)
                 {
-                    var cast = (GameObject.Instantiate(tmpPfb == null ? _pfbCastObj.loaded : tmpPfb.loaded, castPos, Quaternion.identity) as GameObject).GetComponent<Game_CastObj>();
+                    var cast = GameObject.Instantiate(tmpPfb == null ? _pfbCastObj.loaded : tmpPfb.loaded, castPos, Quaternion.identity).GetComponent<Game_CastObj>();
                     if (i != 0)
                     {
                         dir = CommonCode.Ex.rotateY(dir, -angle);
@@ -332,7 +332,7 @@ namespace JalmeDex
                         castPos = castPos + (-normal * dis);
                     }
 
-                    var cast = (GameObject.Instantiate(tmpPfb == null ? _pfbCastObj.loaded : tmpPfb.loaded, castPos, Quaternion.identity) as GameObject).GetComponent<Game_CastObj>();
+                    var cast = GameObject.Instantiate(tmpPfb == null ? _pfbCastObj.loaded : tmpPfb.loaded, castPos, Quaternion.identity).GetComponent<Game_CastObj>();
                     cast._evtHit += action;
                     cast.init(castRole, target, skill, dir);
                     cast._evtEnd += action;

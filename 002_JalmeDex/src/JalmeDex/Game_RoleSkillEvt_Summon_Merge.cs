@@ -95,7 +95,7 @@ namespace JalmeDex
             Vector3 targetPos = target != null ? target.rTrans.position : role.rTrans.position;
             // A _pick of 0 spawns beside the caster, any other value beside the target, falling
             // back to the caster when there is no target.
-            Vector3 rolePos = (int) _pick == 0 ? role.rTrans.position : targetPos;
+            Vector3 rolePos = _pick == 0 ? role.rTrans.position : targetPos;
             Vector3 dir = summoner.rwDir;
             float summonDisToCaster = _summonDisToCaster;
             reListSummons();

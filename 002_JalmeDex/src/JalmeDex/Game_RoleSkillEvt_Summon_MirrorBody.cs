@@ -167,7 +167,7 @@ namespace JalmeDex
                 {
                     if (item.isMergeRole)
                     {
-                        mergeTarget = item as Game_Role;
+                        mergeTarget = item;
                         break;
                     }
                 }

@@ -22,7 +22,7 @@ namespace JalmeDex
             Vector3 targetPos = target != null ? target.rTrans.position : role.rTrans.position;
             // With a _pick of 0, a portal key centres on the portal position, otherwise on the
             // caster; any other _pick centres on the target.
-            Vector3 rolePos = (int) _pick == 0 ? key == _key_portal ? _portalPos : role.rTrans.position : targetPos;
+            Vector3 rolePos = _pick == 0 ? key == _key_portal ? _portalPos : role.rTrans.position : targetPos;
 
             Vector3 dir = summoner.rwDir;
             // Portal summons use radius 0, so all land on the portal point.
@@ -137,7 +137,7 @@ namespace JalmeDex
                 {
                     if (item.isMergeRole)
                     {
-                        mergeTarget = item as Game_Role;
+                        mergeTarget = item;
                         break;
                     }
                 }

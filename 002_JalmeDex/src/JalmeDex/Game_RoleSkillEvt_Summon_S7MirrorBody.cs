@@ -26,7 +26,7 @@ namespace JalmeDex
 
         protected override IEnumerator coSummon(string key, Game_Role caster, Game_Role target, Game_RoleSkill skill)
         {
-            Game_Level level = Game_Level.rwInst as Game_Level;
+            Game_Level level = Game_Level.rwInst;
             if (level == null)
                 yield break;
             // On a Season 7 level clones gather around the level's birth position; elsewhere

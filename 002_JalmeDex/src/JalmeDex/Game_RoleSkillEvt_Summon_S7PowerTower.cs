@@ -42,7 +42,7 @@ namespace JalmeDex
 
         protected override IEnumerator coSummon(string key, Game_Role role, Game_Role target, Game_RoleSkill skill)
         {
-            Game_Level level = Game_Level.rwInst as Game_Level;
+            Game_Level level = Game_Level.rwInst;
             if (level == null)
                 yield break;
             Vector3 rolePos = level is Season7.Game_Level_S7 ? (Game_Level.rwInst as Season7.Game_Level_S7).vsRoleBirthPos : role.rTrans.position;

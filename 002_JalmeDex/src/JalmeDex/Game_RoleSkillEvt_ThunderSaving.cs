@@ -121,7 +121,7 @@ namespace JalmeDex {
 			// Stacks are computed after the delay, so charge gained while waiting counts. For
 			// example, 17 laps with 5 per stack gives 3 stacks, and the remainder is lost when the
 			// charge resets to 0.
-			int times = (int)( (float)_curSavingLap / (float)_addBuffPerSavingLap );
+			int times = (int)(_curSavingLap / (float)_addBuffPerSavingLap );
 			if ( _buffPfb.loaded ) {
 				_role.addBuff( _buffPfb.loaded, _role, _skill, 0, 0, true, false, times );
 			}

@@ -61,7 +61,7 @@ public class Game_RoleSkillEvt_UiExBtnBase : Game_RoleSkillEvt
 
         // Cancels the parent's rotation so the overlay stays upright.
         _ui.transform.localEulerAngles = -_parent.transform.parent.localEulerAngles;
-            _ui.init(Vals.Inst._itemQuaColorDark.getVal((int) _skill.rwFromItemQuality, default(Color)));
+            _ui.init(Vals.Inst._itemQuaColorDark.getVal(_skill.rwFromItemQuality, default(Color)));
         // The click handler is added every time the overlay is set up; reusing an existing overlay
         // adds it once more.
         _ui._exBtnClick += exBtnClick;

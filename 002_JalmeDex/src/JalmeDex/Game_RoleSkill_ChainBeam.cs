@@ -181,7 +181,7 @@ namespace JalmeDex
 
             if (beam==null)
             {
-                beam = (Instantiate(getRepFx(_fxBeam).loaded) as GameObject).GetComponent<Game_Fx_Beam>();
+                beam = Instantiate(getRepFx(_fxBeam).loaded).GetComponent<Game_Fx_Beam>();
                 rtBeamList[index] = beam;
             }
 
@@ -190,7 +190,7 @@ namespace JalmeDex
             fxBeamCast = reShoot ? rtBeamCastList[0] : rtBeamCastList[index];
             if (fxBeamCast==null)
             {
-                fxBeamCast = (Instantiate(getRepFx(_fxBeamCast).loaded)as GameObject).transform;
+                fxBeamCast = Instantiate(getRepFx(_fxBeamCast).loaded).transform;
                 rtBeamCastList[index] = fxBeamCast;
                 fxBeamCast.position = shootPos;
             }
@@ -203,7 +203,7 @@ namespace JalmeDex
 
             if (fxBeamEnd==null)
             {
-                fxBeamEnd = (Instantiate(getRepFx(_fxBeamEnd).loaded)as GameObject).transform;
+                fxBeamEnd = Instantiate(getRepFx(_fxBeamEnd).loaded).transform;
                 rtBeamEndList[index] = fxBeamEnd;
             }
 
@@ -322,7 +322,7 @@ namespace JalmeDex
                 return rtHitFxList[index];
             }
 
-            var hitFx = (Instantiate(getRepFx(_fxHit).loaded)as GameObject).GetComponent<Game_Fx>();
+            var hitFx = Instantiate(getRepFx(_fxHit).loaded).GetComponent<Game_Fx>();
 
             rtHitFxList.Add(hitFx);
 

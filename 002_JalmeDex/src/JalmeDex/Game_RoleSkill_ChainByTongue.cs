@@ -457,7 +457,7 @@ namespace JalmeDex
 
         LineRenderer creatChain(Vector3 pos)
         {
-            var chain = (Instantiate(getRepFx(_chainPfb).loaded,pos,Quaternion.identity)as GameObject).GetComponent<LineRenderer>();
+            var chain = Instantiate(getRepFx(_chainPfb).loaded,pos,Quaternion.identity).GetComponent<LineRenderer>();
             var startPos = _role.getBonePos(_boneName);
             chain.SetPosition(0,startPos);
             chain.SetPosition(1,startPos);          

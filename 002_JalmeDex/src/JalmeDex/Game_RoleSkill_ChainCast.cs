@@ -280,7 +280,7 @@ namespace JalmeDex
                 rotateDir = Ex.rotateY(rotateDir, 90);
                 // Lanes are 1.5 units apart and step sideways from an offset of (n>>1 - 0.5)
                 // spacings, e.g. 4 lanes start 1.5 units to one side.
-                shootPos = shootPos + rotateDir * _spacing * ((float)(_mul_parallel >> 1) - 0.5f);
+                shootPos = shootPos + rotateDir * _spacing * ((_mul_parallel >> 1) - 0.5f);
                 for (int i = 0; i < _mul_parallel; i++)
                 {
                     if (i != 0)

@@ -93,11 +93,11 @@ namespace JalmeDex
                         // Places the foes evenly on a ring of radius 3. For example, with 4 foes
                         // they sit at 0, 90, 180 and 270 degrees, each moved back to the first
                         // blocked point on its line.
-                        float angleDel = 360f / (float)_NumSplit;
+                        float angleDel = 360f / _NumSplit;
                         Vector3 thisPos = new Vector3(3, 0, 0);
                         for (int i = 0; i < _NumSplit; i++)
                         {
-                            var newPos = pos + Quaternion.Euler(0, angleDel * (float)i, 0) * thisPos;
+                            var newPos = pos + Quaternion.Euler(0, angleDel * i, 0) * thisPos;
                             newPos = Game_ExFunc.findLineBlockedPos(pos, newPos);
                             // Only the first spawn adds to the kill count, so one death never
                             // credits several kills.

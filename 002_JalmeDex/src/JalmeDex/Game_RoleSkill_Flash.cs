@@ -524,7 +524,7 @@ namespace JalmeDex
 			{
 				// Mana spent is the smaller of what is above the kept amount and the bullets' full
 				// cost; the shield pays for bullets in the count but is then wiped whole.
-				float consumMana = Math.Max(0.0f, Ex.min(_role.getFData().getProp(eRolePropType.rtMana, _role) - _keepRtManaVal, (float)bulletNum * getManaCostPerOne()));
+				float consumMana = Math.Max(0.0f, Ex.min(_role.getFData().getProp(eRolePropType.rtMana, _role) - _keepRtManaVal, bulletNum * getManaCostPerOne()));
 				_role.addRtMana( -consumMana );			// 一次性脱掉所有点
 				_role.addRtManaShield(- _role.getFData().getProp(eRolePropType.rtManaShield, _role));		//护盾列表全部消除
 
@@ -666,7 +666,7 @@ namespace JalmeDex
 				//装弹量限制
 				bulletNum = Ex.min(bulletNum, _maxBulletNum);
 
-				float consumMana = Math.Max(0.0f, Ex.min(_role.getFData().getProp(eRolePropType.rtMana, _role) - _keepRtManaVal, (float)bulletNum * getManaCostPerOne()));
+				float consumMana = Math.Max(0.0f, Ex.min(_role.getFData().getProp(eRolePropType.rtMana, _role) - _keepRtManaVal, bulletNum * getManaCostPerOne()));
 
 				// With _isNoMana the mana is not spent, but the shield is still wiped.
 				if(_isNoMana) {

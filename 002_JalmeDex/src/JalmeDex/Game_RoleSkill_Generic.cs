@@ -159,7 +159,7 @@ public class Game_RoleSkill_Generic: Game_RoleSkill {
 				_role.notify("msg_on_skillEvt", _role, target, this, "ready");
 
 				if (_useHintArrow) {
-					var arrNode = (GameObject)UnityEngine.Object.Instantiate(Vals.Inst._hintArrow.loaded, _role.rTrans.position, Quaternion.identity);
+					var arrNode = UnityEngine.Object.Instantiate(Vals.Inst._hintArrow.loaded, _role.rTrans.position, Quaternion.identity);
 					_hintArrow = arrNode.GetComponent<Game_Fx>();
 					Game_ExFunc.showHintArrow(_hintArrow, _role.rTrans.position, target, readyTime);
 				}

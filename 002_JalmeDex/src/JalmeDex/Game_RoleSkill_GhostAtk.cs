@@ -135,7 +135,7 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 		float curAngle = 0;
 		for (int cnt0 = 0; cnt0 < summonNumber; cnt0++) {
 			curAngle = cnt0 * da;
-			var newObj = ((GameObject)UnityEngine.Object.Instantiate(getSummonPfb(summonType))).GetComponent<Game_RoleSkill_GhostAtk_ghost>();
+			var newObj = UnityEngine.Object.Instantiate(getSummonPfb(summonType)).GetComponent<Game_RoleSkill_GhostAtk_ghost>();
 			// All ghosts share _targetList, so targets found here are visible to every ghost.
 			newObj.initialize(this, curAngle, _targetList, _role);
 			_summonList.Add(newObj);
@@ -193,7 +193,7 @@ public class Game_RoleSkill_GhostAtk: Game_RoleSkill {
 	}
 
 	void checkTarget(float radius) {
-		checkArea(_role, radius, ((UnityEngine.Component)_role).transform.position, null
+		checkArea(_role, radius, _role.transform.position, null
 			, (hitOne, hitList) => {
 				if (hitOne.rwFakeKill) {return;}
 				if (hitOne.rwStealth) {return;}

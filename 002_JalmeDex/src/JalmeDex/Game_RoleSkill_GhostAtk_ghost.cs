@@ -854,7 +854,7 @@ namespace JalmeDex
             }
 
             // Spawned far above the scene; Update moves it onto the sword the next frame.
-            var newRole = (GameObject)UnityEngine.GameObject.Instantiate(_entityPfb.loaded, new Vector3(0f, 1000f, 0f), Quaternion.identity);
+            var newRole = UnityEngine.GameObject.Instantiate(_entityPfb.loaded, new Vector3(0f, 1000f, 0f), Quaternion.identity);
             newRole.name = _entityPfb.loaded.name;
             newRole.layer = _summoner.gameObject.layer;
             Game_Role summonRole = newRole.GetComponent<Game_Role>();

@@ -384,7 +384,7 @@ namespace JalmeDex
         {
             RaycastHit hitInfo;
             bool isHit = false;
-            if (Physics.Raycast(shootPos, dir, out hitInfo, _beamLen, ((eLayer)eLayer.scene).toBit()))
+            if (Physics.Raycast(shootPos, dir, out hitInfo, _beamLen, eLayer.scene.toBit()))
             {
                 isHit = true;
             }

@@ -118,13 +118,13 @@ namespace JalmeDex
 		{
 			// Hints are spaced evenly around a circle of radius _hintDisToRole. With 10 hints the
 			// step is 36°, and the first hint is offset to 45°. A _hintNum of 0 creates no hints.
-			float num = 360f / (float)_hintNum;
+			float num = 360f / _hintNum;
 			for (int i = 0; i < _hintNum; i++)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(_fxHint.loaded, base.transform);
 				Transform transform = gameObject.transform;
 				transform.localEulerAngles = Vector3.zero;
-				Vector3 vector = CommonCode.Ex.rotateY(Vector3.back, 45f - num * (float)i) * _hintDisToRole;
+				Vector3 vector = CommonCode.Ex.rotateY(Vector3.back, 45f - num * i) * _hintDisToRole;
 				transform.position = base.transform.position + vector;
 				gameObject.to(false);
 				_fxHintList.Add(gameObject);
@@ -188,7 +188,7 @@ namespace JalmeDex
 			rate = Mathf.Min(rate, 1f);
 			// The number of visible hints is floored. For example, 10 × 0.25 gives 2. Visibility
 			// is updated only when that count changes.
-			int num = (int)((float)_hintNum * rate);
+			int num = (int)(_hintNum * rate);
 			if (num != _lastShowCount)
 			{
 				for (int i = 0; i < _fxHintList.Count; i++)

@@ -130,7 +130,7 @@ namespace JalmeDex
         Game_Fx fx = fxObj.GetComponent<Game_Fx>();
 
         // The soul effect faces right when the skeleton is flipped and left otherwise.
-        var fD = ((SkeletonRenderer)_role.rAni).Skeleton.FlipX ? Vector3.right : Vector3.left;
+        var fD = _role.rAni.Skeleton.FlipX ? Vector3.right : Vector3.left;
         fx.setDir(fD);
         fx.rTrans.localScale = _role.rTrans.localScale;
         

@@ -105,8 +105,8 @@ namespace JalmeDex
                                 break;
                             default:
                                 {
-                                    fromVal = Ex.getProp(fromProps, (eRolePropType)changeCfg._from, fromRoleRt) / Ex.getPropNoZero(fromBaseProps, changeCfg._from);
-                                    fromRawValue = Ex.getProp(fromProps, (eRolePropType)changeCfg._from, fromRoleRt);
+                                    fromVal = Ex.getProp(fromProps, changeCfg._from, fromRoleRt) / Ex.getPropNoZero(fromBaseProps, changeCfg._from);
+                                    fromRawValue = Ex.getProp(fromProps, changeCfg._from, fromRoleRt);
                                 }
                                 break;
                         }
@@ -135,7 +135,7 @@ namespace JalmeDex
                                 break;
                             default:
                                 {
-                                    fromVal = Ex.getProp(fromProps, (eRolePropType)changeCfg._from, fromRoleRt) - Ex.getProp(fromBaseProps, (eRolePropType)changeCfg._from, fromRoleRt);
+                                    fromVal = Ex.getProp(fromProps, changeCfg._from, fromRoleRt) - Ex.getProp(fromBaseProps, changeCfg._from, fromRoleRt);
                                 }
                                 break;
                         }
@@ -165,8 +165,8 @@ namespace JalmeDex
                                 break;
                             default:
                                 {
-                                    fromVal = (Ex.getProp(fromProps, (eRolePropType)changeCfg._from, fromRoleRt) - Ex.getProp(fromBaseProps, changeCfg._from, fromRoleRt)) / Ex.getPropNoZero(fromBaseProps, changeCfg._from);
-                                    fromRawValue = Ex.getProp(fromProps, (eRolePropType)changeCfg._from, fromRoleRt) - Ex.getProp(fromBaseProps, (eRolePropType)changeCfg._from, fromRoleRt);
+                                    fromVal = (Ex.getProp(fromProps, changeCfg._from, fromRoleRt) - Ex.getProp(fromBaseProps, changeCfg._from, fromRoleRt)) / Ex.getPropNoZero(fromBaseProps, changeCfg._from);
+                                    fromRawValue = Ex.getProp(fromProps, changeCfg._from, fromRoleRt) - Ex.getProp(fromBaseProps, changeCfg._from, fromRoleRt);
                                 }
                                 break;
                         }
@@ -240,7 +240,7 @@ namespace JalmeDex
                     if (changeVal2 < 0.1f)
                         changeVal2 = 1f;
                 }
-                Ex.setProp(fromProps, (eRolePropType)changeCfg._from, changeVal2);
+                Ex.setProp(fromProps, changeCfg._from, changeVal2);
             }
         }
 

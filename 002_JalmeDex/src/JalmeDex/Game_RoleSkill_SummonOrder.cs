@@ -275,7 +275,7 @@ namespace JalmeDex
                 var summonRole = Game_ExFunc.generateSummon(_summonPfb.loaded, startPos, _role, this);
                 summonRole.addCell(this);
                 summonRole.addBuff(_summonStartBuff.loaded, _role, this);
-                (summonRole.rAni as SkeletonRenderer).Skeleton.SetSkin((i + 1) + "");
+                summonRole.rAni.Skeleton.SetSkin((i + 1) + "");
 
                 _summonList.Add(summonRole);
 

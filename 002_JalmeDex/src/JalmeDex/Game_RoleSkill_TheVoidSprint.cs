@@ -110,7 +110,7 @@ namespace JalmeDex
                 float useWaitTime = playAniWithEvts(_role, _clipStart);
                 // The wind-up moves to an offset beside the target, mirrored by the skeleton's
                 // flip so it lands on the side the role faces.
-                Vector3 dstPos = target.rTrans.position + _offsetPos * (((SkeletonRenderer)_role.rAni).Skeleton.FlipX ? 1 : -1);
+                Vector3 dstPos = target.rTrans.position + _offsetPos * (_role.rAni.Skeleton.FlipX ? 1 : -1);
                 _role.rTrans.DOMove(dstPos, useWaitTime);
                 
                 if (_hintArrowFxPfb.loaded)

@@ -278,7 +278,7 @@ namespace JalmeDex
             if (_hintPfb.loaded != null)
             {
                 //预警pfb根据返回控制
-                GameObject go = (GameObject) Instantiate(_hintPfb.loaded, targetPos, Quaternion.identity);
+                GameObject go = Instantiate(_hintPfb.loaded, targetPos, Quaternion.identity);
                 hintFx = go.GetComponent<Game_Fx>();
                 hintFx.setScale(_role, null, radius);
                 _fxList.Add(hintFx);
@@ -305,14 +305,14 @@ namespace JalmeDex
                 {
                     // Unlike the hint and lightning prefabs, the cast prefab is not null-checked
                     // before use.
-                    GameObject go = (GameObject) Instantiate(_castPfb.loaded, targetPos, Quaternion.identity);
+                    GameObject go = Instantiate(_castPfb.loaded, targetPos, Quaternion.identity);
                     Game_Fx castFx = go.GetComponent<Game_Fx>();
                     castFx.setScale(_role, null, radius);
                 }
                 if (_lightPfb.loaded != null)
                 {
                     //闪电pfb根据返回控制
-                    GameObject go = (GameObject) Instantiate(_lightPfb.loaded, targetPos, Quaternion.identity);
+                    GameObject go = Instantiate(_lightPfb.loaded, targetPos, Quaternion.identity);
                     Game_Fx castFx = go.GetComponent<Game_Fx>();
                 }
 

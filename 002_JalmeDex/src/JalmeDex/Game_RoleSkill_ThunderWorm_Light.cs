@@ -94,7 +94,7 @@ namespace JalmeDex
         { 
             // The aura effect is created once at start and then follows the role every frame in
             // Update.
-            _fxAOE = ((GameObject) Instantiate(_fxPfbAOE.loaded, _role.rTrans.position, Quaternion.identity))
+            _fxAOE = Instantiate(_fxPfbAOE.loaded, _role.rTrans.position, Quaternion.identity)
                 .GetComponent<Game_Fx>();
 
             _currentRadius = _originalRadius;
@@ -298,7 +298,7 @@ namespace JalmeDex
         {
             // Assumes the role's animator is a Spine SkeletonRenderer; any other type throws on
             // the cast.
-            SkeletonRenderer spRenderer = (SkeletonRenderer) _role.rAni;
+            SkeletonRenderer spRenderer = _role.rAni;
             spRenderer.Skeleton.SetSkin(change ? "kb" : "pt");
         }
     }

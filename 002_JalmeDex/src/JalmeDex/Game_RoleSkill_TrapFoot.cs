@@ -219,7 +219,7 @@ namespace JalmeDex
         {
             if (fxPfb.loaded != null)
             {
-                GameObject go = (GameObject)Instantiate(getRepFx(fxPfb).loaded, pos, Quaternion.identity);
+                GameObject go = Instantiate(getRepFx(fxPfb).loaded, pos, Quaternion.identity);
                 go.GetComponent<Game_Fx>().setDir(_role.rwDir);
             }
         }

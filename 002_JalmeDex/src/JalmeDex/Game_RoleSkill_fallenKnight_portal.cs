@@ -241,7 +241,7 @@ namespace JalmeDex
             if (_pfbFxTrail.loaded == null)
                 return;
 
-            var obj = (GameObject)Instantiate(_pfbFxTrail.loaded, _role.getBonePos(_boneName), Quaternion.identity);
+            var obj = Instantiate(_pfbFxTrail.loaded, _role.getBonePos(_boneName), Quaternion.identity);
             _fxTrail = obj.GetComponent<Game_Fx>();
         }
 

@@ -155,7 +155,7 @@ public static partial class Game_SaveLoad {
             case eActiveAchvType.RoleLv:
                 return rwRoleLv;
             case eActiveAchvType.S6MiningDepth:
-                return (int)(S6Data.Data.maxDepth + 1);//数据改为从0开始
+                return S6Data.Data.maxDepth + 1;//数据改为从0开始
 
             case eActiveAchvType.NewSeasonPlayer:
                 // Yields 1 only for a role created this season that has reached level 200,

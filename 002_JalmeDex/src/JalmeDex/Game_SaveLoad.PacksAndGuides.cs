@@ -187,7 +187,7 @@ namespace JalmeDex
             get
             {
                 // The difference is cast to int, so any fractional part is dropped.
-                return (int)(rTotalPerkPoint - rUsedPerkPoint);
+                return rTotalPerkPoint - rUsedPerkPoint;
             }
         }
 

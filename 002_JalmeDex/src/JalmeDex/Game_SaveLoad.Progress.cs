@@ -927,7 +927,7 @@ namespace JalmeDex
                 {
                     return rWeaponExp(rMainEquipType);
                 }
-                return (int)Inst.getData<int>(_key_glbData, nameof(rwExp), 0);
+                return Inst.getData<int>(_key_glbData, nameof(rwExp), 0);
             }
             set {
                 if (rIsRoleLvFull)

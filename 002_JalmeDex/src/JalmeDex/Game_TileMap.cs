@@ -943,7 +943,7 @@ namespace JalmeDex
                 grid = randGetGroundGrid();
             }
 
-            GameObject @object = GameObject.Instantiate(pfb, grid.rCenterPos, Quaternion.identity) as GameObject;
+            GameObject @object = GameObject.Instantiate(pfb, grid.rCenterPos, Quaternion.identity);
             @object.transform.parent = _trans;
             @object.transform.localScale = Vector3.one;
         }
@@ -972,7 +972,7 @@ namespace JalmeDex
                     key = string.Format("{0}_{1}", pos.x, pos.y);
                 }
                 _trapUsedPos.Add(key);
-                GameObject go = UnityEngine.Object.Instantiate(pfb, grid.rCenterPos, Quaternion.identity) as GameObject;
+                GameObject go = UnityEngine.Object.Instantiate(pfb, grid.rCenterPos, Quaternion.identity);
                 go.transform.parent = _trans;
                 go.transform.localScale = Vector3.one;
             }

@@ -265,7 +265,7 @@ namespace JalmeDex
             {
                 // Queues on track 0 after the current clip with zero delay, so it plays once the
                 // current entry ends.
-                return this._animation.state.AddAnimation(0, _name, _isLoop, 0) as TrackEntry;
+                return this._animation.state.AddAnimation(0, _name, _isLoop, 0);
             }
             return null;
         }

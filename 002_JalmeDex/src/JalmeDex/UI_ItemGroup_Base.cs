@@ -262,7 +262,7 @@ namespace JalmeDex {
                     continue;
                 }
                 //物品 未加载或 物品发生了变化
-                Ui_Backpack_Slot _slot = (Ui_Backpack_Slot)_slots[slotIdx];
+                Ui_Backpack_Slot _slot = _slots[slotIdx];
                 if (_myBackpack._packMode)
                     _slot.gameObject.SetActive(slotIdx / _slotInRow < showRow);
                 else
@@ -850,7 +850,7 @@ namespace JalmeDex {
             Ui_Backpack_Slot[] _slotsTemp = new Ui_Backpack_Slot[addSlotsNum];
 
             for (int idx = 0; idx < addSlotsNum; idx ++) {
-                Ui_Backpack_Slot _slot = Instantiate(_slotProto, _items) as Ui_Backpack_Slot;
+                Ui_Backpack_Slot _slot = Instantiate(_slotProto, _items);
                 int slotIdx = slotNum + idx;
                 // Names encode row and column: index 6 becomes slot_1_2.
                 _slot.name = string.Format("slot_{0}_{1}", slotIdx / _slotInRow, slotIdx % _slotInRow);
@@ -871,7 +871,7 @@ namespace JalmeDex {
 
         private void clearSlots() {
             for (int idx = 0; idx < _slots.Length; idx ++) {
-                Ui_Backpack_Slot _slot = (Ui_Backpack_Slot)_slots[idx];
+                Ui_Backpack_Slot _slot = _slots[idx];
                 _slot._icon.sprite = null;
                 _slot._iconShadow.sprite = null;
                 if(_slot._fxLegendQualiay) { _slot.AddCacheFx(_slot._fxLegendQualiay); _slot._fxLegendQualiay = null;}//缓存(回收)特效

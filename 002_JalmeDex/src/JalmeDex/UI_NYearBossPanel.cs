@@ -58,7 +58,7 @@ namespace JalmeDex
             var data = Vals_GameActivity.Inst.newYearCfg.GetData();
             var count = data.GetBossRewardCount(_bossIndex);
             // Clamped to zero so surplus recorded attempts never show a negative count.
-            _leftBattleCount = (int)(Vals_GameActivity.Inst.newYearCfg._battleCount - count);
+            _leftBattleCount = Vals_GameActivity.Inst.newYearCfg._battleCount - count;
             _leftBattleCount = Mathf.Max(_leftBattleCount, 0);
 
             string str = CommonCode.Ex.local("ui_newYear_leftBattleCount");

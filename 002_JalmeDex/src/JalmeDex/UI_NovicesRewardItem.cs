@@ -172,7 +172,7 @@ namespace JalmeDex
             {
                 // Builds a preview equipment item with an empty suit name and no random
                 // properties, so the popup shows only base stats.
-                string[] array = Game_ItemEquip.genNewEquip(item.itemID, (int)item.lv, (eItemQuality)item.quality).toItemData();
+                string[] array = Game_ItemEquip.genNewEquip(item.itemID, item.lv, (eItemQuality)item.quality).toItemData();
                 Game_ItemEquip_Save game_ItemEquip_Save = Game_ItemEquip_Save.loadStr(array[1]);
                 game_ItemEquip_Save._suitName = "";
                 game_ItemEquip_Save._randProps = new Dictionary<string, object[]>();
@@ -189,7 +189,7 @@ namespace JalmeDex
             }
             else if (pfb.rType == eItemType.rune)
             {
-                string runeData = Game_ItemRune.genNewRune(item.itemID, (int)item.lv);
+                string runeData = Game_ItemRune.genNewRune(item.itemID, item.lv);
                 Game_Cell runeDescView = _descView;
                 bool runeIsLeft = _isLeft;
                 _descView = Game_ExFunc.popItemDesc(runeData, "shop", null, true, runeIsLeft ? 0 : 1);

@@ -125,7 +125,7 @@ namespace JalmeDex
                 {
                     image.sprite = _qiziSprite[0];
                 }
-                Vector3 pos = GetPos(_barBeginPos.position, _barEndPos.position, (float)(i + 1) / (float)cfg._data.Length);
+                Vector3 pos = GetPos(_barBeginPos.position, _barEndPos.position, (i + 1) / (float)cfg._data.Length);
                 _qiziList[i].transform.position = pos;
                 if (_awardItems.Count <= i)
                 {
@@ -172,14 +172,14 @@ namespace JalmeDex
                 _no1Trans.gameObject.SetActive(true);
                 var leaderInfo = CommonCode.JsonRW.loadStr<Game_ActivityAllServerRacing.AllServerRacingInfo>(topOneData.killInfo);
                 SetPlayerInfo(model,_no1Trans, _no1LevelText, _no1PlayerNameText, _no1UserIDText, topOneData.firstValue, leaderInfo.playerName, topOneData.userId,topOneData.serverName, topOneData.firstValue);
-                _bar.fillAmount = (float)topOneData.firstValue / (float)cfg._data[cfg._data.Length - 1]._target;
+                _bar.fillAmount = topOneData.firstValue / (float)cfg._data[cfg._data.Length - 1]._target;
                 _no1PlayerNameText.color = model == Game_ActivityAllServerRacing.eAllServerRacingModel.MineDepth ? _no1PlayerNameColor[0] : _no1PlayerNameColor[1];
                 _no1UserIDText.color = model == Game_ActivityAllServerRacing.eAllServerRacingModel.MineDepth ? _no1UserIDColor[0] : _no1UserIDColor[1];
             }
             else
             {
                 _no1Trans.gameObject.SetActive(false);
-                _bar.fillAmount = (float)curNum / (float)cfg._data[cfg._data.Length - 1]._target;
+                _bar.fillAmount = curNum / (float)cfg._data[cfg._data.Length - 1]._target;
             }
             // The local marker appears only for a role flagged as new in the season.
             _selfTrans.gameObject.SetActive(Season.SeasonDataOp.rwIsNewRoleInSeason);
@@ -231,14 +231,14 @@ namespace JalmeDex
             {
                 startPos = _barBeginPos.position;
                 endPos = _qiziList[index].transform.position;
-                ratio = (float)value / (float)nextCfg._target;
+                ratio = value / (float)nextCfg._target;
                 pos = GetPos(startPos, endPos, ratio);
             }
             else if (index < cfg._data.Length - 1)
             {
                 endPos = _qiziList[index + 1].transform.position;
                 upperCfg = cfg._data[index + 1];
-                ratio = (float)(value - nextCfg._target) / (float)(upperCfg._target - nextCfg._target);
+                ratio = (value - nextCfg._target) / (float)(upperCfg._target - nextCfg._target);
                 pos = GetPos(startPos, endPos, ratio);
             }
             rect.transform.position = pos;

@@ -1242,7 +1242,7 @@ namespace JalmeDex
                 // The bar fills from the current level's threshold to the next one. With
                 // thresholds 100 and 300 and a score of 200, it fills (200-100)/(300-100) = 0.5.
                 // At level 0 the lower bound is 0.
-                float fillAmount = (float)(score - leftVal) / (float)(rightVal - leftVal);
+                float fillAmount = (score - leftVal) / (float)(rightVal - leftVal);
                 _arenaScoreBar.fillAmount = fillAmount;
             }
         }

@@ -86,7 +86,7 @@ namespace JalmeDex
 
             for (int layer = 0; layer < layerCount; layer++)
             {
-                Data_Arena_PathLayer pathLayer = (Data_Arena_PathLayer)Ex.randGet(arenaData.getLayers(layer));
+                Data_Arena_PathLayer pathLayer = Ex.randGet(arenaData.getLayers(layer));
 
                 if (layer > nodesList.Count - 1)
                 {
@@ -157,7 +157,7 @@ namespace JalmeDex
                         var gift = arenaData._weekEnd.GetGift(node._id);
                         if (gift != null)
                         {
-                            mapNode._nodeData = (string) gift._list.randGet();
+                            mapNode._nodeData = gift._list.randGet();
                         }
                     }
 
@@ -223,7 +223,7 @@ namespace JalmeDex
                         {
                             Ui_Arena_MapNode to = toList[id];
 
-                            Data_Arena_PathLayer pathLayer = (Data_Arena_PathLayer)Ex.randGet(arenaData.getPaths(layer));
+                            Data_Arena_PathLayer pathLayer = Ex.randGet(arenaData.getPaths(layer));
 
                             int nodeCount = UnityEngine.Random.Range(pathLayer._nodeMin, pathLayer._nodeMax + 1);
 
@@ -278,7 +278,7 @@ namespace JalmeDex
                                     var gift = arenaData._weekEnd.GetGift(node._id);
                                     if (gift != null)
                                     {
-                                        tempCur._nodeData = (string) gift._list.randGet();
+                                        tempCur._nodeData = gift._list.randGet();
                                     }
                                 }
 
@@ -315,7 +315,7 @@ namespace JalmeDex
                         {
                             Ui_Arena_MapNode from = fromList[id];
 
-                            Data_Arena_PathLayer pathLayer = (Data_Arena_PathLayer)Ex.randGet(arenaData.getPaths(layer));
+                            Data_Arena_PathLayer pathLayer = Ex.randGet(arenaData.getPaths(layer));
 
                             int nodeCount = UnityEngine.Random.Range(pathLayer._nodeMin, pathLayer._nodeMax + 1);
 
@@ -362,7 +362,7 @@ namespace JalmeDex
                                     var gift = arenaData._weekEnd.GetGift(node._id);
                                     if (gift != null)
                                     {
-                                        tempCur._nodeData = (string) gift._list.randGet();
+                                        tempCur._nodeData = gift._list.randGet();
                                     }
                                 }
 

@@ -79,14 +79,14 @@ namespace JalmeDex
         {
           Vals_SeasonAward.seasonAwardData indexData = Vals_SeasonAward.Inst.GetIndexData(index);
           int seasonAllRank = Game_SaveLoad.GetSeasonAllRank(indexData._seasonID);
-          stringVal += string.Format("{0}:{1},", (object) indexData._seasonID, (object) seasonAllRank);
+          stringVal += string.Format("{0}:{1},", indexData._seasonID, seasonAllRank);
           seasonAllRank = Game_SaveLoad.GetSeasonNewPlayRank(indexData._seasonID);
-          str_1 += string.Format("{0}:{1},", (object) indexData._seasonID, (object) seasonAllRank);
+          str_1 += string.Format("{0}:{1},", indexData._seasonID, seasonAllRank);
         }
         _vsRoleSubData._historicalSeasonData._allRankStr = stringVal;
         _vsRoleSubData._historicalSeasonData._seasonRankStr = str_1;
         _vsRoleSubData._historicalSeasonData._newcomerRank = Game_SaveLoad.GetNewcomerRankFinalRank();
-        _vsRoleSubData._historicalSeasonData._scompetCups.AddRange((IEnumerable<string>) SCompet.SCData.Data.GetAllCups());
+        _vsRoleSubData._historicalSeasonData._scompetCups.AddRange(SCompet.SCData.Data.GetAllCups());
         UpdateHead(Game_SaveLoad.rwHeadIconId);
       }
       else
@@ -133,7 +133,7 @@ namespace JalmeDex
     {
       // A previous simulated role is destroyed before a new one is created. This way, calling
       // exInit again never leaves more than one sim player alive.
-      if ((Object) _simRole != (Object) null)
+      if (_simRole != null)
         _simRole.gameObject.safeDestory();
       // The simulated player is spawned at y = 10000 so that it stays far outside the visible
       // scene. It exists only so that the stat, perk and item-description code can read values
@@ -154,22 +154,22 @@ namespace JalmeDex
 
     private void refreshTop()
     {
-      if ((int) _vsRoleInfo._roleLv >= Vals.Inst.getPlayerMaxLv())
+      if (_vsRoleInfo._roleLv >= Vals.Inst.getPlayerMaxLv())
       {
         _lv.textSet("Lv Max");
         _expBar.fillAmount = 1f;
       }
       else
       {
-        string str = string.Format("Lv {0}", (object) (int) _vsRoleInfo._roleLv);
+        string str = string.Format("Lv {0}", _vsRoleInfo._roleLv);
         if (_lv.text != str)
           _lv.textSet(str);
         // The threshold comes from index level - 1, so it is the experience needed to leave the
         // current level. For example, at level 5 with 300 of 600 exp, the bar fills to 0.5. Max
         // level skips this lookup and shows a full bar.
-        int playerUpgradeExp = Vals.Inst.getPlayerUpgradeExp((int) _vsRoleInfo._roleLv - 1);
+        int playerUpgradeExp = Vals.Inst.getPlayerUpgradeExp(_vsRoleInfo._roleLv - 1);
         int exp = _vsRoleSubData._exp;
-        _expBar.fillAmount = (float) exp / (float) playerUpgradeExp;
+        _expBar.fillAmount = exp / (float) playerUpgradeExp;
       }
       if (_nameFrame != null)
         _nameFrame.color = _frameColors[_vsRoleInfo._isSelf ? 1 : 0];
@@ -217,9 +217,9 @@ namespace JalmeDex
       this._equipPanel.gameObject.SetActive(false);
       this._panelPerk.to(false);
       this._panelProps.to(false);
-      if (this._ghostPanel != (Object) null)
+      if (this._ghostPanel != null)
         this._ghostPanel.Hide();
-      if (this._seasonPropertyPanel != (Object) null)
+      if (this._seasonPropertyPanel != null)
         this._seasonPropertyPanel.Hide();
     }
 
@@ -249,9 +249,9 @@ namespace JalmeDex
       switch (this._curTab)
       {
         case 0:
-          if ((Object) this._ghostPanel != (Object) null)
+          if (_ghostPanel != null)
             this._ghostPanel.Hide();
-          if ((Object) this._seasonPropertyPanel != (Object) null)
+          if (_seasonPropertyPanel != null)
             this._seasonPropertyPanel.Hide();
           this._equipPanel.gameObject.SetActive(true);
           this._panelPerk.to(false);
@@ -259,9 +259,9 @@ namespace JalmeDex
           this.refreshPanelEquip();
           break;
         case 1:
-          if ((Object) this._ghostPanel != (Object) null)
+          if (_ghostPanel != null)
             this._ghostPanel.Hide();
-          if ((Object) this._seasonPropertyPanel != (Object) null)
+          if (_seasonPropertyPanel != null)
             this._seasonPropertyPanel.Hide();
           this._equipPanel.gameObject.SetActive(false);
           this._panelPerk.to(true);
@@ -269,9 +269,9 @@ namespace JalmeDex
           this.refreshPanelPerk();
           break;
         case 2:
-          if ((Object) this._ghostPanel != (Object) null)
+          if (_ghostPanel != null)
             this._ghostPanel.Hide();
-          if ((Object) this._seasonPropertyPanel != (Object) null)
+          if (_seasonPropertyPanel != null)
             this._seasonPropertyPanel.Hide();
           this._equipPanel.gameObject.SetActive(false);
           this._panelPerk.to(false);
@@ -279,18 +279,18 @@ namespace JalmeDex
           this.refreshPanelProps();
           break;
         case 3:
-          if ((Object) this._ghostPanel != (Object) null)
+          if (_ghostPanel != null)
             this._ghostPanel.Show(this._vsRoleSubData);
-          if ((Object) this._seasonPropertyPanel != (Object) null)
+          if (_seasonPropertyPanel != null)
             this._seasonPropertyPanel.Hide();
           this._equipPanel.gameObject.SetActive(false);
           this._panelPerk.to(false);
           this._panelProps.to(false);
           break;
         case 4:
-          if ((Object) this._ghostPanel != (Object) null)
+          if (_ghostPanel != null)
             this._ghostPanel.Hide();
-          if ((Object) this._seasonPropertyPanel != (Object) null)
+          if (_seasonPropertyPanel != null)
             this._seasonPropertyPanel.Show(this._vsRoleSubData);
           this._equipPanel.gameObject.SetActive(false);
           this._panelPerk.to(false);
@@ -347,7 +347,7 @@ namespace JalmeDex
           // is unknown, the slot is shown as empty.
           string[] strArray1 = equip.toItemData();
           Game_ItemEquip pfb = Game_Item.getPfb(strArray1[0]) as Game_ItemEquip;
-          if ((Object) pfb == (Object) null)
+          if (pfb == null)
           {
             action();
           }
@@ -380,7 +380,7 @@ namespace JalmeDex
             {
               equipSlot._spHint.to(true);
               Sprite suitIcon = Vals.Inst._suitCfgs.getSuitIcon(suitName);
-              if ((Object) suitIcon != (Object) null)
+              if (suitIcon != null)
               {
                 equipSlot._spHint.GetComponent<Image>().sprite = suitIcon;
                 equipSlot._spHint.GetComponent<Image>().SetNativeSize();
@@ -394,7 +394,7 @@ namespace JalmeDex
             if ((double) rEquipPower > 0.0049999998323619366)
             {
               equipSlot._addPower.to(true);
-              equipSlot._addPower.textSet(string.Format("+{0:0%}", (object) rEquipPower));
+              equipSlot._addPower.textSet(string.Format("+{0:0%}", rEquipPower));
             }
             else
               equipSlot._addPower.to(false);
@@ -403,19 +403,19 @@ namespace JalmeDex
               RefGameObject argData = Vals_LegendProp.Inst._arenaEquipQualiay[
                 (int) itemEquipSave._quality];
               if (argData == null || argData.rwAssetPath.isNull())
-                Debug.LogError((object) "未找到对应品质的精华属性特效");
+                Debug.LogError("未找到对应品质的精华属性特效");
               else
               {
                 // Effects are reused while the resource name matches the existing object's name.
                 // Otherwise the effect is rebuilt, so a slot that changes quality does not keep
                 // the old effect.
-                if ((Object) equipSlot._fxLegendQualiay != (Object) null &&
+                if (equipSlot._fxLegendQualiay != null &&
                     argData.rResName != equipSlot._fxLegendQualiay.name)
                 {
                   equipSlot._fxLegendQualiay.safeDestory();
-                  equipSlot._fxLegendQualiay = (GameObject) null;
+                  equipSlot._fxLegendQualiay = null;
                 }
-                if ((Object) equipSlot._fxLegendQualiay == (Object) null)
+                if (equipSlot._fxLegendQualiay == null)
                   equipSlot._fxLegendQualiay = Object.Instantiate<GameObject>(argData.loaded,
                     equipSlot._fxLegendRoot.transform);
                 equipSlot._fxLegendQualiay.SetActive(true);
@@ -426,30 +426,30 @@ namespace JalmeDex
               {
                 argData = Vals_LegendProp.Inst._arenaEquipQualiayEx[(int) itemEquipSave._quality];
                 if (argData == null || argData.rwAssetPath.isNull())
-                  Debug.LogError((object) "未找到对应品质的精华属性特效");
+                  Debug.LogError("未找到对应品质的精华属性特效");
                 else
                 {
-                  if ((Object) equipSlot._fxLegendQualiayEx != (Object) null &&
+                  if (equipSlot._fxLegendQualiayEx != null &&
                       argData.rResName != equipSlot._fxLegendQualiayEx.name)
                   {
                     equipSlot._fxLegendQualiayEx.safeDestory();
-                    equipSlot._fxLegendQualiayEx = (GameObject) null;
+                    equipSlot._fxLegendQualiayEx = null;
                   }
-                  if ((Object) equipSlot._fxLegendQualiayEx == (Object) null)
+                  if (equipSlot._fxLegendQualiayEx == null)
                     equipSlot._fxLegendQualiayEx = Object.Instantiate<GameObject>(argData.loaded,
                       equipSlot._fxLegendRoot.transform);
                   equipSlot._fxLegendQualiayEx.SetActive(true);
                 }
               }
-              else if ((Object) equipSlot._fxLegendQualiayEx != (Object) null)
+              else if (equipSlot._fxLegendQualiayEx != null)
                 equipSlot._fxLegendQualiayEx.SetActive(false);
             }
             else
             {
               equipSlot._quality.gameObject.SetActive(true);
-              if ((Object) equipSlot._fxLegendQualiay != (Object) null)
+              if (equipSlot._fxLegendQualiay != null)
                 equipSlot._fxLegendQualiay.SetActive(false);
-              if ((Object) equipSlot._fxLegendQualiayEx != (Object) null)
+              if (equipSlot._fxLegendQualiayEx != null)
                 equipSlot._fxLegendQualiayEx.SetActive(false);
             }
             Image[] runes = equipSlot._runes;
@@ -463,7 +463,7 @@ namespace JalmeDex
                 // A rune entry is "prefabName+..." and only the part before '+' picks the prefab.
                 // An entry with no '+' would make Substring throw, because IndexOf returns -1.
                 Game_Item runePfb = Game_Item.getPfb(valT.Substring(0, valT.IndexOf('+')));
-                if ((Object) runePfb == (Object) null)
+                if (runePfb == null)
                 {
                   runes[index1].gameObject.to(false);
                 }
@@ -473,7 +473,7 @@ namespace JalmeDex
                   image.gameObject.to(true);
                   image.sprite = runePfb.rIconTiny;
                   Game_ItemRune gameItemRune = runePfb as Game_ItemRune;
-                  if ((bool)(Object)gameItemRune && gameItemRune.rIsRuneforced)
+                  if ((bool)gameItemRune && gameItemRune.rIsRuneforced)
                   {
                     image.color = Vals.Inst._runeTinyColor[1];
                     image.GetComponent<Outline>().effectColor = Vals.Inst._runeTinyOutLineColor;
@@ -489,7 +489,7 @@ namespace JalmeDex
             }
             // The raw equip string is stored last, so only successfully drawn slots open a
             // description on click.
-            equipSlot._userData = (object) equip;
+            equipSlot._userData = equip;
           }
         }
       }
@@ -507,7 +507,7 @@ namespace JalmeDex
       if (i >= this._perkSlots.Count)
       {
         Ui_Arena_ComCell ui_Arena_ComCell = Object.Instantiate<Ui_Arena_ComCell>(
-          this._perkSlotProto, (Transform) this._perkRoot);
+          this._perkSlotProto, _perkRoot);
         ui_Arena_ComCell.transform.localScale = Vector3.one;
         ui_Arena_ComCell.transform.localEulerAngles = Vector3.zero;
         this._perkSlots.Add(ui_Arena_ComCell);
@@ -610,7 +610,7 @@ namespace JalmeDex
     {
       if (i >= this._propSlots.Count)
       {
-        RectTransform rectTransform = Object.Instantiate<RectTransform>(this._propSlotProto, (Transform) this._propFrame);
+        RectTransform rectTransform = Object.Instantiate<RectTransform>(this._propSlotProto, _propFrame);
         rectTransform.gameObject.to(true);
         rectTransform.transform.localScale = Vector3.one;
         rectTransform.transform.localEulerAngles = Vector3.zero;

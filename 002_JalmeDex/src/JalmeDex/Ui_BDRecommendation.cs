@@ -172,7 +172,7 @@ namespace JalmeDex
             {
                 if (_itemList.Count <= i)
                 {
-                    var item = (Ui_BDRecommendation_Item)Instantiate(_item, _item.transform.parent);
+                    var item = Instantiate(_item, _item.transform.parent);
                     _itemList.Add(item);
                 }
                 _itemList[i].gameObject.SetActive(true);

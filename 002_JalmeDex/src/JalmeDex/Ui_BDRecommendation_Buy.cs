@@ -45,7 +45,7 @@ namespace JalmeDex
             {
                 if (_groupList.Count <= i)
                 {
-                    var group = (Ui_BDRecommendation_Buy_Group)Instantiate(_group, _group.transform.parent);
+                    var group = Instantiate(_group, _group.transform.parent);
                     _groupList.Add(group);
                 }
                 _groupList[i].Init(_bdData._equipData[i]);

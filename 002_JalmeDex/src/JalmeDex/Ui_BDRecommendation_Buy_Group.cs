@@ -47,7 +47,7 @@ namespace JalmeDex
             {
                 if (_runeItemList.Count <= index)
                 {
-                    var runeItem = (Ui_BDRecommendation_Buy_Item)Instantiate(_runeItem, _runeItem.transform.parent);
+                    var runeItem = Instantiate(_runeItem, _runeItem.transform.parent);
                     _runeItemList.Add(runeItem);
                 }
                     

@@ -101,16 +101,16 @@ namespace JalmeDex
         {
             // The check is on the bar, yet the code below touches this object's own Image and the
             // "frame" child; a view without a level bar is left as it is.
-            if ((UnityEngine.Object)_levelBar == (UnityEngine.Object)null)
+            if (_levelBar == null)
             {
                 return;
             }
             gameObject.GetComponent<Image>().enabled = value;
             // The frame child is optional; when absent only the background Image is toggled.
             Transform transform = base.transform.Find("frame");
-            if ((UnityEngine.Object)transform != (UnityEngine.Object)null)
+            if (transform != null)
             {
-                ((UnityEngine.Component)transform).gameObject.SetActive(value);
+                transform.gameObject.SetActive(value);
             }
         }
         /// <summary>
@@ -136,7 +136,7 @@ namespace JalmeDex
         /// </summary>
         public void SetLevelBarFilAmount(float value)
         {
-            if ((UnityEngine.Object)_levelBar == (UnityEngine.Object)null)
+            if (_levelBar == null)
             {
                 return;
             }

@@ -168,7 +168,7 @@ namespace JalmeDex
             // Clamped to 0..100 before filling: 150 shows full and "100%".
             _value = _value.min(100);
             _value = _value.max(0);
-            float _fvalue = (float)_value / 100f;
+            float _fvalue = _value / 100f;
             mDurabilityImg.fillAmount = _fvalue;
             mDurabilityTxt.text = _value.ToString() + "%";
         }

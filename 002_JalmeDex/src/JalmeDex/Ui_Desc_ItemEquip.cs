@@ -1240,7 +1240,7 @@ namespace JalmeDex
 			{
 				if (item2 == null)
 				{
-					item2 = item as RectTransform;
+					item2 = item;
 					continue;
 				}
 				if (!item.gameObject.activeSelf)
@@ -1249,7 +1249,7 @@ namespace JalmeDex
 				}
 				RectTransform recTrans = item.transform as RectTransform;
 				recTrans.anchoredPosition = new Vector2(recTrans.anchoredPosition.x, item2.anchoredPosition.y - item2.sizeDelta.y - 20f);
-				item2 = item as RectTransform;
+				item2 = item;
 				contentHeight = Ex.abs(item2.anchoredPosition.y) + item2.sizeDelta.y;
 			}
 			Vector2 size2 = _panelMainPropContent.sizeDelta;

@@ -466,7 +466,7 @@ namespace JalmeDex
                 var vsData = JsonRW.loadStr<Dictionary<string, object>>(modeCfg._data, false);
                 // Opponent role level window. Example: role level 20 with vsRoleLv 3 gives min(21,
                 // max level) as the lower bound and that value + 2 as the upper bound.
-                condition.minRoleLv = CommonCode.Ex.min(Game_SaveLoad.rwRoleLv + Ex.getVal<int>((IDictionary)vsData, "vsRoleLv", 0) - 2, Vals.Inst.getPlayerMaxLv());
+                condition.minRoleLv = CommonCode.Ex.min(Game_SaveLoad.rwRoleLv + Ex.getVal<int>(vsData, "vsRoleLv", 0) - 2, Vals.Inst.getPlayerMaxLv());
                 condition.maxRoleLv = condition.minRoleLv + 2;
                 conditions.Add(condition);
 

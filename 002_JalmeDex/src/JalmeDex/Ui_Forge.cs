@@ -1103,7 +1103,7 @@ namespace JalmeDex
 						// 0.3.
 						ex.textSet(_textRebuildNewCount, $"{baseItemSave.rRebuildNewCount}/{Vals_Rebuild.Inst._rebuildRefreshMinCount}");
 						_textRebuildNewCount.MyBestFit();
-						_rebuildNewBar.fillAmount = (float)baseItemSave.rRebuildNewCount / (float)Vals_Rebuild.Inst._rebuildRefreshMinCount;
+						_rebuildNewBar.fillAmount = baseItemSave.rRebuildNewCount / (float)Vals_Rebuild.Inst._rebuildRefreshMinCount;
 
 						_smeltPanel.gameObject.to(true);
 						_qualityPanel.gameObject.to(false);

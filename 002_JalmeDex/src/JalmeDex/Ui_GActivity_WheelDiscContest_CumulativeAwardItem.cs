@@ -58,7 +58,7 @@ namespace JalmeDex
             // Below the previous threshold the bar stays empty rather than going negative.
             if (curNum2 > 0)
             {
-                rate = (float)curNum2 / (float)targetNum;
+                rate = curNum2 / (float)targetNum;
             }
             _progressBar.fillAmount = rate;
             _cfg._item.SetIcon(_icon, 128);

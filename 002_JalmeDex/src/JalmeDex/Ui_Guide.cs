@@ -31,7 +31,7 @@ namespace JalmeDex{
 			{
 				// Created lazily on first use; later calls reuse the same instance and only re-run
 				// init.
-				var go = UnityEngine.Object.Instantiate(ResLoader.Load<GameObject>("ui/Ui_Guide")) as GameObject;
+				var go = UnityEngine.Object.Instantiate(ResLoader.Load<GameObject>("ui/Ui_Guide"));
 				_inst = go.GetComponent<Ui_Guide>();
 			}
 
@@ -52,7 +52,7 @@ namespace JalmeDex{
 			get{
 				if(_inst == null)
 				{
-					var go = UnityEngine.Object.Instantiate(ResLoader.Load<GameObject>("ui/Ui_Guide")) as GameObject;
+					var go = UnityEngine.Object.Instantiate(ResLoader.Load<GameObject>("ui/Ui_Guide"));
 					_inst = go.GetComponent<Ui_Guide>();
 				}
 				return _inst.transform;

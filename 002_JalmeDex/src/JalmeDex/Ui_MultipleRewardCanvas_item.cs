@@ -253,13 +253,13 @@ namespace JalmeDex
                 }
 
                 case Game_SaveLoad.eEndlessMultipleAwardType.s3Ticket: {
-                    if ((string)data == "s3_ticket") {
+                    if (data == "s3_ticket") {
                         _s3Ticket.gameObject.SetActive(true);
                         _s3Ticket.sprite = SingletonConfig<Season3Config>.instance.ticketSet.normal;
                         _textTitle.textSetLocal("ticket_s3_normal");
                     }
                     else {
-                        var cfg = SingletonConfig<Season3BattleConfig>.instance.GetBossDataLevel((string)data);
+                        var cfg = SingletonConfig<Season3BattleConfig>.instance.GetBossDataLevel(data);
                         _s3Ticket.gameObject.SetActive(true);
                         // Same rule as the grant: a hidden boss below layer 3 shows the hide-boss
                         // ticket.
@@ -285,16 +285,16 @@ namespace JalmeDex
                 }
 
                 case Game_SaveLoad.eEndlessMultipleAwardType.s6Ore: {
-                    if ((string)data == S6OreType.Ore1.ToString()) {
+                    if (data == S6OreType.Ore1.ToString()) {
                         _ore1Icon.gameObject.SetActive(true);
                     }
-                    else if ((string)data == S6OreType.Ore2.ToString()) {
+                    else if (data == S6OreType.Ore2.ToString()) {
                         _ore2Icon.gameObject.SetActive(true);
                     }
-                    else if ((string)data == S6OreType.Ore3.ToString()) {
+                    else if (data == S6OreType.Ore3.ToString()) {
                         _ore3Icon.gameObject.SetActive(true);
                     }
-                    else if ((string)data == S6OreType.Ore4.ToString()) {
+                    else if (data == S6OreType.Ore4.ToString()) {
                         _ore4Icon.gameObject.SetActive(true);
                     }
                     break;

@@ -252,11 +252,11 @@ namespace JalmeDex
             }
             else if ((int)offlineTime.TotalHours > 0)
             {
-                Ex.textSet(_btRec, $"{string.Format(Ex.local("ui_offlineRes_timeHM"), levelData._id, (int)offlineTime.TotalHours, (int)offlineTime.Minutes)}", LangPack.rFontS);
+                Ex.textSet(_btRec, $"{string.Format(Ex.local("ui_offlineRes_timeHM"), levelData._id, (int)offlineTime.TotalHours, offlineTime.Minutes)}", LangPack.rFontS);
             }
             else if (offlineTime.TotalMinutes > 0)
             {
-                Ex.textSet(_btRec, $"{string.Format(Ex.local("ui_offlineRes_timeM"), levelData._id, (int)offlineTime.Minutes)}", LangPack.rFontS);
+                Ex.textSet(_btRec, $"{string.Format(Ex.local("ui_offlineRes_timeM"), levelData._id, offlineTime.Minutes)}", LangPack.rFontS);
             }
             else
             {
@@ -940,7 +940,7 @@ namespace JalmeDex
                 _gotGoldCount++;
                 // The gold shown rises by the share of coins landed. E.g. old 100 and final 150
                 // with 5 coins: after 2 coins the shown gold is 120 and the offset is 30.
-                float _percent = (float)_gotGoldCount / (float)_genGoldCount;
+                float _percent = _gotGoldCount / (float)_genGoldCount;
                 int _curGold = (int)Mathf.Lerp(_oldGold, _finalGold, _percent);
                 Game_SaveLoad.rwGoldOffset = _finalGold - _curGold;
                 Instantiate(_goldBoom.loaded, _goldFlyPos.transform);
@@ -957,7 +957,7 @@ namespace JalmeDex
                 if (_roleOldExp != 0)
                 {
                     _gotExpCount++;
-                    float _rolePercent = (float)_gotExpCount / (float)_genExpCount;
+                    float _rolePercent = _gotExpCount / (float)_genExpCount;
                     // Exp shown rises the same way, from 0 to _resRoleExp, over the exp icons
                     // landed.
                     int _curExp = (int)Mathf.Lerp(0, _resRoleExp, _rolePercent);

@@ -137,7 +137,7 @@ namespace JalmeDex
                 _textRare.gameObject.SetActive(true);
                 // One build type shows each prize's chance instead of a rare tag, from the
                 // unfiltered total: a rate of 25 out of 200 displays 12.5%.
-                float rate = (float)data._rate / (float)allRate * 100;
+                float rate = data._rate / (float)allRate * 100;
                 string rateStr = texts.local("ui_skinshop_desc_Getprobability") + ":" + rate.ToString("f1") + "%";
                 _textRare.GetComponent<Text>().textSet(rateStr);
             }

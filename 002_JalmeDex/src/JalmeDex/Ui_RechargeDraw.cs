@@ -228,7 +228,7 @@ namespace JalmeDex
                     for (int i = 0; i < speedUpIndex; i++)
                     {
                         stockItemList[curIndex].ShowSelect();
-                        curSpeed = Mathf.Lerp(curSpeed, GActivity_RechargeDrawConfig.rAniData.maxSpeed, (float)i / (speedUpIndex + 1f));
+                        curSpeed = Mathf.Lerp(curSpeed, GActivity_RechargeDrawConfig.rAniData.maxSpeed, i / (speedUpIndex + 1f));
                         yield return new WaitForSecondsRealtime(curSpeed);
                         stockItemList[curIndex].ShowSelectGhost();
                         onAddIndex();
@@ -293,7 +293,7 @@ namespace JalmeDex
                             for (int i = 0; i < cutSpeedIndex; i++)
                             {
                                 stockItemList[curIndex].ShowSelect();
-                                curSpeed = Mathf.Lerp(curSpeed, GActivity_RechargeDrawConfig.rAniData.endMinSpeed, (float)i / (float)cutSpeedIndex);
+                                curSpeed = Mathf.Lerp(curSpeed, GActivity_RechargeDrawConfig.rAniData.endMinSpeed, i / (float)cutSpeedIndex);
                                 yield return new WaitForSecondsRealtime(curSpeed);
                                 stockItemList[curIndex].ShowSelectGhost();
                                 onAddIndex();

@@ -65,7 +65,7 @@ namespace JalmeDex
                         int quality = GetQuality(_prizeList[0]);
 
                         _onePanelIcon.sprite = itemInfo._icon;
-                        var mat = (Material)CommonCode.ResLoader.Load<Material>("uiItemGlow");
+                        var mat = CommonCode.ResLoader.Load<Material>("uiItemGlow");
                         if (mat != null)
                         {
                                 _onePanelIcon.material = new Material(mat);
@@ -136,7 +136,7 @@ namespace JalmeDex
 
                         item._icon.sprite = itemInfo._icon;
                         item._icon.SetNativeSize();
-                        var mat = (Material)CommonCode.ResLoader.Load<Material>("uiItemGlow");
+                        var mat = CommonCode.ResLoader.Load<Material>("uiItemGlow");
                         if (mat != null)
                         {
                                 item._icon.material = new Material(mat);

@@ -188,7 +188,7 @@ namespace JalmeDex
                 int goldNum = Game_SaveLoad.rwGem;
                 // The gem count before the award, so the drop effect counts up from the old total
                 // to the new one.
-                int goldCurNum = (int) (goldNum - Vals.Inst._exVals._reviewGuideAwardGem);
+                int goldCurNum = goldNum - Vals.Inst._exVals._reviewGuideAwardGem;
                 
                 Game_Event.dropGoldGemCoin(role, 1, goldCurNum, goldNum, 16, 0f, 0.1f, 2f, 16f);
                 
@@ -265,7 +265,7 @@ namespace JalmeDex
                 GivingAward();
                 
                 int goldNum = Game_SaveLoad.rwGem;
-                int goldCurNum = (int) (goldNum - Vals.Inst._exVals._reviewGuideAwardGem);
+                int goldCurNum = goldNum - Vals.Inst._exVals._reviewGuideAwardGem;
                 Game_Event.dropGoldGemCoin(role, 1, goldCurNum, goldNum, 16, 0f, 0.1f, 2f, 16f);
                 
                 var worldPos = role.rTrans.position;

@@ -37,7 +37,7 @@ namespace JalmeDex
         {
             if (this._curPopItem)
             {
-                Ex_GameObject.safeDestory(((Component) this._curPopItem).gameObject);
+                Ex_GameObject.safeDestory(_curPopItem.gameObject);
             }
             this._curPopItem = null;
             base.ui_destroy();

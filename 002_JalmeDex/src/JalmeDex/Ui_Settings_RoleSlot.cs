@@ -31,7 +31,7 @@ namespace JalmeDex
 				}
 				// Empty cards use a shorter background, 232 high against 271, with the same 227.7
 				// width.
-				this._rect_bg.sizeDelta = new Vector2(227.7f, (float)(isEmpty ? 232 : 271));
+				this._rect_bg.sizeDelta = new Vector2(227.7f, isEmpty ? 232 : 271);
 				this._img_name.color = (isEmpty ? this._color_empty : this._color_role);
 				if (isChoose)
 				{

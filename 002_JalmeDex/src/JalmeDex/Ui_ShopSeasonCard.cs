@@ -90,7 +90,7 @@ namespace JalmeDex
 			this.hight = this._item.GetComponent<Ui_Shop_CardItem>().Height;
 			Vector2 sizeDelta = this._form.sizeDelta;
 			// The scroll form height is row height times row count, e.g. 120 × 10 rows gives 1200.
-			sizeDelta.y = this.hight * (float)rowCount;
+			sizeDelta.y = this.hight * rowCount;
 			this._form.sizeDelta = sizeDelta;
 			this._item.to(false);
 			this.RefreshGroup();
@@ -246,7 +246,7 @@ namespace JalmeDex
 			// Scroll position in rows, offset by one; the row animation is skipped once outside
 			// the range of rows.
 			float scrollRow = this._form.anchoredPosition.y / this.hight + 1f;
-			if (scrollRow >= (float)(this._items.Count - 1) || scrollRow < 0f)
+			if (scrollRow >= this._items.Count - 1 || scrollRow < 0f)
 			{
 				return;
 			}

@@ -132,7 +132,7 @@ namespace JalmeDex
 				for (int i = 0; i < cfg._awradData.Length; i++)
 				{
 					var pos = item.anchoredPosition;
-					var go = (RectTransform)Instantiate(item, this.item.transform.parent);
+					var go = Instantiate(item, this.item.transform.parent);
 					if (i == 0)
 					{
 						SetItem(go, pos, cfg, i);
@@ -164,7 +164,7 @@ namespace JalmeDex
 				for (int i = 0; i < cfg._awradData.Length; i++)
 				{
 					var pos = item.anchoredPosition;
-					var go = (RectTransform)Instantiate(item, this.item.transform.parent);
+					var go = Instantiate(item, this.item.transform.parent);
 					if (i == 0)
 					{
 						basePos.y = pos.y;

@@ -123,7 +123,7 @@ namespace JalmeDex
             var count = isTen ? 10 : 1;
             // Gems are checked here, after login, and members are added to the list before gems
             // are deducted; both are written by the single save that follows.
-            var cost = (int)(isTen ? cfg._tenCost : cfg._oneCost);
+            var cost = isTen ? cfg._tenCost : cfg._oneCost;
             if (cost <= Game_SaveLoad.rwGem)
             {
                 var list = new List<CavalierEntity>();

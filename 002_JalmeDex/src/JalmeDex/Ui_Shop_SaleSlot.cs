@@ -248,10 +248,10 @@ namespace JalmeDex
 
                 // Seconds already elapsed in the current day, taken from the time part of the
                 // server ticks.
-                long seconds = serverTime.Seconds + (long)serverTime.Minutes * (long)60 + ((long)serverTime.Hours) * (long)3600;
+                long seconds = serverTime.Seconds + serverTime.Minutes * (long)60 + serverTime.Hours * (long)3600;
                 // Rest of today plus whole days still to go. Example: 10:00:00 with dayCount 1
                 // gives 86400 - 36000 + 86400 = 136800 seconds.
-                seconds = (long)_secPerDay - seconds + (long)dayCount * (long)_secPerDay;
+                seconds = (long)_secPerDay - seconds + dayCount * (long)_secPerDay;
 
                 for (int i = 0; i < _upTimeTexts.Count; i++)
                     Ex.textSet(_upTimeTexts[i], Ex.getTimeStrFromSeconds(seconds));
@@ -287,7 +287,7 @@ namespace JalmeDex
                     {
                         if ((int)day + 1 > 6)
                         {
-                            day = (DayOfWeek)0;
+                            day = 0;
                         }
                         else
                         {

@@ -345,7 +345,7 @@ public class Ui_Shop_Skin : MonoBehaviour {
 					} );
 				}
 				else {
-					Game_SaveLoad.rwGem = (int)( (DInt)Game_SaveLoad.rwGem - (int)price );
+					Game_SaveLoad.rwGem = (DInt)Game_SaveLoad.rwGem - (int)price;
 					onPurchaseSucc();
 					var skinData = Ex.toItemData( itemPair.Key as string );
 					var skinId = "unknown";
@@ -368,7 +368,7 @@ public class Ui_Shop_Skin : MonoBehaviour {
 				// alone pays.
 				DInt needGem	= (DInt)Game_ExFunc.isGoldEnough( price );
 				if( needGem == 0 ) {
-					Game_SaveLoad.rwGold = (int)( (DInt)Game_SaveLoad.rwGold - (int)price );
+					Game_SaveLoad.rwGold = (DInt)Game_SaveLoad.rwGold - (int)price;
 					onPurchaseSucc();
 					return;
 				}
@@ -388,7 +388,7 @@ public class Ui_Shop_Skin : MonoBehaviour {
 					else {
 						// The conversion spends all held gold plus needGem gems.
 						Game_SaveLoad.rwGold = 0;
-						Game_SaveLoad.rwGem	= (int)( (DInt)Game_SaveLoad.rwGem - (int)needGem );
+						Game_SaveLoad.rwGem	= (DInt)Game_SaveLoad.rwGem - (int)needGem;
 						onPurchaseSucc();
 						var skinData = Ex.toItemData( itemPair.Key as string );
 						var skinId = "unknown";

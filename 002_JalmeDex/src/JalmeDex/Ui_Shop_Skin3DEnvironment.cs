@@ -62,7 +62,7 @@ namespace JalmeDex
 			ClearAll();
 			StopAllCoroutines();
 			GameObject roleObj = mSuitCfg._SkinSuitObj.loaded;
-			mRoleRoot = (GameObject)GameObject.Instantiate(roleObj);
+			mRoleRoot = GameObject.Instantiate(roleObj);
 			mRoleRoot.transform.parent = mPlayerPos.transform;
 			mRoleRoot.transform.localPosition = transform.localPosition;
 			mRoleRoot.transform.rotation = transform.rotation;

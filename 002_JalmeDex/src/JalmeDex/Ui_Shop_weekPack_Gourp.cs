@@ -93,7 +93,7 @@ namespace JalmeDex
                 // Remaining buys = base max + event extra buys - already bought, e.g. max 3, event
                 // +2, bought 4 gives 1 left.
                 int count = Game_SaveLoad.GetWeekPackCount(_type.ToString(), 0);
-                int maxCount = (int) _cfg._maxBuyCount;
+                int maxCount = _cfg._maxBuyCount;
                 if (Vals_GameActivity.Inst.rWeekGiftIapCfg.rIsStartingActivity)
                 {
                     WeekGiftIapDataCfg dataCfg =

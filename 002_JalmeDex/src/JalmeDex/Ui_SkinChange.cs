@@ -794,7 +794,7 @@ namespace JalmeDex
         void coSetSlotIcon(Ui_Skinpack_Slot slot, string itemStr)
         {
             string[] itemInfos = Ex.toItemData(itemStr);
-            Game_ItemSkin item = getSkinPfb(itemInfos[0]) as Game_ItemSkin;
+            Game_ItemSkin item = getSkinPfb(itemInfos[0]);
             if (item == null)
                 return;
 
@@ -814,7 +814,7 @@ namespace JalmeDex
 
             slot._qualityColor = GetSkinQualityColorGlow(item.Quality == eSkinQuality.masterwork);
 
-            slot._frame.sprite = _packSprites[(int)slot._qualityId];
+            slot._frame.sprite = _packSprites[slot._qualityId];
             slot._frame.color = Color.white;
 
             if (slot._lockIcon != null)
@@ -866,7 +866,7 @@ namespace JalmeDex
             slot._qualityId = (int)item.Quality;
             Color qualityColor = Vals.Inst._itemQuaColorDark.getVal<Color>(slot._qualityId, default(Color));
             slot._qualityColor = qualityColor;
-            slot._frame.sprite = _packSprites[(int)slot._qualityId];
+            slot._frame.sprite = _packSprites[slot._qualityId];
 
             if (slot._lockIcon != null)
             {
@@ -1061,7 +1061,7 @@ namespace JalmeDex
                 equipSlot._icon.color = new Color(1f, 1f, 1f, .3f);
 
                 string[] itemInfos = Ex.toItemData(equipSlot._userData as string);
-                Game_ItemSkin item = getSkinPfb(itemInfos[0]) as Game_ItemSkin;
+                Game_ItemSkin item = getSkinPfb(itemInfos[0]);
                 Game_ItemSkin_Save itemSave = Game_ItemSkin_Save.loadStr(itemInfos[1]);
                 foreach (Ui_SkinChange_Slot solt in _SkinSlots)
                 {

@@ -236,7 +236,7 @@ namespace JalmeDex
 
                 if (_fxSuitGonee.loaded != null)
                 {
-                    GameObject fxProto = GameObject.Instantiate(_fxSuitGonee.loaded, mSuitFxPos.transform.position, Quaternion.identity) as GameObject;
+                    GameObject fxProto = GameObject.Instantiate(_fxSuitGonee.loaded, mSuitFxPos.transform.position, Quaternion.identity);
                     fxProto.transform.parent = mSuitFxPos.transform;
                     fxProto.transform.localScale = Vector3.one;
                     fxProto.transform.localPosition = Vector3.zero;

@@ -144,7 +144,7 @@ namespace JalmeDex
             //飞行特效
             if (_fxToKeys.loaded != null)
             {
-                GameObject fySlot = GameObject.Instantiate(_fxToKeys.loaded, mFxFlyObj.transform.position, Quaternion.identity) as GameObject;
+                GameObject fySlot = GameObject.Instantiate(_fxToKeys.loaded, mFxFlyObj.transform.position, Quaternion.identity);
             }
             Ex.fmod_play("breakReward", Vals_Audio.Inst["onBreakUpReward"], Vector3.zero, null);
 
@@ -175,13 +175,13 @@ namespace JalmeDex
                 {
                     if (_fxOnSlot.loaded != null)
                     {
-                        GameObject fySlot = GameObject.Instantiate(_fxOnSlot.loaded, item.transform.position, Quaternion.identity) as GameObject;
+                        GameObject fySlot = GameObject.Instantiate(_fxOnSlot.loaded, item.transform.position, Quaternion.identity);
                     }
 
                     //飞行特效
                     if (_fxToCoin.loaded != null)
                     {
-                        GameObject fxfly = GameObject.Instantiate(_fxToCoin.loaded, item.transform.position, Quaternion.identity) as GameObject;
+                        GameObject fxfly = GameObject.Instantiate(_fxToCoin.loaded, item.transform.position, Quaternion.identity);
                         Transform fly = fxfly.transform;
                         path[0] = item.transform.position;
                         path[2] = mFxFlyObj.transform.position;
@@ -201,7 +201,7 @@ namespace JalmeDex
         public void refreshSocres()
         {
             // Fill is stored score over max; for example 35 of 100 gives 0.35 and "35%".
-            float process = (float)Game_SaveLoad.GetSkinRewardScores() / (float)_maxSocre;
+            float process = Game_SaveLoad.GetSkinRewardScores() / (float)_maxSocre;
             _Scoreprocess.fillAmount = process;
 
             float processv = process * 100;

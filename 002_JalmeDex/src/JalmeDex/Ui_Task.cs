@@ -191,12 +191,12 @@ namespace JalmeDex
                     // -1.
                     if (i + 1 < areaTaskCfg._areaTask.Length)
                     {
-                        _btnItemList[i].Init(areaTaskCfg._areaTask[i] as Vals_Task.AreaTaskCfg,
+                        _btnItemList[i].Init(areaTaskCfg._areaTask[i],
                             areaTaskCfg._areaTask[i + 1]._unLockLevel);
                     }
                     else
                     {
-                        _btnItemList[i].Init(areaTaskCfg._areaTask[i] as Vals_Task.AreaTaskCfg, -1);
+                        _btnItemList[i].Init(areaTaskCfg._areaTask[i], -1);
                     }
                     // Ends as the last area whose unlock level is reached, which is picked when no
                     // area was selected yet.

@@ -194,7 +194,7 @@ namespace JalmeDex
                 CommonCode.Ex.textSet(item._textProgress, string.Format("{0}/{1}", activityTaskProgress, cfg._taskTarget));
                 item._textProgress.MyBestFit();
                 // A target of zero would make this a division by zero.
-                item._bar.fillAmount = (float)activityTaskProgress / (float)cfg._taskTarget;
+                item._bar.fillAmount = activityTaskProgress / (float)cfg._taskTarget;
                 CommonCode.Ex.textSet(item._textCoin, "X" + cfg._taskCoin);
                 item._textCoin.MyBestFit();
             }

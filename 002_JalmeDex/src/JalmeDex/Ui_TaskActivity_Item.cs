@@ -87,7 +87,7 @@ namespace JalmeDex
                 bool isProgressOver = activityTaskProgress >= cfg._taskTarget;
                 // The bar is not capped, so fillAmount may go above 1; the text is capped at the
                 // target.
-                _progress.fillAmount = (float)Vals_GameActivity.Inst.rTaskActivitiesCfg.GetActivityTaskProgress(cfg) / (float)cfg._taskTarget;
+                _progress.fillAmount = Vals_GameActivity.Inst.rTaskActivitiesCfg.GetActivityTaskProgress(cfg) / (float)cfg._taskTarget;
                 CommonCode.Ex.textSet(_progressText, string.Format("{0}/{1}",
                     CommonCode.Ex.min(activityTaskProgress, cfg._taskTarget), cfg._taskTarget));
                 _btn.gameObject.SetActive(isProgressOver);

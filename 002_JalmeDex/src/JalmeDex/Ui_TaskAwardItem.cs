@@ -57,7 +57,7 @@ namespace JalmeDex
                         _selfInfo = new ItemInfo()
                         {
                             _icon = runeData?.rIcon,
-                            _desc = runeData.rLvDesc[(int)(cfg._itemLv - 1)],
+                            _desc = runeData.rLvDesc[cfg._itemLv - 1],
                             _name = itemData.rGameName
                         };
                     }

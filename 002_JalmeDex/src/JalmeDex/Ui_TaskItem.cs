@@ -153,7 +153,7 @@ namespace JalmeDex
                     t.textSet(string.Format("{0}/{1}", pro1, pro2));
                 }
                 // A goal of 0 makes this 0/0 division, giving NaN for the fill.
-                _progress.fillAmount = (float)value1 / (float)value2;
+                _progress.fillAmount = value1 / (float)value2;
                 _uiState.Change("canAward");
             }
             else
@@ -163,7 +163,7 @@ namespace JalmeDex
                 {
                     t.textSet(string.Format("{0}/{1}", pro1, pro2));
                 }
-                _progress.fillAmount = (float)value1 / (float)value2;
+                _progress.fillAmount = value1 / (float)value2;
                 _uiState.Change("nonAward");
             }
         }

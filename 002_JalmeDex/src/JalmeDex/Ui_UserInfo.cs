@@ -141,7 +141,7 @@ namespace JalmeDex
 					Ex.textSet(this._textLv, lvText, null);
 				}
 				// Fill is exp over the cost of the shown level; e.g. 17 of 20 gives 0.85.
-				float fill = (float)shownExp / (float)Vals.Inst.getPlayerUpgradeExp(shownLv - 1);
+				float fill = shownExp / (float)Vals.Inst.getPlayerUpgradeExp(shownLv - 1);
 				if (this._exp.fillAmount != fill)
 				{
 					this._exp.fillAmount = fill;
@@ -209,7 +209,7 @@ namespace JalmeDex
 					{
 						Ex.textSet(this._textLv, weaponLvText, null);
 					}
-					float weaponFill = (float)shownWeaponExp / (float)Vals.Inst.getWeaponUpgradeExp(shownWeaponLv);
+					float weaponFill = shownWeaponExp / (float)Vals.Inst.getWeaponUpgradeExp(shownWeaponLv);
 					// At full weapon level the text and fill are forced to max, whatever the
 					// computed values.
 					if (Game_SaveLoad.rIsWeaponLvFull(Game_SaveLoad.rMainEquipType))

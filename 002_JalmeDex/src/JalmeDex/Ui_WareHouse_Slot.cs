@@ -300,7 +300,7 @@ public class Ui_WareHouse_Slot :
         {
             _textLv.gameObject.SetActive(true);
             // A level below 1 still shows as "Lv1", so a stored level of 0 never displays "Lv0".
-            _textLv.textSet(Ex.rich("Lv", 20) + Mathf.Max(1, (int)equipSave._lv));
+            _textLv.textSet(Ex.rich("Lv", 20) + Mathf.Max(1, equipSave._lv));
         }
         else
         {

@@ -155,7 +155,7 @@ namespace JalmeDex
 						break;
 					case Season.eActiveAchvType.S6MiningDepth:
 						// Stored depth is zero-based; plus 1 reports depth as a count.
-						addCount = (int)(Season6.S6Data.Data.maxDepth + 1);
+						addCount = Season6.S6Data.Data.maxDepth + 1;
 						break;
 					case Season.eActiveAchvType.S2GroupGhostCount:
 						// Keeps the larger of stored progress and the current count, so progress
