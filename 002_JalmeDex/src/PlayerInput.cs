@@ -154,7 +154,7 @@ public class PlayerInput : Shimmer.Singleton<PlayerInput>, IAwake, IDestroy, IUp
 		// During the guide, listeners are notified before the last UI is closed.
 		if (Ui_Guide.isInGuide())
 		{
-			Shimmer.Singleton<Shimmer.NotifyManager>.I.Call(ENotify.KeyBoard,(EInputAction)EInputAction.Exit);
+			Shimmer.Singleton<Shimmer.NotifyManager>.I.Call(ENotify.KeyBoard, EInputAction.Exit);
 		}
 		Game_SaveLoad.CloseLastUI();
 	}

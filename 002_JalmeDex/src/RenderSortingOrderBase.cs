@@ -76,7 +76,7 @@ public class RenderSortingOrderBase : MonoBehaviour
             foreach (var item in this._cacheNodeList)
                 if (item != null && !item._autoRoot && item.rRoot == this)
                     cacheNodeList.Add(item);
-        var curCacheNodeList = this.FindAllNode(cacheNodeList as List<RenderSortingOrderNode>);
+        var curCacheNodeList = this.FindAllNode(cacheNodeList);
         if (curCacheNodeList == null)
         {
             // The existing list is cleared rather than set to null, so AddCacheNode keeps

@@ -55,7 +55,7 @@ public class Ui_Dungeon_RewardProgress : MonoBehaviour
                 else
                 {
                     // A zero first threshold divides by zero here.
-                    per = (float)value / (float)data[i]._unlockConditions;
+                    per = value / (float)data[i]._unlockConditions;
                     progressImg.fillAmount = per;
                 }
                 checkDown = per >= 1;

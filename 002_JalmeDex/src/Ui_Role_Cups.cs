@@ -322,7 +322,7 @@ public class Ui_Role_Cups : MonoBehaviour
             
         _scCups.AddRange(SCompet.UISCCup.CreateCups(cupList, content));
         
-        ShowNewcomerCup((int)Game_SaveLoad.GetNewcomerRankFinalRank());
+        ShowNewcomerCup(Game_SaveLoad.GetNewcomerRankFinalRank());
     }
 
     /// <summary>

@@ -693,7 +693,7 @@ public class Vals_Task : MonoBehaviour
     
     void CheckUsePerk()
     {
-        int value = (int)(Game_SaveLoad.rUsedNormalPerkPoint + (int)Game_SaveLoad.rWeaponPerkPoint(Game_SaveLoad.rwUseWeaponPerk));
+        int value = Game_SaveLoad.rUsedNormalPerkPoint + (int)Game_SaveLoad.rWeaponPerkPoint(Game_SaveLoad.rwUseWeaponPerk);
         Inst.TaskEvent(eTaskType.usePerk, 0, value);
     }
 

@@ -464,7 +464,7 @@ namespace HUpdate
             WWWForm form = null;
             var www = UnityWebRequest.Post(loadServerInfoPath, form);
             www.timeout = 15;
-            www.downloadHandler = new DownloadHandlerBuffer() as DownloadHandler;
+            www.downloadHandler = new DownloadHandlerBuffer();
             yield return www.SendWebRequest();
             if (www.error != null)
             {

@@ -140,7 +140,7 @@ namespace SBox
             }
 
             ret.lv = lv;
-            ret.count = (int)count;
+            ret.count = count;
             ret.weight = weight;
 
             return ret;

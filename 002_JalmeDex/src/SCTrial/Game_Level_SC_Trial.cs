@@ -857,7 +857,7 @@ namespace SCTrial
                 // Towers activate every towerActiveFloorStep floors from towerActiveBeginFloor on.
                 // Example: with begin 5 and step 3, floors 5, 8, 11 and so on roll a new tower,
                 // unless the current tower still waits on its task.
-                if((int)((DInt)_floor - SingletonConfig<SCTrialConfig>.instance.affixSet.towerActiveBeginFloor) % (int)SingletonConfig<SCTrialConfig>.instance.affixSet.towerActiveFloorStep == 0)
+                if(((DInt)_floor - SingletonConfig<SCTrialConfig>.instance.affixSet.towerActiveBeginFloor) % (int)SingletonConfig<SCTrialConfig>.instance.affixSet.towerActiveFloorStep == 0)
                 {
                     if(this.nowActiveTower == null || !this.nowActiveTower.waitingFinishTask)
                     {

@@ -126,7 +126,7 @@ namespace SCTrial
             {
                 if (cost <= Game_SaveLoad.rwGem)
                 {
-                    Game_SaveLoad.rwGem = (int)Game_SaveLoad.rwGem - cost;
+                    Game_SaveLoad.rwGem = Game_SaveLoad.rwGem - cost;
                     int oldSeed = SCData.Data.trialData.seed;
                     // A new seed must differ from the old one and from zero, otherwise the reroll
                     // could show the same choices.

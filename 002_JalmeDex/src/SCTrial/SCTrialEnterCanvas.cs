@@ -124,7 +124,7 @@ namespace SCTrial
                 {
                     // Unity's overloaded null check catches a destroyed screen, since the callback
                     // can arrive after the canvas is gone.
-                    if ((UnityEngine.Object)this == null)
+                    if (this == null)
                     {
                         return;
                     }
@@ -143,7 +143,7 @@ namespace SCTrial
             while (code < 0) yield return null;
 
             //避免轮询中界面已经切换时退出
-            if (code != 0 && (UnityEngine.Object)this != null &&
+            if (code != 0 && this != null &&
                 gameObject.activeInHierarchy)
             {
                 // Realtime wait is required because the game is slowed to a near-zero time scale

@@ -284,7 +284,7 @@ namespace SCTrial
                 // Index 1 of the parsed item data holds the equipment save string that the
                 // description panel reads.
                 Game_ItemEquip_Save eqSave = Game_ItemEquip_Save.loadStr(equip.toItemData()[1]);
-                _equipDesc.init(equip, "shop", (Game_Item)item.showData.item as Game_ItemEquip, eqSave, -1, () =>
+                _equipDesc.init(equip, "shop", item.showData.item as Game_ItemEquip, eqSave, -1, () =>
                 {
                 }, true);
 

@@ -64,7 +64,7 @@ namespace SCompet
             NetSeasonRace.rInst.GetMyRank(
                 ( int rank ) =>
                 {
-                    if ( ( UnityEngine.Object )this == ( UnityEngine.Object )null )
+                    if (this == null)
                         return;
                     Debug.Log( "排名:" + rank );
                     code = 0;
@@ -118,7 +118,7 @@ namespace SCompet
             ShowAt( endFloorStep, true );
 
 
-            if ( ( int )_difMode == ( int ) SCDifficultyMode.Normal )
+            if (_difMode == ( int ) SCDifficultyMode.Normal )
             {
                 curFloorTXt.text = SCData.Data.endlessData.normal.maxFloorRecord + "/" + SingletonConfig<SCEndlessConfig>.instance.data._normal._maxFloor;
             }
@@ -160,7 +160,7 @@ namespace SCompet
             scrPos = Mathf.Max( 0, scrPos );
 
             int endFloorStep;
-            if ( ( int )_difMode == ( int )SCDifficultyMode.Normal )
+            if (_difMode == ( int )SCDifficultyMode.Normal )
             {
                 endFloorStep = ( int )SingletonConfig<SCEndlessConfig>.instance.data._normal._maxFloor / 10;
             }
@@ -168,11 +168,11 @@ namespace SCompet
             {
                 // Hard mode has no top floor, so the strip reaches about 15 cells past the best
                 // record; a record of 37 gives (37+150)/10 = 18.
-                endFloorStep = ( int )( SCData.Data.endlessData.hard.maxFloorRecord + 150 ) / 10;
+                endFloorStep = (SCData.Data.endlessData.hard.maxFloorRecord + 150) / 10;
             }
 
             float contendW = beginPadding;
-            if ( ( int )_difMode == ( int )SCDifficultyMode.Normal )
+            if (_difMode == ( int )SCDifficultyMode.Normal )
             {
                 contendW += ( int )SingletonConfig<SCEndlessConfig>.instance.data._normal._maxFloor / 10 * cellW;
             }
@@ -222,7 +222,7 @@ namespace SCompet
                 }
                 else
                 {
-                    item = ( UISCEFloorRewardItem )UnityEngine.Object.Instantiate<UISCEFloorRewardItem>( rewardItemPre, rewardItemPre.transform.parent );
+                    item = UnityEngine.Object.Instantiate<UISCEFloorRewardItem>(rewardItemPre, rewardItemPre.transform.parent);
                     _rewardItems.Add( item );
                 }
                 bool isFreeze = false;

@@ -39,7 +39,7 @@ namespace SCompet
             //奖励层很小芽TIP
             rewardTip.SetActive( ( int )difData.maxFloorRecord / 10 > ( int )difData.rewardFloor / 10 );
 
-            if ( ( int )difMode == ( int )SCDifficultyMode.Normal )
+            if (difMode == ( int )SCDifficultyMode.Normal )
             {
                 curFloorTxt.text = difData.floor + "/" + SingletonConfig<SCEndlessConfig>.instance.data._normal._maxFloor;
                 maxTxt.text = difData.maxFloorRecord + "";
@@ -125,7 +125,7 @@ namespace SCompet
                 {
                     // The callback can arrive after this panel is destroyed; Unity's overloaded
                     // null check catches that case.
-                    if ( ( UnityEngine.Object )this == ( UnityEngine.Object )null )
+                    if (this == null)
                         return;
                     Debug.Log( "排名:" + rank );
                     code = 0;
@@ -145,7 +145,7 @@ namespace SCompet
             }
             if ( code != 0 )
             {
-                if ( ( UnityEngine.Object )this != ( UnityEngine.Object )null && gameObject.activeInHierarchy )
+                if (this != null && gameObject.activeInHierarchy )
                 {
                     yield return new WaitForSecondsRealtime( 1 );
                     yield return RefreshRank();
@@ -222,7 +222,7 @@ namespace SCompet
 
         public void UI_GetRewardClick()
         {
-            if ( ( int )difMode == ( int )SCDifficultyMode.Normal )
+            if (difMode == ( int )SCDifficultyMode.Normal )
             {
                 AComCanvas<SCENormalFloorRewardViewCanvas>.instance.Show( () =>
                 {

@@ -89,7 +89,7 @@ namespace SCompet
             beginFloorStep = Mathf.Max( 1, beginFloorStep );
             // Only normal mode clamps the range to its top floor, since hard mode has no upper
             // bound.
-            if ( ( int )difMode == ( int )SCDifficultyMode.Normal )
+            if (difMode == ( int )SCDifficultyMode.Normal )
             {
                 endFloorStep = Mathf.Min( ( int )SingletonConfig<SCEndlessConfig>.instance.data._normal._maxFloor / 10, endFloorStep );
             }

@@ -349,7 +349,7 @@ namespace SCompet
             }
 
             // Costs are truncated to int. The shortfall is the cost minus the money already owned.
-            var lackMoney = (int)(item.rCurrentCost - (int)difData.money);
+            var lackMoney = item.rCurrentCost - (int)difData.money;
 
             var todayBuyMoneyCount =
                 SCData.Data.endlessData.GetTodayBuyMoneyCount();

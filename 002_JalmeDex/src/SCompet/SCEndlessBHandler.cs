@@ -67,7 +67,7 @@ namespace SCompet
 
             // Continues from the floor after the saved one, with a minimum of 1; for example saved
             // floor 7 starts at 8, and saved floor 0 starts at 1.
-            var beginFloor = (int)(difData.floor + 1);
+            var beginFloor = difData.floor + 1;
             beginFloor = Mathf.Max(beginFloor, 1);
             SCEndlessBHandler.beginFloor = beginFloor;
             SCEndlessBHandler.nowFloor = beginFloor;

@@ -74,7 +74,7 @@ namespace SCompet {
             Vector3 mid  = (start + end) * 0.5f;
             // The side offset grows with distance. For a distance of 200 and a roll of 0.75, mid
             // moves 150 to one side at random.
-            float offX = (start - (Vector3)end).magnitude * UnityEngine.Random.Range(offXRange.x, offXRange.y);
+            float offX = (start - end).magnitude * UnityEngine.Random.Range(offXRange.x, offXRange.y);
             if (UnityEngine.Random.Range(0, 2) == 1) {
                 offX = -offX;
             }

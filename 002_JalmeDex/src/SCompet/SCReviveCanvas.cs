@@ -106,7 +106,7 @@ namespace SCompet
                 // The gem price scales the per-purchase cost to the missing money and rounds up.
                 // For example, a cost of 10 gems per 100 money with 30 money missing gives
                 // ceil(3.0) = 3 gems.
-                int needGem = Mathf.CeilToInt((float)unitCost / (float)buyCountPerCost * (float)needMoney);
+                int needGem = Mathf.CeilToInt(unitCost / (float)buyCountPerCost * needMoney);
                 var content = Ex.local("sc_ui_revice_needGemDes");
                 content = string.Format(content, needGem);
 

@@ -270,11 +270,11 @@ namespace Season
                 if (itemID == "potion_rare_show" && addCnt < 0)
                 {
                     // Negated so task progress gets a positive count; addCnt -2 reports 2.
-                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.magicDevelop, 0, -1, -(int)addCnt);
+                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.magicDevelop, 0, -1, -addCnt);
                 }
                 else if (itemID == "potion_common_alive" && addCnt < 0)
                 {
-                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.magicReality, 0, -1, -(int)addCnt);
+                    Vals_Task.Inst.TaskEvent(Vals_Task.eTaskType.magicReality, 0, -1, -addCnt);
                 }
             }
 

@@ -374,7 +374,7 @@ namespace Season
                     // Each share is out of all entries, including untagged ones: 3 of 12 entries
                     // gives 25. The percentages can sum below 100, and with an empty list every
                     // share stays 0.
-                    percent[i] = (float)arr[i] / (float)_rankEntity.Count * 100;
+                    percent[i] = arr[i] / (float)_rankEntity.Count * 100;
                     total += (float)Math.Round(percent[i], 0);
                 }
                 // Assumes m_tags and _tagImages have at least as many elements as _tagNames.

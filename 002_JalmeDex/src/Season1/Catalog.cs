@@ -161,7 +161,7 @@ namespace Season1
             // Half of how many entry prototypes fit in the first container's height; once that
             // many visible entries are placed, the rest go to the second container. For example
             // 600 / 50 = 12, halved to 6.
-            int checkSize = (int)(((RectTransform)m_trfCatalogParent1.GetComponent<RectTransform>()).sizeDelta.y / ((RectTransform)m_catalogProto.GetComponent<RectTransform>()).sizeDelta.y) / 2;
+            int checkSize = (int)(m_trfCatalogParent1.GetComponent<RectTransform>().sizeDelta.y / m_catalogProto.GetComponent<RectTransform>().sizeDelta.y) / 2;
             for (int i = 0; i < MagicBookUI.Instance.CatalogList.Count; i++)
             {
                 CatalogData data = MagicBookUI.Instance.CatalogList[i];

@@ -356,7 +356,7 @@ namespace Season1
             // Rounds up to whole hours: a partial hour is charged as a full one. For example, 5400
             // seconds left gives 1 hour from the integer division plus 1 for the remainder, so 2 ×
             // SpeedUpCost.
-            if ((int) m_strID.getTimeLeft() / hour < (double) m_strID.getTimeLeft() / (double) hour)
+            if ((int) m_strID.getTimeLeft() / hour < m_strID.getTimeLeft() / (double) hour)
                 cost += (int)Vals_Season.Inst.getS1Data().SpeedUpCost;
             Action onPurchaseOk = () =>
             {

@@ -156,7 +156,7 @@ namespace Season1
                     {
                         // Items other than gold and gem go through the item manager, which does
                         // its own bookkeeping.
-                        temp.Show(gifts[j]._itemId, (byte)1, true, gifts[j]._count, true, true);
+                        temp.Show(gifts[j]._itemId, 1, true, gifts[j]._count, true, true);
                         temp.OnAddItem += SingletonUnity<ItemMgr>.Instance.AddItem;
                     }
                     temp.OnFinish += onFlyEnd;

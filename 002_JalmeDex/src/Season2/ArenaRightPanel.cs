@@ -159,11 +159,11 @@ namespace Season2
                 {
                     case "gold":
                         // Missing amounts read as 0.
-                        strgift = $"{"gold".local()}x{((object[])_gift).getVal(1, 0)}";
+                        strgift = $"{"gold".local()}x{_gift.getVal(1, 0)}";
                         break;
 
                     case "gem":
-                        strgift = $"{"gem".local()}x{((object[])_gift).getVal(1, 0)}";
+                        strgift = $"{"gem".local()}x{_gift.getVal(1, 0)}";
                         break;
 
                     case "item":

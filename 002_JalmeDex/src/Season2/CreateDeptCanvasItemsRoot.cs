@@ -132,7 +132,7 @@ namespace Season2{
             var rootT=transform.root;
 			var scrollT=scroll.transform;
             float ratio=1920f/1080f;
-            float nowRatio=(float)Screen.width/(Screen.height+0f);
+            float nowRatio= Screen.width / (Screen.height+0f);
             // On screens wider than 16:9 the viewport width grows to match. Example: 2560x1080
             // gives about 2.37*1080, roughly 2560.
             if(nowRatio>ratio){

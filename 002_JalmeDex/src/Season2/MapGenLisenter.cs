@@ -136,7 +136,7 @@ namespace Season2
                             // This overwrites the line above. With monNum 10 the threshold is
                             // Random.Range(1, 6), which gives 1 to 5. When monNum*0.66 truncates
                             // to 1 or less, the integer Range returns 1.
-                            _monCheckCount = Random.Range((int) 1, (int) (monNum * 0.66f));
+                            _monCheckCount = Random.Range(1, (int) (monNum * 0.66f));
                         }
                         // Whether or not the carried event was handled, a cage that is already
                         // known is never rolled a second time.
@@ -154,7 +154,7 @@ namespace Season2
                 _needCreateCage = true;        
                 int monNum1 = lvData._monNum;
                 _monCheckCount = monNum1;
-                _monCheckCount = Random.Range((int) 1, (int) (monNum1*0.66f));
+                _monCheckCount = Random.Range(1, (int) (monNum1*0.66f));
             }
         }
 

@@ -12,7 +12,7 @@ namespace Season2 {
     public class SkAniUpdater : MonoBehaviour {
         private SkeletonAnimation _skAni;
         void Start() {
-            _skAni = GetComponent<SkeletonAnimation>() as SkeletonAnimation;
+            _skAni = GetComponent<SkeletonAnimation>();
         }
 
         void Update()

@@ -667,7 +667,7 @@ namespace Season2
                         JalmeDex.Ex.showTip("s2_lackGem".local());
                         return;
                     }
-                    JalmeDex.Game_SaveLoad.rwGem = (int)(gemCount - cost);
+                    JalmeDex.Game_SaveLoad.rwGem = gemCount - cost;
                     var bagSize = FreeListDao.GetFreeMemberBagSize();
                     FreeListDao.SetFreeMemberBagSize(bagSize
                         + (int) SingletonConfig<Season2Config>.instance.data.bagSet.sizePerBuy);

@@ -23,7 +23,7 @@ namespace Season2 {
 			int needPValue = (int)lvValue;
 			// Rounds up the number of intervals needed. For example, trainPValue 25 at 10 per
 			// interval gives 3.
-			int needIntervalNum = (int)(dept.trainPValue / needPValue);
+			int needIntervalNum = dept.trainPValue / needPValue;
 			if (dept.trainPValue % needPValue > 0)
 			{
 				needIntervalNum += 1;

@@ -180,7 +180,7 @@ namespace Season2
                 RectTransform memberRect = newItem.transform as RectTransform;
                 var           targetPos  = CalMemberPos(i);
                 memberRect.anchoredPosition = targetPos;
-                ((Transform) memberRect).localRotation = CalMemberRotation(i);
+                memberRect.localRotation = CalMemberRotation(i);
                 _nowMembers.Add(newItem);
                 
                 OnAddItem(newItem);
@@ -207,7 +207,7 @@ namespace Season2
                     // still in flight.
                     memberRect.DOKill();
                     memberRect.DOAnchorPos(targetPos, 0.3f, false).UseCustomTimeScale();
-                    ((Transform) memberRect).DOLocalRotateQuaternion(targetRota, 0.3f).UseCustomTimeScale();
+                    memberRect.DOLocalRotateQuaternion(targetRota, 0.3f).UseCustomTimeScale();
                 }
             }
         }

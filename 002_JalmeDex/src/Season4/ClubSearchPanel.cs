@@ -167,7 +167,7 @@ namespace Season4
                 _nowItems.Add(item);
                 // Two columns: row = i / 2, even i go left and odd i go right. With height 100 and
                 // top 0, item 3 sits at y = -100 in colum2X.
-                float rowY = ((float)(i / 2) * height) + top;
+                float rowY = (i / 2 * height) + top;
                 float x = column1X;
                 if (i % 2 == 1)
                 {
@@ -178,7 +178,7 @@ namespace Season4
             }
             // Content height covers ceil(count/2) rows plus margins and the extra space of one
             // selected row, e.g. 5 items give 3 rows.
-            float contentHeight = top + bottom + (float)Mathf.CeilToInt((float)_nowItems.Count / 2f) * height +
+            float contentHeight = top + bottom + Mathf.CeilToInt(_nowItems.Count / 2f) * height +
                          (selectHeight - height);
             var contentSize = contentRoot.sizeDelta;
             contentSize.y = contentHeight;
@@ -226,7 +226,7 @@ namespace Season4
             for (int i = 0; i < _nowItems.Count; i++)
             {
                 ClubItem clubItem = _nowItems[i];
-                float rowY = ((float)(i / 2) * height) + top;
+                float rowY = (i / 2 * height) + top;
                 float x = column1X;
                 if (i % 2 == 1)
                 {
@@ -237,7 +237,7 @@ namespace Season4
                 rectTransform.DOKill();
                 Season2.TweenExtend.UseCustomTimeScale(rectTransform.DOAnchorPos(anchoredPosition, 0.2f));
             }
-            float contentHeight = top + bottom + (float)Mathf.CeilToInt((float)_nowItems.Count / 2f) * height +
+            float contentHeight = top + bottom + Mathf.CeilToInt(_nowItems.Count / 2f) * height +
                          (selectHeight - height);
             var contentSize = contentRoot.sizeDelta;
             contentSize.y = contentHeight;

@@ -212,7 +212,7 @@ namespace Season4
 
             // The cast matters because cost is an obscured int and the task counter takes a plain
             // int.
-            Season4Data.Data.self.AddTaskFinishedCount(S4TaskType.SpendInShop, (int)cost);
+            Season4Data.Data.self.AddTaskFinishedCount(S4TaskType.SpendInShop, cost);
             Game_SaveLoad.save(true);
 
             // Analytics failure is swallowed so it cannot undo or interrupt a purchase that is

@@ -647,7 +647,7 @@ namespace Season6
                     if(S6Data.Data.cpNum2 > 0)
                     {
                         var goblinCfg = SingletonConfig<S6Config>.instance.GetGoblin(gobinIndex);
-                        int lvConsiderCp = goblinCfg.GetCanUpMaxLv((int)(S6Data.Data.maxDepth + 1));
+                        int lvConsiderCp = goblinCfg.GetCanUpMaxLv(S6Data.Data.maxDepth + 1);
                         if (lv < lvConsiderCp)
                         {
                             lv = lvConsiderCp;
@@ -666,7 +666,7 @@ namespace Season6
                 if (S6Data.Data.cpNum2 > 0)
                 {
                     var goblinCfg = SingletonConfig<S6Config>.instance.GetGoblin(0);
-                    int lvConsiderCp = goblinCfg.GetCanUpMaxLv((int)(S6Data.Data.maxDepth + 1));
+                    int lvConsiderCp = goblinCfg.GetCanUpMaxLv(S6Data.Data.maxDepth + 1);
                     if (goblinLv < lvConsiderCp)
                     {
                         goblinLv = lvConsiderCp;
@@ -690,7 +690,7 @@ namespace Season6
 
             // Random yaw of the +X axis gives a point 3–4 units from the player in any direction,
             // pulled back before blockers and snapped to the terrain.
-            Vector3 eulerAngle = new Vector3(0, (float)UnityEngine.Random.Range(0, 360), 0f);
+            Vector3 eulerAngle = new Vector3(0, UnityEngine.Random.Range(0, 360), 0f);
             Vector3 randomDirection = Quaternion.Euler(eulerAngle) * directionOfPlayer;
 
             Vector3 summonPosition = playerPosition + randomDirection * UnityEngine.Random.Range(3f, 4f);
@@ -1306,7 +1306,7 @@ namespace Season6
                     if (S6Data.Data.cpNum2 > 0)
                     {
                         var goblinCfg = SingletonConfig<S6Config>.instance.GetGoblin(index);
-                        int lvConsiderCp = goblinCfg.GetCanUpMaxLv((int)(S6Data.Data.maxDepth + 1));
+                        int lvConsiderCp = goblinCfg.GetCanUpMaxLv(S6Data.Data.maxDepth + 1);
                         if (level < lvConsiderCp)
                         {
                             level = lvConsiderCp;

@@ -230,7 +230,7 @@ namespace Season6
         public static void AddHoe(int count)
         {
             var totalHole = S6Data.Data.rwHole + count;
-            totalHole = (DInt)Mathf.Min((int)totalHole, (int)S6Config.instance.data.maxHole);
+            totalHole = (DInt)Mathf.Min(totalHole, (int)S6Config.instance.data.maxHole);
             S6Data.Data.rwHole = totalHole;
             JalmeDex.Ex_DataNetOp.SendGameLog(LogTag.Resource, "镐子", $"{totalHole}", LogScene.S6, LogSourceType.Hoe);
         }
@@ -241,7 +241,7 @@ namespace Season6
         public static void AddDrillBit(int count)
         {
             var totalHole = S6Data.Data.rwDrillBit + count;
-            totalHole = (DInt)Mathf.Min((int)totalHole, (int)S6Config.instance.data.maxDrillBit);
+            totalHole = (DInt)Mathf.Min(totalHole, (int)S6Config.instance.data.maxDrillBit);
             S6Data.Data.rwDrillBit = totalHole;
             JalmeDex.Ex_DataNetOp.SendGameLog(LogTag.Resource, "钻头", $"{totalHole}", LogScene.S6, LogSourceType.Hoe);
         }
@@ -249,7 +249,7 @@ namespace Season6
         public static void AddBomb(int count)
         {
             var totalHole = S6Data.Data.rwBomb + count;
-            totalHole = (DInt)Mathf.Min((int)totalHole, (int)S6Config.instance.data.maxBomb);
+            totalHole = (DInt)Mathf.Min(totalHole, (int)S6Config.instance.data.maxBomb);
             S6Data.Data.rwBomb = totalHole;
             JalmeDex.Ex_DataNetOp.SendGameLog(LogTag.Resource, "炸弹", $"{totalHole}", LogScene.S6, LogSourceType.Hoe);
         }
@@ -337,7 +337,7 @@ namespace Season6
             // increase.
             JalmeDex.Game_SaveLoad.AddSeasonAchvProgress(Season.eActiveAchvType.S6MiningDepth, 1);
             Vals_GameActivity.Inst.rAllServerRacing.SaveSeverData(JalmeDex.Game_ActivityAllServerRacing.eAllServerRacingModel.MineDepth,
-            JalmeDex.Game_ActivityAllServerRacing.eAllServerRacingType.mineDepth.ToString(), (int)(S6Data.Data.maxDepth + 1), true);
+            JalmeDex.Game_ActivityAllServerRacing.eAllServerRacingType.mineDepth.ToString(), S6Data.Data.maxDepth + 1, true);
         }
 
         public static void SetGoblinLv(int goblinIndex, int newLv)

@@ -33,7 +33,7 @@ namespace Season6
             {
                 var realVal = (int)value;
                 realVal = Ex.min(realVal, (int)S6Config.instance.data.maxHole);
-                CheckManager.instance.AddCount(CheckManager.eCheckType.hole, (int)((DInt)realVal - (int)hole), "");
+                CheckManager.instance.AddCount(CheckManager.eCheckType.hole, (DInt)realVal - (int)hole, "");
                 hole = (DInt)realVal;
             }
         }
@@ -45,7 +45,7 @@ namespace Season6
             {
                 var realVal = (int)value;
                 realVal = Ex.min(realVal, (int)S6Config.instance.data.maxDrillBit);
-                CheckManager.instance.AddCount(CheckManager.eCheckType.drillBit, (int)((DInt)realVal - (int)drillBit), "");
+                CheckManager.instance.AddCount(CheckManager.eCheckType.drillBit, (DInt)realVal - (int)drillBit, "");
                 drillBit = (DInt)realVal;
             }
         }
@@ -57,7 +57,7 @@ namespace Season6
             {
                 var realVal = (int)value;
                 realVal = Ex.min(realVal, (int)S6Config.instance.data.maxBomb);
-                CheckManager.instance.AddCount(CheckManager.eCheckType.bomb, (int)((DInt)realVal - (int)bomb), "");
+                CheckManager.instance.AddCount(CheckManager.eCheckType.bomb, (DInt)realVal - (int)bomb, "");
                 bomb = (DInt)realVal;
             }
         }
@@ -205,13 +205,13 @@ namespace Season6
         public void SetOreCount(S6OreType type, int count)
         {
             var index = (int)type;
-            CheckManager.instance.AddCount(CheckManager.eCheckType.ore, (int)((DInt)count - (int)oreCounts[index]), "");
+            CheckManager.instance.AddCount(CheckManager.eCheckType.ore, (DInt)count - (int)oreCounts[index], "");
             oreCounts[index] = (DInt)count;
         }
 
         public void SetOreCount(int index, int count)
         {
-            CheckManager.instance.AddCount(CheckManager.eCheckType.ore, (int)((DInt)count - (int)oreCounts[index]), "");
+            CheckManager.instance.AddCount(CheckManager.eCheckType.ore, (DInt)count - (int)oreCounts[index], "");
             oreCounts[index] = (DInt)count;
         }
 

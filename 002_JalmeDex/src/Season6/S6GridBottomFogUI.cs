@@ -41,7 +41,7 @@ namespace Season6
                 Vector2Int rolePos = S6Data.Data.floorData.roleNodePos;
                 int viewY = rolePos.y + config.viewRadius;
                 // The fog is capped at the last floor, so it never goes below maxDepth-1.
-                int maxViewY = (int)(config.data.maxDepth - 1);
+                int maxViewY = config.data.maxDepth - 1;
                 if (viewY > maxViewY)
                 {
                     viewY = maxViewY;

@@ -181,7 +181,7 @@ namespace Season6
             int extraCount = GetExtraGoblinCount();
             // Same floor count plus affixes as the title, at least 1. Goblins beyond the limit are
             // dropped from the end of the battle list.
-            _maxHireCount = (int)(floorCCfg._goblinCount + extraCount);
+            _maxHireCount = floorCCfg._goblinCount + extraCount;
             _maxHireCount = Mathf.Max(1, _maxHireCount);
             for (int i = S6Data.Data.battleGoblins.Count-1; i >= _maxHireCount; i--)
             {

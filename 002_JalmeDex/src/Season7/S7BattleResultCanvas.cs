@@ -317,10 +317,10 @@ namespace Season7
                     // The gains are differences from the values captured in RoleAppear; if member
                     // info was missing then, the old values are 0 and the whole total is shown as
                     // gained.
-                    int addScore = (int)myMemberInfo.gangFightScoring - _oldScore;
+                    int addScore = myMemberInfo.gangFightScoring - _oldScore;
                     addScoreTxt.gameObject.SetActive(true);
                     addScoreTxt.text = "+" + addScore;
-                    int addExp = (int)myMemberInfo.titleExp - _oldExp;
+                    int addExp = myMemberInfo.titleExp - _oldExp;
                     addExpTxt.gameObject.SetActive(true);
                     addExpTxt.text = "+" + addExp;
                 }
@@ -411,8 +411,8 @@ namespace Season7
                 {
                     // Score and experience are recorded before the battle is submitted, so later
                     // gains can be worked out.
-                    _oldScore = (int)myMemberInfo.gangFightScoring;
-                    _oldExp = (int)myMemberInfo.titleExp;
+                    _oldScore = myMemberInfo.gangFightScoring;
+                    _oldExp = myMemberInfo.titleExp;
                     ShowScoreAndExp(myMemberInfo.gangFightScoring, myMemberInfo.titleExp);
                 }
                 if (!_battleData.isTrain)

@@ -101,7 +101,7 @@ namespace Season7
 
                         // Both times are millisecond timestamps, so the difference divided by 1000
                         // is seconds: 90000 ms left gives a 90 s buff.
-                        Single buffTime = (float)(buffInfo.expiredTime - nowTick) / 1000f;
+                        Single buffTime = (buffInfo.expiredTime - nowTick) / 1000f;
                         buff.wTimeLeft = buffTime;
                     }
                 }

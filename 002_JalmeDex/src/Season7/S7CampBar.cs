@@ -19,7 +19,7 @@ namespace Season7
             // Integer division would truncate, so the count is cast to float first; e.g. 3 of 5
             // stars gives 0.6. A total of 0 gives infinity or NaN, and the clamp below only caps
             // the high end at 1.
-            var star = (float)startCount / (totalStartCount+0f);
+            var star = startCount / (totalStartCount+0f);
             star = Mathf.Min(1, star);
             starTxt.text = startCount.ToString();
             starBar.fillAmount = star;

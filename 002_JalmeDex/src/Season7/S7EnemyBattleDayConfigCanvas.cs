@@ -197,7 +197,7 @@ namespace Season7
             }
 
             // Shown as remaining/maximum. Example: maximum 3 and 1 battle used shows "2/3".
-            int leveNum = (int)(SingletonConfig<S7Config>.instance.maxBattleCount - (int)S7Data.Data.self.battleCount);
+            int leveNum = SingletonConfig<S7Config>.instance.maxBattleCount - (int)S7Data.Data.self.battleCount;
             battleCountTxt.text = leveNum.ToString() + "/" + SingletonConfig<S7Config>.instance.maxBattleCount.ToString();
             string otherDataStr = enemyBPData.otherData;
             int buffIndex =  -1;

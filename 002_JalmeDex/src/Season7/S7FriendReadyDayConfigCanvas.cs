@@ -190,7 +190,7 @@ namespace Season7
             GangStrongholdData heroData = S7Data.Data.GetFriendBPData(_pointIndex);
             // One empty slot is built per limitNum, so slot i of _nowMembers is position i;
             // defenseData positions must stay below limitNum or the index on the next loop throws.
-            for (int i = 0; i < (int)heroData.limitNum; ++i)
+            for (int i = 0; i < heroData.limitNum; ++i)
             {
                 //新建
                 S7BPMemberConfigItem newItem = GameObject.Instantiate<S7BPMemberConfigItem>(this.memberPre, this.memberPre.transform.parent);
@@ -207,7 +207,7 @@ namespace Season7
             {
                 // Entries whose BD is missing or whose member is banned leave their slot shown as
                 // empty.
-                S7BPMemberConfigItem item = this._nowMembers[(int)heroHostData.position];
+                S7BPMemberConfigItem item = this._nowMembers[heroHostData.position];
                 
                 GangFightBDEntity heroEntityBD =  S7Data.Data.GetUserBDById(heroHostData.gangMemberBDId);
                 if (heroEntityBD != null)

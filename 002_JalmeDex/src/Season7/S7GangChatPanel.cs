@@ -224,7 +224,7 @@ namespace Season7
             _newMsgs.Clear();
             for (int i = 0; i < S7Data.Data.chatMsgs.Count; i++)
             {
-                var chatMsg = S7Data.Data.chatMsgs[i] as S7ChatMsgEntity;
+                var chatMsg = S7Data.Data.chatMsgs[i];
                 var msg = this.AddChatMsg(chatMsg);
                 if (msg == null)
                 {

@@ -78,7 +78,7 @@ public class S7ReadyDayGuide : AS7Guide {
 	/// </summary>
 	private IEnumerator Point1Guide(string word) {
 		yield return new WaitForSecondsRealtime(0.3f);
-		var item = ((Component)S7ReadyDayCanvas.instance.battleMap.points[0]).transform;
+		var item = S7ReadyDayCanvas.instance.battleMap.points[0].transform;
 		var pos = item.transform.localPosition;
 		// The highlight is shifted up by pointGuidPosYOff in the parent's local space before being
 		// turned into a world position, e.g. a point at local y 50 is highlighted at local y 150.

@@ -211,7 +211,7 @@ public class SABattleConfig_Sumo : SingletonConfig<SABattleConfig_Sumo>
                 if (player.rAi != null) player.rAi.to(true);
                 player.isCanRevive = true;
             }
-            ((Component)Glb<Ui_Battle>.Inst).gameObject.to(true);
+            Glb<Ui_Battle>.Inst.gameObject.to(true);
             Glb<Ui_Battle>.Inst.wCanTouch = true;
 
             // 埋点 开始活动关卡

@@ -70,7 +70,7 @@ namespace Network.Msg
         /// A null queue and the "chat" server tag send this message down the chat route.
         /// </summary>
         public override String getQueue() { return null; }
-        public override String getServer() { return (string)"chat"; }
+        public override String getServer() { return "chat"; }
 
     }
 }

@@ -85,6 +85,6 @@ namespace Network.Msg
         }
 
         public override String getQueue() { return null; }
-        public override String getServer() { return (string)"chat"; }
+        public override String getServer() { return "chat"; }
     }
 }

@@ -68,7 +68,7 @@ namespace Network.Msg
         }
 
         public override String getQueue() { return null; }
-        public override String getServer() { return (string)"server"; }
+        public override String getServer() { return "server"; }
 
     }
 }

@@ -66,7 +66,7 @@ namespace Network.Msg
         }
 
         public override String getQueue() { return null; }
-        public override String getServer() { return (string)"chat"; }
+        public override String getServer() { return "chat"; }
 
     }
 }
