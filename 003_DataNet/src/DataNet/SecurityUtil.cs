@@ -20,7 +20,7 @@ namespace DataNet
             {
                 byte b = bytes[i];
                 byte b2 = (byte)((i + num2) % 256);
-                byte b3 = (byte)((int)b ^ (int)b2);
+                byte b3 = (byte)(b ^ b2);
                 array[i] = b3;
                 i++;
             }

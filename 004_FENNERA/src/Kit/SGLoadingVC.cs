@@ -90,7 +90,7 @@ namespace FENNERA.Kit
         protected override void OnUpdate(int deltaTime)
         {
             // Spins continuously; e.g. a 16ms frame adds about 5.3 to the rotation.
-            ImageView.Rotate += (float)deltaTime / 3f;
+            ImageView.Rotate += deltaTime / 3f;
         }
 
         public void StartLoading(string text)

@@ -413,7 +413,7 @@ namespace FENNERA.Kit.Layout
             {
                 if (_layoutRect == null)
                 {
-                    _layoutRect = HadLayoutSolver ? new SGLayoutRect() : (SGLayoutRect)new SGLayoutFrame();
+                    _layoutRect = HadLayoutSolver ? new SGLayoutRect() : new SGLayoutFrame();
                 }
                 return _layoutRect;
             }

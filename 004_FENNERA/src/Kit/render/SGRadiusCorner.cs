@@ -54,7 +54,7 @@ namespace FENNERA.Kit.render
             }
             else
             {
-                DrawRoundedRectangle(vh, (float)radius);
+                DrawRoundedRectangle(vh, radius);
             }
         }
         /// <summary>
@@ -163,8 +163,8 @@ namespace FENNERA.Kit.render
                     float cos = Mathf.Cos(angle);
                     float sin = Mathf.Sin(angle);
 
-                    Vector3 axis = new Vector3((float)listCenter[i].x + cos * radius, (float)listCenter[i].y + sin * radius);
-                    Vector2 bl = new Vector2((float)listCenterBl[i].x + cos * widthBL, (float)listCenterBl[i].y + sin * heightBL);
+                    Vector3 axis = new Vector3(listCenter[i].x + cos * radius, listCenter[i].y + sin * radius);
+                    Vector2 bl = new Vector2(listCenterBl[i].x + cos * widthBL, listCenterBl[i].y + sin * heightBL);
                     vh.AddVert(axis, color32, bl);
                     angle += Uangle;
                 }

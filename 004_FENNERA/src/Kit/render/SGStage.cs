@@ -93,8 +93,8 @@ namespace FENNERA.Kit.render
         internal SGStage() : base("SGStage")
         {
             // The reference is 1920 by 1080 for landscape and 1080 by 1920 for portrait.
-            float babWidth = ((float) Screen.width) > ((float) Screen.height) ? 1920f : 1080f;
-            float babHeight = ((float) Screen.width) > ((float) Screen.height) ? 1080f : 1920f;
+            float babWidth = Screen.width > ((float) Screen.height) ? 1920f : 1080f;
+            float babHeight = Screen.width > ((float) Screen.height) ? 1080f : 1920f;
             float ratioW = Screen.width / babWidth;
             float ratioH = Screen.height / babHeight;
             float ratio = Mathf.Min(ratioW, ratioH);
