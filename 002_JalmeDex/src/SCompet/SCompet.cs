@@ -291,8 +291,8 @@ namespace SCompet
                 }
                 ASingleton<SCAffixController>.instance.RemoveAffix(index, 1);
                 SCAffixUtil.ParseGlobalIndex(index, out var type, out var localIndex);
-                // type + 1 moves one tier up. The new global index comes back in newGlobalIndex and is then
-                // registered with the controller.
+                // type + 1 moves one tier up. The new global index comes back in newGlobalIndex and
+                // is then registered with the controller.
                 SCEndlessDao.CreateAffixesToFloor(SCBattleManager.difficultyMode, floorIndex, type + 1, out var newGlobalIndex, 1);
                 ASingleton<SCAffixController>.instance.AddAffix(newGlobalIndex);
                 int moneyNum = this._randVal.RandValI;
