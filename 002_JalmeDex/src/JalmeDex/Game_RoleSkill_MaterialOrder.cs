@@ -446,8 +446,8 @@ namespace JalmeDex
         /// <summary>
         /// Fills the slots that picked items fly to, beside the question picture. Even picks go
         /// right and odd picks go left, and each new pair is one row 4 units higher. The first row
-        /// sits 4 units below midPos. For example, with count = 3 the slots are right and left at -4,
-        /// then right at 0.
+        /// sits 4 units below midPos. For example, with count = 3 the slots are right and left at
+        /// -4, then right at 0.
         /// </summary>
         private void setChoicePos(Vector3 midPos, int count)
         {
