@@ -417,25 +417,25 @@ namespace JalmeDex
             {
                 return;
             }
-            string[] array = this.rwSummoner._equips;
-            for (int i = 0; i < array.Length; i++)
+            string[] summonerEquips = this.rwSummoner._equips;
+            for (int i = 0; i < summonerEquips.Length; i++)
             {
-                string text = array[i];
-                if (!text.isNull())
+                string equipStr = summonerEquips[i];
+                if (!equipStr.isNull())
                 {
-                    string[] array2 = text.toItemData();
-                    Game_ItemEquip game_ItemEquip = (Game_Item.getPfb(array2[0]) as Game_ItemEquip);
-                    if (null == game_ItemEquip)
+                    string[] itemData = equipStr.toItemData();
+                    Game_ItemEquip equip = (Game_Item.getPfb(itemData[0]) as Game_ItemEquip);
+                    if (null == equip)
                     {
                         continue;
                     }
-                    Game_ItemEquip_Save itemSave = Game_ItemEquip_Save.loadStr(array2[1]);
+                    Game_ItemEquip_Save itemSave = Game_ItemEquip_Save.loadStr(itemData[1]);
                     // Uses the same slot-1 two-handed skip as processEquipsData.
-                    if (game_ItemEquip.rEquipType != eItemEquipType.hand_two || 1 != i)
+                    if (equip.rEquipType != eItemEquipType.hand_two || 1 != i)
                     {
-                        if (!game_ItemEquip.isEqiupActive(this.rwSummoner, false))
+                        if (!equip.isEqiupActive(this.rwSummoner, false))
                         {
-                            this.summonerItemModProps(game_ItemEquip, itemSave, true);
+                            this.summonerItemModProps(equip, itemSave, true);
                         }
                     }
                 }
@@ -462,32 +462,30 @@ namespace JalmeDex
                 // subtype.
                 exPPercent = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "itemProp_x", subType.Split(' ', StringSplitOptions.None)[0]);
             }
-            float num = 1f;
-            eItemEquipType rEquipType = equip.rEquipType;
+            float summonShare = 1f;
             // The share passed to the summon depends on the slot type, and each lookup defaults to
             // 0. A slot type not listed keeps a share of 1 before the multiplier on the next line.
-            switch (rEquipType)
+            switch (equip.rEquipType)
             {
                 case eItemEquipType.hand_one:
                 case eItemEquipType.hand_two:
-                    num = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "wp2Summon", null, 0f);
+                    summonShare = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "wp2Summon", null, 0f);
                     break;
                 case eItemEquipType.body:
-                    num = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "armor2Summon", null, 0f);
+                    summonShare = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "armor2Summon", null, 0f);
                     break;
                 case eItemEquipType.feet:
-                    num = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "boot2Summon", null, 0f);
+                    summonShare = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "boot2Summon", null, 0f);
                     break;
                 case eItemEquipType.misc:
-                    num = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "misc2Summon", null, 0f);
+                    summonShare = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "misc2Summon", null, 0f);
                     break;
                 case eItemEquipType.head:
-                    num = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "helm2Summon", null, 0f);
+                    summonShare = Game_GlbRtData.rGlbRoleConditionData(this.rwSummoner, "helm2Summon", null, 0f);
                     break;
             }
-            num *= RtEquipUtil.CalPlayerItemBasePMul(this.rwSummoner, equip.rEquipType);
-            eRolePropType type = propMod._prop._type;
-            switch (type)
+            summonShare *= RtEquipUtil.CalPlayerItemBasePMul(this.rwSummoner, equip.rEquipType);
+            switch (propMod._prop._type)
             {
                 case eRolePropType.hp:
                 case eRolePropType.shield:
@@ -501,14 +499,14 @@ namespace JalmeDex
             }
             // Value equals base times level/quality factor times share. For example, 10 × 2 × 0.5
             // = 10, and an extra 0.2 makes it 12.
-            float num2 = propMod._prop._val * Vals.funcFactor(itemSave._lv, (int)itemSave._quality, this._exPower + itemSave._rEquipPower);
-            num2 *= num;
+            float modValue = propMod._prop._val * Vals.funcFactor(itemSave._lv, (int)itemSave._quality, this._exPower + itemSave._rEquipPower);
+            modValue *= summonShare;
             // Replace operations are not scaled by the extra percentage.
             if (propMod._op != eOp.rep && exPPercent != 0f)
             {
-                num2 += num2 * exPPercent;
+                modValue += modValue * exPPercent;
             }
-            Ex.mod(this.rBaseData, this.rLvData, propMod._op, propMod._prop._type, num2, bActive, this);
+            Ex.mod(this.rBaseData, this.rLvData, propMod._op, propMod._prop._type, modValue, bActive, this);
         }
 
         #endregion

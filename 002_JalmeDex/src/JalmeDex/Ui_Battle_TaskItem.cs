@@ -96,25 +96,25 @@ namespace JalmeDex
                 item.MyBestFit();
             }
         }
-        private string GetProgressString(int value1, int value2)
+        private string GetProgressString(int progress, int goal)
         {
             // Progress is capped at the goal, so 7 of 5 shows "(5/5)" and sets the claimable
             // state.
-            value1 = value1.min(value2);
-            string str1;
-            string str2;
+            progress = progress.min(goal);
+            string progressStr;
+            string goalStr;
             // Score hit tasks show percentages, e.g. "(40%/60%)".
             if (_data._taskType == eTaskType.roleScoreHit)
             {
-                str1 = value1.ToString() + "%";
-                str2 = value2.ToString() + "%";
+                progressStr = progress.ToString() + "%";
+                goalStr = goal.ToString() + "%";
             }
             else
             {
-                str1 = value1.ToString();
-                str2 = value2.ToString();
+                progressStr = progress.ToString();
+                goalStr = goal.ToString();
             }
-            if (value1 >= value2)
+            if (progress >= goal)
             {
                 _isFinish = true;
                 _uiState.Change("canAward");
@@ -124,7 +124,7 @@ namespace JalmeDex
                 _isFinish = false;
                 _uiState.Change("nonAward");
             }
-            return string.Format("({0}/{1})", str1, str2);
+            return string.Format("({0}/{1})", progressStr, goalStr);
         }
         public void ui_btnTop()
         {

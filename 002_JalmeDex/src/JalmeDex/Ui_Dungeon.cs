@@ -360,10 +360,10 @@ namespace JalmeDex
         /// </summary>
         IEnumerator coBtnGo()
         {
-            var data = _modeShards[_dungeonTypeList.rSelectIndex];
-            var data2 = _roomShards[_dungeonRoomList.rSelectIndex];
-            var modeCfg = Vals.Inst.getDungeonShard(data.Key);
-            var roomCfg = Vals.Inst.getDungeonShard(data2.Key);
+            var modeShard = _modeShards[_dungeonTypeList.rSelectIndex];
+            var roomShard = _roomShards[_dungeonRoomList.rSelectIndex];
+            var modeCfg = Vals.Inst.getDungeonShard(modeShard.Key);
+            var roomCfg = Vals.Inst.getDungeonShard(roomShard.Key);
             Hashtable dungeonData = new Hashtable(32);
             dungeonData["dungeon"] = modeCfg;
             dungeonData["dungeonRoom"] = roomCfg;
@@ -381,8 +381,8 @@ namespace JalmeDex
             // feature plus every special feature unlocked by progress, as comma-joined id lists.
             if (!_isAdv)
             {
-                var data3 = _featureShards[_dungeonFeatureList.rSelectIndex];
-                var featureCfg = Vals.Inst.getDungeonShard(data3.Key);
+                var featureShard = _featureShards[_dungeonFeatureList.rSelectIndex];
+                var featureCfg = Vals.Inst.getDungeonShard(featureShard.Key);
 
                 dungeonShards.Add(featureCfg);
                 dungeonData["dungeonFeature"] = dungeonShards;
@@ -393,8 +393,8 @@ namespace JalmeDex
             {
                 for(int i = 0; i < _curSelectadvFeatureIndexList.Count; i++)
                 {
-                    var data3 = _featureShards[_curSelectadvFeatureIndexList[i]];
-                    var featureCfg = Vals.Inst.getDungeonShard(data3.Key);
+                    var featureShard = _featureShards[_curSelectadvFeatureIndexList[i]];
+                    var featureCfg = Vals.Inst.getDungeonShard(featureShard.Key);
 
                     if (i == 0)
                     {
@@ -740,8 +740,8 @@ namespace JalmeDex
             int totalFeatureProGress = 0;
             for(int i = 0; i < _curSelectadvFeatureIndexList.Count; i++)
             {
-                var data3 = _featureShards[_curSelectadvFeatureIndexList[i]];
-                var featureCfg = Vals.Inst.getDungeonShard(data3.Key);
+                var featureShard = _featureShards[_curSelectadvFeatureIndexList[i]];
+                var featureCfg = Vals.Inst.getDungeonShard(featureShard.Key);
 
                 totalFeatureProGress += featureCfg._addFeatureProGress;
             }
@@ -749,16 +749,16 @@ namespace JalmeDex
             if (_modeShards.Count > 0 &&
                 _dungeonTypeList.rSelectIndex != -1)
             {
-                var data = _modeShards[_dungeonTypeList.rSelectIndex];
-                var modeCfg = Vals.Inst.getDungeonShard(data.Key);
+                var modeShard = _modeShards[_dungeonTypeList.rSelectIndex];
+                var modeCfg = Vals.Inst.getDungeonShard(modeShard.Key);
                 totalFeatureProGress += modeCfg._addFeatureProGress;
             }
 
             if (_roomShards.Count > 0 &&
                 _dungeonRoomList.rSelectIndex != -1)
             {
-                var data = _roomShards[_dungeonRoomList.rSelectIndex];
-                var roomCfg = Vals.Inst.getDungeonShard(data.Key);
+                var roomShard = _roomShards[_dungeonRoomList.rSelectIndex];
+                var roomCfg = Vals.Inst.getDungeonShard(roomShard.Key);
                 totalFeatureProGress += roomCfg._addFeatureProGress;
             }
             var advData = Vals_Dungeon.Inst._cfg._advData.find(val => val._id == _curSelLevel._id);
@@ -858,8 +858,8 @@ namespace JalmeDex
                 var info = getAdvFeatureInfo(i);
                 info.gameObject.SetActive(true);
 
-                var data3 = _featureShards[_curSelectadvFeatureIndexList[i]];
-                var featureCfg = Vals.Inst.getDungeonShard(data3.Key);
+                var featureShard = _featureShards[_curSelectadvFeatureIndexList[i]];
+                var featureCfg = Vals.Inst.getDungeonShard(featureShard.Key);
                 var text = info.uiText("msg");
                 Ex.textSetLocal(text, featureCfg._desc, LangPack.rFontS);
                 text.color = Ex.strColor("#443C4Cff");
@@ -2081,8 +2081,8 @@ namespace JalmeDex
                     return;
                 }
 
-                var data3 = _featureShards[index];
-                var featureCfg = Vals.Inst.getDungeonShard(data3.Key);
+                var featureShard = _featureShards[index];
+                var featureCfg = Vals.Inst.getDungeonShard(featureShard.Key);
 
                 // A _featureGroup of -1 means no group. Otherwise only one feature per group may
                 // be picked, counting pending picks too.
@@ -2090,22 +2090,22 @@ namespace JalmeDex
                 {
                     for (int i = 0; i < _curSelectadvFeatureIndexList.Count; i++)
                     {
-                        var data4 = _featureShards[_curSelectadvFeatureIndexList[i]];
-                        var featureCfg2 = Vals.Inst.getDungeonShard(data4.Key);
-                        if (featureCfg._featureGroup == featureCfg2._featureGroup)
+                        var pickedShard = _featureShards[_curSelectadvFeatureIndexList[i]];
+                        var pickedCfg = Vals.Inst.getDungeonShard(pickedShard.Key);
+                        if (featureCfg._featureGroup == pickedCfg._featureGroup)
                         {
-                            Ex.showTip(string.Format(Ex.local("tip_dungeon_featureGroupRepetition"), Ex.local(featureCfg2._gameName)), Color.red, false);
+                            Ex.showTip(string.Format(Ex.local("tip_dungeon_featureGroupRepetition"), Ex.local(pickedCfg._gameName)), Color.red, false);
                             return;
                         }
                     }
 
                     for (int i = 0; i < _curSelectadvFeatureIndexList2.Count; i++)
                     {
-                        var data4 = _featureShards[_curSelectadvFeatureIndexList2[i]];
-                        var featureCfg2 = Vals.Inst.getDungeonShard(data4.Key);
-                        if (featureCfg._featureGroup == featureCfg2._featureGroup)
+                        var pickedShard = _featureShards[_curSelectadvFeatureIndexList2[i]];
+                        var pickedCfg = Vals.Inst.getDungeonShard(pickedShard.Key);
+                        if (featureCfg._featureGroup == pickedCfg._featureGroup)
                         {
-                            Ex.showTip(string.Format(Ex.local("tip_dungeon_featureGroupRepetition"), Ex.local(featureCfg2._gameName)), Color.red, false);
+                            Ex.showTip(string.Format(Ex.local("tip_dungeon_featureGroupRepetition"), Ex.local(pickedCfg._gameName)), Color.red, false);
                             return;
                         }
                     }

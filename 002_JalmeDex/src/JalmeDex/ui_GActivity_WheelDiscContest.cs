@@ -1220,19 +1220,19 @@ namespace JalmeDex
             var hasContainStop = false;
             foreach (var buff in _getPointSubBuffList)
             {
-                var item1 = _buffItems.Find(val => val.rCfg._id == buff._id);
-                if (item1 != null)
+                var buffItem = _buffItems.Find(val => val.rCfg._id == buff._id);
+                if (buffItem != null)
                 {
-                    item1.AddBuff(-1, item =>
+                    buffItem.AddBuff(-1, item =>
                     {
                         _buffItemsCache.Push(item);
                         _buffItems.Remove(item);
                     });
                 }
-                var item2 = _debuffItems.Find(val => val.rCfg._id == buff._id);
-                if (item2 != null)
+                var debuffItem = _debuffItems.Find(val => val.rCfg._id == buff._id);
+                if (debuffItem != null)
                 {
-                    item2.AddBuff(-1, item =>
+                    debuffItem.AddBuff(-1, item =>
                     {
                         _debuffItemsCache.Push(item);
                         _debuffItems.Remove(item);
@@ -1240,7 +1240,7 @@ namespace JalmeDex
                 }
                 // The Stop stance is only cleared when its icon count has reached 0, and then
                 // playback waits for 1 s.
-                if (buff._propType == eWheelDiscContestPropBuffType.Stop && item2 != null && item2.rCurNum <= 0)
+                if (buff._propType == eWheelDiscContestPropBuffType.Stop && debuffItem != null && debuffItem.rCurNum <= 0)
                 {
                     hasContainStop = true;
                 }
@@ -1300,19 +1300,19 @@ namespace JalmeDex
                     yield return coPlayerAtk(_gridAtkDamages[atkIndex], _gridAtkCriticals[atkIndex], _gridAtkPowers[atkIndex]);
                     foreach (var buff in _gridAtkSubBuffLists[atkIndex])    //以攻击形式减少次数
                     {
-                        var item1 = _buffItems.Find(val => val.rCfg._id == buff._id);
-                        if (item1 != null)
+                        var buffItem = _buffItems.Find(val => val.rCfg._id == buff._id);
+                        if (buffItem != null)
                         {
-                            item1.AddBuff(-1, item =>
+                            buffItem.AddBuff(-1, item =>
                             {
                                 _buffItemsCache.Push(item);
                                 _buffItems.Remove(item);
                             });
                         }
-                        var item2 = _debuffItems.Find(val => val.rCfg._id == buff._id);
-                        if (item2 != null)
+                        var debuffItem = _debuffItems.Find(val => val.rCfg._id == buff._id);
+                        if (debuffItem != null)
                         {
-                            item2.AddBuff(-1, item =>
+                            debuffItem.AddBuff(-1, item =>
                             {
                                 _debuffItemsCache.Push(item);
                                 _debuffItems.Remove(item);
@@ -1392,19 +1392,19 @@ namespace JalmeDex
                     yield return coPlayerAtk(_propAtkDamage, _propAtkIsCritical, _propAtkPower);
                     foreach (var buff in _propAtkSubBuffList)
                     {
-                        var item1 = _buffItems.Find(val => val.rCfg._id == buff._id);
-                        if (item1 != null)
+                        var buffItem = _buffItems.Find(val => val.rCfg._id == buff._id);
+                        if (buffItem != null)
                         {
-                            item1.AddBuff(-1, item =>
+                            buffItem.AddBuff(-1, item =>
                             {
                                 _buffItemsCache.Push(item);
                                 _buffItems.Remove(item);
                             });
                         }
-                        var item2 = _debuffItems.Find(val => val.rCfg._id == buff._id);
-                        if (item2 != null)
+                        var debuffItem = _debuffItems.Find(val => val.rCfg._id == buff._id);
+                        if (debuffItem != null)
                         {
-                            item2.AddBuff(-1, item =>
+                            debuffItem.AddBuff(-1, item =>
                             {
                                 _debuffItemsCache.Push(item);
                                 _debuffItems.Remove(item);
@@ -1547,10 +1547,10 @@ namespace JalmeDex
             }
             foreach (var subBuff in _moveEndSubBuffList)
             {
-                var item1 = _buffItems.Find(val => val.rCfg._propType == subBuff._propType);
-                if (item1 != null)
+                var buffItem = _buffItems.Find(val => val.rCfg._propType == subBuff._propType);
+                if (buffItem != null)
                 {
-                    item1.AddBuff(-1, item =>
+                    buffItem.AddBuff(-1, item =>
                         {
                             _buffItemsCache.Push(item);
                             _buffItems.Remove(item);
@@ -1563,10 +1563,10 @@ namespace JalmeDex
                 }
                 else
                 {
-                    var item2 = _debuffItems.Find(val => val.rCfg._propType == subBuff._propType);
-                    if (item2 != null)
+                    var debuffItem = _debuffItems.Find(val => val.rCfg._propType == subBuff._propType);
+                    if (debuffItem != null)
                     {
-                        item2.AddBuff(-1, item =>
+                        debuffItem.AddBuff(-1, item =>
                         {
                             _debuffItemsCache.Push(item);
                             _debuffItems.Remove(item);
@@ -1652,10 +1652,10 @@ namespace JalmeDex
             {
                 foreach (var buffCfg in _resetRemoveBuffList)
                 {
-                    var item1 = _buffItems.Find(val => val.rCfg._id == buffCfg._id);
-                    if (item1 != null)
+                    var buffItem = _buffItems.Find(val => val.rCfg._id == buffCfg._id);
+                    if (buffItem != null)
                     {
-                        item1.RemoveBuff(item =>
+                        buffItem.RemoveBuff(item =>
                         {
                             _buffItemsCache.Push(item);
                             _buffItems.Remove(item);
@@ -1666,10 +1666,10 @@ namespace JalmeDex
                             }
                         });
                     }
-                    var item2 = _debuffItems.Find(val => val.rCfg._id == buffCfg._id);
-                    if (item2 != null)
+                    var debuffItem = _debuffItems.Find(val => val.rCfg._id == buffCfg._id);
+                    if (debuffItem != null)
                     {
-                        item2.RemoveBuff(item =>
+                        debuffItem.RemoveBuff(item =>
                         {
                             _debuffItemsCache.Push(item);
                             _debuffItems.Remove(item);
