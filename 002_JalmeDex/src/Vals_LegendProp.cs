@@ -702,7 +702,7 @@ public class Vals_LegendProp : MonoBehaviour {
         }
         else {
             string[] strArr = propData._desc.local().Replace(")", "").Split('(');
-            string str1 = strArr[0];
+            string desText = strArr[0];
             float[] arr4Val = new float[strArr.Length - 1];
             float[] arr4MaxVal = new float[strArr.Length - 1];
             for (int i = 1; i < strArr.Length; i++) {
@@ -714,19 +714,19 @@ public class Vals_LegendProp : MonoBehaviour {
                 float tmpMaxVal = min + addon * maxVal;
                 arr4MaxVal[i - 1] = tmpMaxVal;
             }
-            string str2 = str1.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray<float>(arr4Val);
-            string str3 = str1.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray<float>(arr4MaxVal);
+            string desStr = desText.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray<float>(arr4Val);
+            string desStrMax = desText.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray<float>(arr4MaxVal);
             // 处理一下最大值在配置表中设置对应万分之一的显示
-            if (str2 == str3) {
-                str2 = str1.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}(max)</color>").formatWithArray<float>(arr4Val);
+            if (desStr == desStrMax) {
+                desStr = desText.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}(max)</color>").formatWithArray<float>(arr4Val);
             }
-            str1 = str2;
+            desText = desStr;
             var titlekey = isPropEx ? "ui_randPropLegendEx_title" : "ui_randPropLegend_title";
             if (isIntensify) {
                 titlekey += "_intensify";
             }
-            str1 = titlekey.local() + ":" + str1;
-            return str1;
+            desText = titlekey.local() + ":" + desText;
+            return desText;
         }
     }
     /// <summary>
@@ -739,28 +739,28 @@ public class Vals_LegendProp : MonoBehaviour {
     public void GetPropInfo(Game_ItemEquip_Save saveData, out float curPropVal, out float maxPropVal, out bool isPropEx) {
         var propCfg = Inst.GetLegendPropCfg(saveData.rRandPropLegend);
         float propVal = Inst.GetPropValFloat(saveData.rRandPropLegend, saveData.rRandPropLegendVal);
-        float maxPropVal1 = Inst.GetPropValFloat(saveData.rRandPropLegend, 1);
-        float maxPropVal2;
+        float baseMaxVal = Inst.GetPropValFloat(saveData.rRandPropLegend, 1);
+        float reportedMaxVal;
         // Once the base value reaches its maximum, the extra ("Ex") value and its range are
         // reported instead. Entries whose first range is 0..0 never switch, and this check returns
         // early for them.
-        if (rIsPropMax(propCfg, propVal, maxPropVal1)) {
+        if (rIsPropMax(propCfg, propVal, baseMaxVal)) {
             if (propCfg._valRange[0]._min == 0 && propCfg._valRange[0]._max == 0) {
                 curPropVal = propVal;
-                maxPropVal = maxPropVal1;
+                maxPropVal = baseMaxVal;
                 isPropEx = false;
                 return;
             }
             isPropEx = true;
             curPropVal = Inst.GetPropExValFloat(saveData.rRandPropLegend, saveData.rRandPropLegendExVal);
-            maxPropVal2 = Inst.GetPropExValFloat(saveData.rRandPropLegend, 1f);
+            reportedMaxVal = Inst.GetPropExValFloat(saveData.rRandPropLegend, 1f);
         }
         else {
             isPropEx = false;
             curPropVal = propVal;
-            maxPropVal2 = maxPropVal1;
+            reportedMaxVal = baseMaxVal;
         }
-        maxPropVal = maxPropVal2;
+        maxPropVal = reportedMaxVal;
     }
 
     /// <summary>
@@ -773,27 +773,27 @@ public class Vals_LegendProp : MonoBehaviour {
     public void GetPropInfo(Game_ItemEquip_Save saveData, out int curPropVal, out int maxPropVal, out bool isPropEx) {
         var propCfg = Inst.GetLegendPropCfg(saveData.rRandPropLegend);
         int propVal = Inst.GetPropValInt(saveData.rRandPropLegend, saveData.rRandPropLegendVal);
-        int maxPropVal1 = Inst.GetPropValInt(saveData.rRandPropLegend, 1);
-        int maxPropVal2;
+        int baseMaxVal = Inst.GetPropValInt(saveData.rRandPropLegend, 1);
+        int reportedMaxVal;
         // The int overload rounds before comparing, so a value that rounds to the maximum already
         // counts as maxed.
-        if (rIsPropMax(propCfg, propVal, maxPropVal1)) {
+        if (rIsPropMax(propCfg, propVal, baseMaxVal)) {
             if (propCfg._valRange[0]._min == 0 && propCfg._valRange[0]._max == 0) {
                 curPropVal = propVal;
-                maxPropVal = maxPropVal1;
+                maxPropVal = baseMaxVal;
                 isPropEx = false;
                 return;
             }
             isPropEx = true;
             curPropVal = Inst.GetPropExValInt(saveData.rRandPropLegend, saveData.rRandPropLegendExVal);
-            maxPropVal2 = Inst.GetPropExValInt(saveData.rRandPropLegend, 1f);
+            reportedMaxVal = Inst.GetPropExValInt(saveData.rRandPropLegend, 1f);
         }
         else {
             isPropEx = false;
             curPropVal = propVal;
-            maxPropVal2 = maxPropVal1;
+            reportedMaxVal = baseMaxVal;
         }
-        maxPropVal = maxPropVal2;
+        maxPropVal = reportedMaxVal;
     }
 
     public bool rIsPropMax(Game_ItemEquip_Save equipSave) {
@@ -823,7 +823,7 @@ public class Vals_LegendProp : MonoBehaviour {
         }
         else {
             string[] strArr = randPropLegendCfg._desc.local().Replace(")", "").Split('(');
-            string str1 = strArr[0];
+            string desText = strArr[0];
             float[] arr4Val = new float[strArr.Length - 1];
             float[] arr4MaxVal = new float[strArr.Length - 1];
             for (int i = 1; i < strArr.Length; i++) {
@@ -835,9 +835,9 @@ public class Vals_LegendProp : MonoBehaviour {
                 float tmpMaxVal = min + addon * maxVal;
                 arr4MaxVal[i - 1] = tmpMaxVal;
             }
-            string str2 = str1.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray(arr4Val);
-            string str3 = str1.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray(arr4MaxVal);
-            if (str2 == str3) {
+            string desStr = desText.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray(arr4Val);
+            string desStrMax = desText.local().Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>").formatWithArray(arr4MaxVal);
+            if (desStr == desStrMax) {
                 return true;
             }
         }

@@ -126,15 +126,15 @@ namespace JalmeDex
 		public void initDrop(Game_Item item, Vector3 dropPos, eItemQuality qua, bool useSpFx = false, bool isFly = true, bool useSpFxLegendProp = false)
 		{
 			_dropPos = dropPos;
-			Sprite item2 = item.rIcon;
+			Sprite icon = item.rIcon;
 			_render.sharedMaterial = rSharedMat;
-			if (_render.sharedMaterial.mainTexture != item2.texture)
+			if (_render.sharedMaterial.mainTexture != icon.texture)
 			{
 				// A texture change moves to the next material slot, 0 to 1 or 1 to 0. Only the one
 				// icon drawn just before keeps its texture.
 				_matId = (_matId + 1) % _sharedMats.Length;
 				_render.sharedMaterial = rSharedMat;
-				_render.sharedMaterial.mainTexture = item2.texture;
+				_render.sharedMaterial.mainTexture = icon.texture;
 			}
 
 			_render.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.TwoSided;
@@ -142,10 +142,10 @@ namespace JalmeDex
 			var uv = new Vector2[4];
 
 			// 翻转图片（注意要与网格微调一下）
-			uv[0] = item2.uv[2];
-			uv[1] = item2.uv[0];
-			uv[2] = item2.uv[1];
-			uv[3] = item2.uv[3];
+			uv[0] = icon.uv[2];
+			uv[1] = icon.uv[0];
+			uv[2] = icon.uv[1];
+			uv[3] = icon.uv[3];
 
 			var mesh = new Mesh();
 			mesh.hideFlags = HideFlags.DontSave;

@@ -73,10 +73,10 @@ namespace JalmeDex
                 //判断上一个技能
                 if (rwMotherSkill && rwMotherSkill.rBuffsOnHit != null)
                 {
-                    foreach(GameObject obj in rwMotherSkill.rBuffsOnHit)
+                    foreach(GameObject buffOnHit in rwMotherSkill.rBuffsOnHit)
                     {
-                        if(!_buffsOnHit.Contains(obj))
-                            _buffsOnHit.Add(obj);
+                        if(!_buffsOnHit.Contains(buffOnHit))
+                            _buffsOnHit.Add(buffOnHit);
                     }
                 }
                 return _buffsOnHit;
@@ -229,15 +229,15 @@ namespace JalmeDex
                         }
                         if (skill._glbEquipType.isNotNull())
                         {
-                            string[] str = null;
+                            string[] itemData = null;
                             if (rwFromItemData != null)
-                                str = rwFromItemData;
+                                itemData = rwFromItemData;
                             else
                             {
                                 if (rwMotherSkill != null && rwMotherSkill.rwFromItemData != null)
-                                    str = rwMotherSkill.rwFromItemData;
+                                    itemData = rwMotherSkill.rwFromItemData;
                             }
-                            if (str == null || (!(Game_Item.getPfb(str[0]) as Game_ItemEquip).rSubType.containWords(skill._glbEquipType, ' '))) continue;
+                            if (itemData == null || (!(Game_Item.getPfb(itemData[0]) as Game_ItemEquip).rSubType.containWords(skill._glbEquipType, ' '))) continue;
                         }
 
                         if (skill.isStaticConditionOk())
@@ -707,9 +707,9 @@ namespace JalmeDex
                             if (rune[level]._rtMod != null && rune[level]._rtMod.Length > 0)
                             {
                                 if (_rtModSet == null) _rtModSet = new HashSet<Game_RoleSkill_RtMod>();
-                                foreach (Game_RoleSkill_RtMod val2 in rune[level]._rtMod)
+                                foreach (Game_RoleSkill_RtMod rtMod in rune[level]._rtMod)
                                 {
-                                    _rtModSet.Add(val2);
+                                    _rtModSet.Add(rtMod);
                                 }
                             }
                         }
@@ -732,11 +732,11 @@ namespace JalmeDex
                         if (fxReps.Length > 0)
                         {
                             if (_fxRep == null) _fxRep = new Hashtable(8);
-                            foreach (FxReplace val2 in fxReps)
+                            foreach (FxReplace fxRep in fxReps)
                             {
-                                if (val2._oriFx.rResName.isNotNull())
+                                if (fxRep._oriFx.rResName.isNotNull())
                                 {
-                                    _fxRep[val2._oriFx.rResName] = val2._repFx;
+                                    _fxRep[fxRep._oriFx.rResName] = fxRep._repFx;
                                 }
                             }
                         }
@@ -762,15 +762,15 @@ namespace JalmeDex
                 }
                 if (skill._glbEquipType.isNotNull())
                 {
-                    string[] str = null;
+                    string[] itemData = null;
                     if (rwFromItemData != null)
-                        str = rwFromItemData;
+                        itemData = rwFromItemData;
                     else
                     {
                         if (rwMotherSkill != null && rwMotherSkill.rwFromItemData != null)
-                            str = rwMotherSkill.rwFromItemData;
+                            itemData = rwMotherSkill.rwFromItemData;
                     }
-                    if (str == null || (!(Game_Item.getPfb(str[0]) as Game_ItemEquip).rSubType.containWords(skill._glbEquipType, ' '))) continue;
+                    if (itemData == null || (!(Game_Item.getPfb(itemData[0]) as Game_ItemEquip).rSubType.containWords(skill._glbEquipType, ' '))) continue;
                 }
 
                 if (skill.isStaticConditionOk())
@@ -1080,9 +1080,9 @@ namespace JalmeDex
                             if (rune[level]._rtMod != null && rune[level]._rtMod.Length > 0)
                             {
                                 if (_rtModSet == null) _rtModSet = new HashSet<Game_RoleSkill_RtMod>();
-                                foreach (Game_RoleSkill_RtMod val2 in rune[level]._rtMod)
+                                foreach (Game_RoleSkill_RtMod rtMod in rune[level]._rtMod)
                                 {
-                                    _rtModSet.Add(val2);
+                                    _rtModSet.Add(rtMod);
                                 }
                             }
                         }
@@ -1105,11 +1105,11 @@ namespace JalmeDex
                         if (fxReps.Length > 0)
                         {
                             if (_fxRep == null ) _fxRep = new Hashtable(8);
-                            foreach (FxReplace val2 in fxReps)
+                            foreach (FxReplace fxRep in fxReps)
                             {
-                                if (val2._oriFx.rResName.isNotNull())
+                                if (fxRep._oriFx.rResName.isNotNull())
                                 {
-                                    _fxRep[val2._oriFx.rResName] = val2._repFx;
+                                    _fxRep[fxRep._oriFx.rResName] = fxRep._repFx;
                                 }
                             }
                         }
@@ -1218,12 +1218,12 @@ namespace JalmeDex
         {
             if (Ex.getProp(rRunData, eRoleSkillPropType.spellSing) > 0)
             {
-                float val0 = Ex.getProp(rRunData, eRoleSkillPropType.spellSingSkip);
+                float singSkip = Ex.getProp(rRunData, eRoleSkillPropType.spellSingSkip);
                 _role.notify("msg_on_skillEvt", _role, null, this, "sing_start");
                 float singTimeVal = Ex.getProp(rRunData, eRoleSkillPropType.spellSingTime);
                 float spellTime = Vals.Inst._exVals._spellSingMaxTime * (1 + singTimeVal);
                 float startTime = Time.time- Glb.rGameDTime;
-                if (val0<=0)
+                if (singSkip<=0)
                 {
 
                 string resName = "pfb/fx" + "/" + "fx_MagicSing";//缓冲特效pfb资源名

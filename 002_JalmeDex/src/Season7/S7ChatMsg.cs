@@ -118,9 +118,9 @@ namespace Season7
                     this.msgTxt.gameObject.SetActive(true);
                     string str = CommonCode.Ex.local("s7_battlePoint");
                     str += (_msgContent.index + 1);
-                    string str2 = CommonCode.Ex.local("s7_chatMsg_sharePoint");
-                    str2 = string.Format(str2, str);
-                    this.msgTxt.text = str2;
+                    string shareMsg = CommonCode.Ex.local("s7_chatMsg_sharePoint");
+                    shareMsg = string.Format(shareMsg, str);
+                    this.msgTxt.text = shareMsg;
                     this.msgTxt.color = friendPColor;
                     
                     CalHeight();
@@ -132,9 +132,9 @@ namespace Season7
                     this.msgTxt.gameObject.SetActive(true);
                     str = CommonCode.Ex.local("s7_battlePoint");
                     str += (_msgContent.index + 1);
-                    str2 = CommonCode.Ex.local("s7_chatMsg_sharePoint");
-                    str2 = string.Format(str2, str);
-                    this.msgTxt.text = str2;
+                    shareMsg = CommonCode.Ex.local("s7_chatMsg_sharePoint");
+                    shareMsg = string.Format(shareMsg, str);
+                    this.msgTxt.text = shareMsg;
                     this.msgTxt.color = enemyPColor;
                     
                     CalHeight();
