@@ -50,29 +50,29 @@ namespace JalmeDex
 				// Only living summons of the caster on its own team receive a cast object; each
 				// spawned effect is parented to its summon.
 				HashSet<Game_Role> selfTeam = Game_ExFunc.getSelfTeam(role);
-				List<Game_Role> list = new List<Game_Role>(3);
-				foreach (Game_Role game_Role in selfTeam)
+				List<Game_Role> ownSummons = new List<Game_Role>(3);
+				foreach (Game_Role teammate in selfTeam)
 				{
-					if(game_Role == role)
+					if(teammate == role)
 						continue;
-					if(game_Role == null)
+					if(teammate == null)
 						continue;
-					if(!game_Role.rIsAlive)
+					if(!teammate.rIsAlive)
 						continue;
-					if (role.mySummon(game_Role, eRoleType.summon))
+					if (role.mySummon(teammate, eRoleType.summon))
 					{
-						list.Add(game_Role);
+						ownSummons.Add(teammate);
 					}
 				}
-				using (List<Game_Role>.Enumerator enumerator2 = list.GetEnumerator())
+				using (List<Game_Role>.Enumerator enumerator = ownSummons.GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						Game_Role summon = enumerator2.Current;
+						Game_Role summon = enumerator.Current;
 						RefGameObject repFx = skill.getRepFx(this._pfb);
 						if (repFx.loaded != null)
 						{
-							Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> func = delegate(Game_CastObj fly, Vector3 hitPos, Game_Role hitOne, RefGameObject stackPfb, float exDamage)
+							Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> onCastObjHit = delegate(Game_CastObj fly, Vector3 hitPos, Game_Role hitOne, RefGameObject stackPfb, float exDamage)
 							{
 								if (!this._noHit)
 								{
@@ -86,25 +86,25 @@ namespace JalmeDex
 								}
 							};
 							Vector3 position = summon.rTrans.position.fitOnTerrain();
-							GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(repFx.loaded, position, Quaternion.identity);
-							this._fxList.Add(gameObject);
-							gameObject.transform.parent = summon.rTrans;
-							Game_CastObj component = gameObject.GetComponent<Game_CastObj>();
+							GameObject fxObj = UnityEngine.Object.Instantiate<GameObject>(repFx.loaded, position, Quaternion.identity);
+							this._fxList.Add(fxObj);
+							fxObj.transform.parent = summon.rTrans;
+							Game_CastObj castObj = fxObj.GetComponent<Game_CastObj>();
 							// The same handler is attached to both hit and end, so a cast object
 							// that ends can apply damage and buff once more.
-							component._evtHit += func;
-							component.init(summon, null, skill, new object[]
+							castObj._evtHit += onCastObjHit;
+							castObj.init(summon, null, skill, new object[]
 							{
 								Vector3.zero
 							});
-							component._evtEnd += func;
+							castObj._evtEnd += onCastObjHit;
 							summon.notify(new object[]
 							{
 								"msg_on_castObj",
 								summon,
 								null,
 								this,
-								component
+								castObj
 							});
 						}
 					}
@@ -131,7 +131,7 @@ namespace JalmeDex
 				{
 					return;
 				}
-				Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> func2 = delegate(Game_CastObj fly, Vector3 hitPos, Game_Role hitOne, RefGameObject stackPfb, float exDamage)
+				Action<Game_CastObj, Vector3, Game_Role, RefGameObject, float> onCastObjHit = delegate(Game_CastObj fly, Vector3 hitPos, Game_Role hitOne, RefGameObject stackPfb, float exDamage)
 				{
 					if (!this._noHit)
 					{
@@ -143,29 +143,29 @@ namespace JalmeDex
 						hitOne.addBuff(this._pfbBuff.loaded, target, skill, 0, 0f, true, false, 0, false, null, new object[0]);
 					}
 				};
-				RefGameObject repFx2 = skill.getRepFx(this._pfb);
-				if (repFx2.loaded == null)
+				RefGameObject repFx = skill.getRepFx(this._pfb);
+				if (repFx.loaded == null)
 				{
 					return;
 				}
-				Vector3 position2 = target.rTrans.position.fitOnTerrain();
-				GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(repFx2.loaded, position2, Quaternion.identity);
-				this._fxList.Add(gameObject2);
-				gameObject2.transform.parent = target.rTrans;
-				Game_CastObj component2 = gameObject2.GetComponent<Game_CastObj>();
-				component2._evtHit += func2;
-				component2.init(target, null, skill, new object[]
+				Vector3 position = target.rTrans.position.fitOnTerrain();
+				GameObject fxObj = UnityEngine.Object.Instantiate<GameObject>(repFx.loaded, position, Quaternion.identity);
+				this._fxList.Add(fxObj);
+				fxObj.transform.parent = target.rTrans;
+				Game_CastObj castObj = fxObj.GetComponent<Game_CastObj>();
+				castObj._evtHit += onCastObjHit;
+				castObj.init(target, null, skill, new object[]
 				{
 					Vector3.zero
 				});
-				component2._evtEnd += func2;
+				castObj._evtEnd += onCastObjHit;
 				target.notify(new object[]
 				{
 					"msg_on_castObj",
 					target,
 					null,
 					this,
-					component2
+					castObj
 				});
 			}
 		}

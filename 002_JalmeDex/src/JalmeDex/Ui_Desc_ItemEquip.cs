@@ -359,18 +359,18 @@ namespace JalmeDex
         {
             List<string> pack = new List<string>();
             int index = 0;
-            foreach (string obj in items)
+            foreach (string itemStr in items)
             {
-                if (this.CheckApplicableRune(obj))
+                if (this.CheckApplicableRune(itemStr))
                 {
                     // Applicable runes move to the front in their original order, and the rest
                     // follow in theirs.
-                    pack.Insert(index, obj);
+                    pack.Insert(index, itemStr);
                     index++;
                 }
                 else
                 {
-                    pack.Add(obj);
+                    pack.Add(itemStr);
                 }
             }
 
@@ -591,10 +591,8 @@ namespace JalmeDex
                         float bunch = Ex.getVal(split, 1, 0f);
                         // Each "(base step)" group in the description gives one value: base plus
                         // step times the roll. A group "(10 2)" with a roll of 3 shows 16.
-                        float tempVal = baseVal + bunch * byMin;
-                        propOrig[j - 1] = tempVal;
-                        float tempVal1 = baseVal + bunch * byMax;
-                        propMax[j - 1] = tempVal1;
+                        propOrig[j - 1] = baseVal + bunch * byMin;
+                        propMax[j - 1] = baseVal + bunch * byMax;
                     }
 
                     string min = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), propOrig);
@@ -623,8 +621,8 @@ namespace JalmeDex
                 else
                 {
                     string tip = string.Format(Ex.local(propCfg._desc).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), byMin);
-                    string tip1 = string.Format(Ex.local(propCfg._desc).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), byMax);
-                    if (tip == tip1)
+                    string maxTip = string.Format(Ex.local(propCfg._desc).Replace("{", "<color=#ffea03ff>{").Replace("}", "}</color>"), byMax);
+                    if (tip == maxTip)
                     {
                         tip = string.Format(Ex.local(propCfg._desc).Replace("{", "<color=#ffea03ff>{").Replace("}", "}(max)</color>"), byMin);
                     }
@@ -724,20 +722,18 @@ namespace JalmeDex
                             string[] split = text[j].Split(' ');
                             float baseVal = Ex.getVal(split, 0, 0f);
                             float bunch = Ex.getVal(split, 1, 0f);
-                            float tempVal = baseVal + bunch * min;
-                            propOrig[j - 1] = tempVal;
-                            float tempVal1 = baseVal + bunch * max;
-                            propMax[j - 1] = tempVal1;
+                            propOrig[j - 1] = baseVal + bunch * min;
+                            propMax[j - 1] = baseVal + bunch * max;
                         }
 
-                        string min1 = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propOrig);
-                        string max1 = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propMax);
+                        string minText = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propOrig);
+                        string maxText = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}</color>"), propMax);
 
-                        if (min1 == max1)
+                        if (minText == maxText)
                         {
-                            min1 = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}(max)</color>"), propOrig);
+                            minText = CommonCode.Ex.formatWithArray(Ex.local(descMin).Replace("{", "<color=#b64610ff>{").Replace("}", "}(max)</color>"), propOrig);
                         }
-                        descMin = min1;
+                        descMin = minText;
                         Ex.textSet(Ex.uiText(rt, "msg"), descMin, LangPack.rFontS);
                         Ex.uiText(rt, "msg").color = _randPropMsgColor[lv];
                         Ex.uiImage(rt, "ic").color = _randPropIcColor[lv];
@@ -1231,16 +1227,16 @@ namespace JalmeDex
                 slot._add.SetActive(false);
             }
 			#region Simplify Content Size Fitter
-			RectTransform item2 = null;
+			RectTransform prevItem = null;
 			float contentHeight = 0;
 			// This replaces a content size fitter. The first child anchors the layout, and each
 			// later active child is placed 20 units below the bottom of the previous active one.
 			// The content height then ends at the bottom of the last active child.
 			foreach (RectTransform item in _panelMainPropContent)
 			{
-				if (item2 == null)
+				if (prevItem == null)
 				{
-					item2 = item;
+					prevItem = item;
 					continue;
 				}
 				if (!item.gameObject.activeSelf)
@@ -1248,13 +1244,13 @@ namespace JalmeDex
 					continue;
 				}
 				RectTransform recTrans = item.transform as RectTransform;
-				recTrans.anchoredPosition = new Vector2(recTrans.anchoredPosition.x, item2.anchoredPosition.y - item2.sizeDelta.y - 20f);
-				item2 = item;
-				contentHeight = Ex.abs(item2.anchoredPosition.y) + item2.sizeDelta.y;
+				recTrans.anchoredPosition = new Vector2(recTrans.anchoredPosition.x, prevItem.anchoredPosition.y - prevItem.sizeDelta.y - 20f);
+				prevItem = item;
+				contentHeight = Ex.abs(prevItem.anchoredPosition.y) + prevItem.sizeDelta.y;
 			}
-			Vector2 size2 = _panelMainPropContent.sizeDelta;
-			size2.y = contentHeight;
-			_panelMainPropContent.sizeDelta = size2;
+			Vector2 contentSize = _panelMainPropContent.sizeDelta;
+			contentSize.y = contentHeight;
+			_panelMainPropContent.sizeDelta = contentSize;
 			#endregion
 		}
 
@@ -1487,10 +1483,10 @@ namespace JalmeDex
                         continue;
                     }
                     slot._icon.sprite = gi.rIcon;
-                    int num = Game_SaveLoad.getHideItemNum(itemStr);
+                    int ownedNum = Game_SaveLoad.getHideItemNum(itemStr);
                     // Materials the player has none of are shown blacked out.
-                    slot._icon.color = num > 0 ? Color.white : Color.black;
-                    if (num < cost)
+                    slot._icon.color = ownedNum > 0 ? Color.white : Color.black;
+                    if (ownedNum < cost)
                     {
                         enchantEnable = false;
                         slot._icOk.gameObject.SetActive(false);
@@ -1503,7 +1499,7 @@ namespace JalmeDex
                         slot._num.color = Ex.strColor("#f5b306ff");
                         slot._num.rectTransform.parent.GetComponent<Graphic>().color = Ex.strColor("#081020ff");
                     }
-                    Ex.textSet(slot._num, string.Format("{0}/{1}", num, cost), LangPack.rFontS);
+                    Ex.textSet(slot._num, string.Format("{0}/{1}", ownedNum, cost), LangPack.rFontS);
                     slot._userData = itemStr;
                 }
 
@@ -1873,8 +1869,7 @@ namespace JalmeDex
 
                     if (this._fxLegendQualiay == null)
                     {
-                        var fxo = Instantiate(fxLegendQualiay.loaded, _itemIconBg.transform.parent);
-                        this._fxLegendQualiay = fxo;
+                        this._fxLegendQualiay = Instantiate(fxLegendQualiay.loaded, _itemIconBg.transform.parent);
                     }
                     this._fxLegendQualiay.SetActive(true);
                     // While the legendary effect is shown, it replaces the plain quality
@@ -1899,8 +1894,7 @@ namespace JalmeDex
 
                         if (this._fxLegendQualiayEx == null)
                         {
-                            var fxo2 = Instantiate(fxLegendQualiay.loaded, _itemIconBg.transform.parent);
-                            this._fxLegendQualiayEx = fxo2;
+                            this._fxLegendQualiayEx = Instantiate(fxLegendQualiay.loaded, _itemIconBg.transform.parent);
                         }
                         this._fxLegendQualiayEx.SetActive(true);
                     }
@@ -1921,8 +1915,7 @@ namespace JalmeDex
 
                         if (this._fxLegendMsgQualiayEx == null)
                         {
-                            var fxo3 = Instantiate(fxLegendQualiay.loaded, _randPropLegend.transform);
-                            this._fxLegendMsgQualiayEx = fxo3;
+                            this._fxLegendMsgQualiayEx = Instantiate(fxLegendQualiay.loaded, _randPropLegend.transform);
                         }
                         this._fxLegendMsgQualiayEx.SetActive(true);
                     }
