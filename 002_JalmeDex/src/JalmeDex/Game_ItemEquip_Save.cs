@@ -793,7 +793,7 @@ namespace JalmeDex
                     var newModDataMod = new List<Game_Role_PropMod>(_exRoleDataMod);
                     foreach (var mod in rebuildProp._exRoleDataMod)
                     {
-                        var flag = true;
+                        var addAsNewMod = true;
                         var newModData = mod.deepClone<Game_Role_PropMod>();
                         newModData._prop._val = mod._prop._val * val;
                         var modPropType = mod._prop._type;
@@ -802,11 +802,11 @@ namespace JalmeDex
                         // type adds to it.
                         foreach (var oldMod in newModDataMod)
                         {
-                            // For del and rep, flag is cleared even when no matching type exists,
-                            // so these never append a new mod.
+                            // For del and rep, addAsNewMod is cleared even when no matching type
+                            // exists, so these never append a new mod.
                             if (mod._op == eOp.del)
                             {
-                                flag = false;
+                                addAsNewMod = false;
                                 if (!oldMod._prop._type.Equals(modPropType))
                                 {
                                     continue;
@@ -825,7 +825,7 @@ namespace JalmeDex
 
                             if (mod._op == eOp.rep)
                             {
-                                flag = false;
+                                addAsNewMod = false;
                                 if (!oldMod._prop._type.Equals(modPropType))
                                 {
                                     continue;
@@ -837,14 +837,14 @@ namespace JalmeDex
 
                             if (oldMod._op.Equals(mod._op) && oldMod._prop._type.Equals(modPropType))
                             {
-                                flag = false;
+                                addAsNewMod = false;
                                 oldMod._prop._val += newModData._prop._val;
                                 break;
                             }
                         }
 
                         //除remove（不会执行到该方法）和调整主词条以外，其他情况都为新增词条，需要放到提示词条列表
-                        if (flag)
+                        if (addAsNewMod)
                         {
                             if (!exPropDescList.Contains(newModData._prop._type))
                             {

@@ -246,10 +246,10 @@ namespace JalmeDex
             // The opponent's saved JSON goes through Check.CheckArenaData before it is
             // deserialized.
             var info = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfo._roleData));
-            var go2 = Instantiate(Vals.Inst._pfbAnotherPlayer.loaded);
-            go2.layer = Ex.toInt(eLayer.team_1);
-            go2.name = "vsRole";
-            _vsRole = go2.GetComponent<Game_Role>();
+            var vsRoleGo = Instantiate(Vals.Inst._pfbAnotherPlayer.loaded);
+            vsRoleGo.layer = Ex.toInt(eLayer.team_1);
+            vsRoleGo.name = "vsRole";
+            _vsRole = vsRoleGo.GetComponent<Game_Role>();
             // 初始化所有技能额外信息
             if (info._exData != null && info._exData.Count > 0)
             {

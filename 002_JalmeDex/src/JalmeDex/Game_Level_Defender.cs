@@ -651,9 +651,9 @@ namespace JalmeDex
                 //被保活了
 
                 //对比
-                var p_field1 = _target.getFData();
-                var val1 = p_field1.getProp(eRolePropType.hp, _target);
-                var rtVal1 = p_field1.getProp(eRolePropType.rtHp, _target);
+                var oldFData = _target.getFData();
+                var oldMaxHp = oldFData.getProp(eRolePropType.hp, _target);
+                var oldHp = oldFData.getProp(eRolePropType.rtHp, _target);
 
                 var oldTarget = _target;
 
@@ -671,22 +671,22 @@ namespace JalmeDex
                 var defaultCfg = _data._rLevelMonList.randGet(null).randChoose();
                 _target.setLv(defaultCfg._lv, defaultCfg._quality, defaultCfg._exPower, defaultCfg._equipPower);
 
-                var p_field2 = _target.getFData();
-                var val2 = p_field2.getProp(eRolePropType.hp, _target);
-                var rtVal2 = p_field2.getProp(eRolePropType.rtHp, _target);
+                var newFData = _target.getFData();
+                var newMaxHp = newFData.getProp(eRolePropType.hp, _target);
+                var newHp = newFData.getProp(eRolePropType.rtHp, _target);
 
                 // The new escort receives at least half of its max HP. Otherwise it gets the old
                 // current HP plus 30% of the new max, with a floor of 1. For example, a max of
                 // 1000 with 400 old HP gives 700.
-                if(rtVal1 < (val2 * 0.5f))
+                if(oldHp < (newMaxHp * 0.5f))
                 {
-                    _target.AddRtHPTo(val2 * 0.5f);
+                    _target.AddRtHPTo(newMaxHp * 0.5f);
                 }
                 else
                 {
-                    rtVal1 += val2*0.3f;
-                    p_field2.setProp(eRolePropType.rtHp, rtVal1.max(1), false);
-                    _target.AddRtHPTo(rtVal1);
+                    oldHp += newMaxHp*0.3f;
+                    newFData.setProp(eRolePropType.rtHp, oldHp.max(1), false);
+                    _target.AddRtHPTo(oldHp);
                 }
                 //血量恢复
 

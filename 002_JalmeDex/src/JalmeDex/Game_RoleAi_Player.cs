@@ -131,26 +131,26 @@ namespace JalmeDex
 			dir.y = 0f;
 			var disSqr = dir.sqrMagnitude;
 			
-			var val = Ex.getProp(_role.getFData(), eRolePropType.atkDis, _role);
+			var reach = Ex.getProp(_role.getFData(), eRolePropType.atkDis, _role);
 			var skill = _role.rBaseSkill;
 			if (skill != null)
 			{
-				var val2 = Ex.getProp(skill.rRunData, eRoleSkillPropType.atkDis);
+				var skillReach = Ex.getProp(skill.rRunData, eRoleSkillPropType.atkDis);
 				// A positive skill atkDis replaces the role's atkDis; zero or less keeps the role
 				// value.
-				if (val2 > 0f)
+				if (skillReach > 0f)
 				{
 					//skill中有的话，以skill的为主
-					val = val2;
+					reach = skillReach;
 				}
 			}
 			
-			val += _role.rMisc._colSize + target.rMisc._colSize;
-			val = Mathf.Max(1f, val);
+			reach += _role.rMisc._colSize + target.rMisc._colSize;
+			reach = Mathf.Max(1f, reach);
 			
 			// Result is distance squared minus reach squared: negative inside reach. Example:
 			// distance 2, reach 3 gives 4 - 9 = -5.
-			return disSqr - val * val;
+			return disSqr - reach * reach;
 		}
 
 		//查找最靠近的目标 return：目标

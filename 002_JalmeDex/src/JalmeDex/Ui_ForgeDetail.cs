@@ -2002,10 +2002,10 @@ namespace JalmeDex
 			itemSave._rebuildProps = Game_ExFunc.copyArray(equipSave._rebuildProps);
 			itemSave._rebuildPropVal = Game_ExFunc.copyArray(equipSave._rebuildPropVal);
 
-			string str1 = equip.name + "+" + CommonCode.JsonRW.saveStr(itemSave, false);
-			Game_SaveLoad.addItem(str1, 1, true);
+			string copyItemData = equip.name + "+" + CommonCode.JsonRW.saveStr(itemSave, false);
+			Game_SaveLoad.addItem(copyItemData, 1, true);
 			bool wait = true;
-			Game_ExFunc.popItemDesc(str1, "forge", () => wait = false, true);
+			Game_ExFunc.popItemDesc(copyItemData, "forge", () => wait = false, true);
 			while (wait)
 			{
 				yield return null;

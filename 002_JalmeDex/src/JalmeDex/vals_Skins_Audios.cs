@@ -58,11 +58,11 @@ namespace JalmeDex
 				}
 				else
 				{
-					foreach (Skins_Audio_Cfg item1 in _skinAudioReplace)
+					foreach (Skins_Audio_Cfg suitCfg in _skinAudioReplace)
 					{
-						foreach (Skins_Audio_ReplaceItem item2 in item1._repaceAudios)
+						foreach (Skins_Audio_ReplaceItem replaceItem in suitCfg._repaceAudios)
 						{
-							_cfgBuf[item1._suitName + item2._oldAudio] = item2._newAudio;
+							_cfgBuf[suitCfg._suitName + replaceItem._oldAudio] = replaceItem._newAudio;
 						}
 					}
 				}

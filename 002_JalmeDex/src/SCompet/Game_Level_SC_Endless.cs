@@ -175,17 +175,17 @@ namespace SCompet
                         continue;
 
                     var skillName = refGo.loaded.name;
-                    var flag = false;
+                    var isExcluded = false;
                     foreach (var excludeSkill in SingletonConfig<SCEndlessConfig>.instance.data._excludeEliteSkills)
                     {
                         if (excludeSkill == skillName)
                         {
-                            flag = true;
+                            isExcluded = true;
                             break;
                         }
                     }
 
-                    if (flag)
+                    if (isExcluded)
                     {
                         skills.RemoveAt(i);
                     }

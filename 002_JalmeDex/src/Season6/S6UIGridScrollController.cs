@@ -41,27 +41,27 @@ namespace Season6
         {
             if (Input.touchCount == 2)
             {
-                Touch touch = UnityEngine.Input.GetTouch(0);
-                Touch touch2 = UnityEngine.Input.GetTouch(1);
-                Vector2 position = touch.position;
-                Vector2 position2 = touch2.position;
-                Vector2 vector = position - touch.deltaPosition;
-                Vector2 vector2 = position2 - touch2.deltaPosition;
-                Vector2 vector3 = position - position2;
-                Vector2 vector4 = vector - vector2;
-                float magnitude = (vector4.magnitude - vector3.magnitude);
-                if (magnitude != 0f)
+                Touch firstTouch = UnityEngine.Input.GetTouch(0);
+                Touch secondTouch = UnityEngine.Input.GetTouch(1);
+                Vector2 firstPos = firstTouch.position;
+                Vector2 secondPos = secondTouch.position;
+                Vector2 firstPrevPos = firstPos - firstTouch.deltaPosition;
+                Vector2 secondPrevPos = secondPos - secondTouch.deltaPosition;
+                Vector2 curSpan = firstPos - secondPos;
+                Vector2 prevSpan = firstPrevPos - secondPrevPos;
+                float spanShrink = (prevSpan.magnitude - curSpan.magnitude);
+                if (spanShrink != 0f)
                 {
-                    float x = gridRoot.localScale.x;
-                    float num = x;
-                    x -= _mobileScaleSpeed * magnitude;
+                    float scale = gridRoot.localScale.x;
+                    float oldScale = scale;
+                    scale -= _mobileScaleSpeed * spanShrink;
                     // The scale is clamped to the range [minScale, maxScale].
-                    x = Mathf.Clamp(x, minScale, maxScale);
-                    gridRoot.localScale = new Vector3(x, x, x);
+                    scale = Mathf.Clamp(scale, minScale, maxScale);
+                    gridRoot.localScale = new Vector3(scale, scale, scale);
                     Vector3 localPosition = gridRoot.localPosition;
                     // Scaling the position by the same ratio keeps the view centred. Going from
                     // 0.5 to 1 doubles the offset.
-                    localPosition = localPosition * x / num;
+                    localPosition = localPosition * scale / oldScale;
                     gridRoot.localPosition = localPosition;
                     // The view is clamped again after the zoom so it cannot pan past the grid
                     // edges.

@@ -828,7 +828,7 @@ public class Game_Level_S7 : Game_Level
 
         // The next opponent comes from _vsRoleInfos[winCount], so winCount must still be a valid
         // index. A null entry at that index would throw.
-        var data1 = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfos[winCount]._roleData), false);
+        var vsRoleData = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfos[winCount]._roleData), false);
 
         var curPos = _vsDiePos;
         // 复活db
@@ -841,12 +841,12 @@ public class Game_Level_S7 : Game_Level
         playerGo.layer = JalmeDex.Ex.toInt(eLayer.team_1);
         playerGo.name = "vsRole";
         _vsRole       = playerGo.GetComponent<Game_Role>();
-        if (data1._exData != null && data1._exData.Count > 0)
-            _vsRole.initSkillExData(data1._exData);
-        _vsRole.s2AddData = data1._s2Value;
-        if (null != data1._spSaveData)
+        if (vsRoleData._exData != null && vsRoleData._exData.Count > 0)
+            _vsRole.initSkillExData(vsRoleData._exData);
+        _vsRole.s2AddData = vsRoleData._s2Value;
+        if (null != vsRoleData._spSaveData)
         {
-            var retSD = Vals_Season.Inst._seasonID == data1._spSaveData._seasonNum ? data1._spSaveData._saveData : null;
+            var retSD = Vals_Season.Inst._seasonID == vsRoleData._spSaveData._seasonNum ? vsRoleData._spSaveData._saveData : null;
             _vsRole._spSaveData = retSD;
         }
 
@@ -854,10 +854,10 @@ public class Game_Level_S7 : Game_Level
         _vsRole.isCanRevive = true;
         _vsRole.initSkills(false);
         _vsRole.initPlayerSkillsSlot();
-        _vsRole.setSkins(data1._skins, false);
-        _vsRole.setEquips(data1._equips, true);
+        _vsRole.setSkins(vsRoleData._skins, false);
+        _vsRole.setEquips(vsRoleData._equips, true);
         _vsRole.instCdAllSkills();
-        _vsRole.setPerks(data1._perks, true, null, data1._seasonData);
+        _vsRole.setPerks(vsRoleData._perks, true, null, vsRoleData._seasonData);
         // 设置关卡BUff
         addLevelBuff(_vsRole);
         

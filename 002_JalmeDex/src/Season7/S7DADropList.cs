@@ -84,21 +84,21 @@ namespace Season7
             }
             string nowSelAffixNameStr = "";
             //---添加一个空白项
-            var item2 = Instantiate(itemPre, contentRt);
-            item2.dropList = this;
+            var noneItem = Instantiate(itemPre, contentRt);
+            noneItem.dropList = this;
             var localNoneAffix = CommonCode.Ex.local("s7_pointNoAffix");
             if (_nowAffixIndex < 0)
             {
                 nowSelAffixNameStr = localNoneAffix;
             }
-            item2.Show(-1, localNoneAffix);
-            item2.onClickEvent = (item3) =>
+            noneItem.Show(-1, localNoneAffix);
+            noneItem.onClickEvent = (clickedItem) =>
             {
-                OnItemClick(item3);
+                OnItemClick(clickedItem);
             };
-            (item2.transform as RectTransform).anchoredPosition = new Vector2(0, -posYV);
+            (noneItem.transform as RectTransform).anchoredPosition = new Vector2(0, -posYV);
             posYV += itemH;
-            _items.Add(item2);
+            _items.Add(noneItem);
             //---其他
             Sprite nowSelSprite = null;
             for (int i = 0; i < SingletonConfig<S7Config>.instance.data.defenseAffixs.Count; i++)
@@ -116,9 +116,9 @@ namespace Season7
                     nowSelSprite = af.icon;
                 }
                 item.Show(i, nameStr);
-                item.onClickEvent = (item2) =>
+                item.onClickEvent = (clickedItem) =>
                  {
-                     OnItemClick(item2);
+                     OnItemClick(clickedItem);
                  };
                 (item.transform as RectTransform).anchoredPosition = new Vector2(0, -posYV);
                 posYV += itemH;

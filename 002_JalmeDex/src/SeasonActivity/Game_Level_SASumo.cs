@@ -868,12 +868,12 @@ namespace SeasonActivity
                     role.setPassiveSkill(skillName);
                 }
             }
-            foreach (Game_Role role1 in GameRolesManager.rTeam_1)
+            foreach (Game_Role enemyRole in GameRolesManager.rTeam_1)
             {
-                if (role1 && role1.rIsAlive)
+                if (enemyRole && enemyRole.rIsAlive)
                 {
-                    role1.setPassiveSkill(skillName);
-                    role1.removeTagInSkillImmuneDic("soulLinkImmune");
+                    enemyRole.setPassiveSkill(skillName);
+                    enemyRole.removeTagInSkillImmuneDic("soulLinkImmune");
                 }
             }
         }
