@@ -88,6 +88,29 @@ public class ArenaTests
         Assert.Equal((10, 1), (score, Game_SaveLoad.rArenaLv));
     }
 
+    // Another player's role whose arena data this game cannot read is still shown on the arena map's battle node: its name
+    // (none uploaded), nothing equipped, and the node's battle button.
+    [Fact]
+    public void AnotherRoleWhoseArenaDataCannotBeReadIsShownWithNothingEquipped()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        int slot = Game_SaveLoad.rwNetSaveSlot;
+        Vals_Version.Inst._isBanArena = false;
+        Assert.Equal(0, Call(done => Ex_DataNetOp.setArenaData(slot + 1, 0, 0, "", 1, 0, "not a role", () => done(0), () => done(1))));
+        Vals_Version.Inst._isBanArena = true;
+
+        Assert.True(Start.Until(() => TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || TouchScreen.Find("Ui_Battle(Clone)/BtnGameMode") != null));
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => TouchScreen.Tap("Ui_GameMode(Clone)/Content/ModeArena/NotSelect")));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeArena/Select/BtnGo");
+        const string Arena = "Ui_Arena(Clone)/";
+        Assert.True(Start.Until(() => TouchScreen.Find(Arena + "Buttons/btn_battle") != null || Ui_Guide.isInGuide() && !Game_GlbFunc.isScreenLocked() && TouchScreen.Tap("Ui_Guide(Clone)") && false), TouchScreen.Show());
+        var screen = TouchScreen.Show();
+        Assert.Contains("Ui_Arena_PanelRole(Clone)/Head/Name \"nameless\"", screen);
+        Assert.Contains("Ui_Arena_PanelRole(Clone)/Equip/Slot0/SlotName", screen); // an empty slot's look
+    }
+
     [Fact]
     public void AWeekendNpcFoughtOnTheArenaMapShowsItsEndAndGivesItsReward()
     {

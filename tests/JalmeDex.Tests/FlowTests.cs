@@ -68,6 +68,20 @@ public class FlowTests
         Assert.Contains(servers.Game.Logs, l => l.Values.Contains("进入游戏"));
     }
 
+    // The game server's status is read before the version check passes its success on: a caller reading the switches
+    // there sees what the server sent (this edition not made to sign in), not their start values.
+    [Fact]
+    public void TheVersionChecksSuccessSeesTheSwitchesTheServerSent()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        typeof(Ex_DataNetOp).GetField("_forceLogin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true); // its start value
+        bool? forceLogin = null;
+        Ex_DataNetOp.checkDataVersion(() => forceLogin = Ex_DataNetOp.rForceLogin, () => { });
+        Assert.True(Start.Until(() => forceLogin.HasValue));
+        Assert.False(forceLogin);
+    }
+
     // A returning player: a game server started again on the file the first one kept signs the device's guest account in again
     // and answers its save, which the load takes: the role comes back past its first-play guide.
     [Fact]

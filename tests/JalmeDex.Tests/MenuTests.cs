@@ -158,6 +158,42 @@ public class MenuTests
         Assert.True(Start.Until(() => !Shows(Slot + "[1]/BtnDel")));
     }
 
+    // The announcement from the hot-update server lists a tab for each entry with a name, title and message; opened from the
+    // menu, its first tab shows that tab's own title and message, whatever entry before it was left out.
+    [Fact]
+    public void TheAnnouncementsFirstTabShowsItsOwnTitleAndMessage()
+    {
+        using var servers = Start.Game();
+        var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "announcement-" + System.Guid.NewGuid().ToString("N"));
+        var version = System.IO.Path.Combine(folder, HUpdate.HUpdateSetting.instance.version);
+        System.IO.Directory.CreateDirectory(version);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(version, "announcement.txt"), @"{ ""_international"": [
+            { ""_btnName"": """", ""_title"": ""Old"", ""_msg"": ""Last week's news."" },
+            { ""_btnName"": ""News"", ""_title"": ""Welcome"", ""_msg"": ""A new season."" } ], ""_internationalIsOpen"": true }");
+        using var files = new StandInServers.FileServer(folder);
+        files.Start();
+        var urls = DataNetConfig.Instance.rServerZoneInfo.hotUpdateUrls;
+        string url = urls[0];
+        urls[0] = files.BaseUrl;
+        try
+        {
+            Assert.True(Start.Until(Start.InBattle));
+            OpenMenu();
+            Start.Tap(Menu + "BtnAnnouncement");
+            var screen = TouchScreen.Show();
+            Assert.Contains("Ui_Announcement(Clone)/Tabs/Sel/Text \"News\"", screen);
+            Assert.Contains("Ui_Announcement(Clone)/Content/Title \"Welcome\"", screen);
+            Assert.Contains("Ui_Announcement(Clone)/Content/Msg \"A new season.\"", screen);
+        }
+        finally
+        {
+            urls[0] = url;
+            System.IO.Directory.Delete(folder, true);
+            var cache = System.IO.Path.Combine(Application.persistentDataPath, "HUpdate");
+            if (System.IO.Directory.Exists(cache)) System.IO.Directory.Delete(cache, true); // later starts would read the file from the cache
+        }
+    }
+
     [Fact]
     public void AGiftCodeRewardsOnceAndIsRefusedTheSecondTime()
     {

@@ -515,6 +515,36 @@ public class ShopTests
         Assert.IsNotType<Game_Level_ActivityNewYear>(Game_Level.rwInst);
     }
 
+    // An iOS build's store tells a product's price in dollars from the dollar table, as the other stores do, not the
+    // App Store's local price (what the VIP level and the accumulated-pay activity count).
+    [Fact]
+    public void AnIosBuildTellsAProductsDollarPriceFromTheDollarTable()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        var cfg = Vals_IAPCfg.Inst;
+        var types = typeof(Vals_IAPCfg).GetField("allPurchaserType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var store = typeof(Purchaser).GetField("_IAPInst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var (edition, purchasers, dictionary) = (VersionConfigs.Instance.curVersion, types.GetValue(cfg), cfg._purchaserIdDic);
+        // The App Store's prices in yuan beside the shipped dollar table, as a purchaser patch lists them.
+        types.SetValue(cfg, new[] { new Vals_IAPCfg.PurchaserData(new Vals_IAPCfg.Json_PurchaserData { version = "IOS", iapType = "IAP_IOS", purchaserId = "AppStore" }),
+            ((Vals_IAPCfg.PurchaserData[])purchasers)[0] });
+        cfg._purchaserIdDic = dictionary.Append(new Vals_IAPCfg.PurchaserIdDic { key = "AppStore", val = new[] { new Json_PurchaserData.PurchaserIdData { id = "com.shimmer.gems1", money = 6 } } }).ToArray();
+        VersionConfigs.Instance.curVersion = versionType.IOS;
+        store.SetValue(Purchaser.Instance, null); // the store of the build, picked on first use
+        try
+        {
+            Assert.Equal(6f, Purchaser.Instance.getPriceOfLocallied("com.shimmer.gems1"));
+            Assert.Equal(0.99f, Purchaser.Instance.getPriceOfUSD("com.shimmer.gems1"));
+        }
+        finally
+        {
+            (VersionConfigs.Instance.curVersion, cfg._purchaserIdDic) = (edition, dictionary);
+            types.SetValue(cfg, purchasers);
+            store.SetValue(Purchaser.Instance, null);
+        }
+    }
+
     // The rules under them.
 
     [Fact]

@@ -18,20 +18,11 @@ namespace BRIVERA
         }
 	    
 	    /// <summary>
-	    /// Reads the same configured table as getPriceOfCurrent, so USD and localized prices here
-	    /// are always equal; 0 when unknown.
+	    /// Reads the configured USD table, as the other adapters do; 0 when unknown.
 	    /// </summary>
 	    public float getPriceOfUSD(string itemId)
 	    {
-		    KeyValF maybeProduct=Ex.find(Vals_IAPCfg.Inst.kPurchaserIdListWithPrice, (e) => { return e._key == itemId; });
-		    if (maybeProduct!=null)
-		    {
-			    return maybeProduct._val;
-		    }
-		    else
-		    {
-			    return 0;
-		    }
+		    return Vals_IAPCfg.Inst.getPriceOfUSD(itemId);
 	    }
 	
 	    public float getPriceLocalized(string itemId)

@@ -1699,7 +1699,6 @@ namespace JalmeDex
             NetGateDao.GetGameStatus((res, status) => {
                 if (res == (int)NetGateErrorCode.Success)
                 {
-                    onOk?.Invoke();
                     string[] theVersions = null;
                     if (Ex.isNotNull(status))
                     {
@@ -1724,6 +1723,7 @@ namespace JalmeDex
                             _forceLogin = false;
                         }
                     }
+                    onOk?.Invoke();
                 }
                 else
                 {

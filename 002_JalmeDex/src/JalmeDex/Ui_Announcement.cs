@@ -114,9 +114,9 @@ namespace JalmeDex
 
         /// <summary>
         /// Buttons are cloned from the _btn template, and only for entries whose name, title and
-        /// message all localize to non-empty text. The page index is still used on _curCfg
-        /// directly, so a skipped entry shifts tabs against pages. At least one entry must pass,
-        /// since _btns[0] is read below.
+        /// message all localize to non-empty text; _btnCfgs keeps each button's entry, so a
+        /// skipped entry does not shift tabs against pages. At least one entry must pass, since
+        /// _btns[0] is read below.
         /// </summary>
         void Init()
         {
@@ -132,14 +132,15 @@ namespace JalmeDex
                     var obj = GameObject.Instantiate(_btn, _btn.transform.parent);
                     obj.uiText("Text").textSetLocal(_curCfg[i]._btnName, CommonCode.LangPack.rFontL);
                     _btns.Add(obj);
+                    _btnCfgs.Add(_curCfg[i]);
                 }
             }
             _btn.gameObject.SetActive(false);
             _curBtnIndex = 0;
             _curSelBtn.uiText("Text").textSet(_btns[_curBtnIndex].uiText("Text").text);
-            _textTitle.textSetLocal(_curCfg[_curBtnIndex]._title, CommonCode.LangPack.rFontL);
+            _textTitle.textSetLocal(_btnCfgs[_curBtnIndex]._title, CommonCode.LangPack.rFontL);
             _textTitle.MyBestFit();
-            _textMsg.textSetLocal(_curCfg[_curBtnIndex]._msg, CommonCode.LangPack.rFontS);
+            _textMsg.textSetLocal(_btnCfgs[_curBtnIndex]._msg, CommonCode.LangPack.rFontS);
             // Content height is the sum of the child heights (a Text's preferred height) plus
             // spacing between children, with 50 added here. ChangePage starts from 0 instead.
             float totalHeight = 50;
@@ -159,6 +160,7 @@ namespace JalmeDex
         }
 
         List<UnityEngine.UI.Button> _btns = new List<UnityEngine.UI.Button>();
+        List<AnnouncementDataCfg> _btnCfgs = new List<AnnouncementDataCfg>();
         /// <summary>
         /// Clicks on a button not in _btns are ignored.
         /// </summary>
@@ -170,8 +172,8 @@ namespace JalmeDex
                 _curBtnIndex = index;
                 _curSelBtn.transform.position = _btns[_curBtnIndex].transform.position;
                 _curSelBtn.uiText("Text").textSet(_btns[_curBtnIndex].uiText("Text").text);
-                _textTitle.textSetLocal(_curCfg[_curBtnIndex]._title, CommonCode.LangPack.rFontL);
-                _textMsg.textSetLocal(_curCfg[_curBtnIndex]._msg, CommonCode.LangPack.rFontS);
+                _textTitle.textSetLocal(_btnCfgs[_curBtnIndex]._title, CommonCode.LangPack.rFontL);
+                _textMsg.textSetLocal(_btnCfgs[_curBtnIndex]._msg, CommonCode.LangPack.rFontS);
 
                 float totalHeight = 0;
                 var group = _content.GetComponent<VerticalLayoutGroup>();

@@ -92,9 +92,10 @@ namespace JalmeDex
       else
       {
         // For another player, the sub data is parsed from the role's JSON after
-        // Check.CheckArenaData. If it yields null, the head falls back to the base portrait.
-        // initSimRole and refreshTop then read _vsRoleSubData fields without a null check.
-        _vsRoleSubData = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfo._roleData), false);
+        // Check.CheckArenaData. If it yields null, the role is shown with six empty equip slots
+        // and no perks, and the head falls back to the base portrait.
+        _vsRoleSubData = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfo._roleData), false)
+          ?? new ArenaRoleInfo_SubDataV2 { _equips = new object[6] };
         _vsRoleInfo._isSelf = false;
         string _head = _vsRoleSubData != null ? _vsRoleSubData._headid : "";
         UpdateHead(_head);
