@@ -1,5 +1,6 @@
 // The battle from the start: a new player's first main-line level, entered by the battle state past the guide, and
-// played to its clear by the player's own AI with auto path turned on in the menu's controls.
+// played to its clear by the player's own AI with auto path turned on in the menu's controls; then the rules of the
+// roles' skills, AIs and states that it rests on.
 using System.Linq;
 using JalmeDex;
 using Shimmer;
@@ -192,5 +193,360 @@ public class BattleTests
             Assert.Contains("meet", SBox.SBoxData.Data.guides);
         }
         finally { floor.boxRate = 0; }
+    }
+
+    // A combo dungeon's chain ends when no kill follows within its expiry time (5 seconds in the shipped mode shard):
+    // a player's kill long after the first starts a new chain, so the HUD shows no combo.
+    [Fact]
+    public void AKillLongAfterTheFirstInAComboDungeonStartsANewChain()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        foreach (var id in new[] { "T1_mode_combo", "T1_room_a", "T1_feature_gold" }) Game_SaveLoad.addDungeonShard(id);
+        Assert.True(Start.Until(() => TouchScreen.Tap("GActivityCapsuleToysAD(Clone)/BtnClose") || TouchScreen.Find("Ui_Battle(Clone)/BtnGameMode") != null));
+        Start.Tap("Ui_Battle(Clone)/BtnGameMode");
+        Assert.True(Start.Until(() => TouchScreen.Find("Ui_GameMode(Clone)/Content/ModeDungeon/NotSelect") != null));
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeDungeon/NotSelect");
+        Start.Tap("Ui_GameMode(Clone)/Content/ModeDungeon/Select/BtnGo");
+        int idle = 0;
+        Assert.True(Start.Until(() => Ui_Guide.isInGuide()
+            ? (TouchScreen.Tap("Ui_Guide(Clone)/Block/Light") || TouchScreen.Tap("Ui_Guide(Clone)")) && (idle = 0) > 0
+            : ++idle > 60 && TouchScreen.Find("Ui_Dungeon(Clone)/BtnGo") != null));
+        Start.Tap("Ui_Dungeon(Clone)/BtnGo");
+        Assert.True(Start.Until(() => Game_Level.rwInst is Game_Level_Combo && !Game_Level.isInLoading()));
+
+        // Two kills of the player's, as its kill reaches the level, eight seconds apart.
+        var level = Game_Level.rwInst;
+        level.onMsg("msg_on_kill", level.rPlayer, null);
+        float first = Time.time;
+        Assert.True(Start.Until(() => Time.time - first >= 8f));
+        level.onMsg("msg_on_kill", level.rPlayer, null);
+        Assert.Contains("levelInfo_combo/Score \"2/4\"", TouchScreen.Show());
+        Assert.DoesNotContain("levelInfo_combo/Combo/Count", TouchScreen.Show());
+    }
+
+    // A monster of the command AI whose one group is "stay-4": each time the group runs to its end (the stay done, the
+    // base attack used as the fallback) a group is drawn anew and starts at its first command, so the monster stays 4
+    // seconds between its attacks (its attack's own cooldown is 1.5).
+    [Fact]
+    public void ACommandMonsterStartsEachNewGroupAtItsFirstCommand()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        Game_Role mon = null;
+        Assert.True(Start.Until(() => (mon = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        player.rAi.to(false);
+        mon.rAi.to(false);
+        mon.rTrans.position = player.rTrans.position + new Vector3(1.5f, 0, 0);
+        var ai = mon.gameObject.AddComponent<Game_RoleAi_MonAdv>();
+        JsonUtility.FromJsonOverwrite("{\"_aiCmd\":[{\"_key\":\"stay-4\",\"_val\":1}]}", ai);
+        mon.wAi = ai;
+        ai.init(mon);
+
+        var attacks = new System.Collections.Generic.List<float>();
+        bool attacking = false;
+        Assert.True(Start.Until(() =>
+        {
+            bool now = mon.rActionSkill != null && mon.rActionSkill == mon.rBaseSkill;
+            if (now && !attacking) attacks.Add(Time.time);
+            attacking = now;
+            return KeptUp(attacks.Count == 2);
+        }));
+        Assert.True(attacks[1] - attacks[0] >= 4f, $"attacks at {string.Join(", ", attacks)}");
+    }
+
+    // The spider's and the mole's command AIs keep the same rule, each on a monster of its own whose one group is
+    // "stay-4" (the spider kept to where it stands, having spun no web; the mole given its hole): each new group starts
+    // at its first command, so each monster stays 4 seconds between its attacks.
+    [Fact]
+    public void ASpiderAndAMoleStartEachNewGroupAtItsFirstCommand()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        player.rAi.to(false);
+        Game_Role[] mons = null;
+        Assert.True(Start.Until(() => (mons = GameRolesManager.rTeam_1.Where(m => m != null && m.rIsAlive).Take(2).ToArray()).Length == 2));
+        var attacks = new System.Collections.Generic.List<float>[2];
+        var attacking = new bool[2];
+        for (int k = 0; k < 2; k++)
+        {
+            var mon = mons[k];
+            mon.rAi.to(false);
+            mon.rTrans.position = player.rTrans.position + new Vector3(k == 0 ? 1.5f : -1.5f, 0, 0);
+            IGame_RoleAi ai;
+            if (k == 0)
+            {
+                var webs = new GameObject("webs");
+                webs.transform.parent = mon.rTrans;
+                Filled(webs.AddComponent<Game_RoleSkill_AddArea>());
+                ai = mon.gameObject.AddComponent<Game_RoleAi_MonAdv_Spider>();
+            }
+            else
+                ai = Filled(mon.gameObject.AddComponent<Game_RoleAi_MonAdv_Mole>(), ("_holePfb", new GameObject("hole")),
+                    ("_clipAppear", "stand"), ("_clipDisappear", "stand"));
+            JsonUtility.FromJsonOverwrite("{\"_aiCmd\":[{\"_key\":\"stay-4\",\"_val\":1}]}", ai);
+            mon.wAi = ai;
+            ai.init(mon);
+            attacks[k] = new System.Collections.Generic.List<float>();
+        }
+
+        Assert.True(Start.Until(() =>
+        {
+            for (int k = 0; k < 2; k++)
+            {
+                bool now = mons[k].rActionSkill != null && mons[k].rActionSkill == mons[k].rBaseSkill;
+                if (now && !attacking[k]) attacks[k].Add(Time.time);
+                attacking[k] = now;
+            }
+            return KeptUp(attacks.All(a => a.Count >= 2));
+        }));
+        foreach (var a in attacks)
+            Assert.True(a[1] - a[0] >= 4f, $"attacks at {string.Join(", ", a)}");
+    }
+
+    // A trap (here a monster given the trap's AI), handed its summoning skill as a skill's summon hands it over, fires
+    // when a foe comes within its range: it plays its attack, then its death, and is gone.
+    [Fact]
+    public void ATrapFiresWhenAFoeComesNearAndIsThenGone()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        Game_Role trap = null;
+        Assert.True(Start.Until(() => (trap = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        player.rAi.to(false);
+        trap.rAi.to(false);
+        trap.rTrans.position = player.rTrans.position + new Vector3(0.5f, 0, 0);
+        var ai = trap.gameObject.AddComponent<Game_RoleAi_Trap>();
+        JsonUtility.FromJsonOverwrite("{\"_fxActive\":{\"_assetPath\":\"pfb/fx/fx_hit\"},\"_fxEnter\":{\"_assetPath\":\"pfb/fx/fx_mon_enter\"},"
+            + "\"_fxStay\":{\"_assetPath\":\"pfb/fx/fx_hit\"},\"_rolePropAllowedList\":[]}", ai);
+        trap.wAi = ai;
+        ai.init(trap);
+        ai.exInit(trap.rBaseSkill);
+        ai.to(true);
+
+        Assert.True(Start.Until(() => !GameRolesManager.rTeam_1.Contains(trap)));
+    }
+
+    // A component as its prefab holds it: its serialized lists and classes made (never null once loaded, as in Unity),
+    // and the fields named set.
+    static T Filled<T>(T made, params (string field, object value)[] fields) where T : Component
+    {
+        typeof(GameObject).Assembly.GetType("UnityEngine.FieldJson").GetMethod("FillNulls").Invoke(null, new object[] { made, 0 });
+        foreach (var (field, value) in fields)
+            typeof(T).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(made, value);
+        return made;
+    }
+
+    // Two monsters that change form below half their hit points (as a boss's state does, its status bar shown), the
+    // second crossing while the first's change clip still plays: each comes back from its own change, seen and hurt
+    // again, its AI on.
+    [Fact]
+    public void TwoMonstersChangingFormAtOnceBothComeBackFromTheirChange()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_Role[] mons = null;
+        Assert.True(Start.Until(() => (mons = GameRolesManager.rTeam_1.Where(m => m != null && m.rIsAlive).Take(2).ToArray()).Length == 2));
+        Object.Instantiate(CommonCode.ResLoader.Load<GameObject>("ui/Ui_BossStatus"));
+        foreach (var m in mons)
+        {
+            Filled(m.gameObject.AddComponent<Game_RoleState>(), ("_changeOnHpRateBelow", 0.5f), ("_playChange", true), ("_changeAni", "stand"));
+            var adv = Filled(m.GetComponent<Game_RoleAi_MonAdv>());
+            adv.enabled = false; // the monster's own AI plays on
+            adv.init(m);
+        }
+        UnityStandIn.Player.RunFrames(2);
+        void Low(Game_Role m) => Ex.setProp(m.getFData(), eRolePropType.rtHp, Ex.getProp(m.getFData(), eRolePropType.hp, m) * 0.4f);
+        Low(mons[0]);
+        float start = Time.time;
+        Assert.True(UnityStandIn.Player.RunUntil(() => Time.time - start >= 0.3f, 600));
+        Assert.True(mons[0].rwStealth); // its change clip plays
+        Low(mons[1]);
+        Assert.True(UnityStandIn.Player.RunUntil(() => Time.time - start >= 2f, 600));
+        Assert.All(mons, m => Assert.False(m.rwStealth || m.rwIgnoreDamage));
+        Assert.All(mons, m => Assert.True(m.rAi.enabled));
+        Assert.False(Game_GlbRtData._gStopManaCost || Game_GlbRtData._gStopCalDamage);
+    }
+
+    // A skill whose buff mods count its runes, given a rune that names no rune (or no item): its mods are reckoned
+    // without it.
+    [Fact]
+    public void ASkillsBuffModsAreReckonedPastARuneThatNamesNoRune()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var skill = Game_Level.rwInst.rPlayer.rBaseSkill;
+        typeof(Game_RoleSkill).GetField("_glbBuffMod", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(skill, new[] { new Game_RoleBuff_Mod { _tag = "fire", _power_x = 0.1f, _checkConditions = false } });
+        skill.setRuneData(new object[] { "no_such_rune+0+1" });
+        Game_RoleBuff_Mod mod = null;
+        Assert.Null(Record.Exception(() => mod = skill.GetRtSkillBuffMod("fire")));
+        Assert.True(mod._power_x > 0);
+    }
+
+    // An AI's change asked for again, or asked to stop, before the first (started a hundredth of a second later) has
+    // started: only the last asked for runs.
+    [Fact]
+    public void AnAiChangeAskedAgainBeforeTheFirstStartsRunsOnlyTheLast()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var ai = Game_Level.rwInst.rPlayer.rAi;
+        int first = 0, second = 0, third = 0;
+        System.Collections.IEnumerator Count(System.Action step) { while (true) { step(); yield return null; } }
+        ai.changeAi(Count(() => first++));
+        ai.changeAi(Count(() => second++));
+        Assert.True(UnityStandIn.Player.RunUntil(() => second > 3, 600));
+        Assert.Equal(0, first);
+
+        ai.changeAi(null);
+        ai.changeAi(Count(() => third++));
+        ai.changeAi(null);
+        UnityStandIn.Player.RunFrames(10);
+        Assert.Equal(0, third);
+    }
+
+    // An area skill that checks around its target, started with none (as a cast with nothing chosen): it takes the
+    // target its caster's AI finds for it and goes on checking.
+    [Fact]
+    public void AnAreaSkillStartedWithNoTargetTakesTheOneItsCasterFinds()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        Assert.True(Start.Until(() => GameRolesManager.rTeam_1.Any(m => m != null && m.rIsAlive)));
+        var area = Filled(new GameObject("DamageArea").AddComponent<Game_RoleSkill_DamageArea>(), ("_clipName", "atk"));
+        area.init(player);
+        area.transform.parent = player.transform;
+        var faults = new System.Collections.Generic.List<string>();
+        Application.LogCallback record = (msg, stack, type) => { if (type == LogType.Exception) faults.Add(msg + stack); };
+        Application.logMessageReceived += record;
+        try
+        {
+            Assert.True(player.action(area, null, true));
+            UnityStandIn.Player.RunFrames(10);
+        }
+        finally { Application.logMessageReceived -= record; }
+        Assert.DoesNotContain(faults, f => f.Contains(nameof(Game_RoleSkill_DamageArea)));
+        Assert.Equal(area, player.rActionSkill);
+    }
+
+    // An area check of no radius fired with no target (as a skill fires its events at its start and end) hits no one,
+    // and the skill's event goes on.
+    [Fact]
+    public void ACheckAreaOfNoRadiusFiredWithNoTargetHitsNoOneAndGoesOn()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        var skill = player.rBaseSkill;
+        Assert.Equal(0f, Ex.getProp(skill.rRunData, eRoleSkillPropType.radius, true));
+        var check = Filled(skill.gameObject.AddComponent<Game_RoleSkillEvt_CheckArea>(), ("_isKill", true));
+        Assert.Null(Record.Exception(() => check.fire(Game_RoleSkillEvt._key_end, player, null, skill)));
+        Assert.True(player.rIsAlive);
+    }
+
+    // Three summons of the player's attack made, and the summons' merge (with the fields named) fired on them until it
+    // starts; the summons in the order made.
+    static Game_Role[] MergeStarted(out Game_RoleSkillEvt_SummonTogether merge, params (string field, object value)[] fields)
+    {
+        var player = Game_Level.rwInst.rPlayer;
+        var skill = player.rBaseSkill;
+        merge = Filled(skill.gameObject.AddComponent<Game_RoleSkillEvt_SummonTogether>(), fields.Concat(new (string, object)[] { ("_scaleTime", 0.3f), ("_flyTime", 0.3f) }).ToArray());
+        var pfb = CommonCode.ResLoader.Load<GameObject>("pfb/role/mon_slime");
+        var summons = Enumerable.Range(1, 3).Select(i => pfb.generateSummon(player.rTrans.position + Vector3.right * i, player, skill)).ToArray();
+        UnityStandIn.Player.RunFrames(2);
+        merge.fire(Game_RoleSkillEvt._key_start, player, null, skill); // the summons gathered
+        merge.fire(Game_RoleSkillEvt._key_start, player, null, skill); // three of a kind: the merge starts
+        return summons;
+    }
+
+    // Three summons of a kind merged into one: the two that are not kept shrink away and are deleted, and the third,
+    // kept, becomes the merged one.
+    [Fact]
+    public void ThreeSummonsMergedLeaveOnlyTheOneKept()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var summons = MergeStarted(out _);
+        Assert.True(PlayUntil(() => summons[2].isMergeRole));
+        Assert.True(summons[2].rIsAlive);
+        Assert.All(summons.Take(2), s => Assert.True(s == null || !s.rIsAlive));
+    }
+
+    // What a role hears of its skills' events.
+    class SkillEvtsHeard : CommonCode.Game_Cell
+    {
+        public readonly System.Collections.Generic.List<object[]> Heard = new();
+        public override object onMsg(params object[] rawData)
+        {
+            if ("msg_on_skillEvt".Equals(rawData[0])) Heard.Add(rawData);
+            return null;
+        }
+    }
+
+    // The player's spirit flying to the merged summon comes back when that summon is killed on the way, and its skill
+    // ends once.
+    [Fact]
+    public void TheSpiritFlyingToAMergedSummonKilledOnTheWayEndsOnce()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        var scale = player.rTrans.localScale;
+        var heard = player.gameObject.AddComponent<SkillEvtsHeard>();
+        player.addCell(heard);
+        var fly = new CommonCode.RefGameObject();
+        typeof(CommonCode.RefRes<GameObject>).GetField("_res", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(fly, CommonCode.ResLoader.Load<GameObject>("pfb/fx/fx_hint_select"));
+        var summons = MergeStarted(out var merge, ("_fxPfbFly", fly));
+        Assert.True(PlayUntil(() => player.rTrans.localScale == Vector3.zero)); // the spirit is off
+        summons[2].kill(Vector3.up);
+        float killed = Time.time;
+        Assert.True(PlayUntil(() => Time.time - killed > 1)); // past the spirit's flight
+        Assert.Equal(scale, player.rTrans.localScale);
+        Assert.Single(heard.Heard, m => m[3] == (object)merge && Game_RoleSkillEvt._key_end.Equals(m[4]));
+    }
+
+    // A hold skill whose ready and end clips the role does not have goes on to its hold all the same, and ends when its
+    // key is let go.
+    [Fact]
+    public void AHoldSkillWhoseClipsTheRoleLacksEndsWhenItsKeyIsLetGo()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        var hold = Filled(new GameObject("HoldSkill").AddComponent<Game_RoleSkill_HoldSkillGeneric>(), ("_clipReady", "noSuchClip"), ("_clipEnd", "noSuchClip"));
+        hold.init(player);
+        hold.transform.parent = player.transform;
+        Assert.True(player.action(hold, null, true));
+        UnityStandIn.Player.RunFrames(10);
+        hold.use(false);
+        Assert.True(UnityStandIn.Player.RunUntil(() => player.rActionSkill != hold, 600));
+    }
+
+    // A revive skill on a role that no summoner made (the player itself) starts up without fault.
+    [Fact]
+    public void AReviveSkillOnARoleWithNoSummonerStartsUpWithoutFault()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        Assert.Null(player.rwSummoner);
+        var faults = new System.Collections.Generic.List<string>();
+        Application.LogCallback record = (msg, stack, type) => { if (type == LogType.Exception) faults.Add(msg + stack); };
+        Application.logMessageReceived += record;
+        try
+        {
+            var revive = Filled(new GameObject("Revive").AddComponent<Game_RoleSkill_Revive>());
+            revive.init(player);
+            revive.transform.parent = player.transform;
+            UnityStandIn.Player.RunFrames(2);
+        }
+        finally { Application.logMessageReceived -= record; }
+        Assert.DoesNotContain(faults, f => f.Contains(nameof(Game_RoleSkill_Revive)));
     }
 }

@@ -259,6 +259,14 @@ namespace JalmeDex {
                     yield break;
                 }
 
+                // Once every command in the group has been consumed, a new weighted group is drawn
+                // before this pass and started from its first command, so the cast after the last one
+                // does not use it up.
+                if(cmdIndex >= cmdGrp._cmdList.Length) {
+                    cmdIndex = 0;
+                    cmdGrp = randCmdGrp();
+                }
+
                 // The loop resumes at cmdIndex, so a command that was not finished is tried again
                 // on the next pass. A skill that cannot be used is skipped by moving the index
                 // forward.
@@ -297,13 +305,6 @@ namespace JalmeDex {
                 // and the attack.
                 if(castSkill == null) {
                     castSkill = _role.rBaseSkill;
-                }
-
-                // Once every command in the group has been consumed, a new weighted group is drawn
-                // and started from the first command.
-                if(cmdIndex >= cmdGrp._cmdList.Length) {
-                    cmdIndex = 0;
-                    cmdGrp = randCmdGrp();
                 }
 
                 // target is in skill attack range

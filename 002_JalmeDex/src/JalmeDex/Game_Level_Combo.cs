@@ -430,15 +430,15 @@ namespace JalmeDex
                 _battleUI.SetScore($"{_nowScore}/{_comboData.needScore}");
 
                 _nowComboCount++;
-                // The combo counter shows from the second chained kill onward. Each such kill
-                // restarts the expiry wait, which is started by its string name so StopCoroutine
-                // can find it.
+                // The combo counter shows from the second chained kill onward. Every kill restarts
+                // the expiry wait, which is started by its string name so StopCoroutine can find
+                // it.
                 if (_nowComboCount >= 2)
                 {
                     _battleUI.ShowCombo(_nowComboCount);
-                    StopCoroutine("ComboWait");
-                    StartCoroutine("ComboWait");
                 }
+                StopCoroutine("ComboWait");
+                StartCoroutine("ComboWait");
 
                 _nowScoreMul = _comboData.GetMul(_nowComboCount);
                 _battleUI.SetScoreMul(_nowScoreMul);

@@ -304,6 +304,15 @@ namespace JalmeDex
                         yield break;
                     }
 
+                    // Once the list is used up, a new weighted group is drawn before this pass
+                    // reads a command, so the fallback cast of the last pass does not use up its
+                    // first command.
+                    if (cmdIndex >= cmdGrp._cmdList.Length)
+                    {
+                        cmdIndex = 0;
+                        cmdGrp = randCmdGrp();
+                    }
+
                     // process input
                     for (int i = cmdIndex; i < cmdGrp._cmdList.Length; i++)
                     {
@@ -348,13 +357,6 @@ namespace JalmeDex
                     // fallback for range and casting.
                     if (castSkill == null)
                         castSkill = _role.rBaseSkill;
-
-                    // Once the list is used up, a new weighted group is drawn for the next pass.
-                    if (cmdIndex >= cmdGrp._cmdList.Length)
-                    {
-                        cmdIndex = 0;
-                        cmdGrp = randCmdGrp();
-                    }
 
                     if (!isTargetOutAtkRange(castSkill, _target))
                     {
@@ -434,6 +436,12 @@ namespace JalmeDex
                     yield break;
                 }
 
+                if (cmdIndex >= cmdGrp._cmdList.Length)
+                {
+                    cmdIndex = 0;
+                    cmdGrp = randCmdGrp();
+                }
+
                 // process input
                 for (int i = cmdIndex; i < cmdGrp._cmdList.Length; i++)
                 {
@@ -470,12 +478,6 @@ namespace JalmeDex
 
                 if (castSkill == null)
                     castSkill = _role.rBaseSkill;
-
-                if (cmdIndex >= cmdGrp._cmdList.Length)
-                {
-                    cmdIndex = 0;
-                    cmdGrp = randCmdGrp();
-                }
 
                 if (!isTargetOutAtkRange(castSkill, _target))
                 {

@@ -328,6 +328,14 @@ namespace JalmeDex
 					yield break;
 				}
 
+				// Once a group is used up, another group is drawn by weight before this pass reads a
+				// command, so the cast after the last one does not use up its first command.
+				if (cmdIndex >= cmdGrp._cmdList.Length)
+				{
+					cmdIndex = 0;
+					cmdGrp = randCmdGrp();
+				}
+
 				Game_TileMap_Grid grid1, grid2;
 				
 				//开始一轮指令
@@ -370,13 +378,6 @@ namespace JalmeDex
 				if (castSkill == null)
 				{
 					castSkill = _role.rBaseSkill;
-				}
-
-				// Once a group is used up, another group is drawn by weight.
-				if (cmdIndex >= cmdGrp._cmdList.Length)
-				{
-					cmdIndex = 0;
-					cmdGrp = randCmdGrp();
 				}
 
 				//目标太远就靠近

@@ -67,6 +67,13 @@ namespace JalmeDex
                 _trigAgainNum = 1;
         }
 
+        // The summoning skill hands itself over here (createSpSummon's exInit(this)); the trap
+        // fires its events with it.
+        override public void exInit( params object[] data )
+        {
+            _castSkill = Ex.getVal<Game_RoleSkill>( data, 0, null );
+        }
+
         override public void to( bool bActive )
         {
             enabled = bActive;

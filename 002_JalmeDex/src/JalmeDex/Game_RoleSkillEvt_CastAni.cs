@@ -22,7 +22,7 @@ namespace JalmeDex
 
 
         public override void fire(string key, Game_Role caster, Game_Role target, Game_RoleSkill skill, params object[] exData) {
-            // toTarget picks the caster here and any other value picks the target.
+            // caster_is_self picks the caster and any other value picks the target.
             Game_Role role = _roleCheck == eRoleCheck.caster_is_self ? caster : target;
             if (role == null)
                 return;

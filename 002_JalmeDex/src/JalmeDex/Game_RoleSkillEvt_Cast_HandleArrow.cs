@@ -146,9 +146,7 @@ namespace JalmeDex
             _textArrowCount = _ui.transform.GetComponentInChildren<Text>();
             // Cancels the rotation of the button's parent so the counter text stays upright.
             _ui.transform.localEulerAngles = -_parent.transform.parent.localEulerAngles;
-            // Writes the field directly, skipping the clamp, then refreshes so the new counter
-            // starts at zero.
-            _curArrowCount = 0;
+            // Refreshes so the new counter shows the arrows already held.
             RefreshUI();
         }
 

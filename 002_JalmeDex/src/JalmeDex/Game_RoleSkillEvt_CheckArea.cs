@@ -114,7 +114,7 @@ namespace JalmeDex
 
         void hitSingle( Game_Role caster, Game_Role target, Game_RoleSkill skill )
         {
-            if( isOutDis( caster, target, skill ) ) return;
+            if( target == null || isOutDis( caster, target, skill ) ) return;
 
             RefGameObject fxPfb = _hitFx.Length == 0 ? skill.getRepHitFx() : _hitFx.randGet()._val;
 

@@ -231,6 +231,7 @@ namespace JalmeDex
                     summonList.RemoveAt(0);
                     continue;
                 }
+                summonList.RemoveAt(0);
                 
                 delCount--;
                 Game_Fx disappearFx = null;
@@ -426,6 +427,7 @@ namespace JalmeDex
         }
 
         public void stopAction(bool isCancel) {
+            if (!_onSummon) return;
             _summonRole = null;
             this.moveOut();
             _role.rAi.to(true);

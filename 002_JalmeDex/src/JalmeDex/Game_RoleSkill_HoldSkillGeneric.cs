@@ -93,9 +93,9 @@ namespace JalmeDex{
 			
 			if (_clipReady.isNotNull()){
 				var track = _role.changeAni(_clipReady, false, false);
-				track.TimeScale = _readyTimeScale;
-				var duration = track.Animation.Duration / _readyTimeScale;
 				if (track != null){
+					track.TimeScale = _readyTimeScale;
+					var duration = track.Animation.Duration / _readyTimeScale;
 					track.Event += (trackEntry, e) => {
 						var args = e.Data.Name.Split('#');
 						this.fireEvts(args[0], _role, target, this, args);
@@ -151,12 +151,14 @@ namespace JalmeDex{
 			_role.notify("msg_on_skillEvt", _role, target, this, "done");
 			if (_clipEnd.isNotNull()){
 				var track = _role.changeAni(_clipEnd, false, false);
-				track.Event += (trackEntry, e) => {
-					var args = e.Data.Name.Split('#');
-					this.fireEvts(args[0], _role, target, this, args);
-					_role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
-				};
-				yield return new WaitForSeconds(track.Animation.Duration);
+				if (track != null){
+					track.Event += (trackEntry, e) => {
+						var args = e.Data.Name.Split('#');
+						this.fireEvts(args[0], _role, target, this, args);
+						_role.notify("msg_on_skillEvt", _role, target, this, e.Data.Name);
+					};
+					yield return new WaitForSeconds(track.Animation.Duration);
+				}
 			}
 
 			stopAction(false);

@@ -101,8 +101,9 @@ namespace JalmeDex
         private void Start()
         {
             _isRevive = true;
-            // Registers with the summoner; OnDestroy removes it.
-            _role.rwSummoner.addCell(this);
+            // Registers with the summoner, if any; OnDestroy removes it.
+            if (_role.rwSummoner != null)
+                _role.rwSummoner.addCell(this);
             
         }
 

@@ -53,7 +53,7 @@ namespace JalmeDex
 
         public static Action beforePlayChangeStateEvent;
         public static Action afterPlayChangeStateEvent;
-        private static IEnumerator _coPlayChangeState;
+        private IEnumerator _coPlayChangeState;
 
         private void Start()
         {

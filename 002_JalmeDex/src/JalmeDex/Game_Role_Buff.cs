@@ -717,7 +717,7 @@ namespace JalmeDex
                 // prefab name.
                 var runeLv = infos.getVal<int>( 2, 1);
                 var pfb = Game_Item.getPfb(pfbName) as Game_ItemRune;
-                if (pfb[0] == null)
+                if (pfb == null || pfb[0] == null)
                 {
                     continue;
                 }

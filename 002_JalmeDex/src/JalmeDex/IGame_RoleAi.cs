@@ -363,14 +363,14 @@ namespace JalmeDex
                     return;
                 }
                 StopCoroutine(_coAi);
-                if (_tweenChange != null)
-                {
-                    _tweenChange.Kill(false);
-                }
             }
             if (_role == null || this == null)
             {
                 return;
+            }
+            if (_tweenChange != null)
+            {
+                _tweenChange.Kill(false);
             }
             if (coAiNext != null)
             {

@@ -227,10 +227,11 @@ namespace JalmeDex {
 
             _role.changeAni(_clipName, true, true);
 
-            // With pick_target and no target, this relies on reTarget filling in the target; the
-            // line below reads target.rTrans without a null check.
+            // With pick_target and no target, the AI's new target is taken after reTarget; the line
+            // below reads target.rTrans without a null check.
             if (_chooseTarget == eChooseTarget.pick_target && target == null) {
                 _role.rAi.reTarget(this);
+                target = _role.rAi.rwTarget;
             }
 
             Vector3 hitPos = _chooseTarget == eChooseTarget.pick_caster ? _role.rTrans.position : target.rTrans.position;
