@@ -89,12 +89,13 @@ public class ArenaTests
     }
 
     // Another player's role whose arena data this game cannot read is still shown on the arena map's battle node: its name
-    // (none uploaded), nothing equipped, and the node's battle button.
+    // (none uploaded), nothing equipped, and the node's battle button; a tap on it fights that role, with nothing equipped.
     [Fact]
-    public void AnotherRoleWhoseArenaDataCannotBeReadIsShownWithNothingEquipped()
+    public void AnotherRoleWhoseArenaDataCannotBeReadIsShownWithNothingEquippedAndFought()
     {
         using var servers = Start.Game();
         Start.PastGuide();
+        BattleTests.AutoPathOn();
         int slot = Game_SaveLoad.rwNetSaveSlot;
         Vals_Version.Inst._isBanArena = false;
         Assert.Equal(0, Call(done => Ex_DataNetOp.setArenaData(slot + 1, 0, 0, "", 1, 0, "not a role", () => done(0), () => done(1))));
@@ -109,6 +110,9 @@ public class ArenaTests
         var screen = TouchScreen.Show();
         Assert.Contains("Ui_Arena_PanelRole(Clone)/Head/Name \"nameless\"", screen);
         Assert.Contains("Ui_Arena_PanelRole(Clone)/Equip/Slot0/SlotName", screen); // an empty slot's look
+        Start.Tap(Arena + "Buttons/btn_battle");
+        Assert.True(Start.Until(() => TouchScreen.Find("Ui_ArenaEndBattle(Clone)/BtnOk") != null), TouchScreen.Show());
+        Assert.Contains("Ui_ArenaEndBattle(Clone)/Victory", TouchScreen.Show());
     }
 
     [Fact]
@@ -592,6 +596,27 @@ public class ArenaTests
         Start.Tap(Gang + "Tabs/Tab0");
         TouchScreen.Wait(120);
         Assert.False(Shows(Result + "BtnClose"), TouchScreen.Show());
+    }
+
+    // A gang fight's defender whose role data this game cannot read is still fought, with nothing equipped: the attack's result.
+    [Fact]
+    public void AGangFightDefenderWhoseDataCannotBeReadIsFought()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        BattleTests.AutoPathOn();
+        OpenGangs();
+        MakeGang("Bears");
+        servers.Game.OtherGangs = new[] { new StandInServers.GameServer.GangUpload { Name = "Foxes", Master = "Bob", MasterLv = 12, EnterCondition = 1,
+            Bd = CommonCode.JsonRW.saveStr(new ArenaRoleInfo { _roleName = "Bob", _roleData = "not a role" }, false) } };
+        Start.Tap(Gang + "Tabs/Tab4");
+        Assert.True(Start.Until(() => Shows(Gang + "Panels/Battle/Btts/BtnMatch") && !Ui_Guide.isInGuide() || Guide() && false), TouchScreen.Show());
+        Start.Tap(Gang + "Panels/Battle/Btts/BtnMatch");
+        const string Enemy = "S7Canvas(Clone)/S7EnemyBattleDayConfigCanvas(Clone)/";
+        Assert.True(Start.Until(() => Shows(Enemy + "Btts/BtnBattle") && TextOf(Enemy + "Members/Member(Clone)[0]/Name") == "Bob" && !Ui_Guide.isInGuide() || Guide() && false), TouchScreen.Show());
+        Start.Tap(Enemy + "Btts/BtnBattle");
+        Assert.True(BattleTests.PlayUntil(() => Shows("S7BattleResultCanvas(Clone)/BtnOk")), TouchScreen.Show());
+        Assert.True(Shows("S7BattleResultCanvas(Clone)/Win"));
     }
 
     // The game's gang DAO (internal to the game) called by name with these arguments.

@@ -244,8 +244,10 @@ namespace JalmeDex
             Vector3 vsRolePos = Game_ExFunc.fitOnTerrain(startPoint, float.MinValue);
             
             // The opponent's saved JSON goes through Check.CheckArenaData before it is
-            // deserialized.
-            var info = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfo._roleData));
+            // deserialized. If it yields null, the opponent fights with six empty equip slots
+            // and no perks.
+            var info = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfo._roleData))
+                ?? new ArenaRoleInfo_SubDataV2 { _equips = new object[6] };
             var vsRoleGo = Instantiate(Vals.Inst._pfbAnotherPlayer.loaded);
             vsRoleGo.layer = Ex.toInt(eLayer.team_1);
             vsRoleGo.name = "vsRole";

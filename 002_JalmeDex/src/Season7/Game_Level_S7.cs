@@ -309,7 +309,8 @@ public class Game_Level_S7 : Game_Level
                 break;
             }
 
-            var data = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(roleInfo._roleData), false);
+            var data = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(roleInfo._roleData), false)
+                ?? new ArenaRoleInfo_SubDataV2 { _equips = new object[6] };
             {
                 //创建模拟玩家
                 var playerGo = UnityEngine.Object.Instantiate(Vals.Inst._pfbAnotherPlayer.loaded);
@@ -828,7 +829,8 @@ public class Game_Level_S7 : Game_Level
 
         // The next opponent comes from _vsRoleInfos[winCount], so winCount must still be a valid
         // index. A null entry at that index would throw.
-        var vsRoleData = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfos[winCount]._roleData), false);
+        var vsRoleData = JsonRW.loadStr<ArenaRoleInfo_SubDataV2>(Check.CheckArenaData(_vsRoleInfos[winCount]._roleData), false)
+            ?? new ArenaRoleInfo_SubDataV2 { _equips = new object[6] };
 
         var curPos = _vsDiePos;
         // 复活db
