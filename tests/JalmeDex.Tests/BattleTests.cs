@@ -215,11 +215,12 @@ public class BattleTests
         Start.Tap("Ui_Dungeon(Clone)/BtnGo");
         Assert.True(Start.Until(() => Game_Level.rwInst is Game_Level_Combo && !Game_Level.isInLoading()));
 
-        // Two kills of the player's, as its kill reaches the level, eight seconds apart.
+        // Two kills of the player's, as its kill reaches the level, eight seconds apart (its own AI kept from others).
         var level = Game_Level.rwInst;
+        level.rPlayer.rAi.to(false);
         level.onMsg("msg_on_kill", level.rPlayer, null);
         float first = Time.time;
-        Assert.True(Start.Until(() => Time.time - first >= 8f));
+        Assert.True(Start.Until(() => KeptUp(Time.time - first >= 8f)));
         level.onMsg("msg_on_kill", level.rPlayer, null);
         Assert.Contains("levelInfo_combo/Score \"2/4\"", TouchScreen.Show());
         Assert.DoesNotContain("levelInfo_combo/Combo/Count", TouchScreen.Show());
