@@ -27,6 +27,11 @@ public static class Frames
         // next holder loses what the start filled in).
         typeof(Season4.Season4Data).GetField("hasInit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         Season2.RightFloatCanasManager._nowcanvas = null; // a new process's: no right float canvas open (the last test's is gone)
+        // The SDK's BI consumer lives as long as the process; a new process's starts over (else a batch the last test left
+        // in flight, whose request and timeout the reset destroyed, holds its one upload slot for good).
+        var bi = typeof(FENNERA.SGSingleton<>).MakeGenericType(typeof(FENNERA.SGSingleton<>).Assembly.GetType("FENNERA.BI.BIConsumer"));
+        bi.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        bi.GetField("_ready", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
     // Runs a coroutine to its end; false when it has not ended within maxFrames.

@@ -51,9 +51,7 @@ public class SdkTests
         FENNERA.FENNERA.BI.Track(name + "_bad", new Dictionary<string, object> { { "9level", 3 } });
         FENNERA.FENNERA.BI.Flush();
 
-        // The consumer first sends what earlier runs left in its cache, reading and packing it between frames; a batch
-        // still in flight to an earlier run's server waits out its 60 s timeout and is sent again on the next minute's
-        // tick: three minutes of wall-clock time at most.
+        // The consumer first sends what earlier runs left in its cache, reading and packing it between frames.
         bool Sent() => server.BiBatches.SelectMany(b => b).Any(e => e.GetProperty("#event_name").GetString() == name);
         for (var until = DateTime.UtcNow.AddMinutes(3); !Sent() && DateTime.UtcNow < until; System.Threading.Thread.Sleep(1)) Player.RunFrames(1);
         Assert.True(Sent());
