@@ -133,12 +133,11 @@ public class Game_RoleSkill_Escape : Game_RoleSkill {
 			Ex_GameObject.safeDestory(_loopFx);
 			_loopFx = null;
 		}
+		// The role is shown again whether or not an end clip is set.
+		_role.disappear(false);
+		if (_hole)
+			_hole.SetActive(true);
 		if (_clipEnd.isNotNull()) {
-			// Showing the role again happens only with an end clip set; otherwise it is left to
-			// stopAction(false), which does not show it.
-			_role.disappear(false);
-			if (_hole)
-				_hole.SetActive(true);
 			if (_endPfb.loaded != null)
 				getRepFx(_endPfb).loaded.instFx(_role.transform.position);
 			var t = _role.changeAni(_clipEnd, false);

@@ -550,4 +550,87 @@ public class BattleTests
         finally { Application.logMessageReceived -= record; }
         Assert.DoesNotContain(faults, f => f.Contains(nameof(Game_RoleSkill_Revive)));
     }
+
+    // A buff that leaves with the main line, made in a level and destroyed once that level is gone (as going back to
+    // the menu does): the level loads after it no longer call it.
+    [Fact]
+    public void ABuffLeavingWithTheMainLineDestroyedAfterItsLevelIsNoLongerCalled()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var buff = new GameObject("buff").AddComponent<Game_RoleBuff_LeaveMainLevelDestroy>();
+        UnityStandIn.Player.RunFrames(2); // its start, in the level
+        Game_Level.unload();
+        UnityStandIn.Player.RunFrames(1);
+        Assert.False(Game_Level.rIsInLevel);
+        Object.Destroy(buff.gameObject);
+        UnityStandIn.Player.RunFrames(1);
+        var handlers = (System.Delegate)typeof(Game_Level).GetField("onAfterLoadLevelEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.DoesNotContain(handlers?.GetInvocationList() ?? new System.Delegate[0], d => ReferenceEquals(d.Target, buff));
+    }
+
+    // An escape skill with a start clip and no end clip: the role hidden at its start is seen again once it has escaped.
+    [Fact]
+    public void AnEscapeWithNoEndClipShowsTheRoleAgainAtItsEnd()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        player.rAi.to(false);
+        var escape = Filled(new GameObject("Escape").AddComponent<Game_RoleSkill_Escape>(), ("_clipStart", "stand"), ("_escapeSpeed", 5f));
+        escape.init(player);
+        escape.transform.parent = player.transform;
+        Vector3 from = player.rTrans.position;
+        Assert.True(player.action(escape, null, true));
+        Assert.True(UnityStandIn.Player.RunUntil(() => player.rwStealth, 600)); // hidden
+        Assert.True(UnityStandIn.Player.RunUntil(() => player.rActionSkill != escape, 6000));
+        Assert.NotEqual(from, player.rTrans.position); // it escaped
+        Assert.False(player.rwStealth);
+    }
+
+    // A cast's hit 10 units from where it was cast, its caster holding the flight-distance magic crit buff (0.01 a
+    // unit, as a rune's passive gives it): the skill's magic crit rises by 0.1, its physical crit stays.
+    [Fact]
+    public void ACastsHitRaisesTheMagicCritByItsFlightUnderTheMagicCritBuff()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        Game_Role monster = null;
+        Assert.True(Start.Until(() => (monster = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        var skill = player.rBaseSkill;
+        var cast = Filled(skill.gameObject.AddComponent<Game_RoleSkillEvt_Cast>());
+        var fly = new GameObject("fly").AddComponent<Game_CastObj>();
+        UnityStandIn.Player.RunFrames(1);
+        System.Func<float> perUnit = () => 0.01f;
+        player.addGlbRoleConditionData(perUnit, "flyLenthFatalPowerUp");
+        try
+        {
+            float rate = Ex.getProp(skill.rRunData, eRoleSkillPropType.fatalRate), power = Ex.getProp(skill.rRunData, eRoleSkillPropType.fatalPower);
+            var at = monster.rTrans.position;
+            typeof(Game_RoleSkillEvt_Cast).GetMethod("makeHit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(cast, new object[] { "hit", fly, at, monster, null, 0f, at - Vector3.right * 10, Vector3.right });
+            Assert.Equal(power + 0.1f, Ex.getProp(skill.rRunData, eRoleSkillPropType.fatalPower), 3);
+            Assert.Equal(rate, Ex.getProp(skill.rRunData, eRoleSkillPropType.fatalRate), 3);
+        }
+        finally { player.removeGlbRoleConditionData(perUnit, "flyLenthFatalPowerUp"); }
+    }
+
+    // A faint buff given with no caster, as the buff's add allows, to a role immune to faint, then to one that resists
+    // it: refused each time, without fault.
+    [Fact]
+    public void AFaintBuffWithNoCasterIsRefusedByAnImmuneOrResistingRole()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        var faint = new GameObject("buff_faint");
+        faint.SetActive(false); // as a prefab
+        Filled(faint.AddComponent<Game_RoleBuff>(), ("_resistType", eBuffResistType.faint));
+        Ex.setProp(player.getFData(), eRolePropType.immuneToFaint, 1);
+        Assert.Null(player.addBuffWithEffectMul(faint, null, null));
+        Ex.setProp(player.getFData(), eRolePropType.immuneToFaint, 0);
+        Ex.setProp(player.getFData(), eRolePropType.resistFaint, 2);
+        Assert.Null(player.addBuffWithEffectMul(faint, null, null));
+    }
 }

@@ -234,6 +234,25 @@ public class GameCoreTests
         Assert.Equal(text, tool.pData);
     }
 
+    // The debug helper turns plain save text into a new save for an account slot, and that save back into its text.
+    [Fact]
+    public void TheDebugHelperTurnsANewSaveBackIntoItsSaveText()
+    {
+        Frames.Fresh();
+        string text = "{\"glbData\":{\"rwTaskReward\":12}}";
+        var help = new GameObject("RtDataViewHelp").AddComponent<GMHelp.RtDataViewHelp>();
+        help.pKey = "pk-0123456789abcdef";
+        help.slot = 1;
+        help.accountName = "acc-1";
+        help.oldSaveData = text;
+        help.LoadNewSaveData();
+        Assert.StartsWith(SaveSecurityUtil.PRE + "1_pk-0123456|acc-1,", help.newSaveData);
+
+        help.oldSaveData = null;
+        help.LoadSaveData();
+        Assert.Equal(text, help.oldSaveData);
+    }
+
     [Fact]
     public void ArchiveParseLogsACorruptedArchiveInsteadOfReadingIt()
     {
@@ -421,6 +440,48 @@ public class GameCoreTests
 
         Assert.Null(MessageManager.getInstance().createMessage(424242));
         Assert.Throws<IndexOutOfRangeException>(() => new ByteBuffer(new byte[3]).ReadInt());
+    }
+
+    // Frames from the chat server that reach TCPClient cut across reads: a read of a header's first bytes only,
+    // then one of the rest of that frame and the next frame's first four bytes, then the rest.
+    [Fact]
+    public void FramesCutAcrossReadsAfterFourOrFewerBytesAreRebuilt()
+    {
+        Frames.Fresh();
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var looper = new GameObject("Looper").AddComponent<Network.MsgHandlerManager>();
+        var client = new Network.TCPClient(looper);
+        var got = new List<string>();
+        looper.RegistHandler(ResChatMessageMessage.MSGID, m => got.Add(((ResChatMessageMessage)m).getMsgContent()));
+        bool open = false, closed = false;
+        void Wait(Func<bool> done) { for (var until = DateTime.UtcNow.AddSeconds(5); !done() && DateTime.UtcNow < until; System.Threading.Thread.Sleep(1)) Player.RunFrames(1); }
+        client.onOpen = () => open = true;
+        client.onDisconnect = _ => closed = true;
+        client.Connect("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+        var peer = listener.AcceptTcpClient();
+        Wait(() => open);
+        var wire = new List<byte>();
+        int firstEnd = 0;
+        foreach (var text in new[] { "first", "second" })
+        {
+            var msg = new ResChatMessageMessage();
+            msg.setSendUserId("u-1");
+            msg.setMsgContent(text);
+            var frame = Frame(msg, 0);
+            firstEnd = wire.Count;
+            wire.AddRange(new byte[] { 0, (byte)frame.Length }.Concat(frame));
+        }
+        foreach (var (from, to) in new[] { (0, 3), (3, firstEnd + 4), (firstEnd + 4, wire.Count) })
+        {
+            peer.GetStream().Write(wire.ToArray(), from, to - from);
+            System.Threading.Thread.Sleep(200);
+        }
+        Wait(() => got.Count == 2);
+        peer.Close(); // the client sees the stream end and closes itself, leaving no read behind
+        listener.Stop();
+        Wait(() => closed);
+        Assert.Equal(new[] { "first", "second" }, got);
     }
 
     // ---- Save slots ----

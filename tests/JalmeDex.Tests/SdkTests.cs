@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using FENNERA;
+using FENNERA.Ad;
 using FENNERA.Executor;
 using FENNERA.Kit;
 using FENNERA.Kit.Html.Parse;
@@ -45,13 +46,16 @@ public class SdkTests
     [Fact]
     public void TrackedEventsReachTheServerAsABatchAndInvalidOnesAreDropped()
     {
+        // A new device's: none of the events that earlier tests cached (with no server to take them) is left to go first.
+        var cache = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "fenneraCache", "BILogs");
+        if (System.IO.Directory.Exists(cache)) System.IO.Directory.Delete(cache, true);
         using var server = Start();
         string name = "sdk_test_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         FENNERA.FENNERA.BI.Track(name, new Dictionary<string, object> { { "level", 3 }, { "mode", "arena" } });
         FENNERA.FENNERA.BI.Track(name + "_bad", new Dictionary<string, object> { { "9level", 3 } });
         FENNERA.FENNERA.BI.Flush();
 
-        // The consumer first sends what earlier runs left in its cache, reading and packing it between frames.
+        // The consumer reads and packs its cache between frames.
         bool Sent() => server.BiBatches.SelectMany(b => b).Any(e => e.GetProperty("#event_name").GetString() == name);
         for (var until = DateTime.UtcNow.AddMinutes(3); !Sent() && DateTime.UtcNow < until; System.Threading.Thread.Sleep(1)) Player.RunFrames(1);
         Assert.True(Sent());
@@ -233,6 +237,39 @@ public class SdkTests
 
         var (empty, _) = Answer<SensitiveWordsResult>(cb => FENNERA.FENNERA.SensitiveWords.VerificationWords(Language.English, "", cb));
         Assert.True(empty.IsThrough);
+    }
+
+    // An ad network's video unit that loads at once and, shown, plays and is closed at once.
+    class InstantAdNetwork : SGAdBase
+    {
+        public override Dictionary<string, Type> GetAdObjectTypeConfig() => new Dictionary<string, Type>();
+        public override string[] GetAdTypeArgs(Type type) => null;
+    }
+
+    class InstantVideoAd : SGAdObjBase
+    {
+        public InstantVideoAd() : base("instant", "arg", new InstantAdNetwork(), LoadType.ordinary) { }
+        public override AdType AdType => AdType.Video;
+        public override LoadType SupportLoadType => LoadType.ordinary;
+        public override void InitAd(Callback callBack) => callBack.success();
+        public override void LoadAd() => Cycle_LoadSuccess();
+        public override void PlayAd() { Cycle_ShowSuccess(); Cycle_DidClosed(); }
+        public override void CloseAd() { }
+    }
+
+    [Fact]
+    public void AnAdShownForAPlacementReportsThatPlacementInItsEvents()
+    {
+        using var server = Start();
+        var ad = new InstantVideoAd();
+        var locations = new List<string>();
+        typeof(SGAdObjBase).GetMethod("RegisterCycle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ad,
+            new object[] { new AdCycleItem { On_userRequest = v => locations.Add(v.adLocation), On_ShowSuccess = v => locations.Add(v.adLocation),
+                On_DidClosed = v => locations.Add(v.adLocation) } });
+        Player.RunFrames(2);
+        ad.CreateAd().Show(new AdData { adType = AdType.Video, adLocation = "shop_gems" });
+        Assert.True(Player.RunUntil(() => locations.Count == 3, 3000));
+        Assert.Equal(new[] { "shop_gems", "shop_gems", "shop_gems" }, locations);
     }
 
     [Fact]

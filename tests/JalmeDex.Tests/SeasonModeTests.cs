@@ -135,6 +135,27 @@ public class SeasonModeTests
         Assert.Equal(2, SCData.Data.trialData.maxFloorRecord);
     }
 
+    // A trial floor whose strengthen chance is whole and elite chance none brings its ordinary monsters strengthened.
+    [Fact]
+    public void ATrialFloorsOrdinaryMonstersComeStrengthenedByItsOwnStrengthenChance()
+    {
+        using var servers = Start.Game();
+        var floor = SCTrial.SCTrialConfig.instance.data.floors[0];
+        var rate = floor.strengthRate;
+        floor.strengthRate = new Vector2(1, 1);
+        try
+        {
+            IntoTheTrial(servers);
+            Game_Role[] ordinary = null;
+            Assert.True(Start.Until(() => (ordinary = SCTrial.SCTrialMonsterCreator.instance.monsters.Where(m => m != null && m.rIsAlive && m.rwMonType != MonType.Elite).ToArray()).Length > 0));
+            Assert.All(ordinary, m => Assert.Equal(MonType.Strengthen, m.rwMonType));
+        }
+        finally
+        {
+            floor.strengthRate = rate;
+        }
+    }
+
     // A player felled by a monster's hits in the trial gives up the revive: the result's chest is opened, its floor's
     // rewards listed, and its button takes the player back to the main line with the race tab open; the try is cleared and
     // the rewards kept in the save.

@@ -37,6 +37,22 @@ public static class SeasonRun
     public static void SwitchAccount() => Game_SaveLoad.rLocalAccountId = "other-" + Guid.NewGuid().ToString("N");
 }
 
+// A view that ships no prefab, made as its prefab holds it: each object and part its script names (public fields), on
+// a RectTransform, with its lists made.
+public static class MadeView
+{
+    public static T Of<T>() where T : Component
+    {
+        var made = new GameObject(typeof(T).Name).AddComponent<RectTransform>().gameObject.AddComponent<T>();
+        foreach (var f in typeof(T).GetFields())
+            if (typeof(GameObject) == f.FieldType) f.SetValue(made, new GameObject(f.Name));
+            else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+                f.SetValue(made, new GameObject(f.Name).AddComponent<RectTransform>().gameObject.AddComponent(f.FieldType));
+        typeof(GameObject).Assembly.GetType("UnityEngine.FieldJson").GetMethod("FillNulls").Invoke(null, new object[] { made, 0 });
+        return made;
+    }
+}
+
 public class SeasonOneTests
 {
     [Fact]
@@ -227,6 +243,53 @@ public class SeasonTwoTests
         Vals.Inst.randShopSales(0);
         Assert.NotEmpty(Game_SaveLoad.rShopSales);
         Assert.Equal(1f, Season1.ItemProto.CalBuffEffectMul("potion"));
+    }
+
+    // A transaction department's chosen item is drawn by the level merchant with its weight raised by the design's
+    // percent for the department's level (each listener on the shop's weight event adds it once); other items keep theirs.
+    [Fact]
+    public void ATransactionDepartmentRaisesItsItemsShopWeightByItsLevelsPercent()
+    {
+        SeasonRun.Start();
+        Season2.Season2Data.instance.ReLoad();
+        Season2.Season2Dao.OnLogin();
+        Season2.TransactionDeptEffectListener.Init();
+        Season2.FreeListDao.AddNewMember(new Season2.CavalierEntity());
+        Season2.GroupDao.CreateByFreeMember(0);
+        Season2.GroupDao.AddDept(0, "dept_system_transaction");
+        var dept = Season2.Season2Data.Data.groups[0].depts.Last();
+        Season2.DeptDao.SetTransactionItemId(0, Season2.Season2Data.Data.groups[0].depts.Count - 1, "potion");
+
+        var design = Season2.Season2Config.instance.GetDeptDesign<Season2.TransactionDeptDesign>();
+        float percent = design.lvValues[(int)design.CalExpLv(dept)];
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        int listeners = ((Delegate)typeof(Data_Shop).GetField("onCalItemWeightMulEvent", flags).GetValue(null)).GetInvocationList().Length;
+        var weightMul = typeof(Data_Shop).GetMethod("GetItemWeightMul", flags);
+        Assert.Equal(1 + listeners * percent * 0.01f, (float)weightMul.Invoke(null, new object[] { "potion" }), 4);
+        Assert.Equal(1f, (float)weightMul.Invoke(null, new object[] { "other" }));
+    }
+
+    // A transaction department's info canvas (a tile of the company tree tapped) lists the level merchant's items and
+    // keeps the first one as the department's choice when it has none yet.
+    [Fact]
+    public void ATransactionDepartmentsInfoCanvasListsTheMerchantsItemsAndKeepsTheFirstAsItsChoice()
+    {
+        SeasonRun.Start();
+        Season2.Season2Data.instance.ReLoad();
+        Season2.Season2Dao.OnLogin();
+        Season2.FreeListDao.AddNewMember(new Season2.CavalierEntity());
+        Season2.GroupDao.CreateByFreeMember(0);
+        Season2.GroupDao.AddDept(0, "dept_system_transaction");
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        var tile = new GameObject("Dept").AddComponent<Season2.UITreeDept>(); // the department's tile in group 0
+        typeof(Season2.AUITreeDept).GetField("_deptIndex", flags).SetValue(tile, Season2.Season2Data.Data.groups[0].depts.Count - 1);
+        var canvas = MadeView.Of<Season2.TransactionDeptInfoCanvas>();
+        (canvas.itemPanel = MadeView.Of<Season2.TransItemPanel>()).itemPre = MadeView.Of<Season2.TransItemBar>();
+        typeof(Season2.AComDeptInfoCanvas<Season2.TransactionDeptInfoCanvas>).GetField("_linkedDept", flags).SetValue(canvas, tile);
+
+        canvas.Show();
+        Assert.NotEmpty(canvas.itemPanel.idList);
+        Assert.Equal(canvas.itemPanel.idList[0], Season2.Season2Data.Data.groups[0].depts.Last().pId);
     }
 }
 
@@ -655,5 +718,27 @@ public class SeasonSevenTests
         entity.SetNullBattleInfo();
         Assert.True(entity.IsValidBattleInfo());
         Assert.False(entity.IsBattleDay());
+    }
+}
+
+public class SeasonCompetRewardTests
+{
+    // The cup's description (a reward tile's popup) shown with no competition running: the cup of the competition the
+    // save joined, under the RogueLike mode, is shown with its name and description.
+    [Fact]
+    public void TheCupsDescriptionIsShownWithNoCompetitionRunning()
+    {
+        SeasonRun.Start();
+        var canvas = MadeView.Of<SCompet.SCRewardDesCanvas>();
+        NetSeasonRace.rInst.wCurCompet = null;
+        SCompet.SCData.Data.competId = 7;
+        var cup = new SCompet.SCCupSetDomain { mode = "RogueLike", competVersion = new[] { 7 }, icon = Sprite.Create(null, new Rect(0, 0, 80, 80), Vector2.zero) };
+        SingletonConfig<SCompet.SCConfig>.instance.cups.Add(cup);
+
+        canvas.ShowAsCup();
+        SingletonConfig<SCompet.SCConfig>.instance.cups.Remove(cup);
+        Assert.True(canvas.gameObject.activeSelf && canvas.cupIcon.gameObject.activeSelf && !canvas.boxIcon.activeSelf);
+        Assert.Same(cup.icon, canvas.cupIcon.sprite);
+        Assert.Equal(CommonCode.Ex.local("sc_cup_name"), canvas.nameTxt.text);
     }
 }

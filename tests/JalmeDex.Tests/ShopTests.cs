@@ -570,6 +570,95 @@ public class ShopTests
         Assert.True(new RewardedAdSaveData { _lastTime = now }.isCooledDown(0));
     }
 
+    // The shop's old season pass (its view is not shipped): a popup as the pass's view holds it, its fields named set.
+    static T Made<T>(GameObject go, params (string field, object value)[] fields) where T : Component
+    {
+        var made = go.AddComponent<T>();
+        foreach (var (field, value) in fields)
+            typeof(T).GetField(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(made, value);
+        return made;
+    }
+
+    // A view's object, under its parent, with a text child of each name given.
+    static GameObject Ui(string name, GameObject parent = null, params string[] children)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<RectTransform>();
+        if (parent) go.transform.SetParent(parent.transform, false);
+        foreach (var child in children) Ui(child, go).AddComponent<UnityEngine.UI.Text>();
+        return go;
+    }
+
+    static T Part<T>(string name) where T : Component => Ui(name).AddComponent<T>();
+
+    // The pass itself, with what its refresh after a claim reaches (season 13, no tiers), left asleep as a closed tab is.
+    static Ui_ShopSeasonCard OldPass()
+    {
+        var go = Ui("Pass");
+        go.SetActive(false);
+        var row = Ui("Row", go);
+        row.AddComponent<Ui_Shop_CardItem>();
+        var pass = Made<Ui_ShopSeasonCard>(go, ("_seasonCard", new Data_SeasonCard(new SeasonCardCfg[0], new SeasonCardCfg[0], 13)),
+            ("_textTitle", Part<UnityEngine.UI.Text>("Title")), ("_textMoney", Part<UnityEngine.UI.Text>("Money")), ("_item", row),
+            ("_highBtn", Ui("High")), ("_form", go.GetComponent<RectTransform>()), ("_cardGroupRoot", Ui("Group")));
+        pass.shopCardSpType = new Sprite[9];
+        return pass;
+    }
+
+    static SeasonCardCfg Tier(string[] rewards, int[] nums) => new SeasonCardCfg(new Json_SeasonCard { _level = 5, _awradData = rewards, _num = nums,
+        _datalevel = new int[rewards.Length], _quality = "normal" });
+
+    // A currency tier of the paid pass that also holds a voucher, claimed: the gold and the voucher that its popup shows.
+    [Fact]
+    public void AnOldPassCurrencyTiersVoucherIsGrantedWithItsGold()
+    {
+        using var servers = Start.Game();
+        OpenShop(); // the pass's claim refreshes the shop
+        var template = Ui("Reward", Ui("Rewards"), "num");
+        template.AddComponent<UnityEngine.UI.Image>();
+        var award = Made<Ui_Shop_CardAward>(Ui("Award"), ("_item", new[] { template, template }), ("_title", Part<UnityEngine.UI.Text>("Title")),
+            ("_ui_card", OldPass()), ("_color", new Color[3]), ("_btn_get", new[] { Part<UnityEngine.UI.Button>("BtnGet") }));
+        int gold = Game_SaveLoad.rwGold;
+        award.Show(Tier(new[] { "gold", "voucher_equipPack" }, new[] { 100, 2 }), true, true);
+        award.ui_btn_get();
+        Assert.Equal(gold + 100, Game_SaveLoad.rwGold);
+        Assert.Equal(2, Game_SaveLoad.getItemNumInAnyGroup("voucher_equipPack"));
+        Assert.Equal("5", Game_SaveLoad.getSeasonCardVal("high", 13, string.Empty));
+    }
+
+    // A rune tier of the pass's pick-your-rewards popup with the rune picked twice: two runes, each added once, and no
+    // wrong count reported to the game's log.
+    [Fact]
+    public void AnOldPassRunePickedTwiceIsClaimedAsTwoRunesWithoutAWrongCount()
+    {
+        using var servers = Start.Game();
+        Assert.True(Start.Until(Start.InBattle));
+        var row = Ui("Row");
+        var icon = Ui("Icon", row);
+        foreach (var name in new[] { "icon", "shadow", "Image" }) Ui(name, icon).AddComponent<UnityEngine.UI.Image>();
+        var item = Ui("Item", Ui("Items", row));
+        var popup = Made<Ui_Shop_CardOtional>(Ui("Optional"), ("_ui_card", OldPass()), ("item", item.GetComponent<RectTransform>()),
+            ("_title", Part<UnityEngine.UI.Text>("Title")), ("_numText", Part<UnityEngine.UI.Text>("Num")), ("_desc", Part<UnityEngine.UI.Text>("Desc")),
+            ("_descNum", Part<UnityEngine.UI.Text>("DescNum")), ("iconsBg", Ui("IconsBg")), ("iconPos", new Vector3[2]),
+            ("_btn_get", new[] { Part<UnityEngine.UI.Button>("BtnGet") }));
+        item.AddComponent<UnityEngine.UI.Image>();
+        Made<Ui_ShopCardAwardItem>(item, ("otional", popup), ("icon", icon.GetComponent<RectTransform>()), ("gou", Part<UnityEngine.UI.Image>("Gou")),
+            ("quality", Part<UnityEngine.UI.Image>("Quality")), ("bookItem", Part<UnityEngine.UI.Image>("Book")), ("num", Part<UnityEngine.UI.Text>("Count")),
+            ("_bdRecommend", Ui("Recommend")));
+        string runes = Bp_dataHelper.getGroupKey(ItemGroup.Rune);
+        int had = Game_SaveLoad.GetGroupItemCount(runes);
+        popup.Show(Tier(new[] { "rune_power" }, new[] { 2 }), true, true);
+        var pick = Object.FindObjectsOfType<Ui_ShopCardAwardItem>().Single(i => i.nameId != null && i.nameId.StartsWith("rune_power+"));
+        pick.ui_btn_Add(null, null);
+        pick.ui_btn_Add(null, null); // the item panel's plus, twice
+        popup.ui_btn_get();
+        Assert.Equal(had + 2, Game_SaveLoad.GetGroupItemCount(runes));
+        SG_LogManager.Instance.SendAllLogs();
+        var waited = System.Diagnostics.Stopwatch.StartNew();
+        Start.Until(() => waited.ElapsedMilliseconds > 2000);
+        Assert.DoesNotContain(servers.Game.Logs, l => l.Values.Any(v => v.Contains("符文数量异常")));
+    }
+
     // Season 4's shop, from its button on a club leader's territory map (season 4 open from the first level here): the
     // common item bought for the season's money, the random item refused while the money falls short.
     [Fact]
@@ -607,6 +696,34 @@ public class ShopTests
         finally
         {
             Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+        }
+    }
+
+    // Season 4's shop with a gold card in its last tier, still locked: the card tapped glows in its quality's colour.
+    [Fact]
+    public void ALockedSeason4ShopCardGlowsInItsQualitysColourWhenSelected()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var shop = SingletonConfig<Season4.S4ShopConfig>.instance;
+        var (unlockOn, lockedCount, locked) = (Vals.Inst._exVals._unlockS4OnClear, shop.rand3Count, shop.rand3);
+        Vals.Inst._exVals._unlockS4OnClear = 0;
+        (shop.rand3Count, shop.rand3) = (1, new System.Collections.Generic.List<Season4.S4ShopItemSetting> { new() { itemName = "gold", type = Season4.S4ShopItemType.Gold } });
+        try
+        {
+            const string Locked = "Season4Canvas(Clone)/S4ShopCanvas(Clone)/RandPanel/Content/Locked(Clone)";
+            SeasonPlayTests.OntoTheTerritoryMapAsLeader();
+            Start.Tap("Season4Canvas(Clone)/MapCanvas(Clone)/UI/BtnShop");
+            Start.Tap("Season4Canvas(Clone)/S4ShopCanvas(Clone)/Tabs/Rand");
+            UnityStandIn.Player.RunFrames(2);
+            Start.Tap(Locked);
+            var icon = TouchScreen.Find(Locked + "/Icon").GetComponent<UnityEngine.UI.Image>();
+            Assert.Equal(Vals.Inst._itemQuaColorDark[(int)eItemQuality.normal], icon.material.GetColor("_TintColor"));
+        }
+        finally
+        {
+            Vals.Inst._exVals._unlockS4OnClear = unlockOn;
+            (shop.rand3Count, shop.rand3) = (lockedCount, locked);
         }
     }
 }

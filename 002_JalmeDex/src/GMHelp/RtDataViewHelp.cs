@@ -215,7 +215,7 @@ namespace GMHelp
             
             //解析得到字典
             var dic = JsonRW.loadStr<Dictionary<string,object>>(oldSaveData,true);
-            oldSaveData = dic.ToString();
+            oldSaveData = JsonRW.saveStr(dic);
         }
         
         /// <summary>

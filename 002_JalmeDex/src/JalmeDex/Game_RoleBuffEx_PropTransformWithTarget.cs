@@ -20,6 +20,7 @@ namespace JalmeDex
         private float[] _changeValue = null;
         private int _power = 1; //属性强度
         private bool _affectCal = false;
+        private bool _applied = false;
 
         /// <summary>
         /// Destroying the buff removes whatever it still has applied.
@@ -32,6 +33,7 @@ namespace JalmeDex
         {
             if (bActive)
             {
+                _applied = true;
                 // With _reAffectNotCal set, a reactivation reapplies the last computed values
                 // instead of recomputing them from the current stats. The source is not charged
                 // again.
@@ -65,9 +67,10 @@ namespace JalmeDex
 
         void unableAffect()
         {
-            // Nothing to remove if enableAffect never allocated the values.
-            if (_changeValue == null)
+            // Nothing to remove if enableAffect never allocated the values, or they are off already.
+            if (_changeValue == null || !_applied)
                 return;
+            _applied = false;
             for (var i = 0; i < _changes.Length; i++)
             {
                 var target = (_changes[i]._toRole == eChooseTarget.pick_caster) ? _caster : _target;
@@ -76,12 +79,14 @@ namespace JalmeDex
                     var p = _changes[i];
                     Ex.mod(target.rRunData, target.rBaseData, p._isMul ? eOp.mul : eOp.add, p._to, _changeValue[i], false, target);
                 }
-                // Values are reset to zero so a second call, from onAffect and then OnDestroy,
-                // removes nothing extra.
-                _changeValue[i] = 0;
+                // Values are reset to zero unless _reAffectNotCal keeps them for the next
+                // activation.
+                if (!_reAffectNotCal)
+                    _changeValue[i] = 0;
             }
             // Clearing this makes the next activation recompute.
-            _affectCal = false;
+            if (!_reAffectNotCal)
+                _affectCal = false;
         }
 
         void enableAffect()

@@ -12,8 +12,8 @@ namespace JalmeDex
 		[SerializeField]
 		public CheckLevelType _type;
 		/// <summary>
-		/// This only subscribes if the buff exists while a level is loaded. OnDestroy unsubscribes
-		/// under the same check.
+		/// This only subscribes if the buff exists while a level is loaded. OnDestroy always
+		/// unsubscribes.
 		/// </summary>
 		void Start()
 		{
@@ -46,12 +46,9 @@ namespace JalmeDex
 		}
 		void OnDestroy()
 		{
-            // The unsubscribe uses the same rIsInLevel condition as the subscribe in Start. If
-            // that state changed in between, the two will not match.
-            if (Game_Level.rIsInLevel)
-            {
-                Game_Level.onAfterLoadLevelEvent -= CheckMainLevel;
-            }
+            // The unsubscribe does not check rIsInLevel: the level may be gone by now, and
+            // removing a handler that was never added does nothing.
+            Game_Level.onAfterLoadLevelEvent -= CheckMainLevel;
         }
     }
 

@@ -438,7 +438,7 @@ namespace JalmeDex
                 }
 
                 /// 计算飞行距离魔法暴击（term_buff_specialPowerMoveLenthDamageUp）
-                termBuff = Game_GlbRtData.rGlbRoleConditionData(_role, "flyLenthFatalUp");
+                termBuff = Game_GlbRtData.rGlbRoleConditionData(_role, "flyLenthFatalPowerUp");
                 if (termBuff > 0.001f) {
                     termBuff = dis * termBuff;
                     Ex.setProp(_skill.rRunData, eRoleSkillPropType.fatalPower, Ex.getProp(_skill.rRunData, eRoleSkillPropType.fatalPower) + termBuff); // 计算魔法暴击

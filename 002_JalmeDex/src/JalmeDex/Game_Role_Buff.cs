@@ -129,7 +129,8 @@ namespace JalmeDex
                         {
                             // The caster hears of a failed control only when the buff carries a
                             // freeze clip.
-                            caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.frozen);
+                            if (caster)
+                                caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.frozen);
                         }
 
                         return null;
@@ -148,7 +149,8 @@ namespace JalmeDex
                             rEvtManager.onResistSuccess(eRolePropType.resistIce);
                             if (buff.rFreezeClip.isNotNull())
                             {
-                                caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.frozen);
+                                if (caster)
+                                    caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.frozen);
                             }
 
                             // The stamp is written only after a roll-based resist, not after
@@ -172,7 +174,8 @@ namespace JalmeDex
                             rEvtManager.onResistSuccess(eRolePropType.resistThunder);
                             if (buff.rFreezeClip.isNotNull())
                             {
-                                caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.daduan);
+                                if (caster)
+                                    caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.daduan);
                             }
 
                             return null;
@@ -190,7 +193,8 @@ namespace JalmeDex
                             rEvtManager.onResistSuccess(eRolePropType.resistThunder);
                             if (buff.rFreezeClip.isNotNull())
                             {
-                                caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.daduan);
+                                if (caster)
+                                    caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.daduan);
                             }
                             // Same stamping rule as for ice, but under the thunder key.
                             stampFreezeIgnore(eRoleFreezeIgoreType.thunder);
@@ -232,9 +236,10 @@ namespace JalmeDex
                     {
                         Game_ExFunc.popHintMsg("hint_immuneFaint", rHitPos, default(Color), Vector3.zero, this);
                         rEvtManager.onResistSuccess(eRolePropType.resistFaint);
-                        // Faint always notifies the caster on immunity or resist, even without a
-                        // freeze clip.
-                        caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.faint);
+                        // Faint always notifies the caster, if any, on immunity or resist, even
+                        // without a freeze clip.
+                        if (caster)
+                            caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.faint);
                         return null;
                     }
 
@@ -250,7 +255,8 @@ namespace JalmeDex
                         {
                             Game_ExFunc.popHintMsg("hint_resistFaint", rHitPos, default(Color), Vector3.zero, this);
                             rEvtManager.onResistSuccess(eRolePropType.resistFaint);
-                            caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.faint);
+                            if (caster)
+                                caster.notify("msg_on_controlFaild", caster, this, castSkill, eRoleFreezeType.buff, eRoleFreezeBuffType.faint);
                             stampFreezeIgnore(eRoleFreezeIgoreType.faint);
 
                             return null;

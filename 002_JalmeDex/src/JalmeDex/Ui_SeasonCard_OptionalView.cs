@@ -79,13 +79,11 @@ namespace JalmeDex
             {
                 leftNum-=kv.Value;
             }
-            // Button visibility is set before the over-limit check, so it reflects the count the
-            // change would reach.
-            _btnOk.gameObject.SetActive(leftNum-addNum==0);
             // Refuses adding more picks than remain.
             if(addNum>leftNum){
                 return false;
             }
+            _btnOk.gameObject.SetActive(leftNum-addNum==0);
             _dicItems[item]+=addNum;
             leftNum-=addNum;
             foreach (KeyValuePair<Ui_SeasonCard_OptionalView_Item,int> kv in _dicItems)

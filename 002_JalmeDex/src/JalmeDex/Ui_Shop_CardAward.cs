@@ -258,7 +258,6 @@ namespace JalmeDex
             }
             if (_cfg == null || _cfg._awradData.Length == 0)
                 return;
-            // Vouchers are shown but are not handled in this loop.
             if (_type == 1)
             {
                 for (int i = 0; i < _cfg._awradData.Length; i++)
@@ -276,6 +275,10 @@ namespace JalmeDex
                     {
                         Game_SaveLoad.wNotEventCoin += _cfg._num[i];
                         Ex_CheatCheck.Inst.legalAddCoin(_cfg._num[i]);
+                    }
+                    else if (_cfg._awradData[i].IndexOf(ShopCardItemType.voucher.ToString()) >= 0)
+                    {
+                        Game_SaveLoad.addItem(_cfg._awradData[i], _cfg._num[i]);
                     }
                 }
                 Glb<Ui_Shop>.Inst.refresh();

@@ -417,14 +417,13 @@ namespace JalmeDex
 				return;
 			}
 			// Merges duplicate picks: each repeat raises newCount and is dropped, so addItem runs
-			// once per id with the total. Rune repeats are instead rewritten with the level parsed
-			// after '+', default 1, and are counted while the loop runs.
+			// once per id with the total. Rune repeats are instead rewritten as new runes with the
+			// level parsed after '+', default 1, and are added on their own later in the loop.
 			for (int i = 0; i < _selectID.Count; i++)
 			{
 				int newCount = 1;
 				while (_selectID.LastIndexOf(_selectID[i]) != i)
 				{
-					newCount++;
 					var indu = _selectID.LastIndexOf(_selectID[i]);
 
 					var t = Ex.toItemData(_selectID[i]);
@@ -437,6 +436,7 @@ namespace JalmeDex
 					}
 					else
 					{
+						newCount++;
 						_selectID.RemoveAt(indu);
 					}
 				}

@@ -258,6 +258,7 @@ namespace Network
         {
             try
             {
+                memStream.Seek(0, SeekOrigin.End);
                 memStream.Write(bytes, 0, length);
                 //Reset to beginning
                 memStream.Seek(0, SeekOrigin.Begin);//光标移动到开始

@@ -67,9 +67,7 @@ namespace SCTrial
             _monPSet = _floorSet.GetMonP(floor);
             _bossPSet = _floorSet.GetBossP(floor);
             _eliteRate = _floorSet.GetEliteRate(floor);
-            // _strengthRate is read from GetEliteRate, the same call as _eliteRate, so both rates
-            // hold the same value.
-            _strengthRate = _floorSet.GetEliteRate(floor);
+            _strengthRate = _floorSet.GetStrengthRate(floor);
 
             _monPreList.Clear();
             // Saves the global random state and reseeds it from the trial seed minus the floor.

@@ -193,7 +193,7 @@ namespace SCompet {
             }
         }
 
-        public Game_Role CreateMonByPre(Game_TileMap map, Game_Role monPre, bool fix = true, eRoleType roleType = eRoleType.none) {
+        public Game_Role CreateMonByPre(Game_TileMap map, Game_Role monPre, bool fix = true, eRoleType roleType = eRoleType.mon) {
             if (Game_Level.rwInst == null) {
                 return null;
             }
@@ -204,8 +204,8 @@ namespace SCompet {
             GameObject objMon = GameObject.Instantiate(monPre.gameObject, Const._objInitPos, Quaternion.identity);
             objMon.name = monPre.name;
             Game_Role mon = objMon.GetComponent<Game_Role>();
-            // The role type is applied only when it differs from mon; eRoleType.none is applied as
-            // well.
+            // The role type is applied only when it differs from mon, the default, so a plain
+            // monster keeps the prefab's type.
             if (roleType != eRoleType.mon) {
                 mon._misc._roleType = roleType;
             }

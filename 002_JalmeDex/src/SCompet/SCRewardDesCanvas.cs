@@ -58,14 +58,14 @@ namespace SCompet
 
             Sprite icon=null;
             // Uses the current competition's mode when one exists. The else branch falls back to
-            // the RogueLike mode name.
+            // the RogueLike mode name and the competition id kept in the save.
             if (NetSeasonRace.rInst.rCurCompet != null)
             {
                 icon = SingletonConfig<SCConfig>.instance.GetCupIcon(NetSeasonRace.rInst.rCurCompet.mode, NetSeasonRace.rInst.rCurCompet.id);
             }
             else
             {
-                icon = SingletonConfig<SCConfig>.instance.GetCupIcon(SCGameMode.RogueLike.ToString(), NetSeasonRace.rInst.rCurCompet.id);
+                icon = SingletonConfig<SCConfig>.instance.GetCupIcon(SCGameMode.RogueLike.ToString(), SCData.Data.competId);
             }
             cupIcon.sprite = icon;
             cupIcon.SetNativeSize();

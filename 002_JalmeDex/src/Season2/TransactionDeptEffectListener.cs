@@ -85,7 +85,7 @@ namespace Season2
         }
 
         /// <summary>
-        /// Unlike the other bonuses, the sum is returned without scaling by 0.01.
+        /// The design's values are percents, so the sum is scaled by 0.01 like the other bonuses.
         /// </summary>
         private float GetItemWeightMulAdd(string itemName)
         {
@@ -124,7 +124,7 @@ namespace Season2
                     mulAdd += deptDesign.lvValues[lv2];
                 }
             }
-            return mulAdd;
+            return mulAdd * 0.01f;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Season2 {
         protected override void OnShowCanvas() {
             base.OnShowCanvas();
             DeptEntity curDeptEn = Season2Data.Data.groups[groupIndex].depts[deptIndex];
-            ASkillsDeptDesign design = (ASkillsDeptDesign)SingletonConfig<Season2Config>.instance.GetDeptDesignByName(curDeptEn.deptName);
+            ADeptDesign design = SingletonConfig<Season2Config>.instance.GetDeptDesignByName(curDeptEn.deptName);
             itemPanel.ShowDeptDesign(design);
             string nowPId = curDeptEn.pId;
             if (itemPanel.idList.Contains(nowPId)) {
@@ -55,7 +55,7 @@ namespace Season2 {
     public class TransItemPanel: AComPropertyPanel<TransItemBar> {
         private List<Data_ShopSale> _itemList;
 
-        private ASkillsDeptDesign _design;
+        private ADeptDesign _design;
 
         /// <summary>
         /// Free items come first; sale items are added after them only when loaded and not already
@@ -78,7 +78,7 @@ namespace Season2 {
             }
         }
 
-        public void ShowDeptDesign(ASkillsDeptDesign design) {
+        public void ShowDeptDesign(ADeptDesign design) {
             _design = design;
             Init(false);
         }

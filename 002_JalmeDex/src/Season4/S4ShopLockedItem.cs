@@ -166,6 +166,7 @@ namespace Season4
                     ShowItem();
                     break;
             }
+            _bgColor = Vals.Inst._itemQuaColorDark.getVal((int)_itemQuality, Color.clear);
         }
 
         /// <summary>

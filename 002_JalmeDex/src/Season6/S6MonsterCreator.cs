@@ -154,8 +154,8 @@ namespace Season6
             {
                 if (role != null && role.rIsAlive)
                 {
-                    // HP is zeroed before kill so death handlers see a dead role. Those handlers
-                    // remove the role from _monsters while this foreach is iterating.
+                    // HP is zeroed before kill so death handlers see a dead role. The handlers that
+                    // remove a role from _monsters run on _onDead, which kill does not raise.
                     role.getFData().setProp(eRolePropType.rtHp, 0f);
                     role.kill(Vector3.up);
                     Game_Event.onRoleKilled(null, role);
@@ -819,7 +819,7 @@ namespace Season6
             return mon;
         }
 
-        private Game_Role CreateMonByPre(Game_TileMap map, Game_Role monPre, bool fix = true, eRoleType roleType = eRoleType.none, bool isOre = false)
+        private Game_Role CreateMonByPre(Game_TileMap map, Game_Role monPre, bool fix = true, eRoleType roleType = eRoleType.mon, bool isOre = false)
         {
             if(Game_Level.rwInst == null) 
                 return null;

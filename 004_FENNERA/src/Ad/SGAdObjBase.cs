@@ -368,6 +368,7 @@ namespace FENNERA.Ad
         /// </summary>
         private void ShowAd(AdDelegate dele, AdData adData)
         {
+            adLocation = adData?.adLocation;
             AdObjCycle adCycle = null;
             adCycle = new AdCycleItem
             {
@@ -427,7 +428,7 @@ namespace FENNERA.Ad
                             arg = arg,
                             adType = AdType,
                             adName = adName,
-                            adLocation = adLocation,
+                            adLocation = adData?.adLocation,
                             isLoaded = loadImp.IsReady()
                         });
                     });
