@@ -333,11 +333,11 @@ public class BattleTests
 
     // A component as its prefab holds it: its serialized lists and classes made (never null once loaded, as in Unity),
     // and the fields named set.
-    static T Filled<T>(T made, params (string field, object value)[] fields) where T : Component
+    internal static T Filled<T>(T made, params (string field, object value)[] fields) where T : Component
     {
         typeof(GameObject).Assembly.GetType("UnityEngine.FieldJson").GetMethod("FillNulls").Invoke(null, new object[] { made, 0 });
         foreach (var (field, value) in fields)
-            typeof(T).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(made, value);
+            typeof(T).GetField(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(made, value);
         return made;
     }
 

@@ -571,13 +571,7 @@ public class ShopTests
     }
 
     // The shop's old season pass (its view is not shipped): a popup as the pass's view holds it, its fields named set.
-    static T Made<T>(GameObject go, params (string field, object value)[] fields) where T : Component
-    {
-        var made = go.AddComponent<T>();
-        foreach (var (field, value) in fields)
-            typeof(T).GetField(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(made, value);
-        return made;
-    }
+    static T Made<T>(GameObject go, params (string field, object value)[] fields) where T : Component => BattleTests.Filled(go.AddComponent<T>(), fields);
 
     // A view's object, under its parent, with a text child of each name given.
     static GameObject Ui(string name, GameObject parent = null, params string[] children)
