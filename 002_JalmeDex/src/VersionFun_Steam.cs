@@ -80,8 +80,8 @@ public class VersionFun_Steam : MonoBehaviour, IVersionFun
         FENNERA.FENNERA.ChannelStorage.SetStorage("ServerZone", type.ToString(), new Callback
         {
             success = () => { },
-            // 保存失败则重试
-            fail = err => ChangeSeverZone(type)
+            // 保存失败则10秒后重试
+            fail = err => SGTimer.SetTimeout(() => ChangeSeverZone(type), 10000)
         });
     }
 

@@ -78,8 +78,7 @@ public class BattleTests
         using var servers = Start.Game();
         Start.PastGuide();
         var player = Game_Level.rwInst.rPlayer;
-        Game_Role monster = null;
-        Assert.True(Start.Until(() => (monster = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        var monster = AMonster();
         System.Func<float> bonus = () => 0.05f;
         player.addGlbRoleConditionData(bonus, "skillRadiusToDmgX");
         try
@@ -235,8 +234,7 @@ public class BattleTests
         using var servers = Start.Game();
         Start.PastGuide();
         var player = Game_Level.rwInst.rPlayer;
-        Game_Role mon = null;
-        Assert.True(Start.Until(() => (mon = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        var mon = AMonster();
         player.rAi.to(false);
         mon.rAi.to(false);
         mon.rTrans.position = player.rTrans.position + new Vector3(1.5f, 0, 0);
@@ -315,8 +313,7 @@ public class BattleTests
         using var servers = Start.Game();
         Start.PastGuide();
         var player = Game_Level.rwInst.rPlayer;
-        Game_Role trap = null;
-        Assert.True(Start.Until(() => (trap = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        var trap = AMonster();
         player.rAi.to(false);
         trap.rAi.to(false);
         trap.rTrans.position = player.rTrans.position + new Vector3(0.5f, 0, 0);
@@ -596,8 +593,7 @@ public class BattleTests
         using var servers = Start.Game();
         Start.PastGuide();
         var player = Game_Level.rwInst.rPlayer;
-        Game_Role monster = null;
-        Assert.True(Start.Until(() => (monster = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        var monster = AMonster();
         var skill = player.rBaseSkill;
         var cast = Filled(skill.gameObject.AddComponent<Game_RoleSkillEvt_Cast>());
         var fly = new GameObject("fly").AddComponent<Game_CastObj>();
@@ -632,5 +628,150 @@ public class BattleTests
         Ex.setProp(player.getFData(), eRolePropType.immuneToFaint, 0);
         Ex.setProp(player.getFData(), eRolePropType.resistFaint, 2);
         Assert.Null(player.addBuffWithEffectMul(faint, null, null));
+    }
+
+    // The level's first live monster, once the second room's monsters have come.
+    static Game_Role AMonster()
+    {
+        Game_Role monster = null;
+        Assert.True(Start.Until(() => (monster = GameRolesManager.rTeam_1.FirstOrDefault(m => m != null && m.rIsAlive)) != null));
+        return monster;
+    }
+
+    // A buff's prefab (none ships): active itself under an inactive holder, as in no scene, so that its copy on a role
+    // starts up as a loaded prefab's does.
+    static GameObject BuffPrefab(string name)
+    {
+        var holder = new GameObject("prefabs");
+        holder.SetActive(false);
+        var pfb = new GameObject(name);
+        pfb.transform.parent = holder.transform;
+        Filled(pfb.AddComponent<Game_RoleBuff>());
+        return pfb;
+    }
+
+    // A cast that falls on its target (risen, hovering over the target, then dropped): once it has landed and dealt its
+    // hit, the cast object ends and is gone.
+    [Fact]
+    public void AFallingCastEndsOnceItHasLanded()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        var monster = AMonster();
+        var fall = Filled(new GameObject("fall").AddComponent<Game_CastObj_FallTarget>(), ("_flyTime", 0.2f), ("_delayTime", 0.2f), ("_fallTime", 0.2f));
+        float start = Time.time;
+        fall.init(player, monster, player.rBaseSkill);
+        Assert.True(PlayUntil(() => fall == null || Time.time - start > 3)); // the day's pop-ups closed, as they stop the time
+        Assert.True(fall == null, "the cast is still there long after its landing");
+        Assert.True(Time.time - start >= 0.6f, $"gone after {Time.time - start}s, before its landing");
+    }
+
+    // A role given a timed death (added to its object, then set with its time and role): alive until the time is up,
+    // then dead.
+    [Fact]
+    public void ATimedDeathKillsItsRoleOnceItsTimeIsUp()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        Game_Level.rwInst.rPlayer.rAi.to(false);
+        var monster = AMonster();
+        monster.gameObject.AddComponent<CommonCode.Ex_timeDead>().init(1f, monster);
+        float start = Time.time;
+        Assert.True(PlayUntil(() => Time.time - start >= 0.8f));
+        Assert.True(monster.rIsAlive);
+        Assert.True(PlayUntil(() => Time.time - start >= 1.2f));
+        Assert.False(monster.rIsAlive);
+    }
+
+    // A role changed into a monster of the level's pack (hidden at a tiny scale while the monster shows): when the
+    // change's buff ends, the role is back to the scale it had before, not to one.
+    [Fact]
+    public void ARoleChangedIntoAMonsterGetsBackItsOwnScaleWhenTheChangeEnds()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var level = Game_Level.rwInst;
+        var player = level.rPlayer;
+        player.rTrans.localScale = Vector3.one * 1.3f;
+        var change = BuffPrefab("buff_changeRole");
+        Filled(change.AddComponent<Game_RoleBuff_SpChangeRole>(), ("_roleCfgList", level.rData._rLevelMonList[0]));
+        Assert.NotNull(player.addBuffWithEffectMul(change, null, null));
+        Assert.Equal(Vector3.one * 0.01f, player.rTrans.localScale);
+        player.delBuff(change.name);
+        UnityStandIn.Player.RunFrames(1);
+        Assert.Equal(Vector3.one * 1.3f, player.rTrans.localScale);
+    }
+
+    // A monster of the command AI that widens the camera's far clip while it lives (as a boss does), made with no
+    // skills, so that its AI never starts nor widens the clip: removed, it leaves the camera's far clip as it was.
+    [Fact]
+    public void AMonsterWithNoSkillsThatWouldWidenTheCameraLeavesItsFarClipAsItWasWhenRemoved()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var cam = CommonCode.Glb<Game_CamMgr>.Inst.rCam;
+        float far = cam.farClipPlane;
+        var mon = Object.Instantiate(CommonCode.ResLoader.Load<GameObject>("pfb/role/mon_slime"),
+            Game_Level.rwInst.rPlayer.rTrans.position + Vector3.right * 3, Quaternion.identity).GetComponent<Game_Role>();
+        Object.DestroyImmediate(mon.GetComponent<IGame_RoleAi>());
+        Filled(mon.gameObject.AddComponent<Game_RoleAi_MonAdv>(), ("_cameraFar", 200f));
+        mon._skills = new CommonCode.RefGameObject[0];
+        mon.initSkills();
+        UnityStandIn.Player.RunFrames(2); // its start: its AI's init
+        Assert.IsType<Game_RoleAi_MonAdv>(mon.rAi);
+        mon.del();
+        Assert.True(UnityStandIn.Player.RunUntil(() => mon == null, 600));
+        Assert.Equal(far, cam.farClipPlane);
+    }
+
+    // The element charges buff changes the charge limits of the player alone: a monster given it twice (as a second
+    // hit gives it again, its buff affected anew) and then rid of it is left alone, without fault (a monster holds no
+    // charges).
+    [Fact]
+    public void AMonsterGivenTheElementChargesBuffTwiceIsLeftAlone()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var mon = AMonster();
+        var pfb = BuffPrefab("buff_elemCharges");
+        Filled(pfb.AddComponent<Game_RoleBuff_SpElemCharges>(), ("_changeMaxCharges", 2));
+        var player = Game_Level.rwInst.rPlayer;
+        Assert.NotNull(mon.addBuffWithEffectMul(pfb, player, null));
+        var log = GameCoreTests.Logged(() =>
+        {
+            mon.addBuffWithEffectMul(pfb, player, null);
+            mon.delBuff(pfb.name);
+            UnityStandIn.Player.RunFrames(1);
+        });
+        Assert.DoesNotContain(LogType.Exception, log);
+        Assert.Null(mon.rRoleElemChargesMgr);
+    }
+
+    // A summon around the foes that makes all its summons at once: one cast makes as many as the skill's summon limit
+    // (4 here), cycling over the foes in range (two here).
+    [Fact]
+    public void ASummonAroundTheFoesAllAtOnceMakesTheSkillsSummonLimitInOneCast()
+    {
+        using var servers = Start.Game();
+        Start.PastGuide();
+        var player = Game_Level.rwInst.rPlayer;
+        player.rAi.to(false);
+        Game_Role[] mons = null;
+        Assert.True(Start.Until(() => (mons = GameRolesManager.rTeam_1.Where(m => m != null && m.rIsAlive).Take(2).ToArray()).Length == 2));
+        for (int k = 0; k < 2; k++)
+        {
+            mons[k].rAi.to(false);
+            mons[k].rTrans.position = player.rTrans.position + new Vector3(k == 0 ? 1.5f : -1.5f, 0, 0);
+        }
+        var skill = player.rBaseSkill;
+        skill.rBaseData.setProp(eRoleSkillPropType.summon, 4);
+        skill.rBaseData.setProp(eRoleSkillPropType.radius, 5);
+        var summon = Filled(skill.gameObject.AddComponent<Game_RoleSkillEvt_Summon_WithEnermy>(), ("_summonAllCast", true));
+        JsonUtility.FromJsonOverwrite("{\"fhu\":{\"_refList\":[{\"_objType\":{\"_assetPath\":\"pfb/role/mon_slime\"},\"_rate\":1}]}}", summon);
+        UnityStandIn.Player.RunFrames(1);
+        summon.fire(Game_RoleSkillEvt._key_start, player, null, skill);
+        UnityStandIn.Player.RunFrames(5);
+        Assert.Equal(4, summon.rSummonList.Count(s => s != null && s.rIsAlive));
     }
 }

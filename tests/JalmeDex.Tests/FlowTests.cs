@@ -167,4 +167,48 @@ public class FlowTests
         Assert.True(Start.Until(Start.InBattle));
         Assert.NotNull(DataNet.DataNetManager.globalAccount);
     }
+
+    // The channel's storage of a Steam player, as the Steam plug-in keeps it: it counts the zone's saves and fails the
+    // first two (as offline).
+    sealed class SteamStorage : FENNERA.Executor.ChannelStorageExecutor.Handle
+    {
+        public readonly System.Collections.Generic.List<float> Saves = new System.Collections.Generic.List<float>();
+        public string ModuleName => "steam-storage";
+        public int Priority => 1;
+        public FENNERA.SGPromise<string> GetStorage(string key) => FENNERA.SGPromise<string>.Reject(new FENNERA.SGError("offline"));
+        public FENNERA.SGPromise<bool> SetStorage(string key, string value)
+        {
+            Saves.Add(Time.realtimeSinceStartup);
+            return Saves.Count > 2 ? FENNERA.SGPromise<bool>.Resolve(true) : FENNERA.SGPromise<bool>.Reject(new FENNERA.SGError("offline"));
+        }
+        public FENNERA.SGPromise<bool> RemoveStorage(string key) => FENNERA.SGPromise<bool>.Resolve(true);
+        public FENNERA.SGPromise<bool> ClearStorage() => FENNERA.SGPromise<bool>.Resolve(true);
+    }
+
+    // A new Steam player's start picks a server zone and saves it to the channel's storage; a save that fails is
+    // tried again ten seconds later, not over and over at once.
+    [Fact]
+    public void ANewSteamPlayersServerZoneSaveThatFailsIsTriedAgainTenSecondsLater()
+    {
+        var (edition, settings) = (VersionConfigs.Instance.curVersion, FENNERA.FENNERA_Settings.Instance);
+        var (overseas, appId, secret) = (settings.IsOverseas, settings.AppId, settings.AppSecret);
+        VersionConfigs.Instance.curVersion = versionType.Steam;
+        var storage = new SteamStorage();
+        try
+        {
+            using var servers = Start.Game();
+            FENNERA.Executor.ChannelStorageExecutor.RegisterHandle(storage);
+            Assert.True(Player.RunUntil(() => storage.Saves.Count > 0, 100000));
+            Player.RunFrames(60);
+            Assert.Single(storage.Saves);
+            Assert.True(Player.RunUntil(() => storage.Saves.Count > 1, 100000));
+            Assert.True(storage.Saves[1] - storage.Saves[0] >= 10f);
+        }
+        finally
+        {
+            FENNERA.Executor.ChannelStorageExecutor.RemoveHandle(storage);
+            VersionConfigs.Instance.curVersion = edition;
+            (settings.IsOverseas, settings.AppId, settings.AppSecret) = (overseas, appId, secret);
+        }
+    }
 }

@@ -484,6 +484,41 @@ public class GameCoreTests
         Assert.Equal(new[] { "first", "second" }, got);
     }
 
+    // TCPClient connected to one server and then sent to another closes the first connection (that server sees it end)
+    // and opens on the second, with no disconnect raised by the old connection.
+    [Fact]
+    public void ConnectingToAnotherServerClosesTheFirstConnection()
+    {
+        Frames.Fresh();
+        var first = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        var second = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        first.Start();
+        second.Start();
+        var client = new Network.TCPClient(new GameObject("Looper").AddComponent<Network.MsgHandlerManager>());
+        bool open = false, closed = false;
+        void Wait(Func<bool> done) { for (var until = DateTime.UtcNow.AddSeconds(5); !done() && DateTime.UtcNow < until; System.Threading.Thread.Sleep(1)) Player.RunFrames(1); }
+        client.onOpen = () => open = true;
+        client.onDisconnect = _ => closed = true;
+        client.Connect("127.0.0.1", ((System.Net.IPEndPoint)first.LocalEndpoint).Port);
+        var firstPeer = first.AcceptTcpClient();
+        Wait(() => open);
+        open = false;
+        client.Connect("127.0.0.1", ((System.Net.IPEndPoint)second.LocalEndpoint).Port);
+        var secondPeer = second.AcceptTcpClient();
+        var firstRead = firstPeer.GetStream().ReadAsync(new byte[1], 0, 1);
+        Wait(() => open && firstRead.IsCompleted);
+        bool firstEnded = firstRead.IsCompleted && firstRead.Result == 0;
+        bool closedEarly = closed;
+        firstPeer.Close();
+        first.Stop();
+        secondPeer.Close(); // the client sees the stream end and closes itself, leaving no read behind
+        second.Stop();
+        Wait(() => closed);
+        Assert.True(firstEnded);
+        Assert.True(open);
+        Assert.False(closedEarly);
+    }
+
     // ---- Save slots ----
 
     static void OpenSlot(int slot)

@@ -164,12 +164,26 @@ public class MenuTests
     public void TheAnnouncementsFirstTabShowsItsOwnTitleAndMessage()
     {
         using var servers = Start.Game();
+        WithAnnouncement(@"{ ""_international"": [
+            { ""_btnName"": """", ""_title"": ""Old"", ""_msg"": ""Last week's news."" },
+            { ""_btnName"": ""News"", ""_title"": ""Welcome"", ""_msg"": ""A new season."" } ], ""_internationalIsOpen"": true }", () =>
+        {
+            Start.Tap(Menu + "BtnAnnouncement");
+            var screen = TouchScreen.Show();
+            Assert.Contains("Ui_Announcement(Clone)/Tabs/Sel/Text \"News\"", screen);
+            Assert.Contains("Ui_Announcement(Clone)/Content/Title \"Welcome\"", screen);
+            Assert.Contains("Ui_Announcement(Clone)/Content/Msg \"A new season.\"", screen);
+        });
+    }
+
+    // The menu opened in battle with this announcement.txt among the hot-update files (a file server's); the run's
+    // cached copy of those files is deleted after.
+    static void WithAnnouncement(string json, System.Action play)
+    {
         var folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "announcement-" + System.Guid.NewGuid().ToString("N"));
         var version = System.IO.Path.Combine(folder, HUpdate.HUpdateSetting.instance.version);
         System.IO.Directory.CreateDirectory(version);
-        System.IO.File.WriteAllText(System.IO.Path.Combine(version, "announcement.txt"), @"{ ""_international"": [
-            { ""_btnName"": """", ""_title"": ""Old"", ""_msg"": ""Last week's news."" },
-            { ""_btnName"": ""News"", ""_title"": ""Welcome"", ""_msg"": ""A new season."" } ], ""_internationalIsOpen"": true }");
+        System.IO.File.WriteAllText(System.IO.Path.Combine(version, "announcement.txt"), json);
         using var files = new StandInServers.FileServer(folder);
         files.Start();
         var urls = DataNetConfig.Instance.rServerZoneInfo.hotUpdateUrls;
@@ -179,11 +193,7 @@ public class MenuTests
         {
             Assert.True(Start.Until(Start.InBattle));
             OpenMenu();
-            Start.Tap(Menu + "BtnAnnouncement");
-            var screen = TouchScreen.Show();
-            Assert.Contains("Ui_Announcement(Clone)/Tabs/Sel/Text \"News\"", screen);
-            Assert.Contains("Ui_Announcement(Clone)/Content/Title \"Welcome\"", screen);
-            Assert.Contains("Ui_Announcement(Clone)/Content/Msg \"A new season.\"", screen);
+            play();
         }
         finally
         {
@@ -192,6 +202,22 @@ public class MenuTests
             var cache = System.IO.Path.Combine(Application.persistentDataPath, "HUpdate");
             if (System.IO.Directory.Exists(cache)) System.IO.Directory.Delete(cache, true); // later starts would read the file from the cache
         }
+    }
+
+    // An announcement whose open section lists no entries still opens from the menu, with no page shown, and its close
+    // button closes it and takes the menu's mask away.
+    [Fact]
+    public void AnAnnouncementWithNoEntriesOpensFromTheMenuAndCloses()
+    {
+        using var servers = Start.Game();
+        WithAnnouncement(@"{ ""_international"": [], ""_internationalIsOpen"": true }", () =>
+        {
+            Assert.DoesNotContain(LogType.Exception, GameCoreTests.Logged(() => Start.Tap(Menu + "BtnAnnouncement")));
+            Assert.True(Start.Shown<Ui_Announcement>() && Shows(Menu + "Mask"));
+            Start.Tap("Ui_Announcement(Clone)/BtnClose");
+            Assert.True(Start.Until(() => !Start.Shown<Ui_Announcement>()));
+            Assert.False(Shows(Menu + "Mask"));
+        });
     }
 
     [Fact]

@@ -7,7 +7,11 @@ namespace CommonCode
     {
         float delayTime;
         Game_Role role;
-        public Ex_timeDead(float t, Game_Role r)
+        /// <summary>
+        /// Called right after AddComponent, before Start, as a component takes no constructor
+        /// arguments.
+        /// </summary>
+        public void init(float t, Game_Role r)
         {
             delayTime = t;
             role = r;

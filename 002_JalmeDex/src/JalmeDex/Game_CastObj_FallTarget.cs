@@ -26,10 +26,14 @@ namespace JalmeDex
 			}
 
 			// Rises to an absolute world height, not an offset from the spawn point; the target is
-			// read only after the rise, so it may be null and the whole fall is then skipped.
+			// read only after the rise, so it may be null and the object then ends without a fall.
 			transform.DOMoveY(_flyHeight, _flyTime).OnComplete(() =>
 			{
-				if (fallTarget == null) return;
+				if (fallTarget == null)
+				{
+					selfEnd();
+					return;
+				}
 				var fitPosition = fallTarget.rTrans.position.fitOnTerrain();
 				Game_Fx hintFx = null;
 				if (_hintFxPfb.loaded != null)
@@ -55,8 +59,10 @@ namespace JalmeDex
 						{
 							_hitGroundFxPfb.loaded.instFx(fitPosition, checkSize);
 						}
-						// Damage is applied when the fall lands, together with the ground effect.
+						// Damage is applied when the fall lands, together with the ground effect; the
+						// object then ends.
 						hitCheck();
+						selfEnd();
 					});
 				});
 			});

@@ -74,7 +74,8 @@ namespace JalmeDex
         {
             base.onDel();
 
-            if ( _cameraFar != 0 && Glb<Game_CamMgr>.Inst != null )
+            // Only a far clip saved in onInit is put back; a unit with no skills never saved one.
+            if ( _cameraFar != 0 && _cameraPreFar != 0 && Glb<Game_CamMgr>.Inst != null )
             {
                 Glb<Game_CamMgr>.Inst.rCam.farClipPlane = _cameraPreFar;
             }

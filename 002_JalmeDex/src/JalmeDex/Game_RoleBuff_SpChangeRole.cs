@@ -11,6 +11,7 @@ namespace JalmeDex
         private Game_Role _role;
         private Game_Role _bodyMon;
         private string _currentAni;
+        private Vector3 _orgScale;
         /// <summary>
         /// Hides the real role (alpha 0, tiny scale) and spawns a random monster from the pack that
         /// follows it as its visible body.
@@ -24,6 +25,7 @@ namespace JalmeDex
             }
             _role.actionStop();
             _role.rAniComp.SetSpineAlpha(0f);
+            _orgScale = _role.rTrans.localScale;
             _role.rTrans.localScale = Vector3.one*0.01f;
             
             // Hits dealt or taken by the hidden role are forwarded to the monster body, so both
@@ -96,8 +98,8 @@ namespace JalmeDex
                 _role.rEvtManager._onAtk -= onAtk;
                 _role.rEvtManager._byAtk -= byAtk;
                 _role.rAniComp.SetSpineAlpha(1f);
-                // Scale is restored to one, not to the role's scale before the change.
-                _role.rTrans.localScale = Vector3.one;
+                // Scale is restored to the role's scale before the change.
+                _role.rTrans.localScale = _orgScale;
                 _role.setTempBaseSkill(_role.rRtSkills[0].gameObject, false);
             }
             if (_changeFxPfb.loaded)

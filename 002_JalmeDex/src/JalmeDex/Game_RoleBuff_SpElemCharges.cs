@@ -24,12 +24,11 @@ namespace JalmeDex
                 {
                     return;
                 }
-                // Charge limits change only for the player role, though later activations call
-                // ChengeNum without this check.
-                if (_role != Game_Level.rwInst.rPlayer)
-                {
-                    return;
-                }
+            }
+            // Charge limits change only for the player role, on every activation.
+            if (_role != Game_Level.rwInst.rPlayer)
+            {
+                return;
             }
             ChengeNum(true);
         }
@@ -87,7 +86,11 @@ namespace JalmeDex
         
         private void OnDestroy()
         {
-            ChengeNum(false);
+            // Only what was applied is taken back; on a non-player nothing was.
+            if (_lastChangeMaxNum != 0 || _lastChangeMinNum != 0)
+            {
+                ChengeNum(false);
+            }
         }
     }
 }

@@ -88,11 +88,11 @@ namespace JalmeDex
 
             curCasterPos.y += _castPosOffsetY;
 
-            // A positive heightToGround snaps the position to the terrain, then sets y to that
-            // value directly.
+            // A positive heightToGround snaps the position to the terrain, then lifts it by that
+            // value above the ground.
             if (heightToGround > 0.0001f) {
                 curCasterPos = Game_ExFunc.fitOnTerrain(curCasterPos);
-                curCasterPos.y = heightToGround;
+                curCasterPos.y += heightToGround;
             }
 
             // The direction runs from the caster to the target, so _role must be set.

@@ -95,11 +95,10 @@ namespace JalmeDex
             //召唤数量为技能召唤数量
             if (_summonAllCast)
             {
-                // In all-cast mode the total is capped at the skill's summon limit, and only
-                // summonPerCast summons are made. They cycle over the targets using i modulo the
-                // target count.
+                // In all-cast mode the skill's summon limit is the total, and that many summons
+                // are made. They cycle over the targets using i modulo the target count.
                 _summonPerTotal = summonMax;
-                for (int i = 0; i < summonPerCast; i++)
+                for (int i = 0; i < _summonPerTotal; i++)
                 {
                     Vector3 summonPos = Vector3.one;
                     Game_TileMap_Grid destGrid = null;

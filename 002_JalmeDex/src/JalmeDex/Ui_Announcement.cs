@@ -115,8 +115,8 @@ namespace JalmeDex
         /// <summary>
         /// Buttons are cloned from the _btn template, and only for entries whose name, title and
         /// message all localize to non-empty text; _btnCfgs keeps each button's entry, so a
-        /// skipped entry does not shift tabs against pages. At least one entry must pass, since
-        /// _btns[0] is read below.
+        /// skipped entry does not shift tabs against pages. With no entry passing, no page is
+        /// shown.
         /// </summary>
         void Init()
         {
@@ -136,6 +136,10 @@ namespace JalmeDex
                 }
             }
             _btn.gameObject.SetActive(false);
+            if (_btns.Count == 0)
+            {
+                return;
+            }
             _curBtnIndex = 0;
             _curSelBtn.uiText("Text").textSet(_btns[_curBtnIndex].uiText("Text").text);
             _textTitle.textSetLocal(_btnCfgs[_curBtnIndex]._title, CommonCode.LangPack.rFontL);

@@ -68,7 +68,8 @@ namespace Network
         int port;
         /// <summary>
         /// Returns early only when the same host and port are already connected, so calling it
-        /// again with a new address replaces the client.
+        /// again with a new address closes the client and replaces it; callbacks still pending on
+        /// the old one find it is no longer the current client and stop.
         /// </summary>
         public void Connect(string host, int port)
         {
@@ -86,6 +87,7 @@ namespace Network
                     Debug.LogError("host invalid");
                     return;
                 }
+                Close();
                 // The socket family follows the first resolved address, so an IPv6-only host still
                 // gets a matching socket.
                 if (ipAddress[0].AddressFamily == AddressFamily.InterNetworkV6)
@@ -100,7 +102,7 @@ namespace Network
                 client.SendTimeout = 5000;
                 client.ReceiveTimeout = 5000;
                 client.NoDelay = true;
-                client.BeginConnect(host, port, OnConnect, null);
+                client.BeginConnect(host, port, OnConnect, client);
             }
             catch (Exception e)
             {
@@ -116,6 +118,10 @@ namespace Network
         {
             try
             {
+                if (ar.AsyncState != client)
+                {
+                    return;
+                }
                 if (client.Connected == false)
                 {
                     // After 15 failed retries in a row the client is closed and onDisconnect is
@@ -129,7 +135,7 @@ namespace Network
                         ++reconnectCount;
                         onReconnect?.Invoke();
                         Debug.Log("服务器未开启，尝试重连。。。。。。");
-                        client.BeginConnect(host, port, OnConnect, null);
+                        client.BeginConnect(host, port, OnConnect, client);
                     }
                 }
                 else
@@ -139,7 +145,7 @@ namespace Network
                     outStream = client.GetStream();
                     // The read buffer and the reader over memStream are created before onOpen
                     // runs, so handlers never see a half-built connection.
-                    client.GetStream().BeginRead(byteBuffer, 0, MAX_READ, OnRead, null);
+                    client.GetStream().BeginRead(byteBuffer, 0, MAX_READ, OnRead, client);
                     memStream = new MemoryStream();
                     reader = new BinaryReader(memStream);
                     LooperMgr.RunOnMainThread(delegate ()
@@ -175,6 +181,10 @@ namespace Network
         /// </summary>
         private void OnRead(IAsyncResult ar)
         {
+            if (ar.AsyncState != client)
+            {
+                return;
+            }
             int bytesRead = 0;
             try
             {
@@ -193,7 +203,7 @@ namespace Network
                     // The buffer is only cleared after OnReceive has copied the bytes into
                     // memStream, so clearing it earlier would lose data.
                     Array.Clear(byteBuffer, 0, byteBuffer.Length);   //清空数组   
-                    client.GetStream().BeginRead(byteBuffer, 0, MAX_READ, OnRead, null);  //  继续监听
+                    client.GetStream().BeginRead(byteBuffer, 0, MAX_READ, OnRead, client);  //  继续监听
                 }
             }
             catch (Exception ex)
