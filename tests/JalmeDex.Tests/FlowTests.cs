@@ -169,7 +169,7 @@ public class FlowTests
     }
 
     // The channel's storage of a Steam player, as the Steam plug-in keeps it: it counts the zone's saves and fails the
-    // first two (as offline).
+    // first (as offline).
     sealed class SteamStorage : FENNERA.Executor.ChannelStorageExecutor.Handle
     {
         public readonly System.Collections.Generic.List<float> Saves = new System.Collections.Generic.List<float>();
@@ -179,7 +179,7 @@ public class FlowTests
         public FENNERA.SGPromise<bool> SetStorage(string key, string value)
         {
             Saves.Add(Time.realtimeSinceStartup);
-            return Saves.Count > 2 ? FENNERA.SGPromise<bool>.Resolve(true) : FENNERA.SGPromise<bool>.Reject(new FENNERA.SGError("offline"));
+            return Saves.Count > 1 ? FENNERA.SGPromise<bool>.Resolve(true) : FENNERA.SGPromise<bool>.Reject(new FENNERA.SGError("offline"));
         }
         public FENNERA.SGPromise<bool> RemoveStorage(string key) => FENNERA.SGPromise<bool>.Resolve(true);
         public FENNERA.SGPromise<bool> ClearStorage() => FENNERA.SGPromise<bool>.Resolve(true);
@@ -207,6 +207,7 @@ public class FlowTests
         finally
         {
             FENNERA.Executor.ChannelStorageExecutor.RemoveHandle(storage);
+            Game_SaveLoad.onChangeSeverZone = null; // the Steam start's listener, which outlives its run
             VersionConfigs.Instance.curVersion = edition;
             (settings.IsOverseas, settings.AppId, settings.AppSecret) = (overseas, appId, secret);
         }

@@ -223,9 +223,12 @@ namespace Network
             {
                 try
                 {
-                    client.Close();
-                    client.Dispose();
+                    // The field is cleared first, so the callbacks that closing completes find that
+                    // this is no longer the current client.
+                    var old = client;
                     client = null;
+                    old.Close();
+                    old.Dispose();
                 }
                 catch (Exception e)
                 {
